@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Engine
+{
+	/// <summary>
+	/// Base for per-level properties assets, which are loaded at startup.
+	/// </summary>
+	[GameAsset(GameAssetType.LevelPropertiesBase, LoadAtStartup = true)]
+	public abstract class LevelPropertiesBase : ScriptableObject
+	{
+		#region MonoBehaviour
+		protected LevelPropertiesBase() {}
+		#endregion
+	}
+}

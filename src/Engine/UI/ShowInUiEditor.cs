@@ -1,0 +1,15 @@
+using System;
+
+namespace Engine.UI
+{
+    /// <summary>
+    /// Marker only; it carries no data and is read by reflection elsewhere.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ShowInUiEditor : Attribute
+    {
+        public ShowInUiEditor()
+        {
+        }
+    }
+}

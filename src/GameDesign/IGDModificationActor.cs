@@ -1,0 +1,8 @@
+namespace GameDesign
+{
+    public interface IGDModificationActor
+    {
+        string Name { get; }
+        string TypeName { get; }
+    }
+}

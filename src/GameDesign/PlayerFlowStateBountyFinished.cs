@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace GameDesign
+{
+    /// <summary>
+    /// Leaving this state is controlled by its owner, unlike the default Finished state.
+    /// </summary>
+    public class PlayerFlowStateBountyFinished : PlayerFlowStateDefaultFinished
+    {
+        public PlayerFlowStateBountyFinished(PlayerFlow playerFlow)
+            : base(playerFlow)
+        {
+        }
+
+        public override bool IsTransitionControlledByOwner()
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Gameplay
+{
+    /// -------------------------------------------------------------------------------------------------
+    [Serializable]
+    public class GameModeDebugProperties : GameModeProperties
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace Gameplay
+{
+    /// -------------------------------------------------------------------------------------------------
+    [Serializable]
+    public class GameModeKingOfTheHillProperties : GameModeProperties
+    {
+    }
+}

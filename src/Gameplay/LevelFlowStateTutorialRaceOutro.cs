@@ -1,0 +1,17 @@
+using GameDesign;
+using Gameplay.Networking;
+using Player;
+using Engine;
+
+namespace Gameplay
+{
+	/// <summary>
+	/// Tutorial race outro that keeps the common outro behaviour unchanged.
+	/// </summary>
+	public class LevelFlowStateTutorialRaceOutro : LevelFlowStateCommonOutro
+	{
+		public LevelFlowStateTutorialRaceOutro (LevelFlow levelFlow) : base (levelFlow)
+		{
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using Engine;
+using UnityEngine;
+
+namespace UI
+{
+}

@@ -1,0 +1,158 @@
+using GameDesign;
+using Gameplay;
+using Player;
+using System;
+
+namespace UI
+{
+  /// <summary>
+  /// Drives the air-strike indicator from the elimination targeting controller instead of a weapon.
+  /// </summary>
+  public class UiAbilityLogicAirStike : UiAbilityLogic
+  {
+    private GDOsdEliminationTargetController m_airStrikeController;
+    private GameModeEliminationProperties m_eliminationProperties;
+    private EliminationAirStrikeTarget.ETargetingState m_targetingStateLastFrame;
+    private UnityEngine.Sprite m_cachedWeaponSprite;
+
+    public UiAbilityLogicAirStike(UiAbilityIndicator indicator, GDOsdEliminationTargetController airStrikeController)
+      : base(indicator)
+    {
+      m_airStrikeController = airStrikeController;
+      if (GameModeSpecificProperties.GetCurrentGameModeProperties() is GameModeEliminationProperties)
+        m_eliminationProperties = GameModeSpecificProperties.GetCurrentGameModeProperties() as GameModeEliminationProperties;
+      // The icon is null outside the elimination game mode.
+      m_cachedWeaponSprite = m_eliminationProperties?.AirStrike.WeaponIcon;
+    }
+
+    public override void Initialise()
+    {
+      base.Initialise();
+      if (!((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null))
+        return;
+      // Reads the owner's player options so button icons match the joypad layout.
+      m_persona = m_airStrikeController.Object.Context.Owner.Persona;
+      if (m_persona == null)
+        return;
+      m_options = m_persona.GetDAO<DAOPlayerOptions>();
+      if (!(m_options != (UnityEngine.Object) null))
+        return;
+      m_joypadLayout = m_options.joypadConfigurationID;
+    }
+
+    public override void Update()
+    {
+      // Assumes a controller was supplied; unlike the other members this does not check for null.
+      EliminationAirStrikeTarget.ETargetingState targetingState = m_airStrikeController.TargetingState;
+      if (targetingState != m_targetingStateLastFrame)
+      {
+        // The stop event fires once when targeting returns to idle, not every idle frame; it needs
+        // the elimination properties to be set.
+        if (targetingState == EliminationAirStrikeTarget.ETargetingState.eIdle)
+        {
+          GDContext context = m_airStrikeController.Object.Context;
+          m_eliminationProperties.EventActions.AirStrikeTargetingStopped.Execute(ref context);
+        }
+        m_targetingStateLastFrame = targetingState;
+      }
+      base.Update();
+    }
+
+    protected override bool ShouldBeVisible()
+    {
+      bool flag = (UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && base.ShouldBeVisible();
+      if (flag)
+      {
+        switch (m_airStrikeController.TargetingState)
+        {
+          case EliminationAirStrikeTarget.ETargetingState.eIdle:
+          case EliminationAirStrikeTarget.ETargetingState.eActivating:
+            // Hidden while idle or still activating; it shows once targeting or cooldown begins.
+            flag = false;
+            break;
+        }
+      }
+      return flag;
+    }
+
+    protected override bool GetAbilityEnabled()
+    {
+      bool flag = false;
+      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null)
+      {
+        switch (m_airStrikeController.TargetingState)
+        {
+          case EliminationAirStrikeTarget.ETargetingState.eSeekingTarget:
+          case EliminationAirStrikeTarget.ETargetingState.eLockingOn:
+          case EliminationAirStrikeTarget.ETargetingState.eLockedOn:
+          case EliminationAirStrikeTarget.ETargetingState.eTargetingVehicle:
+          case EliminationAirStrikeTarget.ETargetingState.eCooldown:
+            flag = true;
+            break;
+        }
+      }
+      return flag;
+    }
+
+    protected override bool AreInputConditionsFulfilled()
+    {
+      bool flag = false;
+      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null)
+        flag = m_airStrikeController.GetFirePressed();
+      return flag;
+    }
+
+    protected override UiAbilityLogic.EState GetAbilityState()
+    {
+      UiAbilityLogic.EState eState = UiAbilityLogic.EState.Active;
+      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
+        eState = UiAbilityLogic.EState.Reloading;
+      return eState;
+    }
+
+    protected override float GetAbilityTween()
+    {
+      float num = 1f;
+      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
+        num = m_airStrikeController.TargetingStateTween;
+      return num;
+    }
+
+    protected override int GetRechargeTimeRemaining()
+    {
+      int num = 0;
+      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
+        num = (int) ((double) m_airStrikeController.TargetingStateTween * (double) m_airStrikeController.TargetingStateDuration);
+      return num;
+    }
+
+    protected override bool IsLockedOn()
+    {
+      bool flag = false;
+      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null)
+      {
+        switch (m_airStrikeController.TargetingState)
+        {
+          case EliminationAirStrikeTarget.ETargetingState.eLockedOn:
+          // Targeting a vehicle counts as locked on too.
+          case EliminationAirStrikeTarget.ETargetingState.eTargetingVehicle:
+            flag = true;
+            break;
+        }
+      }
+      return flag;
+    }
+
+    protected override Engine.UI.UiKeyIconData GetButtonSpriteData()
+    {
+      GDEntrantObject context = m_airStrikeController.Object.Context.Owner;
+      Persona persona = (UnityEngine.Object) context != (UnityEngine.Object) null ? context.Persona : (Persona) null;
+      return Engine.UI.UiInputProperties.GetButtonIcon(persona, m_airStrikeController.FireButton, true);
+    }
+
+    protected override UnityEngine.Sprite GetWeaponSprite()
+    {
+      return m_cachedWeaponSprite;
+    }
+  }
+}

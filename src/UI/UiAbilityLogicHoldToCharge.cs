@@ -1,0 +1,43 @@
+using GameDesign;
+
+namespace UI
+{
+  /// <summary>
+  /// Shows how far a hold-to-charge weapon has charged, from 0 upward.
+  /// </summary>
+  public class UiAbilityLogicHoldToCharge : UiAbilityLogicWeapon
+  {
+    private GDCooldownHoldChargeInstance m_cachedCooldownInstance;
+    private GDCooldownHoldCharge m_cachedCooldownAsset;
+
+    public UiAbilityLogicHoldToCharge(UiAbilityIndicator indicator, GDOsdAbilityIndicator abilityInterface)
+      : base(indicator, abilityInterface)
+    {
+      if (!(m_weaponComponent != (UnityEngine.Object) null))
+        return;
+      m_cachedCooldownInstance = m_weaponComponent.Cooldown as GDCooldownHoldChargeInstance;
+      if (m_cachedCooldownInstance == null)
+        return;
+      m_cachedCooldownAsset = m_cachedCooldownInstance.CooldownAsset as GDCooldownHoldCharge;
+    }
+
+    protected override float GetAbilityTween()
+    {
+      float num = 0.0f;
+      if (m_cachedCooldownInstance != null && (UnityEngine.Object) m_cachedCooldownAsset != (UnityEngine.Object) null)
+      {
+        float currentCharge = m_cachedCooldownInstance.CurrentCharge;
+        // Zero or negative charge stays 0; ChargeDuration is not checked, so a zero duration with
+        // positive charge divides by zero.
+        if ((double) currentCharge > 0.0)
+          num = currentCharge / m_cachedCooldownAsset.ChargeDuration;
+      }
+      return num;
+    }
+
+    protected override bool AmmoSmoothingEnabled()
+    {
+      return false;
+    }
+  }
+}

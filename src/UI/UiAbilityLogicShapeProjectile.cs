@@ -1,0 +1,150 @@
+using Engine;
+using GameDesign;
+
+namespace UI
+{
+  /// <summary>
+  /// Same readiness rules as the standard projectile indicator, read from a shape projectile
+  /// system.
+  /// </summary>
+  public class UiAbilityLogicShapeProjectile : UiAbilityLogicWeapon
+  {
+    private enum ECooldownType
+    {
+      Standard,
+      RateOfFire
+    }
+
+    private ECooldownType m_cooldownType;
+    private GDProjectileSystemShapeComponent m_cachedProjectileSystem;
+
+    public UiAbilityLogicShapeProjectile(UiAbilityIndicator indicator, GDOsdAbilityIndicator abilityInterface)
+      : base(indicator, abilityInterface)
+    {
+      m_cooldownType = UiAbilityLogicShapeProjectile.ECooldownType.Standard;
+      m_cachedProjectileSystem = this.GetProjectileComponent();
+      // A clip size of 0 or less switches to the fire-rate display.
+      if (!((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null) || m_cachedProjectileSystem.GetClipSize() > 0)
+        return;
+      m_cooldownType = UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire;
+    }
+
+    protected override UiAbilityLogic.EState GetAbilityState()
+    {
+      UiAbilityLogic.EState eState = UiAbilityLogic.EState.Active;
+      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null)
+      {
+        switch (m_cooldownType)
+        {
+          case UiAbilityLogicShapeProjectile.ECooldownType.Standard:
+            if (this.IsReloading(m_cachedProjectileSystem))
+            {
+              eState = UiAbilityLogic.EState.Reloading;
+              break;
+            }
+            break;
+          case UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire:
+            if ((double) m_cachedProjectileSystem.GetCurrentShotTimeRemaining() > 0.0)
+            {
+              eState = UiAbilityLogic.EState.Reloading;
+              break;
+            }
+            break;
+        }
+      }
+      return eState;
+    }
+
+    protected override float GetAbilityTween()
+    {
+      float num = 0.0f;
+      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null)
+      {
+        switch (m_cooldownType)
+        {
+          case UiAbilityLogicShapeProjectile.ECooldownType.Standard:
+            if (this.IsReloading(m_cachedProjectileSystem))
+            {
+              float reloadDuration = m_cachedProjectileSystem.GetReloadDuration();
+              if ((double) reloadDuration > 0.0)
+              {
+                // Reload progress rising to 1, e.g. 1s left of 4s gives 0.75.
+                num = 1f - m_cachedProjectileSystem.GetReloadTimeRemaining() / reloadDuration;
+                break;
+              }
+              break;
+            }
+            int clipSize = m_cachedProjectileSystem.GetClipSize();
+            if (clipSize > 0)
+            {
+              int remainingAmmo = m_cachedProjectileSystem.GetRemainingAmmo();
+              num = (float) remainingAmmo / (float) clipSize;
+              break;
+            }
+            break;
+          case UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire:
+            num = 1f;
+            float currentShotTimeRemaining = m_cachedProjectileSystem.GetCurrentShotTimeRemaining();
+            if ((double) currentShotTimeRemaining > 0.0)
+            {
+              float betweenShots = m_cachedProjectileSystem.GetDurationBetweenShots();
+              if ((double) betweenShots > 0.0)
+              {
+                // Clamped so a wait longer than the shot interval still yields a value in 0..1.
+                num = 1f - GenericUtils.Clamp(currentShotTimeRemaining / betweenShots, 0.0f, 1f);
+                break;
+              }
+              break;
+            }
+            break;
+        }
+      }
+      return num;
+    }
+
+    protected override int GetRechargeTimeRemaining()
+    {
+      int num = 0;
+      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType != GDItemDecorator.EWeaponType.PRIMARY)
+      {
+        switch (m_cooldownType)
+        {
+          case UiAbilityLogicShapeProjectile.ECooldownType.Standard:
+            if (this.IsReloading(m_cachedProjectileSystem) && (double) m_cachedProjectileSystem.GetReloadDuration() > 0.0)
+            {
+              // Whole seconds rounded up, e.g. 1.6s shows 2; primary weapons skip this and keep 0.
+              num = (int) m_cachedProjectileSystem.GetReloadTimeRemaining() + 1;
+              break;
+            }
+            break;
+          case UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire:
+            num = (int) m_cachedProjectileSystem.GetCurrentShotTimeRemaining() + 1;
+            break;
+        }
+      }
+      return num;
+    }
+
+    protected override bool GetRechargeActive()
+    {
+      bool rechargeActive = base.GetRechargeActive();
+      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType == GDItemDecorator.EWeaponType.PRIMARY)
+        rechargeActive = m_cachedProjectileSystem.GetClipSize() <= 1;
+      return rechargeActive;
+    }
+
+    private GDProjectileSystemShapeComponent GetProjectileComponent()
+    {
+      GDProjectileSystemShapeComponent system = (GDProjectileSystemShapeComponent) null;
+      GDWeaponComponent weaponComponent = m_abilityInterface.GetWeaponComponent(m_indicator.WeaponType);
+      if ((UnityEngine.Object) weaponComponent != (UnityEngine.Object) null)
+        system = weaponComponent.ProjectileSystem as GDProjectileSystemShapeComponent;
+      return system;
+    }
+
+    private bool IsReloading(GDProjectileSystemShapeComponent projectileSystemComponent)
+    {
+      return projectileSystemComponent.InReloadingState() && projectileSystemComponent.GetRemainingAmmo() <= 0;
+    }
+  }
+}

@@ -1,0 +1,47 @@
+using GameDesign;
+
+namespace UI
+{
+  /// <summary>
+  /// Shows a time-bank powerup as the fraction of its banked time left; it is always reported
+  /// Active.
+  /// </summary>
+  public class UiAbilityLogicTimeBankCooldown : UiAbilityLogicWeapon
+  {
+    private GDCooldownPowerupTimeBankInstance m_cachedTimeBankCooldownInstance;
+    private GDCooldownPowerupTimeBank m_cachedTimeBankCooldownAsset;
+
+    public UiAbilityLogicTimeBankCooldown(UiAbilityIndicator indicator, GDOsdAbilityIndicator abilityInterface)
+      : base(indicator, abilityInterface)
+    {
+      m_cachedTimeBankCooldownInstance = this.GetCooldownInstance();
+      if (m_cachedTimeBankCooldownInstance == null)
+        return;
+      m_cachedTimeBankCooldownAsset = m_cachedTimeBankCooldownInstance.CooldownAsset as GDCooldownPowerupTimeBank;
+    }
+
+    protected override bool ShouldBeVisible()
+    {
+      return base.ShouldBeVisible() && this.GetAbilityEnabled();
+    }
+
+    protected override UiAbilityLogic.EState GetAbilityState()
+    {
+      return UiAbilityLogic.EState.Active;
+    }
+
+    protected override float GetAbilityTween()
+    {
+      float num = 1f;
+      if (m_cachedTimeBankCooldownInstance != null && (UnityEngine.Object) m_cachedTimeBankCooldownAsset != (UnityEngine.Object) null)
+        num = m_cachedTimeBankCooldownInstance.CurrentTimer / m_cachedTimeBankCooldownAsset.Time;
+      return num;
+    }
+
+    private GDCooldownPowerupTimeBankInstance GetCooldownInstance()
+    {
+      GDWeaponComponent weaponComponent = m_abilityInterface.GetWeaponComponent(m_cachedWeaponType);
+      return !(weaponComponent != (UnityEngine.Object) null) ? (GDCooldownPowerupTimeBankInstance) null : weaponComponent.Cooldown as GDCooldownPowerupTimeBankInstance;
+    }
+  }
+}

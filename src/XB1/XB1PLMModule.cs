@@ -1,0 +1,14 @@
+using Engine;
+#if SN_TARGET_PS4_FINAL
+using Engine.Platform.PS4;
+#elif MM_USE_XB1
+using Engine.Platform.XB1;
+#endif
+
+namespace XB1
+{
+	public class XB1PLMModule : GameModule
+	{
+		public XB1PLMModule() { }
+	}
+}
