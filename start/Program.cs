@@ -1,0 +1,62 @@
+// The start: plays the engine player's part and no more. It registers what the two scenes that
+// the boot needs hold (BootScene: a GameObject with BootController; GameManagerScene: one with
+// Engine.GameManager), loads BootScene, calls the game's [RuntimeInitializeOnLoadMethod] methods
+// and runs frames until Application.Quit, or for the number of frames given as the first argument.
+// Scripts are found by name in the game's assembly, as the engine finds them from a scene file.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Player
+{
+    public const string BootSceneName = "BootScene";
+    public const string GameManagerSceneName = "GameManagerScene";
+
+    public static Assembly GameAssembly
+    {
+        get { return Assembly.Load("Game"); }
+    }
+
+    /// <summary>Registers what BootScene and GameManagerScene hold.</summary>
+    public static void RegisterScenes()
+    {
+        Type bootController = GameAssembly.GetType("BootController", true);
+        Type gameManager = GameAssembly.GetType("Engine.GameManager", true);
+        SceneManager.RegisterScene(BootSceneName, () => new GameObject("BootController").AddComponent(bootController));
+        SceneManager.RegisterScene(GameManagerSceneName, () => new GameObject("GameManager").AddComponent(gameManager));
+    }
+
+    /// <summary>
+    /// Boots the game as the engine player would and runs frames until Application.Quit, or for
+    /// at most maxFrames (none: no limit); returns the frames run.
+    /// </summary>
+    public static int Boot(int maxFrames)
+    {
+        RegisterScenes();
+        Console.WriteLine("start: registered " + BootSceneName + " and " + GameManagerSceneName);
+        int before = EngineLoop.RunInitializeOnLoadMethods(GameAssembly, RuntimeInitializeLoadType.BeforeSceneLoad);
+        SceneManager.LoadScene(BootSceneName);
+        EngineLoop.LoadPendingScenes();
+        Console.WriteLine("start: loaded " + BootSceneName);
+        int after = EngineLoop.RunInitializeOnLoadMethods(GameAssembly, RuntimeInitializeLoadType.AfterSceneLoad);
+        Console.WriteLine("start: called " + (before + after) + " [RuntimeInitializeOnLoadMethod] methods");
+        int frames = EngineLoop.Run(maxFrames);
+        if (EngineLoop.IsRunning)
+        {
+            Console.WriteLine("start: stopped after " + frames + " frames, the frame limit");
+        }
+        else
+        {
+            Console.WriteLine("start: Application.Quit ended the loop after " + frames + " frames");
+        }
+        return frames;
+    }
+
+    public static int Main(string[] args)
+    {
+        int maxFrames = args.Length > 0 ? int.Parse(args[0]) : 0;
+        Boot(maxFrames);
+        return 0;
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for the Steamworks store and sign-in client API. No Steam client runs on this machine:
+// Init answers false, and the store check answers that the game must be relaunched from the
+// store. Only a test's own call to StandInStoreCheck may answer otherwise.
+namespace Steamworks
+{
+    public static class SteamAPI
+    {
+        private static bool s_relaunchRequired = true;
+
+        /// <summary>Stand-in only, for tests: sets what RestartAppIfNecessary answers.</summary>
+        public static void StandInStoreCheck(bool relaunchRequired)
+        {
+            s_relaunchRequired = relaunchRequired;
+        }
+
+        /// <summary>True when the game was not started by the store client and must be relaunched from it.</summary>
+        public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
+        {
+            return s_relaunchRequired;
+        }
+
+        public static bool Init()
+        {
+            return false;
+        }
+
+        public static void Shutdown()
+        {
+        }
+
+        public static void RunCallbacks()
+        {
+        }
+
+        public static bool IsSteamRunning()
+        {
+            return false;
+        }
+    }
+
+    public static class Packsize
+    {
+        /// <summary>True: the stand-in's structures have the layout its callers expect.</summary>
+        public static bool Test()
+        {
+            return true;
+        }
+    }
+
+    public static class DllCheck
+    {
+        /// <summary>True: there is no native library here whose version could be wrong.</summary>
+        public static bool Test()
+        {
+            return true;
+        }
+    }
+}

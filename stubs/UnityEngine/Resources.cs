@@ -1,0 +1,46 @@
+// Stand-in for the engine's Resources: there are no asset files here, so what nobody has put in
+// with the stand-in's Add loads as null.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        private static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
+
+        /// <summary>Stand-in only: puts an asset at a path, in the place of an asset file.</summary>
+        public static void Add(string path, Object asset)
+        {
+            s_assets[path] = asset;
+        }
+
+        public static Object Load(string path)
+        {
+            Object asset;
+            return s_assets.TryGetValue(path, out asset) ? asset : null;
+        }
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return Load(path) as T;
+        }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            Object asset = Load(path);
+            return asset != null && systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
+        }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            AsyncOperation operation = new AsyncOperation();
+            operation.Complete();
+            return operation;
+        }
+    }
+}

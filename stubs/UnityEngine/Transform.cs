@@ -1,0 +1,390 @@
+// Stand-in for the engine's Transform: the parent and children of a GameObject, with local and
+// world position, rotation and scale.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space
+    {
+        World = 0,
+        Self = 1
+    }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal Transform m_parent;
+        internal readonly List<Transform> m_children = new List<Transform>();
+        private Vector3 m_localPosition = Vector3.zero;
+        private Quaternion m_localRotation = Quaternion.identity;
+        private Vector3 m_localScale = Vector3.one;
+
+        protected internal Transform()
+        {
+        }
+
+        internal virtual void CopyFrom(Transform other)
+        {
+            m_parent = other.m_parent;
+            m_children.AddRange(other.m_children);
+            foreach (Transform child in m_children)
+                child.m_parent = this;
+            if (m_parent != null)
+                m_parent.m_children[m_parent.m_children.IndexOf(other)] = this;
+            m_localPosition = other.m_localPosition;
+            m_localRotation = other.m_localRotation;
+            m_localScale = other.m_localScale;
+        }
+
+        public bool hasChanged { get; set; }
+
+        public Transform parent
+        {
+            get { return m_parent; }
+            set { SetParent(value, true); }
+        }
+
+        public Transform root
+        {
+            get
+            {
+                Transform t = this;
+                while (t.m_parent != null)
+                    t = t.m_parent;
+                return t;
+            }
+        }
+
+        public int childCount
+        {
+            get { return m_children.Count; }
+        }
+
+        public Vector3 localPosition
+        {
+            get { return m_localPosition; }
+            set { m_localPosition = value; hasChanged = true; }
+        }
+
+        public Quaternion localRotation
+        {
+            get { return m_localRotation; }
+            set { m_localRotation = value; hasChanged = true; }
+        }
+
+        public Vector3 localScale
+        {
+            get { return m_localScale; }
+            set { m_localScale = value; hasChanged = true; }
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get { return m_localRotation.eulerAngles; }
+            set { localRotation = Quaternion.Euler(value); }
+        }
+
+        public Vector3 position
+        {
+            get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+            set { localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
+        }
+
+        public Quaternion rotation
+        {
+            get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
+            set { localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+        }
+
+        public Vector3 eulerAngles
+        {
+            get { return rotation.eulerAngles; }
+            set { rotation = Quaternion.Euler(value); }
+        }
+
+        public Vector3 lossyScale
+        {
+            get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
+        }
+
+        public Vector3 forward
+        {
+            get { return rotation * Vector3.forward; }
+            set { rotation = Quaternion.LookRotation(value); }
+        }
+
+        public Vector3 right
+        {
+            get { return rotation * Vector3.right; }
+            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        }
+
+        public Vector3 up
+        {
+            get { return rotation * Vector3.up; }
+            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        }
+
+        public void SetParent(Transform newParent)
+        {
+            SetParent(newParent, true);
+        }
+
+        public void SetParent(Transform newParent, bool worldPositionStays)
+        {
+            if (newParent == m_parent)
+                return;
+            Vector3 worldPosition = position;
+            Quaternion worldRotation = rotation;
+            Vector3 worldScale = lossyScale;
+            GameObject owner = gameObject;
+            if (m_parent != null)
+                m_parent.m_children.Remove(this);
+            else
+                owner.m_scene.m_roots.Remove(owner);
+            m_parent = newParent;
+            if (newParent != null)
+            {
+                newParent.m_children.Add(this);
+                owner.m_scene = newParent.root.gameObject.m_scene;
+            }
+            else
+            {
+                owner.m_scene.m_roots.Add(owner);
+            }
+            if (worldPositionStays)
+            {
+                position = worldPosition;
+                rotation = worldRotation;
+                Vector3 parentScale = newParent == null ? Vector3.one : newParent.lossyScale;
+                localScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
+            }
+            hasChanged = true;
+        }
+
+        private static float Divide(float value, float by)
+        {
+            return by == 0.0f ? value : value / by;
+        }
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        public Transform GetChild(int index)
+        {
+            return m_children[index];
+        }
+
+        public int GetSiblingIndex()
+        {
+            return m_parent == null ? gameObject.m_scene.m_roots.IndexOf(gameObject) : m_parent.m_children.IndexOf(this);
+        }
+
+        public void SetSiblingIndex(int index)
+        {
+            if (m_parent == null)
+                return;
+            m_parent.m_children.Remove(this);
+            m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
+        }
+
+        public void SetAsFirstSibling()
+        {
+            SetSiblingIndex(0);
+        }
+
+        public void SetAsLastSibling()
+        {
+            if (m_parent != null)
+                SetSiblingIndex(m_parent.m_children.Count - 1);
+        }
+
+        public bool IsChildOf(Transform parent)
+        {
+            for (Transform t = this; t != null; t = t.m_parent)
+            {
+                if (t == parent)
+                    return true;
+            }
+            return false;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (Transform child in m_children.ToArray())
+                child.SetParent(null, true);
+        }
+
+        /// <summary>Finds a child by name, or by a path of names split by '/'.</summary>
+        public Transform Find(string name)
+        {
+            Transform current = this;
+            foreach (string part in name.Split('/'))
+            {
+                Transform next = null;
+                foreach (Transform child in current.m_children)
+                {
+                    if (child.name == part)
+                    {
+                        next = child;
+                        break;
+                    }
+                }
+                if (next == null)
+                    return null;
+                current = next;
+            }
+            return current;
+        }
+
+        public Transform FindChild(string name)
+        {
+            return Find(name);
+        }
+
+        public Vector3 TransformPoint(Vector3 position)
+        {
+            Vector3 world = rotation * Vector3.Scale(lossyScale, position);
+            return this.position + world;
+        }
+
+        public Vector3 TransformPoint(float x, float y, float z)
+        {
+            return TransformPoint(new Vector3(x, y, z));
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(rotation) * (position - this.position);
+            Vector3 scale = lossyScale;
+            return new Vector3(Divide(local.x, scale.x), Divide(local.y, scale.y), Divide(local.z, scale.z));
+        }
+
+        public Vector3 InverseTransformPoint(float x, float y, float z)
+        {
+            return InverseTransformPoint(new Vector3(x, y, z));
+        }
+
+        public Vector3 TransformDirection(Vector3 direction)
+        {
+            return rotation * direction;
+        }
+
+        public Vector3 TransformDirection(float x, float y, float z)
+        {
+            return TransformDirection(new Vector3(x, y, z));
+        }
+
+        public Vector3 InverseTransformDirection(Vector3 direction)
+        {
+            return Quaternion.Inverse(rotation) * direction;
+        }
+
+        public Vector3 InverseTransformDirection(float x, float y, float z)
+        {
+            return InverseTransformDirection(new Vector3(x, y, z));
+        }
+
+        public Vector3 TransformVector(Vector3 vector)
+        {
+            return rotation * Vector3.Scale(lossyScale, vector);
+        }
+
+        public Vector3 InverseTransformVector(Vector3 vector)
+        {
+            Vector3 local = Quaternion.Inverse(rotation) * vector;
+            Vector3 scale = lossyScale;
+            return new Vector3(Divide(local.x, scale.x), Divide(local.y, scale.y), Divide(local.z, scale.z));
+        }
+
+        public void Translate(Vector3 translation)
+        {
+            Translate(translation, Space.Self);
+        }
+
+        public void Translate(Vector3 translation, Space relativeTo)
+        {
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        }
+
+        public void Translate(float x, float y, float z)
+        {
+            Translate(new Vector3(x, y, z));
+        }
+
+        public void Rotate(Vector3 eulers)
+        {
+            Rotate(eulers, Space.Self);
+        }
+
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            Quaternion delta = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self)
+                localRotation = localRotation * delta;
+            else
+                rotation = delta * rotation;
+        }
+
+        public void Rotate(float xAngle, float yAngle, float zAngle)
+        {
+            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
+        }
+
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
+        {
+            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+        }
+
+        public void Rotate(Vector3 axis, float angle)
+        {
+            Rotate(axis, angle, Space.Self);
+        }
+
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            Quaternion delta = Quaternion.AngleAxis(angle, axis);
+            if (relativeTo == Space.Self)
+                localRotation = localRotation * delta;
+            else
+                rotation = delta * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion delta = Quaternion.AngleAxis(angle, axis);
+            position = point + delta * (position - point);
+            rotation = delta * rotation;
+        }
+
+        public void LookAt(Transform target)
+        {
+            LookAt(target.position, Vector3.up);
+        }
+
+        public void LookAt(Transform target, Vector3 worldUp)
+        {
+            LookAt(target.position, worldUp);
+        }
+
+        public void LookAt(Vector3 worldPosition)
+        {
+            LookAt(worldPosition, Vector3.up);
+        }
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 direction = worldPosition - position;
+            if (direction != Vector3.zero)
+                rotation = Quaternion.LookRotation(direction, worldUp);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return m_children.ToArray().GetEnumerator();
+        }
+    }
+}
