@@ -20,7 +20,7 @@ namespace UnityEngine
         Switch = 32
     }
 
-    public static class Application
+    public static partial class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 

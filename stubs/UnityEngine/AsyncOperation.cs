@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class AsyncOperation : YieldInstruction
+    public partial class AsyncOperation : YieldInstruction
     {
         private bool m_isDone;
         private float m_progress;

@@ -1,7 +1,7 @@
 // Stand-in for the engine's Behaviour: a component that can be enabled and disabled.
 namespace UnityEngine
 {
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         private bool m_enabled = true;
 

@@ -20,7 +20,7 @@ namespace UnityEngine
         Full = 2
     }
 
-    public static class Debug
+    public static partial class Debug
     {
         public static bool isDebugBuild
         {

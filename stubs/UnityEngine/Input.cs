@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public static class Input
+    public static partial class Input
     {
         private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();

@@ -4,7 +4,7 @@ using System.Collections;
 
 namespace UnityEngine
 {
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         internal bool m_awoken;
         internal bool m_started;

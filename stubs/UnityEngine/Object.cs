@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Object
+    public partial class Object
     {
         private static int s_nextInstanceId = 1;
         private readonly int m_instanceId = s_nextInstanceId++;

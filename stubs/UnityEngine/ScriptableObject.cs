@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class ScriptableObject : Object
+    public partial class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {

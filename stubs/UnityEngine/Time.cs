@@ -2,7 +2,7 @@
 // are repeatable; realtimeSinceStartup counts the same unscaled steps.
 namespace UnityEngine
 {
-    public static class Time
+    public static partial class Time
     {
         private static float s_time;
         private static float s_unscaledTime;

@@ -11,7 +11,7 @@ namespace UnityEngine
         Self = 1
     }
 
-    public class Transform : Component, IEnumerable
+    public partial class Transform : Component, IEnumerable
     {
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();

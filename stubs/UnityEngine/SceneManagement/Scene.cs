@@ -13,7 +13,7 @@ namespace UnityEngine.SceneManagement
         public readonly List<GameObject> m_roots = new List<GameObject>();
     }
 
-    public struct Scene
+    public partial struct Scene
     {
         private readonly SceneData m_data;
 

@@ -18,7 +18,7 @@ namespace UnityEngine.SceneManagement
         UnloadAllEmbeddedSceneObjects = 1
     }
 
-    public static class SceneManager
+    public static partial class SceneManager
     {
         private static readonly Dictionary<string, Action> s_builders = new Dictionary<string, Action>();
         private static readonly List<string> s_buildOrder = new List<string>();
