@@ -1,0 +1,22 @@
+// Stand-in for the engine's UnityEngine.Serialization.FormerlySerializedAsAttribute: the old name
+// of a serialized field, which the engine's loader reads.
+using System;
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
+    public class FormerlySerializedAsAttribute : Attribute
+    {
+        private readonly string m_oldName;
+
+        public FormerlySerializedAsAttribute(string oldName)
+        {
+            m_oldName = oldName;
+        }
+
+        public string oldName
+        {
+            get { return m_oldName; }
+        }
+    }
+}
