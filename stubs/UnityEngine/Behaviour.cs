@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public partial class Behaviour : Component
     {
-        private bool m_enabled = true;
+        internal bool m_enabled = true;
 
         public bool enabled
         {

@@ -112,6 +112,7 @@ namespace UnityEngine
             if (s_stopped)
                 return false;
             SceneManager.ProcessPendingLoads();
+            Resources.ProcessPendingRequests();
             Time.Advance();
 
             RunStarts();
@@ -152,6 +153,9 @@ namespace UnityEngine
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();
+            Resources.Reset();
+            PlayerPrefs.Reset();
+            Screen.Reset();
         }
 
         internal static void RequestQuit()
@@ -227,6 +231,16 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException ?? e);
+            }
+        }
+
+        /// <summary>Sends a message to every awake script of a GameObject and of its children.</summary>
+        internal static void SendToHierarchy(GameObject gameObject, string methodName)
+        {
+            foreach (MonoBehaviour behaviour in gameObject.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                if (behaviour.m_awoken)
+                    Send(behaviour, methodName);
             }
         }
 

@@ -70,6 +70,12 @@ namespace UnityEngine
             get { return new Scene(transform.root.gameObject.m_scene); }
         }
 
+        /// <summary>Sets the active state of an object still being built (a copy), with no messages.</summary>
+        internal void SetActiveSelfSilently(bool value)
+        {
+            m_activeSelf = value;
+        }
+
         public bool CompareTag(string tag)
         {
             return this.tag == tag;

@@ -10,6 +10,7 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
         private static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
+        private static string s_inputString = string.Empty;
 
         /// <summary>Stand-in only: holds a key down from now until Release.</summary>
         public static void Press(KeyCode key)
@@ -31,14 +32,27 @@ namespace UnityEngine
             s_axes[axisName] = value;
         }
 
+        /// <summary>Stand-in only: the characters typed this frame (Input.inputString until the frame ends).</summary>
+        public static void Type(string characters)
+        {
+            s_inputString += characters;
+        }
+
+        public static string inputString
+        {
+            get { return s_inputString; }
+        }
+
         internal static void EndFrame()
         {
+            s_inputString = string.Empty;
             s_down.Clear();
             s_up.Clear();
         }
 
         internal static void Reset()
         {
+            s_inputString = string.Empty;
             s_held.Clear();
             s_down.Clear();
             s_up.Clear();

@@ -7,7 +7,7 @@ namespace UnityEngine
     public partial class Object
     {
         private static int s_nextInstanceId = 1;
-        private readonly int m_instanceId = s_nextInstanceId++;
+        private int m_instanceId = s_nextInstanceId++;
         private string m_name = string.Empty;
 
         internal bool m_destroyed;
@@ -105,6 +105,12 @@ namespace UnityEngine
                 gameObject = component.gameObject;
             if (gameObject != null)
                 gameObject.transform.root.gameObject.MoveToScene(SceneManagement.SceneManager.DontDestroyOnLoadScene);
+        }
+
+        /// <summary>Gives a copy made without its constructor an id of its own.</summary>
+        internal void AssignNewInstanceId()
+        {
+            m_instanceId = s_nextInstanceId++;
         }
 
         /// <summary>Called by the loop when the object is destroyed.</summary>

@@ -8,6 +8,7 @@ namespace UnityEngine
     public static partial class Resources
     {
         private static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
+        private static readonly List<ResourceRequest> s_requests = new List<ResourceRequest>();
 
         /// <summary>Stand-in only: puts an asset at a path, in the place of an asset file.</summary>
         public static void Add(string path, Object asset)
@@ -30,6 +31,39 @@ namespace UnityEngine
         {
             Object asset = Load(path);
             return asset != null && systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
+        }
+
+        public static ResourceRequest LoadAsync(string path)
+        {
+            return LoadAsync(path, typeof(Object));
+        }
+
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
+        {
+            return LoadAsync(path, typeof(T));
+        }
+
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            ResourceRequest request = new ResourceRequest();
+            request.m_path = path;
+            request.m_type = type;
+            s_requests.Add(request);
+            return request;
+        }
+
+        /// <summary>Called by the loop at the start of a frame: finishes the loads asked for since the last one.</summary>
+        internal static void ProcessPendingRequests()
+        {
+            ResourceRequest[] requests = s_requests.ToArray();
+            s_requests.Clear();
+            foreach (ResourceRequest request in requests)
+                request.Finish();
+        }
+
+        internal static void Reset()
+        {
+            s_requests.Clear();
         }
 
         public static void UnloadAsset(Object assetToUnload)

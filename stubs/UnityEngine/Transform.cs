@@ -160,6 +160,7 @@ namespace UnityEngine
                 localScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
             }
             hasChanged = true;
+            EngineLoop.SendToHierarchy(owner, "OnTransformParentChanged");
         }
 
         private static float Divide(float value, float by)
