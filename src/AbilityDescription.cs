@@ -1,6 +1,4 @@
 using UI;
-using Engine.Common;
-using Engine.Input;
 using Engine.UI;
 /// <summary>
 /// Shows the title, description and icon of the weapon set through SetWaepon.

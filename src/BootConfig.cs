@@ -5,7 +5,7 @@ using OnlineServices;
 /// <summary>
 /// Boot settings asset, read once at start-up and reached through Instance.
 /// </summary>
-[Engine.GameAsset(Engine.GameAssetTypeList.eBootConfig, FriendlyName = "Boot")]
+[Engine.GameAsset(GameAssetType.Config, FriendlyName = "Boot")]
 public class BootConfig : Engine.ConfigObject
 {
     [SerializeField]

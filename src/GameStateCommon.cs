@@ -1,7 +1,6 @@
 using Engine;
 using Multiplayer;
 using Gameplay;
-using Engine.Common;
 using Engine.Common.Strings;
 
 public abstract class GameStateCommon : GameState

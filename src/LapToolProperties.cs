@@ -26,7 +26,7 @@ public class VehiclePropertiesArray : Engine.ExtendedArray<Gameplay.VehiclePrope
 /// Loaded at startup, so the lap tool module can usually read it right away during initialisation.
 /// </summary>
 [System.Serializable]
-[Engine.GameAsset( Engine.GameAssetCategory.UI, FriendlyName = "LapTool", LoadAtStartup = true )]
+[Engine.GameAsset( GameAssetType.UI, FriendlyName = "LapTool", LoadAtStartup = true )]
 [Engine.DebugLogOptions( 0xc95bae, typeof( LapToolProperties ), ShowLog = Engine.DebugEntryManager.ShowLogMode.ForceOff, ShowTimeStamp = false, ShowHierarchyIndicator = true, ShowPropertyLayout = true )]
 public class LapToolProperties : Engine.GVDB.GVDBAsset
 {

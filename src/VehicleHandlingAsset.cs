@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 using Engine;
-using Engine.Asset;
 using Engine.GVDB;
-using Engine.Record;
 
 using OnlineServices.Utility;
 

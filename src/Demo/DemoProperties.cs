@@ -6,7 +6,7 @@ using Gameplay;
 namespace Demo
 {
 	// This exists to hold any demo specific info that we don't want to show up in the build just be accessible to load any testing info in
-	[Engine.GameAsset(Engine.GameAssetTypeList.eDemoProperties, FriendlyName="Demo Properties", LoadAtStartup = true)]
+	[Engine.GameAsset(GameAssetType.GameProperty, FriendlyName="Demo Properties", LoadAtStartup = true)]
 	public class DemoProperties : ScriptableObject
 	{	
 		/// <summary>

@@ -38,11 +38,15 @@ namespace Engine
     public class ConfigObject : ScriptableObject
     {
         /// <summary>
-        /// Never creates anything; returns null when the resource is missing, exactly as Load does.
+        /// Loads the resource as Load does; when it is missing, creates an instance with the
+        /// type's field defaults.
         /// </summary>
         public static T LoadOrCreate<T>(string filename) where T : ConfigObject
         {
-            return Load<T>(filename);
+            T config = Load<T>(filename);
+            if (config == null)
+                config = ScriptableObject.CreateInstance<T>();
+            return config;
         }
 
         public static T Load<T>(string filename) where T : ConfigObject

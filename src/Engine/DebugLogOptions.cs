@@ -19,6 +19,14 @@ namespace Engine {
       DebugEntryManager.Instance().Register(type);
     }
 
+    /// <summary>
+    /// Takes the colour as an enum value (DebugLogType, DebugFilterType, DebugManager_Log.EEntry...)
+    /// whose number is the 0xRRGGBB colour.
+    /// </summary>
+    public DebugLogOptions(object color, System.Type type)
+      : this(System.Convert.ToInt32(color), type) {
+    }
+
     public Color FriendlyColor {
       get;
       set;

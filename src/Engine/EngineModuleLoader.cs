@@ -3,7 +3,6 @@ using UnityEngine;
 using Engine.Graphics;
 using Engine.Audio;
 using Engine.UI;
-using Engine.Player;
 using Engine.DataAccessSystem;
 
 namespace Engine

@@ -17,6 +17,19 @@ namespace Engine
             m_type = assetType;
         }
 
+        public GameAssetAttribute(GameAssetType assetType)
+            : this((int)assetType)
+        {
+        }
+
+        /// <summary>
+        /// No category given: the asset is a plain game property.
+        /// </summary>
+        public GameAssetAttribute()
+            : this(GameAssetType.GameProperty)
+        {
+        }
+
         private int m_type;
 
         public bool LoadAtStartup { get; set; }

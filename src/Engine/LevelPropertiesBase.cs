@@ -5,7 +5,7 @@ namespace Engine
 	/// <summary>
 	/// Base for per-level properties assets, which are loaded at startup.
 	/// </summary>
-	[GameAsset(GameAssetType.LevelPropertiesBase, LoadAtStartup = true)]
+	[GameAsset(GameAssetType.LevelProperty, LoadAtStartup = true)]
 	public abstract class LevelPropertiesBase : ScriptableObject
 	{
 		#region MonoBehaviour

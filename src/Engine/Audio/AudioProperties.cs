@@ -209,7 +209,7 @@ namespace Engine.Audio
     /// Single audio settings asset, loaded at startup; AudioSystem and its managers read it through
     /// GameAssetSystem once assets have loaded.
     /// </summary>
-    [GameAsset(GameAssetManagement.AssetCategoryType.Infrastructure, FriendlyName="Audio", LoadAtStartup=true)]
+    [GameAsset(GameAssetType.Config, FriendlyName="Audio", LoadAtStartup=true)]
     [DebugLogOptions(13196206, typeof(AudioProperties), ShowLog = DebugEntryManager.ShowLogMode.ForceOff, ShowTimeStamp=false, ShowHierarchyIndicator=true, ShowPropertyLayout=true)]
 	public class AudioProperties : GVDBAsset
 	{

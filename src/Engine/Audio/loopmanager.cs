@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using Engine.Debugging;
 
 namespace Engine.Audio
 {

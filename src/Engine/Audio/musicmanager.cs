@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Engine;
-using Engine.Debugging;
 using Gameplay;
 using GameDesign;
 

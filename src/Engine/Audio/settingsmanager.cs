@@ -1,5 +1,4 @@
 using UnityEngine;
-using Engine.Debugging;
 
 namespace Engine.Audio
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Engine.Graphics.VisualFX;
 
 namespace Engine.Graphics
 {

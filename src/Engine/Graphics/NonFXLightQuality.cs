@@ -1,8 +1,6 @@
 using UnityEngine;
-using Engine.Common;
 using Engine.Graphics.PostProcessing;
 using System;
-using Engine.Graphics.VisualFX;
 using Engine.Graphics;
 
 namespace Engine.Graphics

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using Engine.Maths;
-using Engine.Utils;
 
 namespace Engine.Graphics
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Engine.Maths;
 
 namespace Engine.Graphics
 {

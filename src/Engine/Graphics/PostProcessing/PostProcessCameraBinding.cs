@@ -1,5 +1,4 @@
 using UnityEngine;
-using Engine.Graphics.VisualFX;
 using System.Diagnostics;
 
 namespace Engine.Graphics.PostProcessing
