@@ -142,7 +142,7 @@ namespace UI
 
         public void TriggerRead()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 // Requests the first 100 elite entries from offset 0.
                 OnlineServices.Leaderboard.GetElite(OnlineServices.Account.SessionToken, 0, 100, this.GotElite);
@@ -157,7 +157,7 @@ namespace UI
         {
             if (success)
             {
-                if (m_state != EState.Idle)
+                if (m_state != EState.eState_Off)
                 {
                     // The server order is not relied on; entries are re-sorted by division, then
                     // points, before ranks are assigned.
@@ -233,7 +233,7 @@ namespace UI
             }
             else
             {
-                if (m_state != EState.Idle)
+                if (m_state != EState.eState_Off)
                 {
                     TriggerReadError(error);
                 }
@@ -248,7 +248,7 @@ namespace UI
         /// </summary>
         public void GotEliteRank(long playerRank, long playerScore)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 int positionOffset = 1; // rankings entries start from 1
                 m_playerContentProvider.Clear();
@@ -303,7 +303,7 @@ namespace UI
         [UiActionable]
         public void onPlayerSelected()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 LeaderboardInfoEntryDescription description = m_leaderboardList.CurrentEntry as LeaderboardInfoEntryDescription;
                 if (null != description)
@@ -315,7 +315,7 @@ namespace UI
 
         private void TriggerReadError(string error)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 PopupData errorPopup = PopupSystem.GetError(100, Engine.EErrorId.UnableToRetrieveLeaderboardsGeneric);
                 // An expired session gets a retry that signs in first; any other error retries the
@@ -340,7 +340,7 @@ namespace UI
         /// </summary>
         private void TriggerConnectionError()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 PopupData errorPopup = PopupSystem.GetError(100, EErrorId.UnableToAccessLeaderboards);
                 errorPopup.SetButton(0, "lng_connect", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorConnect));
@@ -353,7 +353,7 @@ namespace UI
         // DEFAULT ERROR CALLBACKS
         public void OnErrorConnect()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 // After sign-in only a failure is handled, by going back. On success no new read
                 // is triggered here.
@@ -363,7 +363,7 @@ namespace UI
 
         public void OnErrorRetryWithSignIn()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 UiServer.Instance().TriggerSignIn(OnConnectCompleteWithRetry, true);
             }
@@ -371,7 +371,7 @@ namespace UI
 
         public void OnErrorRetry()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 TriggerRead();
             }
@@ -379,7 +379,7 @@ namespace UI
 
         public void OnErrorBack()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 MenuSystem.Instance().Back(MP_Home.c_pageId);
             }
@@ -388,7 +388,7 @@ namespace UI
         // SignIn
         public void OnConnectCompleteWithRetry(bool valid)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 if (valid)
                 {
@@ -403,7 +403,7 @@ namespace UI
 
         public void OnConnectComplete(bool valid)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 if (!valid)
                 {
@@ -414,7 +414,7 @@ namespace UI
 
         public void OnConnectionStatusChanged(OnlineStatus.StatusType newStatus)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 if (newStatus != OnlineStatus.StatusType.Online)
                 {
@@ -430,7 +430,7 @@ namespace UI
 
         public void OnSessionStatusChanged(OnlineStatus.StatusType newStatus)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 // A session loss is reported only while the connection itself is online; a
                 // connection loss is left to OnConnectionStatusChanged.

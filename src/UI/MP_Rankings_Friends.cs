@@ -153,7 +153,7 @@ namespace UI
 
         private void TriggerRead()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 // The whole id list is sent; its contents come from the profile accessor plus the
                 // local id.
@@ -165,7 +165,7 @@ namespace UI
         {
             if (success)
             {
-                if (m_state != EState.Idle)
+                if (m_state != EState.eState_Off)
                 {
                     int entryCount = details.Entries.Count;
                     m_leaderboardContentProvider.Clear();
@@ -246,7 +246,7 @@ namespace UI
             }
             else
             {
-                if (m_state != EState.Idle)
+                if (m_state != EState.eState_Off)
                 {
                     TriggerReadError(error);
                 }
@@ -259,7 +259,7 @@ namespace UI
         /// </summary>
         public void GotEliteRank(long playerRank, long playerScore)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 int positionOffset = 1; // rankings entries start from 1
                 m_playerNotInListPill._SetActive(true);
@@ -289,7 +289,7 @@ namespace UI
         [UiActionable]
         public void onPlayerSelected()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 LeaderboardInfoEntryDescription description = m_leaderboardList.CurrentEntry as LeaderboardInfoEntryDescription;
                 if (null != description)
@@ -301,7 +301,7 @@ namespace UI
 
         private void TriggerReadError(string error)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 PopupData errorPopup = PopupSystem.GetError(100, Engine.EErrorId.UnableToRetrieveLeaderboardsGeneric);
                 // An invalid session token retries through sign-in; other errors retry the read
@@ -322,7 +322,7 @@ namespace UI
 
         private void TriggerConnectionError()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 PopupData errorPopup = PopupSystem.GetError(100, EErrorId.UnableToAccessLeaderboards);
                 errorPopup.SetButton(0, "lng_connect", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorConnect));
@@ -335,7 +335,7 @@ namespace UI
         // DEFAULT ERROR CALLBACKS
         public void OnErrorConnect()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 // Only a failed sign-in is handled, by going back to the multiplayer home page.
                 UiServer.Instance().TriggerSignIn(OnConnectComplete, true);
@@ -344,7 +344,7 @@ namespace UI
 
         public void OnErrorRetryWithSignIn()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 UiServer.Instance().TriggerSignIn(OnConnectCompleteWithRetry, true);
             }
@@ -352,7 +352,7 @@ namespace UI
 
         public void OnErrorRetry()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 TriggerRead();
             }
@@ -360,7 +360,7 @@ namespace UI
 
         public void OnErrorBack()
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 MenuSystem.Instance().Back(MP_Home.c_pageId);
             }
@@ -369,7 +369,7 @@ namespace UI
         // SignIn
         public void OnConnectCompleteWithRetry(bool valid)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 if (valid)
                 {
@@ -384,7 +384,7 @@ namespace UI
 
         public void OnConnectComplete(bool valid)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 if (!valid)
                 {
@@ -395,7 +395,7 @@ namespace UI
 
         public void OnConnectionStatusChanged(OnlineStatus.StatusType newStatus)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 if (newStatus != OnlineStatus.StatusType.Online)
                 {
@@ -411,7 +411,7 @@ namespace UI
 
         public void OnSessionStatusChanged(OnlineStatus.StatusType newStatus)
         {
-            if (m_state != EState.Idle)
+            if (m_state != EState.eState_Off)
             {
                 // Session loss is reported only while the connection is online; a connection loss
                 // is left to OnConnectionStatusChanged.

@@ -135,7 +135,7 @@ namespace UI
             base.GameUpdate(timeDelta);
             // The animator and tooltip logic runs only when m_stateAnimator is set and
             // initialised. Note that it reads m_playerInfoGroup without a null check.
-            if (base.m_state != UiPage.EState.eState_Const_Off)
+            if (base.m_state != UiPage.EState.eState_Off)
             {
                 // The background follows page focus, so it shows only while the party page has
                 // input focus.

@@ -88,7 +88,7 @@ namespace UI
                 {
                     // B closes the popup only when the popup data carries DismissableByButton;
                     // button presses during transitions are ignored.
-                    if (null != m_data && (m_data.Flags & PopupSystem.EFlags.DismissableByButton) > 0)
+                    if (null != m_data && (m_data.Flags & (int)PopupSystem.EFlags.DismissableByButton) > 0)
                     {
                         UiGamePad pad = GetInput(persona);
                         if (null != pad)
@@ -229,7 +229,7 @@ namespace UI
                 }
             }
 
-            if ((currOption.Flags & PopupSystem.EFlags.DismissableByButton) > 0)
+            if ((currOption.Flags & (int)PopupSystem.EFlags.DismissableByButton) > 0)
             {
                 Close(null);
             }
@@ -250,7 +250,7 @@ namespace UI
                 }
             }
 
-            if ((currOption.Flags & PopupSystem.EFlags.DismissableByButton) > 0)
+            if ((currOption.Flags & (int)PopupSystem.EFlags.DismissableByButton) > 0)
             {
                 Close(null);
             }
@@ -271,7 +271,7 @@ namespace UI
                 }
             }
 
-            if ((currOption.Flags & PopupSystem.EFlags.DismissableByButton) > 0)
+            if ((currOption.Flags & (int)PopupSystem.EFlags.DismissableByButton) > 0)
             {
                 Close(null);
             }

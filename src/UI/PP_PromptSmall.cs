@@ -86,14 +86,14 @@ namespace UI
                                     m_singlePrompt.Action.PerformAction(null);
                                     // bClose is assigned, not combined, so the last prompt checked
                                     // that fired decides the close.
-                                    bClose = ((m_singlePrompt.Flags & PopupSystem.EFlags.DismissableByButton) != 0);
+                                    bClose = ((m_singlePrompt.Flags & (int)PopupSystem.EFlags.DismissableByButton) != 0);
                                 }
                                 else
                                 {
                                     if (null != m_singlePrompt.Callback)
                                     {
                                         m_singlePrompt.Callback();
-                                        bClose = ((m_singlePrompt.Flags & PopupSystem.EFlags.DismissableByButton) != 0);
+                                        bClose = ((m_singlePrompt.Flags & (int)PopupSystem.EFlags.DismissableByButton) != 0);
                                     }
                                 }
                             }
@@ -114,14 +114,14 @@ namespace UI
                                 if (null != m_leftPrompt.Action)
                                 {
                                     m_leftPrompt.Action.PerformAction(null);
-                                    bClose = ((m_leftPrompt.Flags & PopupSystem.EFlags.DismissableByButton) != 0);
+                                    bClose = ((m_leftPrompt.Flags & (int)PopupSystem.EFlags.DismissableByButton) != 0);
                                 }
                                 else
                                 {
                                     if (null != m_leftPrompt.Callback)
                                     {
                                         m_leftPrompt.Callback();
-                                        bClose = ((m_leftPrompt.Flags & PopupSystem.EFlags.DismissableByButton) != 0);
+                                        bClose = ((m_leftPrompt.Flags & (int)PopupSystem.EFlags.DismissableByButton) != 0);
                                     }
                                 }
                             }
@@ -142,14 +142,14 @@ namespace UI
                                 if (null != m_rightPrompt.Action)
                                 {
                                     m_rightPrompt.Action.PerformAction(null);
-                                    bClose = ((m_rightPrompt.Flags & PopupSystem.EFlags.DismissableByButton) != 0);
+                                    bClose = ((m_rightPrompt.Flags & (int)PopupSystem.EFlags.DismissableByButton) != 0);
                                 }
                                 else
                                 {
                                     if (null != m_rightPrompt.Callback)
                                     {
                                         m_rightPrompt.Callback();
-                                        bClose = ((m_rightPrompt.Flags & PopupSystem.EFlags.DismissableByButton) != 0);
+                                        bClose = ((m_rightPrompt.Flags & (int)PopupSystem.EFlags.DismissableByButton) != 0);
                                     }
                                 }
                             }
@@ -162,7 +162,7 @@ namespace UI
 
                         // B dismisses the prompt when the popup-level DismissableByButton flag is
                         // set, independent of any prompt flags.
-                        if (null != m_data && (m_data.Flags & PopupSystem.EFlags.DismissableByButton) > 0)
+                        if (null != m_data && (m_data.Flags & (int)PopupSystem.EFlags.DismissableByButton) > 0)
                         {
                             if (input._GetButtonPressed(CommonGamePad.CommonButtons.BUTTON_B))
                             {

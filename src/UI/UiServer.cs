@@ -85,6 +85,12 @@ namespace UI
     private bool m_enablePritarel = false;
 
     /// <summary>
+    /// Queue priority of the sign-in and group error popups, the same as the other network error
+    /// popups.
+    /// </summary>
+    private const int c_errorPopupPriority = 100;
+
+    /// <summary>
     /// Holds the last instance constructed. Instance() returns null until a UiServer has been
     /// created.
     /// </summary>
@@ -1124,7 +1130,7 @@ namespace UI
       SetError(errorId);
       SetState(EFlowState.Error);
 
-      Engine.UI.PopupSystem.TriggerError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToFindPlatfom);
+      Engine.UI.PopupSystem.TriggerError(c_errorPopupPriority, Engine.EErrorId.FailedToFindPlatfom);
     }
 
     private void ShowPlatformNetworkError(EError errorId, string error = null)
@@ -1139,7 +1145,7 @@ namespace UI
       }
       else
       {
-        Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToConnectToPlatformNetwork);
+        Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToConnectToPlatformNetwork);
         popupData.SetButton(0, "lng_continue", Engine.UI.UiInput.EInputType.A, OnErrorContinue);
         popupData.SetButton(1, "lng_retry", Engine.UI.UiInput.EInputType.B, OnErrorRetry);
         Engine.UI.PopupSystem.Trigger(popupData);
@@ -1157,7 +1163,7 @@ namespace UI
       }
       else
       {
-        Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToConnectToGameNetwork);
+        Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToConnectToGameNetwork);
         popupData.SetButton(0, "lng_continue", Engine.UI.UiInput.EInputType.A, OnErrorContinue);
         popupData.SetButton(1, "lng_retry", Engine.UI.UiInput.EInputType.B, OnErrorRetry);
         Engine.UI.PopupSystem.Trigger(popupData);
@@ -1175,7 +1181,7 @@ namespace UI
       }
       else
       {
-        Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.ServerMaintenance);
+        Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.ServerMaintenance);
         popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, OnErrorContinue);
         Engine.UI.PopupSystem.Trigger(popupData);
       }
@@ -1189,7 +1195,7 @@ namespace UI
     {
       if (!m_hasShownConnectionLostMessage)
       {
-        Engine.UI.PopupSystem.TriggerError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.InvalidGame, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
+        Engine.UI.PopupSystem.TriggerError(c_errorPopupPriority, Engine.EErrorId.InvalidGame, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
         m_hasShownConnectionLostMessage = true;
       }
     }
@@ -1200,7 +1206,7 @@ namespace UI
     {
       if (!m_hasShownConnectionLostMessage)
       {
-        Engine.UI.PopupSystem.TriggerError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FollowingLeader, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
+        Engine.UI.PopupSystem.TriggerError(c_errorPopupPriority, Engine.EErrorId.FollowingLeader, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
       }
     }
 
@@ -1210,7 +1216,7 @@ namespace UI
       {
         if (!UiMatchmaking.Instance().IsRunning())
         {
-          Engine.UI.PopupSystem.TriggerError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.SessionLostConnection, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
+          Engine.UI.PopupSystem.TriggerError(c_errorPopupPriority, Engine.EErrorId.SessionLostConnection, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
           m_groupLobbyId = null;
 
           m_hasShownConnectionLostMessage = true;
@@ -1222,7 +1228,7 @@ namespace UI
     {
       if (!m_hasShownConnectionLostMessage)
       {
-        Engine.UI.PopupSystem.TriggerError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.PlatformNetworkLost, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
+        Engine.UI.PopupSystem.TriggerError(c_errorPopupPriority, Engine.EErrorId.PlatformNetworkLost, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel, null, Engine.UI.UiInput.EInputType.A, null);
         m_groupLobbyId = null;
         m_hasShownConnectionLostMessage = true;
       }
@@ -1310,7 +1316,7 @@ namespace UI
 
     public void OnGroupJoinRequestFailed()
     {
-      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAny, Engine.EErrorId.FailedToJoinFrontendGroup);
+      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToJoinFrontendGroup);
       popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel);
       Engine.UI.PopupSystem.Trigger(popupData);
     }
@@ -1425,19 +1431,19 @@ namespace UI
                   {
                     if (Player.PersonaManager.Instance().FrontendLobby.WasKicked)
                     {
-                      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.XB1UserKickedFromFrontendLobbyGroup);
+                      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.XB1UserKickedFromFrontendLobbyGroup);
                       popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel);
                       Engine.UI.PopupSystem.Trigger(popupData);
                     }
                     else if (Player.PersonaManager.Instance().FrontendLobby.HasLeft)
                     {
-                      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.GroupManagementLeft);
+                      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.GroupManagementLeft);
                       popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel);
                       Engine.UI.PopupSystem.Trigger(popupData);
                     }
                     else
                     {
-                      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.GroupManagementDisbanded);
+                      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.GroupManagementDisbanded);
                       popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, Engine.UI.PopupSystem.OnSimpleCancel);
                       Engine.UI.PopupSystem.Trigger(popupData);
                     }
@@ -1509,13 +1515,13 @@ namespace UI
             // way.
             if (error == "ChatRoomEnterResponseFull")
             {
-              Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToJoinFrontendGroupFull);
+              Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToJoinFrontendGroupFull);
               popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, OnFrontendGroupErrorContinue);
               Engine.UI.PopupSystem.Trigger(popupData);
             }
             else
             {
-              Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToJoinFrontendGroup);
+              Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToJoinFrontendGroup);
               popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, OnFrontendGroupErrorContinue);
               popupData.SetButton(1, "lng_retry", Engine.UI.UiInput.EInputType.B, OnFrontendGroupErrorRetry);
               Engine.UI.PopupSystem.Trigger(popupData);
@@ -1524,7 +1530,7 @@ namespace UI
           }
         case EFrontendGroupState.Creating:
           {
-            Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToCreateFrontendGroupRecoverable);
+            Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToCreateFrontendGroupRecoverable);
             popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, OnFrontendGroupErrorContinue);
             popupData.SetButton(1, "lng_retry", Engine.UI.UiInput.EInputType.B, OnFrontendGroupErrorRetry);
             Engine.UI.PopupSystem.Trigger(popupData);
@@ -1532,7 +1538,7 @@ namespace UI
           }
         case EFrontendGroupState.CreatingOffline:
           {
-            Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToCreateFrontendGroupFatal);
+            Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToCreateFrontendGroupFatal);
             // With offline creation failing there is no fallback left, so the only button retries
             // the whole sign-in.
             popupData.SetButton(0, "lng_retry", Engine.UI.UiInput.EInputType.A, OnErrorRetry);
@@ -1574,7 +1580,7 @@ namespace UI
 
     private void TriggerGameGroupError(string error, Multiplayer.IMultiplayerGroupInfo groupInfo)
     {
-      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.FailedToCreateGameGroup);
+      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.FailedToCreateGameGroup);
       popupData.SetButton(0, "lng_ok", Engine.UI.UiInput.EInputType.A, OnGameGroupErrorContinue);
       Engine.UI.PopupSystem.Trigger(popupData);
     }
@@ -1583,7 +1589,7 @@ namespace UI
 
     private void TriggerFrontendGroupJoining()
     {
-      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(Engine.UI.UiInput.EDevices.eAll, Engine.EErrorId.AcceptingInvite);
+      Engine.UI.PopupData popupData = Engine.UI.PopupSystem.GetError(c_errorPopupPriority, Engine.EErrorId.AcceptingInvite);
       popupData.UpdateCallback = OnFrontendGroupJoiningUpdate;
       popupData.AddFlags(Engine.UI.PopupSystem.EFlags.HasSpinner);
       Engine.UI.PopupSystem.Trigger(popupData);

@@ -45,9 +45,9 @@ namespace Engine.UI
         {
             // try to find world scene based on current scene.
             m_stringBuilder.Length = 0;
-            // The name must match the naming used by GetLoadName, "WS_" plus the level name, so
-            // that its hash finds the scene id. If the name is null, the result is "WS_".
-            m_stringBuilder.AppendFormat("WS_{0}", m_currentLoadedName);
+            // The loaded name already comes from GetLoadName, "WS_" plus the level name, so its
+            // hash finds the scene id.
+            m_stringBuilder.Append(m_currentLoadedName);
             string feSceneName = m_stringBuilder.ToString();
             int feSceneNameHash = HashUtils.HashString(feSceneName);
 

@@ -24,6 +24,7 @@ namespace Engine.UI
 			AllowInputFromAny					= 8,
 			HasSpinner							= 16,
 			CloseOnEnterPressStart				= 32,
+			DismissableByButton					= 64,
 		}
 		
 		private static PopupSystem	s_instance = null;
@@ -42,6 +43,12 @@ namespace Engine.UI
 
 		[SerializeField] private PopupTrigger       m_videoSettingsNulledTrigger;
 		
+		/// <summary>
+		/// Priority of the supplementary popups raised from the menus, the same as the pages that
+		/// raise those popups pass themselves.
+		/// </summary>
+		public readonly int m_cCategorySupplementary = 10;
+
 		private PopupPage		m_currentPage = null;
 		private bool			m_close		= false;
 
@@ -289,7 +296,7 @@ namespace Engine.UI
 			}
 		}
 
-		public void Remove( UiPage causingPage )
+		public void Remove( UiPage causingPage = null )
 		{
 			ClosePopup( causingPage );
 		}
@@ -322,7 +329,7 @@ namespace Engine.UI
 			}
 		}
 		
-		public void Remove( PopupTrigger trigger, UiPage causingPage )
+		public void Remove( PopupTrigger trigger, UiPage causingPage = null )
 		{
 			bool bClosedCurrent = false;		
 			if( m_currentPage != null && 
@@ -345,7 +352,7 @@ namespace Engine.UI
 			}
 		}
 
-		public void Remove( EErrorId errorId, UiPage causingPage )
+		public void Remove( EErrorId errorId, UiPage causingPage = null )
 		{
 			bool bClosedCurrent = false;		
 			if( m_currentPage != null && 
@@ -651,7 +658,7 @@ namespace Engine.UI
 		/// Returns false and drops the popup if the system is not ready; nothing is queued for
 		/// later.
 		/// </summary>
-		public static bool Trigger( PopupData data, UiPage causingPage )
+		public static bool Trigger( PopupData data, UiPage causingPage = null )
 		{
 			if( IsReady() == true )
 			{
@@ -663,7 +670,7 @@ namespace Engine.UI
 			return false;
 		}
 
-		public static bool Trigger(PopupTrigger trigger, UiPage causingPage)
+		public static bool Trigger(PopupTrigger trigger, UiPage causingPage = null)
 		{
 			if (IsReady() == true)
 			{

@@ -5,7 +5,7 @@ namespace Engine.UI
     /// <summary>
     /// Marker only; it carries no data and is read by reflection elsewhere.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ShowInUiEditor : Attribute
     {
         public ShowInUiEditor()

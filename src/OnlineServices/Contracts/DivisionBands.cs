@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace OnlineServices.Contracts
+{
+  /// <summary>
+  /// One band a division, indexed by division id.
+  /// </summary>
+  public class DivisionBands
+  {
+    public List<DivisionBandEntry> Entries { get; set; }
+
+    public DivisionBands()
+    {
+      Entries = new List<DivisionBandEntry>();
+    }
+  }
+}

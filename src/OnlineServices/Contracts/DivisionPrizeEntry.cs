@@ -1,0 +1,7 @@
+namespace OnlineServices.Contracts
+{
+  public class DivisionPrizeEntry
+  {
+    public string PrizeCode { get; set; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace OnlineServices.Contracts
+{
+  public class ScoreInfo
+  {
+    public int CurrentSeasonID { get; set; }
+  }
+}
