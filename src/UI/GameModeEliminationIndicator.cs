@@ -3,7 +3,6 @@ using GameDesign;
 using UnityEngine;
 using Engine.UI;
 using Engine.Audio;
-using Mp;
 
 namespace UI
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using GameDesign;
 using Player;
-using Gameplay.GameFlow;
 using Gameplay;
 using Engine;
 using Engine.UI;

@@ -2,9 +2,7 @@ using UnityEngine;
 using Engine;
 using Engine.UI;
 using Engine.UiCommon;
-using DataCollect;
 using OnlineServices;
-using PersonaTypes;
 using Player;
 using UI;
 

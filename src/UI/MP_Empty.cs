@@ -1,8 +1,6 @@
 using Engine;
 using Gameplay;
-using Gameplay.Rewards;
 using Player;
-using Automation;
 using Engine.UI;
 
 namespace UI {

@@ -6,7 +6,6 @@ using Engine;
 using Engine.Audio;
 using GameDesign;
 using Gameplay;
-using Instrumentation;
 using Player;
 using Tutorials;
 

@@ -3,7 +3,6 @@ using Engine;
 using Engine.UI;
 using Gameplay;
 using GameDesign;
-using Instrumentation;
 using Player;
 using Tutorials;
 using UnityEngine;

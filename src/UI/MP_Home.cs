@@ -7,7 +7,7 @@ using Engine.UiCommon;
 
 using Gameplay;
 using Gameplay.Progression;
-using Gameplay.Progression.Shared;
+using Progression.Shared;
 
 using Player;
 

@@ -5,7 +5,6 @@ using Engine.Online;
 using Engine.UI;
 using Gameplay;
 using Gameplay.Progression;
-using Gameplay.Progression.Shared;
 using Player;
 using UnityEngine;
 using UnityEngine.UI;

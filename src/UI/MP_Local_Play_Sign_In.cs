@@ -3,9 +3,7 @@ using System;
 using Engine;
 using Engine.Audio;
 using Engine.UI;
-using Network;
 using Player;
-using Data;
 
 // The Sign in page for local play.  After sign in you can play for real.
 

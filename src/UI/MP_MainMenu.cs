@@ -3,9 +3,7 @@ using Engine;
 using Engine.UI;
 using Multiplayer;
 using Gameplay;
-using Gameplay.AI;
 using Player;
-using Data;
 
 namespace UI
 {

@@ -4,10 +4,8 @@ using Engine;
 using Engine.Collections;
 using Engine.Events;
 using Engine.UI;
-using Types;
 using Player;
 using Gameplay;
-using Gameplay.Multiplayer;
 using Multiplayer;
 
 namespace UI

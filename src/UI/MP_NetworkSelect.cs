@@ -6,7 +6,6 @@ using Gameplay;
 using UnityEngine.UI;
 using Multiplayer;
 using Player;
-using Data;
 
 namespace UI
 {

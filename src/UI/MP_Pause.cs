@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Gameplay;
 using Engine.UI;
-using GameInputModule;
 
 namespace UI
 {

@@ -3,7 +3,6 @@
 //=============================================================================
 
 using System.Collections.Generic;
-using Platform;
 using Gameplay.Progression;
 using UnityEngine;
 

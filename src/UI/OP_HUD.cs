@@ -4,8 +4,6 @@ using Engine.UI;
 using System;
 using System.Collections.Generic;
 using Gameplay.Progression;
-using Gameplay.StuntManager.UI;
-using RaceEvent;
 
 namespace UI
 {

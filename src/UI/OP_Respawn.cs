@@ -8,7 +8,6 @@ using FMODUnity;
 using UnityEngine;
 using UnityEngine.UI;
 using GameDesign;
-using GameDesign.RaceImport;
 using Gameplay;
 using Player;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Frontend;
 using Engine;
 using Engine.UI;
 

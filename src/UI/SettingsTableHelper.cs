@@ -4,7 +4,6 @@ using UnityEngine;
 using Engine;
 using Gameplay;
 using Player;
-using TextLoc;
 using Engine.UI;
 using Engine.Collections;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Engine.UI;
 using Player;
-using TextLoc;
 using UI;
 
 namespace UI

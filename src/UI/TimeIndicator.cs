@@ -9,7 +9,6 @@ using Engine.UI;
 using Engine.UiCommon;
 
 using Gameplay;
-using Events;
 
 namespace UI
 {

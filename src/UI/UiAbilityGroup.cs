@@ -1,7 +1,6 @@
 using System;
 using Gameplay;
 using GameDesign;
-using Metagame.AI;
 using Player;
 using Engine;
 using Engine.UI;

@@ -2,7 +2,6 @@ using UnityEngine;
 using Engine;
 using Engine.UI;
 using Gameplay;
-using TextLoc;
 using Player;
 
 namespace UI

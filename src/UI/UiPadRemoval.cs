@@ -6,8 +6,6 @@ using Engine;
 using Engine.UI;
 using Engine.Xml;
 using Engine.UiCommon;
-using GUI.Menu;
-using Network;
 
 namespace UI
 {

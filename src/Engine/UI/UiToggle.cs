@@ -4,10 +4,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using Engine.Collections;
-using Social;
 using Player;
-using GamerServices;
-using Frontend;
 
 namespace Engine.UI
 {

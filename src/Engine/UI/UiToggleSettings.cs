@@ -1,6 +1,4 @@
 using UnityEngine;
-using GamerServices;
-using Social;
 using Player;
 
 namespace Engine.UI
