@@ -13,15 +13,6 @@ using System.Runtime.InteropServices;
 namespace GameDesign
 {
 	/// <summary>
-	/// Specifies special operations that object functions can perform with a given context
-	/// </summary>
-	[Flags]
-	public enum GDContextFlag
-	{
-		NoFlag = 0,
-	};
-
-	/// <summary>
 	/// Holds all the information available to an object function, including the owner, and the current target of a particular object.
 	/// </summary>
 	/// <seealso cref="GDValue"/>

@@ -261,11 +261,13 @@ namespace GameDesign
     }
 
     /// <summary>
+    /// Specifies special operations that object functions can perform with a given context.
     /// Only one bit is defined so far; further flags must take the next free bits.
     /// </summary>
     [Flags]
     public enum GDContextFlag
     {
+        NoFlag = 0,
         CriticalHit = 0x00000001
     }
 

@@ -91,5 +91,9 @@ namespace OnlineServices
         public HttpStatusCode StatusCode { get; set; }
 
         public string StatusDescription { get; set; }
+
+        public bool IsSuccessful { get; set; }
+
+        public Version ProtocolVersion { get; set; }
     }
 }
