@@ -410,7 +410,7 @@ namespace AI
         /// </summary>
         public List<GDVehicleObject> GetEnemyTeamsMembers(TeamManager.TeamID forTeam, bool AIOnly = false)
         {
-            List<GDVehicleObject> vehicles = GetTeamMembers(forTeam == TeamManager.TeamID.TEAM_A ? TeamManager.TeamID.TEAM_B : TeamManager.TeamID.TEAM_A, AIOnly);
+            List<GDVehicleObject> vehicles = GetTeamMembers(forTeam == TeamManager.TeamID.TeamA ? TeamManager.TeamID.TeamB : TeamManager.TeamID.TeamA, AIOnly);
 
             return vehicles;
         }

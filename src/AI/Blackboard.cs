@@ -182,7 +182,7 @@ namespace AI
 							{
 								// Assumes exactly two teams: any team that is not Red is treated
 								// as Blue's opponent.
-								TeamManager.TeamID teamID = (m_currentRequest.Requestee.Team.ID == TeamManager.TeamID.Red) ? TeamManager.TeamID.Blue : TeamManager.TeamID.Red;
+								TeamManager.TeamID teamID = (m_currentRequest.Requestee.Team.ID == TeamManager.TeamID.TeamA) ? TeamManager.TeamID.TeamB : TeamManager.TeamID.TeamA;
 								var enemies = AIManager.Instance().VehiclesInTerritory(territory, teamID);
 								GDVehicleObject enemyInTerritory = null;
 							

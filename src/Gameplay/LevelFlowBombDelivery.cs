@@ -243,16 +243,16 @@ namespace Gameplay
                         Vector3 deltaPosition = dropPosition - bombPosition;
                         float distance = 0.0f;
                         float radius = dropZone.ApproximateRadius;
-                        if (radius < System.Math.Abs(deltaPosition.magnitude))
+                        if (radius < global::System.Math.Abs(deltaPosition.magnitude))
                         {
                             Vector3 delta = deltaPosition.normalized * radius;
                             deltaPosition = deltaPosition - delta;
-                            distance = System.Math.Abs(deltaPosition.magnitude);
+                            distance = global::System.Math.Abs(deltaPosition.magnitude);
                         }
 
                         int teamId = (int)dropZone.TeamId;
                         m_dropZoneCountScratchBuffer[teamId]++;
-                        m_cumulativeDistanceScratchBuffer[teamId] += System.Math.Abs(distance);
+                        m_cumulativeDistanceScratchBuffer[teamId] += global::System.Math.Abs(distance);
                     }
                 }
 
@@ -326,7 +326,7 @@ namespace Gameplay
                 m_teamScoresScratchBuffer[i] = m_teamEntries[i].Points + m_teamEntries[i].ProgressTween;
             }
 
-            System.Array.Sort(m_teamScoresScratchBuffer, m_teamIndicesScratchBuffer);
+            global::System.Array.Sort(m_teamScoresScratchBuffer, m_teamIndicesScratchBuffer);
 
             for (int i = 0; i < teamEntriesCount; ++i)
             {
@@ -357,7 +357,7 @@ namespace Gameplay
 
             float maxMomentum = m_bombDeliveryProperties.TeamMomentum.MaxMomentum;
             float deltaDistance = localTeamProgress - m_currentMomentumCenter;
-            if (System.Math.Abs(deltaDistance) > maxMomentum)
+            if (global::System.Math.Abs(deltaDistance) > maxMomentum)
             {
                 if (deltaDistance < 0.0f)
                 {

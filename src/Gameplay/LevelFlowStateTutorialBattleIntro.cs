@@ -1,6 +1,5 @@
 using UnityEngine;
 using NetworkUtils;
-using Gameplay.VehicleCameraSystem;
 using Engine;
 using Player;
 using Tutorials;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Engine;
-using GameSettings;
 using Player;
 using GameDesign;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using Progression;
-using GameSettings;
 using Player;
 using GameDesign;
 using Network;

@@ -5,10 +5,9 @@ using Engine.DataAccessSystem;
 using Engine.Math;
 using Engine.Serializer;
 using System.Text;
-using WorldExtents;
 using Multiplayer;
 using Gameplay;
-using Gameplay.TeamManager;
+using static Gameplay.TeamManager;
 
 
 namespace Player

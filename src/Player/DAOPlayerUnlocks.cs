@@ -1,4 +1,4 @@
-using DLCModule;
+using static DLCModule;
 using Engine.DataAccessSystem;
 using Gameplay;
 using Gameplay.Progression;

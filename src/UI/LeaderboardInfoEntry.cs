@@ -4,7 +4,6 @@ using Engine.UI;
 using Engine.UiCommon;
 using DataCollect;
 using OnlineServices;
-using PersonaTypes;
 using Player;
 using UI;
 

@@ -5,7 +5,6 @@ using UnityEngine.Networking;
 using Engine;
 using Engine.UI;
 using Player;
-using PersonaTypes;
 
 namespace UI
 {

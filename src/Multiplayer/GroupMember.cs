@@ -1,0 +1,59 @@
+using UnityEngine.Networking;
+
+namespace Multiplayer
+{
+    /// <summary>
+    /// One member of a platform group, as the group lists it: its platform id, its name, its place
+    /// in the group and the group that owns it. Each platform says how the member is reached.
+    /// </summary>
+    public abstract class GroupMember
+    {
+        public GroupMember(string platformId, string name, int groupIndex, IMultiplayerGroupInfo group)
+        {
+            m_platformId = platformId;
+            m_name = name;
+            m_groupIndex = groupIndex;
+            m_group = group;
+        }
+
+        public string PlatformId
+        {
+            get { return m_platformId; }
+        }
+
+        public string Name
+        {
+            get { return m_name; }
+        }
+
+        public int GroupIndex
+        {
+            get { return m_groupIndex; }
+        }
+
+        public IMultiplayerGroupInfo Group
+        {
+            get { return m_group; }
+        }
+
+        /// <summary>
+        /// The connection to this member, or null while none is established.
+        /// </summary>
+        public abstract NetworkConnection NetworkConnection();
+
+        /// <summary>
+        /// True once the connection to this member has dropped. A member with no connection yet is
+        /// not counted as disconnected.
+        /// </summary>
+        public bool IsDisconnected()
+        {
+            CommonNetworkConnection connection = NetworkConnection() as CommonNetworkConnection;
+            return connection != null && connection.IsDisconnected;
+        }
+
+        private string m_platformId;
+        private string m_name;
+        private int m_groupIndex;
+        private IMultiplayerGroupInfo m_group;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Progression.Shared
+{
+    /// <summary>
+    /// The designers' curve of experience per level, kept with the levelling settings
+    /// (ProgressionGameplayData).
+    /// </summary>
+    [Serializable]
+    public class ThorGraph
+    {
+    }
+}
