@@ -57,13 +57,13 @@ namespace Player
         public LuckProtectionInstance GetUsedVehicleLuckProtectionInstance(int vehicleIndex)
         {
             ProgressionSystem prog = ProgressionSystem.Instance();
-            return new LuckProtectionInstance(prog.GetLuckProtection(LuckProtection.ELuckType.UsedVehicleBiasing)) { Value = LuckProtectionValues[(int)LuckProtection.ELuckType.UsedVehicleBiasing] };
+            return new LuckProtectionInstance(prog.GetLuckProtection(LuckProtection.ELuckType.UsedVehicleBiasing)) { Value = LuckProtectionUsedVehicleValues[vehicleIndex] };
         }
 
         public LuckProtectionInstance GetVehicleSpreadProtectionInstance(int vehicleIndex)
         {
             ProgressionSystem prog = ProgressionSystem.Instance();
-            return new LuckProtectionInstance(prog.GetLuckProtection(LuckProtection.ELuckType.VehicleSpreadBiasing)) { Value = LuckProtectionValues[(int)LuckProtection.ELuckType.VehicleSpreadBiasing] };
+            return new LuckProtectionInstance(prog.GetLuckProtection(LuckProtection.ELuckType.VehicleSpreadBiasing)) { Value = LuckProtectionVehicleSpreadValue[vehicleIndex] };
         }
 
         // this enum is used for ease of callng the counting function. Do not make these field directly accessible.

@@ -442,12 +442,12 @@ namespace Player
         }
 
         /// <summary>
-        /// Created with isNpc true, so it is excluded from LocalPersonaCount and never counts as
+        /// A local guest player on its own pad: a human, so it counts in LocalPersonaCount and as
         /// "by a local player" in vehicle exclusivity.
         /// </summary>
         public Persona NewLocalPersona(PlatformID platformId, InputProvider inputProvider, int npcDescriptionIndex)
         {
-            Persona localPersona = new Persona(platformId, isLocal: true, npcDescriptionIndex: npcDescriptionIndex, isNpc:true);
+            Persona localPersona = new Persona(platformId, isLocal: true, npcDescriptionIndex: npcDescriptionIndex, isNpc: false);
             localPersona.AddInputProvider(inputProvider, GameInputModule.eInputType.Multiplayer);
             AddPersona(localPersona);
 
@@ -458,11 +458,11 @@ namespace Player
         }
 
         /// <summary>
-        /// Despite the name, isNpc is false and no input provider is attached.
+        /// A computer-controlled player owned by this machine; no input provider is attached.
         /// </summary>
         public Persona NewLocalPersonaNPC(PlatformID platformId, int npcDescriptionIndex)
         {
-            Persona localPersona = new Persona(platformId, isLocal: true, npcDescriptionIndex: npcDescriptionIndex, isNpc: false);
+            Persona localPersona = new Persona(platformId, isLocal: true, npcDescriptionIndex: npcDescriptionIndex, isNpc: true);
             AddPersona(localPersona);
 
             localPersona.TriggerCloudLoad();
@@ -473,7 +473,7 @@ namespace Player
 
         public Persona NewRemotePersona(PlatformID platformId, int npcDescriptionIndex)
         {
-            Persona remotePersona = new Persona(platformId, isLocal: false, npcDescriptionIndex: npcDescriptionIndex, isNpc: false);
+            Persona remotePersona = new Persona(platformId, isLocal: false, npcDescriptionIndex: npcDescriptionIndex, isNpc: npcDescriptionIndex != -1);
             AddPersona(remotePersona);
 
             remotePersona.TriggerCloudLoad();

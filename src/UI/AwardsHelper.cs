@@ -257,7 +257,7 @@ namespace UI
                 //walk through the array of awards
                 for (i = 0; i < m_daoPlayerProgression.AwardHistory.Count; ++i)
                 {
-                    if (m_daoPlayerProgression.AwardHistory[i].m_type == Gameplay.Progression.ProgressionSystem.AwardType.Xp)
+                    if (m_daoPlayerProgression.AwardHistory[i].m_type == Gameplay.Progression.ProgressionSystem.AwardType.XP)
                     {
 						int awardAmount = m_daoPlayerProgression.AwardHistory[i].m_amount;
                         //if we can still add to our breakdown do so

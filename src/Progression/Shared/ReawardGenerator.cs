@@ -29,6 +29,25 @@ namespace Progression.Shared
             get { return m_prizesPerBox; }
             set { m_prizesPerBox = value; }
         }
+
+        /// <summary>
+        /// Price in coins of an unlock, and coins given for a reward already owned, by rarity.
+        /// </summary>
+        [UnityEngine.SerializeField]
+        protected int[] m_unlockCostPerRarity = new int[Enum.GetValues(typeof(ERarityType)).Length];
+
+        [UnityEngine.SerializeField]
+        protected int[] m_duplicateValuePerRarity = new int[Enum.GetValues(typeof(ERarityType)).Length];
+
+        public int GetUnlockCost(ERarityType rarity)
+        {
+            return m_unlockCostPerRarity[(int)rarity];
+        }
+
+        public int GetDuplicateValue(ERarityType rarity)
+        {
+            return m_duplicateValuePerRarity[(int)rarity];
+        }
     }
 
     /// <summary>
