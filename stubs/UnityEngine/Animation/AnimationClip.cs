@@ -1,0 +1,36 @@
+// Stand-in for the engine's AnimationClip: a named clip asset with a length and frame rate. Plain:
+// a clip holds no curves here (clip assets are not loaded), so sampling it moves nothing.
+namespace UnityEngine
+{
+    public class AnimationClip : Object
+    {
+        public AnimationClip()
+        {
+            frameRate = 60.0f;
+        }
+
+        /// <summary>The clip's length in seconds.</summary>
+        public float length { get; internal set; }
+
+        public float frameRate { get; set; }
+
+        public bool legacy { get; set; }
+
+        public WrapMode wrapMode { get; set; }
+
+        public bool empty
+        {
+            get { return length <= 0.0f; }
+        }
+
+        public bool isLooping
+        {
+            get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; }
+        }
+
+        /// <summary>Poses the object as the clip has it at the given time; a clip without curves leaves it as it is.</summary>
+        public void SampleAnimation(GameObject go, float time)
+        {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the engine's AnimatorClipInfo: a clip that an Animator state plays, with its weight.
+namespace UnityEngine
+{
+    public struct AnimatorClipInfo
+    {
+        internal AnimationClip m_Clip;
+        internal float m_Weight;
+
+        public AnimationClip clip
+        {
+            get { return m_Clip; }
+        }
+
+        public float weight
+        {
+            get { return m_Weight; }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for the engine's StateMachineBehaviour: a script on an Animator controller's states,
+// told when a state is entered, updated and left.
+namespace UnityEngine
+{
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
+        {
+        }
+
+        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash)
+        {
+        }
+    }
+}

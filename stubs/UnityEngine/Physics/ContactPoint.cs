@@ -1,0 +1,38 @@
+// Stand-in for the engine's ContactPoint: one point where two colliders touch.
+namespace UnityEngine
+{
+    public struct ContactPoint
+    {
+        internal Vector3 m_Point;
+        internal Vector3 m_Normal;
+        internal Collider m_ThisCollider;
+        internal Collider m_OtherCollider;
+        internal float m_Separation;
+
+        public Vector3 point
+        {
+            get { return m_Point; }
+        }
+
+        /// <summary>The contact normal, pointing from the other collider towards this one.</summary>
+        public Vector3 normal
+        {
+            get { return m_Normal; }
+        }
+
+        public Collider thisCollider
+        {
+            get { return m_ThisCollider; }
+        }
+
+        public Collider otherCollider
+        {
+            get { return m_OtherCollider; }
+        }
+
+        public float separation
+        {
+            get { return m_Separation; }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the engine's PhysicMaterial: the friction and bounciness of a collider's surface.
+// Plain: it keeps the values it is given.
+namespace UnityEngine
+{
+    public class PhysicMaterial : Object
+    {
+        public PhysicMaterial()
+        {
+            dynamicFriction = 0.6f;
+            staticFriction = 0.6f;
+        }
+
+        public PhysicMaterial(string name) : this()
+        {
+            this.name = name;
+        }
+
+        public float dynamicFriction { get; set; }
+
+        public float staticFriction { get; set; }
+
+        public float bounciness { get; set; }
+
+        public PhysicMaterialCombine frictionCombine { get; set; }
+
+        public PhysicMaterialCombine bounceCombine { get; set; }
+    }
+}

@@ -1,0 +1,480 @@
+// Stand-in for the engine's Camera. Plain: there is no display or GPU; a camera keeps its settings,
+// computes its view and projection from its transform and settings, maps between world, viewport
+// and screen points, keeps the command buffers attached to it, and, when rendered, sends its
+// scripts the render messages (OnPreCull, OnPreRender, OnPostRender, OnRenderImage) with
+// Camera.current set, running its command buffers in between.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.Rendering;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public partial class Camera : Behaviour
+    {
+        private static Camera s_current;
+
+        private readonly Dictionary<CameraEvent, List<CommandBuffer>> m_commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
+        private bool m_hasProjectionMatrix;
+        private Matrix4x4 m_projectionMatrix;
+        private bool m_hasNonJitteredProjectionMatrix;
+        private Matrix4x4 m_nonJitteredProjectionMatrix;
+        private bool m_hasWorldToCameraMatrix;
+        private Matrix4x4 m_worldToCameraMatrix;
+        private Rect m_rect = new Rect(0.0f, 0.0f, 1.0f, 1.0f);
+        private bool m_hasAspect;
+        private float m_aspect;
+
+        public float fieldOfView { get; set; } = 60.0f;
+
+        public float nearClipPlane { get; set; } = 0.3f;
+
+        public float farClipPlane { get; set; } = 1000.0f;
+
+        public bool orthographic { get; set; }
+
+        public float orthographicSize { get; set; } = 5.0f;
+
+        public float depth { get; set; }
+
+        public int cullingMask { get; set; } = -1;
+
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+
+        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0.0f);
+
+        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
+
+        public bool hdr { get; set; }
+
+        public bool useOcclusionCulling { get; set; } = true;
+
+        public DepthTextureMode depthTextureMode { get; set; }
+
+        public RenderTexture targetTexture { get; set; }
+
+        public int targetDisplay { get; set; }
+
+        public bool useJitteredProjectionMatrixForTransparentRendering { get; set; } = true;
+
+        /// <summary>The camera rendering now; null outside a camera's render.</summary>
+        public static Camera current
+        {
+            get { return s_current; }
+        }
+
+        /// <summary>The first enabled camera tagged "MainCamera".</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (Camera camera in allCameras)
+                {
+                    if (camera.CompareTag("MainCamera"))
+                        return camera;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>The enabled cameras of the loaded scenes, in the order they render (by depth).</summary>
+        public static Camera[] allCameras
+        {
+            get
+            {
+                List<Camera> cameras = new List<Camera>();
+                foreach (SceneData scene in SceneManager.LoadedScenes())
+                {
+                    foreach (GameObject root in scene.m_roots.ToArray())
+                    {
+                        foreach (Camera camera in root.GetComponentsInChildren<Camera>())
+                        {
+                            if (camera.isActiveAndEnabled)
+                                cameras.Add(camera);
+                        }
+                    }
+                }
+                // A stable sort keeps the scene order for cameras of equal depth.
+                List<KeyValuePair<int, Camera>> ordered = new List<KeyValuePair<int, Camera>>();
+                for (int i = 0; i < cameras.Count; i++)
+                    ordered.Add(new KeyValuePair<int, Camera>(i, cameras[i]));
+                ordered.Sort((a, b) => a.Value.depth != b.Value.depth ? a.Value.depth.CompareTo(b.Value.depth) : a.Key.CompareTo(b.Key));
+                return ordered.ConvertAll(p => p.Value).ToArray();
+            }
+        }
+
+        public static int allCamerasCount
+        {
+            get { return allCameras.Length; }
+        }
+
+        #region Viewport
+
+        /// <summary>The viewport as a share of the target (0..1).</summary>
+        public Rect rect
+        {
+            get { return m_rect; }
+            set { m_rect = value; }
+        }
+
+        private int TargetWidth
+        {
+            get { return targetTexture != null ? targetTexture.width : Screen.width; }
+        }
+
+        private int TargetHeight
+        {
+            get { return targetTexture != null ? targetTexture.height : Screen.height; }
+        }
+
+        public Rect pixelRect
+        {
+            get
+            {
+                float xMin = Mathf.Clamp01(m_rect.xMin);
+                float yMin = Mathf.Clamp01(m_rect.yMin);
+                float xMax = Mathf.Clamp01(m_rect.xMax);
+                float yMax = Mathf.Clamp01(m_rect.yMax);
+                return new Rect(xMin * TargetWidth, yMin * TargetHeight, (xMax - xMin) * TargetWidth, (yMax - yMin) * TargetHeight);
+            }
+            set
+            {
+                m_rect = new Rect(value.x / TargetWidth, value.y / TargetHeight, value.width / TargetWidth, value.height / TargetHeight);
+            }
+        }
+
+        public int pixelWidth
+        {
+            get { return (int)pixelRect.width; }
+        }
+
+        public int pixelHeight
+        {
+            get { return (int)pixelRect.height; }
+        }
+
+        public float aspect
+        {
+            get
+            {
+                if (m_hasAspect)
+                    return m_aspect;
+                Rect pixels = pixelRect;
+                return pixels.height > 0.0f ? pixels.width / pixels.height : 1.0f;
+            }
+            set
+            {
+                m_aspect = value;
+                m_hasAspect = true;
+            }
+        }
+
+        public void ResetAspect()
+        {
+            m_hasAspect = false;
+        }
+
+        #endregion
+
+        #region Matrices
+
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (m_hasProjectionMatrix)
+                    return m_projectionMatrix;
+                if (orthographic)
+                {
+                    float halfHeight = orthographicSize;
+                    float halfWidth = halfHeight * aspect;
+                    return Matrix4x4.Ortho(-halfWidth, halfWidth, -halfHeight, halfHeight, nearClipPlane, farClipPlane);
+                }
+                return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
+            }
+            set
+            {
+                m_projectionMatrix = value;
+                m_hasProjectionMatrix = true;
+            }
+        }
+
+        public void ResetProjectionMatrix()
+        {
+            m_hasProjectionMatrix = false;
+            m_hasNonJitteredProjectionMatrix = false;
+        }
+
+        /// <summary>The projection without a jitter: the one set here, else the projection.</summary>
+        public Matrix4x4 nonJitteredProjectionMatrix
+        {
+            get { return m_hasNonJitteredProjectionMatrix ? m_nonJitteredProjectionMatrix : projectionMatrix; }
+            set
+            {
+                m_nonJitteredProjectionMatrix = value;
+                m_hasNonJitteredProjectionMatrix = true;
+            }
+        }
+
+        /// <summary>World to view space: the camera looks down its negative z, as in the engine.</summary>
+        public Matrix4x4 worldToCameraMatrix
+        {
+            get
+            {
+                if (m_hasWorldToCameraMatrix)
+                    return m_worldToCameraMatrix;
+                return Matrix4x4.Scale(new Vector3(1.0f, 1.0f, -1.0f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
+            }
+            set
+            {
+                m_worldToCameraMatrix = value;
+                m_hasWorldToCameraMatrix = true;
+            }
+        }
+
+        public void ResetWorldToCameraMatrix()
+        {
+            m_hasWorldToCameraMatrix = false;
+        }
+
+        public Matrix4x4 cameraToWorldMatrix
+        {
+            get { return worldToCameraMatrix.inverse; }
+        }
+
+        #endregion
+
+        #region Points
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 view = worldToCameraMatrix.MultiplyPoint(position);
+            Vector4 clip = projectionMatrix * new Vector4(view.x, view.y, view.z, 1.0f);
+            float w = Mathf.Abs(clip.w) > 1e-12f ? clip.w : 1e-12f;
+            return new Vector3((clip.x / w + 1.0f) * 0.5f, (clip.y / w + 1.0f) * 0.5f, -view.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            // The point at the given distance in front of the camera, through this spot of the viewport.
+            Vector3 near = ViewportToView(position.x, position.y, -1.0f);
+            Vector3 far = ViewportToView(position.x, position.y, 1.0f);
+            Vector3 direction = far - near;
+            Vector3 view;
+            if (orthographic)
+                view = new Vector3(near.x, near.y, -position.z);
+            else
+                view = Mathf.Abs(direction.z) > 1e-12f ? near + direction * ((-position.z - near.z) / direction.z) : near;
+            return cameraToWorldMatrix.MultiplyPoint(view);
+        }
+
+        private Vector3 ViewportToView(float x, float y, float ndcZ)
+        {
+            Matrix4x4 inverse = projectionMatrix.inverse;
+            Vector4 clip = new Vector4(x * 2.0f - 1.0f, y * 2.0f - 1.0f, ndcZ, 1.0f);
+            Vector4 view = inverse * clip;
+            return new Vector3(view.x / view.w, view.y / view.w, view.z / view.w);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            return ViewportToScreenPoint(WorldToViewportPoint(position));
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            return ViewportToWorldPoint(ScreenToViewportPoint(position));
+        }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            Rect pixels = pixelRect;
+            return new Vector3((position.x - pixels.x) / pixels.width, (position.y - pixels.y) / pixels.height, position.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position)
+        {
+            Rect pixels = pixelRect;
+            return new Vector3(pixels.x + position.x * pixels.width, pixels.y + position.y * pixels.height, position.z);
+        }
+
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            Vector3 near = cameraToWorldMatrix.MultiplyPoint(ViewportToView(position.x, position.y, -1.0f));
+            Vector3 far = cameraToWorldMatrix.MultiplyPoint(ViewportToView(position.x, position.y, 1.0f));
+            return new Ray(near, (far - near).normalized);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            return ViewportPointToRay(ScreenToViewportPoint(position));
+        }
+
+        #endregion
+
+        #region Command buffers
+
+        public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            List<CommandBuffer> buffers;
+            if (!m_commandBuffers.TryGetValue(evt, out buffers))
+            {
+                buffers = new List<CommandBuffer>();
+                m_commandBuffers[evt] = buffers;
+            }
+            buffers.Add(buffer);
+        }
+
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            List<CommandBuffer> buffers;
+            if (m_commandBuffers.TryGetValue(evt, out buffers))
+                buffers.RemoveAll(b => b == buffer);
+        }
+
+        public void RemoveCommandBuffers(CameraEvent evt)
+        {
+            m_commandBuffers.Remove(evt);
+        }
+
+        public void RemoveAllCommandBuffers()
+        {
+            m_commandBuffers.Clear();
+        }
+
+        public CommandBuffer[] GetCommandBuffers(CameraEvent evt)
+        {
+            List<CommandBuffer> buffers;
+            return m_commandBuffers.TryGetValue(evt, out buffers) ? buffers.ToArray() : new CommandBuffer[0];
+        }
+
+        public int commandBufferCount
+        {
+            get
+            {
+                int count = 0;
+                foreach (List<CommandBuffer> buffers in m_commandBuffers.Values)
+                    count += buffers.Count;
+                return count;
+            }
+        }
+
+        private void RunCommandBuffers(CameraEvent from, CameraEvent to)
+        {
+            for (CameraEvent evt = from; evt <= to; evt++)
+            {
+                List<CommandBuffer> buffers;
+                if (!m_commandBuffers.TryGetValue(evt, out buffers))
+                    continue;
+                foreach (CommandBuffer buffer in buffers.ToArray())
+                    buffer.Execute(this);
+            }
+        }
+
+        #endregion
+
+        #region Rendering
+
+        /// <summary>
+        /// Renders the camera as the engine would, with nothing to draw: its scripts get OnPreCull
+        /// and OnPreRender, the command buffers run at their events, the scripts get OnPostRender,
+        /// then the image effects (OnRenderImage) are chained from the camera's image to its target.
+        /// </summary>
+        public void Render()
+        {
+            Camera previous = s_current;
+            s_current = this;
+            try
+            {
+                SendToScripts("OnPreCull");
+                SendToScripts("OnPreRender");
+                RunCommandBuffers(CameraEvent.BeforeDepthTexture, CameraEvent.AfterEverything);
+                SendToScripts("OnPostRender");
+                RunImageEffects();
+            }
+            finally
+            {
+                s_current = previous;
+            }
+        }
+
+        /// <summary>Renders every enabled camera by depth, and sends OnRenderObject to all scripts within each camera's render.</summary>
+        public static void RenderAll()
+        {
+            foreach (Camera camera in allCameras)
+            {
+                if (camera == null || !camera.isActiveAndEnabled)
+                    continue;
+                camera.Render();
+                Camera previous = s_current;
+                s_current = camera;
+                try
+                {
+                    foreach (MonoBehaviour behaviour in LiveBehaviours())
+                        EngineLoop.Send(behaviour, "OnRenderObject");
+                }
+                finally
+                {
+                    s_current = previous;
+                }
+            }
+        }
+
+        private static List<MonoBehaviour> LiveBehaviours()
+        {
+            List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+            foreach (SceneData scene in SceneManager.LoadedScenes())
+            {
+                foreach (GameObject root in scene.m_roots.ToArray())
+                {
+                    foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>())
+                    {
+                        if (behaviour.isActiveAndEnabled && behaviour.m_started)
+                            behaviours.Add(behaviour);
+                    }
+                }
+            }
+            return behaviours;
+        }
+
+        private void SendToScripts(string methodName)
+        {
+            foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
+            {
+                if (behaviour.isActiveAndEnabled)
+                    EngineLoop.Send(behaviour, methodName);
+            }
+        }
+
+        private void RunImageEffects()
+        {
+            List<MonoBehaviour> effects = new List<MonoBehaviour>();
+            foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
+            {
+                MethodInfo method = EngineLoop.FindMethod(behaviour.GetType(), "OnRenderImage");
+                if (behaviour.isActiveAndEnabled && method != null && method.GetParameters().Length == 2)
+                    effects.Add(behaviour);
+            }
+            if (effects.Count == 0)
+                return;
+            List<RenderTexture> temporaries = new List<RenderTexture>();
+            RenderTexture source = RenderTexture.GetTemporary(pixelWidth, pixelHeight, 24, hdr ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default);
+            temporaries.Add(source);
+            for (int i = 0; i < effects.Count; i++)
+            {
+                RenderTexture destination = targetTexture;
+                if (i < effects.Count - 1)
+                {
+                    destination = RenderTexture.GetTemporary(pixelWidth, pixelHeight, 0, hdr ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default);
+                    temporaries.Add(destination);
+                }
+                EngineLoop.Send(effects[i], "OnRenderImage", source, destination);
+                source = destination;
+            }
+            foreach (RenderTexture temporary in temporaries)
+                RenderTexture.ReleaseTemporary(temporary);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,257 @@
+// Stand-in for the engine's CommandBuffer: a list of rendering commands that a camera runs at one of
+// its events. Plain: it keeps the commands in order; when run, each does what the stand-in's
+// rendering does (temporary targets come from the pool, blits and targets go through Graphics,
+// global values are set on Shader); there is nothing to draw.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    public struct RenderTargetIdentifier
+    {
+        internal BuiltinRenderTextureType m_type;
+        internal int m_nameID;
+        internal Texture m_texture;
+
+        public RenderTargetIdentifier(BuiltinRenderTextureType type)
+        {
+            m_type = type;
+            m_nameID = -1;
+            m_texture = null;
+        }
+
+        public RenderTargetIdentifier(int nameID)
+        {
+            m_type = BuiltinRenderTextureType.None;
+            m_nameID = nameID;
+            m_texture = null;
+        }
+
+        public RenderTargetIdentifier(string name) : this(Shader.PropertyToID(name))
+        {
+        }
+
+        public RenderTargetIdentifier(Texture tex)
+        {
+            m_type = BuiltinRenderTextureType.None;
+            m_nameID = -1;
+            m_texture = tex;
+        }
+
+        public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type)
+        {
+            return new RenderTargetIdentifier(type);
+        }
+
+        public static implicit operator RenderTargetIdentifier(int nameID)
+        {
+            return new RenderTargetIdentifier(nameID);
+        }
+
+        public static implicit operator RenderTargetIdentifier(string name)
+        {
+            return new RenderTargetIdentifier(name);
+        }
+
+        public static implicit operator RenderTargetIdentifier(Texture tex)
+        {
+            return new RenderTargetIdentifier(tex);
+        }
+    }
+
+    public class CommandBuffer : IDisposable
+    {
+        /// <summary>What a command sees while it runs: the camera and the temporary targets by id.</summary>
+        internal sealed class Context
+        {
+            public Camera m_camera;
+            public readonly Dictionary<int, RenderTexture> m_temporaries = new Dictionary<int, RenderTexture>();
+        }
+
+        private readonly List<Action<Context>> m_commands = new List<Action<Context>>();
+
+        public string name { get; set; } = string.Empty;
+
+        public int sizeInBytes
+        {
+            get { return m_commands.Count * 16; }
+        }
+
+        public void Clear()
+        {
+            m_commands.Clear();
+        }
+
+        public void Release()
+        {
+            m_commands.Clear();
+        }
+
+        public void Dispose()
+        {
+            Release();
+        }
+
+        /// <summary>Runs the commands in order, for the given camera (or none).</summary>
+        internal void Execute(Camera camera)
+        {
+            Context context = new Context();
+            context.m_camera = camera;
+            foreach (Action<Context> command in m_commands.ToArray())
+                command(context);
+            // Temporaries the buffer forgot to release go back to the pool when it ends.
+            foreach (RenderTexture texture in context.m_temporaries.Values)
+                RenderTexture.ReleaseTemporary(texture);
+        }
+
+        /// <summary>The texture a target names while the buffer runs; null for the screen or a missing one.</summary>
+        private static Texture Resolve(RenderTargetIdentifier target, Context context)
+        {
+            if (target.m_texture != null)
+                return target.m_texture;
+            RenderTexture temporary;
+            if (target.m_nameID >= 0 && context.m_temporaries.TryGetValue(target.m_nameID, out temporary))
+                return temporary;
+            if (target.m_nameID >= 0)
+                return Shader.GetGlobalTexture(target.m_nameID);
+            if (target.m_type == BuiltinRenderTextureType.CurrentActive)
+                return RenderTexture.active;
+            if (target.m_type == BuiltinRenderTextureType.CameraTarget && context.m_camera != null)
+                return context.m_camera.targetTexture;
+            return null;
+        }
+
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
+        {
+            m_commands.Add(context =>
+            {
+                RenderTexture texture = RenderTexture.GetTemporary(width, height, depthBuffer, format, readWrite, antiAliasing);
+                texture.filterMode = filter;
+                RenderTexture previous;
+                if (context.m_temporaries.TryGetValue(nameID, out previous))
+                    RenderTexture.ReleaseTemporary(previous);
+                context.m_temporaries[nameID] = texture;
+                Shader.SetGlobalTexture(nameID, texture);
+            });
+        }
+
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+        {
+            GetTemporaryRT(nameID, width, height, depthBuffer, filter, format, readWrite, 1);
+        }
+
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format)
+        {
+            GetTemporaryRT(nameID, width, height, depthBuffer, filter, format, RenderTextureReadWrite.Default, 1);
+        }
+
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter)
+        {
+            GetTemporaryRT(nameID, width, height, depthBuffer, filter, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
+        }
+
+        public void GetTemporaryRT(int nameID, int width, int height)
+        {
+            GetTemporaryRT(nameID, width, height, 0, FilterMode.Point, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
+        }
+
+        public void ReleaseTemporaryRT(int nameID)
+        {
+            m_commands.Add(context =>
+            {
+                RenderTexture texture;
+                if (context.m_temporaries.TryGetValue(nameID, out texture))
+                {
+                    context.m_temporaries.Remove(nameID);
+                    RenderTexture.ReleaseTemporary(texture);
+                }
+            });
+        }
+
+        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat, int pass)
+        {
+            m_commands.Add(context => Graphics.Blit(Resolve(source, context), Resolve(dest, context) as RenderTexture, mat, pass));
+        }
+
+        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat)
+        {
+            Blit(source, dest, mat, -1);
+        }
+
+        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest)
+        {
+            Blit(source, dest, null, -1);
+        }
+
+        public void Blit(Texture source, RenderTargetIdentifier dest, Material mat, int pass)
+        {
+            Blit(new RenderTargetIdentifier(source), dest, mat, pass);
+        }
+
+        public void Blit(Texture source, RenderTargetIdentifier dest, Material mat)
+        {
+            Blit(new RenderTargetIdentifier(source), dest, mat, -1);
+        }
+
+        public void Blit(Texture source, RenderTargetIdentifier dest)
+        {
+            Blit(new RenderTargetIdentifier(source), dest, null, -1);
+        }
+
+        public void SetRenderTarget(RenderTargetIdentifier rt)
+        {
+            m_commands.Add(context => RenderTexture.active = Resolve(rt, context) as RenderTexture);
+        }
+
+        public void SetRenderTarget(RenderTargetIdentifier color, RenderTargetIdentifier depth)
+        {
+            SetRenderTarget(color);
+        }
+
+        public void SetRenderTarget(RenderTargetIdentifier[] colors, RenderTargetIdentifier depth)
+        {
+            if (colors.Length > 0)
+                SetRenderTarget(colors[0]);
+        }
+
+        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor)
+        {
+            m_commands.Add(context => GL.Clear(clearDepth, clearColor, backgroundColor));
+        }
+
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass)
+        {
+            m_commands.Add(context =>
+            {
+                if (material != null)
+                    material.SetPass(shaderPass < 0 ? 0 : shaderPass);
+                Graphics.DrawMeshNow(mesh, matrix, submeshIndex);
+            });
+        }
+
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex)
+        {
+            DrawMesh(mesh, matrix, material, submeshIndex, -1);
+        }
+
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material)
+        {
+            DrawMesh(mesh, matrix, material, 0, -1);
+        }
+
+        public void SetGlobalFloat(string name, float value) { SetGlobalFloat(Shader.PropertyToID(name), value); }
+        public void SetGlobalFloat(int nameID, float value) { m_commands.Add(context => Shader.SetGlobalFloat(nameID, value)); }
+        public void SetGlobalVector(string name, Vector4 value) { SetGlobalVector(Shader.PropertyToID(name), value); }
+        public void SetGlobalVector(int nameID, Vector4 value) { m_commands.Add(context => Shader.SetGlobalVector(nameID, value)); }
+        public void SetGlobalColor(string name, Color value) { SetGlobalColor(Shader.PropertyToID(name), value); }
+        public void SetGlobalColor(int nameID, Color value) { m_commands.Add(context => Shader.SetGlobalColor(nameID, value)); }
+        public void SetGlobalMatrix(string name, Matrix4x4 value) { SetGlobalMatrix(Shader.PropertyToID(name), value); }
+        public void SetGlobalMatrix(int nameID, Matrix4x4 value) { m_commands.Add(context => Shader.SetGlobalMatrix(nameID, value)); }
+        public void SetGlobalTexture(string name, RenderTargetIdentifier value) { SetGlobalTexture(Shader.PropertyToID(name), value); }
+
+        public void SetGlobalTexture(int nameID, RenderTargetIdentifier value)
+        {
+            m_commands.Add(context => Shader.SetGlobalTexture(nameID, Resolve(value, context)));
+        }
+    }
+}

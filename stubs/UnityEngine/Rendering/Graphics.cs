@@ -1,0 +1,85 @@
+// Stand-in for the engine's Graphics: blits, render targets and immediate mesh draws. Plain: there
+// is no GPU; a blit makes its destination the active target and hands its source to the material
+// as _MainTex, as the engine does; a draw goes to the active target and leaves nothing to read.
+namespace UnityEngine
+{
+    public static class Graphics
+    {
+        private static readonly int s_mainTexId = Shader.PropertyToID("_MainTex");
+
+        /// <summary>The material whose pass was last set (Material.SetPass).</summary>
+        internal static Material s_activeMaterial;
+
+        public static RenderBuffer activeColorBuffer
+        {
+            get { return RenderTexture.active != null ? RenderTexture.active.colorBuffer : new RenderBuffer(); }
+        }
+
+        public static RenderBuffer activeDepthBuffer
+        {
+            get { return RenderTexture.active != null ? RenderTexture.active.depthBuffer : new RenderBuffer(); }
+        }
+
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
+        {
+            RenderTexture.active = dest;
+            if (mat != null)
+            {
+                if (source != null)
+                    mat.SetTexture(s_mainTexId, source);
+                mat.SetPass(pass < 0 ? 0 : pass);
+            }
+        }
+
+        public static void Blit(Texture source, RenderTexture dest, Material mat)
+        {
+            Blit(source, dest, mat, -1);
+        }
+
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            Blit(source, dest, null, -1);
+        }
+
+        public static void Blit(Texture source, Material mat, int pass)
+        {
+            Blit(source, null, mat, pass);
+        }
+
+        public static void Blit(Texture source, Material mat)
+        {
+            Blit(source, null, mat, -1);
+        }
+
+        public static void SetRenderTarget(RenderTexture rt)
+        {
+            RenderTexture.active = rt;
+        }
+
+        public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer)
+        {
+            RenderTexture.active = colorBuffer.m_owner;
+        }
+
+        public static void SetRenderTarget(RenderBuffer[] colorBuffers, RenderBuffer depthBuffer)
+        {
+            RenderTexture.active = colorBuffers.Length > 0 ? colorBuffers[0].m_owner : depthBuffer.m_owner;
+        }
+
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex)
+        {
+        }
+
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix)
+        {
+        }
+
+        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation, int materialIndex)
+        {
+        }
+
+        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
+        {
+        }
+    }
+}

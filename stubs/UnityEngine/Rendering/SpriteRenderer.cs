@@ -1,0 +1,21 @@
+// Stand-in for the engine's SpriteRenderer: draws a sprite in the world. Plain: it keeps its sprite,
+// tint and flips.
+namespace UnityEngine
+{
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+
+        public Color color { get; set; } = Color.white;
+
+        public bool flipX { get; set; }
+
+        public bool flipY { get; set; }
+
+        internal override bool GetLocalBounds(out Bounds bounds)
+        {
+            bounds = sprite != null ? sprite.bounds : new Bounds();
+            return sprite != null;
+        }
+    }
+}

@@ -1,0 +1,260 @@
+// Stand-in for the engine's Texture2D: an image the code makes and fills. Plain: it keeps its
+// pixels (as colours) and answers reads from them; Apply has no GPU copy to make.
+using System;
+
+namespace UnityEngine
+{
+    public class Texture2D : Texture
+    {
+        private Color[] m_pixels;
+        private byte[] m_rawData;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        {
+            m_width = width;
+            m_height = height;
+            format = textureFormat;
+            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
+            m_pixels = new Color[Math.Max(0, width) * Math.Max(0, height)];
+        }
+
+        public TextureFormat format { get; private set; }
+
+        public int mipmapCount { get; private set; }
+
+        public bool isReadable
+        {
+            get { return true; }
+        }
+
+        public static Texture2D whiteTexture
+        {
+            get { return Filled(Color.white); }
+        }
+
+        public static Texture2D blackTexture
+        {
+            get { return Filled(Color.black); }
+        }
+
+        private static Texture2D Filled(Color color)
+        {
+            Texture2D texture = new Texture2D(4, 4, TextureFormat.RGBA32, false);
+            for (int i = 0; i < texture.m_pixels.Length; i++)
+                texture.m_pixels[i] = color;
+            return texture;
+        }
+
+        private int Index(int x, int y)
+        {
+            // Sampling outside the image wraps or clamps as the texture's wrap mode says.
+            if (wrapMode == TextureWrapMode.Repeat)
+            {
+                x = ((x % m_width) + m_width) % m_width;
+                y = ((y % m_height) + m_height) % m_height;
+            }
+            else
+            {
+                x = Mathf.Clamp(x, 0, m_width - 1);
+                y = Mathf.Clamp(y, 0, m_height - 1);
+            }
+            return y * m_width + x;
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            if (m_width <= 0 || m_height <= 0)
+                return Color.clear;
+            return m_pixels[Index(x, y)];
+        }
+
+        /// <summary>The colour at a point given as a share of the width and height, blended from the four nearest pixels.</summary>
+        public Color GetPixelBilinear(float u, float v)
+        {
+            if (m_width <= 0 || m_height <= 0)
+                return Color.clear;
+            float x = u * m_width - 0.5f;
+            float y = v * m_height - 0.5f;
+            int x0 = Mathf.FloorToInt(x);
+            int y0 = Mathf.FloorToInt(y);
+            float fx = x - x0;
+            float fy = y - y0;
+            Color bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
+            Color top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
+            return Color.Lerp(bottom, top, fy);
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x < 0 || y < 0 || x >= m_width || y >= m_height)
+                return;
+            m_pixels[y * m_width + x] = color;
+            m_rawData = null;
+        }
+
+        public Color[] GetPixels()
+        {
+            return (Color[])m_pixels.Clone();
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length));
+            m_rawData = null;
+        }
+
+        public Color32[] GetPixels32()
+        {
+            return Array.ConvertAll(m_pixels, c => (Color32)c);
+        }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            SetPixels(Array.ConvertAll(colors, c => (Color)c));
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+        }
+
+        public void Apply(bool updateMipmaps)
+        {
+        }
+
+        public void Apply()
+        {
+        }
+
+        public bool Resize(int width, int height)
+        {
+            m_width = width;
+            m_height = height;
+            m_pixels = new Color[Math.Max(0, width) * Math.Max(0, height)];
+            m_rawData = null;
+            return true;
+        }
+
+        private int BytesPerPixel
+        {
+            get
+            {
+                switch (format)
+                {
+                    case TextureFormat.Alpha8:
+                    case TextureFormat.R8:
+                        return 1;
+                    case TextureFormat.RGB24:
+                        return 3;
+                    default:
+                        return 4;
+                }
+            }
+        }
+
+        /// <summary>The pixels as bytes in the texture's format (or the raw data last loaded).</summary>
+        public byte[] GetRawTextureData()
+        {
+            if (m_rawData != null)
+                return (byte[])m_rawData.Clone();
+            int size = BytesPerPixel;
+            byte[] data = new byte[m_pixels.Length * size];
+            for (int i = 0; i < m_pixels.Length; i++)
+            {
+                Color32 c = m_pixels[i];
+                int o = i * size;
+                switch (format)
+                {
+                    case TextureFormat.Alpha8:
+                        data[o] = c.a;
+                        break;
+                    case TextureFormat.R8:
+                        data[o] = c.r;
+                        break;
+                    case TextureFormat.RGB24:
+                        data[o] = c.r;
+                        data[o + 1] = c.g;
+                        data[o + 2] = c.b;
+                        break;
+                    case TextureFormat.ARGB32:
+                        data[o] = c.a;
+                        data[o + 1] = c.r;
+                        data[o + 2] = c.g;
+                        data[o + 3] = c.b;
+                        break;
+                    case TextureFormat.BGRA32:
+                        data[o] = c.b;
+                        data[o + 1] = c.g;
+                        data[o + 2] = c.r;
+                        data[o + 3] = c.a;
+                        break;
+                    default:
+                        data[o] = c.r;
+                        data[o + 1] = c.g;
+                        data[o + 2] = c.b;
+                        data[o + 3] = c.a;
+                        break;
+                }
+            }
+            return data;
+        }
+
+        /// <summary>Fills the pixels from bytes in the texture's format.</summary>
+        public void LoadRawTextureData(byte[] data)
+        {
+            int size = BytesPerPixel;
+            for (int i = 0; i < m_pixels.Length && (i + 1) * size <= data.Length; i++)
+            {
+                int o = i * size;
+                Color32 c;
+                switch (format)
+                {
+                    case TextureFormat.Alpha8:
+                        c = new Color32(255, 255, 255, data[o]);
+                        break;
+                    case TextureFormat.R8:
+                        c = new Color32(data[o], 0, 0, 255);
+                        break;
+                    case TextureFormat.RGB24:
+                        c = new Color32(data[o], data[o + 1], data[o + 2], 255);
+                        break;
+                    case TextureFormat.ARGB32:
+                        c = new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]);
+                        break;
+                    case TextureFormat.BGRA32:
+                        c = new Color32(data[o + 2], data[o + 1], data[o], data[o + 3]);
+                        break;
+                    default:
+                        c = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]);
+                        break;
+                }
+                m_pixels[i] = c;
+            }
+            m_rawData = (byte[])data.Clone();
+        }
+
+        /// <summary>Copies pixels from the active render target; nothing is drawn here, so they are its clear colour.</summary>
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            RenderTexture active = RenderTexture.active;
+            Color fill = active != null ? active.m_clearColor : Color.black;
+            for (int y = 0; y < (int)source.height; y++)
+            {
+                for (int x = 0; x < (int)source.width; x++)
+                    SetPixel(destX + x, destY + y, fill);
+            }
+        }
+
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            ReadPixels(source, destX, destY, true);
+        }
+    }
+}
