@@ -24,10 +24,6 @@ namespace UnityEngine
             public List<PhysicsShape> m_carved = new List<PhysicsShape>();
         }
 
-        public static float avoidancePredictionTime { get; set; } = 2.0f;
-
-        public static int pathfindingIterationsPerFrame { get; set; } = 100;
-
         private static Surface GatherSurface()
         {
             Surface surface = new Surface();

@@ -24,13 +24,6 @@ namespace UnityEngine
             get { return m_status; }
         }
 
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            int count = System.Math.Min(results.Length, m_corners.Length);
-            System.Array.Copy(m_corners, results, count);
-            return count;
-        }
-
         public void ClearCorners()
         {
             m_corners = new Vector3[0];

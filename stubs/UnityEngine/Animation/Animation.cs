@@ -87,8 +87,6 @@ namespace UnityEngine
 
         public AnimationClip clip { get; set; }
 
-        public bool playAutomatically { get; set; } = true;
-
         public WrapMode wrapMode { get; set; }
 
         public AnimationState this[string name]
@@ -101,11 +99,6 @@ namespace UnityEngine
             get { return m_states.Exists(s => s.IsPlaying); }
         }
 
-        public int GetClipCount()
-        {
-            return m_states.Count;
-        }
-
         public void AddClip(AnimationClip clip, string newName)
         {
             RemoveClip(newName);
@@ -115,11 +108,6 @@ namespace UnityEngine
         public void RemoveClip(string clipName)
         {
             m_states.RemoveAll(s => s.name == clipName);
-        }
-
-        public void RemoveClip(AnimationClip clip)
-        {
-            m_states.RemoveAll(s => s.clip == clip);
         }
 
         /// <summary>Plays the named state from its start, stopping the others; false if there is no such state.</summary>
@@ -156,15 +144,6 @@ namespace UnityEngine
                 state.enabled = false;
                 state.time = 0.0f;
             }
-        }
-
-        public void Stop(string name)
-        {
-            AnimationState state = this[name];
-            if (state == null)
-                return;
-            state.enabled = false;
-            state.time = 0.0f;
         }
 
         public bool IsPlaying(string name)

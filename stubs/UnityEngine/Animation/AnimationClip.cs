@@ -4,24 +4,12 @@ namespace UnityEngine
 {
     public class AnimationClip : Object
     {
-        public AnimationClip()
-        {
-            frameRate = 60.0f;
-        }
-
         /// <summary>The clip's length in seconds.</summary>
         public float length { get; internal set; }
-
-        public float frameRate { get; set; }
 
         public bool legacy { get; set; }
 
         public WrapMode wrapMode { get; set; }
-
-        public bool empty
-        {
-            get { return length <= 0.0f; }
-        }
 
         public bool isLooping
         {

@@ -1,5 +1,5 @@
 // Stand-in for the engine's Animator. Plain: it keeps the parameters the code sets and answers the
-// getters from them; it keeps, per layer, the state that Play or CrossFade last chose and how long
+// getters from them; it keeps, per layer, the state that Play last chose and how long
 // it has played (advanced by Update, by the given time). A controller's state graph is an asset
 // that is not loaded, so no transition happens by itself. The controller's state scripts
 // (StateMachineBehaviour) are told of entering, updating and leaving states.
@@ -33,16 +33,6 @@ namespace UnityEngine
 
         public AnimatorUpdateMode updateMode { get; set; }
 
-        public AnimatorCullingMode cullingMode { get; set; }
-
-        public bool applyRootMotion { get; set; }
-
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-
-        public bool logWarnings { get; set; } = true;
-
-        public bool fireEvents { get; set; } = true;
-
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get { return m_controller; }
@@ -62,19 +52,9 @@ namespace UnityEngine
             get { return m_controller != null && isActiveAndEnabled; }
         }
 
-        public bool hasBoundPlayables
-        {
-            get { return m_controller != null; }
-        }
-
-        public int layerCount
+        private int LayerCount
         {
             get { return Math.Max(1, m_layers.Count); }
-        }
-
-        public int parameterCount
-        {
-            get { return m_floats.Count + m_ints.Count + m_bools.Count; }
         }
 
         #region Hashes
@@ -122,23 +102,6 @@ namespace UnityEngine
             SetFloat(Hash(name), value);
         }
 
-        /// <summary>Moves the float towards the value by the share of dampTime that deltaTime is.</summary>
-        public void SetFloat(int id, float value, float dampTime, float deltaTime)
-        {
-            float current = GetFloat(id);
-            if (dampTime <= 0.0f || deltaTime <= 0.0f)
-            {
-                SetFloat(id, value);
-                return;
-            }
-            SetFloat(id, Mathf.Lerp(current, value, Mathf.Clamp01(deltaTime / dampTime)));
-        }
-
-        public void SetFloat(string name, float value, float dampTime, float deltaTime)
-        {
-            SetFloat(Hash(name), value, dampTime, deltaTime);
-        }
-
         public float GetFloat(int id)
         {
             float value;
@@ -158,17 +121,6 @@ namespace UnityEngine
         public void SetInteger(string name, int value)
         {
             SetInteger(Hash(name), value);
-        }
-
-        public int GetInteger(int id)
-        {
-            int value;
-            return m_ints.TryGetValue(id, out value) ? value : 0;
-        }
-
-        public int GetInteger(string name)
-        {
-            return GetInteger(StringToHash(name));
         }
 
         public void SetBool(int id, bool value)
@@ -264,37 +216,15 @@ namespace UnityEngine
             return Info(Layer(layerIndex));
         }
 
-        /// <summary>There are no transitions here, so the next state is none.</summary>
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo();
-        }
-
-        public bool IsInTransition(int layerIndex)
-        {
-            return false;
-        }
-
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             AnimationClip clip = ClipOf(Layer(layerIndex));
             if (clip == null)
                 return new AnimatorClipInfo[0];
             AnimatorClipInfo info = new AnimatorClipInfo();
-            info.m_Clip = m_controller.Resolve(clip);
+            info.m_Clip = clip;
             info.m_Weight = 1.0f;
             return new[] { info };
-        }
-
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
-        {
-            return new AnimatorClipInfo[0];
-        }
-
-        public bool HasState(int layerIndex, int stateID)
-        {
-            LayerState layer = Layer(layerIndex);
-            return layer.m_fullPathHash == stateID || layer.m_shortNameHash == stateID;
         }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
@@ -350,41 +280,10 @@ namespace UnityEngine
             Play(Hash(stateName), -1, float.NegativeInfinity);
         }
 
-        /// <summary>With no blending here, a cross-fade goes straight to the state.</summary>
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
-        {
-            Play(stateHashName, layer, normalizedTimeOffset);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer)
-        {
-            Play(stateHashName, layer, float.NegativeInfinity);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration)
-        {
-            Play(stateHashName, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
-        {
-            Play(Hash(stateName), layer, normalizedTimeOffset);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer)
-        {
-            Play(Hash(stateName), layer, float.NegativeInfinity);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration)
-        {
-            Play(Hash(stateName), -1, float.NegativeInfinity);
-        }
-
         /// <summary>Advances every layer's state by deltaTime (scaled by speed) and updates the state scripts.</summary>
         public void Update(float deltaTime)
         {
-            for (int i = 0; i < layerCount; i++)
+            for (int i = 0; i < LayerCount; i++)
             {
                 LayerState state = Layer(i);
                 state.m_time += deltaTime * speed;
@@ -426,17 +325,6 @@ namespace UnityEngine
                     return (T)behaviour;
             }
             return null;
-        }
-
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
-        {
-            List<T> found = new List<T>();
-            foreach (StateMachineBehaviour behaviour in m_behaviours)
-            {
-                if (behaviour is T)
-                    found.Add((T)behaviour);
-            }
-            return found.ToArray();
         }
 
         #endregion

@@ -1,5 +1,6 @@
 // Stand-in for the engine's AnimatorOverrideController: a controller that plays another
-// controller's states with some of its clips swapped for others.
+// controller's states with some of its clips swapped for others. Plain: it keeps the controller it
+// wraps; no clip is swapped here, so each clip is its own override.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,7 +14,6 @@ namespace UnityEngine
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
         private RuntimeAnimatorController m_controller;
-        private readonly Dictionary<AnimationClip, AnimationClip> m_overrides = new Dictionary<AnimationClip, AnimationClip>();
 
         public AnimatorOverrideController()
         {
@@ -27,99 +27,29 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get { return m_controller; }
-            set
-            {
-                m_controller = value;
-                m_overrides.Clear();
-            }
-        }
-
-        private AnimationClip[] OriginalClips
-        {
-            get { return m_controller != null ? m_controller.animationClips : new AnimationClip[0]; }
+            set { m_controller = value; }
         }
 
         public override AnimationClip[] animationClips
         {
-            get
-            {
-                AnimationClip[] clips = OriginalClips;
-                for (int i = 0; i < clips.Length; i++)
-                    clips[i] = Resolve(clips[i]);
-                return clips;
-            }
+            get { return m_controller != null ? m_controller.animationClips : new AnimationClip[0]; }
         }
 
-        /// <summary>Each clip of the controller, with what it is swapped for (itself when not overridden).</summary>
+        /// <summary>Each clip of the controller with the clip that plays in its place.</summary>
         public AnimationClipPair[] clips
         {
             get
             {
-                AnimationClip[] originals = OriginalClips;
+                AnimationClip[] originals = animationClips;
                 AnimationClipPair[] pairs = new AnimationClipPair[originals.Length];
                 for (int i = 0; i < originals.Length; i++)
                 {
                     pairs[i] = new AnimationClipPair();
                     pairs[i].originalClip = originals[i];
-                    pairs[i].overrideClip = Resolve(originals[i]);
+                    pairs[i].overrideClip = originals[i];
                 }
                 return pairs;
             }
-            set
-            {
-                m_overrides.Clear();
-                foreach (AnimationClipPair pair in value)
-                {
-                    if (pair.originalClip != null)
-                        this[pair.originalClip] = pair.overrideClip;
-                }
-            }
-        }
-
-        public int overridesCount
-        {
-            get { return OriginalClips.Length; }
-        }
-
-        public AnimationClip this[AnimationClip clip]
-        {
-            get { return m_overrides.ContainsKey(clip) ? m_overrides[clip] : null; }
-            set
-            {
-                if (value == null)
-                    m_overrides.Remove(clip);
-                else
-                    m_overrides[clip] = value;
-            }
-        }
-
-        public AnimationClip this[string name]
-        {
-            get
-            {
-                foreach (AnimationClip clip in OriginalClips)
-                {
-                    if (clip.name == name)
-                        return this[clip];
-                }
-                return null;
-            }
-            set
-            {
-                foreach (AnimationClip clip in OriginalClips)
-                {
-                    if (clip.name == name)
-                        this[clip] = value;
-                }
-            }
-        }
-
-        internal override AnimationClip Resolve(AnimationClip clip)
-        {
-            AnimationClip swapped;
-            if (clip != null && m_overrides.TryGetValue(clip, out swapped) && swapped != null)
-                return swapped;
-            return clip;
         }
 
         internal override List<StateMachineBehaviour> Behaviours

@@ -63,10 +63,5 @@ namespace UnityEngine
             int hash = Animator.StringToHash(name);
             return hash == m_FullPath || hash == m_Name;
         }
-
-        public bool IsTag(string tag)
-        {
-            return Animator.StringToHash(tag) == m_Tag;
-        }
     }
 }

@@ -14,12 +14,6 @@ namespace UnityEngine
             get { return m_clips.ToArray(); }
         }
 
-        /// <summary>The clip this controller plays for the given clip (itself, unless overridden).</summary>
-        internal virtual AnimationClip Resolve(AnimationClip clip)
-        {
-            return clip;
-        }
-
         internal virtual List<StateMachineBehaviour> Behaviours
         {
             get { return m_behaviours; }

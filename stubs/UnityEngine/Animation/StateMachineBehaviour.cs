@@ -15,21 +15,5 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
         }
-
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
-
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
-
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
-        {
-        }
-
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash)
-        {
-        }
     }
 }

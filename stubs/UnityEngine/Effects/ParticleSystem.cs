@@ -1,19 +1,22 @@
 // Stand-in for the engine's ParticleSystem. Plain: nothing is drawn; the system keeps its settings,
 // whether it plays, and the particles it emitted (when each was born and how long it lives), and
-// answers IsAlive and the particle count from them and the time.
+// answers IsAlive from them and the scaled game time. As in the engine, a system plays for 5
+// seconds (or on, when it loops) and a particle lives 5 seconds unless its emission says otherwise.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
     {
+        private const float c_duration = 5.0f;
+        private const float c_startLifetime = 5.0f;
+        private const int c_maxParticles = 1000;
+
         /// <summary>Overrides for the particles of one Emit call.</summary>
         public struct EmitParams
         {
             internal bool m_PositionSet;
             internal Vector3 m_Position;
-            internal bool m_StartLifetimeSet;
-            internal float m_StartLifetime;
 
             public Vector3 position
             {
@@ -26,84 +29,33 @@ namespace UnityEngine
             }
 
             public bool applyShapeToPosition { get; set; }
-
-            public float startLifetime
-            {
-                get { return m_StartLifetime; }
-                set
-                {
-                    m_StartLifetime = value;
-                    m_StartLifetimeSet = true;
-                }
-            }
         }
 
         private struct Particle
         {
             public float m_birth;
-            public float m_lifetime;
             public Vector3 m_position;
         }
 
         private readonly List<Particle> m_particles = new List<Particle>();
         private bool m_playing;
-        private bool m_paused;
         private float m_playStart;
 
         public bool loop { get; set; } = true;
 
         public bool playOnAwake { get; set; } = true;
 
-        public float duration { get; set; } = 5.0f;
-
-        public float startLifetime { get; set; } = 5.0f;
-
-        public float startDelay { get; set; }
-
-        public float playbackSpeed { get; set; } = 1.0f;
-
-        public int maxParticles { get; set; } = 1000;
-
-        /// <summary>How long the system has played, by the scaled game time.</summary>
-        public float time
-        {
-            get { return m_playing ? (Time.time - m_playStart) * playbackSpeed : 0.0f; }
-        }
-
+        /// <summary>True while the system emits: from Play until Stop, or until its duration is over when it does not loop.</summary>
         public bool isPlaying
         {
-            get
-            {
-                if (!m_playing || m_paused)
-                    return false;
-                // A system that does not loop stops emitting once its duration is over.
-                return loop || time < startDelay + duration;
-            }
+            get { return m_playing && (loop || Time.time - m_playStart < c_duration); }
         }
 
-        public bool isPaused
-        {
-            get { return m_paused; }
-        }
-
-        public bool isStopped
-        {
-            get { return !isPlaying && !m_paused && particleCount == 0; }
-        }
-
-        public int particleCount
-        {
-            get
-            {
-                RemoveDead();
-                return m_particles.Count;
-            }
-        }
-
-        private void RemoveDead()
+        private int LiveParticles()
         {
             float now = Time.time;
-            m_particles.RemoveAll(p => (now - p.m_birth) * playbackSpeed >= p.m_lifetime);
+            m_particles.RemoveAll(p => now - p.m_birth >= c_startLifetime);
+            return m_particles.Count;
         }
 
         private List<ParticleSystem> Systems(bool withChildren)
@@ -120,11 +72,6 @@ namespace UnityEngine
         {
             foreach (ParticleSystem system in Systems(withChildren))
             {
-                if (system.m_paused)
-                {
-                    system.m_paused = false;
-                    continue;
-                }
                 if (!system.isPlaying)
                 {
                     system.m_playing = true;
@@ -138,25 +85,11 @@ namespace UnityEngine
             Play(true);
         }
 
-        public void Pause(bool withChildren)
-        {
-            foreach (ParticleSystem system in Systems(withChildren))
-                system.m_paused = system.m_playing;
-        }
-
-        public void Pause()
-        {
-            Pause(true);
-        }
-
         /// <summary>Stops emitting; the particles already out live on.</summary>
         public void Stop(bool withChildren)
         {
             foreach (ParticleSystem system in Systems(withChildren))
-            {
                 system.m_playing = false;
-                system.m_paused = false;
-            }
         }
 
         public void Stop()
@@ -180,7 +113,7 @@ namespace UnityEngine
         {
             foreach (ParticleSystem system in Systems(withChildren))
             {
-                if (system.isPlaying || system.m_paused || system.particleCount > 0)
+                if (system.isPlaying || system.LiveParticles() > 0)
                     return true;
             }
             return false;
@@ -193,18 +126,16 @@ namespace UnityEngine
 
         public void Emit(int count)
         {
-            EmitParams parameters = new EmitParams();
-            Emit(parameters, count);
+            Emit(new EmitParams(), count);
         }
 
         public void Emit(EmitParams emitParams, int count)
         {
-            RemoveDead();
-            for (int i = 0; i < count && m_particles.Count < maxParticles; i++)
+            LiveParticles();
+            for (int i = 0; i < count && m_particles.Count < c_maxParticles; i++)
             {
                 Particle particle = new Particle();
                 particle.m_birth = Time.time;
-                particle.m_lifetime = emitParams.m_StartLifetimeSet ? emitParams.m_StartLifetime : startLifetime;
                 particle.m_position = emitParams.m_PositionSet ? emitParams.m_Position : transform.position;
                 m_particles.Add(particle);
             }

@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
 
-        public float contactOffset { get; set; } = 0.01f;
-
         /// <summary>The rigidbody this collider moves with: the nearest one on it or above it.</summary>
         public Rigidbody attachedRigidbody
         {
@@ -45,10 +43,7 @@ namespace UnityEngine
                     if (m_sharedMaterial != null)
                     {
                         m_material.dynamicFriction = m_sharedMaterial.dynamicFriction;
-                        m_material.staticFriction = m_sharedMaterial.staticFriction;
                         m_material.bounciness = m_sharedMaterial.bounciness;
-                        m_material.frictionCombine = m_sharedMaterial.frictionCombine;
-                        m_material.bounceCombine = m_sharedMaterial.bounceCombine;
                     }
                     m_sharedMaterial = m_material;
                 }
@@ -118,23 +113,6 @@ namespace UnityEngine
             hitInfo.m_Distance = distance;
             hitInfo.m_Collider = this;
             return true;
-        }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            PhysicsShape shape = GetShape();
-            return shape == null ? transform.position : shape.ClosestPoint(position);
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            PhysicsShape shape = GetShape();
-            if (shape == null)
-                return transform.position;
-            Vector3 min;
-            Vector3 max;
-            shape.GetAabb(out min, out max);
-            return new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y), Mathf.Clamp(position.z, min.z, max.z));
         }
     }
 }

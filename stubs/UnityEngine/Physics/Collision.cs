@@ -50,15 +50,5 @@ namespace UnityEngine
         {
             get { return m_Contacts; }
         }
-
-        public int contactCount
-        {
-            get { return m_Contacts.Length; }
-        }
-
-        public ContactPoint GetContact(int index)
-        {
-            return m_Contacts[index];
-        }
     }
 }

@@ -5,10 +5,6 @@ namespace UnityEngine
     {
         internal Vector3 m_Point;
         internal Vector3 m_Normal;
-        internal Collider m_ThisCollider;
-        internal Collider m_OtherCollider;
-        internal float m_Separation;
-
         public Vector3 point
         {
             get { return m_Point; }
@@ -18,21 +14,6 @@ namespace UnityEngine
         public Vector3 normal
         {
             get { return m_Normal; }
-        }
-
-        public Collider thisCollider
-        {
-            get { return m_ThisCollider; }
-        }
-
-        public Collider otherCollider
-        {
-            get { return m_OtherCollider; }
-        }
-
-        public float separation
-        {
-            get { return m_Separation; }
         }
     }
 }

@@ -6,8 +6,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
 
-        public bool convex { get; set; }
-
         internal override PhysicsShape GetShape()
         {
             Mesh mesh = sharedMesh;
@@ -20,7 +18,7 @@ namespace UnityEngine
             PhysicsShape shape = PhysicsShape.Box(transform.TransformPoint((min + max) * 0.5f), transform.rotation, Vector3.Scale(AbsScale(scale), (max - min) * 0.5f));
             int[] triangles = mesh.triangles;
             Vector3[] vertices = mesh.vertices;
-            if (!convex && triangles.Length >= 3)
+            if (triangles.Length >= 3)
             {
                 shape.m_triangles = new Vector3[triangles.Length];
                 for (int i = 0; i < triangles.Length; i++)

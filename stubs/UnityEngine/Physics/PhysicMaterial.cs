@@ -7,7 +7,6 @@ namespace UnityEngine
         public PhysicMaterial()
         {
             dynamicFriction = 0.6f;
-            staticFriction = 0.6f;
         }
 
         public PhysicMaterial(string name) : this()
@@ -17,12 +16,6 @@ namespace UnityEngine
 
         public float dynamicFriction { get; set; }
 
-        public float staticFriction { get; set; }
-
         public float bounciness { get; set; }
-
-        public PhysicMaterialCombine frictionCombine { get; set; }
-
-        public PhysicMaterialCombine bounceCombine { get; set; }
     }
 }

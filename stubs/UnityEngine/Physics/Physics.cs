@@ -10,12 +10,10 @@ namespace UnityEngine
 {
     public static partial class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
         private static readonly HashSet<long> s_ignoredPairs = new HashSet<long>();
-        private static readonly int[] s_ignoredLayers = new int[32];
         private static Dictionary<long, ContactState> s_contacts = new Dictionary<long, ContactState>();
 
         private sealed class ContactState
@@ -28,22 +26,6 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0.0f, -9.81f, 0.0f);
 
         public static bool queriesHitTriggers { get; set; } = true;
-
-        public static bool queriesHitBackfaces { get; set; }
-
-        public static bool autoSimulation { get; set; } = true;
-
-        public static bool autoSyncTransforms { get; set; } = true;
-
-        public static float bounceThreshold { get; set; } = 2.0f;
-
-        public static float defaultContactOffset { get; set; } = 0.01f;
-
-        public static float sleepThreshold { get; set; } = 0.005f;
-
-        public static int defaultSolverIterations { get; set; } = 6;
-
-        public static int defaultSolverVelocityIterations { get; set; } = 1;
 
         #region The world
 
@@ -97,40 +79,6 @@ namespace UnityEngine
                 s_ignoredPairs.Add(PairKey(collider1, collider2));
             else
                 s_ignoredPairs.Remove(PairKey(collider1, collider2));
-        }
-
-        public static void IgnoreCollision(Collider collider1, Collider collider2)
-        {
-            IgnoreCollision(collider1, collider2, true);
-        }
-
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-        {
-            return collider1 != null && collider2 != null && s_ignoredPairs.Contains(PairKey(collider1, collider2));
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
-        {
-            if (ignore)
-            {
-                s_ignoredLayers[layer1] |= 1 << layer2;
-                s_ignoredLayers[layer2] |= 1 << layer1;
-            }
-            else
-            {
-                s_ignoredLayers[layer1] &= ~(1 << layer2);
-                s_ignoredLayers[layer2] &= ~(1 << layer1);
-            }
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2)
-        {
-            IgnoreLayerCollision(layer1, layer2, true);
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return (s_ignoredLayers[layer1] & (1 << layer2)) != 0;
         }
 
         #endregion
@@ -193,36 +141,9 @@ namespace UnityEngine
             return Raycast(origin, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(origin, 0.0f, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return CopyHits(CastAll(origin, 0.0f, direction, maxDistance, layerMask, queryTriggerInteraction), results);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            Vector3 direction = end - start;
-            return Raycast(start, direction, out hitInfo, direction.magnitude, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hitInfo;
-            return Linecast(start, end, out hitInfo, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return First(CastAll(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
-        }
-
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
         }
 
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -259,39 +180,9 @@ namespace UnityEngine
             return count;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapAll(PhysicsShape.Sphere(position, radius), layerMask, queryTriggerInteraction).ToArray();
-        }
-
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return CopyColliders(OverlapAll(PhysicsShape.Sphere(position, radius), layerMask, queryTriggerInteraction), results);
-        }
-
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapAll(PhysicsShape.Sphere(position, radius), layerMask, queryTriggerInteraction).Count > 0;
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapAll(PhysicsShape.Box(center, orientation, halfExtents), layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
-        {
-            return OverlapBox(center, halfExtents, Quaternion.identity);
-        }
-
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CopyColliders(OverlapAll(PhysicsShape.Box(center, orientation, halfExtents), layerMask, queryTriggerInteraction), results);
-        }
-
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapAll(PhysicsShape.Capsule(point0, point1, radius), layerMask, queryTriggerInteraction).ToArray();
         }
 
         #endregion
@@ -350,7 +241,7 @@ namespace UnityEngine
                         state.m_trigger = trigger;
                     }
                     current[key] = state;
-                    Collision[] collisions = trigger ? null : MakeCollisions(a, b, point, normal, separation);
+                    Collision[] collisions = trigger ? null : MakeCollisions(a, b, point, normal);
                     (known ? stayed : entered).Add(new KeyValuePair<ContactState, Collision[]>(state, collisions));
                 }
             }
@@ -364,7 +255,7 @@ namespace UnityEngine
                 // A pair whose collider was destroyed or switched off gets no exit message.
                 if (!state.m_a.IsLive || !state.m_b.IsLive)
                     continue;
-                Collision[] collisions = state.m_trigger ? null : MakeCollisions(state.m_a, state.m_b, Vector3.zero, Vector3.zero, 0.0f, false);
+                Collision[] collisions = state.m_trigger ? null : MakeCollisions(state.m_a, state.m_b, Vector3.zero, Vector3.zero, false);
                 SendPair(state, collisions, "Exit");
             }
             foreach (KeyValuePair<ContactState, Collision[]> pair in entered)
@@ -390,7 +281,7 @@ namespace UnityEngine
                 return false;
             if ((bodyA != null && !bodyA.detectCollisions) || (bodyB != null && !bodyB.detectCollisions))
                 return false;
-            if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || s_ignoredPairs.Contains(PairKey(a, b)))
+            if (s_ignoredPairs.Contains(PairKey(a, b)))
                 return false;
             if (!trigger)
             {
@@ -404,7 +295,7 @@ namespace UnityEngine
         }
 
         /// <summary>The Collision that each side receives: [0] for a, [1] for b.</summary>
-        private static Collision[] MakeCollisions(Collider a, Collider b, Vector3 point, Vector3 normal, float separation, bool withContact = true)
+        private static Collision[] MakeCollisions(Collider a, Collider b, Vector3 point, Vector3 normal, bool withContact = true)
         {
             Rigidbody bodyA = a.attachedRigidbody;
             Rigidbody bodyB = b.attachedRigidbody;
@@ -431,13 +322,8 @@ namespace UnityEngine
                 ContactPoint contactA = new ContactPoint();
                 contactA.m_Point = point;
                 contactA.m_Normal = normal;
-                contactA.m_ThisCollider = a;
-                contactA.m_OtherCollider = b;
-                contactA.m_Separation = separation;
                 ContactPoint contactB = contactA;
                 contactB.m_Normal = -normal;
-                contactB.m_ThisCollider = b;
-                contactB.m_OtherCollider = a;
                 forA.m_Contacts = new[] { contactA };
                 forB.m_Contacts = new[] { contactB };
             }

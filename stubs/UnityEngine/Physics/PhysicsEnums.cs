@@ -31,26 +31,4 @@ namespace UnityEngine
         ContinuousDynamic = 2,
         ContinuousSpeculative = 3
     }
-
-    public enum RigidbodyConstraints
-    {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
-    }
-
-    public enum PhysicMaterialCombine
-    {
-        Average = 0,
-        Multiply = 1,
-        Minimum = 2,
-        Maximum = 3
-    }
 }

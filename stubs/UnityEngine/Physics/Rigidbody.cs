@@ -41,20 +41,6 @@ namespace UnityEngine
 
         public bool detectCollisions { get; set; } = true;
 
-        public bool freezeRotation
-        {
-            get { return (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; }
-            set
-            {
-                if (value)
-                    constraints |= RigidbodyConstraints.FreezeRotation;
-                else
-                    constraints &= ~RigidbodyConstraints.FreezeRotation;
-            }
-        }
-
-        public RigidbodyConstraints constraints { get; set; }
-
         public RigidbodyInterpolation interpolation { get; set; }
 
         public CollisionDetectionMode collisionDetectionMode { get; set; }
@@ -63,22 +49,11 @@ namespace UnityEngine
 
         public float maxDepenetrationVelocity { get; set; } = 1e32f;
 
-        public float sleepThreshold { get; set; } = 0.005f;
-
-        public int solverIterations { get; set; } = 6;
-
-        public int solverVelocityIterations { get; set; } = 1;
-
         /// <summary>The centre of mass in local space: the transform's origin unless set.</summary>
         public Vector3 centerOfMass
         {
             get { return m_hasCenterOfMass ? m_centerOfMass : Vector3.zero; }
             set { m_centerOfMass = value; m_hasCenterOfMass = true; }
-        }
-
-        public void ResetCenterOfMass()
-        {
-            m_hasCenterOfMass = false;
         }
 
         public Vector3 worldCenterOfMass
@@ -92,8 +67,6 @@ namespace UnityEngine
             set { m_inertiaTensor = value; }
         }
 
-        public Quaternion inertiaTensorRotation { get; set; } = Quaternion.identity;
-
         public Vector3 position
         {
             get { return transform.position; }
@@ -106,16 +79,6 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
-        public void MovePosition(Vector3 position)
-        {
-            transform.position = position;
-        }
-
-        public void MoveRotation(Quaternion rot)
-        {
-            transform.rotation = rot;
-        }
-
         public bool IsSleeping()
         {
             return m_sleeping;
@@ -126,11 +89,6 @@ namespace UnityEngine
             m_sleeping = true;
             m_velocity = Vector3.zero;
             m_angularVelocity = Vector3.zero;
-        }
-
-        public void WakeUp()
-        {
-            m_sleeping = false;
         }
 
         /// <summary>The change of velocity that a force in this mode gives over one fixed step.</summary>
@@ -161,26 +119,6 @@ namespace UnityEngine
             AddForce(force, ForceMode.Force);
         }
 
-        public void AddForce(float x, float y, float z)
-        {
-            AddForce(new Vector3(x, y, z), ForceMode.Force);
-        }
-
-        public void AddForce(float x, float y, float z, ForceMode mode)
-        {
-            AddForce(new Vector3(x, y, z), mode);
-        }
-
-        public void AddRelativeForce(Vector3 force, ForceMode mode)
-        {
-            AddForce(transform.TransformDirection(force), mode);
-        }
-
-        public void AddRelativeForce(Vector3 force)
-        {
-            AddRelativeForce(force, ForceMode.Force);
-        }
-
         public void AddTorque(Vector3 torque, ForceMode mode)
         {
             if (isKinematic)
@@ -202,16 +140,6 @@ namespace UnityEngine
             AddTorque(torque, ForceMode.Force);
         }
 
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode)
-        {
-            AddTorque(transform.TransformDirection(torque), mode);
-        }
-
-        public void AddRelativeTorque(Vector3 torque)
-        {
-            AddRelativeTorque(torque, ForceMode.Force);
-        }
-
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
         {
             AddForce(force, mode);
@@ -223,56 +151,9 @@ namespace UnityEngine
             AddForceAtPosition(force, position, ForceMode.Force);
         }
 
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
-        {
-            Vector3 centre = worldCenterOfMass;
-            Vector3 from = explosionPosition - Vector3.up * upwardsModifier;
-            Vector3 offset = centre - from;
-            float distance = offset.magnitude;
-            if (explosionRadius > 0.0f && Vector3.Distance(centre, explosionPosition) > explosionRadius)
-                return;
-            float falloff = explosionRadius > 0.0f ? 1.0f - Mathf.Clamp01(Vector3.Distance(centre, explosionPosition) / explosionRadius) : 1.0f;
-            Vector3 direction = distance > 1e-6f ? offset / distance : Vector3.up;
-            AddForce(direction * (explosionForce * falloff), mode);
-        }
-
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
-        {
-            AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force);
-        }
-
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
-        {
-            AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0.0f, ForceMode.Force);
-        }
-
         public Vector3 GetPointVelocity(Vector3 worldPoint)
         {
             return m_velocity + Vector3.Cross(m_angularVelocity, worldPoint - worldCenterOfMass);
-        }
-
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint)
-        {
-            return GetPointVelocity(transform.TransformPoint(relativePoint));
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            Vector3 best = transform.position;
-            float bestDistance = float.MaxValue;
-            foreach (Collider collider in GetComponentsInChildren<Collider>())
-            {
-                if (collider.attachedRigidbody != this)
-                    continue;
-                Vector3 point = collider.ClosestPointOnBounds(position);
-                float distance = (point - position).sqrMagnitude;
-                if (distance < bestDistance)
-                {
-                    bestDistance = distance;
-                    best = point;
-                }
-            }
-            return best;
         }
     }
 }

@@ -19,21 +19,13 @@ namespace UnityEngine
         private Matrix4x4 m_projectionMatrix;
         private bool m_hasNonJitteredProjectionMatrix;
         private Matrix4x4 m_nonJitteredProjectionMatrix;
-        private bool m_hasWorldToCameraMatrix;
-        private Matrix4x4 m_worldToCameraMatrix;
         private Rect m_rect = new Rect(0.0f, 0.0f, 1.0f, 1.0f);
-        private bool m_hasAspect;
-        private float m_aspect;
 
         public float fieldOfView { get; set; } = 60.0f;
 
         public float nearClipPlane { get; set; } = 0.3f;
 
         public float farClipPlane { get; set; } = 1000.0f;
-
-        public bool orthographic { get; set; }
-
-        public float orthographicSize { get; set; } = 5.0f;
 
         public float depth { get; set; }
 
@@ -51,12 +43,6 @@ namespace UnityEngine
 
         public DepthTextureMode depthTextureMode { get; set; }
 
-        public RenderTexture targetTexture { get; set; }
-
-        public int targetDisplay { get; set; }
-
-        public bool useJitteredProjectionMatrixForTransparentRendering { get; set; } = true;
-
         /// <summary>The camera rendering now; null outside a camera's render.</summary>
         public static Camera current
         {
@@ -68,7 +54,7 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Camera camera in allCameras)
+                foreach (Camera camera in AllCameras)
                 {
                     if (camera.CompareTag("MainCamera"))
                         return camera;
@@ -78,7 +64,7 @@ namespace UnityEngine
         }
 
         /// <summary>The enabled cameras of the loaded scenes, in the order they render (by depth).</summary>
-        public static Camera[] allCameras
+        internal static Camera[] AllCameras
         {
             get
             {
@@ -103,11 +89,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount
-        {
-            get { return allCameras.Length; }
-        }
-
         #region Viewport
 
         /// <summary>The viewport as a share of the target (0..1).</summary>
@@ -117,17 +98,8 @@ namespace UnityEngine
             set { m_rect = value; }
         }
 
-        private int TargetWidth
-        {
-            get { return targetTexture != null ? targetTexture.width : Screen.width; }
-        }
-
-        private int TargetHeight
-        {
-            get { return targetTexture != null ? targetTexture.height : Screen.height; }
-        }
-
-        public Rect pixelRect
+        /// <summary>The viewport in pixels of the screen.</summary>
+        private Rect PixelRect
         {
             get
             {
@@ -135,43 +107,27 @@ namespace UnityEngine
                 float yMin = Mathf.Clamp01(m_rect.yMin);
                 float xMax = Mathf.Clamp01(m_rect.xMax);
                 float yMax = Mathf.Clamp01(m_rect.yMax);
-                return new Rect(xMin * TargetWidth, yMin * TargetHeight, (xMax - xMin) * TargetWidth, (yMax - yMin) * TargetHeight);
-            }
-            set
-            {
-                m_rect = new Rect(value.x / TargetWidth, value.y / TargetHeight, value.width / TargetWidth, value.height / TargetHeight);
+                return new Rect(xMin * Screen.width, yMin * Screen.height, (xMax - xMin) * Screen.width, (yMax - yMin) * Screen.height);
             }
         }
 
         public int pixelWidth
         {
-            get { return (int)pixelRect.width; }
+            get { return (int)PixelRect.width; }
         }
 
         public int pixelHeight
         {
-            get { return (int)pixelRect.height; }
+            get { return (int)PixelRect.height; }
         }
 
         public float aspect
         {
             get
             {
-                if (m_hasAspect)
-                    return m_aspect;
-                Rect pixels = pixelRect;
+                Rect pixels = PixelRect;
                 return pixels.height > 0.0f ? pixels.width / pixels.height : 1.0f;
             }
-            set
-            {
-                m_aspect = value;
-                m_hasAspect = true;
-            }
-        }
-
-        public void ResetAspect()
-        {
-            m_hasAspect = false;
         }
 
         #endregion
@@ -184,12 +140,6 @@ namespace UnityEngine
             {
                 if (m_hasProjectionMatrix)
                     return m_projectionMatrix;
-                if (orthographic)
-                {
-                    float halfHeight = orthographicSize;
-                    float halfWidth = halfHeight * aspect;
-                    return Matrix4x4.Ortho(-halfWidth, halfWidth, -halfHeight, halfHeight, nearClipPlane, farClipPlane);
-                }
                 return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
             }
             set
@@ -219,25 +169,10 @@ namespace UnityEngine
         /// <summary>World to view space: the camera looks down its negative z, as in the engine.</summary>
         public Matrix4x4 worldToCameraMatrix
         {
-            get
-            {
-                if (m_hasWorldToCameraMatrix)
-                    return m_worldToCameraMatrix;
-                return Matrix4x4.Scale(new Vector3(1.0f, 1.0f, -1.0f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-            }
-            set
-            {
-                m_worldToCameraMatrix = value;
-                m_hasWorldToCameraMatrix = true;
-            }
+            get { return Matrix4x4.Scale(new Vector3(1.0f, 1.0f, -1.0f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
         }
 
-        public void ResetWorldToCameraMatrix()
-        {
-            m_hasWorldToCameraMatrix = false;
-        }
-
-        public Matrix4x4 cameraToWorldMatrix
+        private Matrix4x4 CameraToWorldMatrix
         {
             get { return worldToCameraMatrix.inverse; }
         }
@@ -246,26 +181,12 @@ namespace UnityEngine
 
         #region Points
 
-        public Vector3 WorldToViewportPoint(Vector3 position)
+        private Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 view = worldToCameraMatrix.MultiplyPoint(position);
             Vector4 clip = projectionMatrix * new Vector4(view.x, view.y, view.z, 1.0f);
             float w = Mathf.Abs(clip.w) > 1e-12f ? clip.w : 1e-12f;
             return new Vector3((clip.x / w + 1.0f) * 0.5f, (clip.y / w + 1.0f) * 0.5f, -view.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            // The point at the given distance in front of the camera, through this spot of the viewport.
-            Vector3 near = ViewportToView(position.x, position.y, -1.0f);
-            Vector3 far = ViewportToView(position.x, position.y, 1.0f);
-            Vector3 direction = far - near;
-            Vector3 view;
-            if (orthographic)
-                view = new Vector3(near.x, near.y, -position.z);
-            else
-                view = Mathf.Abs(direction.z) > 1e-12f ? near + direction * ((-position.z - near.z) / direction.z) : near;
-            return cameraToWorldMatrix.MultiplyPoint(view);
         }
 
         private Vector3 ViewportToView(float x, float y, float ndcZ)
@@ -281,27 +202,22 @@ namespace UnityEngine
             return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
+        private Vector3 ScreenToViewportPoint(Vector3 position)
         {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            Rect pixels = pixelRect;
+            Rect pixels = PixelRect;
             return new Vector3((position.x - pixels.x) / pixels.width, (position.y - pixels.y) / pixels.height, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
+        private Vector3 ViewportToScreenPoint(Vector3 position)
         {
-            Rect pixels = pixelRect;
+            Rect pixels = PixelRect;
             return new Vector3(pixels.x + position.x * pixels.width, pixels.y + position.y * pixels.height, position.z);
         }
 
-        public Ray ViewportPointToRay(Vector3 position)
+        private Ray ViewportPointToRay(Vector3 position)
         {
-            Vector3 near = cameraToWorldMatrix.MultiplyPoint(ViewportToView(position.x, position.y, -1.0f));
-            Vector3 far = cameraToWorldMatrix.MultiplyPoint(ViewportToView(position.x, position.y, 1.0f));
+            Vector3 near = CameraToWorldMatrix.MultiplyPoint(ViewportToView(position.x, position.y, -1.0f));
+            Vector3 far = CameraToWorldMatrix.MultiplyPoint(ViewportToView(position.x, position.y, 1.0f));
             return new Ray(near, (far - near).normalized);
         }
 
@@ -332,33 +248,6 @@ namespace UnityEngine
                 buffers.RemoveAll(b => b == buffer);
         }
 
-        public void RemoveCommandBuffers(CameraEvent evt)
-        {
-            m_commandBuffers.Remove(evt);
-        }
-
-        public void RemoveAllCommandBuffers()
-        {
-            m_commandBuffers.Clear();
-        }
-
-        public CommandBuffer[] GetCommandBuffers(CameraEvent evt)
-        {
-            List<CommandBuffer> buffers;
-            return m_commandBuffers.TryGetValue(evt, out buffers) ? buffers.ToArray() : new CommandBuffer[0];
-        }
-
-        public int commandBufferCount
-        {
-            get
-            {
-                int count = 0;
-                foreach (List<CommandBuffer> buffers in m_commandBuffers.Values)
-                    count += buffers.Count;
-                return count;
-            }
-        }
-
         private void RunCommandBuffers(CameraEvent from, CameraEvent to)
         {
             for (CameraEvent evt = from; evt <= to; evt++)
@@ -380,7 +269,7 @@ namespace UnityEngine
         /// and OnPreRender, the command buffers run at their events, the scripts get OnPostRender,
         /// then the image effects (OnRenderImage) are chained from the camera's image to its target.
         /// </summary>
-        public void Render()
+        private void Render()
         {
             Camera previous = s_current;
             s_current = this;
@@ -401,7 +290,7 @@ namespace UnityEngine
         /// <summary>Renders every enabled camera by depth, and sends OnRenderObject to all scripts within each camera's render.</summary>
         public static void RenderAll()
         {
-            foreach (Camera camera in allCameras)
+            foreach (Camera camera in AllCameras)
             {
                 if (camera == null || !camera.isActiveAndEnabled)
                     continue;
@@ -462,7 +351,7 @@ namespace UnityEngine
             temporaries.Add(source);
             for (int i = 0; i < effects.Count; i++)
             {
-                RenderTexture destination = targetTexture;
+                RenderTexture destination = null;
                 if (i < effects.Count - 1)
                 {
                     destination = RenderTexture.GetTemporary(pixelWidth, pixelHeight, 0, hdr ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default);

@@ -59,7 +59,7 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class CommandBuffer : IDisposable
+    public class CommandBuffer
     {
         /// <summary>What a command sees while it runs: the camera and the temporary targets by id.</summary>
         internal sealed class Context
@@ -72,24 +72,9 @@ namespace UnityEngine.Rendering
 
         public string name { get; set; } = string.Empty;
 
-        public int sizeInBytes
-        {
-            get { return m_commands.Count * 16; }
-        }
-
         public void Clear()
         {
             m_commands.Clear();
-        }
-
-        public void Release()
-        {
-            m_commands.Clear();
-        }
-
-        public void Dispose()
-        {
-            Release();
         }
 
         /// <summary>Runs the commands in order, for the given camera (or none).</summary>
@@ -116,8 +101,7 @@ namespace UnityEngine.Rendering
                 return Shader.GetGlobalTexture(target.m_nameID);
             if (target.m_type == BuiltinRenderTextureType.CurrentActive)
                 return RenderTexture.active;
-            if (target.m_type == BuiltinRenderTextureType.CameraTarget && context.m_camera != null)
-                return context.m_camera.targetTexture;
+            // The camera's target is the screen.
             return null;
         }
 
@@ -135,24 +119,9 @@ namespace UnityEngine.Rendering
             });
         }
 
-        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-        {
-            GetTemporaryRT(nameID, width, height, depthBuffer, filter, format, readWrite, 1);
-        }
-
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format)
         {
             GetTemporaryRT(nameID, width, height, depthBuffer, filter, format, RenderTextureReadWrite.Default, 1);
-        }
-
-        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter)
-        {
-            GetTemporaryRT(nameID, width, height, depthBuffer, filter, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
-        }
-
-        public void GetTemporaryRT(int nameID, int width, int height)
-        {
-            GetTemporaryRT(nameID, width, height, 0, FilterMode.Point, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
         }
 
         public void ReleaseTemporaryRT(int nameID)
@@ -173,9 +142,9 @@ namespace UnityEngine.Rendering
             m_commands.Add(context => Graphics.Blit(Resolve(source, context), Resolve(dest, context) as RenderTexture, mat, pass));
         }
 
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat)
+        public void Blit(Texture source, RenderTargetIdentifier dest, Material mat, int pass)
         {
-            Blit(source, dest, mat, -1);
+            Blit(new RenderTargetIdentifier(source), dest, mat, pass);
         }
 
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest)
@@ -183,40 +152,15 @@ namespace UnityEngine.Rendering
             Blit(source, dest, null, -1);
         }
 
-        public void Blit(Texture source, RenderTargetIdentifier dest, Material mat, int pass)
-        {
-            Blit(new RenderTargetIdentifier(source), dest, mat, pass);
-        }
-
-        public void Blit(Texture source, RenderTargetIdentifier dest, Material mat)
-        {
-            Blit(new RenderTargetIdentifier(source), dest, mat, -1);
-        }
-
-        public void Blit(Texture source, RenderTargetIdentifier dest)
-        {
-            Blit(new RenderTargetIdentifier(source), dest, null, -1);
-        }
-
         public void SetRenderTarget(RenderTargetIdentifier rt)
         {
             m_commands.Add(context => RenderTexture.active = Resolve(rt, context) as RenderTexture);
-        }
-
-        public void SetRenderTarget(RenderTargetIdentifier color, RenderTargetIdentifier depth)
-        {
-            SetRenderTarget(color);
         }
 
         public void SetRenderTarget(RenderTargetIdentifier[] colors, RenderTargetIdentifier depth)
         {
             if (colors.Length > 0)
                 SetRenderTarget(colors[0]);
-        }
-
-        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor)
-        {
-            m_commands.Add(context => GL.Clear(clearDepth, clearColor, backgroundColor));
         }
 
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass)
@@ -229,28 +173,21 @@ namespace UnityEngine.Rendering
             });
         }
 
-        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex)
+        public void SetGlobalFloat(string name, float value)
         {
-            DrawMesh(mesh, matrix, material, submeshIndex, -1);
+            int nameID = Shader.PropertyToID(name);
+            m_commands.Add(context => Shader.SetGlobalFloat(nameID, value));
         }
 
-        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material)
+        public void SetGlobalVector(string name, Vector4 value)
         {
-            DrawMesh(mesh, matrix, material, 0, -1);
+            int nameID = Shader.PropertyToID(name);
+            m_commands.Add(context => Shader.SetGlobalVector(nameID, value));
         }
 
-        public void SetGlobalFloat(string name, float value) { SetGlobalFloat(Shader.PropertyToID(name), value); }
-        public void SetGlobalFloat(int nameID, float value) { m_commands.Add(context => Shader.SetGlobalFloat(nameID, value)); }
-        public void SetGlobalVector(string name, Vector4 value) { SetGlobalVector(Shader.PropertyToID(name), value); }
-        public void SetGlobalVector(int nameID, Vector4 value) { m_commands.Add(context => Shader.SetGlobalVector(nameID, value)); }
-        public void SetGlobalColor(string name, Color value) { SetGlobalColor(Shader.PropertyToID(name), value); }
-        public void SetGlobalColor(int nameID, Color value) { m_commands.Add(context => Shader.SetGlobalColor(nameID, value)); }
-        public void SetGlobalMatrix(string name, Matrix4x4 value) { SetGlobalMatrix(Shader.PropertyToID(name), value); }
-        public void SetGlobalMatrix(int nameID, Matrix4x4 value) { m_commands.Add(context => Shader.SetGlobalMatrix(nameID, value)); }
-        public void SetGlobalTexture(string name, RenderTargetIdentifier value) { SetGlobalTexture(Shader.PropertyToID(name), value); }
-
-        public void SetGlobalTexture(int nameID, RenderTargetIdentifier value)
+        public void SetGlobalTexture(string name, RenderTargetIdentifier value)
         {
+            int nameID = Shader.PropertyToID(name);
             m_commands.Add(context => Shader.SetGlobalTexture(nameID, Resolve(value, context)));
         }
     }

@@ -10,16 +10,6 @@ namespace UnityEngine
         /// <summary>The material whose pass was last set (Material.SetPass).</summary>
         internal static Material s_activeMaterial;
 
-        public static RenderBuffer activeColorBuffer
-        {
-            get { return RenderTexture.active != null ? RenderTexture.active.colorBuffer : new RenderBuffer(); }
-        }
-
-        public static RenderBuffer activeDepthBuffer
-        {
-            get { return RenderTexture.active != null ? RenderTexture.active.depthBuffer : new RenderBuffer(); }
-        }
-
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {
             RenderTexture.active = dest;
@@ -41,29 +31,14 @@ namespace UnityEngine
             Blit(source, dest, null, -1);
         }
 
-        public static void Blit(Texture source, Material mat, int pass)
-        {
-            Blit(source, null, mat, pass);
-        }
-
-        public static void Blit(Texture source, Material mat)
-        {
-            Blit(source, null, mat, -1);
-        }
-
         public static void SetRenderTarget(RenderTexture rt)
         {
             RenderTexture.active = rt;
         }
 
-        public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer)
-        {
-            RenderTexture.active = colorBuffer.m_owner;
-        }
-
         public static void SetRenderTarget(RenderBuffer[] colorBuffers, RenderBuffer depthBuffer)
         {
-            RenderTexture.active = colorBuffers.Length > 0 ? colorBuffers[0].m_owner : depthBuffer.m_owner;
+            RenderTexture.active = colorBuffers.Length > 0 ? colorBuffers[0].m_owner : null;
         }
 
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex)
@@ -71,14 +46,6 @@ namespace UnityEngine
         }
 
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix)
-        {
-        }
-
-        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation, int materialIndex)
-        {
-        }
-
-        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
         {
         }
     }

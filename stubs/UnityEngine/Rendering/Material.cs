@@ -1,5 +1,6 @@
 // Stand-in for the engine's Material: a shader and the property values given to it. Plain: it keeps
-// its colours, floats, vectors, matrices, textures and keywords by name and answers from them.
+// its colours, floats, vectors, matrices, textures and keywords by name, and answers its colours
+// and floats from them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -40,22 +41,10 @@ namespace UnityEngine
             set { SetColor(s_colorId, value); }
         }
 
-        public Texture mainTexture
-        {
-            get { return GetTexture(s_mainTexId); }
-            set { SetTexture(s_mainTexId, value); }
-        }
-
         public Vector2 mainTextureOffset
         {
             get { return m_properties.GetTextureOffset(s_mainTexId); }
             set { m_properties.SetTextureOffset(s_mainTexId, value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return m_properties.GetTextureScale(s_mainTexId); }
-            set { m_properties.SetTextureScale(s_mainTexId, value); }
         }
 
         /// <summary>The material's own queue if set, else its shader's.</summary>
@@ -65,26 +54,7 @@ namespace UnityEngine
             set { m_renderQueue = value; }
         }
 
-        /// <summary>A shader here has one pass.</summary>
-        public int passCount
-        {
-            get { return 1; }
-        }
-
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(m_keywords).ToArray(); }
-            set
-            {
-                m_keywords.Clear();
-                if (value != null)
-                    m_keywords.UnionWith(value);
-            }
-        }
-
-        public bool enableInstancing { get; set; }
-
-        public void CopyPropertiesFromMaterial(Material mat)
+        private void CopyPropertiesFromMaterial(Material mat)
         {
             m_properties.CopyFrom(mat.m_properties);
             m_keywords.Clear();
@@ -95,9 +65,6 @@ namespace UnityEngine
                 m_tags[tag.Key] = tag.Value;
         }
 
-        public bool HasProperty(string name) { return m_properties.Has(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return m_properties.Has(nameID); }
-
         public void SetFloat(string name, float value) { m_properties.SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_properties.SetFloat(nameID, value); }
         public float GetFloat(string name) { return m_properties.GetFloat(Shader.PropertyToID(name)); }
@@ -105,9 +72,6 @@ namespace UnityEngine
 
         public void SetInt(string name, int value) { m_properties.SetFloat(Shader.PropertyToID(name), value); }
         public void SetInt(int nameID, int value) { m_properties.SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)m_properties.GetFloat(Shader.PropertyToID(name)); }
-        public int GetInt(int nameID) { return (int)m_properties.GetFloat(nameID); }
-
         public void SetColor(string name, Color value) { m_properties.SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { m_properties.SetColor(nameID, value); }
         public Color GetColor(string name) { return m_properties.GetColor(Shader.PropertyToID(name)); }
@@ -115,28 +79,13 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) { m_properties.SetVector(Shader.PropertyToID(name), value); }
         public void SetVector(int nameID, Vector4 value) { m_properties.SetVector(nameID, value); }
-        public Vector4 GetVector(string name) { return m_properties.GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return m_properties.GetVector(nameID); }
-
         public void SetMatrix(string name, Matrix4x4 value) { m_properties.SetMatrix(Shader.PropertyToID(name), value); }
         public void SetMatrix(int nameID, Matrix4x4 value) { m_properties.SetMatrix(nameID, value); }
-        public Matrix4x4 GetMatrix(string name) { return m_properties.GetMatrix(Shader.PropertyToID(name)); }
-        public Matrix4x4 GetMatrix(int nameID) { return m_properties.GetMatrix(nameID); }
-
         public void SetTexture(string name, Texture value) { m_properties.SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_properties.SetTexture(nameID, value); }
-        public Texture GetTexture(string name) { return m_properties.GetTexture(Shader.PropertyToID(name)); }
-        public Texture GetTexture(int nameID) { return m_properties.GetTexture(nameID); }
-
         public void SetTextureOffset(string name, Vector2 value) { m_properties.SetTextureOffset(Shader.PropertyToID(name), value); }
-        public Vector2 GetTextureOffset(string name) { return m_properties.GetTextureOffset(Shader.PropertyToID(name)); }
-        public void SetTextureScale(string name, Vector2 value) { m_properties.SetTextureScale(Shader.PropertyToID(name), value); }
-        public Vector2 GetTextureScale(string name) { return m_properties.GetTextureScale(Shader.PropertyToID(name)); }
-
         public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
-
         public void SetOverrideTag(string tag, string val)
         {
             if (string.IsNullOrEmpty(val))
@@ -145,21 +94,11 @@ namespace UnityEngine
                 m_tags[tag] = val;
         }
 
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue)
-        {
-            string value;
-            return m_tags.TryGetValue(tag, out value) ? value : defaultValue;
-        }
-
-        public string GetTag(string tag, bool searchFallbacks)
-        {
-            return GetTag(tag, searchFallbacks, string.Empty);
-        }
-
         /// <summary>Makes this material's pass the one that GL and DrawMeshNow draw with; true if the pass exists.</summary>
         public bool SetPass(int pass)
         {
-            if (pass < 0 || pass >= passCount)
+            // A shader here has one pass.
+            if (pass != 0)
                 return false;
             Graphics.s_activeMaterial = this;
             return true;

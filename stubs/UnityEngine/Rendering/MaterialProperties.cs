@@ -12,8 +12,6 @@ namespace UnityEngine
         private readonly Dictionary<int, Matrix4x4> m_matrices = new Dictionary<int, Matrix4x4>();
         private readonly Dictionary<int, Texture> m_textures = new Dictionary<int, Texture>();
         private readonly Dictionary<int, Vector2> m_textureOffsets = new Dictionary<int, Vector2>();
-        private readonly Dictionary<int, Vector2> m_textureScales = new Dictionary<int, Vector2>();
-
         public void CopyFrom(MaterialProperties other)
         {
             Copy(other.m_floats, m_floats);
@@ -22,7 +20,6 @@ namespace UnityEngine
             Copy(other.m_matrices, m_matrices);
             Copy(other.m_textures, m_textures);
             Copy(other.m_textureOffsets, m_textureOffsets);
-            Copy(other.m_textureScales, m_textureScales);
         }
 
         private static void Copy<T>(Dictionary<int, T> from, Dictionary<int, T> to)
@@ -30,12 +27,6 @@ namespace UnityEngine
             to.Clear();
             foreach (KeyValuePair<int, T> pair in from)
                 to[pair.Key] = pair.Value;
-        }
-
-        public bool Has(int id)
-        {
-            return m_floats.ContainsKey(id) || m_vectors.ContainsKey(id) || m_colors.ContainsKey(id)
-                || m_matrices.ContainsKey(id) || m_textures.ContainsKey(id);
         }
 
         public void SetFloat(int id, float value) { m_floats[id] = value; }
@@ -53,12 +44,6 @@ namespace UnityEngine
             m_colors[id] = new Color(value.x, value.y, value.z, value.w);
         }
 
-        public Vector4 GetVector(int id)
-        {
-            Vector4 value;
-            return m_vectors.TryGetValue(id, out value) ? value : Vector4.zero;
-        }
-
         public void SetColor(int id, Color value)
         {
             m_colors[id] = value;
@@ -72,12 +57,6 @@ namespace UnityEngine
         }
 
         public void SetMatrix(int id, Matrix4x4 value) { m_matrices[id] = value; }
-
-        public Matrix4x4 GetMatrix(int id)
-        {
-            Matrix4x4 value;
-            return m_matrices.TryGetValue(id, out value) ? value : Matrix4x4.identity;
-        }
 
         public void SetTexture(int id, Texture value) { m_textures[id] = value; }
 
@@ -93,14 +72,6 @@ namespace UnityEngine
         {
             Vector2 value;
             return m_textureOffsets.TryGetValue(id, out value) ? value : Vector2.zero;
-        }
-
-        public void SetTextureScale(int id, Vector2 value) { m_textureScales[id] = value; }
-
-        public Vector2 GetTextureScale(int id)
-        {
-            Vector2 value;
-            return m_textureScales.TryGetValue(id, out value) ? value : Vector2.one;
         }
     }
 }

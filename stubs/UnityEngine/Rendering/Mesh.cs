@@ -1,5 +1,5 @@
-// Stand-in for the engine's Mesh: vertices, their normals, uvs and colours, and triangles in
-// sub-meshes. Plain: it keeps what it is given, computes its bounds and normals, and combines
+// Stand-in for the engine's Mesh: vertices, their uvs and colours, and triangles in
+// sub-meshes. Plain: it keeps what it is given, computes its bounds, and combines
 // meshes for real.
 using System;
 using System.Collections.Generic;
@@ -18,7 +18,6 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         private Vector3[] m_vertices = new Vector3[0];
-        private Vector3[] m_normals = new Vector3[0];
         private Vector2[] m_uv = new Vector2[0];
         private Color[] m_colors = new Color[0];
         private List<int[]> m_subMeshes = new List<int[]> { new int[0] };
@@ -34,7 +33,6 @@ namespace UnityEngine
             Mesh copy = new Mesh();
             copy.name = name + " Instance";
             copy.m_vertices = (Vector3[])m_vertices.Clone();
-            copy.m_normals = (Vector3[])m_normals.Clone();
             copy.m_uv = (Vector2[])m_uv.Clone();
             copy.m_colors = (Color[])m_colors.Clone();
             copy.m_subMeshes = m_subMeshes.ConvertAll(s => (int[])s.Clone());
@@ -42,21 +40,10 @@ namespace UnityEngine
             return copy;
         }
 
-        public int vertexCount
-        {
-            get { return m_vertices.Length; }
-        }
-
         public Vector3[] vertices
         {
             get { return (Vector3[])m_vertices.Clone(); }
             set { m_vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-        }
-
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_normals.Clone(); }
-            set { m_normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
         }
 
         public Vector2[] uv
@@ -109,7 +96,6 @@ namespace UnityEngine
         public void Clear(bool keepVertexLayout)
         {
             m_vertices = new Vector3[0];
-            m_normals = new Vector3[0];
             m_uv = new Vector2[0];
             m_colors = new Color[0];
             m_subMeshes = new List<int[]> { new int[0] };
@@ -121,18 +107,9 @@ namespace UnityEngine
             Clear(true);
         }
 
-        public void MarkDynamic()
-        {
-        }
-
         public void SetVertices(List<Vector3> inVertices)
         {
             m_vertices = inVertices.ToArray();
-        }
-
-        public void SetNormals(List<Vector3> inNormals)
-        {
-            m_normals = inNormals.ToArray();
         }
 
         public void SetUVs(int channel, List<Vector2> uvs)
@@ -160,11 +137,6 @@ namespace UnityEngine
             SetTriangles(triangles.ToArray(), submesh);
         }
 
-        public int[] GetTriangles(int submesh)
-        {
-            return (int[])m_subMeshes[submesh].Clone();
-        }
-
         /// <summary>The box around the vertices, in the mesh's space.</summary>
         internal void GetVertexBounds(out Vector3 min, out Vector3 max)
         {
@@ -189,36 +161,14 @@ namespace UnityEngine
             m_bounds = new Bounds((min + max) * 0.5f, max - min);
         }
 
-        /// <summary>Each vertex's normal: the average of the normals of the triangles that use it.</summary>
-        public void RecalculateNormals()
-        {
-            Vector3[] sums = new Vector3[m_vertices.Length];
-            foreach (int[] subMesh in m_subMeshes)
-            {
-                for (int i = 0; i + 2 < subMesh.Length; i += 3)
-                {
-                    Vector3 a = m_vertices[subMesh[i]];
-                    Vector3 face = Vector3.Cross(m_vertices[subMesh[i + 1]] - a, m_vertices[subMesh[i + 2]] - a);
-                    sums[subMesh[i]] += face;
-                    sums[subMesh[i + 1]] += face;
-                    sums[subMesh[i + 2]] += face;
-                }
-            }
-            for (int i = 0; i < sums.Length; i++)
-                sums[i] = sums[i].normalized;
-            m_normals = sums;
-        }
-
         /// <summary>Joins the given meshes (their chosen sub-mesh, moved by their matrix) into this one.</summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
             List<Vector3> vertices = new List<Vector3>();
-            List<Vector3> normals = new List<Vector3>();
             List<Vector2> uvs = new List<Vector2>();
             List<Color> colors = new List<Color>();
             List<int[]> subMeshes = new List<int[]>();
             List<int> merged = new List<int>();
-            bool anyNormals = false;
             bool anyUvs = false;
             bool anyColors = false;
             foreach (CombineInstance instance in combine)
@@ -231,11 +181,9 @@ namespace UnityEngine
                 for (int i = 0; i < source.m_vertices.Length; i++)
                 {
                     vertices.Add(matrix.MultiplyPoint3x4(source.m_vertices[i]));
-                    normals.Add(i < source.m_normals.Length ? matrix.MultiplyVector(source.m_normals[i]).normalized : Vector3.zero);
                     uvs.Add(i < source.m_uv.Length ? source.m_uv[i] : Vector2.zero);
                     colors.Add(i < source.m_colors.Length ? source.m_colors[i] : Color.white);
                 }
-                anyNormals |= source.m_normals.Length > 0;
                 anyUvs |= source.m_uv.Length > 0;
                 anyColors |= source.m_colors.Length > 0;
                 int subMesh = Mathf.Clamp(instance.subMeshIndex, 0, source.m_subMeshes.Count - 1);
@@ -246,18 +194,12 @@ namespace UnityEngine
                     subMeshes.Add(indices);
             }
             m_vertices = vertices.ToArray();
-            m_normals = anyNormals ? normals.ToArray() : new Vector3[0];
             m_uv = anyUvs ? uvs.ToArray() : new Vector2[0];
             m_colors = anyColors ? colors.ToArray() : new Color[0];
             m_subMeshes = mergeSubMeshes ? new List<int[]> { merged.ToArray() } : subMeshes;
             if (m_subMeshes.Count == 0)
                 m_subMeshes.Add(new int[0]);
             RecalculateBounds();
-        }
-
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
-        {
-            CombineMeshes(combine, mergeSubMeshes, true);
         }
 
         public void CombineMeshes(CombineInstance[] combine)

@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public static float lodBias { get; set; } = 1.0f;
 
-        public static int maximumLODLevel { get; set; }
-
         public static int particleRaycastBudget { get; set; } = 256;
 
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.Medium;
@@ -72,7 +70,5 @@ namespace UnityEngine
         public static float shadowDistance { get; set; } = 40.0f;
 
         public static int shadowCascades { get; set; } = 2;
-
-        public static int antiAliasing { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the engine's RenderTexture: a texture that cameras and blits draw into. Plain: there
-// is no GPU; it keeps its description, whether it is created, and the colour it was last cleared
-// to; temporary ones come from a pool and go back to it.
+// is no GPU; it keeps its description and the colour it was last cleared to; temporary ones come
+// from a pool and go back to it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,56 +8,32 @@ namespace UnityEngine
     public struct RenderBuffer
     {
         internal RenderTexture m_owner;
-        internal bool m_isDepth;
-
-        public System.IntPtr GetNativeRenderBufferPtr()
-        {
-            return System.IntPtr.Zero;
-        }
     }
 
     public class RenderTexture : Texture
     {
         private static readonly List<RenderTexture> s_pool = new List<RenderTexture>();
-        private static RenderTexture s_active;
 
         internal Color m_clearColor = Color.black;
-        private bool m_created;
         private bool m_temporary;
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+        private RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
         {
             m_width = width;
             m_height = height;
             this.depth = depth;
             this.format = format;
-            sRGB = readWrite == RenderTextureReadWrite.sRGB;
-            antiAliasing = 1;
+            ReadWrite = readWrite;
+            AntiAliasing = antiAliasing;
         }
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default)
-        {
-        }
+        public int depth { get; private set; }
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default)
-        {
-        }
+        public RenderTextureFormat format { get; private set; }
 
-        public int depth { get; set; }
+        private RenderTextureReadWrite ReadWrite { get; set; }
 
-        public RenderTextureFormat format { get; set; }
-
-        public bool sRGB { get; private set; }
-
-        public int antiAliasing { get; set; }
-
-        public bool useMipMap { get; set; }
-
-        public bool autoGenerateMips { get; set; } = true;
-
-        public bool enableRandomWrite { get; set; }
-
-        public bool isPowerOfTwo { get; set; }
+        private int AntiAliasing { get; set; }
 
         public RenderBuffer colorBuffer
         {
@@ -75,38 +51,14 @@ namespace UnityEngine
             {
                 RenderBuffer buffer = new RenderBuffer();
                 buffer.m_owner = this;
-                buffer.m_isDepth = true;
                 return buffer;
             }
         }
 
         /// <summary>The render target that drawing goes to; null for the screen.</summary>
-        public static RenderTexture active
-        {
-            get { return s_active; }
-            set { s_active = value; }
-        }
+        public static RenderTexture active { get; set; }
 
-        public bool Create()
-        {
-            m_created = true;
-            return true;
-        }
-
-        public bool IsCreated()
-        {
-            return m_created;
-        }
-
-        public void Release()
-        {
-            m_created = false;
-        }
-
-        public void DiscardContents()
-        {
-        }
-
+        /// <summary>Tells the engine that the contents are meant to be kept; with no GPU there is nothing to check.</summary>
         public void MarkRestoreExpected()
         {
         }
@@ -114,20 +66,17 @@ namespace UnityEngine
         /// <summary>A pooled render texture of this description: a free one that matches, else a new one.</summary>
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
         {
-            bool sRGB = readWrite == RenderTextureReadWrite.sRGB;
             foreach (RenderTexture pooled in s_pool)
             {
-                if (pooled.m_width == width && pooled.m_height == height && pooled.depth == depthBuffer && pooled.format == format && pooled.sRGB == sRGB && pooled.antiAliasing == antiAliasing)
+                if (pooled.m_width == width && pooled.m_height == height && pooled.depth == depthBuffer && pooled.format == format && pooled.ReadWrite == readWrite && pooled.AntiAliasing == antiAliasing)
                 {
                     s_pool.Remove(pooled);
                     return pooled;
                 }
             }
-            RenderTexture texture = new RenderTexture(width, height, depthBuffer, format, readWrite);
-            texture.antiAliasing = antiAliasing;
+            RenderTexture texture = new RenderTexture(width, height, depthBuffer, format, readWrite, antiAliasing);
             texture.m_temporary = true;
             texture.name = "TempBuffer " + texture.GetInstanceID() + " " + width + "x" + height;
-            texture.Create();
             return texture;
         }
 
@@ -141,22 +90,12 @@ namespace UnityEngine
             return GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default, 1);
         }
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height)
-        {
-            return GetTemporary(width, height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
-        }
-
         public static void ReleaseTemporary(RenderTexture temp)
         {
             if (temp == null || !temp.m_temporary || s_pool.Contains(temp))
                 return;
-            if (s_active == temp)
-                s_active = null;
+            if (active == temp)
+                active = null;
             s_pool.Add(temp);
         }
     }

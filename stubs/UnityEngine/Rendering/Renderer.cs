@@ -17,11 +17,6 @@ namespace UnityEngine
             set { m_enabled = value; }
         }
 
-        public bool isVisible
-        {
-            get { return m_enabled && gameObject.activeInHierarchy; }
-        }
-
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
         public bool receiveShadows { get; set; } = true;
@@ -31,10 +26,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
 
         public int sortingLayerID { get; set; }
-
-        public string sortingLayerName { get; set; } = "Default";
-
-        public int lightmapIndex { get; set; } = -1;
 
         public Material sharedMaterial
         {

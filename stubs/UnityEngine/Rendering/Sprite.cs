@@ -62,31 +62,16 @@ namespace UnityEngine
             get { return m_rect; }
         }
 
-        public Rect textureRect
-        {
-            get { return m_rect; }
-        }
-
         /// <summary>The pivot in pixels from the rectangle's lower left corner.</summary>
         public Vector2 pivot
         {
             get { return m_pivot; }
         }
 
-        public float pixelsPerUnit
-        {
-            get { return m_pixelsPerUnit; }
-        }
-
         /// <summary>The border in pixels: left, bottom, right, top.</summary>
         public Vector4 border
         {
             get { return m_border; }
-        }
-
-        public bool packed
-        {
-            get { return false; }
         }
 
         /// <summary>The sprite's box in world units around its pivot.</summary>

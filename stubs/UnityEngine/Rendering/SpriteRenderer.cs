@@ -8,10 +8,6 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
 
-        public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
-
         internal override bool GetLocalBounds(out Bounds bounds)
         {
             bounds = sprite != null ? sprite.bounds : new Bounds();

@@ -9,49 +9,15 @@ namespace UnityEngine
         private Color[] m_pixels;
         private byte[] m_rawData;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false)
-        {
-        }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false)
-        {
-        }
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             m_width = width;
             m_height = height;
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             m_pixels = new Color[Math.Max(0, width) * Math.Max(0, height)];
         }
 
         public TextureFormat format { get; private set; }
-
-        public int mipmapCount { get; private set; }
-
-        public bool isReadable
-        {
-            get { return true; }
-        }
-
-        public static Texture2D whiteTexture
-        {
-            get { return Filled(Color.white); }
-        }
-
-        public static Texture2D blackTexture
-        {
-            get { return Filled(Color.black); }
-        }
-
-        private static Texture2D Filled(Color color)
-        {
-            Texture2D texture = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-            for (int i = 0; i < texture.m_pixels.Length; i++)
-                texture.m_pixels[i] = color;
-            return texture;
-        }
 
         private int Index(int x, int y)
         {
@@ -69,7 +35,7 @@ namespace UnityEngine
             return y * m_width + x;
         }
 
-        public Color GetPixel(int x, int y)
+        private Color GetPixel(int x, int y)
         {
             if (m_width <= 0 || m_height <= 0)
                 return Color.clear;
@@ -92,28 +58,10 @@ namespace UnityEngine
             return Color.Lerp(bottom, top, fy);
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= m_width || y >= m_height)
-                return;
-            m_pixels[y * m_width + x] = color;
-            m_rawData = null;
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])m_pixels.Clone();
-        }
-
-        public void SetPixels(Color[] colors)
+        private void SetPixels(Color[] colors)
         {
             Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length));
             m_rawData = null;
-        }
-
-        public Color32[] GetPixels32()
-        {
-            return Array.ConvertAll(m_pixels, c => (Color32)c);
         }
 
         public void SetPixels32(Color32[] colors)
@@ -121,25 +69,8 @@ namespace UnityEngine
             SetPixels(Array.ConvertAll(colors, c => (Color)c));
         }
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
         public void Apply()
         {
-        }
-
-        public bool Resize(int width, int height)
-        {
-            m_width = width;
-            m_height = height;
-            m_pixels = new Color[Math.Max(0, width) * Math.Max(0, height)];
-            m_rawData = null;
-            return true;
         }
 
         private int BytesPerPixel
@@ -238,23 +169,6 @@ namespace UnityEngine
                 m_pixels[i] = c;
             }
             m_rawData = (byte[])data.Clone();
-        }
-
-        /// <summary>Copies pixels from the active render target; nothing is drawn here, so they are its clear colour.</summary>
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
-        {
-            RenderTexture active = RenderTexture.active;
-            Color fill = active != null ? active.m_clearColor : Color.black;
-            for (int y = 0; y < (int)source.height; y++)
-            {
-                for (int x = 0; x < (int)source.width; x++)
-                    SetPixel(destX + x, destY + y, fill);
-            }
-        }
-
-        public void ReadPixels(Rect source, int destX, int destY)
-        {
-            ReadPixels(source, destX, destY, true);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace UnityEngine
                 {
                     return null;
                 }
-                Texture2D texture = new Texture2D(image.Width, image.Height, TextureFormat.ARGB32, false);
+                Texture2D texture = new Texture2D(image.Width, image.Height, TextureFormat.ARGB32, false, false);
                 Color32[] pixels = new Color32[image.Width * image.Height];
                 // The image's rows run top down; a texture's run bottom up.
                 for (int y = 0; y < image.Height; y++)
