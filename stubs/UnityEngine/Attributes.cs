@@ -25,7 +25,6 @@ namespace UnityEngine
         public RuntimeInitializeLoadType loadType { get; private set; }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }

@@ -52,6 +52,13 @@ namespace UnityEngine
         private static List<MonoBehaviour> s_deferredAwake;
         private static int s_deferDepth;
         private static bool s_quitRequested;
+        private static bool s_focusSent;
+
+        /// <summary>
+        /// Where the cameras render, between LateUpdate and OnRenderObject: the camera stand-in
+        /// hooks in here to send its scripts OnPreCull, OnPreRender, OnRenderImage and OnPostRender.
+        /// </summary>
+        internal static Action s_renderCameras;
         private static bool s_stopped;
 
         /// <summary>True until Application.Quit has ended the loop.</summary>
@@ -120,11 +127,19 @@ namespace UnityEngine
             StepRoutines(Phase.FixedUpdate);
 
             RunStarts();
+            if (!s_focusSent)
+            {
+                // The player's window has the focus from the start, and says so once.
+                s_focusSent = true;
+                SendApplicationMessage("OnApplicationFocus", Application.isFocused);
+            }
             SendToAll("Update");
             RunInvocations();
             StepRoutines(Phase.Update);
 
             SendToAll("LateUpdate");
+            if (s_renderCameras != null)
+                s_renderCameras();
             SendToAll("OnRenderObject");
             StepRoutines(Phase.EndOfFrame);
 
@@ -149,6 +164,7 @@ namespace UnityEngine
             s_deferredAwake = null;
             s_deferDepth = 0;
             s_quitRequested = false;
+            s_focusSent = false;
             s_stopped = false;
             SceneManager.Reset();
             Time.Reset();

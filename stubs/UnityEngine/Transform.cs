@@ -125,6 +125,20 @@ namespace UnityEngine
             set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
         }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
+                return m_parent == null ? local : m_parent.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get { return localToWorldMatrix.inverse; }
+        }
+
         public void SetParent(Transform newParent)
         {
             SetParent(newParent, true);
