@@ -129,7 +129,7 @@ namespace UnityEngine
         internal void AttachComponent(Component component)
         {
             component.m_gameObject = this;
-            component.name = name;
+            component.SetNameFromGameObject(name);
             m_components.Add(component);
         }
 
