@@ -1,0 +1,36 @@
+// Stand-in for the engine's UnityEngine.EventSystems.UIBehaviour: the base of the UI components,
+// whose message methods (Awake, OnEnable, Start, OnDisable, OnDestroy) subclasses override.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected UIBehaviour()
+        {
+        }
+
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
+    }
+}

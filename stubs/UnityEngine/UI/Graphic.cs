@@ -1,0 +1,138 @@
+// Stand-in for the engine's UnityEngine.UI.Graphic: the base of the UI elements that the canvas
+// draws. Plain: nothing is drawn; it keeps its colour and material, marks itself dirty for a
+// rebuild, and cross-fades its renderer's colour over time.
+using System.Collections;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField]
+        private Color m_Color = Color.white;
+
+        [SerializeField]
+        private bool m_RaycastTarget = true;
+
+        [System.NonSerialized]
+        private bool m_VertsDirty;
+
+        [System.NonSerialized]
+        private bool m_MaterialDirty;
+
+        [System.NonSerialized]
+        private bool m_LayoutDirty;
+
+        [System.NonSerialized]
+        private Coroutine m_ColorTween;
+
+        protected Graphic()
+        {
+        }
+
+        public virtual Color color
+        {
+            get { return m_Color; }
+            set
+            {
+                if (m_Color == value)
+                    return;
+                m_Color = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public virtual bool raycastTarget
+        {
+            get { return m_RaycastTarget; }
+            set { m_RaycastTarget = value; }
+        }
+
+        public RectTransform rectTransform
+        {
+            get { return transform as RectTransform; }
+        }
+
+        public CanvasRenderer canvasRenderer
+        {
+            get
+            {
+                CanvasRenderer renderer = GetComponent<CanvasRenderer>();
+                if (renderer == null)
+                    renderer = gameObject.AddComponent<CanvasRenderer>();
+                return renderer;
+            }
+        }
+
+        /// <summary>The nearest canvas above this element.</summary>
+        public Canvas canvas
+        {
+            get { return GetComponentInParent<Canvas>(); }
+        }
+
+        /// <summary>Whether a rebuild of the geometry, the material or the layout is pending.</summary>
+        internal bool IsDirty
+        {
+            get { return m_VertsDirty || m_MaterialDirty || m_LayoutDirty; }
+        }
+
+        public virtual void SetAllDirty()
+        {
+            SetLayoutDirty();
+            SetVerticesDirty();
+            SetMaterialDirty();
+        }
+
+        public virtual void SetVerticesDirty()
+        {
+            m_VertsDirty = true;
+        }
+
+        public virtual void SetMaterialDirty()
+        {
+            m_MaterialDirty = true;
+        }
+
+        public virtual void SetLayoutDirty()
+        {
+            m_LayoutDirty = true;
+        }
+
+        /// <summary>
+        /// Fades the renderer's colour to the target over the duration (at once for zero, or when
+        /// the element is not active), on scaled or unscaled time; the target's alpha is used only
+        /// with useAlpha. A new fade replaces the running one.
+        /// </summary>
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+        {
+            CanvasRenderer renderer = canvasRenderer;
+            Color start = renderer.GetColor();
+            if (!useAlpha)
+                targetColor.a = start.a;
+            if (m_ColorTween != null && ReferenceEquals(m_ColorTween.m_owner, this))
+                StopCoroutine(m_ColorTween);
+            m_ColorTween = null;
+            if (start == targetColor)
+                return;
+            if (duration <= 0.0f || !isActiveAndEnabled)
+            {
+                renderer.SetColor(targetColor);
+                return;
+            }
+            m_ColorTween = StartCoroutine(TweenColor(renderer, start, targetColor, duration, ignoreTimeScale));
+        }
+
+        private IEnumerator TweenColor(CanvasRenderer renderer, Color start, Color target, float duration, bool ignoreTimeScale)
+        {
+            float elapsed = 0.0f;
+            while (elapsed < duration)
+            {
+                elapsed += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+                renderer.SetColor(Color.Lerp(start, target, Mathf.Clamp01(elapsed / duration)));
+                yield return null;
+            }
+            m_ColorTween = null;
+        }
+    }
+}
