@@ -4,7 +4,6 @@ using UnityEngine.Serialization;
 using Engine;
 using Engine.BuildUtils;
 using Engine.Audio;
-using RSG;
 
 
 namespace GameDesign

@@ -3,7 +3,6 @@ using Engine.Serialization;
 using Engine;
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.Analytics;
 using Engine.Editor;
 using System.Xml.Serialization;
 

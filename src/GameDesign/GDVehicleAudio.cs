@@ -3,7 +3,6 @@ using UnityEngine;
 using Engine;
 using Engine.BuildUtils;
 using Engine.Audio;
-using RSG;
 
 
 namespace GameDesign

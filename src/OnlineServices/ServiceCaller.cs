@@ -82,6 +82,10 @@ namespace OnlineServices
 
         public IRestRequest Request { get; set; }
 
+        public bool IsSuccessful { get; set; }
+
+        public Version ProtocolVersion { get; set; }
+
         public ResponseStatus ResponseStatus { get; set; }
 
         public Uri ResponseUri { get; set; }

@@ -4,7 +4,6 @@ using Engine.DataAccessSystem;
 using Engine.Input;
 using Engine.Serialization;
 using Engine.UI;
-using FMODUnity;
 using UnityEngine;
 using UnityEngine.UI;
 using GameDesign;

@@ -3,7 +3,6 @@ using Engine.UI;
 using UnityEngine.Networking;
 using UnityEngine;
 using UnityEngine.UI;
-using InControl;
 
 
 namespace Engine.UI

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Engine.Audio;
-using FMOD.Studio;
 using UI;
 
 namespace Engine.UI

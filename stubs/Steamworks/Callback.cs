@@ -1,0 +1,54 @@
+// Stand-in for the Steamworks Callback<T> and CallResult<T>: a handler for a kind of report from
+// the store client, and for the result of one asynchronous call. They keep their handler and
+// the call they wait for; with no client running, SteamAPI.RunCallbacks has nothing to deliver.
+using System;
+using System.Collections.Generic;
+
+namespace Steamworks
+{
+    public sealed class Callback<T>
+    {
+        public delegate void DispatchDelegate(T param);
+
+        private static readonly List<Callback<T>> s_registered = new List<Callback<T>>();
+
+        private readonly DispatchDelegate m_Func;
+
+        private Callback(DispatchDelegate func)
+        {
+            if (func == null)
+                throw new ArgumentNullException("func");
+            m_Func = func;
+            s_registered.Add(this);
+        }
+
+        public static Callback<T> Create(DispatchDelegate func)
+        {
+            return new Callback<T>(func);
+        }
+    }
+
+    public sealed class CallResult<T>
+    {
+        public delegate void APIDispatchDelegate(T param, bool bIOFailure);
+
+        private readonly APIDispatchDelegate m_Func;
+        private SteamAPICall_t m_hAPICall = SteamAPICall_t.Invalid;
+
+        private CallResult(APIDispatchDelegate func)
+        {
+            m_Func = func;
+        }
+
+        public static CallResult<T> Create(APIDispatchDelegate func)
+        {
+            return new CallResult<T>(func);
+        }
+
+        /// <summary>Waits for the result of this call (none comes for a call that could not be made).</summary>
+        public void Set(SteamAPICall_t hAPICall)
+        {
+            m_hAPICall = hAPICall;
+        }
+    }
+}
