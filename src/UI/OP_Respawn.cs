@@ -7,7 +7,6 @@ using Engine.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using GameDesign;
-using GameDesign.RaceImport;
 using Gameplay;
 using Player;
 
