@@ -1,5 +1,5 @@
 // Stand-in for the Steamworks enums that src/ reads: call results, voice results, lobby types,
-// lobby enter responses, lobby member changes and persona changes.
+// friend kinds, lobby enter responses, lobby member changes and persona changes.
 using System;
 
 namespace Steamworks
@@ -19,15 +19,18 @@ namespace Steamworks
         k_EVoiceResultOK = 0,
         k_EVoiceResultNotInitialized = 1,
         k_EVoiceResultNotRecording = 2,
-        k_EVoiceResultNoData = 3,
         k_EVoiceResultBufferTooSmall = 4
+    }
+
+    [Flags]
+    public enum EFriendFlags
+    {
+        k_EFriendFlagImmediate = 0x04
     }
 
     public enum ELobbyType
     {
         k_ELobbyTypePrivate = 0,
-        k_ELobbyTypeFriendsOnly = 1,
-        k_ELobbyTypePublic = 2,
         k_ELobbyTypeInvisible = 3
     }
 

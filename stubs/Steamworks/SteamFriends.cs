@@ -9,6 +9,16 @@ namespace Steamworks
             return string.Empty;
         }
 
+        public static int GetFriendCount(EFriendFlags iFriendFlags)
+        {
+            return 0;
+        }
+
+        public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags)
+        {
+            return CSteamID.Nil;
+        }
+
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
             return string.Empty;
