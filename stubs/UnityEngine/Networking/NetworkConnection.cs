@@ -277,6 +277,13 @@ namespace UnityEngine.Networking
             b.m_Peer = a;
         }
 
+        internal static void Unpair(NetworkConnection conn)
+        {
+            if (conn.m_Peer != null && conn.m_Peer.m_Peer == conn)
+                conn.m_Peer.m_Peer = null;
+            conn.m_Peer = null;
+        }
+
         public override string ToString()
         {
             return string.Format("hostId: {0} connectionId: {1} isReady: {2}", hostId, connectionId, isReady);

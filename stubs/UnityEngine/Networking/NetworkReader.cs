@@ -217,6 +217,26 @@ namespace UnityEngine.Networking
             return ReadBytes(count);
         }
 
+        public Vector2 ReadVector2()
+        {
+            return new Vector2(ReadSingle(), ReadSingle());
+        }
+
+        public Vector4 ReadVector4()
+        {
+            return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
+        }
+
+        public Color ReadColor()
+        {
+            return new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
+        }
+
+        public Color32 ReadColor32()
+        {
+            return new Color32(ReadByte(), ReadByte(), ReadByte(), ReadByte());
+        }
+
         public Vector3 ReadVector3()
         {
             return new Vector3(ReadSingle(), ReadSingle(), ReadSingle());

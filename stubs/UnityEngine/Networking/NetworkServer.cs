@@ -100,11 +100,14 @@ namespace UnityEngine.Networking
         {
             foreach (NetworkConnection conn in s_Connections.ToArray())
             {
-                if (conn != null)
-                {
+                if (conn == null)
+                    continue;
+                // The host's own client is stopped by its manager, not told that the server went.
+                if (conn.m_IsLocal)
+                    NetworkConnection.Unpair(conn);
+                else
                     conn.Disconnect();
-                    conn.Dispose();
-                }
+                conn.Dispose();
             }
             s_Connections.Clear();
             s_LocalConnections.Clear();
@@ -444,11 +447,11 @@ namespace UnityEngine.Networking
             msg.netId = identity.netId;
             foreach (NetworkConnection conn in s_Connections.ToArray())
             {
-                if (conn != null && !conn.m_IsLocal)
-                {
-                    conn.clientOwnedObjects.Remove(identity.netId);
+                if (conn == null || conn.m_IsLocal)
+                    continue;
+                conn.clientOwnedObjects.Remove(identity.netId);
+                if (conn.isReady)
                     conn.Send(MsgType.ObjectDestroy, msg);
-                }
             }
         }
 

@@ -221,11 +221,41 @@ namespace UnityEngine.Networking
             WriteBytesAndSize(buffer, buffer == null ? 0 : buffer.Length);
         }
 
+        public void Write(Vector2 value)
+        {
+            Write(value.x);
+            Write(value.y);
+        }
+
         public void Write(Vector3 value)
         {
             Write(value.x);
             Write(value.y);
             Write(value.z);
+        }
+
+        public void Write(Vector4 value)
+        {
+            Write(value.x);
+            Write(value.y);
+            Write(value.z);
+            Write(value.w);
+        }
+
+        public void Write(Color value)
+        {
+            Write(value.r);
+            Write(value.g);
+            Write(value.b);
+            Write(value.a);
+        }
+
+        public void Write(Color32 value)
+        {
+            Write(value.r);
+            Write(value.g);
+            Write(value.b);
+            Write(value.a);
         }
 
         public void Write(Quaternion value)
