@@ -1,6 +1,6 @@
 // Part of the UnityEngine.Networking stand-in: the engine updates its networking once a frame;
-// this hidden object does it in the stand-in's player loop (NetworkServer.Update, then every
-// NetworkClient.Update).
+// this hidden object does it in the stand-in's player loop (NetworkServer.Update, every
+// NetworkClient.Update, then the local-network discovery broadcasts).
 namespace UnityEngine.Networking
 {
     internal sealed class NetworkUpdater : MonoBehaviour
@@ -23,6 +23,7 @@ namespace UnityEngine.Networking
         {
             NetworkServer.Update();
             NetworkClient.UpdateClients();
+            NetworkDiscovery.UpdateAll();
         }
     }
 }
