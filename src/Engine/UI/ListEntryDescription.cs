@@ -30,5 +30,14 @@ namespace Engine.UI
         }
 
         public abstract bool IsValid();
+
+        /// <summary>
+        /// Called while the entry is the current one of a selected list, before the list moves on
+        /// up or down, so an entry can take left and right for itself by consuming the pad. Nothing
+        /// by default.
+        /// </summary>
+        public virtual void ProcessMoveEvent(Player.Persona persona)
+        {
+        }
     }
 }

@@ -2,8 +2,8 @@ namespace Engine.UI
 {
     /// <summary>
     /// The list control of a page: its rows and the kind of list that shows entries in them. When
-    /// it is the page's current selectable, up and down move through the entries; at either end
-    /// the press goes on to the page's navigation.
+    /// it is the page's current selectable, the current entry gets the pad first, then up and down
+    /// move through the entries; at either end the press goes on to the page's navigation.
     /// </summary>
     public class UiListDescription : UiSelectable
     {
@@ -88,6 +88,18 @@ namespace Engine.UI
 
                 if (input != null && m_listInstance != null)
                 {
+                    ListEntryDescription entry = m_listInstance.CurrentEntry;
+                    if (entry != null && persona != null)
+                    {
+                        entry.ProcessMoveEvent(persona);
+                        if (input.Consume)
+                        {
+                            // The entry changed itself; its row shows it on the next update.
+                            m_listInstance.SetDirty();
+                            return;
+                        }
+                    }
+
                     if (input._GetPressedDown() && m_listInstance.Move(1))
                     {
                         input.Consume = true;
