@@ -7,7 +7,7 @@ namespace UI
     /// <summary>
     /// Per-setting audio options, keyed by EAudioSettings.
     /// </summary>
-    [GameAsset(AssetLoadPriority.Normal, FriendlyName = "Audio Settings Properties", LoadAtStartup = true)]
+    [GameAsset(FriendlyName = "Audio Settings Properties", LoadAtStartup = true)]
     public class AudioSettingsProperties : ScriptableObject
     {
         [Serializable]

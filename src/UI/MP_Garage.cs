@@ -6,15 +6,12 @@ using UnityEngine.UI;
 using Gameplay;
 using Gameplay.Progression;
 using Engine.Audio;
-using Engine.Learning.MachineLearning;
 using Progression;
 using Progression.Shared;
 using static Progression.UnlockDescriptionTreeHelper;
 using GameDesign;
 using Player;
 using Engine;
-using Engine.Behaviour;
-using Engine.Behaviour.UI;
 using Engine.Collections;
 using Engine.UI;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using Engine;
-using Engine.Common;
-using Engine.Common.Logging;
 using Engine.UI;
 using Gameplay;
 using Gameplay.Progression;

@@ -1,6 +1,4 @@
 using Engine;
-using Engine.Common;
-using Engine.Input;
 using Engine.Online;
 using Engine.UI;
 using Gameplay;

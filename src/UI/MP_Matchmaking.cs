@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Engine;
 using Engine.Collections;
-using Engine.Events;
 using Engine.UI;
 using Player;
 using Gameplay;

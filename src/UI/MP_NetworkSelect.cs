@@ -1,6 +1,5 @@
 using UnityEngine;
 using Engine;
-using Engine.Networking;
 using Engine.UI;
 using Gameplay;
 using UnityEngine.UI;

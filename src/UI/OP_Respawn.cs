@@ -1,8 +1,6 @@
 using Engine;
 using Engine.Audio;
 using Engine.DataAccessSystem;
-using Engine.Input;
-using Engine.Serialization;
 using Engine.UI;
 using FMODUnity;
 using UnityEngine;

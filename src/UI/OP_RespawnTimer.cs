@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Engine;
-using Engine.Input;
 using Engine.UI;
 using Engine.Audio;
 using GameDesign;

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Engine.DataAccessSystem;
 using Engine;
-using Engine.Input;
 using Engine.UI;
 using OnlineServices;
 

@@ -2,7 +2,6 @@ using System.Text;
 using UnityEngine;
 using Engine;
 using Engine.UI;
-using Engine.Utilities;
 using Gameplay;
 
 namespace UI

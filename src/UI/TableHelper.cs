@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Engine;
 using Engine.UI;
-using Engine.Utilities;
 using Gameplay;
 
 namespace UI

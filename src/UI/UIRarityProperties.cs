@@ -1,6 +1,5 @@
 using System;
 using Engine;
-using Engine.Attributes;
 using Progression.Shared;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Engine;
-using Engine.Common;
 using Engine.UI;
 using Player;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Gameplay;
 using Player;
 using Engine;
 using Engine.UI;
-using Engine.Xml;
 using Engine.UiCommon;
 
 namespace UI

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace UI
 {
-	[GameAssetAttribute(GameAssetType.UiWeapon, LoadAtStartup = true, DrawObjectInspector = true, Category="UiWeapon")]
+	[GameAssetAttribute(GameAssetType.UI, LoadAtStartup = true, DrawObjectInspector = true, Category="UiWeapon")]
 	public class UiWeapon : ScriptableObject
 	{
 		[SerializeField] private Sprite m_sprite;

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Engine.UI
 {
-	[GameAsset(GameAssetUsage.Persistent, LoadAtStartup = true, Category="PopupTrigger", DrawObjectInspector=true)]
+	[GameAsset(GameAssetType.UI, LoadAtStartup = true, Category="PopupTrigger", DrawObjectInspector=true)]
 	public abstract class PopupTrigger : ScriptableObject, IActionOwner
 	{
 		[SerializeField] protected string	m_triggerName;

@@ -7,7 +7,7 @@ namespace Engine.UI
 	/// Loaded at startup so that GetButtonIcon can fetch this asset from GameAssetSystem on its
 	/// first call.
 	/// </summary>
-	[GameAsset(LoadAtStartupAttribute.ePlatformMask.All, FriendlyName = "UI Input Properties", DrawObjectInspector = true, LoadAtStartup = true) ]
+	[GameAsset(GameAssetType.UI, FriendlyName = "UI Input Properties", DrawObjectInspector = true, LoadAtStartup = true) ]
 	public class UiInputProperties : ScriptableObject
 	{
 		/// <summary>

@@ -6,7 +6,7 @@ namespace Engine.UI
     /// Tunable shake asset. Instances read these values every frame, so editing it changes shakes
     /// that are already playing.
     /// </summary>
-    [GameAsset((int)GameAsset.EAssetType.UiShake, LoadAtStartup = true, Category = "UiShake", DrawObjectInspector = true)]
+    [GameAsset(GameAssetType.UI, LoadAtStartup = true, Category = "UiShake", DrawObjectInspector = true)]
     public class UiShakeGenerator : ScriptableObject
     {
         #region Public Nested Types

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Engine.Utility;
 
 namespace Engine.UI
 {
