@@ -86,9 +86,9 @@ namespace GameDesign
 			float count01 = m_shape01Count.m_countOperators.Perform(shapeCount(ref context, m_shape01Count));
 			float count02 = m_shape02Count.m_countOperators.Perform(shapeCount(ref context, m_shape02Count));
 
-			// None leaves count02 untouched. Any other operator sets count02 = op(count02,
+			// Null leaves count02 untouched. Any other operator sets count02 = op(count02,
 			// count01), with shape 02 as the left operand.
-			if (m_byShape01Count != GDOperatorType.None)
+			if (m_byShape01Count != GDOperatorType.Null)
 			{
 				count02 = GDOperator.Perform(m_byShape01Count, count02, count01);
 			}

@@ -1,0 +1,7 @@
+namespace GameDesign
+{
+    [System.Serializable]
+    public class GDColourBlindMaterial
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GameDesign
+{
+    public abstract class GDProjectileSystemComponent : GDComponent
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+namespace GameDesign
+{
+    public class GDVehicleAnimations : ScriptableObject
+    {
+    }
+}

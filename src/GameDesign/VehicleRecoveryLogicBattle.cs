@@ -1,0 +1,6 @@
+namespace GameDesign
+{
+    public class VehicleRecoveryLogicBattle : VehicleRecoveryLogic
+    {
+    }
+}
