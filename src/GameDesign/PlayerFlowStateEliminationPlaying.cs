@@ -102,7 +102,7 @@ namespace GameDesign
                         }
                     }
                 }
-                else if (levelFlow.CurrentState >= ELevelFlowState.Finished)
+                else if (levelFlow.CurrentState >= ELevelFlowState.Finishing)
                 {
                     m_playerFlow.RequestStateChange(EPlayerFlowState.Finished, null);
                 }

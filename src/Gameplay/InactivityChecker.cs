@@ -135,9 +135,9 @@ namespace Gameplay
             if(m_isValidLobbyType)
             {
                 LevelFlow levelFlow = LevelFlow.Instance();
-                // The check runs only in states ordered before Quitting, so a kick is never
+                // The check runs only in states ordered before Finishing, so a kick is never
                 // triggered while already leaving the level.
-                if( levelFlow != null && levelFlow.CurrentState < ELevelFlowState.Quitting)
+                if( levelFlow != null && levelFlow.CurrentState < ELevelFlowState.Finishing)
                 {
                     bool isKickTime = HasBeenConstrainedForTooLong();
                     if(isKickTime)
@@ -178,7 +178,7 @@ namespace Gameplay
         {
             LevelFlow levelFlow = LevelFlow.Instance();
             LevelFlowElimination rawFlow = levelFlow as LevelFlowElimination;
-            if (rawFlow != null && rawFlow.CurrentState < ELevelFlowState.Quitting)
+            if (rawFlow != null && rawFlow.CurrentState < ELevelFlowState.Finishing)
             {
                 // Update the round marker we have for the last round with activity whenever:
                 // * the entrant has activity

@@ -28,9 +28,9 @@ namespace Gameplay
 
         public enum EUiNotification
         {
-            OvertimeActivated,
+            OnEnterOvertime,
 
-            Last
+            MAX
         }
 
         public delegate void OnStateChangedDelegate(ELevelFlowState previousState, ELevelFlowState newState);
@@ -376,9 +376,9 @@ namespace Gameplay
         public virtual EStartSequenceLights GetCountdownState()
         {
             EStartSequenceLights countdownStateId = EStartSequenceLights.Go;
-            // Before AreaIntro, or when Invalid, the countdown lights are hidden by default. A
+            // Before Intro, or when Invalid, the countdown lights are hidden by default. A
             // state that implements the countdown service overrides this value.
-            if (m_currentState < ELevelFlowState.AreaIntro || m_currentState == ELevelFlowState.Invalid)
+            if (m_currentState < ELevelFlowState.Intro || m_currentState == ELevelFlowState.Invalid)
             {
                 countdownStateId = EStartSequenceLights.Hidden;
             }

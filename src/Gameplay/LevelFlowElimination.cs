@@ -6,7 +6,6 @@ using Engine.Graphics;
 using GameDesign;
 using Player;
 using NetworkUtils;
-using Rpc;
 using UI;
 using UnityEngine;
 
@@ -252,7 +251,7 @@ namespace Gameplay
       m_queuedEntrantEliminations.Add(entrant);
 
       GDEventSystem.Instance().RegisterLevelFlowNotification(
-        (int)ELevelFlowNotification.LocalEntrantEliminated, 
+        (int)LevelFlowNotification.EntrantEliminated, 
         0, 
         entrant);
 

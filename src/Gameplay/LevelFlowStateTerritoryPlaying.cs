@@ -77,7 +77,7 @@ namespace Gameplay
 					territoryCount = m_territoryFlow.Territories.Count;
 	
 					// Check if we have one territory already active
-					if ( m_lastActiveTerritoryIndex > 0 && m_lastActiveTerritoryIndex < territoryCount && m_territoryFlow.Territories[ m_lastActiveTerritoryIndex ].CurrentState != TerritoryState.Inactive )
+					if ( m_lastActiveTerritoryIndex > 0 && m_lastActiveTerritoryIndex < territoryCount && m_territoryFlow.Territories[ m_lastActiveTerritoryIndex ].CurrentState != GDContraptionTerritory.EState.eIdle )
 					{
 						activateNextTerritory = false;
 					}
@@ -88,7 +88,7 @@ namespace Gameplay
 						{
 							GDContraptionTerritory territory = m_territoryFlow.Territories[ territoryIndex ];
 		
-							if( territory.CurrentState != TerritoryState.Inactive )
+							if( territory.CurrentState != GDContraptionTerritory.EState.eIdle )
 							{
 								activateNextTerritory = false;
 								break;
@@ -142,7 +142,7 @@ namespace Gameplay
 			if ( (m_lastRemainingTime / 10) != (seconds / 10) )
 			{
 				m_lastRemainingTime = seconds;
-				GDEventSystem.Instance().RegisterLevelFlowNotification( GDEventType.TimeRemaining, m_lastRemainingTime+1 );
+				GDEventSystem.Instance().RegisterLevelFlowNotification( (int)LevelFlowNotification.TimeRemaining, m_lastRemainingTime+1 );
 			}
 		}
 
@@ -156,7 +156,7 @@ namespace Gameplay
 			
 			for( ;territoryIndex < territoryCount; territoryIndex++ )
 			{
-				if (m_territoryFlow.Territories[territoryIndex].CurrentState != TerritoryState.Inactive )
+				if (m_territoryFlow.Territories[territoryIndex].CurrentState != GDContraptionTerritory.EState.eIdle )
 				{
 					break;
 				}
@@ -179,7 +179,7 @@ namespace Gameplay
 			{
 				GDContraptionTerritory territory = m_territoryFlow.Territories[ territoryIndex ];
 				
-				if( territory.CurrentState != TerritoryState.Inactive )
+				if( territory.CurrentState != GDContraptionTerritory.EState.eIdle )
 				{
 					result = new GenericTransform( territory.transform );
 					break;

@@ -41,8 +41,8 @@ namespace Gameplay
 
 			TutorialModule.ETutorialStage activeStage = TutorialModule.Instance().GetCurrentTutorialStageId();
 
-			// Relies on the stage enum order: Pickups and every later stage enable health pickups.
-			if(activeStage >= TutorialModule.ETutorialStage.Pickups)
+			// Relies on the stage enum order: HaveFun (free play) and every later stage enable health pickups.
+			if(activeStage >= TutorialModule.ETutorialStage.HaveFun)
 			{
 				healthPickupActivationStatus = GameDesign.GDObjectStatus.Active;
 			}

@@ -32,10 +32,10 @@ namespace Gameplay
 				GDObjectRegistry.GetObjectsOfCategory (GDObjectCategory.NerfPickup, m_nerfPickupObjects);
 			}
 
-			// Spawn nerf pickup caches only from FreeRoam
-			GDObjectStatus nerPickupObjectsStatus = ( tutorialStage < Tutorials.TutorialModule.ETutorialStage.FreeRoam ) ? GDObjectStatus.Disabled : GDObjectStatus.Active;
+			// Spawn nerf pickup caches only from HaveFun (free play)
+			GDObjectStatus nerPickupObjectsStatus = ( tutorialStage < Tutorials.TutorialModule.ETutorialStage.HaveFun ) ? GDObjectStatus.Disabled : GDObjectStatus.Active;
 			// This relies on ETutorialStage ordering: every stage that compares lower than
-			// FreeRoam disables the pickups. Null entries are skipped.
+			// HaveFun disables the pickups. Null entries are skipped.
 			for (int iNerfObj = 0, nerfObjCount = m_nerfPickupObjects.Count; iNerfObj < nerfObjCount; ++iNerfObj)
 			{
 				GDObject nerfObject = m_nerfPickupObjects [iNerfObj];

@@ -63,7 +63,7 @@ namespace Gameplay
 					if (lightState == EStartSequenceLights.Light1)
 					{
 						// First light => play sounds.
-						GDEventSystem.Instance().RegisterLevelFlowNotification(default(LevelFlow.ELevelFlowUiNotification));
+						GDEventSystem.Instance().RegisterLevelFlowNotification((int)default(LevelFlow.EUiNotification));
 					}
 				}
 			}

@@ -40,7 +40,7 @@ namespace Tutorials
       base.Update(timeStep);
       LevelFlow instance = LevelFlow.Instance();
       // Relies on Finished and every later state ranking after it in ELevelFlowState order.
-      if (instance != null && instance.CurrentState >= ELevelFlowState.Finished)
+      if (instance != null && instance.CurrentState >= ELevelFlowState.Finishing)
       {
         // While the weapon message is still showing the stage change waits;
         // ShouldCloseNotification asks for it to be closed.
@@ -77,7 +77,7 @@ namespace Tutorials
     {
       bool flag = false;
       LevelFlow instance = LevelFlow.Instance();
-      if (instance != null && instance.CurrentState >= ELevelFlowState.Finished)
+      if (instance != null && instance.CurrentState >= ELevelFlowState.Finishing)
         flag = true;
       return flag;
     }

@@ -644,11 +644,11 @@ namespace Tutorials
 		protected virtual void RequestStageChange(TutorialModule.ETutorialStage nextStageId)
 		{
 			TutorialModule tutorialManager = TutorialModule.Instance();
-			// Stages below BaseReachableTutorialStages can move anywhere; once the current stage
+			// Stages below HaveFun (free play) can move anywhere; once the current stage
 			// is at or past that mark, a request to go back below it is silently ignored, so later
 			// stages cannot fall back into earlier ones.
-			if (((int)tutorialManager.GetCurrentTutorialStageId() < (int)TutorialModule.ETutorialStage.BaseReachableTutorialStages) ||
-				((int)nextStageId >= (int)TutorialModule.ETutorialStage.BaseReachableTutorialStages))
+			if (((int)tutorialManager.GetCurrentTutorialStageId() < (int)TutorialModule.ETutorialStage.HaveFun) ||
+				((int)nextStageId >= (int)TutorialModule.ETutorialStage.HaveFun))
 			{
 				tutorialManager.SetCurrentTutorialStageId(nextStageId);
 			}

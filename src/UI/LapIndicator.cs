@@ -55,7 +55,7 @@ namespace UI
                     ELevelFlowState levelState = levelFlow.CurrentState;
                     // Only updated from Playing up to just before Finished, so the final lap text
                     // stays on screen afterwards.
-                    if (levelState >= ELevelFlowState.Playing && levelState < ELevelFlowState.Finished)
+                    if (levelState >= ELevelFlowState.Playing && levelState < ELevelFlowState.Finishing)
                     {
                         int currentLapIndex = m_currentLapIndex;
 
