@@ -2,7 +2,6 @@ using UnityEngine;
 using Engine;
 using Engine.UI;
 using Engine.UiCommon;
-using DataCollect;
 using OnlineServices;
 using Player;
 using UI;
