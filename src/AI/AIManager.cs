@@ -464,7 +464,7 @@ namespace AI
 
             // Lists that belong to one archetype stay null in the other: spline obstacles in
             // battle levels, and waypoints, links, drop zones and flags in race levels.
-            if (levelLoader.GameArchetype == EGameArchetype.Race)
+            if (levelLoader.GameArchetype == EGameArchetype.Racing)
             {
                 m_splineObstacles = FindObjectsOfType<AIObstacle>();
             }
@@ -686,7 +686,7 @@ namespace AI
             }
 
             if (eventData.EnumValue == (int)ActiveObjectNotification.BombDropped ||
-                    eventData.EnumValue == (int)ActiveObjectNotification.BombReturned ||
+                    eventData.EnumValue == (int)ActiveObjectNotification.BombSpawned ||
                     eventData.EnumValue == (int)ActiveObjectNotification.BombScored ||
                     eventData.EnumValue == (int)ActiveObjectNotification.BombTaken)
             {

@@ -300,7 +300,7 @@ namespace AI
 							break;
 						}
 						
-						if(manager.ActiveObjectState == ActiveObjectNotification.BombInPlay)
+						if(manager.ActiveObjectState == ActiveObjectNotification.BombSpawned)
 						{
 							_logic.LocStateSeeking.Setup(manager.Bomb, true, manager.Bomb.Bounds.extents.x, true);
 							_logic.ChangeLocomotionState(_logic.LocStateSeeking);

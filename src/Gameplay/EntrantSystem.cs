@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Common;
 using GameDesign;
 using Player;
 using System;

@@ -3,11 +3,6 @@ using UnityEngine;
 
 namespace Gameplay
 {
-    // Define the property of each entity in this enumeration in the StartSequenceData;
-    public enum EStartSequenceIntroCamera { AtGridPosition, BirdsEyeView0, BirdsEyeView1, CloseUp };
-    public enum EStartSequenceLights { Disabled, Enabled, };
-    public enum EStartSequenceOsdElement { Disabled, Visible, }
-
     // Elements used to describe an element, and its start time, in a sequence.
     [Serializable]
     public class StartSequenceTimes<EnumType> : Engine.EnumeratedValues<EnumType, StartSequenceTimeEntry> where EnumType : struct, IConvertible

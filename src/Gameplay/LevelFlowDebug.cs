@@ -1,4 +1,3 @@
-using Engine.Common.Logging;
 using UnityEngine;
 
 namespace Gameplay {

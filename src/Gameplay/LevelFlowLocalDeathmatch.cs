@@ -4,7 +4,6 @@ using UnityEngine;
 using Engine;
 using Engine.Graphics;
 using Engine.Audio;
-using Network;
 
 using GameDesign;
 

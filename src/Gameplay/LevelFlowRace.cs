@@ -5,10 +5,7 @@ using UnityEngine;
 
 using Engine;
 using Engine.Graphics;
-using Engine.Input;
-using Engine.Traffic;
 using Engine.Audio;
-using Network;
 
 using GameDesign;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Engine.Logging;
-using Gameplay.UI;
 using Gameplay;
 
 
@@ -45,7 +43,7 @@ namespace Gameplay
             {
                 GameDesign.GDEntrantObject entrant = es.GetEntrant(iter);
 
-                playerFlow = entrant.PlayerFlow;
+                playerFlow = entrant.PlayerFlow.PlayerFlow;
                 // Every entrant is asked to finish when this state begins. The state then waits
                 // for all of them to report Finished.
                 playerFlow.RequestFinish(false);
@@ -95,7 +93,7 @@ namespace Gameplay
             for (int vehicleIndex = 0; vehicleIndex < vehicleCount; ++vehicleIndex)
             {
                 GameDesign.GDEntrantObject entrant = entrantSys.GetEntrant(vehicleIndex);
-                GameDesign.PlayerFlow playerFlow = entrant.PlayerFlow;
+                GameDesign.PlayerFlow playerFlow = entrant.PlayerFlow.PlayerFlow;
                 if (playerFlow.CurrentState == GameDesign.EPlayerFlowState.Finished)
                 {
                     vehicleFinishedCount++;

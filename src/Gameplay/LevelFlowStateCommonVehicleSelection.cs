@@ -1,4 +1,3 @@
-using Engine.Common.Logging;
 using UnityEngine;
 using Multiplayer;
 
@@ -219,7 +218,7 @@ namespace Gameplay {
 
                             // Is it loaded?
                             if (!vehicleLoader.IsLoaded(choice)) {
-                                vehicleLoader.StartLoading(choice);
+                                vehicleLoader.StartLoading(choice, null);
                                 allVehiclesAreSelectedAndLoaded = false;
                             }
                         }

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Engine;
 using Engine.Audio;
-using Network;
 
 using GameDesign;
 

@@ -1,4 +1,3 @@
-using Gameplay.Networking;
 using GameDesign;
 using Engine;
 

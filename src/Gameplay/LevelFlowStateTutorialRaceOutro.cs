@@ -1,5 +1,4 @@
 using GameDesign;
-using Gameplay.Networking;
 using Player;
 using Engine;
 

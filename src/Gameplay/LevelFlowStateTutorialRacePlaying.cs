@@ -1,5 +1,4 @@
 using GameDesign;
-using Gameplay.Networking; 
 
 namespace Gameplay
 {

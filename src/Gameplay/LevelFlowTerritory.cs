@@ -5,7 +5,6 @@ using Engine;
 using Progression;
 using Player;
 using GameDesign;
-using Network;
 
 namespace Gameplay
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Gameplay.Networking;
 using GameDesign;
 using Engine;
 

@@ -1,9 +1,5 @@
 using Engine;
-using Engine.Common;
-using Engine.Data;
 using Engine.DataAccessSystem;
-using Engine.Math;
-using Engine.Serializer;
 using System.Text;
 using Multiplayer;
 using Gameplay;

@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Common;
 using Engine.DataAccessSystem;
 using System.Collections.Generic;
 using UI;

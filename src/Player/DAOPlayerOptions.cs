@@ -1,7 +1,6 @@
 using Engine;
 using Engine.DataAccessSystem;
 using Engine.Audio;
-using Engine.Common.AnyOf;
 using UI;
 using UnityEngine;
 using Engine.Graphics;

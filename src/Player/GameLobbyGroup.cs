@@ -1182,7 +1182,7 @@ namespace Player
             DataObject dataObject = persona.DataManager.DataObjectArray[dataObjectIndex];
             DONetworked netDao = dataObject as DONetworked;
 
-            uint usedPropertyFlag = netDao.UsedPropertyFlag;
+            DataAccessPropertyFlags usedPropertyFlag = netDao.UsedPropertyFlag;
             DONetworked.DONetworkedMessage destMessage = netDao.NetworkDataBlob;
             destMessage.m_netId = networkDataBlob.NetId;
             destMessage.m_reader = networkDataBlob.m_reader;

@@ -83,7 +83,7 @@ namespace Gameplay.Progression
         public void SelectDefault(DataAccessManager dataManager, EVehicleCustomisationType type, VehicleProperties vehicleReference)
         {
             var daoPlayerCustomisations = dataManager.GetDAO<DAOPlayerCustomisation>();
-            VehicleChoice vehicleCustomisation = daoPlayerCustomisations.GetVehicleCustomisation(vehicleReference);
+            VehicleChoice vehicleCustomisation = daoPlayerCustomisations.GetVehicleCustomisation(vehicleReference, null);
 
             ProgressionSystem ps = ProgressionSystem.Instance();
             global::Progression.UnlockDescriptionTreeHelper.TreeNode unlockDescriptionsTree = ps.UnlockDescriptionsTree;

@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Module;
 using Engine.UiCommon;
 using Player;
 using System;
