@@ -1,10 +1,7 @@
 using Engine;
 using Engine.Audio;
 using Engine.DataAccessSystem;
-using Engine.Input;
-using Engine.Serialization;
 using Engine.UI;
-using FMODUnity;
 using UnityEngine;
 using UnityEngine.UI;
 using GameDesign;
