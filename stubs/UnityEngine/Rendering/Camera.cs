@@ -14,6 +14,11 @@ namespace UnityEngine
     {
         private static Camera s_current;
 
+        static Camera()
+        {
+            EngineLoop.s_renderCameras = RenderAll;
+        }
+
         private readonly Dictionary<CameraEvent, List<CommandBuffer>> m_commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
         private bool m_hasProjectionMatrix;
         private Matrix4x4 m_projectionMatrix;
@@ -287,43 +292,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Renders every enabled camera by depth, and sends OnRenderObject to all scripts within each camera's render.</summary>
-        public static void RenderAll()
+        /// <summary>Renders every enabled camera, by depth; the player loop calls this where the cameras render.</summary>
+        internal static void RenderAll()
         {
             foreach (Camera camera in AllCameras)
             {
-                if (camera == null || !camera.isActiveAndEnabled)
-                    continue;
-                camera.Render();
-                Camera previous = s_current;
-                s_current = camera;
-                try
-                {
-                    foreach (MonoBehaviour behaviour in LiveBehaviours())
-                        EngineLoop.Send(behaviour, "OnRenderObject");
-                }
-                finally
-                {
-                    s_current = previous;
-                }
+                if (camera != null && camera.isActiveAndEnabled)
+                    camera.Render();
             }
-        }
-
-        private static List<MonoBehaviour> LiveBehaviours()
-        {
-            List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-            foreach (SceneData scene in SceneManager.LoadedScenes())
-            {
-                foreach (GameObject root in scene.m_roots.ToArray())
-                {
-                    foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>())
-                    {
-                        if (behaviour.isActiveAndEnabled && behaviour.m_started)
-                            behaviours.Add(behaviour);
-                    }
-                }
-            }
-            return behaviours;
         }
 
         private void SendToScripts(string methodName)
