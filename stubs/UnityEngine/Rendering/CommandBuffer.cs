@@ -119,6 +119,11 @@ namespace UnityEngine.Rendering
             });
         }
 
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+        {
+            GetTemporaryRT(nameID, width, height, depthBuffer, filter, format, readWrite, 1);
+        }
+
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format)
         {
             GetTemporaryRT(nameID, width, height, depthBuffer, filter, format, RenderTextureReadWrite.Default, 1);
