@@ -61,7 +61,12 @@ namespace UnityEngine
                     return null;
                 return Instance(0);
             }
-            set { sharedMaterial = value; }
+            set
+            {
+                // A material given this way is the renderer's own: it is not copied again.
+                sharedMaterial = value;
+                m_instanced[0] = true;
+            }
         }
 
         /// <summary>This renderer's own copies of all its materials.</summary>
@@ -74,7 +79,12 @@ namespace UnityEngine
                     copies[i] = Instance(i);
                 return copies;
             }
-            set { sharedMaterials = value; }
+            set
+            {
+                sharedMaterials = value;
+                for (int i = 0; i < m_instanced.Length; i++)
+                    m_instanced[i] = true;
+            }
         }
 
         private Material Instance(int index)
