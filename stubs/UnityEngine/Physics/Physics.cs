@@ -1,7 +1,7 @@
 // Stand-in for the engine's Physics: queries (rays, sphere sweeps, overlaps) answered from the
-// colliders that exist, by their simple world shapes; and, once each fixed step, the trigger and
-// collision messages for the pairs of colliders that overlap. There is no simulation: bodies move
-// only as the code moves them.
+// colliders that exist, by their simple world shapes; and Simulate, the engine's step after each
+// fixed update, which sends the trigger and collision messages for the pairs of colliders that
+// overlap. There is no simulation: bodies move only as the code moves them.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
