@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using PlayerInput;
 using Gameplay;
 using Engine;
 using Steam;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Engine;
-using Engine.Animation;
 using GameDesign;
 using Gameplay;
 using Rendering;

@@ -5,19 +5,15 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using Engine;
-using Engine.MathDefs;
 
 using Gameplay;
 using Gameplay.Progression;
 using Player;
 using UI;
-using Environment;
 using Multiplayer;
-using Gameplay.Dash;
 using Engine.UI;
 using OnlineServices;
 using OnlineServices.Contracts;
-using OnlineServices.Events;
 using Gameplay.Mutator;
 using Tutorials;
 

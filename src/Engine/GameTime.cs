@@ -1,4 +1,3 @@
-using Packages.Engine.Scripts.Runtime.DevTools;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using Engine.LiveLink;
-using SolmeVio;
 
 
 namespace Engine
