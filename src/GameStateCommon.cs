@@ -1,7 +1,6 @@
 using Engine;
 using Multiplayer;
 using Gameplay;
-using Engine.Common.Strings;
 
 public abstract class GameStateCommon : GameState
 {
@@ -19,16 +18,16 @@ public abstract class GameStateCommon : GameState
     }
 
     /// <summary>
-    /// Network quit handling only happens for errors at or above hard-error level, and only in
-    /// lobbies other than local, tutorial or unknown.
+    /// Network quit handling only happens when this player leaves (Quit or a later reason, not
+    /// finishing or following the host), and only in lobbies other than local, tutorial or debug.
     /// </summary>
     protected void SendQuitMessage()
     {
-        if (GameStateManager.Instance().ErrorId >= Engine.EGSENUM.E_ERROR_ID.MM_HardError)
+        if (GameStateManager.Instance().ErrorId >= GameStateManager.Error.Quit)
         {
             if (LevelLoadingContext.Instance().LobbyType != ELobbyType.Local &&
                 LevelLoadingContext.Instance().LobbyType != ELobbyType.Tutorial &&
-                LevelLoadingContext.Instance().LobbyType != ELobbyType.Unknown)
+                LevelLoadingContext.Instance().LobbyType != ELobbyType.Debug)
             {
                 MMNetworkManager.HandlePlayerQuitGame();
             }

@@ -113,7 +113,7 @@ public class GameStateFrontend
             // open is still shut down.
             if (gameLobby.IsActive)
             {
-                gameLobby.ShutdownLobby();
+                gameLobby.ShutdownLobby(null);
             }
             // and return to Quickmatch mode for the frontend
             LevelLoadingContext.Instance().LobbyType = Gameplay.ELobbyType.Quick;

@@ -166,7 +166,7 @@ public class GameStateLevel
         // exists it keeps waiting.
         if(Gameplay.LevelFlow.Instance() != null)
         {
-            if(Gameplay.LevelFlow.Instance().CurrentState > Gameplay.LevelFlow.EState.Intro)
+            if(Gameplay.LevelFlow.Instance().CurrentState > Gameplay.ELevelFlowState.Intro)
             {
                 HasFinishedActivating = true;
             }
@@ -258,9 +258,9 @@ public class GameStateLevel
                 case EResults.Finish:
                     {
                         MP_Finish pageFinish = Engine.UI.MenuSystem.Instance().GetPageById(MP_Finish.c_pageId) as MP_Finish;
-                        // Victory waits for level flow to reach at least QuitUpdate, so the finish
+                        // Victory waits for level flow to reach the outro, so the finish
                         // page stays up until the race is winding down.
-                        if (pageFinish != null && pageFinish.State == Engine.UI.UiPage.EState.eState_On && pageFinish.IsReady() && Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.LevelFlow.EState.QuitUpdate)
+                        if (pageFinish != null && pageFinish.State == Engine.UI.UiPage.EState.eState_On && pageFinish.IsReady() && Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.ELevelFlowState.Outro)
                         {
                             m_results = EResults.Victory;
                             Engine.UI.EngineUiModule.Instance().TriggerUIFadeOn();
@@ -302,7 +302,7 @@ public class GameStateLevel
                 {
 
                     // Check if we've lost the online connection during an online game
-                    if (Engine.GameStateManager.Instance().ErrorId == GameStateManager.Error.None && LevelLoadingContext.Instance().LobbyType != ELobbyType.Local && LevelLoadingContext.Instance().LobbyType != ELobbyType.None && LevelLoadingContext.Instance().LobbyType != ELobbyType.Tutorial)
+                    if (Engine.GameStateManager.Instance().ErrorId == GameStateManager.Error.None && LevelLoadingContext.Instance().LobbyType != ELobbyType.Local && LevelLoadingContext.Instance().LobbyType != ELobbyType.Debug && LevelLoadingContext.Instance().LobbyType != ELobbyType.Tutorial)
                     {
                         if (UiServer.Instance().ConnectionStatus.Status != UI.OnlineStatus.StatusType.Online)
                         {
@@ -323,7 +323,7 @@ public class GameStateLevel
                 // If you have finished then set the state.
                 else
                 {
-                    if (Engine.GameStateManager.Instance().ErrorId == GameStateManager.Error.None && LevelLoadingContext.Instance().LobbyType != ELobbyType.Local && LevelLoadingContext.Instance().LobbyType != ELobbyType.None && LevelLoadingContext.Instance().LobbyType != ELobbyType.Tutorial)
+                    if (Engine.GameStateManager.Instance().ErrorId == GameStateManager.Error.None && LevelLoadingContext.Instance().LobbyType != ELobbyType.Local && LevelLoadingContext.Instance().LobbyType != ELobbyType.Debug && LevelLoadingContext.Instance().LobbyType != ELobbyType.Tutorial)
                     {
                         if (UiServer.Instance().ConnectionStatus.Status != UI.OnlineStatus.StatusType.Online)
                         {
@@ -348,8 +348,8 @@ public class GameStateLevel
                                 {
                                     Tutorials.TutorialModule TutModule = Tutorials.TutorialModule.Instance();
                                     // A tutorial left through an error is marked complete only up
-                                    // to the Exit stage.
-                                    if(TutModule.GetCurrentTutorialStageId() <= Tutorials.TutorialModule.ETutorialStages.Exit )
+                                    // to the QuitOrContinue stage.
+                                    if(TutModule.GetCurrentTutorialStageId() <= Tutorials.TutorialModule.ETutorialStage.QuitOrContinue )
                                     {
                                         Tutorials.TutorialModule.Instance().SetTutorialComplete();
                                     }   
@@ -424,7 +424,7 @@ public class GameStateLevel
         {
             Gameplay.ELobbyType lobbyType = LevelLoadingContext.Instance().LobbyType;
             // Only offline play stops time; online races keep running while the pause UI shows.
-            bool offlineMode = lobbyType == Gameplay.ELobbyType.Tutorial || lobbyType == Gameplay.ELobbyType.Local || lobbyType == Gameplay.ELobbyType.None;
+            bool offlineMode = lobbyType == Gameplay.ELobbyType.Tutorial || lobbyType == Gameplay.ELobbyType.Local || lobbyType == Gameplay.ELobbyType.Debug;
             if(isPaused)
             {
                 Engine.Audio.AudioSystem.Instance().m_flowManager.Pause(true, !offlineMode, triggeredByNotification);
@@ -461,8 +461,8 @@ public class GameStateLevel
             {
                 Gameplay.LevelFlow levelFlow = Gameplay.LevelFlow.Instance();
                 // Another entrant finishing ends the race for the local player only once level
-                // flow is past QuitCheck.
-                if(levelFlow.CurrentState > Gameplay.LevelFlow.EState.QuitCheck)
+                // flow is past Finishing, in the outro.
+                if(levelFlow.CurrentState > Gameplay.ELevelFlowState.Finishing)
                 {
                     TriggerFinish();
                 }
@@ -562,7 +562,7 @@ public class GameStateLevel
             Gameplay.ELobbyType lobbyType = context.LobbyType;
             switch(lobbyType)
             {
-                case Gameplay.ELobbyType.None:
+                case Gameplay.ELobbyType.Debug:
                     // The page check keeps repeated finish triggers from pushing the same page
                     // twice.
                     if(!Engine.UI.MenuSystem.Instance().GetPageIsActiveOrNext(MP_ResultsRace.c_pageId))
@@ -626,7 +626,7 @@ public class GameStateLevel
                         Player.DAOLobby pDAOLobby = oPersonaCur.GetDAO<Player.DAOLobby>();
                         if (pDAOLobby != null)
                         {
-                            if (pDAOLobby.TeamChoice == Player.ETeamAllegianceId.Blade)
+                            if (pDAOLobby.TeamChoice == Gameplay.TeamManager.TeamID.TeamA)
                             {
                                 ++nBladeTeamCount;
                             }

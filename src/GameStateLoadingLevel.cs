@@ -134,7 +134,7 @@ public class GameStateLoadingLevel : GameStateCommon
 
 			// Any error at or above ForcedQuitHostDisconnected aborts straight to unloading, and
 			// Idle stops the switch below from advancing the sync.
-			if (GameStateManager.Instance().ErrorId >= GameStateManager.Error.ForcedQuitHostDisconnected)
+			if (GameStateManager.Instance().ErrorId >= GameStateManager.Error.ForcedQuitHostLeft)
 			{
 				GameState.TriggerStateChange<GameStateUnloadingLevel>();
 				m_state = EState.Idle;

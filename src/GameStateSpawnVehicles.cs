@@ -121,7 +121,7 @@ public class GameStateSpawnVehicles : GameStateCommon
 				UiServer.Instance().TriggerNetworkAutoQuitGame(UiServer.AutoQuitReason.eNetworkError);
 			}
 
-			if (GameStateManager.Instance().ErrorId >= GameStateManager.Error.ForcedQuitHostDisconnected)
+			if (GameStateManager.Instance().ErrorId >= GameStateManager.Error.ForcedQuitHostLeft)
 			{
 				GameState.TriggerStateChange<GameStateUnloadingLevel>();
 				m_state = EState.Idle;

@@ -83,7 +83,7 @@ public class GameStateUnloadingFrontend : GameStateCommon
 					if(wantsToLoadNextState)
 					{
 						// If idle go to level loading, if coming in with error then head back to frontend
-						if ( GameStateManager.Instance().ErrorId == GameStateManager.Error.Idle )
+						if ( GameStateManager.Instance().ErrorId == GameStateManager.Error.None )
 						{
 							GameState.TriggerStateChange<GameStateLoadingLevel>();
 						}

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using Gameplay;
+using GameDesign;
 
 public class GameSubsystemManager : Engine.GameModule
 {

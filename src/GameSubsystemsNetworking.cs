@@ -76,9 +76,9 @@ public class GameSubsystemsNetworking
         {
             if (NetworkServer.active)
             {
-                NetworkServer.RegisterHandler(Multiplayer.MessageType.GameSubsystemMsg, OnReceiveGameSubsystemMessage);
+                NetworkServer.RegisterHandler((short)Multiplayer.MessageType.GameSubsystemMessage, OnReceiveGameSubsystemMessage);
             }
-            NetworkManager.singleton.client.RegisterHandler(Multiplayer.MessageType.GameSubsystemMsg, OnReceiveGameSubsystemMessage);
+            NetworkManager.singleton.client.RegisterHandler((short)Multiplayer.MessageType.GameSubsystemMessage, OnReceiveGameSubsystemMessage);
         }
     }
     
@@ -88,9 +88,9 @@ public class GameSubsystemsNetworking
 		{
 			if (NetworkServer.active)
 			{
-				NetworkServer.UnregisterHandler(Multiplayer.MessageType.GameSubsystemMsg);
+				NetworkServer.UnregisterHandler((short)Multiplayer.MessageType.GameSubsystemMessage);
 			}
-			NetworkManager.singleton.client.UnregisterHandler(Multiplayer.MessageType.GameSubsystemMsg);
+			NetworkManager.singleton.client.UnregisterHandler((short)Multiplayer.MessageType.GameSubsystemMessage);
 		}
 	}
 
@@ -120,7 +120,7 @@ public class GameSubsystemsNetworking
     {
         FinishMessage(subsystem, command, writer);
         // Sends through the client connection, so on a host it loops back to the local server.
-        NetworkManager.singleton.client.SendByChannel(Multiplayer.MessageType.GameSubsystemMsg, m_message, channel);
+        NetworkManager.singleton.client.SendByChannel((short)Multiplayer.MessageType.GameSubsystemMessage, m_message, channel);
     }
 
     public void SendGameSubsystemMessageToClients(GameSubsystem subsystem, uint command, NetworkUtils.Writer writer, int channel)
@@ -135,7 +135,7 @@ public class GameSubsystemsNetworking
             NetworkConnection conn = NetworkServer.connections[i];
             if (conn != null && conn != localConnection)
             {
-                conn.SendByChannel(Multiplayer.MessageType.GameSubsystemMsg, m_message, channel);
+                conn.SendByChannel((short)Multiplayer.MessageType.GameSubsystemMessage, m_message, channel);
             }
         }
     }

@@ -725,14 +725,14 @@ public class LevelLoadingContext : GameData
     { 
         // check for layers overriding.
         LevelManager levelManager = LevelManager.Instance();
-        // Layers are scanned in enum order, skipping None and MainDesign. The first enabled layer
+        // Layers are scanned in enum order, skipping MainArt and MainDesign. The first enabled layer
         // decides the mode, and later layers are ignored.
         int layerTypeCount = (int)(LevelLayer)EnumUtils.Count<LevelLayer>();
 
         for ( int layerTypeIndex = 0; layerTypeIndex < layerTypeCount; ++layerTypeIndex )
         {
             LevelLayer layerType = ( LevelLayer ) layerTypeIndex;
-            if ( layerType != LevelLayer.None && layerType != LevelLayer.MainDesign && levelManager.IsLayerEnabled(layerType) )
+            if ( layerType != LevelLayer.MainArt && layerType != LevelLayer.MainDesign && levelManager.IsLayerEnabled(layerType) )
             {
                 // we're using a layer based mode - pick the right one.
                 switch ( layerType )

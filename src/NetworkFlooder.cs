@@ -415,9 +415,9 @@ public class NetworkFlooder : Engine.GameModule
         {
             if (NetworkServer.active)
             {
-                NetworkServer.RegisterHandler(Multiplayer.MessageType.NetworkFlood, OnReceiveFloodMessage);
+                NetworkServer.RegisterHandler((short)Multiplayer.MessageType.NetworkFlooder, OnReceiveFloodMessage);
             }
-            NetworkManager.singleton.client.RegisterHandler(Multiplayer.MessageType.NetworkFlood, OnReceiveFloodMessage);
+            NetworkManager.singleton.client.RegisterHandler((short)Multiplayer.MessageType.NetworkFlooder, OnReceiveFloodMessage);
         }
     }
     public void UnregisterNetworkMessageHandlers()
@@ -426,9 +426,9 @@ public class NetworkFlooder : Engine.GameModule
         {
             if (NetworkServer.active)
             {
-                NetworkServer.UnregisterHandler(Multiplayer.MessageType.NetworkFlood);
+                NetworkServer.UnregisterHandler((short)Multiplayer.MessageType.NetworkFlooder);
             }
-            NetworkManager.singleton.client.UnregisterHandler(Multiplayer.MessageType.NetworkFlood);
+            NetworkManager.singleton.client.UnregisterHandler((short)Multiplayer.MessageType.NetworkFlooder);
         }
     }
 
@@ -473,11 +473,11 @@ public class NetworkFlooder : Engine.GameModule
         // connection is fully established.
         if (NetworkServer.active)
         {
-            NetworkServer.SendByChannelToAll(Multiplayer.MessageType.NetworkFlood, m_cachedMessage, channel);
+            NetworkServer.SendByChannelToAll((short)Multiplayer.MessageType.NetworkFlooder, m_cachedMessage, channel);
         }
         else if (NetworkManager.singleton.client.AsyncConnectionState == NetworkClient.ConnectState.Connected)
         {
-            NetworkManager.singleton.client.SendByChannel(Multiplayer.MessageType.NetworkFlood, m_cachedMessage, channel);
+            NetworkManager.singleton.client.SendByChannel((short)Multiplayer.MessageType.NetworkFlooder, m_cachedMessage, channel);
         }
     }
 
@@ -487,7 +487,7 @@ public class NetworkFlooder : Engine.GameModule
 
         if (conn.isConnected)
         {
-            conn.SendByChannel(Multiplayer.MessageType.NetworkFlood, m_cachedMessage, channel);
+            conn.SendByChannel((short)Multiplayer.MessageType.NetworkFlooder, m_cachedMessage, channel);
         }
     }
     private void SendFloodSignal()

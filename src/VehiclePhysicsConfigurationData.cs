@@ -97,7 +97,7 @@ public class VehiclePhysicsConfigurationData
         //
 
         VehicleHandlingAsset.handlingClass handlingParameters = asset.battleHandling;
-        if (archetype == EGameArchetype.GA_RACE)
+        if (archetype == EGameArchetype.Racing)
         {
             handlingParameters = asset.raceHandling;
         }
@@ -119,7 +119,7 @@ public class VehiclePhysicsConfigurationData
         vehicleConfig.m_forceInputThrottle = false;
 
         VehicleHandlingAsset.gripClass gripParameters = asset.battleGrip;
-        if (archetype == EGameArchetype.GA_RACE)
+        if (archetype == EGameArchetype.Racing)
         {
             gripParameters = asset.raceGrip;
         }
@@ -159,7 +159,7 @@ public class VehiclePhysicsConfigurationData
         //
 
         VehicleHandlingAsset.engineClass engineData = asset.battleEngine;
-        if (archetype == EGameArchetype.GA_RACE)
+        if (archetype == EGameArchetype.Racing)
         {
             engineData = asset.raceEngine;
         }

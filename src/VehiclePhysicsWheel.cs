@@ -516,7 +516,7 @@ public class VehiclePhysicsWheel
 			{
 				float num2 = 1f;
 				float d = num * (num2 / (float)totalNumWheelsHitBumpStop);
-				impusleOut = d * (0f - m_spring.m_springAxis);
+				impusleOut = d * (-m_spring.m_springAxis);
 			}
 		}
 	}

@@ -34,7 +34,7 @@ namespace Engine
                     // The current locomotion state is passed in, so the vehicle can go back to it
                     // later through ReturnToPreviousState.
                     vehicleAILogic.LocStateStayOnDronePlatform.Setup(m_boxCollider, vehicleAILogic.LocomotionState );
-                    if ( vehicleAILogic.ChangeLocomotionState( vehicleAILogic.LocStateStayOnDronePlatform, bForceStateChange: true ) )
+                    if ( vehicleAILogic.ChangeLocomotionState( vehicleAILogic.LocStateStayOnDronePlatform, forceChange: true ) )
                     {
                         // The vehicle is locked in the stay state only when the forced change
                         // succeeded.

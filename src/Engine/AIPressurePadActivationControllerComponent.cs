@@ -45,7 +45,7 @@ namespace Engine
                     pressurePad.ContraptionState != GDContraptionObjectPressurePad.EState.Triggered &&
                     m_AIActivation.AreFulfilled( ref context ) )
                 {
-                    AIManager.Instance().Blackboard.PostRequest( vehicle, Blackboard.ERequestType.OnPressurePad, parameters : pressurePad );
+                    AIManager.Instance().Blackboard.PostRequest( vehicle, Blackboard.ERequestType.OnPressurePad, extraItem : pressurePad );
                 }
             }
         }

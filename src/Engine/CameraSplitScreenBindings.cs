@@ -46,20 +46,20 @@ namespace Engine
 
 
         /// <summary>
-        /// Core and Speaker get the same screen region in every split mode, so both draw into the
-        /// first player's area.
+        /// The game and UI cameras get the same screen region in every split mode, so both draw into
+        /// the first player's area.
         /// </summary>
         private static void RegisterCustomBindings()
         {
-            s_bindings[(int)CameraID.Core].Mode[(int)SplitScreenMode.Off] = CameraSplitScreenMode.FullScreen;
-            s_bindings[(int)CameraID.Core].Mode[(int)SplitScreenMode.TwoPlayerHorizontal] = CameraSplitScreenMode.TopHalf;
-            s_bindings[(int)CameraID.Core].Mode[(int)SplitScreenMode.TwoPlayerVertical] = CameraSplitScreenMode.LeftHalf;
-            s_bindings[(int)CameraID.Core].Mode[(int)SplitScreenMode.ThreePlayer] = CameraSplitScreenMode.TopLeft;
+            s_bindings[(int)CameraID.GameCamera0].Mode[(int)SplitScreenMode.SinglePlayer] = CameraSplitScreenMode.FullScreen;
+            s_bindings[(int)CameraID.GameCamera0].Mode[(int)SplitScreenMode.HorizontalSplit] = CameraSplitScreenMode.TopHalf;
+            s_bindings[(int)CameraID.GameCamera0].Mode[(int)SplitScreenMode.VerticalSplit] = CameraSplitScreenMode.LeftHalf;
+            s_bindings[(int)CameraID.GameCamera0].Mode[(int)SplitScreenMode.QuadSplit] = CameraSplitScreenMode.TopLeft;
 
-            s_bindings[(int)CameraID.Speaker].Mode[(int)SplitScreenMode.Off] = CameraSplitScreenMode.FullScreen;
-            s_bindings[(int)CameraID.Speaker].Mode[(int)SplitScreenMode.TwoPlayerHorizontal] = CameraSplitScreenMode.TopHalf;
-            s_bindings[(int)CameraID.Speaker].Mode[(int)SplitScreenMode.TwoPlayerVertical] = CameraSplitScreenMode.LeftHalf;
-            s_bindings[(int)CameraID.Speaker].Mode[(int)SplitScreenMode.ThreePlayer] = CameraSplitScreenMode.TopLeft;
+            s_bindings[(int)CameraID.UiCamera0].Mode[(int)SplitScreenMode.SinglePlayer] = CameraSplitScreenMode.FullScreen;
+            s_bindings[(int)CameraID.UiCamera0].Mode[(int)SplitScreenMode.HorizontalSplit] = CameraSplitScreenMode.TopHalf;
+            s_bindings[(int)CameraID.UiCamera0].Mode[(int)SplitScreenMode.VerticalSplit] = CameraSplitScreenMode.LeftHalf;
+            s_bindings[(int)CameraID.UiCamera0].Mode[(int)SplitScreenMode.QuadSplit] = CameraSplitScreenMode.TopLeft;
         }
 
 

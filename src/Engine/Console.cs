@@ -620,7 +620,7 @@ namespace Engine
     
         //Draw background quad
         m_consoleBackgroundMaterial.SetPass( 0 );
-        Graphics.DrawMeshNow( m_backgroundMesh, objMtx );
+        UnityEngine.Graphics.DrawMeshNow( m_backgroundMesh, objMtx );
 
         //Draw output
         Vector3 pos = c_outputPosition;

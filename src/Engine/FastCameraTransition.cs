@@ -23,7 +23,7 @@ namespace Engine
 		{
             // Progress is reshaped once, before any blend, so all five fields below use the same
             // eased value and stay in step.
-            tween = Tween.QuintEaseOut(tween);
+            tween = Engine.Tween.QuintEaseOut(tween);
 
 			// Mathf.Lerp clamps progress to 0..1, so the field of view stays between from and to.
 			final.FieldOfView = Mathf.Lerp(from.FieldOfView, to.FieldOfView, tween);

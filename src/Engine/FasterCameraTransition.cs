@@ -23,7 +23,7 @@ namespace Engine
 		{
             // This matches the quint kind except for the curve: progress first passes through the
             // exponential ease-out.
-            tween = Tween.ExpoEaseOut(tween);
+            tween = Engine.Tween.ExpoEaseOut(tween);
 
 			// Only these five fields of final are written; any other field keeps its value.
 			final.FieldOfView = Mathf.Lerp(from.FieldOfView, to.FieldOfView, tween);

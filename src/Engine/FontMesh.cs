@@ -28,7 +28,6 @@ namespace Engine
 
         public FontMesh()
         {
-            m_mesh.MarkDynamic();
             RefreshTexture();
         }
 

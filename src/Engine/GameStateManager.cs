@@ -422,7 +422,7 @@ namespace Engine
 		public bool TriggerToGame()
 		{
 			if (GameStateFrontend.Instance().CurrentStatus == GameState.Status.Active &&
-				GameStateFrontend.Instance().State == GameStateFrontend.EState.Running)
+				GameStateFrontend.Instance().State == GameStateFrontend.EState.Idle)
 			{
 				LevelLoadingContext.Instance().LoadingToLevel = true;
 
@@ -449,7 +449,7 @@ namespace Engine
 			}
 
 			if (
-				(GameStateLevel.Instance().State == GameStateLevel.EState.Running) &&
+				(GameStateLevel.Instance().State == GameStateLevel.EState.Idle) &&
 				(m_quitId < reasonId)
 			   )
 			{

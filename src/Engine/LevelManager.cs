@@ -24,7 +24,7 @@ namespace Engine
 		private LevelPropertiesBase m_currentLevelProperties;
 		/// <summary>
 		/// Indexed by LevelLayer, and that index also selects the matching entry of a level's
-		/// SceneReferences. Script and MainDesign are always true.
+		/// SceneReferences. MainArt and MainDesign are always true.
 		/// </summary>
 		private bool[] m_loadLayers;
 		private State m_state;
@@ -82,7 +82,7 @@ namespace Engine
 		}
 		
 		/// <summary>
-		/// Clears only the layers after MainDesign; Script and MainDesign stay on.
+		/// Clears only the layers after MainDesign; MainArt and MainDesign stay on.
 		/// </summary>
 		public void DisableAllLayers()
 		{
@@ -106,7 +106,7 @@ namespace Engine
 				return;
 			}
 
-			if(layer == LevelLayer.Script || layer == LevelLayer.MainDesign)
+			if(layer == LevelLayer.MainArt || layer == LevelLayer.MainDesign)
 			{
 				return;
 			}
@@ -118,7 +118,7 @@ namespace Engine
 		{
 			bool isLoaded = true;
 			
-			if (layer != LevelLayer.Script && layer != LevelLayer.MainDesign)
+			if (layer != LevelLayer.MainArt && layer != LevelLayer.MainDesign)
 			{
 				isLoaded = m_loadLayers[(int)layer];
 			}
@@ -312,13 +312,13 @@ namespace Engine
 
 		#region GameModule Overrides
 		/// <summary>
-		/// Script and MainDesign are on from the start and cannot be turned off.
+		/// MainArt and MainDesign are on from the start and cannot be turned off.
 		/// </summary>
 		public override void Initialise()
 		{
 			int numLayers = EnumUtils.Count<LevelLayer>();
 			m_loadLayers = new bool[numLayers];
-			m_loadLayers[(int)LevelLayer.Script] = true;
+			m_loadLayers[(int)LevelLayer.MainArt] = true;
 			m_loadLayers[(int)LevelLayer.MainDesign] = true;
 
 			m_state = State.NotLoaded;

@@ -14,11 +14,6 @@ namespace Engine
         private List<Color> m_colours = new List<Color>();
         private bool m_recording = false;
 
-        public LineMesh()
-        {
-            m_mesh.MarkDynamic();
-        }
-
         /// <summary>
         /// Drops the lines recorded before.
         /// </summary>

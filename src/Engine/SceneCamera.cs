@@ -37,7 +37,7 @@ namespace Engine
         {
             // The preloaded flag from construction decides which of the two scene camera types is
             // reported.
-            return ((m_preloadedSceneCamera) ? CameraType.SceneCamPreloaded : CameraType.SceneCamActivated);
+            return ((m_preloadedSceneCamera) ? CameraType.Preloaded : CameraType.Scene);
         }
 
 

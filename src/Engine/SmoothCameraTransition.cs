@@ -29,7 +29,7 @@ namespace Engine
 		{
             // Reshape before any Lerp. Moving it after some of them would leave those fields on
             // raw progress and out of step with the rest.
-            tween = Tween.Smooth(tween);
+            tween = Engine.Tween.Smooth(tween);
 
 			final.FieldOfView = Mathf.Lerp(from.FieldOfView, to.FieldOfView, tween);
 			final.Transform = GenericTransform.Lerp(from.Transform, to.Transform, tween);

@@ -29,7 +29,7 @@ namespace Engine
 		{
             // Only this curve differs from SmoothCameraTransition, so a change to the blended
             // fields belongs in both.
-            tween = Tween.Smoother(tween);
+            tween = Engine.Tween.Smoother(tween);
 
 			final.FieldOfView = Mathf.Lerp(from.FieldOfView, to.FieldOfView, tween);
 			final.Transform = GenericTransform.Lerp(from.Transform, to.Transform, tween);

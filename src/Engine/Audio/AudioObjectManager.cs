@@ -27,8 +27,8 @@ namespace Engine.Audio
             {
                 ObjectCategoryProperties categoryProperties = objectCategoryProperties[i];
                 AudioObjectList newObjectList = new AudioObjectList();
-                // Every category except Camera is shared.
-                newObjectList.Initialise(((AudioObjectCategory)i).ToString(), (int)categoryProperties.PoolSize, (i != (int)AudioObjectCategory.Camera));
+                // Every category except Managed is shared; managed objects join their list themselves.
+                newObjectList.Initialise(((AudioObjectCategory)i).ToString(), (int)categoryProperties.PoolSize, (i != (int)AudioObjectCategory.Managed));
                 m_lists[i] = newObjectList;
             }
         }
@@ -40,7 +40,7 @@ namespace Engine.Audio
 
         public AudioObject UseObject(AudioObjectCategory category, AudioObject.OnFreeDelegate freeDelegate = null)
         {         
-            // Can return null for the non-shared Camera list, where adding the handler would
+            // Can return null for the non-shared Managed list, where adding the handler would
             // throw.
             AudioObject audioObject = m_lists[(int)category].UseObject();
             if (freeDelegate != null)

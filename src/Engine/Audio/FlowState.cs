@@ -9,7 +9,7 @@ namespace Engine.Audio
         /// <summary>
         /// One flow state pairs its type with the sound event that plays for it.
         /// </summary>
-        public FlowType                                             m_type;
+        public FlowType                                             m_type = FlowType.None;
         public SoundEvent                                           m_soundEvent = new SoundEvent();
     }
 }

@@ -22,5 +22,9 @@ namespace Engine.Audio
         EventPausedMuffled = 13,
         EventVehicleSelectPreRace = 14,
         EventIntroTutorial = 15,
+        /// <summary>
+        /// No flow: the state before the first flow starts.
+        /// </summary>
+        None = 16,
     }
 }

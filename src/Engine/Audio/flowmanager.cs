@@ -141,7 +141,7 @@ namespace Engine.Audio
 
             // drastic way to bind flow callbacks only after reaching level state
             GameStateManager.Instance().GetGameState<GameStateLevel>().OnAfterFinishedActivating +=
-                new Gameplay.GameState.Delegate( OnLevelStateFinishedInitialising );
+                new Engine.GameState.Delegate( OnLevelStateFinishedInitialising );
         }
 
         /// <summary>

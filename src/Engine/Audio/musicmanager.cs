@@ -85,7 +85,7 @@ namespace Engine.Audio
             m_FEStateAudioObject = AudioSystem.Instance().m_audioObjectManager.UseObject(AudioObjectCategory.Ui);
 
             GameStateManager.Instance().GetGameState<GameStateLevel>().OnAfterFinishedActivating +=
-                new Gameplay.GameState.Delegate( OnLevelStateFinishedInitialising );
+                new Engine.GameState.Delegate( OnLevelStateFinishedInitialising );
 
             m_FEState.Link(m_FEStateAudioObject);
 
@@ -129,7 +129,7 @@ namespace Engine.Audio
                     if (loadingContext.TeamsEnabled)
                     {
                         TeamManager.TeamID playerTeam = entrant.Team.ID;
-                        TeamManager.TeamID opponentTeam = playerTeam == TeamManager.TeamID.Red ? TeamManager.TeamID.Blue : TeamManager.TeamID.Red;
+                        TeamManager.TeamID opponentTeam = playerTeam == TeamManager.TeamID.TeamA ? TeamManager.TeamID.TeamB : TeamManager.TeamID.TeamA;
                         if (levelFlow.GetTeamScore(playerTeam) > levelFlow.GetTeamScore(opponentTeam))
                         {
                             switchChoosen = FESwitchIndices.High;

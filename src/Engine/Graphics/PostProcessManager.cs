@@ -283,7 +283,7 @@ namespace Engine.Graphics
 
 			// The pre stage only records the modes; the post stage applies the combined set.
 			// Applying them here would be overwritten later.
-			if(effectStage == EStage.ePreOpaque)
+			if(effectStage == EStage.ePreTransparent)
 			{
 				// Doubling before Add keeps growth explicit; 8 cameras grow to 16.
 				if (prevCamCount == m_cameraWithDepthTextureModeTempStore.Capacity )

@@ -72,7 +72,6 @@ namespace Engine.Graphics
             m_object.transform.SetParent(trailGameObjectParent, false);
             m_object.AddComponent<MeshFilter>().mesh = m_mesh = new Mesh();
             m_renderer = m_object.AddComponent<MeshRenderer>();
-            m_mesh.MarkDynamic();
             m_object.SetActive(false);
         }
 
