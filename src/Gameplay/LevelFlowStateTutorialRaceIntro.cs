@@ -1,5 +1,4 @@
 using GameDesign;
-using Gameplay.Networking;
 using Engine;
 using Player;
 using UnityEngine;
@@ -63,7 +62,7 @@ namespace Gameplay
 					if (lightState == EStartSequenceLights.Light1)
 					{
 						// First light => play sounds.
-						GDEventSystem.Instance().RegisterLevelFlowNotification(default(LevelFlow.ELevelFlowUiNotification));
+						GDEventSystem.Instance().RegisterLevelFlowNotification((int)default(LevelFlow.EUiNotification));
 					}
 				}
 			}
