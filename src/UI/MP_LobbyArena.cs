@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Online;
 using Engine.UI;
 using Gameplay;
 using Gameplay.Progression;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Engine;
-using Engine.Platform;
 using Engine.UI;
 using System.Collections.Generic;
 using Gameplay;

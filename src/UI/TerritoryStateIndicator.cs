@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using Engine;
 using Engine.UI;
-using Engine.Online;
 using Gameplay;
 using GameDesign;
 using UI;
