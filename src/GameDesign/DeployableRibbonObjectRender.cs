@@ -2,7 +2,6 @@ namespace GameDesign
 {
     using System;
     using System.Collections.Generic;
-    using Common;
     using UnityEngine;
 
     using Engine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Engine;
-using Engine.Render;
 using Engine.Audio;
 
 namespace GameDesign

@@ -3,9 +3,7 @@ using Engine.Audio;
 using Gameplay;
 using Gameplay.Progression;
 using Engine;
-using Framework;
 using GameDesign;
-using RenderGraph;
 
 namespace GameDesign
 {

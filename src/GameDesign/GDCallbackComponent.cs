@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Exceptions;
 
 namespace GameDesign
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Engine;
-using Engine.BuildUtils;
 
 
 namespace GameDesign
@@ -9,7 +8,7 @@ namespace GameDesign
     /// Base for data-driven conditions. Subclasses implement IsFulfilledInternal, and callers use
     /// IsFulfilled.
     /// </summary>
-    [GameAsset( (int)IteratorType.Module, Category = "GameDesignCondition", PrefixWithType = true, RemovePrefix = "GDCondition" )]
+    [GameAsset( (int)GameAssetType.GameDesignAsset, Category = "GameDesignCondition", PrefixWithType = true, RemovePrefix = "GDCondition" )]
     [DebugLogOptions( 0xFFE322, typeof( GDCondition ), ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = false, ShowPropertyLayout = true )]
     public abstract class GDCondition : GDElement
     {

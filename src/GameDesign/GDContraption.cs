@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Physics;
 using UnityEngine;
 using GameDesign;
 namespace GameDesign

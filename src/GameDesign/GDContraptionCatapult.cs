@@ -1,5 +1,4 @@
 using UnityEngine;
-using Engine.Physics;
 
 using Engine;
 namespace GameDesign

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RenderGraph;
 using Gameplay;
 
 namespace GameDesign

@@ -1,7 +1,6 @@
 namespace GameDesign
 {
     using System.Collections.Generic;
-    using Common;
     using Engine;
     using UnityEngine;
 

@@ -6,7 +6,7 @@ namespace GameDesign
 // Abstract Class
 //====================================================================================================
 [DebugLogOptions(EDebugLogCategory.GameDesignCooldown, typeof(GDCooldown), ShowPropertyLayout = true, ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = false)]
-[GameAsset(EGameAssetType.GDCooldown, Category="GameDesignCooldown", PrefixWithType=true, RemovePrefix="GDCooldown")]
+[GameAsset((int)GameAssetType.GameDesignAsset, Category="GameDesignCooldown", PrefixWithType=true, RemovePrefix="GDCooldown")]
 public abstract class GDCooldown : GDElement
 {
 #region Public Methods

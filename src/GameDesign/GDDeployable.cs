@@ -9,7 +9,7 @@ namespace GameDesign
 /// up etc.  These objects can be temporary and have a duration and a set of actions to execute once
 /// they become activated.
 /// </summary>
-[Engine.GameAsset((int)GDAssetGroupType.GameDesignDeployable)]
+[Engine.GameAsset((int)GameAssetType.GameDesignAsset)]
 [Engine.DebugLogOptions((int)Engine.DebugFilterType.Deployable, typeof(GDDeployable))]
 public class GDDeployable : GDElement
 {

@@ -6,7 +6,7 @@ namespace GameDesign
 /// A set of actions to execute when an object is destroyed or respawns,
 /// along with the conditions that make it immune.
 /// </summary>
-[Engine.GameAsset((int)GDAssetGroupType.GameDesignDestructionActions)]
+[Engine.GameAsset((int)GameAssetType.GameDesignAsset)]
 public class GDDestructionActions : GDElement
 {
     /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace GameDesign
 {
-[Engine.GameAsset((int)GDAssetGroupType.GameDesignDirection)]
+[Engine.GameAsset((int)GameAssetType.GameDesignAsset)]
 [Engine.DebugLogOptions((int)Engine.DebugFilterType.Direction, typeof(GDDirection))]
 public abstract class GDDirection : GDElement
 {

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System;
 
 using Engine;
-using Engine.FixedPointMaths;
-using Engine.Input;
-using Engine.IO;
 using Player;
 using Gameplay;
 using Multiplayer;

@@ -2,12 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using Game.DataAsset;
-using Game.Networking;
 using NetworkUtils = Game.Networking.NetworkUtils;
 using NetworkConstants = Game.Networking.NetworkConstants;
 using Gameplay;
-using Gameplay.Observable;
 using Engine.Audio;
 
 

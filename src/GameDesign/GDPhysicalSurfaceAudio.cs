@@ -2,14 +2,12 @@ using System;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Engine;
-using Engine.BuildUtils;
 using Engine.Audio;
-using RSG;
 
 
 namespace GameDesign
 {
-    [GameAsset( (int) IteratorType.Module, Category = "GameDesignPhysicalSurfaceAudio", PrefixWithType = true, RemovePrefix = "GDPhysicalSurfaceAudio" )]
+    [GameAsset( (int)GameAssetType.GameDesignAsset, Category = "GameDesignPhysicalSurfaceAudio", PrefixWithType = true, RemovePrefix = "GDPhysicalSurfaceAudio" )]
     public class GDPhysicalSurfaceAudio : GDElement
     {
         /// <summary>

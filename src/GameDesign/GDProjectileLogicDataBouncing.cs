@@ -1,4 +1,3 @@
-using PeltaLin;
 using UnityEngine;
 
 namespace GameDesign

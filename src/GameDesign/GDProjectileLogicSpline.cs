@@ -1,6 +1,5 @@
 using System.Xml.XPath;
 using UnityEngine;
-using PeltaLin;
 
 namespace GameDesign
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Game.Gameplay;
 
 namespace GameDesign
 {

@@ -1,10 +1,7 @@
 using UnityEngine;
 
 using Engine;
-using Engine.Math;
-using Physics;
 
-using Game.LoadController;
 
 namespace GameDesign
 {

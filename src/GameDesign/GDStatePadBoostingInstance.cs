@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Engine;
-using Physics;
 
 namespace GameDesign
 {

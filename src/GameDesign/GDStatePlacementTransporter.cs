@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using Engine;
-using Game.Gameplay;
-using Game.Race;
 
 namespace GameDesign
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Engine;
 
-using Game.Gameplay;
 
 namespace GameDesign
 {

@@ -1,7 +1,5 @@
 using Engine;
-using Engine.Animation;
 using Engine.Audio;
-using Engine.Serialization;
 using UnityEngine;
 
 

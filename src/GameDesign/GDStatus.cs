@@ -1,10 +1,7 @@
 using System;
-using Engine.Serialization;
 using Engine;
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.Analytics;
-using Engine.Editor;
 using System.Xml.Serialization;
 
 namespace GameDesign

@@ -1,8 +1,6 @@
 using UnityEngine;
-using Engine.Serialization;
 using Engine;
 using Engine.Audio;
-using Engine.Source.Commons;
 
 namespace GameDesign
 {

@@ -20,7 +20,7 @@ namespace GameDesign
 	/// <summary>
 	/// Loaded at startup; the list starts empty and is filled in the editor.
 	/// </summary>
-	[Engine.GameAsset(AssetID.GDSurfaceMappings, FriendlyName = "Surface Mappings", LoadAtStartup = true)]
+	[Engine.GameAsset((int)GameAssetType.GameDesignSurfaceMappings, FriendlyName = "Surface Mappings", LoadAtStartup = true)]
 	public class GDSurfaceMappings : ScriptableObject
 	{
 		[Serializable]

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Engine.Serialization;
 using Engine;
 
 namespace GameDesign

@@ -5,7 +5,7 @@ namespace GameDesign
 	/// <summary>
 	/// Loaded at startup with global game design settings.
 	/// </summary>
-	[Engine.GameAsset(AssetID.GDSystemProperties, FriendlyName = "Game Design System Properties", LoadAtStartup = true)]
+	[Engine.GameAsset((int)GameAssetType.GameProperty, FriendlyName = "Game Design System Properties", LoadAtStartup = true)]
 	public class GDSystemProperties : ScriptableObject
 	{
 		[SerializeField]

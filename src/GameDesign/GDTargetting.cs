@@ -1,9 +1,6 @@
 using Engine;
-using Engine.Serialization;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Engine.Reflection;
-using GameDesign.Aggressors;
 
 namespace GameDesign
 {

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Gameplay;
 using Engine;
-using Engine.Gameplay;
-using Engine.Utilities;
 using Engine.Audio;
 
 namespace GameDesign

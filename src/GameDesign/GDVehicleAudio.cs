@@ -1,14 +1,12 @@
 using System;
 using UnityEngine;
 using Engine;
-using Engine.BuildUtils;
 using Engine.Audio;
-using RSG;
 
 
 namespace GameDesign
 {
-    [GameAsset( (int) IteratorType.Module, Category = "GameDesignAudio", PrefixWithType = true, RemovePrefix = "GDAudio" )]
+    [GameAsset( (int)GameAssetType.GameDesignAsset, Category = "GameDesignAudio", PrefixWithType = true, RemovePrefix = "GDAudio" )]
     [DebugLogOptions( 0xC95BAE, typeof( GDVehicleAudio ), ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = false, ShowPropertyLayout = true )]
     public class GDVehicleAudio : GDElement
     {

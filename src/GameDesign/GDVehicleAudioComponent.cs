@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Exceptions;
 using Engine.Audio;
 using UnityEngine;
 using System;
@@ -7,7 +6,7 @@ using System.Linq;
 
 namespace GameDesign
 {
-	[DebugLogOptions(DebugColour.Cyan, typeof(GDVehicleAudioComponent), ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = true, ShowPropertyLayout = true)]
+	[DebugLogOptions(0x00FFFF, typeof(GDVehicleAudioComponent), ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = true, ShowPropertyLayout = true)]
 	public class GDVehicleAudioComponent : GDComponent
 	{
 		#region Variables

@@ -1,6 +1,5 @@
 using Engine;
 using Gameplay;
-using Gameplay.AI.Mutators;
 using UnityEngine;
 
 namespace GameDesign

@@ -5,7 +5,7 @@ namespace GameDesign
     /// <summary>
     /// Loaded at startup; holds the list of power-up weapon entries, empty until set in the editor.
     /// </summary>
-    [Engine.GameAsset(AssetID.PowerupWeapons, FriendlyName = "Powerup Weapons", LoadAtStartup = true)]
+    [Engine.GameAsset((int)GameAssetType.GameProperty, FriendlyName = "Powerup Weapons", LoadAtStartup = true)]
     public class PowerupWeaponsProperties : ScriptableObject
     {
         [SerializeField]

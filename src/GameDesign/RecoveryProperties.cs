@@ -9,7 +9,7 @@ namespace GameDesign
 	/// Respawn timing and placement per game type: race, battle and elimination each have their own
 	/// block.
 	/// </summary>
-	[Engine.GameAsset(AssetID.RecoveryProperties, FriendlyName = "Recovery", LoadAtStartup = true)]
+	[Engine.GameAsset((int)GameAssetType.GameProperty, FriendlyName = "Recovery", LoadAtStartup = true)]
 	public class RecoveryProperties : GVDBAsset
 	{
 		[Serializable]

@@ -1,7 +1,6 @@
 using Engine;
 using UnityEngine;
 using System.Collections.Generic;
-using Gameplay.NET;
 
 namespace GameDesign
 {

@@ -6,7 +6,7 @@ namespace GameDesign
 	/// <summary>
 	/// Catch-up settings loaded at startup, with separate values for race and elimination.
 	/// </summary>
-	[Engine.GameAsset(AssetID.VehicleCatchupProperties, FriendlyName = "Catch-up", LoadAtStartup = true)]
+	[Engine.GameAsset((int)GameAssetType.GameProperty, FriendlyName = "Catch-up", LoadAtStartup = true)]
 	public class VehicleCatchupProperties : ScriptableObject
 	{
 		[Serializable]
