@@ -410,7 +410,7 @@ namespace AI
         /// </summary>
         public List<GDVehicleObject> GetEnemyTeamsMembers(TeamManager.TeamID forTeam, bool AIOnly = false)
         {
-            List<GDVehicleObject> vehicles = GetTeamMembers(forTeam == TeamManager.TeamID.TEAM_A ? TeamManager.TeamID.TEAM_B : TeamManager.TeamID.TEAM_A, AIOnly);
+            List<GDVehicleObject> vehicles = GetTeamMembers(forTeam == TeamManager.TeamID.TeamA ? TeamManager.TeamID.TeamB : TeamManager.TeamID.TeamA, AIOnly);
 
             return vehicles;
         }
@@ -464,7 +464,7 @@ namespace AI
 
             // Lists that belong to one archetype stay null in the other: spline obstacles in
             // battle levels, and waypoints, links, drop zones and flags in race levels.
-            if (levelLoader.GameArchetype == EGameArchetype.Race)
+            if (levelLoader.GameArchetype == EGameArchetype.Racing)
             {
                 m_splineObstacles = FindObjectsOfType<AIObstacle>();
             }
@@ -686,7 +686,7 @@ namespace AI
             }
 
             if (eventData.EnumValue == (int)ActiveObjectNotification.BombDropped ||
-                    eventData.EnumValue == (int)ActiveObjectNotification.BombReturned ||
+                    eventData.EnumValue == (int)ActiveObjectNotification.BombSpawned ||
                     eventData.EnumValue == (int)ActiveObjectNotification.BombScored ||
                     eventData.EnumValue == (int)ActiveObjectNotification.BombTaken)
             {

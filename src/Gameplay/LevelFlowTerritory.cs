@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using Progression;
-using GameSettings;
 using Player;
 using GameDesign;
-using Network;
 
 namespace Gameplay
 {

@@ -1,14 +1,9 @@
 using Engine;
-using Engine.Common;
-using Engine.Data;
 using Engine.DataAccessSystem;
-using Engine.Math;
-using Engine.Serializer;
 using System.Text;
-using WorldExtents;
 using Multiplayer;
 using Gameplay;
-using Gameplay.TeamManager;
+using static Gameplay.TeamManager;
 
 
 namespace Player

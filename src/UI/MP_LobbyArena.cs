@@ -1,11 +1,8 @@
 using Engine;
-using Engine.Common;
-using Engine.Input;
 using Engine.Online;
 using Engine.UI;
 using Gameplay;
 using Gameplay.Progression;
-using Gameplay.Progression.Shared;
 using Player;
 using UnityEngine;
 using UnityEngine.UI;

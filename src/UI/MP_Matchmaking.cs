@@ -2,12 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 using Engine;
 using Engine.Collections;
-using Engine.Events;
 using Engine.UI;
-using Types;
 using Player;
 using Gameplay;
-using Gameplay.Multiplayer;
 using Multiplayer;
 
 namespace UI

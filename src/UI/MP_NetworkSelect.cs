@@ -1,12 +1,10 @@
 using UnityEngine;
 using Engine;
-using Engine.Networking;
 using Engine.UI;
 using Gameplay;
 using UnityEngine.UI;
 using Multiplayer;
 using Player;
-using Data;
 
 namespace UI
 {

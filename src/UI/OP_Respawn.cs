@@ -1,14 +1,10 @@
 using Engine;
 using Engine.Audio;
 using Engine.DataAccessSystem;
-using Engine.Input;
-using Engine.Serialization;
 using Engine.UI;
-using FMODUnity;
 using UnityEngine;
 using UnityEngine.UI;
 using GameDesign;
-using GameDesign.RaceImport;
 using Gameplay;
 using Player;
 

@@ -4,10 +4,7 @@ using Gameplay;
 using Player;
 using Engine;
 using Engine.UI;
-using Engine.Xml;
 using Engine.UiCommon;
-using GUI.Menu;
-using Network;
 
 namespace UI
 {

@@ -52,6 +52,13 @@ namespace UnityEngine
         private static List<MonoBehaviour> s_deferredAwake;
         private static int s_deferDepth;
         private static bool s_quitRequested;
+        private static bool s_focusSent;
+
+        /// <summary>
+        /// Where the cameras render, between LateUpdate and OnRenderObject: the camera stand-in
+        /// hooks in here to send its scripts OnPreCull, OnPreRender, OnRenderImage and OnPostRender.
+        /// </summary>
+        internal static Action s_renderCameras;
         private static bool s_stopped;
 
         /// <summary>True until Application.Quit has ended the loop.</summary>
@@ -112,6 +119,7 @@ namespace UnityEngine
             if (s_stopped)
                 return false;
             SceneManager.ProcessPendingLoads();
+            Resources.ProcessPendingRequests();
             Time.Advance();
 
             RunStarts();
@@ -119,11 +127,19 @@ namespace UnityEngine
             StepRoutines(Phase.FixedUpdate);
 
             RunStarts();
+            if (!s_focusSent)
+            {
+                // The player's window has the focus from the start, and says so once.
+                s_focusSent = true;
+                SendApplicationMessage("OnApplicationFocus", Application.isFocused);
+            }
             SendToAll("Update");
             RunInvocations();
             StepRoutines(Phase.Update);
 
             SendToAll("LateUpdate");
+            if (s_renderCameras != null)
+                s_renderCameras();
             SendToAll("OnRenderObject");
             StepRoutines(Phase.EndOfFrame);
 
@@ -148,10 +164,14 @@ namespace UnityEngine
             s_deferredAwake = null;
             s_deferDepth = 0;
             s_quitRequested = false;
+            s_focusSent = false;
             s_stopped = false;
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();
+            Resources.Reset();
+            PlayerPrefs.Reset();
+            Screen.Reset();
         }
 
         internal static void RequestQuit()
@@ -227,6 +247,16 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException ?? e);
+            }
+        }
+
+        /// <summary>Sends a message to every awake script of a GameObject and of its children.</summary>
+        internal static void SendToHierarchy(GameObject gameObject, string methodName)
+        {
+            foreach (MonoBehaviour behaviour in gameObject.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                if (behaviour.m_awoken)
+                    Send(behaviour, methodName);
             }
         }
 

@@ -125,6 +125,20 @@ namespace UnityEngine
             set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
         }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
+                return m_parent == null ? local : m_parent.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get { return localToWorldMatrix.inverse; }
+        }
+
         public void SetParent(Transform newParent)
         {
             SetParent(newParent, true);
@@ -160,6 +174,7 @@ namespace UnityEngine
                 localScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
             }
             hasChanged = true;
+            EngineLoop.SendToHierarchy(owner, "OnTransformParentChanged");
         }
 
         private static float Divide(float value, float by)
