@@ -32,7 +32,7 @@ namespace GameDesign
         /// every object is tested.
         /// </summary>
         private HashSet<int> m_filterIndices; // Maps m_filterByIndex into an actual collection of integers.
-        [ExtendedArrayColour( 0x9BDDDB )]
+        [Engine.ExtendedArrayColour( 0x9BDDDB )]
         [SerializeField]
         [Tooltip( "Actions called once for each object that made it through the filter. Use 'Current Object' to access those objects in subsequent actions." )]
         private GDConditionArray m_conditionsOnEachObject = new GDConditionArray( 0 );

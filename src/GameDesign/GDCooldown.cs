@@ -5,7 +5,7 @@ namespace GameDesign
 //====================================================================================================
 // Abstract Class
 //====================================================================================================
-[DebugLogOptions(EDebugLogCategory.GameDesignCooldown, typeof(GDCooldown), ShowPropertyLayout = true, ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = false)]
+[DebugLogOptions(0xF4A460, typeof(GDCooldown), ShowPropertyLayout = true, ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = false)]
 [GameAsset((int)GameAssetType.GameDesignAsset, Category="GameDesignCooldown", PrefixWithType=true, RemovePrefix="GDCooldown")]
 public abstract class GDCooldown : GDElement
 {

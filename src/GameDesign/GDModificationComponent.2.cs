@@ -7,7 +7,7 @@ namespace GameDesign
 [GameAsset(0, 
  FriendlyName = "Modifications", 
  LoadAtStartup = true)]
-	public class GDModificationProperties : GVDB.GVDBAsset
+	public class GDModificationProperties : Engine.GVDB.GVDBAsset
 	{
         [SerializeField]
         ModificationTypeEnumeratedModificationDescriptionArray m_modificationDescriptions = new ModificationTypeEnumeratedModificationDescriptionArray();

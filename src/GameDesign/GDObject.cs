@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 
 using NetworkUtils = Game.Networking.NetworkUtils;
-using NetworkConstants = Game.Networking.NetworkConstants;
 using Gameplay;
 using Engine.Audio;
 
@@ -1307,7 +1306,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerEnter );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
+                                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
 
                                 DoTriggerEnter( obj );
                             }
@@ -1315,7 +1314,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.RequestTriggerEnter );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObjectOwner( msgToObjOwner, NetworkConstants.k_DefaultChannel );
+                                Networking.SendToObjectOwner( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
                             }
                         }
                     }
@@ -1338,7 +1337,7 @@ namespace GameDesign
             {
                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerEnter );
                 msgToObjOwner.Write( obj );
-                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
+                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
 
                 DoTriggerEnter( obj );
             }
@@ -1400,7 +1399,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerExit );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
+                                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
 
                                 DoTriggerExit( obj );
                             }
@@ -1408,7 +1407,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.RequestTriggerExit );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObjectOwner( msgToObjOwner, NetworkConstants.k_DefaultChannel );
+                                Networking.SendToObjectOwner( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
                             }
                         }
                     }
@@ -1431,7 +1430,7 @@ namespace GameDesign
             {
                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerExit );
                 msgToObjOwner.Write( obj );
-                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
+                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
 
                 DoTriggerExit( obj );
             }
@@ -2559,7 +2558,7 @@ namespace GameDesign
         // -------------------------------------
         public virtual int NetworkSendChannel()
         {
-            return NetworkConstants.k_DefaultChannel;
+            return UnityEngine.Networking.Channels.DefaultReliable;
         }
 
         public virtual bool IsNetworkSerializationEnabled()
@@ -2877,7 +2876,7 @@ namespace GameDesign
             msg.WritePackedUInt32( (uint)statusChangeType );
             context.Serialize( msg );
 
-            Networking.SendToObjectOwner( msg, NetworkConstants.k_DefaultChannel );
+            Networking.SendToObjectOwner( msg, UnityEngine.Networking.Channels.DefaultReliable );
         }
         /// <summary>
         /// The field order here must match OnReceiveNotifySetStatus: status, change type, context,
@@ -2891,7 +2890,7 @@ namespace GameDesign
             context.Serialize( msg );
             msg.Write( customPayload );
 
-            Networking.SendToObject( msg, NetworkConstants.k_DefaultChannel );
+            Networking.SendToObject( msg, UnityEngine.Networking.Channels.DefaultReliable );
         }
         /// <summary>
         /// This is valid only while GDObjectStatus values run from 0 up to one less than the count.
