@@ -2,7 +2,6 @@ namespace GameDesign
 {
 	using Engine;
 	using UnityEngine;
-	using NetworkUtils = Utils.NetworkUtils;
 
 	public class GDDeployableObject : GDObject
 	{

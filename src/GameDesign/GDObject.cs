@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 
 using Game.DataAsset;
-using Game.Networking;
-using NetworkUtils = Game.Networking.NetworkUtils;
-using NetworkConstants = Game.Networking.NetworkConstants;
+using NetworkUtils;
 using Gameplay;
 using Gameplay.Observable;
 using Engine.Audio;
