@@ -95,9 +95,5 @@ namespace OnlineServices
         public HttpStatusCode StatusCode { get; set; }
 
         public string StatusDescription { get; set; }
-
-        public bool IsSuccessful { get; set; }
-
-        public Version ProtocolVersion { get; set; }
     }
 }

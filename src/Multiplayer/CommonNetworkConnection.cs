@@ -1,0 +1,8 @@
+using UnityEngine.Networking;
+
+namespace Multiplayer
+{
+    public class CommonNetworkConnection : NetworkConnection
+    {
+    }
+}

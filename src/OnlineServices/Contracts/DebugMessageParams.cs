@@ -1,0 +1,8 @@
+namespace OnlineServices.Contracts
+{
+  public class DebugMessageParams
+  {
+    public string SessionToken { get; set; }
+    public string Message { get; set; }
+  }
+}

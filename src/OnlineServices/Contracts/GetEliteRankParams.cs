@@ -1,0 +1,7 @@
+namespace OnlineServices.Contracts
+{
+  public class GetEliteRankParams
+  {
+    public string SessionToken { get; set; }
+  }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace OnlineServices.Contracts
+{
+  public class GetGamesResult
+  {
+    public List<AvailableGame> Games { get; set; }
+
+    public GetGamesResult()
+    {
+      Games = new List<AvailableGame>();
+    }
+  }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace OnlineServices.Contracts
+{
+  public class GetPlaylistsResult
+  {
+    public List<Playlist> Playlists { get; set; }
+
+    public GetPlaylistsResult()
+    {
+      Playlists = new List<Playlist>();
+    }
+  }
+}

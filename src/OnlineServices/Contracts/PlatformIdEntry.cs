@@ -1,0 +1,7 @@
+namespace OnlineServices.Contracts
+{
+  public class PlatformIdEntry
+  {
+    public string PlatformId { get; set; }
+  }
+}

@@ -1,0 +1,6 @@
+namespace Steam
+{
+    public class Groups_Steam
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Multiplayer;
+
+namespace Steam
+{
+    public class SteamNetworkConnection : CommonNetworkConnection
+    {
+    }
+}

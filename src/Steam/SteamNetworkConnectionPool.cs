@@ -1,0 +1,7 @@
+namespace Steam
+{
+    public class SteamNetworkConnectionPool
+    {
+    public delegate void SteamConnectionCallback();
+    }
+}
