@@ -1,5 +1,6 @@
 // Stand-in for the engine's Resources: there are no asset files here, so what nobody has put in
-// with the stand-in's Add loads as null.
+// with the stand-in's Add loads as null. The resources built into the engine (GetBuiltinResource)
+// are always there: each is a blank object of its type, made when first asked for.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +10,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
         private static readonly List<ResourceRequest> s_requests = new List<ResourceRequest>();
+        private static readonly Dictionary<string, Object> s_builtin = new Dictionary<string, Object>();
 
         /// <summary>Stand-in only: puts an asset at a path, in the place of an asset file.</summary>
         public static void Add(string path, Object asset)
@@ -31,6 +33,19 @@ namespace UnityEngine
         {
             Object asset = Load(path);
             return asset != null && systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
+        }
+
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            string key = typeof(T).FullName + ":" + path;
+            Object resource;
+            if (!s_builtin.TryGetValue(key, out resource) || resource == null)
+            {
+                resource = (Object)Activator.CreateInstance(typeof(T), true);
+                resource.name = System.IO.Path.GetFileNameWithoutExtension(path);
+                s_builtin[key] = resource;
+            }
+            return (T)resource;
         }
 
         public static ResourceRequest LoadAsync(string path)
