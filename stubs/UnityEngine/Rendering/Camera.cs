@@ -48,6 +48,9 @@ namespace UnityEngine
 
         public DepthTextureMode depthTextureMode { get; set; }
 
+        /// <summary>The texture the camera renders to; null for the screen.</summary>
+        public RenderTexture targetTexture { get; set; }
+
         /// <summary>The camera rendering now; null outside a camera's render.</summary>
         public static Camera current
         {
@@ -103,7 +106,7 @@ namespace UnityEngine
             set { m_rect = value; }
         }
 
-        /// <summary>The viewport in pixels of the screen.</summary>
+        /// <summary>The viewport in pixels of the target.</summary>
         private Rect PixelRect
         {
             get
@@ -112,7 +115,9 @@ namespace UnityEngine
                 float yMin = Mathf.Clamp01(m_rect.yMin);
                 float xMax = Mathf.Clamp01(m_rect.xMax);
                 float yMax = Mathf.Clamp01(m_rect.yMax);
-                return new Rect(xMin * Screen.width, yMin * Screen.height, (xMax - xMin) * Screen.width, (yMax - yMin) * Screen.height);
+                int width = targetTexture != null ? targetTexture.width : Screen.width;
+                int height = targetTexture != null ? targetTexture.height : Screen.height;
+                return new Rect(xMin * width, yMin * height, (xMax - xMin) * width, (yMax - yMin) * height);
             }
         }
 
@@ -327,7 +332,7 @@ namespace UnityEngine
             temporaries.Add(source);
             for (int i = 0; i < effects.Count; i++)
             {
-                RenderTexture destination = null;
+                RenderTexture destination = targetTexture;
                 if (i < effects.Count - 1)
                 {
                     destination = RenderTexture.GetTemporary(pixelWidth, pixelHeight, 0, hdr ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default);

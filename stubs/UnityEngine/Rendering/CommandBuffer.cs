@@ -101,7 +101,8 @@ namespace UnityEngine.Rendering
                 return Shader.GetGlobalTexture(target.m_nameID);
             if (target.m_type == BuiltinRenderTextureType.CurrentActive)
                 return RenderTexture.active;
-            // The camera's target is the screen.
+            if (target.m_type == BuiltinRenderTextureType.CameraTarget && context.m_camera != null)
+                return context.m_camera.targetTexture;
             return null;
         }
 

@@ -41,6 +41,11 @@ namespace UnityEngine
             RenderTexture.active = colorBuffers.Length > 0 ? colorBuffers[0].m_owner : null;
         }
 
+        /// <summary>Queues the mesh for this frame's render; with nothing to draw on, it is let go.</summary>
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer)
+        {
+        }
+
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex)
         {
         }

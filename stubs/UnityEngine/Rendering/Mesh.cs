@@ -6,6 +6,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum MeshTopology
+    {
+        Triangles = 0,
+        Quads = 2,
+        Lines = 3,
+        LineStrip = 4,
+        Points = 5
+    }
+
     public struct CombineInstance
     {
         public Mesh mesh { get; set; }
@@ -130,6 +139,12 @@ namespace UnityEngine
             subMeshCount = Math.Max(subMeshCount, submesh + 1);
             m_subMeshes[submesh] = (int[])triangles.Clone();
             RecalculateBounds();
+        }
+
+        /// <summary>Sets a sub-mesh's indices; the kind of primitive they make matters only to drawing, which there is none of.</summary>
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
+        {
+            SetTriangles(indices, submesh);
         }
 
         public void SetTriangles(List<int> triangles, int submesh)

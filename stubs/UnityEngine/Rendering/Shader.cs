@@ -1,6 +1,6 @@
 // Stand-in for the engine's Shader: a named shader asset. Plain: there is no GPU, so a shader is
 // a name that materials point at; Find gives the shader of that name (a blank one, as the built
-// game holds them), property names get stable ids, and global properties are kept.
+// game holds them), property names get stable ids, and global properties and keywords are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,6 +10,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
         private static readonly Dictionary<string, int> s_propertyIds = new Dictionary<string, int>();
         internal static readonly MaterialProperties s_globals = new MaterialProperties();
+        private static readonly HashSet<string> s_globalKeywords = new HashSet<string>();
 
         private Shader(string name)
         {
@@ -53,5 +54,8 @@ namespace UnityEngine
         public static void SetGlobalVector(int nameID, Vector4 value) { s_globals.SetVector(nameID, value); }
         public static void SetGlobalTexture(int nameID, Texture value) { s_globals.SetTexture(nameID, value); }
         public static Texture GetGlobalTexture(int nameID) { return s_globals.GetTexture(nameID); }
+
+        public static void EnableKeyword(string keyword) { s_globalKeywords.Add(keyword); }
+        public static void DisableKeyword(string keyword) { s_globalKeywords.Remove(keyword); }
     }
 }
