@@ -208,9 +208,9 @@ namespace Engine
                 case GameTimeMethod.RealTimeSinceStartup:
                     return ((long)(UnityEngine.Time.realtimeSinceStartup * 1e7f) - m_appStartupTicks[(int)GameTimeMethod.RealTimeSinceStartup]) / 1e7;
                 case GameTimeMethod.StopWatch:
-                    // Dividing by 1e7 assumes Stopwatch ticks are 100 ns, which holds only when
-                    // Stopwatch.Frequency is 10,000,000.
-                    return (m_stopwatch.ElapsedTicks - m_appStartupTicks[(int)GameTimeMethod.StopWatch]) / 1e7;
+                    // Stopwatch ticks run at Stopwatch.Frequency per second, which differs between
+                    // platforms.
+                    return (m_stopwatch.ElapsedTicks - m_appStartupTicks[(int)GameTimeMethod.StopWatch]) / (double)Stopwatch.Frequency;
             }
 
             // Reached only for values outside the enum.

@@ -3,8 +3,7 @@ using UnityEngine;
 namespace Engine
 {
     /// <summary>
-    /// Constructs GameTime without calling Initialise, so the timing baselines and queues stay
-    /// unset unless something else initialises it.
+    /// Runs GameTime on its own, for sandbox mode where no GameManager registers it.
     /// </summary>
     public class GameTimeSandboxUpdater : MonoBehaviour
     {
@@ -14,6 +13,7 @@ namespace Engine
         private void Awake()
         {
             m_gameTime = new GameTime();
+            m_gameTime.Initialise();
         }
 
         private void Update()
