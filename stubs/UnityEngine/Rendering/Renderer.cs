@@ -17,11 +17,6 @@ namespace UnityEngine
             set { m_enabled = value; }
         }
 
-        public bool isVisible
-        {
-            get { return m_enabled && gameObject.activeInHierarchy; }
-        }
-
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
         public bool receiveShadows { get; set; } = true;
@@ -31,10 +26,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
 
         public int sortingLayerID { get; set; }
-
-        public string sortingLayerName { get; set; } = "Default";
-
-        public int lightmapIndex { get; set; } = -1;
 
         public Material sharedMaterial
         {
@@ -70,7 +61,12 @@ namespace UnityEngine
                     return null;
                 return Instance(0);
             }
-            set { sharedMaterial = value; }
+            set
+            {
+                // A material given this way is the renderer's own: it is not copied again.
+                sharedMaterial = value;
+                m_instanced[0] = true;
+            }
         }
 
         /// <summary>This renderer's own copies of all its materials.</summary>
@@ -83,7 +79,12 @@ namespace UnityEngine
                     copies[i] = Instance(i);
                 return copies;
             }
-            set { sharedMaterials = value; }
+            set
+            {
+                sharedMaterials = value;
+                for (int i = 0; i < m_instanced.Length; i++)
+                    m_instanced[i] = true;
+            }
         }
 
         private Material Instance(int index)
