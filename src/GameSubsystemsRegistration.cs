@@ -34,6 +34,7 @@ public class GameSubsystemsRegistration
 		manager.Register<GDWorldFXSystem>(GameSubsystemGroup.Level);
 		manager.Register<TargetTrackingSubsystem>(GameSubsystemGroup.Level);
         manager.Register<InactivityChecker>(GameSubsystemGroup.Level);
+        manager.Register<FramerateMonitor>(GameSubsystemGroup.Level);
         manager.Register<DeserterTrackingSubsystem>(GameSubsystemGroup.Level);
     }
 }
