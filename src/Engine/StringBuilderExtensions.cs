@@ -8,6 +8,14 @@ namespace Engine
     /// </summary>
     public static class StringBuilderExtensions
     {
+        /// <summary>
+        /// Appends the decimal digits of value, with a minus sign when it is negative.
+        /// </summary>
+        public static StringBuilder Concat(this StringBuilder stringBuilder, int value)
+        {
+            return stringBuilder.Append(value);
+        }
+
         public static StringBuilder AppendFormatNoAlloc<A>(this StringBuilder stringBuilder, string format, A arg0)
         {
             return stringBuilder.AppendFormat(null, System.Text.CompositeFormat.Parse(format), arg0);

@@ -348,7 +348,7 @@ namespace UI
                 if (this.m_spriteAnim.m_bombText != null)
                 {
                     GDContraptionObjectiveBomb bombObject = this.m_objectiveObject as GDContraptionObjectiveBomb;
-                    if(bombObject != null && bombObject.ScoringState != GDContraptionObjectiveBomb.EScoringState.eIdel)
+                    if(bombObject != null && bombObject.ScoringState != GDContraptionObjectiveBomb.EScoringState.eIdle)
                     {
                         float bombSecondsRemaining = bombObject.GetCurrentTimerValue();
                         // Float timer is compared to the cached int, so a fractional value like
@@ -439,7 +439,7 @@ namespace UI
             // The abandoned animation is suppressed while the bomb is scoring, so the countdown
             // display takes over.
             GDContraptionObjectiveBomb bombObject = this.m_objectiveObject as GDContraptionObjectiveBomb;
-            if(bombObject == null || bombObject.ScoringState != GDContraptionObjectiveBomb.EScoringState.eIdel)
+            if(bombObject == null || bombObject.ScoringState != GDContraptionObjectiveBomb.EScoringState.eIdle)
             {
                 return false;
             }
@@ -517,7 +517,7 @@ namespace UI
             GDContraptionObjectiveBomb bombObject = (this.m_objectiveObject as GDContraptionObjectiveBomb);
             // Priority order: scoring countdown, then carried, then dropped, in base, respawning;
             // any other state shows Exploding.
-            if (bombObject != null && bombObject.ScoringState != GDContraptionObjectiveBomb.EScoringState.eIdel)
+            if (bombObject != null && bombObject.ScoringState != GDContraptionObjectiveBomb.EScoringState.eIdle)
             {
                 spriteProperties = this.m_stateSprites[(int)BombStateIndicator.EBombIndicatorState.CountingDown];
             }

@@ -48,7 +48,7 @@ namespace UI
                 ELevelFlowState state = levelFlow.CurrentState;
                 // Updates stop once the countdown has finished and the flow is at or past
                 // Countdown; the elimination countdown always restarts it.
-                if ((state < ELevelFlowState.Countdown) || (state == ELevelFlowState.EliminationCountdown) || (m_finished == false))
+                if ((state < ELevelFlowState.Intro) || (state == ELevelFlowState.EliminationCountdown) || (m_finished == false))
                 {
                     // Seeing an earlier state after finishing means a new countdown has begun, so
                     // the animator is reset first.
@@ -85,11 +85,11 @@ namespace UI
 
                     //we do this out here because the sequence lets you miss some states if you update infrequently
                     //i.e. after it was set to 'go' and actually used to dispatch the event that the lobby sequence was done.
-                    SetAnimationParameter(AnimationProperties.c_animPropertyLightOne, (countdownState >= EStartSequenceLights.One) && (m_finished == false));
+                    SetAnimationParameter(AnimationProperties.c_animPropertyLightOne, (countdownState >= EStartSequenceLights.Light1) && (m_finished == false));
                     // Lights Two, Three and Go stay lit after finishing; only LightOne turns off,
                     // once Finished is set.
-                    SetAnimationParameter(AnimationProperties.c_animPropertyLightTwo, (countdownState >= EStartSequenceLights.Two));
-                    SetAnimationParameter(AnimationProperties.c_animPropertyLightThree, (countdownState >= EStartSequenceLights.Three));
+                    SetAnimationParameter(AnimationProperties.c_animPropertyLightTwo, (countdownState >= EStartSequenceLights.Light2));
+                    SetAnimationParameter(AnimationProperties.c_animPropertyLightThree, (countdownState >= EStartSequenceLights.Light3));
                     SetAnimationParameter(AnimationProperties.c_animPropertyGo, (countdownState >= EStartSequenceLights.Go));
                     SetAnimationParameter(AnimationProperties.c_animPropertyFinished, (countdownState >= EStartSequenceLights.Go) && (m_finished));
                 }

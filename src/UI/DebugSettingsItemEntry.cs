@@ -165,7 +165,7 @@ namespace UI
                                 // Force host takes precedence. The client label only gets the
                                 // active colour when force host is off and a client group other
                                 // than None is chosen.
-                                if (!UiDebug.Instance().DebugMatchmakingForceHost && UiDebug.Instance().DebugMatchmakingForceClient != UiDebug.EDebugMatchmaking.None)
+                                if (!UiDebug.Instance().DebugMatchmakingForceHost && UiDebug.Instance().DebugMatchmakingForceClient != UiDebug.EDebugMatchmaking.Off)
                                 {
                                     m_text.color = m_textColourActive;
                                 }

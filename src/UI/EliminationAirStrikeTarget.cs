@@ -324,7 +324,7 @@ using GameDesign;
         {
             // Only a destroyed notice whose owner is this player's own object ends the strike
             // early and starts the cooldown.
-            if (m_state == ETargetingState.eTargetingVehicle && notificationType == GDActionNotifyUi.ENotificationType.eDestroyed &&  context.Owner == m_targetController.Object)
+            if (m_state == ETargetingState.eTargetingVehicle && notificationType == GDActionNotifyUi.ENotificationType.eEliminationMissileDestroyed &&  context.Owner == m_targetController.Object)
             {
                 m_currentTarget.VehicleCollider = null;
                 ChangeState(ETargetingState.eCooldown);

@@ -284,7 +284,7 @@ namespace UI
             // Shown only from Transition up to but not including PostRace; relies on the level
             // flow state enum order. With no level flow the state defaults to Init and the
             // indicator stays shut.
-            if (state < ELevelFlowState.Transition || state >= ELevelFlowState.PostRace)
+            if (state < ELevelFlowState.Intro || state >= ELevelFlowState.Outro)
             {
                 doOpen = false;
             }
@@ -296,7 +296,7 @@ namespace UI
 
                 // this won't return the right enum value as it doesn't map to the curve values nicely.. but we only need to know as binary state atm
                 EStartSequenceOsdElement visibilityState = (EStartSequenceOsdElement)m_introSequenceEntry.GameModeIndicatorTimes.GetStateAtTime(timeRemaining);
-                doOpen &= visibilityState >= EStartSequenceOsdElement.Countdown;
+                doOpen &= visibilityState >= EStartSequenceOsdElement.Visible;
             }
 
             if ( m_voipIndicator != null && m_voipIndicator.isActiveAndEnabled )

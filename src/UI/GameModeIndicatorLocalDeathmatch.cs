@@ -264,7 +264,7 @@ namespace UI
 
 			// Abilities are hidden before Ready, from Results onward, and when there is no level
 			// flow; this relies on the ordering of ELevelFlowState values.
-			if(levelFlow == null || currentFlowState < ELevelFlowState.Ready || currentFlowState >= ELevelFlowState.Results)
+			if(levelFlow == null || currentFlowState < ELevelFlowState.Intro || currentFlowState >= ELevelFlowState.Outro)
 			{
 				desiredAbilitiesVisible = false;
 			}
@@ -281,7 +281,7 @@ namespace UI
 						float currentTime = (float)levelFlow.CurrentStateTime;
 						EStartSequenceOsdElement currentOsdElement = (EStartSequenceOsdElement)m_introSequenceEntry.AbilitiesTimes.GetStateAtTime(currentTime);
 
-						desiredAbilitiesVisible &= currentOsdElement >= EStartSequenceOsdElement.ActiveOsd;
+						desiredAbilitiesVisible &= currentOsdElement >= EStartSequenceOsdElement.Visible;
 					}
 				}
 				else if(levelFlow.CurrentState == ELevelFlowState.EliminationDance || levelFlow.CurrentState == ELevelFlowState.EliminationRespawning)

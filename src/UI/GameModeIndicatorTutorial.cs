@@ -273,7 +273,7 @@ namespace UI
             // whatever state it was last given.
             if (currentLevelflow != null  &&  currentLevelflow.CurrentState == ELevelFlowState.Intro)
             {
-                bool showStandardRaceOverlay = gameMode == EGameMode.TutorialRace && currentTutorialId >= TutorialModule.ETutorialStage.FreeRaceDriving;
+                bool showStandardRaceOverlay = gameMode == EGameMode.TutorialRace && currentTutorialId >= TutorialModule.ETutorialStage.FirstLapComplete;
 
                 m_standardRaceIndicatorRoot._SetActive(showStandardRaceOverlay);
             }
@@ -286,12 +286,12 @@ namespace UI
 
             if (m_raceAbilityGroup != null)
             {
-                bool showAbilityUi = gameMode == EGameMode.TutorialRace && currentTutorialId >= TutorialModule.ETutorialStage.GroupRacing;
+                bool showAbilityUi = gameMode == EGameMode.TutorialRace && currentTutorialId >= TutorialModule.ETutorialStage.RaceRestart;
                 if (showAbilityUi == true)
                 {
                     TutorialStage currentStage = m_tutorialModule.GetCurrentTutorialStage();
                     TutorialStageWeaponTutorial weaponTutorialStage = currentStage as TutorialStageWeaponTutorial;
-                    // Even past GroupRacing, the race abilities show only during a weapon stage
+                    // Even past RaceRestart, the race abilities show only during a weapon stage
                     // whose message has fired.
                     showAbilityUi &= weaponTutorialStage != null && weaponTutorialStage.MessageTriggered;
                 }
@@ -302,9 +302,9 @@ namespace UI
 
             if (m_initialWrongWayindicator != null)
             {
-                // The wrong-way warning is only for early race stages; from FreeRaceDriving the
+                // The wrong-way warning is only for early race stages; from FirstLapComplete the
                 // standard overlay takes over.
-                bool showUi = gameMode == EGameMode.TutorialRace && currentTutorialId < TutorialModule.ETutorialStage.FreeRaceDriving;
+                bool showUi = gameMode == EGameMode.TutorialRace && currentTutorialId < TutorialModule.ETutorialStage.FirstLapComplete;
                 m_initialWrongWayindicator._SetActive(showUi);
             }
 

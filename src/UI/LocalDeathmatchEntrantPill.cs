@@ -220,7 +220,7 @@ namespace UI
 
                 LevelFlow levelFlow = LevelFlow.Instance();
                 // Points are read only after Initialising; until then the badge aims for zero.
-                if (levelFlow != null && levelFlow.CurrentState > ELevelFlowState.Initialising)
+                if (levelFlow != null && levelFlow.CurrentState > ELevelFlowState.Init)
                 {
                     score = levelFlow.GetEntrantPoints(m_entrant);
                 }

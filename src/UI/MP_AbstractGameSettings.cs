@@ -218,7 +218,7 @@ namespace UI
 
         public override void GameUpdate(UiTimeDelta timeDelta)
         {
-            if (State != UiPage.EState.eInactive)
+            if (State != UiPage.EState.eState_Off)
             {
                 LevelLoadingContext ctx = LevelLoadingContext.Instance();
                 GameLobbyGroup gameLobby = PersonaManager.Instance().GameLobby;
@@ -438,18 +438,18 @@ namespace UI
             // This is cleared before leaving so that Deactivate shuts the lobby down.
             m_proceedingToGame = false;
 
-            MMNetworkManager.StopMMNetworkGameSession();
+            MMNetworkManager.StopMMNetworkGameSession(true);
             MenuSystem.Instance().Back();
         }
 
         /// <summary>
-        /// A Generic page selects levels by the type the current mode's archetype needs. Any other
-        /// archetype keeps Generic, which lists every level.
+        /// A Debug page selects levels by the type the current mode's archetype needs. Any other
+        /// archetype keeps Debug, which lists every level.
         /// </summary>
         protected ELevelType GetOverrideLevelType()
         {
             ELevelType activeLevelType = GetActiveLevelType();
-            if ( activeLevelType == ELevelType.Generic )
+            if ( activeLevelType == ELevelType.Debug )
             {
                 switch ( GameMode.GetGameArchetype(GetActiveGameMode()) )
                 {
@@ -703,7 +703,7 @@ namespace UI
                 {
                     bool m_addtolevels = false;
 
-                    if ( overrideType == ELevelType.Generic )
+                    if ( overrideType == ELevelType.Debug )
                     {
                         m_addtolevels = true;
                     }

@@ -136,13 +136,13 @@ namespace UI
             {
                 if (m_leadPersona != null)
                 {
-                    // Teams take priority over the lobby type. A local lobby in Single mode falls
+                    // Teams take priority over the lobby type. A local lobby in Race mode falls
                     // through to the solo layout.
                     if (LevelLoadingContext.Instance().TeamsEnabled == true)
                     {
                         OpenTeam();
                     }
-                    else if (LevelLoadingContext.Instance().LobbyType == ELobbyType.Local && LevelLoadingContext.Instance().GameMode != EGameMode.Single)
+                    else if (LevelLoadingContext.Instance().LobbyType == ELobbyType.Local && LevelLoadingContext.Instance().GameMode != EGameMode.Race)
                     {
                         OpenLocal();
                     }

@@ -256,7 +256,7 @@ namespace UI
                 }
                 else
                 {
-                    Engine.Debug.LogError("UI error: current stage tutorial is null when trying to dismiss a notification.");
+                    UnityEngine.Debug.LogError("UI error: current stage tutorial is null when trying to dismiss a notification.");
                 }
             }
         }

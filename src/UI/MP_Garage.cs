@@ -1301,10 +1301,10 @@ namespace UI
                 m_textCar.text = m_currentProperties.LocalisationTag;
                 int owned = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(
                     DAOPlayerUnlocks.CountingType.VehicleSpecificOwned,
-                    buttonVehicle.GetVehicleProperties());
+                    buttonVehicle.GetVehicleProperties(), null);
                 int total = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(
                     DAOPlayerUnlocks.CountingType.VehicleSpecificTotal,
-                    buttonVehicle.GetVehicleProperties());
+                    buttonVehicle.GetVehicleProperties(), null);
                 m_stringBuilder.Length = 0;
                 m_stringBuilder.AppendFormat(@"{0}", total);
                 m_textAbilitiesUnlocked.text = owned.ToString();

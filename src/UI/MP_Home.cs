@@ -7,6 +7,7 @@ using Engine.UiCommon;
 
 using Gameplay;
 using Gameplay.Progression;
+using Progression;
 using Progression.Shared;
 
 using Player;

@@ -83,7 +83,7 @@ namespace UI
                     int currentIndex = 0;
                     for (int i = 0; i < m_levelNames.Count; ++i)
                     {
-                        if (m_levelNames[i].m_value == loadingContext.LevelName)
+                        if (((UiToggleDataString)m_levelNames[i]).m_value == loadingContext.LevelName)
                         {
                             currentIndex = i;
                             break;

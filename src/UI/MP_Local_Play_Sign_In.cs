@@ -210,7 +210,7 @@ namespace UI
 			}
 
 			// Pills refresh in every state but closed, so they also update during transitions.
-			if (m_state != EState.eState_Closed)
+			if (m_state != EState.eState_Off)
 			{
 				// Reset
 				for(int i=0; i<4; ++i)

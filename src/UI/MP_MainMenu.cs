@@ -71,7 +71,7 @@ namespace UI
 			// Activate and open are each done only when needed, making repeat presses harmless.
 			if (lobby.IsActive == false)
 			{
-				lobby.ActivateLobby();
+				lobby.ActivateLobby(null);
 			}
 
 			if (lobby.IsOpen == false)

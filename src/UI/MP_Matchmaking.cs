@@ -121,7 +121,7 @@ namespace UI
 				GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
 				if (lobby.IsActive == false)
 				{
-					lobby.ActivateLobby();
+					lobby.ActivateLobby(null);
 				}
 
 				if (lobby.IsOpen == false)
@@ -174,7 +174,7 @@ namespace UI
 			// Any lobby still active from an earlier page is shut down before searching.
 			if (lobby != null && lobby.IsActive)
 			{
-				lobby.ShutdownLobby();
+				lobby.ShutdownLobby(null);
 			}
 		}
 

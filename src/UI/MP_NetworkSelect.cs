@@ -32,7 +32,7 @@ namespace UI
 			GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
 			if (lobby.IsActive == false)
 			{
-                lobby.ActivateLobby();
+                lobby.ActivateLobby(null);
 			}
 
 			if (lobby.IsOpen == false)

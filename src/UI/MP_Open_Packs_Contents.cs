@@ -126,7 +126,6 @@ public class MP_Open_Packs_Contents : MenuPage
                     // Override what is shown if this is a skin or head
                     if(award != null && award.m_vehicleReference != null)
                     {
-                        Player.Persona leadPersona = Player.PersonaManager.Instance().LocalLeadPersona;
                         Player.DAOPlayerCustomisation playerCustomisation = leadPersona.GetDAO<Player.DAOPlayerCustomisation>();
                         Player.DAOPlayerUnlocks playerUnlocks = leadPersona.GetDAO<Player.DAOPlayerUnlocks>();
 
@@ -381,7 +380,7 @@ public class MP_Open_Packs_Contents : MenuPage
         Progression.EmoteDescription emoteDesc = desc.UnlockDescription as Progression.EmoteDescription;
 
         // m_lootId indexes m_currentVehicle, so it has to stay below its length of four.
-        if (emoteDesc != null && m_currentVehicle.Length > desc.m_lootId && desc.EquipState != LootBoxDescriptionTwo.eEquipState.NotImplemented)
+        if (emoteDesc != null && m_currentVehicle.Length > desc.m_lootId && desc.EquipState != LootBoxDescriptionTwo.eEquipState.EquipGarage)
         {
             Engine.Audio.SoundEventDescription soundDescription = null;
 
@@ -393,9 +392,9 @@ public class MP_Open_Packs_Contents : MenuPage
                                                                                       emoteDesc.EmoteReference,
                                                                                       null,
                                                                                       m_currentVehicle[desc.m_lootId],
-                                                                                      isLocal: true,
-                                                                                      entryIndex: 0,
-                                                                                      vehicleEmoteSuffixSuppliedByEditor: string.Empty);
+                                                                                      stopEvent: true,
+                                                                                      additionalParameter: 0,
+                                                                                      vehicleName: string.Empty);
             }
             else if (desc.CurrentVehicleProperties != null)
             {
@@ -403,9 +402,9 @@ public class MP_Open_Packs_Contents : MenuPage
                                                                                       emoteDesc.EmoteReference,
                                                                                       null,
                                                                                       null,
-                                                                                      isLocal: true,
-                                                                                      entryIndex: 0,
-                                                                                      vehicleEmoteSuffixSuppliedByEditor: desc.CurrentVehicleProperties.VehicleName);
+                                                                                      stopEvent: true,
+                                                                                      additionalParameter: 0,
+                                                                                      vehicleName: desc.CurrentVehicleProperties.VehicleName);
             }
 
             // && binds tighter than ||. The sound restarts when the description changed or when

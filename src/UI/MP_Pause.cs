@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Gameplay;
 using Engine.UI;
+using static GameInputModule;
 
 namespace UI
 {
@@ -113,7 +114,7 @@ namespace UI
             // Set the pause button positions.
             LevelLoadingContext loadingContext = LevelLoadingContext.Instance();
 
-            m_isRace = (loadingContext.GameMode == EGameMode.Scramble || loadingContext.GameMode == EGameMode.TutorialRace);
+            m_isRace = (loadingContext.GameMode == EGameMode.Race || loadingContext.GameMode == EGameMode.TutorialRace);
             m_timeLimit = loadingContext.TimeLimit;
             m_overtimeDuration = GameModeSpecificProperties.GetCurrentGameModeProperties().OvertimeDuration;
             ELobbyType lobbyType = LevelLoadingContext.Instance().LobbyType;
@@ -131,8 +132,8 @@ namespace UI
 
             // Mandatory options...
             {
-                m_objects[(uint)EButton.Resume]._SetActive(true);
-                RectTransform resumeRect = m_objects[(uint)EButton.Resume].GetComponent<RectTransform>();
+                m_objects[(int)EButton.Resume]._SetActive(true);
+                RectTransform resumeRect = m_objects[(int)EButton.Resume].GetComponent<RectTransform>();
                 RectTransform posResume = m_positionsButtons[posIdx].GetComponent<RectTransform>();
                 resumeRect.position = posResume.position;
                 resumeRect.pivot = posResume.pivot;
@@ -149,7 +150,7 @@ namespace UI
                     showChangeCar = true;
                     // In the tutorial, car change is shown but only enabled once the tutorial
                     // reaches stage 1's outro.
-                    changeCarEnabled = Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() >= Tutorials.TutorialID.TutorialStage1Outro;
+                    changeCarEnabled = Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() >= Tutorials.TutorialModule.ETutorialStage.FirstRaceFinished;
                 }
                 else if (LevelLoadingContext.Instance().GameArchetype == EGameArchetype.Battle && lobbyType != ELobbyType.Local)
                 {
@@ -161,9 +162,9 @@ namespace UI
 
                 if (showChangeCar)
                 {
-                    m_objects[(uint)EButton.ChangeCar]._SetActive(true);
-                    m_objects[(uint)EButton.ChangeCar].interactable = changeCarEnabled;
-                    RectTransform changeCarRect = m_objects[(uint)EButton.ChangeCar].GetComponent<RectTransform>();
+                    m_objects[(int)EButton.ChangeCar]._SetActive(true);
+                    m_objects[(int)EButton.ChangeCar].interactable = changeCarEnabled;
+                    RectTransform changeCarRect = m_objects[(int)EButton.ChangeCar].GetComponent<RectTransform>();
                     RectTransform posChangeCar = m_positionsButtons[posIdx].GetComponent<RectTransform>();
                     changeCarRect.position = posChangeCar.position;
                     changeCarRect.pivot = posChangeCar.pivot;
@@ -173,9 +174,9 @@ namespace UI
 
             // Mandatory options...
             {
-                m_objects[(uint)EButton.Audio]._SetActive(true);
-                m_objects[(uint)EButton.Audio].interactable = isLocalHost;
-                RectTransform audioRect = m_objects[(uint)EButton.Audio].GetComponent<RectTransform>();
+                m_objects[(int)EButton.Audio]._SetActive(true);
+                m_objects[(int)EButton.Audio].interactable = isLocalHost;
+                RectTransform audioRect = m_objects[(int)EButton.Audio].GetComponent<RectTransform>();
                 RectTransform posAudio = m_positionsButtons[posIdx].GetComponent<RectTransform>();
                 audioRect.position = posAudio.position;
                 audioRect.pivot = posAudio.pivot;
@@ -183,8 +184,8 @@ namespace UI
             }
 
             {
-                m_objects[(uint)EButton.Controls]._SetActive(true);
-                RectTransform controlsRect = m_objects[(uint)EButton.Controls].GetComponent<RectTransform>();
+                m_objects[(int)EButton.Controls]._SetActive(true);
+                RectTransform controlsRect = m_objects[(int)EButton.Controls].GetComponent<RectTransform>();
                 RectTransform posControls = m_positionsButtons[posIdx].GetComponent<RectTransform>();
                 controlsRect.position = posControls.position;
                 controlsRect.pivot = posControls.pivot;
@@ -194,9 +195,9 @@ namespace UI
             // Local
             if (lobbyType == ELobbyType.Local)
             {
-                m_objects[(uint)EButton.Restart]._SetActive(true);
-                m_objects[(uint)EButton.Restart].interactable = isLocalHost;
-                RectTransform restartRect = m_objects[(uint)EButton.Restart].GetComponent<RectTransform>();
+                m_objects[(int)EButton.Restart]._SetActive(true);
+                m_objects[(int)EButton.Restart].interactable = isLocalHost;
+                RectTransform restartRect = m_objects[(int)EButton.Restart].GetComponent<RectTransform>();
                 RectTransform posRestart = m_positionsButtons[posIdx].GetComponent<RectTransform>();
                 restartRect.position = posRestart.position;
                 restartRect.pivot = posRestart.pivot;
@@ -205,9 +206,9 @@ namespace UI
 
             // Mandatory options...
             {
-                m_objects[(uint)EButton.Quit]._SetActive(true);
-                m_objects[(uint)EButton.Quit].interactable = isLocalHost;
-                RectTransform quitRect = m_objects[(uint)EButton.Quit].GetComponent<RectTransform>();
+                m_objects[(int)EButton.Quit]._SetActive(true);
+                m_objects[(int)EButton.Quit].interactable = isLocalHost;
+                RectTransform quitRect = m_objects[(int)EButton.Quit].GetComponent<RectTransform>();
                 RectTransform posQuit = m_positionsButtons[posIdx].GetComponent<RectTransform>();
                 quitRect.position = posQuit.position;
                 quitRect.pivot = posQuit.pivot;
@@ -215,7 +216,7 @@ namespace UI
             }
 
             // Initial focus button.
-            SetSelected(m_objects[(uint)EButton.Resume], false);
+            SetSelected(m_objects[(int)EButton.Resume], false);
 
             // Show who may be paused?
             if (LevelLoadingContext.Instance().LobbyType == ELobbyType.Local)
@@ -322,11 +323,11 @@ namespace UI
 
             if (currentState.m_stopped == true)
             {
-                manager.RestartMusic();
+                manager.RestartMusic(true);
             }
             else
             {
-                manager.StopMusic();
+                manager.StopMusic(true);
             }
 
             SetupMusicButton();
@@ -387,11 +388,11 @@ namespace UI
 
             if (currentState.m_stopped == true)
             {
-                m_objects[(uint)EButton.DebugMusic].SetTitleText(string.Format("Start Music", currentState.m_soundSwitch.Value));
+                m_objects[(int)EButton.DebugMusic].SetTitleText(string.Format("Start Music", currentState.m_soundSwitch.Value));
             }
             else
             {
-                m_objects[(uint)EButton.DebugMusic].SetTitleText(string.Format("Stop Music ({0})", currentState.m_soundSwitch.Value));
+                m_objects[(int)EButton.DebugMusic].SetTitleText(string.Format("Stop Music ({0})", currentState.m_soundSwitch.Value));
             }
         }
     }

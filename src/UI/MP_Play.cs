@@ -164,7 +164,7 @@ namespace UI
 		public override void GameUpdate(UiTimeDelta timeDelta)
 		{
 			base.GameUpdate(timeDelta);
-			if (this.m_state != UiPage.EState.eState_Hidden)
+			if (this.m_state != UiPage.EState.eState_Off)
 			{
 				this.SetActionList();
 			}
@@ -216,14 +216,11 @@ namespace UI
 		{
 			if (UiServer.Instance().IsOnline())
 			{
-				base.SetActions(new string[0]);
+				base.SetActions();
 			}
 			else
 			{
-				base.SetActions(new string[]
-				{
-					"offline"
-				});
+				base.SetActions("offline");
 			}
 		}
 		[UiActionable]

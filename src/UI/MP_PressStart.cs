@@ -179,7 +179,7 @@ namespace UI
 			// The persona list is cleared before the lead persona is created, so only one lead
 			// exists.
 			personaManager.Clean();
-			PlatformID platformId = PersonaManager.ConstructLocalLeadPlatformId();
+			Player.PlatformID platformId = PersonaManager.ConstructLocalLeadPlatformId();
 			if (this.m_controllerThatPressedStart != null)
 			{
 				personaManager.NewLeadPersona(platformId, this.m_controllerThatPressedStart);

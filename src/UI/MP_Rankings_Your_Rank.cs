@@ -11,7 +11,7 @@ namespace UI
 		MenuPage
 	{
 		// ------------------------------------------------------------------------
-		public static readonly int c_pageId = "MP_Rankings_Your_Rank".HashString();
+		public static readonly int c_pageId = HashUtils.HashString("MP_Rankings_Your_Rank");
 
 		[ShowInUiEditor]
 		public GameObjectArray m_previousDivisionPill;
@@ -133,8 +133,8 @@ namespace UI
 						}
 					}
 
-					m_previousHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.PreviousDivision];
-					m_previousBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.PreviousDivision];
+					m_previousHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.PreviousDivision];
+					m_previousBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.PreviousDivision];
 				}
 				else
 				{
@@ -146,8 +146,8 @@ namespace UI
 						}
 					}
 
-					m_previousHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.BlankPanel];
-					m_previousBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.BlankPanel];
+					m_previousHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.EmptyDivision];
+					m_previousBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.EmptyDivision];
 
 					m_previousHeaderImage._SetActive(false);
 					m_previousBodyImage._SetActive(false);
@@ -163,11 +163,11 @@ namespace UI
 				// itself. For N = 5: 0-2 later season, 3 elite next, 4 elite.
 				if (m_daoPlayerSeason.Division < divisionCount-2)
 				{
-					m_currentHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.CurrentDivision];
-					m_currentBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.CurrentDivision];
+					m_currentHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.CurrentDivision];
+					m_currentBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.CurrentDivision];
 
-					m_nextHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.ComingUpInLaterSeason];
-					m_nextBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.ComingUpInLaterSeason];
+					m_nextHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.NextDivision];
+					m_nextBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.NextDivision];
 
 					if (!m_previousDivisionScore.activeSelf)
 					{
@@ -176,11 +176,11 @@ namespace UI
 				}
 				else if (m_daoPlayerSeason.Division < divisionCount-1)
 				{
-					m_currentHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.CurrentDivision];
-					m_currentBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.CurrentDivision];
+					m_currentHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.CurrentDivision];
+					m_currentBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.CurrentDivision];
 
-					m_nextHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.EliteDivision];
-					m_nextBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.EliteDivision];
+					m_nextHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.EliteDivision];
+					m_nextBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.EliteDivision];
 					if (!m_previousDivisionScore.activeSelf)
 					{
 						m_previousDivisionScore.SetActive(true);
@@ -188,11 +188,11 @@ namespace UI
 				}
 				else if (m_daoPlayerSeason.Division == divisionCount - 1)
 				{
-					m_currentHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.EliteDivision];
-					m_currentBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.EliteDivision];
+					m_currentHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.EliteDivision];
+					m_currentBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.EliteDivision];
 
-					m_nextHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)YourRankHeaders.BlankPanel];
-					m_nextBodyImage.sprite = divisionProperties.YourRankBodies[(int)YourRankBodies.BlankPanel];
+					m_nextHeaderImage.sprite = divisionProperties.YourRankHeaders[(int)DivisionProperties.ERankPageImageOrder.EmptyDivision];
+					m_nextBodyImage.sprite = divisionProperties.YourRankBodies[(int)DivisionProperties.ERankPageImageOrder.EmptyDivision];
 
 					m_nextHeaderImage._SetActive(false);
 					m_nextBodyImage._SetActive(false);

@@ -34,7 +34,7 @@ namespace UI
 
 	public class MP_Results : MenuPage
 	{
-		public static readonly int c_pageId = "MP_Results".HashString();
+		public static readonly int c_pageId = HashUtils.HashString("MP_Results");
 
 		[ShowInUiEditor]
 		public UiText m_timerTotalText;
@@ -152,7 +152,7 @@ namespace UI
 		{
 			base.GameUpdate(timeDelta);
 
-			if( State != UiPageState.Closed )
+			if( State != EState.eState_Off )
 			{
 				SetActionList();
 
@@ -276,12 +276,12 @@ namespace UI
 			// lobby types ask the player to confirm first.
 			if( ( m_currentLobbyType == ELobbyType.Ranked ) || ( m_currentLobbyType == ELobbyType.Local ) )
 			{
-				Gameplay.LevelLoadingContext.Instance().LoadNext = false;
+				LevelLoadingContext.Instance().LoadNext = false;
 				GameStateManager.Instance().TriggerFromGame( GameStateManager.Error.Quit );
 			}
 			else
 			{
-				Gameplay.GameStateLevel.Instance().PromptQuit();
+				GameStateLevel.Instance().PromptQuit();
 			}
 		}
 

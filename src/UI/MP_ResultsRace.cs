@@ -83,9 +83,9 @@ namespace UI
 					if(vehicle.Team != null)
 					{
 						TeamManager.TeamID team = vehicle.Team.ID;
-						// Assumes exactly two teams: any team other than Chipmunk is scored
-						// against Chipmunk.
-						TeamManager.TeamID otherTeam = (team == TeamManager.TeamID.Chipmunk ? TeamManager.TeamID.Beaver : TeamManager.TeamID.Chipmunk);
+						// Assumes exactly two teams: any team other than TeamA is scored
+						// against TeamA.
+						TeamManager.TeamID otherTeam = (team == TeamManager.TeamID.TeamA ? TeamManager.TeamID.TeamB : TeamManager.TeamID.TeamA);
 
 						int teamScore = levelFlow.GetTeamScore(team); 
 						int otherScore = levelFlow.GetTeamScore(otherTeam);
@@ -175,7 +175,7 @@ namespace UI
 			{
 				// This depends on the order of the state enum: every state before Results counts
 				// as still racing.
-				if(LevelFlowSystem.Instance().GetCurrentState() < ELevelFlowState.Results)
+				if(LevelFlowSystem.Instance().GetCurrentState() < ELevelFlowState.Outro)
 				{
 					UpdateLiveResults();
 				}

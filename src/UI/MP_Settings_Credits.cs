@@ -8,7 +8,7 @@ namespace UI
 {
     public class MP_Settings_Credits : MenuPage
     {
-        static public readonly int c_pageId = "MP_Settings_Credits".HashString();
+        static public readonly int c_pageId = HashUtils.HashString("MP_Settings_Credits");
         [ShowInUiEditor]
         public UITextArray m_titleArray = new UITextArray(0);
         [ShowInUiEditor]

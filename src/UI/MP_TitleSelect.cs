@@ -131,7 +131,7 @@ namespace UI
                     Progression.UnlockDescription unlockDesc = Gameplay.Progression.ProgressionSystem.Instance().GetUnlockDescriptionFromId(description.TitleID);
 
                     // customisation selection
-                    Gameplay.Progression.CustomisationSystem.Instance().SelectCustomisation(m_leadPersona, unlockDesc);
+                    Gameplay.Progression.CustomisationSystem.Instance().SelectCustomisation(m_leadPersona, unlockDesc, null);
 
                     // remove from new item
                     Player.DAOPlayerUnlocks unlocks = m_leadPersona.GetDAO<Player.DAOPlayerUnlocks>();   

@@ -241,7 +241,7 @@ public class MP_Victory : Engine.UI.MenuPage
         base.GameUpdate( timeDelta );
 
         // The countdown keeps going below zero; IsReady only checks that it has reached zero.
-        if( m_state != State.Deactivated )
+        if( m_state != EState.eState_Off )
         {
             m_countdown -= timeDelta.m_deltaTime;
             UpdatePlayerVehicles();

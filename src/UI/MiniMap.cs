@@ -405,7 +405,7 @@ namespace UI
 			LevelFlow flow = LevelFlow.Instance();
 
 			// Check if we are in a state which allows visibility of the Map
-			if (flow == null || flow.CurrentState < ELevelFlowState.Intro || flow.CurrentState > ELevelFlowState.Finish)
+			if (flow == null || flow.CurrentState < ELevelFlowState.Intro || flow.CurrentState > ELevelFlowState.Finishing)
 			{
 				show = false;
 			}

@@ -100,7 +100,7 @@ namespace UI
 			if (m_messageControls == null || m_messageControls.Length == 0)
 			{
 #if DEBUG
-				LogSink.LogMessage("notifications", LogSink.LogLevel.eWarning, "Trying to use message notification without any message controls - may be other issues resulting from incorrect setup.");
+				DebugLog.LogWarningChannel("notifications", "Trying to use message notification without any message controls - may be other issues resulting from incorrect setup.");
 #endif
 			}
 			else
@@ -115,14 +115,14 @@ namespace UI
 			if (m_registeredEventTypes != null && m_registeredEventTypes.Length == 0)
 			{
 #if DEBUG
-				LogSink.LogMessage("notifications", LogSink.LogLevel.eWarning, "No registered messages for this notification system - not even sure why it exists. You really don't have to be using one of these now.");
+				DebugLog.LogWarningChannel("notifications", "No registered messages for this notification system - not even sure why it exists. You really don't have to be using one of these now.");
 #endif
 			}
 
 			if (m_maxQueueSize <= 0)
 			{
 #if DEBUG
-				LogSink.LogMessage("notifications", LogSink.LogLevel.eWarning, "Invalid queue size. You'll be using a circular zero length queue.");
+				DebugLog.LogWarningChannel("notifications", "Invalid queue size. You'll be using a circular zero length queue.");
 #endif
 				return;
 			}

@@ -88,11 +88,11 @@ public class OP_AbilitiesHelp : Engine.UI.OverlayPage
         {
             // Weapons is indexed by ability type, so it must hold an entry for each of the four
             // types.
-            m_abilityUltimate.SetWaepon(m_properties.Weapons[(int)Gameplay.AbilityTypes.Ultimate]);
+            m_abilityUltimate.SetWaepon(m_properties.Weapons[(int)GameDesign.GDWeaponType.Mega]);
 
-            m_abilityPrimary.SetWaepon(m_properties.Weapons[(int)Gameplay.AbilityTypes.Primary]);
-            m_abilitySecondary.SetWaepon(m_properties.Weapons[(int)Gameplay.AbilityTypes.Secondary]);
-            m_abilityTertiary.SetWaepon(m_properties.Weapons[(int)Gameplay.AbilityTypes.Tertiary]);
+            m_abilityPrimary.SetWaepon(m_properties.Weapons[(int)GameDesign.GDWeaponType.Primary]);
+            m_abilitySecondary.SetWaepon(m_properties.Weapons[(int)GameDesign.GDWeaponType.Secondary]);
+            m_abilityTertiary.SetWaepon(m_properties.Weapons[(int)GameDesign.GDWeaponType.Tertiary]);
 
             // The title is translated from its raw text first, then the vehicle name placeholder
             // is filled in.

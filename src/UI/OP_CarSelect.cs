@@ -171,7 +171,7 @@ namespace UI
 
 			m_lobby = PersonaManager.Instance().GameLobby;
 
-			Engine.Audio.FlowType flowType = currentFlowState == ELevelFlowState.VehicleSelection ? FlowType.UI_SWAP_VEHICLE : FlowType.UI_SIGN_IN;
+			Engine.Audio.FlowType flowType = currentFlowState == ELevelFlowState.VehicleSelection ? FlowType.EventVehicleSelectPreRace : FlowType.EventVehicleSelect;
 			AudioSystem.Instance().m_flowManager.StartFlow(flowType);
 
 			if (persona != null)
@@ -194,7 +194,7 @@ namespace UI
 				OverlaySystem.Instance().Close(OP_HUD.c_pageId, null);
 			}
 
-			m_isRace = gameMode == EGameMode.Circuit || gameMode == EGameMode.TutorialRace;
+			m_isRace = gameMode == EGameMode.Race || gameMode == EGameMode.TutorialRace;
 			m_timeLimit = levelLoadingContext.TimeLimit;
 			m_gameModeProperties = GameModeSpecificProperties.GetCurrentGameModeProperties();
 			m_overtimeDuration = m_gameModeProperties.OvertimeDuration;
@@ -263,7 +263,7 @@ namespace UI
 
 			if (lobbyType == ELobbyType.Local)
 			{
-				if (gameMode == EGameMode.Circuit)
+				if (gameMode == EGameMode.Race)
 				{
 					m_numPlayers = (int)EConstants.MaxVehiclesRace;
 					m_numCameras = UiFrontendWorldScene.ECamera.OneCar;
@@ -330,7 +330,7 @@ namespace UI
 			SetStage(EStage.Selecting);
 			// The deadline is measured from opening; IsSelected uses it only in online pre-match
 			// selection.
-			m_screenCloseDeadline = GameTime.Time + m_selectionTimeLength;
+			m_screenCloseDeadline = (float)GameTime.Time + m_selectionTimeLength;
 
 			for (int i = 0; i < 4; i++)
 			{
@@ -418,7 +418,7 @@ namespace UI
 			GDEntrantObject localLeadEntrant = EntrantSystem.Instance().LocalLeadEntrant;
 			Persona localLeadPersona = localLeadEntrant != null ? localLeadEntrant.Persona : null;
 
-			Engine.Audio.FlowType flowType = currentFlowState != ELevelFlowState.VehicleSelection ? FlowType.UI_SIGN_IN : FlowType.UI_SWAP_VEHICLE;
+			Engine.Audio.FlowType flowType = currentFlowState != ELevelFlowState.VehicleSelection ? FlowType.EventVehicleSelect : FlowType.EventVehicleSelectPreRace;
 			AudioSystem.Instance().m_flowManager.StopFlow(flowType);
 
 			FrontendWorldSceneSystem.Instance().CloseScene();
@@ -617,7 +617,7 @@ namespace UI
 							// Rounds up to whole seconds and clamps at zero: 3.4s left shows "4",
 							// and it reaches "0" only after the deadline, so the label never shows
 							// a negative count.
-							gameTimeRemaining = (int)Mathf.Max((m_screenCloseDeadline - GameTime.Time) + 1.0f, 0.0f);
+							gameTimeRemaining = (int)Mathf.Max((m_screenCloseDeadline - (float)GameTime.Time) + 1.0f, 0.0f);
 
 							if (m_timeRemainingParameter != null)
 							{
@@ -1482,12 +1482,12 @@ namespace UI
 			DAOLobby daoLobby = persona.GetDAO<DAOLobby>();
 
 			VehicleSelectionDescription vehSelectionDesc = daoLobby.VehicleSelection;
-			// During the pre-match selection state the validation method is Unset; when swapping
-			// mid-game it is Pending.
+			// During the pre-match selection state the validation method forgets the confirmed pick; when swapping
+			// mid-game it keeps it.
 			bool preValidationLocked = LevelFlow.Instance().CurrentState == ELevelFlowState.VehicleSelection;
 			vehSelectionDesc.Set(VehicleSelectionDescription.VehicleSelectionState.Hovered,
 									vehicleIndex,
-									preValidationLocked ? VehicleSelectionDescription.ValidationMethod.Unset : VehicleSelectionDescription.ValidationMethod.Pending,
+									preValidationLocked ? VehicleSelectionDescription.ValidationMethod.ForgetValidated : VehicleSelectionDescription.ValidationMethod.KeepValidated,
 									-1);
 		}
 
@@ -1515,11 +1515,11 @@ namespace UI
 
 			VehicleSelectionDescription vehSelectionDesc = daoLobby.VehicleSelection;
 			vehSelectionDesc.Set(newState, curSelected,
-									preValidationLocked ? VehicleSelectionDescription.ValidationMethod.Unset : VehicleSelectionDescription.ValidationMethod.Pending,
+									preValidationLocked ? VehicleSelectionDescription.ValidationMethod.ForgetValidated : VehicleSelectionDescription.ValidationMethod.KeepValidated,
 									-1);
 			// Sends the new selection state over the network; hovering in SetHoveringSelection
 			// does not send it, only a lock or unlock does.
-			persona.TriggerSignalSync(DataAccessSystem.DataAccessPropertyFlags.NetworkSignal_VehicleSelection);
+			persona.TriggerSignalSync(Engine.DataAccessSystem.DataAccessPropertyFlags.NetworkSignal_VehicleSelection, false);
 		}
 
 		// ----------------------------------------------------------------------
@@ -1752,7 +1752,7 @@ namespace UI
 			// Play the hello emote on the vehicle
 			if (vehicleObject != null && vehicleObject.IsValid)
 			{
-				SoundEventDescription soundEventDescription = GDEmoteInstance.ComputeSoundDescription(EmoteBespokeBehaviour.Reference, "comms_hello", null, vehicleObject);
+				SoundEventDescription soundEventDescription = GDEmoteInstance.ComputeSoundDescription(EmoteBespokeBehaviour.Reference, "comms_hello", null, vehicleObject, true, 0);
 				// The emote is replayed only when the sound description differs, so the same
 				// vehicle does not greet again every frame.
 				if (!soundEventDescription.Equals(m_emoteSoundEvent[id].Description))

@@ -214,7 +214,7 @@ namespace UI
                     {
                         // Leaders and solo players read their own matchmaking state; members show
                         // the status that the group reports.
-                        if (lobbyGroup.GroupState == Multiplayer.GroupState.Leader || Player.PersonaManager.Instance().FrontendLobby.GroupState == Multiplayer.GroupState.Solo)
+                        if (lobbyGroup.GroupState == Multiplayer.GroupState.Leader || Player.PersonaManager.Instance().FrontendLobby.GroupState == Multiplayer.GroupState.NotInGroup)
                         {
                             // Are we private matching
                             bool isPrivate = uiMatchMaking.Visibility == UiMatchmaking.MatchMakingVisibility.ePrivate;
@@ -227,7 +227,7 @@ namespace UI
                                 titleString = Engine.Localisation.GetTranslation("lng_matchmaking_title");
                             }
 
-                            if (uiMatchMaking.GetCurrentMMState() != Multiplayer.ConnectionManager.MMState.eMM_Idle)
+                            if (uiMatchMaking.GetCurrentMMState() != UiMatchmaking.EMatchmakingStates.eIdle)
                             {
                                 active = true;
                                 if (uiMatchMaking.IsFound())
@@ -435,9 +435,9 @@ namespace UI
             {
                 matchmaking = true;
             }
-            else if (Player.PersonaManager.Instance().FrontendLobby.GroupState == Multiplayer.GroupState.Leader || Player.PersonaManager.Instance().FrontendLobby.GroupState == Multiplayer.GroupState.Solo)
+            else if (Player.PersonaManager.Instance().FrontendLobby.GroupState == Multiplayer.GroupState.Leader || Player.PersonaManager.Instance().FrontendLobby.GroupState == Multiplayer.GroupState.NotInGroup)
             {
-                if (UiMatchmaking.Instance().GetCurrentMMState() != Multiplayer.ConnectionManager.MMState.eMM_Idle)
+                if (UiMatchmaking.Instance().GetCurrentMMState() != UiMatchmaking.EMatchmakingStates.eIdle)
                 {
                     matchmaking = true;
                 }

@@ -139,7 +139,7 @@ namespace UI
             m_lobbyType = m_levelLoadingContextInstance.LobbyType;
             // A nonzero RandomSpawn mutator value means random spawning, which hides the
             // change-car action in CheckForPause.
-            m_randomSpawn = !(m_levelLoadingContextInstance.GetMutator(Mutator.MutatorType.RandomSpawn) == 0);
+            m_randomSpawn = !(m_levelLoadingContextInstance.GetMutator(Gameplay.Mutator.MutatorType.RandomSpawn) == 0);
              
             SetActions();
 
@@ -410,9 +410,9 @@ namespace UI
 
         public void OnRecoveryStateChanged( VehicleRecoveryLogic.EState previousState, VehicleRecoveryLogic.EState newState )
         {
-            // Respawning or Inactive ends the kill: the prompt is cleared and both pages close
+            // Respawning or Off ends the kill: the prompt is cleared and both pages close
             // before the screen state is reset.
-            if( newState == VehicleRecoveryLogic.EState.Respawning ||  newState == VehicleRecoveryLogic.EState.Inactive)
+            if( newState == VehicleRecoveryLogic.EState.Respawning ||  newState == VehicleRecoveryLogic.EState.Off)
             {
                 m_showChangeCarPrompt = false;
 

@@ -4,6 +4,7 @@ using Engine.DataAccessSystem;
 using Engine;
 using Engine.UI;
 using OnlineServices;
+using Player;
 
 namespace UI
 {
@@ -69,7 +70,7 @@ namespace UI
 
             // Matchmaking has its own busy display, so the server spinner is held back while it is
             // not idle.
-            if( UiMatchmaking.Instance().GetCurrentMMState() != UiMatchmaking.EMMState.Idle)
+            if( UiMatchmaking.Instance().GetCurrentMMState() != UiMatchmaking.EMatchmakingStates.eIdle)
             {
                 shouldDisplayServer = false;
             }
@@ -149,7 +150,7 @@ namespace UI
                 if (localLeadPersona != null)
                 {
                     // Persona saves feed the same write and read flags as config saves.
-                    localLeadPersona.DataManager.DataObjectArray[(uint)EUserResourceId.MarshalledPersona].OnEvent += SaveCallback;
+                    localLeadPersona.DataManager.DataObjectArray[(uint)DataObjectTypes.Cloud].OnEvent += SaveCallback;
                 }
             }
         }
@@ -164,7 +165,7 @@ namespace UI
             ConfigContext context = ConfigContext.Instance();
             if( context != null )
             {
-                context.DataManager.DataObjectArray[(uint)EConfigDataContext.Local].OnEvent += SaveCallback;
+                context.DataManager.DataObjectArray[(uint)DataObjectTypes.Cloud].OnEvent += SaveCallback;
             }
         }
 

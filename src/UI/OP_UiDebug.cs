@@ -82,7 +82,7 @@ namespace UI
         {
             base.GameUpdate(timeDelta);
 
-            if (m_state != EOverlayState.Running)
+            if (m_state != EState.eState_On)
             {
                 return;
             }

@@ -102,12 +102,12 @@ namespace UI
 		}
 
 		/// <summary>
-		/// Colour goes by absolute team, not by the local team: TeamA always maps to eFriendly and
-		/// any other team to eEnemy.
+		/// Colour goes by absolute team, not by the local team: TeamA always maps to eTeamA and
+		/// any other team to eTeamB.
 		/// </summary>
 		protected void SetObjectiveTeamAffiliation(TeamManager.TeamID teamId)
 		{
-			m_objectiveTeamId = teamId == TeamManager.TeamID.TeamA ? GDContraptionObjectiveObject.ETeamAffiliation.eFriendly : GDContraptionObjectiveObject.ETeamAffiliation.eEnemy;
+			m_objectiveTeamId = teamId == TeamManager.TeamID.TeamA ? GDContraptionObjectiveObject.ETeamAffiliation.eTeamA : GDContraptionObjectiveObject.ETeamAffiliation.eTeamB;
 		}
 		
 		protected GDOsdWorldComponentHealthIndicator m_leadEntrantHealthComponent;

@@ -75,7 +75,7 @@ namespace UI
 				{
 					GDContraptionTerritory territoryObject = m_territoryContraptions[index];
 					// List order decides which active territory wins when several are active.
-					if(territoryObject.CurrentState != GDContraptionTerritory.EState.eInactive)
+					if(territoryObject.CurrentState != GDContraptionTerritory.EState.eIdle)
 					{
 						// An active territory node, this overrides
 						targetChanged = true;

@@ -74,9 +74,9 @@ namespace UI
 			TutorialStage tutorialStage = TutorialModule.Instance().GetCurrentTutorialStage();
 			if(tutorialStage != null)
 			{
-				// Relies on tutorial stage enum ordering: every stage at or after eShowBattleZone
+				// Relies on tutorial stage enum ordering: every stage at or after BattleZones
 				// qualifies.
-				if(tutorialStage.Stage >= ETutorialStage.eShowBattleZone)
+				if(tutorialStage.Stage >= TutorialModule.ETutorialStage.BattleZones)
 				{
 					// We want the zone indicator to start showing once the info message has been dismissed
 					pastTrainingStage = true;

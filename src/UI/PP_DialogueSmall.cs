@@ -166,14 +166,14 @@ namespace UI
             // PageActions must hold at least three entries, or this line fails when the popup is
             // triggered.
             UiAction[] actionList = new UiAction[] { PageActions[0], PageActions[1], PageActions[2] };
-            UiCommon.SimpleCallback[] callbackList = new UiCommon.SimpleCallback[] { OnActionOne, OnActionTwo, OnActionThree };
+            Engine.UiCommon.SimpleCallback[] callbackList = new Engine.UiCommon.SimpleCallback[] { OnActionOne, OnActionTwo, OnActionThree };
 
             for (int i = 0; i < 3; ++i)
             {
                 int currStage = orderedIndexList[i];
                 UiButton currButton = buttonList[i];
                 UiAction currAction = actionList[i];
-                UiCommon.SimpleCallback currCallback = callbackList[i];
+                Engine.UiCommon.SimpleCallback currCallback = callbackList[i];
 
                 if (m_data.GetButton(currStage).IsValid)
                 {

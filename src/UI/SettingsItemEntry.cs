@@ -15,10 +15,10 @@ namespace UI
         public UiToggle m_toggle;
 
         [ShowInUiEditor]
-        public GameObjectArray m_barPipParents = new GameObjectArray();
+        public GameObjectArray m_barPipParents = new GameObjectArray(0);
 
         [ShowInUiEditor]
-        public GameObjectArray m_barPipHighlight = new GameObjectArray();
+        public GameObjectArray m_barPipHighlight = new GameObjectArray(0);
 
         protected Engine.Collections.ObservableList<System.Object> m_toggleData = new Engine.Collections.ObservableList<System.Object>();
 

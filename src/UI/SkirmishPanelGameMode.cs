@@ -70,7 +70,7 @@ namespace UI
 						// is visible when it is greyed out.
 						if (c_buttonId[loop] == EGameMode.Elimination)
 						{
-							GameLobbyGroup lobby = Player.PersonaManager.Instance().GameLobby;
+							Player.GameLobbyGroup lobby = Player.PersonaManager.Instance().GameLobby;
 							button.interactable = lobby.MemberCount == 1;
 
 							m_stringBuilder.Length = 0;

@@ -190,7 +190,7 @@ namespace UI
                 // reading its state.
                 for (int i = 0, count = m_territories.Count; i < count; ++i)
                 {
-                    if (m_territories[ i ].CurrentState != GDContraptionTerritory.EState.eInactive)
+                    if (m_territories[ i ].CurrentState != GDContraptionTerritory.EState.eIdle)
                     {
                         m_activeTerritory = m_territories[ i ];
                         break;

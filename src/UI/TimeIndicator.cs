@@ -94,7 +94,7 @@ namespace UI
             {
                 // Before PreSetup the text and image are left untouched except that the image is
                 // hidden below.
-                if (levelFlow.CurrentState >= ELevelFlowState.PreSetup)
+                if (levelFlow.CurrentState >= ELevelFlowState.VehicleSelection)
                 {
                     if (m_timeText != null)
                     {
@@ -174,17 +174,17 @@ namespace UI
                 float gameTime = 0;
                 
                 ELevelFlowState currentState = levelFlow.CurrentState;
-                if(currentState < ELevelFlowState.Setup)
+                if(currentState < ELevelFlowState.Intro)
                 {
                     gameTime = 0;
                 }
                 else if(currentState == ELevelFlowState.Playing)
                 {
-                    gameTime = levelFlow.CurrentStateTime;
+                    gameTime = (float)levelFlow.CurrentStateTime;
                 }
                 else
                 {
-                    gameTime = levelFlow.GetStateTime(ELevelFlowState.Playing);
+                    gameTime = (float)levelFlow.GetStateTime(ELevelFlowState.Playing);
                 }
 
                 if(isRace)

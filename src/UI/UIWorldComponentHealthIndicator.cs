@@ -244,7 +244,7 @@ namespace UI
                         // The comparisons rely on the order of ELevelFlowState values: everything
                         // up to PreIntro hides the indicator, as does everything from
                         // EliminationScoreScreen on.
-                        if (state <= ELevelFlowState.PreIntro)
+                        if (state <= ELevelFlowState.VehicleSelection)
                         {
                             visible = false;
 
@@ -278,12 +278,12 @@ namespace UI
                                 // This relies on the order of EStartSequenceOsdElement values: the
                                 // indicator appears once the intro timeline reaches HealthBar or
                                 // any later element.
-                                bool objectiveOrHealthBarVisible = osdState >= EStartSequenceOsdElement.HealthBar;
+                                bool objectiveOrHealthBarVisible = osdState >= EStartSequenceOsdElement.Visible;
 
                                 visible = visible && objectiveOrHealthBarVisible;
                             }
                         }
-                        else if (state >= ELevelFlowState.EliminationScoreScreen)
+                        else if (state >= ELevelFlowState.Finishing)
                         {
                             visible = false;
                         }

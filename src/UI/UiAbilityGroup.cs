@@ -173,8 +173,8 @@ namespace UI
 			m_cachedGameMode = loadingContext.GameMode;
 			m_cachedGameArchetype = loadingContext.GameArchetype;
 			// A mutator value of zero means off; any other value means on.
-			m_cachedNerfEnabled = (loadingContext.GetMutator(Mutator.MutatorType.RaceWeaponPickups) != 0.0f);
-			m_cachedAirstikeEnabled = (loadingContext.GetMutator(Mutator.MutatorType.EliminationAirstrike) != 0.0f);
+			m_cachedNerfEnabled = (loadingContext.GetMutator(Gameplay.Mutator.MutatorType.RaceWeaponPickups) != 0.0f);
+			m_cachedAirstikeEnabled = (loadingContext.GetMutator(Gameplay.Mutator.MutatorType.EliminationAirstrike) != 0.0f);
 			OverlaySystem overlaySystem = OverlaySystem.Instance();
 			m_cachedRespawnPage = overlaySystem.GetPageById(OP_Respawn.c_pageId);
 			
@@ -356,7 +356,7 @@ namespace UI
 
 			// Hidden before the countdown stage and from the end stage onward; this relies on the
 			// order of ELevelFlowState values.
-			if (levelFlow == null || currentState < ELevelFlowState.Countdown || currentState >= ELevelFlowState.End)
+			if (levelFlow == null || currentState < ELevelFlowState.Intro || currentState >= ELevelFlowState.Finishing)
 			{
 				visible = false;
 			}
@@ -368,7 +368,7 @@ namespace UI
 					EStartSequenceOsdElement introElementState = (EStartSequenceOsdElement)m_introSequenceEntry.AbilitiesTimes.GetStateAtTime(currentTimeInState);
 					// During the intro, shown only once the intro timeline reaches the abilities
 					// element.
-					visible &= (introElementState >= EStartSequenceOsdElement.Abilities);
+					visible &= (introElementState >= EStartSequenceOsdElement.Visible);
 				}
 			}
 			else if (levelFlow.CurrentState == ELevelFlowState.EliminationDance ||
@@ -393,7 +393,7 @@ namespace UI
 				{
 					visible &= m_cachedAirstikeEnabled;
 				}
-				else if (m_cachedGameArchetype == EGameArchetype.Race)
+				else if (m_cachedGameArchetype == EGameArchetype.Racing)
 				{
 					visible &= m_cachedNerfEnabled;
 				}

@@ -216,7 +216,7 @@ public abstract class UiAbilityLogic
             bool lockedOn = IsLockedOn();
             SetAnimationParameter(AnimationParameters.c_airStrikeLockon, lockedOn);
 
-			if(!m_indicator.BuffAnimator.IsNull() && m_indicator.BuffAnimator.gameObject.activeSelf)
+			if(m_indicator.BuffAnimator != null && m_indicator.BuffAnimator.gameObject.activeSelf)
 			{
 				bool buffed = IsBuffed();
 				if(m_indicator.BuffAnimator.IsPlaying != buffed)
@@ -261,7 +261,7 @@ public abstract class UiAbilityLogic
 				}
 			}
 
-			if(!m_indicator.DebuffAnimator.IsNull() && m_indicator.DebuffAnimator.gameObject.activeSelf)
+			if(m_indicator.DebuffAnimator != null && m_indicator.DebuffAnimator.gameObject.activeSelf)
 			{
 				bool debuffed = IsDebuffed();
 				if(m_indicator.DebuffAnimator.IsPlaying != debuffed)
@@ -529,7 +529,7 @@ public abstract class UiAbilityLogicWeapon : UiAbilityLogic
 	        if(m_cachedGameMode == Gameplay.EGameMode.TutorialBattle)
 	        {
 		        Tutorials.TutorialModule.ETutorialStage tuteStage = Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId();
-		        if(tuteStage < Tutorials.TutorialModule.ETutorialStage.BattleTutorialEnd)
+		        if(tuteStage < Tutorials.TutorialModule.ETutorialStage.QuitOrContinue)
 		        {
 			        visible = m_abilityInterface.IsWeaponEnabled(m_indicator.WeaponType);
 		        }

@@ -105,7 +105,7 @@ namespace UI
     protected override int GetRechargeTimeRemaining()
     {
       int num = 0;
-      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType != GDItemDecorator.EWeaponType.PRIMARY)
+      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType != GDWeaponType.Primary)
       {
         switch (m_cooldownType)
         {
@@ -128,7 +128,7 @@ namespace UI
     protected override bool GetRechargeActive()
     {
       bool rechargeActive = base.GetRechargeActive();
-      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType == GDItemDecorator.EWeaponType.PRIMARY)
+      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType == GDWeaponType.Primary)
         rechargeActive = m_cachedProjectileSystem.GetClipSize() <= 1;
       return rechargeActive;
     }

@@ -108,7 +108,7 @@ namespace UI
     {
       int num = 0;
       // The primary weapon never shows a countdown number.
-      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null && m_indicator.WeaponType != GDItemDecorator.EWeaponType.PRIMARY)
+      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null && m_indicator.WeaponType != GDWeaponType.Primary)
       {
         switch (m_cooldownType)
         {
@@ -132,7 +132,7 @@ namespace UI
     protected override bool GetRechargeActive()
     {
       bool rechargeActive = base.GetRechargeActive();
-      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null && m_indicator.WeaponType == GDItemDecorator.EWeaponType.PRIMARY)
+      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null && m_indicator.WeaponType == GDWeaponType.Primary)
         rechargeActive = m_projectileSystemComponent.GetClipSize() <= 1;
       return rechargeActive;
     }

@@ -24,7 +24,7 @@ namespace UI
     {
       // A hidden page or missing persona manager makes this a no-op, so calling it early does
       // nothing.
-      if (!(m_ownerPage != null) || m_ownerPage.State == EPageState.Hidden || PersonaManager.Instance() == null)
+      if (!(m_ownerPage != null) || m_ownerPage.State == UiPage.EState.eState_Off || PersonaManager.Instance() == null)
         return;
       MP_Garage ownerPage = m_ownerPage as MP_Garage;
       Persona leadPersona = PersonaManager.Instance().LocalLeadPersona;

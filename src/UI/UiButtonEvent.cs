@@ -640,7 +640,7 @@ namespace UI
             bool showFull = true;
             base.StateTrigger(state, instant);
 
-            if(transition == Transition.Animate && m_animator != null)
+            if(transition == Transition.Animation && m_animator != null)
             {
                 if (HasEnabledState())
                 {

@@ -113,7 +113,7 @@ namespace UI
         {
             Gameplay.EGameMode mode = GetDebugMode();
 
-            if(Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameModeArchetype.MultiplayerRace)
+            if(Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameArchetype.Racing)
             {
                 return m_debugTrackList;
             }
@@ -132,7 +132,7 @@ namespace UI
             Gameplay.EGameMode mode = GetDebugMode();
             string track = System.String.Empty;
 
-            if (Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameModeArchetype.MultiplayerRace)
+            if (Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameArchetype.Racing)
             {
                 track = m_debugTrackList[m_debugMatchmakingTrack];
             }
@@ -179,7 +179,7 @@ namespace UI
             // matches the index being changed.
             List<string> trackList = GetDebugTrackList();
 
-            if (Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameModeArchetype.MultiplayerRace)
+            if (Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameArchetype.Racing)
             {
                 if (m_debugMatchmakingTrack < trackList.Count - 1)
                 {
@@ -201,7 +201,7 @@ namespace UI
         {
             Gameplay.EGameMode mode = GetDebugMode();
 
-            if (Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameModeArchetype.MultiplayerRace)
+            if (Gameplay.GameMode.GetGameArchetype(mode) == Gameplay.EGameArchetype.Racing)
             {
                 if (m_debugMatchmakingTrack > 0)
                 {

@@ -106,7 +106,7 @@ namespace UI
 					}
 					else
 					{
-						DebugUtils.Assert( false );
+						Debug.Assert( false );
 					}
 				}
 			}
@@ -139,7 +139,7 @@ namespace UI
 					// Reaching the end without a break means the entrant was never given a pill.
 					if ( index >= pillCount )
 					{
-						DebugUtils.Assert( false );
+						Debug.Assert( false );
 					}
 				}
 			}

@@ -370,7 +370,7 @@ namespace UI
                 case EMatchmakingStates.eCreateGameGroup:
                     {
                         // destroy existing group
-                        if (groupLobby.GroupState == GroupState.Invalid)
+                        if (groupLobby.GroupState == GroupState.NotInGroup)
                         {
                             // The state is set before ActivateLobby. OnGameGroupCreated ignores
                             // callbacks that arrive in any other state, so a callback that
@@ -850,7 +850,7 @@ namespace UI
                 FrontendLobbyGroup frontendLobby = PersonaManager.Instance().FrontendLobby;
 
                 // requires a valid group of people!
-                if (frontendLobby.GroupState == GroupState.Invalid)
+                if (frontendLobby.GroupState == GroupState.NotInGroup)
                 {
                     TriggerFindFailError();
                     return;
@@ -1401,7 +1401,7 @@ namespace UI
             }
             else
             {
-                if (groupLobby.GroupState == GroupState.Invalid)
+                if (groupLobby.GroupState == GroupState.NotInGroup)
                 {
                     TriggerCreateFailError();
                 }
@@ -1663,7 +1663,7 @@ namespace UI
             // The host's request is honoured only if both lobbies are valid, the frontend leader
             // is in the game session, and this client has reached eProceedToLoading. Otherwise it
             // is treated as a lost connection.
-            if (frontEndGroupLobby.GroupState == GroupState.Invalid || gameGroupLobby.GroupState == GroupState.Invalid)
+            if (frontEndGroupLobby.GroupState == GroupState.NotInGroup || gameGroupLobby.GroupState == GroupState.NotInGroup)
             {
                 TriggerConnectionError();
                 return;

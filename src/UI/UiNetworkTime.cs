@@ -60,7 +60,7 @@ namespace UI
             {
                 // Only local authority is labelled Local; every other authority reads as host
                 // time.
-                case Engine.GameTime.ETimeAuthority.Local:
+                case Engine.GameTime.ECurrentTimeAuthority.Local:
                     m_timeTextBuilder.Append("Local Time: ");
                     break;
 

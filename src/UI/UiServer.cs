@@ -512,7 +512,7 @@ namespace UI
               else
               {
                 Player.FrontendLobbyGroup FrontendLobby = Player.PersonaManager.Instance().FrontendLobby;
-                if (FrontendLobby.GroupState == Player.FrontendLobbyGroup.EGroupState.Idle)
+                if (FrontendLobby.GroupState == Multiplayer.GroupState.NotInGroup)
                 {
                   TriggerGroupStart();
                 }
@@ -525,7 +525,7 @@ namespace UI
             // The old lobby is shut down before joining or creating. A join is attempted only when
             // an invite lobby id is pending. Otherwise the step falls through to creating a new
             // online group.
-            Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby();
+            Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby(null);
             if (!string.IsNullOrEmpty(BootConfig.Instance.LobbyToJoin))
             {
               SetGroupState(EFrontendGroupState.Joining);
@@ -539,14 +539,14 @@ namespace UI
           }
         case EFrontendGroupState.Create:
           {
-            Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby();
+            Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby(null);
             SetGroupState(EFrontendGroupState.Creating);
             Player.PersonaManager.Instance().FrontendLobby.ActivateLobby(OnGroupCreate, 0);
             break;
           }
         case EFrontendGroupState.CreateOffline:
           {
-            Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby();
+            Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby(null);
             SetGroupState(EFrontendGroupState.CreatingOffline);
             // The third argument makes the lobby offline. OnGroupCreate receives the result as for
             // an online group.
@@ -567,11 +567,11 @@ namespace UI
       Steamworks.CSteamID localSteamId = Steamworks.SteamUser.GetSteamID();
       if (steamId == localSteamId.m_SteamID)
       {
-        if ((flags & (int)Steam.Persona_Steam.EChangeFlags.ComeOnline) > 0)
+        if ((flags & (int)Steamworks.EPersonaChange.k_EPersonaChangeComeOnline) > 0)
         {
           SetOnlineStatus(true);
         }
-        else if ((flags & (int)Steam.Persona_Steam.EChangeFlags.GoneOffline) > 0)
+        else if ((flags & (int)Steamworks.EPersonaChange.k_EPersonaChangeGoneOffline) > 0)
         {
           SetOnlineStatus(false);
         }
@@ -612,7 +612,7 @@ namespace UI
                opPlayerInfo.CloseEditable();
                Engine.UI.OverlaySystem.Instance().Close(OP_PlayerGroupCustomiseButtons.c_pageId);
 
-               if (UiMatchmaking.Instance().GetCurrentMMState() != UiMatchmaking.EMatchmakingState.Idle)
+               if (UiMatchmaking.Instance().GetCurrentMMState() != UiMatchmaking.EMatchmakingStates.eIdle)
                {
                  UiMatchmaking.Instance().TriggerMatchmakingCancel();
                }
@@ -824,7 +824,7 @@ namespace UI
           if (gameLobby != null)
           {
           
-            gameLobby.ShutdownLobby();
+            gameLobby.ShutdownLobby(null);
           }
         }
 
@@ -1309,7 +1309,7 @@ namespace UI
           popupSystem.Remove(popupSystem.TutorialPromptTrigger);
         }
 
-        Player.PersonaManager.Instance().GameLobby.ShutdownLobby();
+        Player.PersonaManager.Instance().GameLobby.ShutdownLobby(null);
         TriggerGroupStartWithCheck();
       }
     }
@@ -1325,14 +1325,14 @@ namespace UI
     {
       if (Engine.GameStateManager.Instance().InGame)
       {
-        Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby();
+        Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby(null);
         Engine.GameStateManager.Instance().FlowId = EFlow.SilentCheck;
       }
       else
       {
         if (Engine.GameStateManager.Instance().InLoading)
         {
-          Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby();
+          Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby(null);
         }
         else
         {
@@ -1500,8 +1500,8 @@ namespace UI
       }
       else
       {
-        Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby();
-        Player.PersonaManager.Instance().GameLobby.ShutdownLobby();
+        Player.PersonaManager.Instance().FrontendLobby.ShutdownLobby(null);
+        Player.PersonaManager.Instance().GameLobby.ShutdownLobby(null);
       }
     }
 
@@ -1642,9 +1642,9 @@ namespace UI
       }
       else if (gameStateManager.InLoading || gameStateManager.InGame)
       {
-        // Only acts when no error at Invalid or above is already recorded. Host and leader quits
+        // Only acts when no forced quit or later error is already recorded. Host and leader quits
         // are set as errors straight away and stop the network session.
-        if (gameStateManager.ErrorId < Engine.GameStateManager.Error.Invalid)
+        if (gameStateManager.ErrorId < Engine.GameStateManager.Error.ForcedQuitFollowingHost)
         {
           Engine.GameStateManager.Error errorType = Engine.GameStateManager.Error.None;
 

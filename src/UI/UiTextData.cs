@@ -215,8 +215,8 @@ namespace UI
 									case UiTextData.EData.PublicMatchesPlayed:
 									{
 										// Read all online modes but not private matches
-										int publicMatchesPlayed = daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.GameMode.Online] +
-																  daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.GameMode.OnlinePrivate] -
+										int publicMatchesPlayed = daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.ELobbyType.Ranked] +
+																  daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.ELobbyType.Quick] -
 																  (int)daoPlayerStats.PrivateEventsPlayed;
 
 										// Clamped so a mismatched count never shows a negative
@@ -231,11 +231,11 @@ namespace UI
 									break;
 								
 									case UiTextData.EData.SpecialMatchesPlayed:									
-									{ t = m_numberFormatter.SplitNumberByThreeDigits(daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.GameMode.Special].ToString()); }
+									{ t = m_numberFormatter.SplitNumberByThreeDigits(daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.ELobbyType.Event].ToString()); }
 									break;
 
 									case UiTextData.EData.SkirmishMatchesPlayed:
-									{ t = m_numberFormatter.SplitNumberByThreeDigits(daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.GameMode.Skirmish].ToString()); }
+									{ t = m_numberFormatter.SplitNumberByThreeDigits(daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.ELobbyType.Local].ToString()); }
 									break;
 
 									case UiTextData.EData.Kills:
@@ -253,7 +253,7 @@ namespace UI
 										{
 											// Computing the unlock count is done once per open and
 											// cached in m_items.
-											m_items = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioOwned, null); 
+											m_items = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioOwned, null, null); 
 											m_itemsCalculated = true;
 										}
 										
@@ -264,7 +264,7 @@ namespace UI
 									{ 
 										if (m_itemsTotalCalculated == false)
 										{
-											m_itemsTotal = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioTotal, null); 
+											m_itemsTotal = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioTotal, null, null); 
 											m_itemsTotalCalculated = true;
 										}
 										

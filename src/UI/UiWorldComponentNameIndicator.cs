@@ -189,7 +189,7 @@ namespace UI
 									// Stays visible only once the timeline reaches
 									// CharacterIndicators or a later stage; earlier stages hide
 									// it.
-									shouldBeVisible &= nameIndicatorState >= EStartSequenceOsdElement.CharacterIndicators;
+									shouldBeVisible &= nameIndicatorState >= EStartSequenceOsdElement.Visible;
 								}
 							}
 							else if( state == ELevelFlowState.EliminationCountdown )
@@ -205,7 +205,7 @@ namespace UI
 									}
 							
 									EStartSequenceOsdElement nameIndicatorState = (EStartSequenceOsdElement) nameIndicatorTiming.GetStateAtTime( stateTime );
-									shouldBeVisible &= nameIndicatorState >= EStartSequenceOsdElement.CharacterIndicators;
+									shouldBeVisible &= nameIndicatorState >= EStartSequenceOsdElement.Visible;
 								}
 							}
 							else if( state == ELevelFlowState.EliminationDance )

@@ -58,7 +58,7 @@ namespace UI
 
 			EGameMode gameMode = LevelLoadingContext.Instance().GameMode;
 
-			if(gameMode == EGameMode.SINGLE_PLAYER || gameMode == EGameMode.TutorialRace)
+			if(gameMode == EGameMode.Race || gameMode == EGameMode.TutorialRace)
 			{
 
 				if(levelFlow != null && levelFlow.CurrentState == ELevelFlowState.Playing)

@@ -44,7 +44,7 @@ namespace Engine.UI
         private UnityEngine.SceneManagement.Scene               m_uiPageLoadGroupingsScene          = new Scene();
         private static readonly string                          c_uiPageLoadGroupingsSceneName      = "ui";
         private bool                                            m_isLoadingUIGroup  = false;
-        private UiLoadingGroup.ELoadGroup                       m_currentLoadingUIGroup = UiLoadingGroup.ELoadGroup.eZero;
+        private UiLoadingGroup.ELoadGroup                       m_currentLoadingUIGroup = UiLoadingGroup.ELoadGroup.Frontend;
 
         //input handling
         private List<UiPage>                                    m_currentOpenPages  = new List<UiPage>();

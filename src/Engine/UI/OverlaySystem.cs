@@ -86,7 +86,7 @@ namespace Engine.UI
 		////////////////////////////////////////
 		// OverlaySystem interface:
 		////////////////////////////////////////
-        public void Open(int pageId, UiPage causingPage)
+        public void Open(int pageId, UiPage causingPage = null)
         {
             UiPage page = GetPageById(pageId);
             if (page != null && page is OverlayPage)
@@ -108,7 +108,7 @@ namespace Engine.UI
             }
         }
 
-        public void Close(int pageId, UiPage causingPage, bool force = false)
+        public void Close(int pageId, UiPage causingPage = null, bool force = false)
         {
             UiPage page = GetPageById(pageId);
             // Pages that are not OverlayPage are ignored.

@@ -18,13 +18,14 @@ namespace Engine.UI
         }
 
         /// <summary>
-        /// Popup-level flags kept beside the PopupSystem.EFlags bits, above them, so they never
-        /// change what those bits mean.
+        /// The close rules of a popup that blocks its page, in PopupSystem.EFlags bits: Quit closes
+        /// it when the game goes back to the press start screen, Blocking when it goes into the
+        /// game.
         /// </summary>
         public enum EPopupFlags
         {
-            Quit = 1 << 8,
-            Blocking = 1 << 9,
+            Quit = (int)PopupSystem.EFlags.CloseOnEnterPressStart,
+            Blocking = (int)PopupSystem.EFlags.CloseOnTransitionToGame,
         }
 
         /// <summary>
@@ -246,9 +247,17 @@ namespace Engine.UI
             m_flags |= (int)flags;
         }
 
+        /// <summary>
+        /// Replaces every flag with the PopupSystem.EFlags bits given.
+        /// </summary>
+        public void SetFlags(int flags)
+        {
+            m_flags = flags;
+        }
+
         public void SetFlags(EPopupFlags flags)
         {
-            m_flags |= (int)flags;
+            m_flags = (int)flags;
         }
 
         public bool HasFlag(PopupSystem.EFlags flag)

@@ -375,7 +375,7 @@ namespace Engine.UI
 			}
 		}
 		
-		public void Remove( PopupData data, UiPage causingPage )
+		public void Remove( PopupData data, UiPage causingPage = null )
 		{
 			bool bClosedCurrent = false;		
 			if( m_currentPage != null && 

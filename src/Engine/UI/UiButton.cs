@@ -172,7 +172,7 @@ namespace Engine.UI
             // m_currentActions is indexed by UiInput input type, so it must hold
             // UiInput.EInputType_Count entries. Types whose button id is -1 have no gamepad button
             // and are skipped.
-            const int numActions = UiInput.EInputType_Count;
+            int numActions = UiInput.EInputType_Count;
             for(var inputType = 0; inputType < numActions; ++inputType)
             {
                 if(m_currentActions[inputType] != null

@@ -131,7 +131,7 @@ namespace Engine.UI
 				}
 				else if (m_alwaysUseActiveUiCamera)
 				{
-					camId = Primer.One.EngineUiModule.Instance().GetCurrentCamera();
+					camId = EngineUiModule.Instance().GetCurrentCamera();
 				}
 
 				var isCameraEnabled = CameraManager.Instance().GetCamera(camId).IsEnabled();
@@ -157,7 +157,7 @@ namespace Engine.UI
 			}
 			else if (m_alwaysUseActiveUiCamera)
 			{
-				camId = Primer.One.EngineUiModule.Instance().GetCurrentCamera();
+				camId = EngineUiModule.Instance().GetCurrentCamera();
 			}
 
 			var rendercamera = CameraManager.Instance().GetCamera(camId);

@@ -273,7 +273,7 @@ namespace Engine.UI
 				{
 					// A null persona falls back to the local lead persona, which may itself be
 					// null.
-					persona = Engine.Player.PersonaManager.Instance().LocalLeadPersona;
+					persona = Player.PersonaManager.Instance().LocalLeadPersona;
 				}
 
 				bool hasFoundController = false; // flag to indicate whether we have found a connected controller

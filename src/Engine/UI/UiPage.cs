@@ -833,7 +833,7 @@ namespace Engine.UI
 		protected int m_priority = -1;
 		
 		protected UiSystemBase m_uiSystem = null;
-		protected UiLoadingGroup.ELoadGroup m_loadGroupMembership = UiLoadingGroup.ELoadGroup.eCore;
+		protected UiLoadingGroup.ELoadGroup m_loadGroupMembership = UiLoadingGroup.ELoadGroup.Persistent;
 		
 		protected bool m_focus = false;
 		protected EState m_state = EState.eState_Off;

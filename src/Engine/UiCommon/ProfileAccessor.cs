@@ -6,7 +6,7 @@ namespace Engine.UiCommon
 {
     /// <summary>
     /// Reads one player's profile from the store client: the friends of the local player, the
-    /// avatar of the player asked for, and the store's own profile view. Each caller gets its own
+    /// name and avatar of the player asked for, and the store's own profile view. Each caller gets its own
     /// accessor, since the avatar belongs to the player last asked for. With no store client
     /// running there are no friends, no avatar and no profile view.
     /// </summary>
@@ -61,6 +61,18 @@ namespace Engine.UiCommon
             }
 
             return platformIds;
+        }
+
+        /// <summary>
+        /// The store name of the player asked for; empty while it is not known.
+        /// </summary>
+        public string GetPlayerName()
+        {
+            if (m_platformId != null && SteamAPI.IsSteamRunning())
+            {
+                return SteamFriends.GetFriendPersonaName(new CSteamID(m_platformId.ToULong()));
+            }
+            return string.Empty;
         }
 
         /// <summary>
