@@ -49,7 +49,7 @@ namespace GameDesign
 			}
 			else
 			{
-				DebugEntry.Create( this, "Missing Deserter asset, bad day in the woods for someone! *lumberjacks awaits greetings*" );
+				Engine.DebugLog.LogError( "Missing Deserter asset, bad day in the woods for someone! *lumberjacks awaits greetings*" );
 			}
 
 			PersonaManager pm = PersonaManager.Instance();
@@ -61,7 +61,7 @@ namespace GameDesign
 			}
 			else
 			{
-				DebugEntry.Create( this, "Game lobby group is null on Initialising, cannot register disconnect handler!" );
+				Engine.DebugLog.LogError( "Game lobby group is null on Initialising, cannot register disconnect handler!" );
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace GameDesign
 			}
 			else
 			{
-				DebugEntry.Create( this, "Game lobby group is null on Destruction, cannot unregister disconnect handler!" );
+				Engine.DebugLog.LogError( "Game lobby group is null on Destruction, cannot unregister disconnect handler!" );
 			}
 
 			base.OnDestroy();

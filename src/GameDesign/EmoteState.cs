@@ -10,6 +10,7 @@ namespace GameDesign
     [Flags]
     public enum EmoteBehaviour
     {
+        None = 0,
         CanInterrupt = 1 << 0, // Emote can interrupt current emote
         CanBeInterrupted = 1 << 1,  // Emote is interruptible
         Audio2D = 1 << 2,   // Emote has 2D audio playback

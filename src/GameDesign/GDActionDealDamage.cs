@@ -112,7 +112,7 @@ namespace GameDesign
                     IGDCallback damageCallback = m_megaChargeIncrease > 0 ? this : null;
 
                     // Damage the target
-                    targets[i].DealDamage(finalDamage, m_affectMode, ref context, callbackParam: damageCallback);
+                    targets[i].DealDamage(finalDamage, m_affectMode, ref context, callback: damageCallback);
 
                     // Register the dealt damage, so VFX might play in response
                     events.RegisterDealDamageEvent(finalDamage, ref context);

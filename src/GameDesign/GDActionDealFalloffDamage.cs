@@ -89,7 +89,7 @@ namespace GameDesign
                 if (finalDamage > 0.0f)
                 {
                     // Damage the target
-                    targets[i].DealDamage(finalDamage, m_affectMode, ref context, callbackParam: this);
+                    targets[i].DealDamage(finalDamage, m_affectMode, ref context, callback: this);
 
                     // Register the dealt damage, so VFX might play in response
                     events.RegisterDealDamageEvent(finalDamage, ref context);

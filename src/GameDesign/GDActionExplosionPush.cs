@@ -55,7 +55,7 @@ namespace GameDesign
 				}
 				else
 				{
-					Log.LogWarning(this, Log.Channel.Design, "Could not find source position. Using 0");
+					Engine.DebugLog.LogWarningChannel("Design", "Could not find source position. Using 0");
 				}
 			}
 			else

@@ -121,7 +121,7 @@ namespace GameDesign
                 IGDCallback healCallback = m_megaChargeIncrease > 0 ? this : null;
                 // Heal has no check for a positive amount, so the call and the event are made even
                 // for 0.
-                targets[i].Heal(finalHeal, m_affectMode, ref context, callbackParam: healCallback);
+                targets[i].Heal(finalHeal, m_affectMode, ref context, callback: healCallback);
 
                 // Register the dealt heal, so VFX might play in response
                 events.RegisterHealEvent(finalHeal, ref context);

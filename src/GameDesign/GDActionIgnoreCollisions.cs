@@ -50,8 +50,8 @@ namespace GameDesign
 			{
 				// When an object is missing, only the assertions fire and no collision state
 				// changes.
-				DebugUtils.Assert(firstObject != null, "firstObject != null");
-				DebugUtils.Assert(secondObject != null, "secondObject != null");
+				Engine.DebugLog.Assert(firstObject != null, "firstObject != null");
+				Engine.DebugLog.Assert(secondObject != null, "secondObject != null");
 			}
 		}
 	}

@@ -23,7 +23,7 @@ namespace GameDesign
         [SerializeField] private EDefaultPosition m_defaultPosition = EDefaultPosition.OnObjects;
 
         [Tooltip("The effect will be played once for each of these object, if 'Default Position' is set to 'On Object'.")]
-        [SerializeField] private GDObjectSelectorAny m_onObject = null;
+        [SerializeField] private GDObjectSelectorAny m_onObject;
 
         [Tooltip("The optional transform to apply to the World FX relative to the default position.")]
         [SerializeField] private GDTransform m_transform = null;

@@ -12,7 +12,7 @@ namespace GameDesign
     {
         [Tooltip("The object(s) to remove the state of")]
         [SerializeField]
-        private GDObjectSelectorAny m_affectedObject = null;
+        private GDObjectSelectorAny m_affectedObject;
 
         [StateNameOnly]
         [SerializeField]

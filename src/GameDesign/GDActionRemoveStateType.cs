@@ -12,7 +12,7 @@ namespace GameDesign
     {
         [Tooltip("The object(s) to remove the states form")]
         [SerializeField]
-        private GDObjectSelectorAny m_affectedObject = null;
+        private GDObjectSelectorAny m_affectedObject;
 
         [Tooltip("The type of state to remove")]
         [SerializeField]

@@ -11,7 +11,7 @@ namespace GameDesign
     {
         [SerializeField]
         [Tooltip("The object that holds the animation to edit")]
-        GDObjectSelectorAny m_onObject = null;
+        GDObjectSelectorAny m_onObject;
 
         [ExtendedArrayColour(0xB5EB43)]
         [SerializeField]

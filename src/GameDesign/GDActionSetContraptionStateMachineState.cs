@@ -12,7 +12,7 @@ namespace GameDesign
     {
         [Tooltip("The contraption to affect")]
         [SerializeField]
-        private GDObjectSelectorAny m_affectedObject = null;
+        private GDObjectSelectorAny m_affectedObject;
 
         [Tooltip("The name of the state to set")]
         [SerializeField]

@@ -16,11 +16,11 @@ namespace GameDesign
         [FormerlySerializedAs("m_objectToDestroy")]
         [Tooltip("The object to change")]
         [SerializeField]
-        GDObjectSelectorAny m_object = null;
+        GDObjectSelectorAny m_object;
 
         [Tooltip("The type of status change")]
         [SerializeField]
-        GDStatusChangeType m_statusChangeType = GDStatusChangeType.None;
+        GDStatusChangeType m_statusChangeType = GDStatusChangeType.Undefined;
 
         [Tooltip("The status to set the object to")]
         [SerializeField]

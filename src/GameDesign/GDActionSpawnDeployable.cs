@@ -29,7 +29,7 @@ namespace GameDesign
         }
 
         [SerializeField]
-        GDObjectSelectorSingle m_deployableOwner = GDObjectSelectorSingle.CurrentObjectOwner;
+        GDObjectSelectorSingle m_deployableOwner = GDObjectSelectorSingle.Owner;
 
         [SerializeField]
         [Tooltip("The prefab of the deployable. It will be instantiated when the deployable is spawned with GDActionSpawnDeployable")]
@@ -37,7 +37,7 @@ namespace GameDesign
 
         [SerializeField]
         [Tooltip("The object to use to decide where to spawn the deployable. If multiple objects are specified, a deployable will be spawned for each.")]
-        private GDObjectSelectorAny m_spawnRelativeTo = null;
+        private GDObjectSelectorAny m_spawnRelativeTo;
 
         [SerializeField]
         [Tooltip("The spawn mode. 'At Location' = always spawn at the location specified. 'At Location If Allowed' tests if the spawn location is valid.")]
@@ -161,13 +161,12 @@ namespace GameDesign
                 }
                 else
                 {
-                    GDLogSystem.GameDesignError(context.CurrentBlock != null ? context.CurrentBlock.BlockID : 0, 
-                                                "GDActionSpawnDeployable: The selected deployable owner " + deployableOwner.ToString() + " does not have a GDDeployablePoolComponent (can only happen for AbilityItems).");
+                    Engine.DebugLog.LogErrorChannel("Design", "GDActionSpawnDeployable: The selected deployable owner " + deployableOwner.ToString() + " does not have a GDDeployablePoolComponent (can only happen for AbilityItems).");
                 }
             }
             else
             {
-                GDLogSystem.GameDesignError(context.CurrentBlock != null ? context.CurrentBlock.BlockID : 0, "GDActionSpawnDeployable: No deployable owner was selected.");   
+                Engine.DebugLog.LogErrorChannel("Design", "GDActionSpawnDeployable: No deployable owner was selected.");   
             }
         }
 

@@ -31,7 +31,7 @@ namespace GameDesign
 			// that null.
 			if(vehicleCameraOwner == null)
 			{
-				Log.LogWarning(this, Log.Channel.Design, "Can only use StartHighlightCamera on vehicle objects for the player. This GDObject (" + cameraOwner.name + ") is not a GDVehicleObject.");
+				Engine.DebugLog.LogWarningChannel("Design", "Can only use StartHighlightCamera on vehicle objects for the player. This GDObject (" + cameraOwner.name + ") is not a GDVehicleObject.");
 				return;
 			}
 
@@ -53,7 +53,7 @@ namespace GameDesign
 			}
 			else
 			{
-				Log.LogError(this, Log.Channel.Design, "Can only start the highlight transition when player's camera controller is being used and it's assigned to the current camera. This GDObject (" + cameraOwner.name + ") is not the player's one.");
+				Engine.DebugLog.LogErrorChannel("Design", "Can only start the highlight transition when player's camera controller is being used and it's assigned to the current camera. This GDObject (" + cameraOwner.name + ") is not the player's one.");
 				return;
 			}
 		}

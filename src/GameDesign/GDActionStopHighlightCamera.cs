@@ -25,7 +25,7 @@ namespace GameDesign
 			GDVehicleObject vehicleCameraOwner = cameraOwner as GDVehicleObject;
 			if(vehicleCameraOwner == null)
 			{
-				Log.LogWarning(this, Log.Channel.Design, "Can only use StopHighlightCamera on vehicle objects for the player. This GDObject (" + cameraOwner.name + ") is not a GDVehicleObject.");
+				Engine.DebugLog.LogWarningChannel("Design", "Can only use StopHighlightCamera on vehicle objects for the player. This GDObject (" + cameraOwner.name + ") is not a GDVehicleObject.");
 				return;
 			}
 
@@ -39,7 +39,7 @@ namespace GameDesign
 			}
 			else
 			{
-				Log.LogWarning(this, Log.Channel.Design, "Can only stop the highlight transition when player's camera controller is being used and it's assigned to the current camera. This GDObject (" + cameraOwner.name + ") is not the player's one.");
+				Engine.DebugLog.LogWarningChannel("Design", "Can only stop the highlight transition when player's camera controller is being used and it's assigned to the current camera. This GDObject (" + cameraOwner.name + ") is not the player's one.");
 				return;
 			}
 		}

@@ -69,7 +69,7 @@ namespace GameDesign
 				}
 				else
 				{
-					Log.LogWarning(this, Log.Channel.Design, "GD Action : " + name + " Could not Find 'Center On' Object with, reverting to default");
+					Engine.DebugLog.LogWarningChannel("Design", "GD Action : " + name + " Could not Find 'Center On' Object with, reverting to default");
 				}
 			}
 			else

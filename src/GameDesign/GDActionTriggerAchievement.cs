@@ -35,7 +35,7 @@ namespace GameDesign
 					Persona persona = owner.Persona;
 					if(null != persona)
 					{
-						AchievementSystem.Instance().Trigger(persona, m_monitorToTrigger, bespokeAchievementId: bespokeAchievementId);
+						AchievementSystem.Instance().Trigger(persona, m_monitorToTrigger, parameterString: bespokeAchievementId);
 					}
 				}
 			}

@@ -135,7 +135,7 @@ namespace GameDesign
 			
 			GDObject referenceObject = context.SelectObject(shape.m_referenceObject);
 			
-			GDObjectFinder.FindObjectsInShape(targets, shape.m_AOE, m_objectTypes, filter: null, whichObject: referenceObject);
+			GDObjectFinder.FindObjectsInShape(targets, shape.m_AOE, m_objectTypes, filter: null, referenceObject: referenceObject);
 			
 			if (shape.m_filter != null)
 			{

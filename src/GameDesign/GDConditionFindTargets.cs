@@ -80,7 +80,7 @@ namespace GameDesign
 			
 			GDObject referenceObject = context.SelectObject(m_referenceObject);
 			
-			GDObjectFinder.FindObjectsInShape(targets, m_AOE, m_objectTypes, filter: null, whichObject: referenceObject);
+			GDObjectFinder.FindObjectsInShape(targets, m_AOE, m_objectTypes, filter: null, referenceObject: referenceObject);
 			
 			if (m_filter != null)
 			{

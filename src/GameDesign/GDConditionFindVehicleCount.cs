@@ -73,7 +73,7 @@ namespace GameDesign
 
 			GDObject referenceObject = context.SelectObject(m_referenceObject);
 
-			GDObjectFinder.FindVehiclesInShape(targets, m_AOE, filter: null, whichObject: referenceObject);
+			GDObjectFinder.FindVehiclesInShape(targets, m_AOE, filter: null, referenceObject: referenceObject);
 			
 			if (m_filter != null)
 			{

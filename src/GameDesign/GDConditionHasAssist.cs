@@ -41,7 +41,7 @@ namespace GameDesign
 				GDActionTrackingComponent actionComponent = other.GetGameplayComponent<GDActionTrackingComponent>();
 				if(actionComponent != null)
 				{
-					ActionTrackingSystem.Action action = actionComponent.FindAction(GDActionTrackingComponent.ActionSpanTime.LastDeath, rootOwner, actionType);
+					GDActionTrackingComponent.Action action = actionComponent.FindAction(GDActionTrackingComponent.ActionSpanTime.LastDeath, rootOwner, actionType);
 					return action != null;
 				}
 			}

@@ -10,7 +10,7 @@ namespace GameDesign
 		private GDObjectSelectorSingle m_objectToTest = GDObjectSelectorSingle.CurrentTarget;
 		[Tooltip("The object to test the relation with")]
 		[SerializeField]
-		private GDObjectSelectorSingle m_withObject = null;
+		private GDObjectSelectorSingle m_withObject;
 
 		[EnumFlags]
 		[Tooltip("Check if the object is of a specific type")]

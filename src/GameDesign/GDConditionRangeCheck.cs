@@ -6,7 +6,7 @@ namespace GameDesign
 	{
 		[Tooltip("The reference object to use in the distance test")]
 		[SerializeField]
-		private GDObjectSelectorSingle m_referenceObject = null;
+		private GDObjectSelectorSingle m_referenceObject;
 
 		[Tooltip("The target object to use in the distance test")]
 		[SerializeField]

@@ -44,7 +44,7 @@ namespace GameDesign {
 			this.m_scoringVehicle = null;
 			// Any affiliation other than TeamA is treated as TeamB, so the enemy team is always
 			// the opposite of the friendly one.
-			if (this.m_flagContraption.GetCurrentTeamAffiliation() == TeamManager.TeamID.TeamA) {
+			if (this.m_flagContraption.GetCurrentTeamAffiliation() == GDContraptionObjectiveObject.ETeamAffiliation.eTeamA) {
 				this.m_cachedFriendlyTeamId = TeamManager.TeamID.TeamA;
 				this.m_cachedEnemyTeamId = TeamManager.TeamID.TeamB;
 			} else {

@@ -178,7 +178,7 @@ namespace GameDesign
         this.m_properties = null;
       }
       
-      if(LevelLoadingContext.Instance().GetMutator(Mutator.MutatorType.BombFragile) == 1.0f)
+      if(LevelLoadingContext.Instance().GetMutator(Gameplay.Mutator.MutatorType.BombFragile) == 1.0f)
       {
         this.m_actualAbandonedDuration = 0.0f;
       }

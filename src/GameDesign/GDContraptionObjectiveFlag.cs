@@ -124,7 +124,7 @@ namespace GameDesign
 			}
 			
 			// Fragile?
-			float flagFragileMutator = LevelLoadingContext.Instance().GetMutator(Mutator.MutatorType.FlagFragile);
+			float flagFragileMutator = LevelLoadingContext.Instance().GetMutator(Gameplay.Mutator.MutatorType.FlagFragile);
 			
 			// Only an exact mutator value of 1 clears the abandoned duration; any other value
 			// keeps the inherited duration.
@@ -203,8 +203,8 @@ namespace GameDesign
 			
 			if (newStatus == GDObjectStatus.Destroyed)
 			{
-				// A destroyed flag is reported to the game mode as the team being wiped out.
-				GDEventSystem.Instance().RegisterGameModeObjectNotification(ref m_context, (int)GDEventSystem.EGameModeBroadcast.TeamWipedOut, 0);
+				// A destroyed flag is reported to the game mode as respawned, as it goes back to base.
+				GDEventSystem.Instance().RegisterGameModeObjectNotification(ref m_context, (int)EUiNotification.Respawned, 0);
 			}
 		}
 		
@@ -276,7 +276,7 @@ namespace GameDesign
 			// the flag returns or drops, so the notification can still credit someone.
 			m_context.CurrentAggressor = m_courrier == null ? m_lastCourrier : m_courrier;
 			
-			GDEventSystem.Instance().RegisterActiveObjectsNotification(ref m_context, (int)GDEventSystem.EActiveObjectBroadcastType.ObjectiveReturned, 0);
+			GDEventSystem.Instance().RegisterActiveObjectsNotification(ref m_context, (int)ActiveObjectNotification.FlagReturned, 0);
 		}
 		
 		
@@ -286,7 +286,7 @@ namespace GameDesign
 
 			m_context.CurrentAggressor = m_courrier == null ? m_lastCourrier : m_courrier;
 			
-			GDEventSystem.Instance().RegisterActiveObjectsNotification(ref m_context, (int)GDEventSystem.EActiveObjectBroadcastType.ObjectiveDropped, 0);
+			GDEventSystem.Instance().RegisterActiveObjectsNotification(ref m_context, (int)ActiveObjectNotification.FlagDropped, 0);
 		}
 		
 		
@@ -297,15 +297,15 @@ namespace GameDesign
 			
 			m_context.CurrentAggressor = m_courrier == null ? m_lastCourrier : m_courrier;
 			
-			GDEventSystem.Instance().RegisterActiveObjectsNotification(ref m_context, (int)GDEventSystem.EActiveObjectBroadcastType.ObjectivePickedUp, 0);
+			GDEventSystem.Instance().RegisterActiveObjectsNotification(ref m_context, (int)ActiveObjectNotification.FlagTaken, 0);
 			
-			// The same courier-or-last-courier choice as the aggressor above; captured is raised
+			// The same courier-or-last-courier choice as the aggressor above; stolen is raised
 			// only when one of them is set, with the flag's own team as the payload.
 			GDEntrantObject target = (m_courrier == null) ? m_lastCourrier : m_courrier;
 		
 			if (target != null)
 			{
-				GDEventSystem.Instance().RegisterGameModeObjectNotification(ref m_context, (int)GDEventSystem.EGameModeBroadcast.ObjectiveCaptured, (int)m_teamId);
+				GDEventSystem.Instance().RegisterGameModeObjectNotification(ref m_context, (int)EUiNotification.Stolen, (int)m_teamId);
 			}
 		}
 		
@@ -322,11 +322,11 @@ namespace GameDesign
 			switch (newState)
 			{
 			case EState.eInBase :
-				// Defended fires only on a move from abandoned back to base, so a respawn into
+				// Returned fires only on a move from abandoned back to base, so a respawn into
 				// base or a score never counts as a defence.
 				if (m_state == EState.eAbandoned)
 				{
-					GDEventSystem.Instance().RegisterGameModeObjectNotification(ref m_context, (int)GDEventSystem.EGameModeBroadcast.ObjectiveDefended, (int)m_teamId);
+					GDEventSystem.Instance().RegisterGameModeObjectNotification(ref m_context, (int)EUiNotification.Returned, (int)m_teamId);
 				}
 				
 				break;

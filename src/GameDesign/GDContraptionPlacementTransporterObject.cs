@@ -252,6 +252,23 @@ namespace GameDesign
             return m_state == EState.Arming;
         }
 
+        /// <summary>
+        /// Where the object is to be placed: the slot allocated to it. False when it has none, or
+        /// more objects came than the contraption has slots.
+        /// </summary>
+        public bool GetObjectSlotTransform(GDObject obj, out Engine.GenericTransform slotTransform)
+        {
+            SlotEntry slotEntry;
+            if (m_allocatedSlots != null && m_allocatedSlots.TryGetValue(obj, out slotEntry) && slotEntry.Slot < m_slots.Length)
+            {
+                slotTransform = new Engine.GenericTransform(m_slots[slotEntry.Slot].transform);
+                return true;
+            }
+
+            slotTransform = Engine.GenericTransform.Identity;
+            return false;
+        }
+
         #endregion
 
         #region Internal methods

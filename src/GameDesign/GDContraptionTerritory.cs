@@ -477,7 +477,7 @@ namespace GameDesign
                             {
                                 m_lastRemainingTime = cachedRemainingTime;
                                 GDEventSystem.Instance().RegisterActiveObjectsNotification( ref m_context, 
-                                                                                            GDActionAction.eActionActionActiveObjectsTeamTerritoryNotification, 
+                                                                                            (int)ActiveObjectNotification.TerritoryTimeRemaining, 
                                                                                             m_lastRemainingTime + 1 );
                             }
                         }
@@ -881,7 +881,7 @@ namespace GameDesign
             }
 
             GDEventSystem.Instance().RegisterActiveObjectsNotification( ref m_context, 
-                                                                        GDActionAction.eActionActionActiveObjectsTeamTerritoryAwaitingNotification, 
+                                                                        (int)ActiveObjectNotification.TerritoryActivating, 
                                                                         0 );
 
             ChangeState( EState.eActivating );
@@ -907,7 +907,7 @@ namespace GameDesign
             m_lastRemainingTime = (int)m_activeDuration; //make sure we don't send a message straight away that would be rejected as duplicate
             m_eventTriggers.ActivatedActions.Execute( ref m_context );
             GDEventSystem.Instance().RegisterActiveObjectsNotification( ref m_context, 
-                                                                        GDActionAction.eActionActionActiveObjectsTeamTerritoryActiveNotification, 
+                                                                        (int)ActiveObjectNotification.TerritoryActive, 
                                                                         0 );
 
             ChangeState( EState.eActive );

@@ -28,7 +28,7 @@ namespace GameDesign
 		{
 			get
 			{
-				return m_deployableAsset.ForceEnemy ? GDObjectRelationship.CpuThreat : base.ForcedRelationship;
+				return m_deployableAsset.ForceEnemy ? GDObjectRelationship.Enemy : base.ForcedRelationship;
 			}
 		}
 		public Vector3 BaseScale

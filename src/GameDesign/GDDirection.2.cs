@@ -93,7 +93,7 @@ namespace GameDesign
 		private bool m_makeFlat = false;
 
 		/// <summary>
-		/// Forward of the selected object turned by m_rotation. TransformNode rotates the local
+		/// Forward of the selected object turned by m_rotation. Local rotates the local
 		/// forward before transforming it, while other types rotate the already world-space cached
 		/// forward.
 		/// </summary>
@@ -108,7 +108,7 @@ namespace GameDesign
 				Quaternion rot = Quaternion.Euler(m_rotation);
 
 				Vector3 direction;
-				if (m_transformType == GDTransformType.TransformNode)
+				if (m_transformType == GDTransformType.Local)
 				{
 					direction = obj.CachedTransformDirection(rot * Vector3.forward);
 				}

@@ -321,8 +321,8 @@ namespace GameDesign
                     break;
             }
             
-            // PureConquest uses the race health value instead of the normal one.
-            if (LevelLoadingContext.Instance().GameArchetype == Player.GameArchetype.PureConquest)
+            // Racing uses the race health value instead of the normal one.
+            if (LevelLoadingContext.Instance().GameArchetype == Gameplay.EGameArchetype.Racing)
             {
                 SetMaxHP(this.m_healthAsset.HealthInRace);
             }

@@ -43,7 +43,7 @@ namespace GameDesign
 
 			// Only assets reachable from the surface mappings get a pool, so GetKickupFX throws
 			// KeyNotFoundException for any other asset.
-			foreach (GDSurfaceMapping mapping in mappings.Mappings)
+			foreach (GDSurfaceMapping mapping in mappings.Mappings.Array)
 			{
 				if (mapping.Material != null && mapping != null && mapping.SurfaceKickups != null)
 				{

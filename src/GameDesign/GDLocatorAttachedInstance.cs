@@ -23,9 +23,9 @@ namespace GameDesign
 			{
 				isTransformValid = true;
 				Engine.GenericTransform offset = m_locatorAsset.Transform;
-				if (m_locatorAsset.TransformType == GDTransformType.AbsoluteOffset)
+				if (m_locatorAsset.TransformType == GDTransformType.Local)
 				{
-					// AbsoluteOffset: the offset is taken in the attached object's local space, so
+					// Local: the offset is taken in the attached object's local space, so
 					// it turns with that object.
 					Vector3 position = attachedTo.CachedTransformPoint(offset.Position);
 					Quaternion rotation = attachedTo.CachedRotation * offset.Rotation;

@@ -104,6 +104,24 @@ namespace GameDesign
 		}
 
 		// ------------------------------------------------------------------------
+		/// <summary>
+		/// The target is the targetting's once it exists, else the object's current target. With
+		/// neither, false is returned and the arguments are left as they are.
+		/// </summary>
+		private bool GetTargetInfo(ref Engine.GenericTransform targetTransform, ref Vector3 targetVelocity)
+		{
+			GDObject target = m_targetting != null ? m_targetting.CurrentTarget : m_self.Context.CurrentTarget;
+			if (target == null)
+			{
+				return false;
+			}
+
+			targetTransform = new Engine.GenericTransform(target);
+			targetVelocity = target.GetVelocity();
+			return true;
+		}
+
+		// ------------------------------------------------------------------------
 		private void UpdateHomingValues(float distance)
 		{
 			float scaled = 1 - GenericUtils.Clamp(distance / m_locatorAsset.MaxDistance, 0f, 1f);

@@ -87,14 +87,14 @@ namespace GameDesign
 					ownerTransform = owner.Transform;
 				}
 
-				if ( m_locatorAsset.TransformType == GDTransformType.Relative )
+				if ( m_locatorAsset.TransformType == GDTransformType.Local )
 				{
 					transform.Position = ownerTransform.TransformPoint( transform.Position );
 					transform.Rotation = ownerTransform.rotation * transform.Rotation;
 				}
 				else
 				{
-					// Non-relative mode adds only the owner's position and ignores the owner's
+					// World mode adds only the owner's position and ignores the owner's
 					// rotation.
 					transform.Position += ownerTransform.position;
 				}
@@ -126,7 +126,7 @@ namespace GameDesign
 					ownerTransform = owner.Transform;
 				}                
 												
-				if ( m_locatorAsset.TransformType == GDTransformType.Relative )
+				if ( m_locatorAsset.TransformType == GDTransformType.Local )
 				{
 					tangent = ownerTransform.TransformDirection( tangent );
 				}

@@ -47,7 +47,7 @@ namespace GameDesign
 
 		public virtual MiniMapComponent InstantiatePrefab()
 		{
-			MiniMapComponent minimapInstance = Object.Instantiate(m_prefab);
+			MiniMapComponent minimapInstance = UnityEngine.Object.Instantiate(m_prefab);
 			if (minimapInstance != null)
 			{
 				minimapInstance.LinkWorldObjectComponent(this);

@@ -48,7 +48,7 @@ namespace GameDesign
 				GDContraptionObjectiveBomb objBomb = m_self as GDContraptionObjectiveBomb;
 				if (objBomb != null)
 				{
-					if (objBomb.ScoringState != GDContraptionObjectiveObject.EScoringState.Inactive)
+					if (objBomb.ScoringState != GDContraptionObjectiveBomb.EScoringState.eIdle)
 					{
 						m_miniMapState = EMiniMapStateExtension.CountingDown;
 					}

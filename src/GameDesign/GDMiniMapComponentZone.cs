@@ -71,7 +71,7 @@ namespace	GameDesign
 
 					if(m_territoryContraption != null)
 					{
-						if(m_territoryContraption.CurrentState == GDContraptionTerritory.ECurrentState.Neutral)
+						if(m_territoryContraption.CurrentState == GDContraptionTerritory.EState.eIdle)
 						{
 							m_miniMapState = EMiniMapStateExtension.Inactive;
 						}

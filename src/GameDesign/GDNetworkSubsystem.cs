@@ -360,7 +360,7 @@ namespace GameDesign
 				var connection = members[i].NetworkConnection() as CommonNetworkConnection;
 				if (connection != null)
 				{
-					PlatformID platformIDFromConnectionID = connection.GetPlatformIDForConnection(group.GetPlatformGroup());
+					Player.PlatformID platformIDFromConnectionID = connection.GetPlatformIDForConnection(group.GetPlatformGroup());
 					if (entrant.Persona.PlatformID.Value == platformIDFromConnectionID.Value)
 					{
 						if (!connection.IsInitialisedForPeerToPeer)

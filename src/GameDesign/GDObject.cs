@@ -475,7 +475,7 @@ namespace GameDesign
                         relationship |= GDObjectRelationship.Ally;
 
                         // Any nonzero friendly-fire mutator value makes allies damageable.
-                        if( LevelLoadingContext.Instance().GetMutator( Mutator.MutatorType.FriendlyFire ) != 0f )
+                        if( LevelLoadingContext.Instance().GetMutator( Gameplay.Mutator.MutatorType.FriendlyFire ) != 0f )
                         {
                             relationship |= GDObjectRelationship.FriendlyFireAble;
                         }

@@ -26,7 +26,7 @@ namespace GameDesign
 		#endregion
 
 		#region Public Methods
-		public static void FindObjectsInShape(List<GDObject> resultsList, GDShape shape, GDObjectType objectTypes, GDObjectFilter filter, GDObject referenceObject)
+		public static void FindObjectsInShape(List<GDObject> resultsList, GDShape shape, GDObjectType objectTypes, GDObjectFilter filter = null, GDObject referenceObject = null)
 		{
 			// Cache contents are replaced with the requested types on each call.
 			GDObjectRegistry.GetObjectsOfTypes(objectTypes, GDObjectFinder.s_objectCache);

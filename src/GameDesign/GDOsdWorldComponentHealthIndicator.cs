@@ -536,7 +536,7 @@ namespace GameDesign
         {
           GDWeaponComponent weapon = enumerator.Current;
           // The result is true if any weapon in the set is of type Main.
-          if ( weapon.WeaponType == GDWeaponComponent.EWeaponType.Main )
+          if ( weapon.WeaponType == GDWeaponType.Primary )
           {
             isValidTarget = true;
           }

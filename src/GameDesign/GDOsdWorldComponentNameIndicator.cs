@@ -318,7 +318,7 @@ namespace GameDesign
       while ( enumerator.MoveNext() )
       {
         GDWeaponComponent weapon = enumerator.Current;
-        if ( weapon.WeaponType == GDWeaponComponent.EWeaponType.Main )
+        if ( weapon.WeaponType == GDWeaponType.Primary )
         {
           isValidTarget = true;
         }

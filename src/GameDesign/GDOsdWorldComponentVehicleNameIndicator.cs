@@ -128,7 +128,7 @@ namespace GameDesign {
 							case EGameMode.Race:
 							case EGameMode.Elimination:
 								m_isNameVisible = true;
-								m_nameState = m_beingTargeted ? ENameState.Highlight : ENameState.Normal;
+								m_nameState = m_beingTargeted ? ENameState.Highlight : ENameState.Standard;
 								break;
 							case EGameMode.LocalDeathmatch:
 								m_isNameVisible = true;
@@ -138,7 +138,7 @@ namespace GameDesign {
 								// In objective modes, other vehicles show their name only while
 								// targeted or friendly.
 								m_isNameVisible = m_beingTargeted || m_isFriendly;
-								m_nameState = m_beingTargeted ? ENameState.Highlight : ENameState.Normal;
+								m_nameState = m_beingTargeted ? ENameState.Highlight : ENameState.Standard;
 								break;
 						}
 					}

@@ -101,7 +101,7 @@ namespace GameDesign
 
 		public override void OnDestroyComponent()
 		{
-			Object.Destroy(m_phantomObject);
+			UnityEngine.Object.Destroy(m_phantomObject);
 			base.OnDestroyComponent();
 		}
 

@@ -27,7 +27,7 @@ namespace GameDesign
         /// <summary>
         /// When no flow exists, these properties return Inactive and null instead of throwing.
         /// </summary>
-        public EPlayerFlowState CurrentState { get { return ( m_playerFlow != null ) ? m_playerFlow.CurrentState : EPlayerFlowState.Inactive; } }
+        public EPlayerFlowState CurrentState { get { return ( m_playerFlow != null ) ? m_playerFlow.CurrentState : EPlayerFlowState.Invalid; } }
         public CameraLogic PlayerCameraLogic { get { return ( m_playerFlow != null ) ? m_playerFlow.PlayerCameraLogic : null; } }
         public PostProcessLogic PlayerPostProcessLogic { get { return ( m_playerFlow != null ) ? m_playerFlow.PlayerPostProcessLogic : null; } }
 

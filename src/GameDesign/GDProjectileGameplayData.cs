@@ -18,6 +18,7 @@ namespace GameDesign
 		[Flags]
 		public enum ERoFModificationAppliesTo
 		{
+			None = 0,
 			RateOfFire = 1,
 			ReloadTime = 2
 		}

@@ -18,7 +18,7 @@ namespace GameDesign
 
 			for(int renderIdx = 0; renderIdx < renderCount; ++renderIdx)
 			{
-				IGDProjectileRenderData renderData = data.ProjectileRenders[renderIdx];
+				GDProjectileRenderData renderData = data.ProjectileRenders[renderIdx];
 				m_renderPools[renderIdx] = renderData.CreateProjectileRenderPool(rootObject, projectileCount, renderIdx);
 			}
 

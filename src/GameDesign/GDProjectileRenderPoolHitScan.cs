@@ -87,7 +87,7 @@ namespace GameDesign
                 // The render at m_renderIndex must belong to this data. Other types are skipped by
                 // the as-cast.
                 GDProjectileRenderHitScan hitScanRender = projectile.Renders[m_renderIndex] as GDProjectileRenderHitScan;
-                if (hitScanRender != null && hitScanRender.State != GDProjectileRender.EProjectileState.Dead)
+                if (hitScanRender != null && hitScanRender.State != EProjectileState.Dead)
                 {
                     m_hitScansToRender.Add(hitScanRender);
 

@@ -83,7 +83,7 @@ public class GDProjectileRenderPoolParticle : GDProjectileRenderPool, IGDRendera
 			// render list at least that long.
 			GDProjectileRenderParticle data = iter.Current.Renders[m_renderIndex] as GDProjectileRenderParticle;
 
-			if( data != null && data.State != GDProjectileRenderParticle.EState.Inactive )
+			if( data != null && data.State != EProjectileState.Dead )
 			{			
 				m_particlesToRender.Add( data );
 				FillInNonPositionalMeshData( data );

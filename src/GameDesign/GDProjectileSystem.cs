@@ -33,7 +33,7 @@ namespace GameDesign
       /// </summary>
       [SerializeField][Range(0.0f, 1.0f)] [Tooltip("The strengh of the aim assist. 0 = no aim assist, 1 = no player input when a valid target exists.")] private float m_aimAssistStrength;
       [Tooltip("The Model Nodes where the projectiles will be emitted from. If multiple are set, the emit node will cycle every shot")]	
-      [SerializeField] private Engine.StringArray m_muzzleNodes = new Engine.StringArray();
+      [SerializeField] private Engine.StringArray m_muzzleNodes = new Engine.StringArray(0);
       [Tooltip("The speed at which the weapon will recentre if the recentering logic is active. Arbitrary units.")]
       [SerializeField] private float m_recentreSpeed = 10.0f;
       [SerializeField] [Tooltip("The down angle of the weapon when it has no target")]private float m_defaultDownAngle = 7.5f;

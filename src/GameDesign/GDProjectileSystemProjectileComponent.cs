@@ -414,7 +414,7 @@ namespace GameDesign
 			}
 
 			// Perform Management
-			if (m_asset.NetSyncMode == GDProjectileSystemProjectile.ENetSyncMode.SyncState)
+			if (m_asset.NetSyncMode == GDProjectileSystemProjectile.ENetSyncMode.SyncFiringState)
 			{
 				switch (m_state)
 				{
@@ -645,7 +645,7 @@ namespace GameDesign
 		public override void OnNetworkDeserialize(NetworkUtils.Reader reader)
 		{
 			// The same mode check must hold on both ends, or the stream would be read out of step.
-			if (m_asset.NetSyncMode == GDProjectileSystemProjectile.ENetSyncMode.SyncState)
+			if (m_asset.NetSyncMode == GDProjectileSystemProjectile.ENetSyncMode.SyncFiringState)
 			{
 				// Most likely, only need synchronise the state. Possibly also some data that'd be useful for client-side predictions
 				m_state = (EState)reader.ReadPackedUInt32();
@@ -654,7 +654,7 @@ namespace GameDesign
 
 		public override void OnNetworkSerialize(NetworkUtils.Writer writer)
 		{
-			if (m_asset.NetSyncMode == GDProjectileSystemProjectile.ENetSyncMode.SyncState)
+			if (m_asset.NetSyncMode == GDProjectileSystemProjectile.ENetSyncMode.SyncFiringState)
 			{
 				// Most likely, only need synchronise the state. Possibly also some data that'd be useful for client-side predictions
 				writer.WritePackedUInt32((uint)m_state);

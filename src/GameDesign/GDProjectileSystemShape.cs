@@ -12,6 +12,7 @@ namespace GameDesign
       [Flags]
       public enum ERoFModificationAppliesTo
       {
+         None = 0,
          RateOfFire = 1 << 0,
          ReloadTime = 1 << 1,
       } // ERoFModificationAppliesTo

@@ -386,9 +386,9 @@ public class GDProjectileSystemShapeComponent : GDProjectileSystemComponent
 			m_previousState = m_state;
 		}
 
-		// In KinematicOnly mode no shot messages arrive, so remote copies fire on their own timer
+		// In SyncFiringState mode no shot messages arrive, so remote copies fire on their own timer
 		// to mimic the owner; ammo is not tracked between reloads here.
-		if( m_asset.NetSyncMode == GDProjectileSystemShape.ENetSyncMode.KinematicOnly )
+		if( m_asset.NetSyncMode == GDProjectileSystemShape.ENetSyncMode.SyncFiringState )
 		{
 			//only fire on slave side when not syncing shots
 			switch( m_state )
@@ -461,7 +461,7 @@ public class GDProjectileSystemShapeComponent : GDProjectileSystemComponent
 	{
 		// Writer and reader both check the same asset setting, so both ends must share the asset
 		// or the stream falls out of step.
-		if( m_asset.NetSyncMode == GDProjectileSystemShape.ENetSyncMode.KinematicOnly )
+		if( m_asset.NetSyncMode == GDProjectileSystemShape.ENetSyncMode.SyncFiringState )
 		{
 			m_state = (EState)reader.ReadPackedUInt32();
 		}
@@ -469,7 +469,7 @@ public class GDProjectileSystemShapeComponent : GDProjectileSystemComponent
 
 	public override void OnNetworkSerialize(NetworkUtils.Writer writer)
 	{
-		if( m_asset.NetSyncMode == GDProjectileSystemShape.ENetSyncMode.KinematicOnly )
+		if( m_asset.NetSyncMode == GDProjectileSystemShape.ENetSyncMode.SyncFiringState )
 		{
 			writer.WritePackedUInt32( (uint)m_state );
 		}

@@ -90,7 +90,7 @@ namespace GameDesign
         /// </summary>
         private void UpdateTransparency()
         {
-            GDVehicleObject viewpointVehicle = EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
+            GDVehicleObject viewpointVehicle = Gameplay.EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
 
             if (viewpointVehicle != null)
             {
@@ -110,11 +110,11 @@ namespace GameDesign
                     float normalisedDistance = Mathf.Clamp01((distance - m_invisibilityState.MaxOpacityDistance) / (m_invisibilityState.MinOpacityDistance - m_invisibilityState.MaxOpacityDistance));
 
                     // An owner that is neither ally nor enemy keeps its previous alpha.
-                    if ((objectRelationship & GDObjectRelationship.Ally) != GDObjectRelationship.None)
+                    if ((objectRelationship & GDObjectRelationship.Ally) != 0)
                     {
                         m_alpha = Mathf.Lerp(m_invisibilityState.MaxAllyOpacity, m_invisibilityState.MinAllyOpacity, normalisedDistance);
                     }
-                    else if ((objectRelationship & GDObjectRelationship.Enemy) != GDObjectRelationship.None)
+                    else if ((objectRelationship & GDObjectRelationship.Enemy) != 0)
                     {
                         m_alpha = Mathf.Lerp(m_invisibilityState.MaxEnemyOpacity, m_invisibilityState.MinEnemyOpacity, normalisedDistance);
                     }

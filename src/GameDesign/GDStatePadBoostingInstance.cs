@@ -135,7 +135,7 @@ namespace GameDesign
             {
                 // Local-only states are expired only by the controlling client; replicated ones
                 // are expired with all remote modes.
-                if (m_state.NetworkMode == GDNetworkReplication.LocalOnly)
+                if (m_state.NetworkMode == GDNetworkReplication.LocalOnLocalObjects)
                 {
                     if (m_owner.IsLocallyControlled)
                     {

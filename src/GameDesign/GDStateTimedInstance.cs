@@ -54,7 +54,7 @@ namespace GameDesign
             var s = m_state as GDStateTimed;
             
             // Any other refresh behaviour keeps the remaining time unchanged.
-            if (s.RefreshBehaviour == GDTimedRefreshBehaviour.Reset)
+            if (s.RefreshBehaviour == GDStateTimed.ERefreshMode.RefreshDuration)
             {
                 m_coundownTimer = s.Duration;
             }
@@ -68,7 +68,7 @@ namespace GameDesign
             if (m_coundownTimer <= 0)
             {
                 // Time up, remove state
-                if (m_state.NetworkMode == GDStateNetworkMode.NotNetworked)
+                if (m_state.NetworkMode == GDNetworkReplication.LocalOnLocalObjects)
                 {
                     // A non-networked state is removed only by its locally controlled owner.
                     // Elsewhere the timer stays at zero and is checked again on each update.

@@ -368,15 +368,15 @@ namespace GameDesign
         //--------------------------------------------------
         private bool IsStickyTarget()
         {
-            // In WhileTrue mode the target always sticks; in the other mode only while the weapon
+            // In Always mode the target always sticks; in the other mode only while the weapon
             // is active, which reads m_weapon.
-            return (m_targettingAsset.StickyTarget && (m_targettingAsset.StickyMode == GDTargetting.ETargettingStickyMode.WhileTrue || m_weapon.IsActive));
+            return (m_targettingAsset.StickyTarget && (m_targettingAsset.StickyMode == GDTargetting.EStickyTargetMode.Always || m_weapon.IsActive));
         }
 
         //--------------------------------------------------
         public void DebugDraw()
         {
-            if (m_shape.Type == GDShape.EType.Cylinder)
+            if (m_shape.Type == GDShapeType.Beam)
             {
                 if (m_currentTarget != null)
                 {

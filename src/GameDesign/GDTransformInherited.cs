@@ -8,14 +8,14 @@ namespace GameDesign
         [SerializeField]
         private GDObjectSelectorSingle m_object;
         [SerializeField]
-        private GDTransformType m_transformType = GDTransformType.Parent;
+        private GDTransformType m_transformType = GDTransformType.Local;
         [SerializeField]
         private Vector3 m_offset = Vector3.zero;
         [SerializeField]
         private Vector3 m_rotation = Vector3.zero;
 
         /// <summary>
-        /// Parent mode puts the offset in the object's local space. Otherwise the offset transform
+        /// Local mode puts the offset in the object's local space. Otherwise the offset transform
         /// is applied to the object's world position. Scale is always the offset scale of one.
         /// </summary>
         public override GenericTransform GetTransform(ref GDContext context, out bool isTransformValid)
@@ -26,7 +26,7 @@ namespace GameDesign
                 isTransformValid = true;
                 GenericTransform handOffset = new GenericTransform(m_offset, Quaternion.Euler(m_rotation), Vector3.one);
 
-                if (m_transformType == GDTransformType.Parent)
+                if (m_transformType == GDTransformType.Local)
                 {
                     Vector3 handPosition = obj.CachedTransformPoint(handOffset.Position);
                     Quaternion handRotation = obj.CachedRotation * handOffset.Rotation;

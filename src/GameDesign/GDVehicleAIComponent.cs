@@ -91,7 +91,7 @@ namespace GameDesign
             {
                 LevelLoadingContext levelLoadingContext = LevelLoadingContext.Instance();
 
-                if (levelLoadingContext.GameArchetype == Gameplay.EGameArchetype.Race) 
+                if (levelLoadingContext.GameArchetype == Gameplay.EGameArchetype.Racing) 
                 { 
                     m_AILogic = new VehicleAILogicRace();
                 }

@@ -111,7 +111,7 @@ namespace GameDesign
 					// on later transitions, so the matching animation has to start here.
 					if(playerFlow.CurrentState == EPlayerFlowState.StartingBlocks || playerFlow.CurrentState == EPlayerFlowState.EliminationCountdown)
 					{
-						if(LevelLoadingContext.Instance().GameArchetype == GameArchetype.Race)
+						if(LevelLoadingContext.Instance().GameArchetype == EGameArchetype.Racing)
 						{
 							PlayStartLineAnim();
 						}
@@ -201,7 +201,7 @@ namespace GameDesign
 			{
 			case EPlayerFlowState.StartingBlocks:
 			case EPlayerFlowState.EliminationCountdown:
-				if(LevelLoadingContext.Instance().GameArchetype == GameArchetype.Race)
+				if(LevelLoadingContext.Instance().GameArchetype == EGameArchetype.Racing)
 				{
 					StopStartLineAnim();
 				}
@@ -215,7 +215,7 @@ namespace GameDesign
 			{
 			case EPlayerFlowState.StartingBlocks:
 			case EPlayerFlowState.EliminationCountdown:
-				if(LevelLoadingContext.Instance().GameArchetype == GameArchetype.Race)
+				if(LevelLoadingContext.Instance().GameArchetype == EGameArchetype.Racing)
 				{
 					PlayStartLineAnim();
 				}

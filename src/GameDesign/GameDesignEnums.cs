@@ -58,6 +58,7 @@ namespace GameDesign
     [Flags]
     public enum GDRemoteAffectMode
     {
+        None = 0,
         LocalAffectsLocal = 1 << 0,
         RemoteAffectsLocal = 1 << 1,
         LocalAffectsRemote = 1 << 2,
@@ -175,7 +176,8 @@ namespace GameDesign
         Child = 1 << 5,
         Ally = 1 << 6,
         Enemy = 1 << 7,
-        FriendlyFireAble = 1 << 8
+        FriendlyFireAble = 1 << 8,
+        All = ~0
     }
 
     public enum GDObjectStatus
@@ -227,6 +229,7 @@ namespace GameDesign
     [Flags]
     public enum GDObjectCategory
     {
+        None = 0,
         Vehicle             = 1 << 0,
         ExclusionZone       = 1 << 1,
         TrackFeature        = 1 << 2,
@@ -277,6 +280,7 @@ namespace GameDesign
     [Flags]
     public enum GDStateType
     {
+        None = 0,
         Unspecified         = 1 << 0,
         RemovableBuff       = 1 << 1,
         UnremovableBuff     = 1 << 2,
@@ -288,6 +292,7 @@ namespace GameDesign
     [Flags]
     public enum GDStateFlag
     {
+        None = 0,
         PrimaryAbilityBuff = 1 << 0,
         PrimaryAbilityDebuff = 1 << 1
     }

@@ -75,7 +75,7 @@ namespace GameDesign
                                 rank <= m_validatedPosition )
                             {
                                 context.CurrentTarget = entrant;
-                                GDEventSystem.Instance().RegisterPlayerFlowNotification( ref context, ACPlayerFlow.ENotification.Overtaken, m_currentPosition );
+                                GDEventSystem.Instance().RegisterPlayerFlowNotification( ref context, (int)PlayerFlowNotification.Overtake, m_currentPosition );
                             }
                         }
                     }

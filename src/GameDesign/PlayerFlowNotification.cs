@@ -1,10 +1,11 @@
 namespace GameDesign
 {
     /// <summary>
-    /// Overtake is the only player flow event so far.
+    /// The player flow events: an overtake, and the end of a vehicle's death.
     /// </summary>
     public enum PlayerFlowNotification
     {
-        Overtake
+        Overtake,
+        DeathFinished
     }
 }

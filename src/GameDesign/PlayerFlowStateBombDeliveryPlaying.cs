@@ -87,7 +87,7 @@ namespace GameDesign
             {
                 // Polled every frame. The repeat requests are ignored once one is queued, and the
                 // Playing state is left after it is applied.
-                if (Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.ELevelState.Finishing)
+                if (Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.ELevelFlowState.Finishing)
                 {
                     m_playerFlow.RequestStateChange(EPlayerFlowState.Finished);
                 }

@@ -77,7 +77,7 @@ namespace GameDesign
         {
             if (IsLocallyControlled)
             {
-                if (Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.ELevelState.Finishing)
+                if (Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.ELevelFlowState.Finishing)
                 {
                     m_playerFlow.RequestStateChange(EPlayerFlowState.Finished);
                 }

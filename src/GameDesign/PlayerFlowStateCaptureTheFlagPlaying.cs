@@ -64,7 +64,7 @@ namespace GameDesign
             if (IsLocallyControlled)
             {
                 // Polled each frame. Requests made after the first one is queued are ignored.
-                if (Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.ELevelState.Finishing)
+                if (Gameplay.LevelFlow.Instance().CurrentState >= Gameplay.ELevelFlowState.Finishing)
                 {
                     m_playerFlow.RequestStateChange(EPlayerFlowState.Finished);
                 }

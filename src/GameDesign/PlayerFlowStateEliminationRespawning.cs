@@ -222,10 +222,10 @@ namespace GameDesign
             //       e.g. We still need to wait for remote clients to spawn and become valid
             // Wait until the vehicle has been initialised before going to the next state.
             Gameplay.LevelFlow levelFlow = Gameplay.LevelFlow.Instance();
-            // Both the vehicle match and the level reaching StartingBlocks are needed. A vehicle
+            // Both the vehicle match and the level reaching Intro are needed. A vehicle
             // that was replaced after init blocks the transition.
             if( m_initialisedVehicle != null && m_initialisedVehicle == m_entrant.Vehicle &&
-                levelFlow != null && levelFlow.CurrentState >= Gameplay.ELevelFlowState.StartingBlocks )
+                levelFlow != null && levelFlow.CurrentState >= Gameplay.ELevelFlowState.Intro )
             {
                 m_playerFlow.RequestStateChange( EPlayerFlowState.StartingBlocks );
             }
@@ -463,7 +463,7 @@ namespace GameDesign
                             if( m_lapsToWin > 1 && currentLap == m_lapsToWin )
                             {
                                 // This is the final lap! Display an event notification
-                                GDEventSystem.Instance().RegisterGameModeNotification( (int)Player.EventNotificationType.EventNotification_FinalLap, 0, null );
+                                GDEventSystem.Instance().RegisterGameModeNotification( (int)Gameplay.LevelFlowRace.EUiNotificationRaceExtension.FinalLap, 0, null );
 
                                 // Queue up an event for final lap, if any
                                 if( m_finalLapActions != null )

@@ -70,8 +70,8 @@ namespace GameDesign
             if( IsLocallyControlled )
             {
                 Gameplay.ELevelFlowState levelFlowState = Gameplay.LevelFlow.Instance().CurrentState;
-                // Finishes only once the level has moved past Ending. Ending itself keeps playing.
-                if( levelFlowState > Gameplay.ELevelFlowState.Ending )
+                // Finishes only once the level has moved past Playing. Playing itself keeps playing.
+                if( levelFlowState > Gameplay.ELevelFlowState.Playing )
                 {
                     m_playerFlow.RequestStateChange( EPlayerFlowState.Finished );
                 }

@@ -48,7 +48,7 @@ namespace GameDesign
             vehicle.Modifications.DisableModification( GDModification.PlayerControllable, m_playerFlow.PlayerFlowComponent );
 
             // Initial battle should not enable abilities
-            if( Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() < Tutorials.TutorialModule.ETutorialStage.LearnBattle )
+            if( Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() < Tutorials.TutorialModule.ETutorialStage.HaveFun )
             {
                 vehicle.Modifications.EnableModification( GDModification.HideAbilities, m_playerFlow.PlayerFlowComponent );
                 vehicle.Modifications.EnableModification( GDModification.DisablePrimaryAbility, m_playerFlow.PlayerFlowComponent );
@@ -89,7 +89,7 @@ namespace GameDesign
     {
         /// <summary>
         /// Cached so the tutorial module is only polled while the stage is earlier than
-        /// LearnBattle.
+        /// HaveFun.
         /// </summary>
         private Tutorials.TutorialModule.ETutorialStage    m_cachedTutorialStage;
 
@@ -106,9 +106,9 @@ namespace GameDesign
             }
 
             m_cachedTutorialStage = Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId();
-            // From LearnBattle onward, abilities are opened straight away. Earlier stages wait for
+            // From HaveFun onward, abilities are opened straight away. Earlier stages wait for
             // HaveFun in OnUpdate.
-            if( m_cachedTutorialStage >= Tutorials.TutorialModule.ETutorialStage.LearnBattle )
+            if( m_cachedTutorialStage >= Tutorials.TutorialModule.ETutorialStage.HaveFun )
             {
                 EnableAiAbilities();
             }
@@ -138,11 +138,11 @@ namespace GameDesign
         {
             // If we're in a pre-launch state, check for a tutorial stage change
             // Note that we check for an AI state change, incase the tutorial stage changes in the time between state update and player input
-            if( m_cachedTutorialStage < Tutorials.TutorialModule.ETutorialStage.LearnBattle )
+            if( m_cachedTutorialStage < Tutorials.TutorialModule.ETutorialStage.HaveFun )
             {
                 m_cachedTutorialStage = Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId();
                 // Only the HaveFun stage unlocks AI abilities. The cache also stops polling once
-                // the stage reaches LearnBattle or beyond.
+                // the stage reaches HaveFun or beyond.
                 if( m_cachedTutorialStage == Tutorials.TutorialModule.ETutorialStage.HaveFun )
                 {
                     EnableAiAbilities(); // Note that this only affects AI
@@ -249,11 +249,11 @@ namespace GameDesign
         public override void OnUpdate()
         {
             Gameplay.ELevelFlowState levelFlowState = Gameplay.LevelFlow.Instance().CurrentState;
-            if( levelFlowState >= Gameplay.ELevelFlowState.Starting )
+            if( levelFlowState >= Gameplay.ELevelFlowState.Playing )
             {
                 // Attempt to transition to next state (depends whether this client can do it)
                 if( m_entrant.Persona.IsNPC == false ||
-                    Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() >= Tutorials.TutorialModule.ETutorialStage.BattleLowDamageWarning )
+                    Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() >= Tutorials.TutorialModule.ETutorialStage.BattleWithAI )
                 {
                     m_playerFlow.RequestStateChange( EPlayerFlowState.Playing );
                 }

@@ -63,10 +63,10 @@ namespace GameDesign
 			if (m_entrant.Persona.IsNPC)
 			{
 				Tutorials.TutorialModule.ETutorialStage currentStageId = Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId();
-				// NPCs stay disabled until the stage reaches BraceCollectableExample, because this
+				// NPCs stay disabled until the stage reaches RaceRestart, because this
 				// check relies on the order of the stage enum. From that stage on they drive, but
 				// with weapons off either way.
-				if (currentStageId < Tutorials.TutorialModule.ETutorialStage.BraceCollectableExample)
+				if (currentStageId < Tutorials.TutorialModule.ETutorialStage.RaceRestart)
 				{
 					vehicle.VehicleAI.SetAIActive(false);
 					vehicle.VehicleAI.WeaponsEnabled = false;

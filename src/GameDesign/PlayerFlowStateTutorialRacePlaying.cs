@@ -128,7 +128,7 @@ namespace GameDesign
 							// Trigger final lap message
 							if (currentLap == m_lapsToWin)
 							{
-								GDEventSystem.Instance().RegisterGameModeNotification((int)GDEventSystem.EGameModeNotification.FinalLap, 0);
+								GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialRace.EUiNotificationTutorialRaceExtension.FinalLap, 0);
 								if (m_finalLapActions != null)
 								{
 									GDContext context = m_cachedVehicle.Context;

@@ -44,7 +44,7 @@ namespace GameDesign
 				if (m_entrant.Persona.IsNPC)
 				{
 					TutorialModule.ETutorialStage currentStageId = TutorialModule.Instance().GetCurrentTutorialStageId();
-					if (currentStageId >= TutorialModule.ETutorialStage.BraceCollectableExample)
+					if (currentStageId >= TutorialModule.ETutorialStage.RaceRestart)
 					{
 						bCanMoveFreely = true;
 					}
@@ -65,12 +65,12 @@ namespace GameDesign
 			if (levelFlowState >= ELevelFlowState.Playing)
 			{
 				TutorialModule.ETutorialStage currentStageId = TutorialModule.Instance().GetCurrentTutorialStageId();
-				// After the End stage, no entrant moves on to Playing.
-				if (currentStageId < TutorialModule.ETutorialStage.End)
+				// From the FirstRaceFinished stage, no entrant moves on to Playing.
+				if (currentStageId < TutorialModule.ETutorialStage.FirstRaceFinished)
 				{
 					// Uses the same stage check as OnLeave, so an NPC that is held here is the
 					// same NPC that stays frozen.
-					if (!m_entrant.Persona.IsNPC || currentStageId >= TutorialModule.ETutorialStage.BraceCollectableExample)  // local human player, or AI that's past Tut4 (Foggy)
+					if (!m_entrant.Persona.IsNPC || currentStageId >= TutorialModule.ETutorialStage.RaceRestart)  // local human player, or AI that's past Tut4 (Foggy)
 					{
 						m_playerFlow.RequestStateChange(EPlayerFlowState.Playing, null);
 					}

@@ -401,7 +401,7 @@ namespace GameDesign
                     // avoidance is never cut below a quarter.
                     speedMod = Mathf.Clamp(Mathf.Abs(vehicleToAvoid.VehicleObstacle.AverageVelocity.sqrMagnitude - Vehicle.VehicleObstacle.AverageVelocity.sqrMagnitude), 0.25f, 1.0f);
 
-                    if (m_levelContext.GameArchetype == Gameplay.EGameArchetype.Race)
+                    if (m_levelContext.GameArchetype == Gameplay.EGameArchetype.Racing)
                     {
                         float distanceBetweenBoth = vehicleToAvoid.Progress.Progress - Vehicle.Progress.Progress;
                         // Racers within 10 progress units of each other get the unweighted
@@ -416,7 +416,7 @@ namespace GameDesign
 
                 steerMod *= speedMod;
 
-                if (m_levelContext.GameArchetype == Gameplay.EGameArchetype.Race)
+                if (m_levelContext.GameArchetype == Gameplay.EGameArchetype.Racing)
                 {
                     VehicleAILogicRace logicRace = this as VehicleAILogicRace;
                     if (logicRace != null)

@@ -641,7 +641,7 @@ namespace GameDesign
             for (int i = 0, count = m_vehicle.Weapons.Length; i < count; i++)
             {
                 GDWeaponComponent Weapon = m_vehicle.Weapons[i];
-                if (Weapon.Activatability == EActivatability.CanBeActivated || Weapon.IsActive)
+                if (Weapon.Activatability == GDWeaponComponent.EActivatability.CanActivate || Weapon.IsActive)
                 {
                     return;
                 }
@@ -724,7 +724,7 @@ namespace GameDesign
                 GDWeaponComponent Weapon = m_vehicle.Weapons[i];
                 // Cleared every frame, so a fire request lasts only the frame it is set in.
                 WeaponsToFire[(int)Weapon.WeaponType] = false;
-                if (Weapon.Activatability == EActivatability.CanBeActivated || Weapon.IsActive)
+                if (Weapon.Activatability == GDWeaponComponent.EActivatability.CanActivate || Weapon.IsActive)
                 {
                     GDContext Context = Weapon.GetWeaponContext();
                     bool ShouldActivateWeapons = Weapon.WeaponAsset.AIActiviationConditions.AreFulfilled(ref Context);

@@ -131,10 +131,22 @@ namespace GameDesign
 			switch (newState)
 			{
 			case EState.Exploding:
-				m_countdownTimer = m_properties.Battle.ExplosionDuration;
+				Gameplay.Mutator.MutatorType explosionMutatorType = m_statusChangeType == GDStatusChangeType.OutOfBounds
+					? Gameplay.Mutator.MutatorType.BattleRecoveryFallsDuration
+					: Gameplay.Mutator.MutatorType.BattleRecoveryExplosionDuration;
+				float explosionMutatorValue = LevelLoadingContext.Instance().GetMutator(explosionMutatorType);
+				m_countdownTimer = explosionMutatorValue != 0 ? explosionMutatorValue : m_properties.Battle.ExplosionDuration;
 				break;
 			case EState.RespawnDelay:
-				m_respawnCountdownTimerDuration = m_properties.Battle.GetRecoveryDelay(LevelLoadingContext.Instance().GameMode);
+				// A respawn duration set by the game's mutators wins over the mode's delay; zero
+				// means it is not set.
+				Gameplay.Mutator.MutatorType mutatorType = m_statusChangeType == GDStatusChangeType.OutOfBounds
+					? Gameplay.Mutator.MutatorType.BattleRecoveryFallsRespawnDuration
+					: Gameplay.Mutator.MutatorType.BattleRecoveryRespawnDuration;
+				float respawnDurationMutatorValue = LevelLoadingContext.Instance().GetMutator(mutatorType);
+				m_respawnCountdownTimerDuration = respawnDurationMutatorValue != 0
+					? respawnDurationMutatorValue
+					: m_properties.Battle.GetRecoveryDelay(LevelLoadingContext.Instance().GameMode);
 				m_respawnCountdownTimer = m_respawnCountdownTimerDuration;
 				break;
 			case EState.Respawning:

@@ -123,10 +123,10 @@ namespace GameDesign
 				break;
 			case EState.Exploding:
 
-				GameDesign.Gameplay.Mutator.MutatorType mutatorType = GameDesign.Gameplay.Mutator.MutatorType.explosionTimeAmount;
+				Gameplay.Mutator.MutatorType mutatorType = Gameplay.Mutator.MutatorType.RaceRecoveryExplosionDuration;
 				if (m_statusChangeType == GDStatusChangeType.OutOfBounds)
 				{
-					mutatorType = GameDesign.Gameplay.Mutator.MutatorType.outofboundsExplosionTimeAmount;
+					mutatorType = Gameplay.Mutator.MutatorType.RaceRecoveryFallsDuration;
 				}
 
 				float explosionTimerMutatorValue = LevelLoadingContext.Instance().GetMutator(mutatorType);

@@ -40,7 +40,7 @@ namespace GameDesign
 				}
 				else
 				{
-					Engine.EngineDebug.Assert( false, "Recovery expects a SpawnSystemLogicBattle if this entrant's team has no supporting structures." );
+					Engine.DebugLog.Assert( false, "Recovery expects a SpawnSystemLogicBattle if this entrant's team has no supporting structures." );
 				}
 			}
 
@@ -135,6 +135,24 @@ namespace GameDesign
 			}
 
 			return selectedSpawnPoint;
+		}
+
+		/// <summary>
+		/// Whether any of the objects found belongs to an entrant of another team than the given
+		/// one; objects with no owner count as no one's.
+		/// </summary>
+		private bool FoundValidEnemy( List<GDObject> objects, TeamManager.TeamID friendlyTeamId )
+		{
+			for( int i = 0, count = objects.Count; i < count; ++i )
+			{
+				GDEntrantObject owner = objects[i].Context.Owner;
+				if( owner != null && owner.Team != null && owner.Team.ID != friendlyTeamId )
+				{
+					return true;
+				}
+			}
+
+			return false;
 		}
 	}
 }
