@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using NetworkUtils = Game.Networking.NetworkUtils;
+using NetworkUtils;
 using Gameplay;
 using Engine.Audio;
 
