@@ -53,6 +53,15 @@ namespace UI
             m_registeredComponent = component;
         }
 
+        /// <summary>
+        /// An unlinked marker shows nothing until it is linked again.
+        /// </summary>
+        public void UnlinkWorldObjectComponent()
+        {
+            m_registeredComponent = null;
+            gameObject.SetActive(false);
+        }
+
         public bool HasDynamicPosition()
         {
             return m_hasDynamicPosition;
