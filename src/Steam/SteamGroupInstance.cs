@@ -238,7 +238,7 @@ namespace Steam
 
 			// Uses the cached owner, which stays Nil while the Steam owner is unapproved. In that
 			// case every member, including the Steam owner, reports IsNotLeader.
-			return m_cachedOwnerID == me ? GroupState.IsLeader : GroupState.IsNotLeader ;
+			return m_cachedOwnerID == me ? GroupState.Leader : GroupState.Member ;
 		}
 
 		private CSteamID GetSteamLobbyOwner()

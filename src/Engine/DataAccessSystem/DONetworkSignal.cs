@@ -141,7 +141,7 @@ namespace Engine.DataAccessSystem
                 Player.LobbyGroup lobbyGroup = ((m_lobbyGroupType == Player.LobbyGroup.ELobbyType.FrontendLobby) ? personaManager.FrontendLobby : personaManager.GameLobby);
                 if (lobbyGroup != null)
                 {
-                    if (lobbyGroup.OfflineMode || lobbyGroup.GroupState == Multiplayer.GroupState.None)
+                    if (lobbyGroup.OfflineMode || lobbyGroup.GroupState == Multiplayer.GroupState.NotInGroup)
                     {
                         // loop back to self
                         if (RequiresLocalLoopBackRead())
