@@ -387,7 +387,7 @@ namespace Engine.Achievements
             
             // One server time is fetched up front and shared by every unlock validity check in
             // this load pass.
-            DateTime serverTime = UI.UiServer.Instance().ServerDateTime.GetServerDateTimeOrOffline(true);
+            DateTime serverTime = global::UI.UiServer.Instance().ServerDateTime.GetServerDateTimeOrOffline(true);
             
             for (int i = 0; i < achievementCount; ++i)
             {

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 
-using Engine.Online;
 
 namespace Engine.DataAccessSystem
 {

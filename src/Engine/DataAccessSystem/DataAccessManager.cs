@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using Engine.Steam;
 using Engine.DataAccessSystem;
 
 namespace Engine.DataAccessSystem
@@ -25,26 +24,26 @@ namespace Engine.DataAccessSystem
 			{
 				case DataOwnerType.Config:
 				{
-					m_dataObjectArray[(int)DataObjectTypes.Clouded] = DOClouded.GetPlatformDataObject(this, true, false);
+					m_dataObjectArray[(int)DataObjectTypes.Cloud] = DOClouded.GetPlatformDataObject(this, true, false);
 					break;
 				}
 
 				case DataOwnerType.LevelLoadingContext:
 				{
-					m_dataObjectArray[(int)DataObjectTypes.Networked] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkAuthored] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
 					break;
 				}
 
 				case DataOwnerType.Lobby:
 				{
-					m_dataObjectArray[(int)DataObjectTypes.Networked] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkAuthored] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
 					break;
 				}
 
 				case DataOwnerType.PersonaGuest:
 				{
-					m_dataObjectArray[(int)DataObjectTypes.Networked_Shared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
-					m_dataObjectArray[(int)DataObjectTypes.Networked] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkShared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkAuthored] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_VehicleSelection] = new DONetworkSignal(this, new VehicleSelectionSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_SyncPoints] =  new DONetworkSignal(this, new SyncPointsSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_DataChecksum] =  new DONetworkSignal(this, new DataChecksumSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
@@ -54,8 +53,8 @@ namespace Engine.DataAccessSystem
 
 				case DataOwnerType.Persona:
 				{
-					m_dataObjectArray[(int)DataObjectTypes.Networked_Shared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
-					m_dataObjectArray[(int)DataObjectTypes.Networked] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkShared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkAuthored] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_VehicleSelection] = new DONetworkSignal(this, new VehicleSelectionSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_SyncPoints] =  new DONetworkSignal(this, new SyncPointsSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_DataChecksum] =  new DONetworkSignal(this, new DataChecksumSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
@@ -66,8 +65,8 @@ namespace Engine.DataAccessSystem
 				
 				case DataOwnerType.PersonaNPC:
 				{
-					m_dataObjectArray[(int)DataObjectTypes.Networked_Shared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
-					m_dataObjectArray[(int)DataObjectTypes.Networked] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkShared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkAuthored] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_VehicleSelection] = new DONetworkSignal(this, new VehicleSelectionSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
 					// Platform DO needs to be registered with this type as gets public data
 					m_dataObjectArray[(int)DataObjectTypes.Platform] = DOPlatform.GetPlatformDataObject(this, true, false);
@@ -76,10 +75,10 @@ namespace Engine.DataAccessSystem
 
 				case DataOwnerType.PersonaLeadPlayer:
 				{
-					m_dataObjectArray[(int)DataObjectTypes.Clouded] = DOClouded.GetPlatformDataObject(this, false, true);
-					m_dataObjectArray[(int)DataObjectTypes.ServerAuthored] = new DOServerAuthored(this);
-					m_dataObjectArray[(int)DataObjectTypes.Networked_Shared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
-					m_dataObjectArray[(int)DataObjectTypes.Networked] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
+					m_dataObjectArray[(int)DataObjectTypes.Cloud] = DOClouded.GetPlatformDataObject(this, false, true);
+					m_dataObjectArray[(int)DataObjectTypes.Server] = new DOServerAuthored(this);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkShared] = new DONetworked(this, DataAccessPropertyFlags.NetworkShared);
+					m_dataObjectArray[(int)DataObjectTypes.NetworkAuthored] = new DONetworked(this, DataAccessPropertyFlags.NetworkAuthored);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_VehicleSelection] = new DONetworkSignal(this, new VehicleSelectionSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_SyncPoints] =  new DONetworkSignal(this, new SyncPointsSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
 					m_dataObjectArray[(int)DataObjectTypes.NetworkSignal_DataChecksum] =  new DONetworkSignal(this, new DataChecksumSignal(), Player.LobbyGroup.ELobbyType.GameLobby);
@@ -542,45 +541,45 @@ namespace Engine.DataAccessSystem
 
 			if ((propertyFlags & DataAccessPropertyFlags.CloudShared) != 0)
 			{
-				type |= 1 << (int)DataObjectTypes.Clouded;
+				type |= 1 << (int)DataObjectTypes.Cloud;
 			}
 			if ((propertyFlags & DataAccessPropertyFlags.CloudAuthored) != 0)
 			{
 				// In restricted mode, return asap
 				if (restricted)
 				{
-					return 1 << (int)DataObjectTypes.Clouded;
+					return 1 << (int)DataObjectTypes.Cloud;
 				}
 
-				type |= 1 << (int)DataObjectTypes.Clouded;
+				type |= 1 << (int)DataObjectTypes.Cloud;
 			}
 			if ((propertyFlags & DataAccessPropertyFlags.NetworkShared) != 0)
 			{
-				type |= 1 << (int)DataObjectTypes.Networked_Shared;
+				type |= 1 << (int)DataObjectTypes.NetworkShared;
 			}
 			if ((propertyFlags & DataAccessPropertyFlags.NetworkAuthored) != 0)
 			{
 				// In restricted mode, return asap
 				if (restricted)
 				{
-					return 1 << (int)DataObjectTypes.Networked;
+					return 1 << (int)DataObjectTypes.NetworkAuthored;
 				}
 
-				type |= 1 << (int)DataObjectTypes.Networked;
+				type |= 1 << (int)DataObjectTypes.NetworkAuthored;
 			}
 			if ((propertyFlags & DataAccessPropertyFlags.ServerShared) != 0)
 			{
-				type |= 1 << (int)DataObjectTypes.ServerAuthored;
+				type |= 1 << (int)DataObjectTypes.Server;
 			}
 			if ((propertyFlags & DataAccessPropertyFlags.ServerAuthored) != 0)
 			{
 				// In restricted mode, return asap
 				if (restricted)
 				{
-					return 1 << (int)DataObjectTypes.ServerAuthored;
+					return 1 << (int)DataObjectTypes.Server;
 				}
 
-				type |= 1 << (int)DataObjectTypes.ServerAuthored;
+				type |= 1 << (int)DataObjectTypes.Server;
 			}
 			if ((propertyFlags & DataAccessPropertyFlags.NetworkSignal_VehicleSelection) != 0)
 			{

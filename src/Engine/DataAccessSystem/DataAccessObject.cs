@@ -60,9 +60,9 @@ namespace Engine.DataAccessSystem
 				if (!m_fieldFlagsInitialised)
 				{
 					m_fieldsFlags = DataAccessPropertyFlags.None;
-					foreach (FieldInfo field in FieldInfos)
+					foreach (FieldInfo @field in FieldInfos)
 					{
-						object[] attributes = field.GetCustomAttributes(typeof(DataAccessPropertyAttribute), true);
+						object[] attributes = @field.GetCustomAttributes(typeof(DataAccessPropertyAttribute), true);
 						if (attributes.Length > 0) 
 						{
 							DataAccessPropertyAttribute dataAccessAttr = (DataAccessPropertyAttribute)attributes[0];

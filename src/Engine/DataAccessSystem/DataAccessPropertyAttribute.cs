@@ -5,7 +5,7 @@ namespace Engine.DataAccessSystem
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
 	public class DataAccessPropertyAttribute : Attribute
 	{
-		public DataAccessPropertyAttribute(DataAccessPropertyFlags flags, object defaultValue)
+		public DataAccessPropertyAttribute(DataAccessPropertyFlags flags, object defaultValue = null)
 		{
 			Flags = flags;
 			DefaultValue = defaultValue;

@@ -3,7 +3,6 @@ using UnityEngine.Networking;
 
 using Multiplayer.ControlSignals;
 
-using Engine.Common.Logging;
 
 namespace Engine.DataAccessSystem
 {

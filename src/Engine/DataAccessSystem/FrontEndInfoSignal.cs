@@ -4,7 +4,6 @@ using System;
 
 using Multiplayer.ControlSignals;
 
-using Engine.Common.Logging;
 
 namespace Engine.DataAccessSystem
 {
