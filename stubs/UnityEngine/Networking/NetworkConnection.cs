@@ -108,12 +108,15 @@ namespace UnityEngine.Networking
 
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
+            if (m_MessageHandlers == null)
+                m_MessageHandlers = new Dictionary<short, NetworkMessageDelegate>();
             m_MessageHandlers[msgType] = handler;
         }
 
         public void UnregisterHandler(short msgType)
         {
-            m_MessageHandlers.Remove(msgType);
+            if (m_MessageHandlers != null)
+                m_MessageHandlers.Remove(msgType);
         }
 
         internal void SetPlayerController(PlayerController player)
