@@ -64,7 +64,15 @@ public class BootController : MonoBehaviour
         if (bootScene.IsValid())
         {
             Time.timeScale = BootConfig.Instance.TimeScale;
-            m_instance.BootGame();
+            // With WaitForDebugger set, Update holds the boot until a key press or m_timeToWait.
+            if (BootConfig.Instance.WaitForDebugger)
+            {
+                m_instance.m_bootState = BootState.eWaitingForDebugger;
+            }
+            else
+            {
+                m_instance.BootGame();
+            }
         }
         else
         {
