@@ -109,6 +109,13 @@ namespace GameDesign
             m_pooledUpdates[(int)EPooledUpdates.ParticleFXDisabling] = new GDUpdatePool(10, 256);
             m_pooledUpdates[(int)EPooledUpdates.StandaloneAudio] = new GDUpdatePool(10, 256);
 
+            // The registry and the update lists are cleared once the level state has torn down.
+            GameStateLevel levelState = GameStateLevel.Instance();
+            if (levelState != null)
+            {
+                levelState.OnAfterFinishedDeactivating += OnLevelFinishedDeactivating;
+            }
+
             // Covers both orders: assets already loaded, or loaded later through the event.
             if (GameAssetSystem.IsLoaded())
             {
