@@ -103,7 +103,7 @@ namespace GameDesign
 					m_countdownTimer -= Time.deltaTime;
 					if (m_countdownTimer <= 0)
 					{
-						m_state = EState.RespawnDelay;
+						m_state = HasRespawnDelay ? EState.RespawnDelay : EState.Respawning;
 					}
 					break;
 				case EState.RespawnDelay:
@@ -131,11 +131,7 @@ namespace GameDesign
 			switch (newState)
 			{
 			case EState.Exploding:
-				Gameplay.Mutator.MutatorType explosionMutatorType = m_statusChangeType == GDStatusChangeType.OutOfBounds
-					? Gameplay.Mutator.MutatorType.BattleRecoveryFallsDuration
-					: Gameplay.Mutator.MutatorType.BattleRecoveryExplosionDuration;
-				float explosionMutatorValue = LevelLoadingContext.Instance().GetMutator(explosionMutatorType);
-				m_countdownTimer = explosionMutatorValue != 0 ? explosionMutatorValue : m_properties.Battle.ExplosionDuration;
+				m_countdownTimer = GetExplosionDuration();
 				break;
 			case EState.RespawnDelay:
 				// A respawn duration set by the game's mutators wins over the mode's delay; zero
@@ -155,6 +151,27 @@ namespace GameDesign
 			}
 
 			base.HandleStateChange(previousState, newState);
+		}
+
+		/// <summary>
+		/// Whether the entrant waits out a respawn delay between the explosion and the respawn.
+		/// </summary>
+		protected virtual bool HasRespawnDelay
+		{
+			get { return true; }
+		}
+
+		/// <summary>
+		/// How long the wreck burns: an explosion time set by the game's mutators, or the battle
+		/// one.
+		/// </summary>
+		protected virtual float GetExplosionDuration()
+		{
+			Gameplay.Mutator.MutatorType mutatorType = m_statusChangeType == GDStatusChangeType.OutOfBounds
+				? Gameplay.Mutator.MutatorType.BattleRecoveryFallsDuration
+				: Gameplay.Mutator.MutatorType.BattleRecoveryExplosionDuration;
+			float mutatorValue = LevelLoadingContext.Instance().GetMutator(mutatorType);
+			return mutatorValue != 0 ? mutatorValue : m_properties.Battle.ExplosionDuration;
 		}
 
 		/// <summary>

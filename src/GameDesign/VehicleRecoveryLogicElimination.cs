@@ -5,23 +5,16 @@ using UnityEngine;
 namespace GameDesign
 {
 	/// <summary>
-	/// Recovery for elimination races: after the explosion time the vehicle comes back on the
-	/// elimination spawn group nearest ahead of where it was lost, on the entrant's own slot of
-	/// that group, raised by the respawn height.
+	/// Recovery for elimination races: after the explosion time, with no respawn delay, the
+	/// vehicle comes back on the elimination spawn group nearest ahead of where it was lost, on
+	/// the entrant's own slot of that group, raised by the respawn height.
 	/// </summary>
-	public class VehicleRecoveryLogicElimination : VehicleRecoveryLogic
+	public class VehicleRecoveryLogicElimination : VehicleRecoveryLogicBattle
 	{
-		protected RecoveryProperties m_properties;
-		protected float m_countdownTimer = 0;
 		protected Vector3 m_lostPosition;
 
-		public VehicleRecoveryLogicElimination()
+		public VehicleRecoveryLogicElimination() : base()
 		{
-		}
-
-		public override float ExplodeCountdownTimer
-		{
-			get { return m_state == EState.Exploding ? m_countdownTimer : 0; }
 		}
 
 		public override float ExplodeCountdownTimerDuration
@@ -29,11 +22,9 @@ namespace GameDesign
 			get { return m_properties.Elimination.ExplosionDuration; }
 		}
 
-		public override void Initialise(GDVehicleRecoveryComponent recoveryComponent, GDEntrantObject entrant)
+		protected override bool HasRespawnDelay
 		{
-			base.Initialise(recoveryComponent, entrant);
-
-			m_properties = GameAssetSystem.GetAsset<RecoveryProperties>();
+			get { return false; }
 		}
 
 		public override void StartRecovery(GDStatusChangeType statusChangeType)
@@ -41,56 +32,20 @@ namespace GameDesign
 			GDVehicleObject vehicle = m_entrant.Vehicle;
 			if (vehicle != null && vehicle.IsValid)
 			{
-				var oldState = m_state;
-
 				m_lostPosition = vehicle.CachedPosition;
-				m_state = statusChangeType == GDStatusChangeType.InstantRespawn ? EState.Respawning : EState.Exploding;
-				m_statusChangeType = statusChangeType;
-
-				HandleStateChange(oldState, m_state);
 			}
+
+			base.StartRecovery(statusChangeType);
 		}
 
-		public override void UpdateRecovery()
+		protected override float GetExplosionDuration()
 		{
-			if (m_recoveryComponent.IsLocallyControlled)
-			{
-				var oldState = m_state;
-
-				switch (m_state)
-				{
-				case EState.Exploding:
-					m_countdownTimer -= Time.deltaTime;
-					if (m_countdownTimer <= 0)
-					{
-						m_state = EState.Respawning;
-					}
-					break;
-				case EState.Respawning:
-					m_state = EState.Off;
-					break;
-				}
-
-				if (oldState != m_state)
-				{
-					HandleStateChange(oldState, m_state);
-				}
-			}
+			return m_properties.Elimination.ExplosionDuration;
 		}
 
-		protected override void HandleStateChange(EState previousState, EState newState)
+		protected override GenericTransform GetRespawnTransform()
 		{
-			switch (newState)
-			{
-			case EState.Exploding:
-				m_countdownTimer = m_properties.Elimination.ExplosionDuration;
-				break;
-			case EState.Respawning:
-				TriggerRespawnAtTransform(GetSpawnPointTransform());
-				break;
-			}
-
-			base.HandleStateChange(previousState, newState);
+			return GetSpawnPointTransform();
 		}
 
 		/// <summary>
