@@ -442,11 +442,11 @@ namespace AI
             m_tutorialModeInstance = TutorialModule.Instance();
             m_vehicleSystemInst = VehicleSystem.Instance();
 
-            m_centralDroneInformation = FindObjectOfType<AICentralDroneInformation>();
+            m_centralDroneInformation = UnityEngine.Object.FindObjectOfType<AICentralDroneInformation>();
 
 
 
-            GDContraptionStateMachineObject[] objectsWithStateMachines = FindObjectsOfType<GDContraptionStateMachineObject>();
+            GDContraptionStateMachineObject[] objectsWithStateMachines = UnityEngine.Object.FindObjectsOfType<GDContraptionStateMachineObject>();
 
             m_nerfs = new List<GDContraptionStateMachineObject>(objectsWithStateMachines.Length);
             m_healthPickups = new List<GDContraptionStateMachineObject>(objectsWithStateMachines.Length);
@@ -466,14 +466,14 @@ namespace AI
             // battle levels, and waypoints, links, drop zones and flags in race levels.
             if (levelLoader.GameArchetype == EGameArchetype.Racing)
             {
-                m_splineObstacles = FindObjectsOfType<AIObstacle>();
+                m_splineObstacles = UnityEngine.Object.FindObjectsOfType<AIObstacle>();
             }
             else if (levelLoader.GameArchetype == EGameArchetype.Battle)
             {
                 // Waypoints are sorted ascending by WaypointWeight, then split into CTF and
                 // regular sets. Both keep that order because the split preserves sequence.
                 // WaypointsSorted ends up holding only the regular ones.
-                m_waypoints = FindObjectsOfType<AIWaypointComponent>();
+                m_waypoints = UnityEngine.Object.FindObjectsOfType<AIWaypointComponent>();
 
                 m_sortedWaypoints = new AIWaypointComponent[m_waypoints.Length];
                 Array.Copy(m_waypoints, m_sortedWaypoints, m_waypoints.Length);
@@ -490,7 +490,7 @@ namespace AI
                 }
                 m_sortedWaypoints = regularWaypoints.ToArray();
                 
-                m_allOffMeshLinks = FindObjectsOfType<OffMeshLink>();
+                m_allOffMeshLinks = UnityEngine.Object.FindObjectsOfType<OffMeshLink>();
 
                 for (int i = 0; i < m_allOffMeshLinks.Length; i++)
                 {
@@ -509,8 +509,8 @@ namespace AI
                     }
                 }
 
-                m_bombDropZones = FindObjectsOfType<GDContraptionDropZone>();
-                GDContraptionObjectiveFlag[] flags = FindObjectsOfType<GDContraptionObjectiveFlag>();
+                m_bombDropZones = UnityEngine.Object.FindObjectsOfType<GDContraptionDropZone>();
+                GDContraptionObjectiveFlag[] flags = UnityEngine.Object.FindObjectsOfType<GDContraptionObjectiveFlag>();
                 m_flagsInfo = new List<FlagInformation>();
                 for (int i = 0; i < flags.Length; ++i)
                 {

@@ -178,7 +178,7 @@ namespace AI
 						
 						if(territory != null)
 						{
-							if(territory.ScoringState == GDContraptionTerritory.EScoringState.PlayerTeamNotScoring)
+							if(territory.ScoringState == GDContraptionTerritory.EScoringState.eNeutral)
 							{
 								// Assumes exactly two teams: any team that is not Red is treated
 								// as Blue's opponent.

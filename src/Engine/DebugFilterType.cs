@@ -8,5 +8,6 @@ namespace Engine
     {
         Direction = 0x7ec8e3,
         Deployable = 0xe3a857,
+        Mutator = 0x9b7fd4,
     }
 }

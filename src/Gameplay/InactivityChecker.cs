@@ -273,7 +273,7 @@ namespace Gameplay
             if (!m_cachedPopupSystem.IsPopupOpenOrQueued(trigger))
             {
                 PopupData popupData = new PopupData(trigger);
-                popupData.Flags = (uint)EDisplayFlags.None;
+                popupData.Flags = (int)PopupSystem.EFlags.None;
                 PopupSystem.Trigger(popupData);
             }
             KickPlayer();

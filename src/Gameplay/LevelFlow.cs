@@ -339,7 +339,7 @@ namespace Gameplay
             // Notify local game design
             GDEventSystem eventSys = GDEventSystem.Instance();
             GDEntrantObject param = entrant;
-            eventSys.RegisterLevelFlowNotification((uint)GDActionCustomEvent.ECustomEvent.Level_Entrant_Finish, 0, param);
+            eventSys.RegisterLevelFlowNotification((int)LevelFlowNotification.EntrantFinished, 0, param);
 
             // Play the results audio when the only local player finishes
             if (entrant == EntrantSystem.Instance().LocalLeadEntrant && PersonaManager.Instance().LocalPersonaCount <= 1)
@@ -618,7 +618,7 @@ namespace Gameplay
             // Notify game design
             m_overtimeActivated = true;
             GDEventSystem.Instance().RegisterGameModeNotification(0, 0, null);
-            GDEventSystem.Instance().RegisterLevelFlowNotification((uint)GDActionCustomEvent.ECustomEvent.Level_Race_Overtime, 0, null);
+            GDEventSystem.Instance().RegisterLevelFlowNotification((int)LevelFlowNotification.Overtime, 0, null);
 
             // Execute the rest of the custom logic
             LevelLoadingContext context = LevelLoadingContext.Instance();

@@ -488,7 +488,7 @@ namespace Gameplay
         {
             base.OnEnter(activationParameters);
 
-            Gameplay.UI.UiAudioEventCache uiAudioEventCache = Engine.GameAssetSystem.GetAsset<Gameplay.UI.UiAudioEventCache>();
+            UI.UiAudioEventCache uiAudioEventCache = Engine.GameAssetSystem.GetAsset<UI.UiAudioEventCache>();
             if (uiAudioEventCache != null && m_properties.TimeRemainingParameter.Length > 0)
             {
                 m_timeRemainingParameter = uiAudioEventCache.GetSoundParameter(m_properties.TimeRemainingParameter);

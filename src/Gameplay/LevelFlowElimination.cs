@@ -63,7 +63,7 @@ namespace Gameplay
       m_eliminationDanceCameraProperties = GameAssetSystem.GetAsset<CameraProperties>( ).EliminationCelebration;
       if ( m_eliminationDanceCameraProperties == null )
       {
-        LogError("Unable to access elimination dance camera properties!");
+        DebugLog.LogError("Unable to access elimination dance camera properties!");
       }
     }
 
@@ -785,7 +785,7 @@ namespace Gameplay
         }
         if (j >= count)
         {
-          LogError("Unable to find elimination data for entrant");
+          DebugLog.LogError("Unable to find elimination data for entrant");
         }
       }
     }
@@ -887,7 +887,7 @@ namespace Gameplay
       }
       else
       {
-        LogError("Unable to find entrant index for winner, error in points calculation!");
+        DebugLog.LogError("Unable to find entrant index for winner, error in points calculation!");
       }
 
       Writer writer = StartStateChangeData();

@@ -31,10 +31,10 @@ namespace Gameplay
 				GDObjectRegistry.GetObjectsOfCategory (GDObjectCategory.NerfPickup, m_nerfPickupObjects);
 			}
 
-			// Spawn nerf pickup caches only from HaveFun (free play)
-			GDObjectStatus nerPickupObjectsStatus = ( tutorialStage < Tutorials.TutorialModule.ETutorialStage.HaveFun ) ? GDObjectStatus.Disabled : GDObjectStatus.Active;
+			// Spawn nerf pickup caches only from RaceRestart (the race run again with weapons)
+			GDObjectStatus nerPickupObjectsStatus = ( tutorialStage < Tutorials.TutorialModule.ETutorialStage.RaceRestart ) ? GDObjectStatus.Disabled : GDObjectStatus.Active;
 			// This relies on ETutorialStage ordering: every stage that compares lower than
-			// HaveFun disables the pickups. Null entries are skipped.
+			// RaceRestart disables the pickups. Null entries are skipped.
 			for (int iNerfObj = 0, nerfObjCount = m_nerfPickupObjects.Count; iNerfObj < nerfObjCount; ++iNerfObj)
 			{
 				GDObject nerfObject = m_nerfPickupObjects [iNerfObj];

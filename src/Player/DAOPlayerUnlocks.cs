@@ -80,7 +80,7 @@ namespace Player
         /// Counts the unlocks that pass the filter chosen by countingType. The vehicle-specific
         /// types use vehicleProperties, and the vehicle-category types also use rewardType.
         /// </summary>
-        public int ComputeNumberOfAvailableUnlocks(CountingType countingType, VehicleProperties vehicleProperties, ERewardType? rewardType)
+        public int ComputeNumberOfAvailableUnlocks(CountingType countingType, VehicleProperties vehicleProperties, ERewardType? rewardType = null)
         {
             List<UnlockDescription> filteredUnlocks = _ComputeNumberOfAvailableUnlocks(countingType, vehicleProperties, rewardType);
             return filteredUnlocks.Count;

@@ -192,7 +192,7 @@ namespace Player
 
                             if( Engine.GameStateManager.Instance().InFrontend && Engine.UI.MenuSystem.Instance().GetPageIsActiveOrInHistory( UI.MP_Play.c_pageId ) )
                             {
-                                Engine.UI.MenuSystem.Instance().Back( UI.MP_Home.c_pageId, skipTransition: false );
+                                Engine.UI.MenuSystem.Instance().Back( UI.MP_Home.c_pageId, force: false );
                             }
 						}
 
@@ -303,7 +303,7 @@ namespace Player
             base.AddLobbyMember(persona, updateData);
             // Platform data is read for each new member and a listener is installed, so later
             // platform changes arrive as RPCs.
-            persona.DataManager.Read(DataAccessPropertyFlags.Platform, receiveRpcsOnPropertyChange: true, installDataAccessListener: true);
+            persona.DataManager.Read(DataAccessPropertyFlags.Platform, true, true);
         }
         
 		private void RemoveMemberFromGroup(Persona lobbyMember)

@@ -97,7 +97,7 @@ namespace Player
       if (lobbyId != 0)
       {
         // steam sessions don't have explicit group IDs, so do a warn
-        Log.Warning(Log.ChannelFlags.Multiplayer, "[Network][LOBBY CONNECTION] The group ID: " + lobbyId + " has been passed to the GameLobbyGroup - this is expected behaviour for a persistent lobby group, but NOT for a session lobby group!");
+        Engine.DebugLog.LogWarningChannel("Multiplayer", "[Network][LOBBY CONNECTION] The group ID: " + lobbyId + " has been passed to the GameLobbyGroup - this is expected behaviour for a persistent lobby group, but NOT for a session lobby group!");
       }
 
       // if lobby isn't active, is current *active* otherwise
@@ -107,7 +107,7 @@ namespace Player
       }
 
       bool networkActive = NetworkManager.singleton.isNetworkActive;
-      Log.Debug(Log.ChannelFlags.Network, "[Network][LOBBY CONNECTION] GameLobbyGroup.StartLobby isHost: {0} isNetworkActive: {1}", Multiplayer.MMNetworkManager.IsHost, networkActive);
+      Engine.DebugLog.LogChannelF("Network", "[Network][LOBBY CONNECTION] GameLobbyGroup.StartLobby isHost: {0} isNetworkActive: {1}", Multiplayer.MMNetworkManager.IsHost, networkActive);
 
       // set the OnLobbyChanged handler
       m_platformGroupImplementation.OnGroupMembersChanged += this.OnGroupMembersChanged;
@@ -1017,7 +1017,7 @@ namespace Player
         }
         else
         {
-          Log.Error(Log.ChannelFlags.Multiplayer, "NetworkGameLobbyUpdate: Serialise: Blob Is Null!");
+          Engine.DebugLog.LogErrorChannel("Multiplayer", "NetworkGameLobbyUpdate: Serialise: Blob Is Null!");
         }
       }
 
@@ -1112,7 +1112,7 @@ namespace Player
           uint numRoster = reader.ReadUInt32();
           if (numRoster > (uint)MaxGameLobbyGroupSize)
           {
-            Log.Warning(Log.ChannelFlags.Multiplayer, "[MPGameLobby] Lobby roster count {0} exceeds maximum of {1}. Ignoring message, this may result in multiplayer problems.", numRoster, MaxGameLobbyGroupSize);
+            Engine.DebugLog.LogWarningChannelF("Multiplayer", "[MPGameLobby] Lobby roster count {0} exceeds maximum of {1}. Ignoring message, this may result in multiplayer problems.", numRoster, MaxGameLobbyGroupSize);
             CachedRoster = new DONetworked.DONetworkedMessage[0];
             return;
           }
@@ -1136,7 +1136,7 @@ namespace Player
                 reasonMessage += string.Format("\n[ RosterMember {0} (netId:{1}, hash:{2}, readerSize:{3}) ]", rosterDebugIndex, CachedRoster[rosterDebugIndex].m_netId, CachedRoster[rosterDebugIndex].m_readerCumulativeHash, ((CachedRoster[rosterDebugIndex].m_reader != null) ? CachedRoster[rosterDebugIndex].m_reader.Length.ToString() : "null"));
               }
 
-              Log.Warning(Log.ChannelFlags.Multiplayer, "[MPGameLobby] Deserialize of lobby roster failed. Ignoring message, this may result in multiplayer problems.");
+              Engine.DebugLog.LogWarningChannel("Multiplayer", "[MPGameLobby] Deserialize of lobby roster failed. Ignoring message, this may result in multiplayer problems.");
             }
           }
         }
@@ -1158,7 +1158,7 @@ namespace Player
           }
           else
           {
-            Log.Warning(Log.ChannelFlags.Multiplayer, "Possible failed Persona lookup with NetID: {0} for NPC Mutation", netId.Value);
+            Engine.DebugLog.LogWarningChannelF("Multiplayer", "Possible failed Persona lookup with NetID: {0} for NPC Mutation", netId.Value);
           }
         }
 

@@ -242,8 +242,8 @@ namespace Player
                         daoLobby.DataChecksum = m_hash.Hash();
                         // The whole DAO is marked dirty before the signal sync, so the new header
                         // and checksum go out in the same packet.
-                        daoLobby.MarkAsDesync(DataAccessPropertyFlags.All);
-                        localLeadPersona.TriggerSignalSync(DataAccessPropertyFlags.NetworkSignal_DataChecksum, false); //resend our data packet, because it's different and actually matters.
+                        daoLobby.MarkAsDesync(Engine.DataAccessSystem.DataAccessPropertyFlags.All);
+                        localLeadPersona.TriggerSignalSync(Engine.DataAccessSystem.DataAccessPropertyFlags.NetworkSignal_DataChecksum, false); //resend our data packet, because it's different and actually matters.
 
                         CompareHashes();
                         CheckNotTooSlowBehaviour();

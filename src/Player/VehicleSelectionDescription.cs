@@ -167,7 +167,7 @@ namespace Player
             GameLobbyGroup gameLobby = personaManager.GameLobby;
             int gameLobbyMembers = gameLobby.MemberCount;
 
-            bool isVehicleExclusivitySetForLevel = levelLoadingContext.GetMutator(Mutator.MutatorType.ExclusiveVehicleSelection) != 0.0f;
+            bool isVehicleExclusivitySetForLevel = levelLoadingContext.GetMutator(Gameplay.Mutator.MutatorType.ExclusiveVehicleSelection) != 0.0f;
             // Half the lobby rounded up must fit in the allowed list, e.g. 7 members needs at
             // least 4 vehicles, otherwise duplicates are allowed.
             isVehicleExclusivitySetForLevel &= UnityEngine.Mathf.Ceil(gameLobbyMembers / 2.0f) <= levelLoadingContext.AllowedVehicles.Count;

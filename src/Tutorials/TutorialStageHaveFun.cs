@@ -63,7 +63,7 @@ namespace Tutorials
 
     public void TriggerIntroMessage()
     {
-      GDEventSystem.Instance().RegisterGameModeNotification(GDEventSystem.GameModeNotification.TutorialHaveFun);
+      GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialBattle.EUiNotificationTutorialBattleExtension.PlayForFun);
     }
 
     public override void OnNotificationOpened(UI.TutorialModeMessage messageDetails)

@@ -39,7 +39,7 @@ namespace Tutorials
         // with no extra bookkeeping.
         m_indicatorDetails = new MegaTutorialIndicatorDetails(indicatorProperties.GetMessageText(), indicatorProperties.TargetScore, indicatorProperties.Icon, this);
       }
-      GDEventSystem.Instance().RegisterGameModeNotification(GDEventSystem.GameModeNotification.TutorialMegaMode);
+      GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialBattle.EUiNotificationTutorialBattleExtension.MegaPrompt);
     }
 
     public override void Shutdown(TutorialModule.ETutorialStage nextStageId)

@@ -36,9 +36,9 @@ namespace Tutorials
       m_messageProcessed = false;
       m_messageDismissed = false;
       m_quitTriggered = false;
-      // Reuses the TutorialHaveFun notification; the achievement is awarded on entry, before the
+      // Reuses the HaveFun stage's PlayForFun notification; the achievement is awarded on entry, before the
       // player chooses.
-      GameDesign.GDEventSystem.Instance().RegisterGameModeNotification(GameDesign.GDEventSystem.GameModeNotification.TutorialHaveFun);
+      GameDesign.GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialBattle.EUiNotificationTutorialBattleExtension.PlayForFun);
       TutorialModule.Instance().AwardTutorialAchievement();
     }
 

@@ -88,6 +88,6 @@ namespace Tutorials
       m_messageVisible = false;
     }
 
-    private void TriggerWeaponUseMessage() => GDEventSystem.Instance().RegisterGameModeNotification(GDEventSystem.GameModeNotification.TutorialWeaponMessage);
+    private void TriggerWeaponUseMessage() => GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialRace.EUiNotificationTutorialRaceExtension.WeaponUse);
   }
 }

@@ -141,7 +141,7 @@ namespace Tutorials
 	/// <summary>
 	/// Loaded at startup as a singleton asset holding all tutorial settings.
 	/// </summary>
-	[Engine.GameAsset(Engine.GameAssetAttribute.AssetType.Singleton, FriendlyName = "Tutorial Properties", LoadAtStartup = true)]
+	[Engine.GameAsset(GameAssetType.GameProperty, FriendlyName = "Tutorial Properties", LoadAtStartup = true)]
 	public class TutorialProperties : UnityEngine.ScriptableObject
 	{
 		[System.Serializable]
@@ -799,7 +799,7 @@ namespace Tutorials
 				m_delayedMessageTimer += timeStep;
 				if (m_delayedMessageTimer >= m_properties.MessageDelay)
 				{
-					GameDesign.GDEventSystem.Instance().RegisterGameModeNotification(GameDesign.GDEventSystem.GameModeNotification.TutorialAbilitiesOverview);
+					GameDesign.GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialBattle.EUiNotificationTutorialBattleExtension.AbilitiesOverview);
 				}
 			}
 
@@ -811,7 +811,7 @@ namespace Tutorials
 			if (ui != null)
 			{
 				Engine.UI.UiPage page = ui.GetPageById(UI.OP_AbilitiesHelp.c_pageId);
-				if (page != null && page.State != Engine.UI.UiPage.EState.Closed)
+				if (page != null && page.State != Engine.UI.UiPage.EState.eState_Off)
 				{
 					isOnOverviewPage = true;
 				}
@@ -881,7 +881,7 @@ namespace Tutorials
 			}
 
 			// Trigger HUD notification
-			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification(GameDesign.GDEventSystem.GameModeNotification.TutorialAcceleration);
+			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialRace.EUiNotificationTutorialRaceExtension.AccelerationMessage);
 		}
 
 		public override void Update(float timeStep)
@@ -1059,7 +1059,7 @@ namespace Tutorials
 			}
 
 			// Trigger HUD notification
-			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification(GameDesign.GDEventSystem.GameModeNotification.TutorialAcceleration);
+			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialBattle.EUiNotificationTutorialBattleExtension.AbilitiesActivated);
 		}
 
 		public override void Update(float timeStep)
@@ -1169,7 +1169,7 @@ namespace Tutorials
 			}
 
 			// Trigger HUD notification
-			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification(GameDesign.GDEventSystem.GameModeNotification.TutorialBattleZones);
+			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialBattle.EUiNotificationTutorialBattleExtension.BattleExplanation);
 
 			// Activate the first safezone
 			Gameplay.LevelFlowTutorialBattle levelFlow = Gameplay.LevelFlow.Instance() as Gameplay.LevelFlowTutorialBattle;

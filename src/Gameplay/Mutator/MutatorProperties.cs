@@ -41,7 +41,7 @@ namespace Gameplay.Mutator
         public float m_initialValue = 0;
     }
 
-    [DebugLogOptions(DebugCategory.Mutator, typeof(MutatorProperties), ShowLog = DebugEntryManager.ShowLogMode.ForceOff, ShowTimeStamp = false, ShowHierarchyIndicator = true, ShowPropertyLayout = true)]
+    [DebugLogOptions((int)DebugFilterType.Mutator, typeof(MutatorProperties), ShowLog = DebugEntryManager.ShowLogMode.ForceOff, ShowTimeStamp = false, ShowHierarchyIndicator = true, ShowPropertyLayout = true)]
     [GameAssetAttribute(0, FriendlyName = "Mutators", LoadAtStartup = true)]
     public class MutatorProperties : GVDBAsset
     {

@@ -164,7 +164,7 @@ namespace Gameplay.Progression
             // as it was.
             if (!set)
             {
-                GameUtils.AssertMsg(false, "This should never happen");
+                DebugLog.Assert(false, "This should never happen");
             }
         }
 

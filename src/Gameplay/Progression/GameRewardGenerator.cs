@@ -231,7 +231,7 @@ namespace Gameplay.Progression
 
         protected override void LogWarning(string message)
         {
-            Log.Warning(System.String.Format("GameRewardGenerator: {0}", message));
+            DebugLog.LogWarning(System.String.Format("GameRewardGenerator: {0}", message));
         }
 
         private ProgressionSystem m_progressionSystem;
