@@ -75,6 +75,12 @@ namespace Gameplay.Progression
         [SerializeField]
         protected UnlockTypePropertiesArray m_unlockTypes;
 
+        // Boxes, prizes per box, and the coin prices and duplicate values of the unlocks by rarity
+        [SerializeField] private ProgressionRewardData m_rewardData = new ProgressionRewardData();
+
+        // The luck protection of each luck type, used when boxes are drawn
+        [SerializeField] private ProgressionLuckProtectionData m_luckProtectionData = new ProgressionLuckProtectionData();
+
         // Accessors to data
         public IntArray XPRequiredArray { get { return m_xpRequiredArray; } }
         public int StartingXP { get { return m_startingXP; } }
@@ -91,5 +97,7 @@ namespace Gameplay.Progression
         public string UnlockNoCarText { get { return m_unlockNoCarText; } }
         public string UnlockCoinsText { get { return m_unlockCoinsText; } }
         public UnlockTypePropertiesArray UnlockTypes { get { return m_unlockTypes; } }
+        public ProgressionRewardData RewardData { get { return m_rewardData; } }
+        public ProgressionLuckProtectionData LuckProtectionData { get { return m_luckProtectionData; } }
     }
 }

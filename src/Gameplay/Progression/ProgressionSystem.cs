@@ -106,6 +106,8 @@ namespace Gameplay.Progression
         public void OnGameAssetsLoaded()
         {
             m_progressionProperties = GameAssetSystem.GetAsset<ProgressionProperties>();
+            m_rewardData = m_progressionProperties.RewardData;
+            m_luckProtectionData = m_progressionProperties.LuckProtectionData;
 
             List<ScriptableObject> assets = GameAssetSystem.GetAssets<UnlockDescription>();
             m_unlockDescriptions = new UnlockDescription[assets.Count];
