@@ -131,7 +131,7 @@ namespace UnityEngine
 
         private sealed class Copying
         {
-            public readonly Dictionary<Object, Object> m_map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            public readonly Dictionary<object, object> m_map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             public readonly List<Component> m_originals = new List<Component>();
             public readonly List<Component> m_copies = new List<Component>();
         }
@@ -148,7 +148,7 @@ namespace UnityEngine
             {
                 Copying copying = new Copying();
                 GameObject copy = CopyHierarchy(gameObject, placement, parent, position, rotation, copying);
-                return component != null ? copying.m_map[component] : copy;
+                return component != null ? (Object)copying.m_map[component] : copy;
             }
             return CopyAsset(original);
         }
@@ -261,7 +261,7 @@ namespace UnityEngine
                 copy = (Object)RuntimeHelpers.GetUninitializedObject(type);
                 copy.AssignNewInstanceId();
             }
-            Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             map[original] = copy;
             ISerializationCallbackReceiver receiver = original as ISerializationCallbackReceiver;
             if (receiver != null)
@@ -290,7 +290,7 @@ namespace UnityEngine
             return type.Assembly == typeof(Object).Assembly;
         }
 
-        private static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth)
+        private static void CopyFields(object source, object target, Dictionary<object, object> map, int depth)
         {
             for (Type type = source.GetType(); type != null && !IsEngineBase(type); type = type.BaseType)
             {
@@ -325,15 +325,15 @@ namespace UnityEngine
                 && !type.IsGenericTypeDefinition && type.IsDefined(typeof(SerializableAttribute), false);
         }
 
-        private static bool TryCopyValue(object value, Dictionary<Object, Object> map, bool keepOthers, int depth, out object result)
+        private static bool TryCopyValue(object value, Dictionary<object, object> map, bool keepOthers, int depth, out object result)
         {
             result = value;
             if (value == null)
                 return true;
             if (value is Object)
             {
-                Object mapped;
-                if (map.TryGetValue((Object)value, out mapped))
+                object mapped;
+                if (map.TryGetValue(value, out mapped))
                     result = mapped;
                 return true;
             }
@@ -390,7 +390,48 @@ namespace UnityEngine
                 result = copy;
                 return true;
             }
-            return keepOthers;
+            if (!keepOthers)
+                return false;
+            if (IsEngineType(type) && !type.IsValueType && !type.IsPublic && !type.IsNestedPublic && !typeof(Delegate).IsAssignableFrom(type))
+            {
+                // An engine object's own hidden helper (a material's property table...): copied
+                // once per Instantiate, so that the copy has its own and what shares it still
+                // shares it. Public engine classes (a connection, a command buffer) are kept.
+                object helper;
+                if (!map.TryGetValue(value, out helper))
+                {
+                    helper = CreateInstance(type);
+                    map[value] = helper;
+                    CopyFields(value, helper, map, depth + 1);
+                }
+                result = helper;
+                return true;
+            }
+            result = CopyEngineCollection(value, type, map, depth);
+            return true;
+        }
+
+        /// <summary>
+        /// An engine object's own table or set (an animator's parameters, a material's properties)
+        /// is copied, so that the copy does not share it; anything else is kept as it is.
+        /// </summary>
+        private static object CopyEngineCollection(object value, Type type, Dictionary<object, object> map, int depth)
+        {
+            IDictionary dictionary = value as IDictionary;
+            if (dictionary != null && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                IDictionary copy = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry entry in dictionary)
+                {
+                    object element;
+                    TryCopyValue(entry.Value, map, true, depth + 1, out element);
+                    copy[entry.Key] = element;
+                }
+                return copy;
+            }
+            if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(HashSet<>) || type.GetGenericTypeDefinition() == typeof(Queue<>)))
+                return Activator.CreateInstance(type, value);
+            return value;
         }
 
         /// <summary>A struct of numbers alone (Vector3, Color...), which copies as it is.</summary>
