@@ -50,6 +50,14 @@ namespace Engine.UI
                 m_firstVisibleItemIndex = m_currentIndex - visibleRows + 1;
             }
 
+            // The list never scrolls past its last entry: with 6 entries and 4 rows taking the
+            // current one, no entry after entry 2 can be first.
+            int lastFirstVisible = GetReachableCount() - visibleRows;
+            if (m_firstVisibleItemIndex > lastFirstVisible)
+            {
+                m_firstVisibleItemIndex = lastFirstVisible;
+            }
+
             if (m_firstVisibleItemIndex < 0)
             {
                 m_firstVisibleItemIndex = 0;

@@ -103,13 +103,9 @@ namespace Engine.UI
         {
             m_isDirty = false;
 
-            // A shrunk provider pulls the current index back inside it.
-            int index = ClampIndex(m_currentIndex);
-            if (index != m_currentIndex)
-            {
-                m_currentIndex = index;
-                UpdateFirstVisibleItem();
-            }
+            // A shrunk provider pulls the current index, and the rows shown, back inside it.
+            m_currentIndex = ClampIndex(m_currentIndex);
+            UpdateFirstVisibleItem();
 
             ListEntry[] rows = m_description.ListEntries;
             for (int i = 0; i < rows.Length; ++i)
