@@ -27,7 +27,7 @@ namespace Engine.Achievements
     }
 
     [DebugLogOptions(0x00BB88BB, typeof(AchievementDescription), ShowLog=DebugEntryManager.ShowLogMode.ForceOff, ShowTimeStamp=false, ShowHierarchyIndicator =false, ShowPropertyLayout=true)]
-    [GameAsset(GameAssetType.AchievementDescription,
+    [GameAsset(GameAssetType.Achievements,
         Category = "Achievements",
         PrefixWithType = true,
         RemovePrefix = "AchievementDescription",
@@ -534,7 +534,7 @@ namespace Engine.Achievements
                         // An equipped title alone satisfies the event, so the vehicle
                         // customisation is only checked when there is no title.
                         var title = customisation.GetTitleUnlockDescription();
-                        if (title.UnlockConditionType != Progression.Shared.ERewardType.Invalid)
+                        if (title.UnlockConditionType != Progression.Shared.EUnlockConditionType.Default)
                         {
                             isEquipped = true;
                         }
@@ -550,7 +550,7 @@ namespace Engine.Achievements
                             for (int i = 0; i < numCustomisationTypes; ++i)
                             {
                                 var unlock = vehicleChoice.GetSelectedUnlockDescription((Gameplay.Progression.EVehicleCustomisationType)i);
-                                if (unlock.UnlockConditionType != Progression.Shared.ERewardType.Invalid)
+                                if (unlock.UnlockConditionType != Progression.Shared.EUnlockConditionType.Default)
                                 {
                                     isEquipped = true;
                                     break;
