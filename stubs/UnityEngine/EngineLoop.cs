@@ -108,8 +108,11 @@ namespace UnityEngine
         public static int Run(int maxFrames)
         {
             int frames = 0;
-            while ((maxFrames <= 0 || frames < maxFrames) && RunFrame())
+            while (!s_stopped && (maxFrames <= 0 || frames < maxFrames))
+            {
+                RunFrame();
                 frames++;
+            }
             return frames;
         }
 
