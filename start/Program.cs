@@ -1,6 +1,6 @@
 // The start: plays the engine player's part and no more. It registers what the two scenes that
 // the boot needs hold (BootScene: a GameObject with BootController; GameManagerScene: one with
-// Engine.GameManager), loads BootScene, calls the game's [RuntimeInitializeOnLoadMethod] methods
+// Engine.GameManager, and the OSD and boot cameras), loads BootScene, calls the game's [RuntimeInitializeOnLoadMethod] methods
 // and runs frames until Application.Quit, or for the number of frames given as the first argument.
 // Scripts are found by name in the game's assembly, as the engine finds them from a scene file.
 using System;
@@ -8,7 +8,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-public static class Player
+public static class EnginePlayer
 {
     public const string BootSceneName = "BootScene";
     public const string GameManagerSceneName = "GameManagerScene";
@@ -24,7 +24,13 @@ public static class Player
         Type bootController = GameAssembly.GetType("BootController", true);
         Type gameManager = GameAssembly.GetType("Engine.GameManager", true);
         SceneManager.RegisterScene(BootSceneName, () => new GameObject("BootController").AddComponent(bootController));
-        SceneManager.RegisterScene(GameManagerSceneName, () => new GameObject("GameManager").AddComponent(gameManager));
+        SceneManager.RegisterScene(GameManagerSceneName, () =>
+        {
+            new GameObject("GameManager").AddComponent(gameManager);
+            // The cameras that CameraManager finds by name in the root scene.
+            new GameObject("OSDCamera").AddComponent<Camera>();
+            new GameObject("BootCamera").AddComponent<Camera>();
+        });
     }
 
     /// <summary>
