@@ -1,3 +1,4 @@
+using System.Reflection;
 using Engine;
 using Engine.DataAccessSystem;
 using OnlineServices.Utility;
@@ -40,6 +41,40 @@ namespace Game.Tests
             Resources.Add("Config/Present", asset);
 
             Assert.Same(asset, ConfigObject.LoadOrCreate<TestConfig>("Present"));
+        }
+
+        [Fact]
+        public void KeyboardEnterPressesHoldsAndReleasesTheUiPadsAButton()
+        {
+            EngineLoop.Reset();
+            GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
+            try
+            {
+                gameManager.Register(new PauseOnFocus());
+                new GameStateLevel();
+                GameInputModule input = new GameInputModule();
+                input.Initialise();
+                UiGamePad pad = input.GetAnyInput().UiGamePad;
+
+                Input.Press(KeyCode.Return);
+                input.Update();
+                Assert.True(pad.GetButtonPressed(CommonGamePad.CommonButtons.BUTTON_A));
+                Assert.Equal(GameInputModule.eDeviceType.Keyboard, input.LastValidInputProvider.GetDeviceType());
+
+                input.Update();
+                Assert.True(pad.GetButtonHeld(CommonGamePad.CommonButtons.BUTTON_A));
+                Assert.False(pad.GetButtonPressed(CommonGamePad.CommonButtons.BUTTON_A));
+
+                Input.Release(KeyCode.Return);
+                input.Update();
+                Assert.True(pad.GetButtonReleased(CommonGamePad.CommonButtons.BUTTON_A));
+            }
+            finally
+            {
+                // A game manager that never started keeps its instance when destroyed, so the
+                // next test would find this one.
+                typeof(GameManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
         }
 
         [Fact]
