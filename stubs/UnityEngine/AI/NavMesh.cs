@@ -144,9 +144,7 @@ namespace UnityEngine
             if (!Sample(GatherSurface(), sourcePosition, maxDistance, out found, out normal))
                 return false;
             hit.m_Position = found;
-            hit.m_Normal = normal;
             hit.m_Distance = Vector3.Distance(found, sourcePosition);
-            hit.m_Mask = c_walkableMask;
             hit.m_Hit = true;
             return true;
         }
@@ -247,10 +245,8 @@ namespace UnityEngine
                 if (distance < hit.m_Distance)
                 {
                     hit.m_Position = last;
-                    hit.m_Normal = -direction;
                     hit.m_Distance = distance;
-                    hit.m_Mask = c_walkableMask;
-                    hit.m_Hit = true;
+                            hit.m_Hit = true;
                     any = true;
                 }
             }

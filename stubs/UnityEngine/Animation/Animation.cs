@@ -48,12 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public float normalizedTime
-        {
-            get { return length > 0.0f ? time / length : 0.0f; }
-            set { time = value * length; }
-        }
-
         public bool enabled
         {
             get { return m_running; }
@@ -81,22 +75,13 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Animation : Behaviour, IEnumerable
+    public sealed class Animation : Behaviour
     {
         private readonly List<AnimationState> m_states = new List<AnimationState>();
-
-        public AnimationClip clip { get; set; }
-
-        public WrapMode wrapMode { get; set; }
 
         public AnimationState this[string name]
         {
             get { return m_states.Find(s => s.name == name); }
-        }
-
-        public bool isPlaying
-        {
-            get { return m_states.Exists(s => s.IsPlaying); }
         }
 
         public void AddClip(AnimationClip clip, string newName)
@@ -127,16 +112,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Plays the default clip.</summary>
-        public bool Play()
-        {
-            if (clip == null)
-                return false;
-            if (this[clip.name] == null)
-                AddClip(clip, clip.name);
-            return Play(clip.name);
-        }
-
         public void Stop()
         {
             foreach (AnimationState state in m_states)
@@ -160,11 +135,6 @@ namespace UnityEngine
                 if (state.enabled && state.clip != null)
                     state.clip.SampleAnimation(gameObject, state.time);
             }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return m_states.GetEnumerator();
         }
     }
 }

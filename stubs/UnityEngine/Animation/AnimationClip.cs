@@ -11,11 +11,6 @@ namespace UnityEngine
 
         public WrapMode wrapMode { get; set; }
 
-        public bool isLooping
-        {
-            get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; }
-        }
-
         /// <summary>Poses the object as the clip has it at the given time; a clip without curves leaves it as it is.</summary>
         public void SampleAnimation(GameObject go, float time)
         {

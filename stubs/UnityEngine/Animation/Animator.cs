@@ -1,7 +1,7 @@
 // Stand-in for the engine's Animator. Plain: it keeps the parameters the code sets and answers the
-// getters from them; it keeps, per layer, the state that Play last chose and how long
-// it has played (advanced by Update, by the given time). A controller's state graph is an asset
-// that is not loaded, so no transition happens by itself. The controller's state scripts
+// getters from them; it keeps, per layer, the state that Play last chose and how long it has played
+// (advanced by Update, by the given time). A controller's state graph is an asset that is not
+// loaded, so no transition happens by itself. The controller's state scripts
 // (StateMachineBehaviour) are told of entering, updating and leaving states.
 using System;
 using System.Collections.Generic;
@@ -20,11 +20,12 @@ namespace UnityEngine
         }
 
         private static readonly uint[] s_crcTable = BuildCrcTable();
+        /// <summary>The names hashed so far, so that a state played by the hash of its full path knows its short name.</summary>
+        private static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
 
         private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
         private readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
         private readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>();
-        private readonly Dictionary<int, string> m_names = new Dictionary<int, string>();
         private readonly List<LayerState> m_layers = new List<LayerState>();
         private RuntimeAnimatorController m_controller;
         private List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
@@ -41,7 +42,7 @@ namespace UnityEngine
                 if (m_controller == value)
                     return;
                 m_controller = value;
-                m_behaviours = value != null ? new List<StateMachineBehaviour>(value.Behaviours) : new List<StateMachineBehaviour>();
+                m_behaviours = value != null ? new List<StateMachineBehaviour>(value.m_behaviours) : new List<StateMachineBehaviour>();
                 Rebind();
             }
         }
@@ -78,13 +79,9 @@ namespace UnityEngine
             uint crc = 0xFFFFFFFFu;
             foreach (byte b in Encoding.UTF8.GetBytes(name ?? string.Empty))
                 crc = s_crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
-            return (int)(crc ^ 0xFFFFFFFFu);
-        }
-
-        private int Hash(string name)
-        {
-            int hash = StringToHash(name);
-            m_names[hash] = name;
+            int hash = (int)(crc ^ 0xFFFFFFFFu);
+            lock (s_names)
+                s_names[hash] = name ?? string.Empty;
             return hash;
         }
 
@@ -97,22 +94,6 @@ namespace UnityEngine
             m_floats[id] = value;
         }
 
-        public void SetFloat(string name, float value)
-        {
-            SetFloat(Hash(name), value);
-        }
-
-        public float GetFloat(int id)
-        {
-            float value;
-            return m_floats.TryGetValue(id, out value) ? value : 0.0f;
-        }
-
-        public float GetFloat(string name)
-        {
-            return GetFloat(StringToHash(name));
-        }
-
         public void SetInteger(int id, int value)
         {
             m_ints[id] = value;
@@ -120,7 +101,7 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value)
         {
-            SetInteger(Hash(name), value);
+            SetInteger(StringToHash(name), value);
         }
 
         public void SetBool(int id, bool value)
@@ -130,7 +111,7 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value)
         {
-            SetBool(Hash(name), value);
+            SetBool(StringToHash(name), value);
         }
 
         public bool GetBool(int id)
@@ -152,7 +133,7 @@ namespace UnityEngine
 
         public void SetTrigger(string name)
         {
-            SetTrigger(Hash(name));
+            SetTrigger(StringToHash(name));
         }
 
         public void ResetTrigger(int id)
@@ -162,7 +143,7 @@ namespace UnityEngine
 
         public void ResetTrigger(string name)
         {
-            ResetTrigger(Hash(name));
+            ResetTrigger(StringToHash(name));
         }
 
         #endregion
@@ -206,8 +187,6 @@ namespace UnityEngine
             info.m_Length = length;
             info.m_NormalizedTime = layer.m_time / length;
             info.m_Speed = 1.0f;
-            info.m_SpeedMultiplier = speed;
-            info.m_Loop = clip != null && clip.isLooping;
             return info;
         }
 
@@ -223,7 +202,6 @@ namespace UnityEngine
                 return new AnimatorClipInfo[0];
             AnimatorClipInfo info = new AnimatorClipInfo();
             info.m_Clip = clip;
-            info.m_Weight = 1.0f;
             return new[] { info };
         }
 
@@ -240,7 +218,7 @@ namespace UnityEngine
                 state.m_fullPathHash = stateNameHash;
                 state.m_shortNameHash = stateNameHash;
                 string name;
-                if (m_names.TryGetValue(stateNameHash, out name) && name.Contains("."))
+                if (s_names.TryGetValue(stateNameHash, out name) && name.Contains("."))
                     state.m_shortNameHash = StringToHash(name.Substring(name.LastIndexOf('.') + 1));
                 state.m_entered = false;
             }
@@ -255,29 +233,9 @@ namespace UnityEngine
             }
         }
 
-        public void Play(int stateNameHash, int layer)
-        {
-            Play(stateNameHash, layer, float.NegativeInfinity);
-        }
-
-        public void Play(int stateNameHash)
-        {
-            Play(stateNameHash, -1, float.NegativeInfinity);
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            Play(Hash(stateName), layer, normalizedTime);
-        }
-
-        public void Play(string stateName, int layer)
-        {
-            Play(Hash(stateName), layer, float.NegativeInfinity);
-        }
-
         public void Play(string stateName)
         {
-            Play(Hash(stateName), -1, float.NegativeInfinity);
+            Play(StringToHash(stateName), -1, float.NegativeInfinity);
         }
 
         /// <summary>Advances every layer's state by deltaTime (scaled by speed) and updates the state scripts.</summary>

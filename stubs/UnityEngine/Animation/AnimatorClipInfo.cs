@@ -4,16 +4,9 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         internal AnimationClip m_Clip;
-        internal float m_Weight;
-
         public AnimationClip clip
         {
             get { return m_Clip; }
-        }
-
-        public float weight
-        {
-            get { return m_Weight; }
         }
     }
 }

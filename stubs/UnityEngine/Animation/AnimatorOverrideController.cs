@@ -1,8 +1,7 @@
 // Stand-in for the engine's AnimatorOverrideController: a controller that plays another
-// controller's states with some of its clips swapped for others. Plain: it keeps the controller it
-// wraps; no clip is swapped here, so each clip is its own override.
-using System.Collections.Generic;
-
+// controller's states with some of its clips swapped for others. Plain: controller assets are not
+// loaded, so it holds the clips it is given (none) and swaps none of them: each clip is its own
+// override.
 namespace UnityEngine
 {
     public sealed class AnimationClipPair
@@ -13,28 +12,6 @@ namespace UnityEngine
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
-        private RuntimeAnimatorController m_controller;
-
-        public AnimatorOverrideController()
-        {
-        }
-
-        public AnimatorOverrideController(RuntimeAnimatorController controller)
-        {
-            m_controller = controller;
-        }
-
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get { return m_controller; }
-            set { m_controller = value; }
-        }
-
-        public override AnimationClip[] animationClips
-        {
-            get { return m_controller != null ? m_controller.animationClips : new AnimationClip[0]; }
-        }
-
         /// <summary>Each clip of the controller with the clip that plays in its place.</summary>
         public AnimationClipPair[] clips
         {
@@ -50,11 +27,6 @@ namespace UnityEngine
                 }
                 return pairs;
             }
-        }
-
-        internal override List<StateMachineBehaviour> Behaviours
-        {
-            get { return m_controller != null ? m_controller.Behaviours : m_behaviours; }
         }
     }
 }

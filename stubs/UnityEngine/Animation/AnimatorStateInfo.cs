@@ -9,15 +9,7 @@ namespace UnityEngine
         internal float m_NormalizedTime;
         internal float m_Length;
         internal float m_Speed;
-        internal float m_SpeedMultiplier;
-        internal bool m_Loop;
-
         public int fullPathHash
-        {
-            get { return m_FullPath; }
-        }
-
-        public int nameHash
         {
             get { return m_FullPath; }
         }
@@ -46,16 +38,6 @@ namespace UnityEngine
         public float speed
         {
             get { return m_Speed; }
-        }
-
-        public float speedMultiplier
-        {
-            get { return m_SpeedMultiplier; }
-        }
-
-        public bool loop
-        {
-            get { return m_Loop; }
         }
 
         public bool IsName(string name)

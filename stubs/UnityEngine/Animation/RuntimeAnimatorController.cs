@@ -13,10 +13,5 @@ namespace UnityEngine
         {
             get { return m_clips.ToArray(); }
         }
-
-        internal virtual List<StateMachineBehaviour> Behaviours
-        {
-            get { return m_behaviours; }
-        }
     }
 }

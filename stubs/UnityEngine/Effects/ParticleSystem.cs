@@ -103,11 +103,6 @@ namespace UnityEngine
                 system.m_particles.Clear();
         }
 
-        public void Clear()
-        {
-            Clear(true);
-        }
-
         /// <summary>True while any of the systems plays or has live particles.</summary>
         public bool IsAlive(bool withChildren)
         {

@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-
         /// <summary>Where a ray meets this collider: its shape is none, so never.</summary>
         internal virtual bool Intersect(Ray ray, float maxDistance, out float distance, out Vector2 point, out Vector2 normal)
         {

@@ -25,17 +25,6 @@ namespace UnityEngine
             get { return m_Collider != null ? m_Collider.gameObject : null; }
         }
 
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody body = rigidbody;
-                if (body != null)
-                    return body.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
-
         public Vector3 relativeVelocity
         {
             get { return m_RelativeVelocity; }

@@ -135,12 +135,6 @@ namespace UnityEngine
             return First(CastAll(origin, 0.0f, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hitInfo;
-            return Raycast(origin, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return CopyHits(CastAll(origin, 0.0f, direction, maxDistance, layerMask, queryTriggerInteraction), results);

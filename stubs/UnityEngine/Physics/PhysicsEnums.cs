@@ -20,15 +20,12 @@ namespace UnityEngine
     public enum RigidbodyInterpolation
     {
         None = 0,
-        Interpolate = 1,
-        Extrapolate = 2
+        Interpolate = 1
     }
 
     public enum CollisionDetectionMode
     {
         Discrete = 0,
-        Continuous = 1,
-        ContinuousDynamic = 2,
-        ContinuousSpeculative = 3
+        Continuous = 1
     }
 }

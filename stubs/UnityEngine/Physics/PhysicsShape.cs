@@ -148,11 +148,6 @@ namespace UnityEngine
             return (ClosestPoint(point) - point).magnitude;
         }
 
-        public bool Contains(Vector3 point)
-        {
-            return Distance(point) <= 1e-5f;
-        }
-
         /// <summary>The distance from the shape to a segment, with the segment's nearest point.</summary>
         public float Distance(Vector3 a, Vector3 b, out Vector3 nearest)
         {

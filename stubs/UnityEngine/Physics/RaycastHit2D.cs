@@ -20,12 +20,6 @@ namespace UnityEngine
             set { m_Normal = value; }
         }
 
-        public float distance
-        {
-            get { return m_Distance; }
-            set { m_Distance = value; }
-        }
-
         public Collider2D collider
         {
             get { return m_Collider; }

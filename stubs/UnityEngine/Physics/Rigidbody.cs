@@ -43,7 +43,7 @@ namespace UnityEngine
 
         public RigidbodyInterpolation interpolation { get; set; }
 
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; } = CollisionDetectionMode.Discrete;
 
         public float maxAngularVelocity { get; set; } = 7.0f;
 
@@ -135,20 +135,10 @@ namespace UnityEngine
             angularVelocity = Vector3.ClampMagnitude(m_angularVelocity + change, maxAngularVelocity);
         }
 
-        public void AddTorque(Vector3 torque)
-        {
-            AddTorque(torque, ForceMode.Force);
-        }
-
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
         {
             AddForce(force, mode);
             AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
-        }
-
-        public void AddForceAtPosition(Vector3 force, Vector3 position)
-        {
-            AddForceAtPosition(force, position, ForceMode.Force);
         }
 
         public Vector3 GetPointVelocity(Vector3 worldPoint)

@@ -57,20 +57,6 @@ namespace UnityEngine
             get { return s_current; }
         }
 
-        /// <summary>The first enabled camera tagged "MainCamera".</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera camera in AllCameras)
-                {
-                    if (camera.CompareTag("MainCamera"))
-                        return camera;
-                }
-                return null;
-            }
-        }
-
         /// <summary>The enabled cameras of the loaded scenes, in the order they render (by depth).</summary>
         internal static Camera[] AllCameras
         {
@@ -258,14 +244,14 @@ namespace UnityEngine
                 buffers.RemoveAll(b => b == buffer);
         }
 
-        private void RunCommandBuffers(CameraEvent from, CameraEvent to)
+        /// <summary>Runs the attached command buffers, event by event in the engine's order.</summary>
+        private void RunCommandBuffers()
         {
-            for (CameraEvent evt = from; evt <= to; evt++)
+            List<CameraEvent> events = new List<CameraEvent>(m_commandBuffers.Keys);
+            events.Sort();
+            foreach (CameraEvent evt in events)
             {
-                List<CommandBuffer> buffers;
-                if (!m_commandBuffers.TryGetValue(evt, out buffers))
-                    continue;
-                foreach (CommandBuffer buffer in buffers.ToArray())
+                foreach (CommandBuffer buffer in m_commandBuffers[evt].ToArray())
                     buffer.Execute(this);
             }
         }
@@ -287,7 +273,7 @@ namespace UnityEngine
             {
                 SendToScripts("OnPreCull");
                 SendToScripts("OnPreRender");
-                RunCommandBuffers(CameraEvent.BeforeDepthTexture, CameraEvent.AfterEverything);
+                RunCommandBuffers();
                 SendToScripts("OnPostRender");
                 RunImageEffects();
             }

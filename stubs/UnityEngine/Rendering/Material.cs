@@ -29,12 +29,6 @@ namespace UnityEngine
             CopyPropertiesFromMaterial(source);
         }
 
-        public Shader shader
-        {
-            get { return m_shader; }
-            set { m_shader = value; }
-        }
-
         public Color color
         {
             get { return GetColor(s_colorId); }
@@ -67,20 +61,14 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { m_properties.SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_properties.SetFloat(nameID, value); }
-        public float GetFloat(string name) { return m_properties.GetFloat(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return m_properties.GetFloat(nameID); }
-
         public void SetInt(string name, int value) { m_properties.SetFloat(Shader.PropertyToID(name), value); }
-        public void SetInt(int nameID, int value) { m_properties.SetFloat(nameID, value); }
         public void SetColor(string name, Color value) { m_properties.SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { m_properties.SetColor(nameID, value); }
-        public Color GetColor(string name) { return m_properties.GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return m_properties.GetColor(nameID); }
 
         public void SetVector(string name, Vector4 value) { m_properties.SetVector(Shader.PropertyToID(name), value); }
         public void SetVector(int nameID, Vector4 value) { m_properties.SetVector(nameID, value); }
         public void SetMatrix(string name, Matrix4x4 value) { m_properties.SetMatrix(Shader.PropertyToID(name), value); }
-        public void SetMatrix(int nameID, Matrix4x4 value) { m_properties.SetMatrix(nameID, value); }
         public void SetTexture(string name, Texture value) { m_properties.SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_properties.SetTexture(nameID, value); }
         public void SetTextureOffset(string name, Vector2 value) { m_properties.SetTextureOffset(Shader.PropertyToID(name), value); }

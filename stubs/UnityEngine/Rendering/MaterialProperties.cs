@@ -31,12 +31,6 @@ namespace UnityEngine
 
         public void SetFloat(int id, float value) { m_floats[id] = value; }
 
-        public float GetFloat(int id)
-        {
-            float value;
-            return m_floats.TryGetValue(id, out value) ? value : 0.0f;
-        }
-
         // A colour and a vector are the same four numbers to a shader: each answers for the other.
         public void SetVector(int id, Vector4 value)
         {

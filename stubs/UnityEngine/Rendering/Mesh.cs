@@ -8,11 +8,7 @@ namespace UnityEngine
 {
     public enum MeshTopology
     {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5
+        Lines = 3
     }
 
     public struct CombineInstance

@@ -6,8 +6,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
 
-        public Color color { get; set; } = Color.white;
-
         internal override bool GetLocalBounds(out Bounds bounds)
         {
             bounds = sprite != null ? sprite.bounds : new Bounds();

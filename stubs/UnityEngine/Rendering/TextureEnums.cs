@@ -4,37 +4,22 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureWrapMode
     {
         Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3
+        Clamp = 1
     }
 
     public enum TextureFormat
     {
         Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
-        RGB565 = 7,
-        R16 = 9,
-        DXT1 = 10,
-        DXT5 = 12,
-        RGBA4444 = 13,
         BGRA32 = 14,
-        RHalf = 15,
-        RGHalf = 16,
-        RGBAHalf = 17,
-        RFloat = 18,
-        RGFloat = 19,
-        RGBAFloat = 20,
         R8 = 63
     }
 
@@ -43,30 +28,15 @@ namespace UnityEngine
         ARGB32 = 0,
         Depth = 1,
         ARGBHalf = 2,
-        Shadowmap = 3,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
         Default = 7,
-        ARGB2101010 = 8,
         DefaultHDR = 9,
-        ARGB64 = 10,
-        ARGBFloat = 11,
-        RGFloat = 12,
         RGHalf = 13,
-        RFloat = 14,
-        RHalf = 15,
-        R8 = 16,
-        ARGBInt = 17,
-        RGInt = 18,
-        RInt = 19,
-        BGRA32 = 20
+        R8 = 16
     }
 
     public enum RenderTextureReadWrite
     {
         Default = 0,
-        Linear = 1,
-        sRGB = 2
+        Linear = 1
     }
 }
