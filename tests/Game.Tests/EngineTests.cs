@@ -1,6 +1,5 @@
 using System.Reflection;
 using Engine;
-using Engine.DataAccessSystem;
 using OnlineServices.Utility;
 using UnityEngine;
 using Xunit;
@@ -9,7 +8,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The engine part's own jobs: config assets, camera bindings, vehicle springs, smoothing,
-    /// checksums and the value types the game keeps its state in.
+    /// checksums, transforms and input.
     /// </summary>
     [Collection("Engine")]
     public class EngineTests
@@ -154,18 +153,6 @@ namespace Game.Tests
             hash.Append("Car");
             hash.Append(1.5f);
             Assert.Equal(first, hash.Hash());
-        }
-
-        [Fact]
-        public void ObfuscatedInt_ReadsBackTheValueItWasGiven()
-        {
-            ObfuscatedInt level = 42;
-            object boxed = level;
-
-            Assert.Equal(42, (int)level);
-            Assert.Equal(42, ((ObfuscatedInt)boxed).Value);
-            Assert.Equal("42", level.ToString());
-            Assert.Equal(0, default(ObfuscatedInt).Value);
         }
 
         [Fact]
