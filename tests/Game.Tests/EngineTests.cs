@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using Engine;
 using OnlineServices.Utility;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 
@@ -73,6 +76,41 @@ namespace Game.Tests
                 // A game manager that never started keeps its instance when destroyed, so the
                 // next test would find this one.
                 typeof(GameManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
+
+        [Fact]
+        public void SandboxBootRunsGameTimeInSecondsWithoutTheGameManager()
+        {
+            EngineLoop.Reset();
+            BootConfig config = ScriptableObject.CreateInstance<BootConfig>();
+            config.SandboxMode = true;
+            Resources.Add("Config/BootConfig", config);
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error)
+                    errors.Add(condition);
+            };
+            Application.logMessageReceived += onLog;
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                // No boot scene is loaded, so the sandbox time updater is all the boot starts.
+                BootController.OnInitialSceneLoaded();
+                EngineLoop.Run(1);
+                double start = GameTime.LocalTime;
+                Thread.Sleep(100);
+                EngineLoop.Run(1);
+
+                Assert.NotNull(GameObject.Find("TimeUpdater"));
+                Assert.InRange(GameTime.LocalTime - start, 0.09, 1.0);
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                SteamAPI.StandInStoreCheck(true);
             }
         }
 
