@@ -1,7 +1,8 @@
 // Stand-in for the engine's player loop. It calls the message methods that scripts write (Awake,
 // OnEnable, Start, FixedUpdate, Update, LateUpdate, OnRenderObject, OnDisable, OnDestroy,
 // OnApplicationQuit...) by name, in the engine's order; steps coroutines once a frame; runs
-// Invoke timers; destroys objects at the end of the frame; and stops after Application.Quit.
+// Invoke timers; steps physics contacts and animators; destroys objects at the end of the frame;
+// and stops after Application.Quit.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -127,6 +128,7 @@ namespace UnityEngine
 
             RunStarts();
             SendToAll("FixedUpdate");
+            Physics.Simulate(Time.fixedDeltaTime);
             StepRoutines(Phase.FixedUpdate);
 
             RunStarts();
@@ -139,6 +141,7 @@ namespace UnityEngine
             SendToAll("Update");
             RunInvocations();
             StepRoutines(Phase.Update);
+            UpdateAnimators();
 
             SendToAll("LateUpdate");
             if (s_renderCameras != null)
@@ -154,6 +157,16 @@ namespace UnityEngine
                 return false;
             }
             return true;
+        }
+
+        /// <summary>Moves every active animator on by the frame's time, after the scripts' Update.</summary>
+        private static void UpdateAnimators()
+        {
+            foreach (Animator animator in Object.FindObjectsOfType<Animator>())
+            {
+                if (animator.isActiveAndEnabled)
+                    animator.Update(animator.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+            }
         }
 
         /// <summary>Stand-in only: forgets every object, scene and timer, for a fresh start.</summary>
