@@ -76,8 +76,10 @@ namespace UnityEngine
                 request.Finish();
         }
 
+        /// <summary>Forgets the assets put in with Add and the loads asked for, for a fresh start.</summary>
         internal static void Reset()
         {
+            s_assets.Clear();
             s_requests.Clear();
         }
 

@@ -1,17 +1,21 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Engine;
 using OnlineServices.Utility;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
     /// The engine part's own jobs: config assets, camera bindings, vehicle springs, smoothing,
-    /// checksums, transforms and input.
+    /// checksums, transforms and input; and the engine modules as the game manager runs them.
     /// </summary>
     [Collection("Engine")]
     public class EngineTests
@@ -222,5 +226,307 @@ namespace Game.Tests
             Assert.Equal(Mathf.PI * 0.5f, angle, 4);
             Assert.Equal(1.0f, axis.y, 4);
         }
+
+        [Fact]
+        public void GameAssets_RegisterTheAssetsSceneOnceAndFindThemByTypeAndBaseType()
+        {
+            LevelSetup arena = Asset<LevelSetup>("Arena");
+            LevelSetup track = Asset<LevelSetup>("Track");
+            LevelPropertiesTrack trackProperties = Asset<LevelPropertiesTrack>("Track_Properties");
+            StartGame(arena, track, trackProperties);
+            try
+            {
+                List<string> heard = new List<string>();
+                GameAssetSystem.AfterGameAssetsLoadedTriggered += () => heard.Add("after");
+                GameAssetSystem.OnGameAssetsLoaded += () => heard.Add("loaded");
+
+                RunUntil(() => GameAssetSystem.Instance() != null && GameAssetSystem.IsLoaded());
+                EngineLoop.Run(3);
+
+                Assert.True(SceneManager.GetSceneByName("GameAssets").isLoaded);
+                Assert.Equal(new[] { "loaded", "after" }, heard);
+                Assert.Equal(2, GameAssetSystem.GetAssetCount<LevelSetup>());
+                Assert.Equal(new ScriptableObject[] { arena, track }, GameAssetSystem.GetAssets<LevelSetup>());
+                Assert.Same(trackProperties, GameAssetSystem.GetAsset<LevelPropertiesBase>());
+                Assert.Null(GameAssetSystem.GetAsset<LevelPropertiesArena>());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void Localisation_TranslatesByIdFromTheLanguageFileAndSwitchesLanguage()
+        {
+            WriteLanguageFile("English", "MENU_PLAY", "Play", "MENU_QUIT", "Quit");
+            WriteLanguageFile("French", "MENU_PLAY", "Jouer", "MENU_QUIT", "Quitter");
+            StartGame();
+            try
+            {
+                RunUntil(() => Localisation.Instance() != null && Localisation.Instance().Properties != null);
+
+                Assert.Equal("Play", Localisation.GetTranslation("MENU_PLAY"));
+                Assert.Equal("<MENU_NONE>", Localisation.GetTranslation("MENU_NONE"));
+
+                Localisation.Instance().cmdSetLanguage(new[] { "French" });
+
+                Assert.Equal("Jouer", Localisation.GetTranslation("MENU_PLAY"));
+                Assert.Equal("Quitter", Localisation.GetTranslation("MENU_QUIT"));
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void LevelManager_LoadsTheLevelsScenesForItsGameModeThroughTheGameManagerAndUnloadsThem()
+        {
+            LevelSetup level = Asset<LevelSetup>("Canyon");
+            SetSerialized(level, "m_sceneReferences", new[] { "Assets/Levels/Canyon_Art.unity", "Assets/Levels/Canyon_Design.unity", "Assets/Levels/Canyon_Race.unity", "Assets/Levels/Canyon_TDM.unity" });
+            LevelPropertiesTrack properties = Asset<LevelPropertiesTrack>("Canyon_Properties");
+            Gameplay.GameModeSpecificProperties gameModes = Asset<Gameplay.GameModeSpecificProperties>("GameModes");
+            gameModes.RaceProperties.RequiredDesignLayers.Array = new[] { LevelLayer.Race };
+            StartGame(level, properties, gameModes);
+            SceneManager.RegisterScene("Canyon_Art", () => new GameObject("Terrain"));
+            try
+            {
+                RunUntil(() => LevelManager.Instance() != null && LevelManager.Instance().Initalised);
+                LevelLoadingContext.Instance().GameMode = Gameplay.EGameMode.Race;
+
+                Assert.True(LevelManager.Instance().LoadLevelByName("Canyon"));
+                Assert.False(LevelManager.Instance().IsLevelLoaded());
+                RunUntil(() => LevelManager.Instance().IsLevelLoaded());
+
+                Assert.True(GameManager.Instance().IsSceneLoaded("Canyon_Art"));
+                Assert.True(GameManager.Instance().IsSceneLoaded("Canyon_Design"));
+                Assert.True(GameManager.Instance().IsSceneLoaded("Canyon_Race"));
+                Assert.False(GameManager.Instance().IsSceneLoaded("Canyon_TDM"));
+                Assert.Equal("Canyon_Art", SceneManager.GetActiveScene().name);
+                Assert.Same(properties, LevelManager.Instance().GetCurrentLevelProperties());
+                Assert.Equal(1.0f, LevelManager.Instance().GetLoadingProgression());
+
+                LevelManager.Instance().UnloadLevel();
+                RunUntil(() => LevelManager.Instance().IsLevelUnloaded());
+
+                Assert.False(GameManager.Instance().IsSceneLoaded("Canyon_Art"));
+                Assert.False(GameManager.Instance().IsSceneLoaded("Canyon_Race"));
+                Assert.Null(GameObject.Find("Terrain"));
+                Assert.Null(LevelManager.Instance().GetCurrentLevel());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        #region The game, booted as the start boots it
+
+        /// <summary>
+        /// The text of the English and French language files, as the localisation tool writes
+        /// them: language, platform, entry count, then id and text pairs.
+        /// </summary>
+        private static void WriteLanguageFile(string language, params string[] idsAndTexts)
+        {
+            string folder = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
+            Directory.CreateDirectory(folder);
+            using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "language_" + language + ".lng"))))
+            {
+                writer.Write(language);
+                writer.Write("Win");
+                writer.Write(idsAndTexts.Length / 2);
+                foreach (string text in idsAndTexts)
+                    writer.Write(text);
+            }
+        }
+
+        /// <summary>
+        /// A data asset as a scene holds it: the engine fills every field it serializes when it
+        /// loads the asset (strings, arrays, lists and serializable classes), so none is null.
+        /// </summary>
+        private static T Asset<T>(string name) where T : ScriptableObject
+        {
+            T asset = ScriptableObject.CreateInstance<T>();
+            asset.name = name;
+            FillSerializedFields(asset, 0);
+            return asset;
+        }
+
+        private static void FillSerializedFields(object target, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(object) && type != typeof(UnityEngine.Object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                        continue;
+                    Type fieldType = field.FieldType;
+                    object value = field.GetValue(target);
+                    if (value == null)
+                    {
+                        if (fieldType == typeof(string))
+                            value = "";
+                        else if (fieldType.IsArray)
+                            value = Array.CreateInstance(fieldType.GetElementType(), 0);
+                        else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                            value = Activator.CreateInstance(fieldType);
+                        else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType)
+                            && fieldType.IsSerializable && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                            value = Activator.CreateInstance(fieldType, true);
+                        else
+                            continue;
+                        field.SetValue(target, value);
+                    }
+                    if (depth >= 8 || value is string || value is UnityEngine.Object || !fieldType.IsClass)
+                        continue;
+                    if (value is IEnumerable)
+                    {
+                        foreach (object element in (IEnumerable)value)
+                        {
+                            if (element != null && !(element is string) && !(element is UnityEngine.Object) && element.GetType().IsClass)
+                                FillSerializedFields(element, depth + 1);
+                        }
+                    }
+                    else
+                    {
+                        FillSerializedFields(value, depth + 1);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The errors and exceptions logged since the game started.</summary>
+        private static readonly List<string> s_errors = new List<string>();
+
+        private static void KeepError(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                s_errors.Add(condition + "\n" + stackTrace);
+        }
+
+        /// <summary>Sets a field that a scene or asset file would fill.</summary>
+        private static void SetSerialized(object target, string fieldName, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, fieldName);
+        }
+
+        private static void SetStatic(Type type, string fieldName, object value)
+        {
+            type.GetField(fieldName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
+        }
+
+        /// <summary>
+        /// Shuts down the game a test booted, as the game manager does when it is destroyed, and
+        /// forgets what a game keeps in statics for its one run, so that the next boot starts afresh.
+        /// </summary>
+        private static void EndGame()
+        {
+            if (GameManager.Instance() != null)
+                UnityEngine.Object.DestroyImmediate(GameManager.Instance().gameObject);
+            Application.logMessageReceived -= KeepError;
+            SetStatic(typeof(GameManager), "s_instance", null);
+            SetStatic(typeof(GameManager), "m_rootSceneLoaded", false);
+            SetStatic(typeof(GameManager), "m_firstUpdateHappened", false);
+            SetStatic(typeof(GameAssetSystem), "s_onAssetsLoadedDelegate", null);
+            SetStatic(typeof(GameAssetSystem), "s_afterAssetsLoadedDelegate", null);
+            Gameplay.GameModeSpecificProperties.s_assetReference = null;
+        }
+
+        /// <summary>
+        /// Boots the game as the start does, past the store check, with what the scenes it loads
+        /// hold: the root scene's objects (the sound engine's object among them), the ui scene's
+        /// menu and overlay systems, and a GameAssets scene whose loader holds the assets that the
+        /// modules read when assets load, with the test's own. Returns before the first frame.
+        /// </summary>
+        private static void StartGame(params ScriptableObject[] assets)
+        {
+            EndGame();
+            EngineLoop.Reset();
+            s_errors.Clear();
+            Application.logMessageReceived += KeepError;
+
+            LocalisationProperties localisation = Asset<LocalisationProperties>("Localisation");
+            localisation.LanguagesStrings[(int)Localisation.Languages.English] = "English";
+            localisation.LanguagesStrings[(int)Localisation.Languages.French] = "French";
+            localisation.LanguagesAudioArray[(int)Localisation.Languages.English] = "English(US)";
+            localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
+            localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+            List<ScriptableObject> loaderAssets = new List<ScriptableObject>
+            {
+                localisation,
+                Asset<UI.VideoSettingsProperties>("VideoSettings"),
+                Asset<Gameplay.CommonVehicleProperties>("CommonVehicle"),
+                Asset<Gameplay.Progression.ProgressionProperties>("Progression"),
+                Asset<LapToolProperties>("LapTool"),
+                Asset<GameDesign.GDSystemProperties>("GDSystem"),
+                Asset<UI.UiProperties>("Ui"),
+                Asset<Tutorials.TutorialProperties>("Tutorial"),
+            };
+            if (!Array.Exists(assets, a => a is Engine.Audio.AudioProperties))
+                loaderAssets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
+            if (!Array.Exists(assets, a => a is Gameplay.GameModeSpecificProperties))
+                loaderAssets.Add(Asset<Gameplay.GameModeSpecificProperties>("GameModes"));
+            loaderAssets.AddRange(assets);
+
+            EnginePlayer.RegisterScenes();
+            Type gameManager = typeof(GameManager);
+            SceneManager.RegisterScene(EnginePlayer.GameManagerSceneName, () =>
+            {
+                new GameObject("GameManager").AddComponent(gameManager);
+                new GameObject("OSDCamera").AddComponent<Camera>();
+                new GameObject("BootCamera").AddComponent<Camera>();
+                new GameObject("WwiseIntegration");
+            });
+            SceneManager.RegisterScene("ui", () =>
+            {
+                new GameObject("MenuSystem").AddComponent<Engine.UI.MenuSystem>();
+                new GameObject("OverlaySystem").AddComponent<Engine.UI.OverlaySystem>();
+            });
+            SceneManager.RegisterScene("GameAssets", () =>
+            {
+                GameAssetLoaderComponent loader = new GameObject("GameAssets").AddComponent<GameAssetLoaderComponent>();
+                SetSerialized(loader, "m_assets", loaderAssets.ToArray());
+            });
+
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                EngineLoop.RunInitializeOnLoadMethods(EnginePlayer.GameAssembly, RuntimeInitializeLoadType.BeforeSceneLoad);
+                SceneManager.LoadScene(EnginePlayer.BootSceneName);
+                EngineLoop.LoadPendingScenes();
+                EngineLoop.RunInitializeOnLoadMethods(EnginePlayer.GameAssembly, RuntimeInitializeLoadType.AfterSceneLoad);
+            }
+            finally
+            {
+                SteamAPI.StandInStoreCheck(true);
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds; fails after maxFrames.</summary>
+        private static void RunUntil(Func<bool> condition, int maxFrames = 300)
+        {
+            for (int frame = 0; frame < maxFrames; frame++)
+            {
+                if (condition())
+                    return;
+                EngineLoop.RunFrame();
+            }
+            Assert.True(condition(), "still waiting after " + maxFrames + " frames");
+        }
+
+        #endregion
     }
 }
