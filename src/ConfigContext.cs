@@ -12,8 +12,8 @@ public class ConfigContext : GameData
 
 	public ConfigContext()
 	{
-		// The instance is set here and cleared in OnDestroy, so Instance() returns null before
-		// construction and after destruction.
+		// The instance is set here and cleared in OnGameManagerDestroy, so Instance() returns null
+		// before construction and after destruction.
 		s_instance = this;
 
 		m_dataManager = new DataAccessManager(DataOwnerType.Config, GetId, GetNetId, GetAuthority, GetPlatformId);
@@ -93,7 +93,7 @@ public class ConfigContext : GameData
 		}
 	}
 	
-	public void OnDestroy()
+	public override void OnGameManagerDestroy()
 	{
 		m_dataManager.Shutdown();
 

@@ -48,7 +48,8 @@ public class LevelLoadingContext : GameData
 
 	public LevelLoadingContext()
 	{
-        // The most recently constructed context becomes the shared instance. OnDestroy clears it.
+        // The most recently constructed context becomes the shared instance. OnGameManagerDestroy
+        // clears it.
         s_instance = this;
 
         // Create the DAO manager that will own the data access objects that are to persist throughout the level loading process.
@@ -83,7 +84,7 @@ public class LevelLoadingContext : GameData
         Engine.Console.RegisterConsoleCommandHandler( "mutators_add", cmdAddMutator );
 	}
 
-    public void OnDestroy()
+    public override void OnGameManagerDestroy()
     {
         // Flush any data that needs to be persisted.
         m_dataManager.Shutdown();

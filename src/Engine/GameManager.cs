@@ -463,8 +463,10 @@ namespace Engine
             if (!m_areAllModulesInitialised)
                 return;
 
-            // Reverse order so modules registered later shut down before the ones they may depend
-            // on.
+            // Reverse order so data and modules registered later shut down before the ones they
+            // may depend on.
+            for (int i = m_orderedGameData.Count - 1; i >= 0; --i)
+                m_orderedGameData[i].OnGameManagerDestroy();
             for (int i = m_orderedGameModules.Count - 1; i >= 0; --i)
                 m_orderedGameModules[i].OnGameManagerDestroy();
 

@@ -25,6 +25,79 @@ namespace Game.Tests
             public int m_value = 7;
         }
 
+        /// <summary>A module that says which of the game manager's calls it hears, and when.</summary>
+        private abstract class ProbeModule : GameModule
+        {
+            public static List<string> s_heard = new List<string>();
+
+            protected abstract string Name { get; }
+
+            public override void Initialise() { s_heard.Add(Name + " initialise"); }
+            public override void OnSceneWillStartLoading(string scene) { s_heard.Add(Name + " will load " + scene); }
+            public override void OnSceneLoaded(string scene) { s_heard.Add(Name + " loaded " + scene); }
+            public override void OnSceneWillStartUnloading(string scene) { s_heard.Add(Name + " will unload " + scene); }
+            public override void OnSceneUnloaded(string scene) { s_heard.Add(Name + " unloaded " + scene); }
+            public override void OnGameManagerDestroy() { s_heard.Add(Name + " destroy"); }
+        }
+
+        private class ProbeA : ProbeModule { protected override string Name { get { return "A"; } } }
+        private class ProbeB : ProbeModule { protected override string Name { get { return "B"; } } }
+        private class ProbeC : ProbeModule { protected override string Name { get { return "C"; } } }
+
+        private class ProbeData : GameData
+        {
+            public override void Initialise() { ProbeModule.s_heard.Add("data initialise"); }
+            public override void OnGameManagerDestroy() { ProbeModule.s_heard.Add("data destroy"); }
+        }
+
+        /// <summary>A game state that logs its phases and takes some frames to leave.</summary>
+        private abstract class ProbeState : GameState
+        {
+            public static List<string> s_heard = new List<string>();
+            public int m_framesToDeactivate;
+            private int m_framesDeactivating;
+
+            public override bool IsDefaultStartupState() { return GetName() == "A"; }
+            public override void OnStartActivating(GameState previousState) { s_heard.Add(GetName() + " start activating after " + (previousState == null ? "none" : previousState.GetName())); }
+            public override void OnFinishedActivating(GameState previousState) { s_heard.Add(GetName() + " active"); }
+            public override void OnStartDeactivating(GameState nextState) { m_framesDeactivating = 0; s_heard.Add(GetName() + " start deactivating for " + nextState.GetName()); }
+            public override void OnNextStateChanged(GameState newNextState) { s_heard.Add(GetName() + " now deactivating for " + newNextState.GetName()); }
+            public override void OnCancelDeactivating() { s_heard.Add(GetName() + " cancel deactivating"); }
+            public override void OnFinishedDeactivating(GameState nextState) { s_heard.Add(GetName() + " inactive"); }
+
+            public override void UpdateDeactivating(GameState nextState)
+            {
+                HasFinishedDeactivating = ++m_framesDeactivating > m_framesToDeactivate;
+            }
+        }
+
+        private class StateA : ProbeState { public override string GetName() { return "A"; } }
+        private class StateB : ProbeState { public override string GetName() { return "B"; } }
+        private class StateC : ProbeState { public override string GetName() { return "C"; } }
+
+        /// <summary>A subsystem that logs its calls; this one updates only while the state is fully active.</summary>
+        private class ProbeSubsystem : GameSubsystem
+        {
+            public static List<string> s_heard = new List<string>();
+
+            protected virtual string Name { get { return "steady"; } }
+
+            public override void Initialise() { s_heard.Add(Name + " initialise"); }
+            public override void OnFinishedInitialising() { s_heard.Add(Name + " finished initialising"); }
+            public override void OnDestroy() { s_heard.Add(Name + " destroy"); }
+            public override void Update() { s_heard.Add(Name + " update"); }
+            public override void LateUpdate() { s_heard.Add(Name + " late update"); }
+            public override GameDesign.GDUpdateType GetRequiredUpdates() { return GameDesign.GDUpdateType.Update | GameDesign.GDUpdateType.LateUpdate; }
+        }
+
+        /// <summary>A subsystem that also updates while the game state changes.</summary>
+        private class TransitionProbeSubsystem : ProbeSubsystem
+        {
+            protected override string Name { get { return "eager"; } }
+            public override bool UpdateDuringStateTransitions() { return true; }
+            public override GameDesign.GDUpdateType GetRequiredUpdates() { return GameDesign.GDUpdateType.Update; }
+        }
+
         [Fact]
         public void LoadOrCreate_CreatesTheConfigWithItsDefaultsWhenNoAssetExists()
         {
@@ -322,6 +395,197 @@ namespace Game.Tests
                 EndGame();
             }
             Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameManager_InitialisesByPhaseWithTheCallbacksBetweenAndShutsDownInReverse()
+        {
+            StartGame();
+            try
+            {
+                ProbeModule.s_heard = new List<string>();
+                List<string> heard = ProbeModule.s_heard;
+                GameManager.PreEngineModuleRegistration += () => GameManager.Instance().Register(new ProbeA());
+                GameManager.EngineModuleRegistration += () => GameManager.Instance().Register(new ProbeB());
+                GameManager.PostEngineModuleRegistration += () =>
+                {
+                    GameManager.Instance().Register(new ProbeC());
+                    GameManager.Instance().Register(new ProbeData());
+                };
+                GameManager.PreEngineInitCallback += () => heard.Add("pre-engine callback");
+                GameManager.PostEngineInitCallback += () => heard.Add("post-engine callback");
+                GameManager.PostGameInitCallback += () => heard.Add("post-game callback");
+
+                RunUntil(() => GameManager.Instance() != null);
+
+                Assert.Equal(new[] { "A initialise", "pre-engine callback", "B initialise", "post-engine callback", "C initialise", "data initialise", "post-game callback" }, heard.GetRange(0, 7));
+                Assert.NotNull(ConfigContext.Instance());
+                Assert.NotNull(LevelLoadingContext.Instance());
+
+                heard.Clear();
+                UnityEngine.Object.DestroyImmediate(GameManager.Instance().gameObject);
+
+                Assert.Equal(new[] { "data destroy", "C destroy", "B destroy", "A destroy" }, heard);
+                Assert.Null(GameManager.Instance());
+                Assert.Null(ConfigContext.Instance());
+                Assert.Null(LevelLoadingContext.Instance());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameManager_QueuesSceneLoadsAndUnloadsAndTellsModulesInOrderThenInReverse()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Extra", () => new GameObject("ExtraThing"));
+            try
+            {
+                RunUntil(() => GameManager.Instance() != null && GameManager.Instance().IsSceneLoaded("GameAssets") && GameManager.Instance().IsSceneLoaded("ui"));
+                EngineLoop.RunFrame();
+                GameManager gameManager = GameManager.Instance();
+                ProbeModule.s_heard = new List<string>();
+                gameManager.Register(new ProbeA());
+                gameManager.Register(new ProbeB());
+
+                float progress;
+                gameManager.LoadScene("Extra");
+                gameManager.LoadScene("Extra");
+                Assert.True(gameManager.IsSceneLoading("Extra", out progress));
+                Assert.False(gameManager.IsSceneLoaded("Extra"));
+                RunUntil(() => gameManager.IsSceneLoaded("Extra"));
+                EngineLoop.RunFrame();
+                Assert.False(gameManager.IsSceneLoading("Extra", out progress));
+                Assert.NotNull(GameObject.Find("ExtraThing"));
+
+                gameManager.UnloadScene("Extra");
+                Assert.True(gameManager.IsSceneUnloading("Extra"));
+                RunUntil(() => !gameManager.IsSceneUnloading("Extra"));
+
+                Assert.False(gameManager.IsSceneLoaded("Extra"));
+                Assert.Null(GameObject.Find("ExtraThing"));
+                Assert.Equal(new[]
+                {
+                    "A will load Extra", "B will load Extra", "A loaded Extra", "B loaded Extra",
+                    "B will unload Extra", "A will unload Extra", "B unloaded Extra", "A unloaded Extra",
+                }, ProbeModule.s_heard);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameStateManager_ChangesStateOverFramesDeactivatingTheCurrentBeforeActivatingTheNext()
+        {
+            ProbeState.s_heard = new List<string>();
+            GameStateManager states = new GameStateManager();
+            states.Initialise();
+            StateA a = new StateA();
+            StateB b = new StateB();
+            a.m_framesToDeactivate = 2;
+            states.RegisterGameState(a);
+            states.RegisterGameState(b);
+            states.OnFinishedProcessingPreloadedScenes();
+
+            states.Update();
+            Assert.Same(a, states.GetCurrentGameState());
+            Assert.True(a.IsFullyActive);
+            Assert.False(states.IsTransitioning());
+
+            states.TriggerStateChange<StateB>();
+            states.Update();
+            Assert.Equal(GameState.Status.Deactivating, a.CurrentStatus);
+            Assert.Same(b, states.GetNextGameState());
+            states.Update();
+            Assert.Same(a, states.GetCurrentGameState());
+            states.Update();
+
+            Assert.Same(b, states.GetCurrentGameState());
+            Assert.Same(a, states.GetPreviousGameState());
+            Assert.Equal(GameState.Status.Inactive, a.CurrentStatus);
+            Assert.Equal(GameState.Status.Activating, b.CurrentStatus);
+            states.Update();
+            Assert.True(b.IsFullyActive);
+            Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A inactive", "B start activating after A", "B active" }, ProbeState.s_heard);
+        }
+
+        [Fact]
+        public void GameStateManager_ARequestWhileDeactivatingRetargetsOrCancelsTheChange()
+        {
+            ProbeState.s_heard = new List<string>();
+            GameStateManager states = new GameStateManager();
+            states.Initialise();
+            StateA a = new StateA();
+            a.m_framesToDeactivate = 10;
+            states.RegisterGameState(a);
+            states.RegisterGameState(new StateB());
+            states.RegisterGameState(new StateC());
+            states.OnFinishedProcessingPreloadedScenes();
+            states.Update();
+
+            states.TriggerStateChange<StateB>();
+            states.Update();
+            states.TriggerStateChange<StateC>();
+            states.Update();
+            Assert.Equal("C", states.GetNextGameState().GetName());
+            states.TriggerStateChange<StateA>();
+            states.Update();
+            states.Update();
+
+            Assert.Same(a, states.GetCurrentGameState());
+            Assert.Null(states.GetNextGameState());
+            Assert.True(a.IsFullyActive);
+            Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A now deactivating for C", "A cancel deactivating", "A active" }, ProbeState.s_heard);
+        }
+
+        [Fact]
+        public void GameSubsystems_ComeAndGoWithTheirGroupAndUpdateOnlyWhenTheStateAllows()
+        {
+            ProbeSubsystem.s_heard = new List<string>();
+            GameStateManager states = new GameStateManager();
+            states.Initialise();
+            StateA a = new StateA();
+            a.m_framesToDeactivate = 10;
+            states.RegisterGameState(a);
+            states.RegisterGameState(new StateB());
+            states.OnFinishedProcessingPreloadedScenes();
+            states.Update();
+            GameSubsystemManager subsystems = new GameSubsystemManager();
+            subsystems.Initialise();
+            subsystems.Register<ProbeSubsystem>(GameSubsystemGroup.Racing);
+            subsystems.Register<TransitionProbeSubsystem>(GameSubsystemGroup.Racing);
+
+            subsystems.InitGroup(GameSubsystemGroup.Racing);
+            subsystems.InitGroup(GameSubsystemGroup.Racing);
+            Assert.True(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
+            Assert.NotNull(subsystems.GetActiveSubsystem<ProbeSubsystem>());
+            subsystems.Update();
+            subsystems.LateUpdate();
+            Assert.Equal(new[]
+            {
+                "steady initialise", "eager initialise", "steady finished initialising", "eager finished initialising",
+                "steady update", "eager update", "steady late update",
+            }, ProbeSubsystem.s_heard);
+
+            ProbeSubsystem.s_heard.Clear();
+            states.TriggerStateChange<StateB>();
+            states.Update();
+            subsystems.Update();
+            subsystems.LateUpdate();
+            Assert.Equal(new[] { "eager update" }, ProbeSubsystem.s_heard);
+
+            ProbeSubsystem.s_heard.Clear();
+            subsystems.DestroyGroup(GameSubsystemGroup.Racing);
+            subsystems.Update();
+            Assert.Equal(new[] { "eager destroy", "steady destroy" }, ProbeSubsystem.s_heard);
+            Assert.False(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
+            Assert.Null(subsystems.GetActiveSubsystem<ProbeSubsystem>());
         }
 
         #region The game, booted as the start boots it
