@@ -264,7 +264,7 @@ namespace Engine
 				}
 				else
 				{
-					if (!CurrentLogic.IsActive)
+					if (CurrentLogic.IsActive)
 					{
 						CurrentLogic.OnDeactivate(CurrentLogic);
 					}

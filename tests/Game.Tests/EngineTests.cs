@@ -588,6 +588,133 @@ namespace Game.Tests
             Assert.Null(subsystems.GetActiveSubsystem<ProbeSubsystem>());
         }
 
+        /// <summary>
+        /// Boots the game with a scene of two cameras, loads it through the game manager and runs
+        /// until the camera manager has taken its cameras.
+        /// </summary>
+        private static CameraManager StartGameWithSceneCameras()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Vista", () =>
+            {
+                GameObject far = new GameObject("FarCam");
+                far.transform.position = new Vector3(10.0f, 5.0f, 0.0f);
+                far.AddComponent<Camera>();
+                GameObject near = new GameObject("NearCam");
+                near.transform.position = new Vector3(0.0f, 1.0f, -4.0f);
+                near.AddComponent<Camera>();
+            });
+            RunUntil(() => Engine.Audio.AudioSystem.IsInitialised());
+            GameManager.Instance().LoadScene("Vista");
+            RunUntil(() => GameManager.Instance().IsSceneLoaded("Vista"));
+            return CameraManager.Instance();
+        }
+
+        private static CameraLogicSceneCam SceneCameraLogic(string cameraName)
+        {
+            return CameraManager.Instance().FindSceneCameraLogic(GameObject.Find(cameraName).GetComponent<Camera>());
+        }
+
+        [Fact]
+        public void CameraManager_BlendsTheGameCameraBetweenSceneCamerasAndDropsThemWithTheirScene()
+        {
+            CameraManager cameras = StartGameWithSceneCameras();
+            try
+            {
+                Assert.True(cameras.GetCameraIndex("Vista.FarCam") >= EnumUtils.Count<CameraID>());
+                CameraLogicSceneCam far = SceneCameraLogic("FarCam");
+                CameraLogicSceneCam near = SceneCameraLogic("NearCam");
+                IRenderCamera gameCamera = cameras.GetCamera(CameraID.GameCamera0);
+
+                cameras.SetCameraLogic(CameraID.GameCamera0, far);
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(10.0f, 5.0f, 0.0f), gameCamera.GetTransform().Position);
+
+                LinearCameraTransition blend = new LinearCameraTransition("Blend");
+                cameras.SetCameraLogic(CameraID.GameCamera0, near, blend, 1.0f);
+                EngineLoop.Run(5);
+                Assert.InRange(blend.Tween, 0.01f, 0.99f);
+                Vector3 between = Vector3.Lerp(new Vector3(10.0f, 5.0f, 0.0f), new Vector3(0.0f, 1.0f, -4.0f), blend.Tween);
+                Assert.True(Vector3.Distance(between, gameCamera.GetTransform().Position) < 0.001f);
+                Assert.False(far.IsActive);
+
+                RunUntil(() => !cameras.GetCameraDirector(CameraID.GameCamera0).IsTransitioning);
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(0.0f, 1.0f, -4.0f), gameCamera.GetTransform().Position);
+                Assert.Same(near, cameras.GetCurrentCameraLogic(CameraID.GameCamera0));
+
+                GameManager.Instance().UnloadScene("Vista");
+                RunUntil(() => !GameManager.Instance().IsSceneLoaded("Vista"));
+                EngineLoop.RunFrame();
+
+                Assert.Equal(-1, cameras.GetCameraIndex("Vista.NearCam"));
+                Assert.Equal(EnumUtils.Count<CameraID>(), cameras.GetCameraCount());
+                Assert.IsType<CameraLogicSnapshot>(cameras.GetCurrentCameraLogic(CameraID.GameCamera0));
+                Assert.Equal(new Vector3(0.0f, 1.0f, -4.0f), gameCamera.GetTransform().Position);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void CameraManager_DisablingACameraDeactivatesItsLogicAndEnablingItActivatesItAgain()
+        {
+            CameraManager cameras = StartGameWithSceneCameras();
+            try
+            {
+                CameraLogicSceneCam far = SceneCameraLogic("FarCam");
+                cameras.SetCameraLogic(CameraID.GameCamera0, far);
+                cameras.EnableCamera(CameraID.GameCamera0);
+                Assert.True(far.IsActive);
+
+                cameras.DisableCamera(CameraID.GameCamera0);
+                Assert.False(far.IsActive);
+                Assert.False(cameras.GetCamera(CameraID.GameCamera0).IsEnabled());
+
+                cameras.EnableCamera(CameraID.GameCamera0);
+                Assert.True(far.IsActive);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void CameraManager_LetterboxesTheViewportsToTheGamesAspectRatioAndFollowsAWindowResize()
+        {
+            StartGame();
+            try
+            {
+                RunUntil(() => CameraManager.Instance() != null && CameraManager.Instance().GetCamera(CameraID.GameCamera0) != null);
+                CameraManager cameras = CameraManager.Instance();
+                Screen.SetResolution(1920, 1080, true);
+
+                cameras.SetSplitScreenMode(SplitScreenMode.SinglePlayer);
+
+                // 16:9 is narrower than the game's 43:18, so bars top and bottom.
+                float bars = (1.0f - (1920.0f / 1080.0f) / 2.3888888f) / 2.0f;
+                Rect game = cameras.GetCamera(CameraID.GameCamera0).GetViewport();
+                Assert.Equal(0.0f, game.x, 4);
+                Assert.Equal(bars, game.y, 4);
+                Assert.Equal(1.0f - 2.0f * bars, game.height, 4);
+                Assert.Equal(game, cameras.GetCamera(CameraID.UiCamera0).GetViewport());
+
+                Screen.SetResolution(2580, 1080, true);
+                EngineLoop.RunFrame();
+                Assert.Equal(new Rect(0.0f, 0.0f, 1.0f, 1.0f), cameras.GetCamera(CameraID.GameCamera0).GetViewport());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
         #region The game, booted as the start boots it
 
         /// <summary>
