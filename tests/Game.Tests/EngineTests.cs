@@ -338,7 +338,7 @@ namespace Game.Tests
             StartGame();
             try
             {
-                RunUntil(() => Localisation.Instance() != null && Localisation.Instance().Properties != null);
+                RunUntilAssetsLoaded();
 
                 Assert.Equal("Play", Localisation.GetTranslation("MENU_PLAY"));
                 Assert.Equal("<MENU_NONE>", Localisation.GetTranslation("MENU_NONE"));
@@ -367,7 +367,7 @@ namespace Game.Tests
             SceneManager.RegisterScene("Canyon_Art", () => new GameObject("Terrain"));
             try
             {
-                RunUntil(() => LevelManager.Instance() != null && LevelManager.Instance().Initalised);
+                RunUntilAssetsLoaded();
                 LevelLoadingContext.Instance().GameMode = Gameplay.EGameMode.Race;
 
                 Assert.True(LevelManager.Instance().LoadLevelByName("Canyon"));
@@ -604,7 +604,7 @@ namespace Game.Tests
                 near.transform.position = new Vector3(0.0f, 1.0f, -4.0f);
                 near.AddComponent<Camera>();
             });
-            RunUntil(() => Engine.Audio.AudioSystem.IsInitialised());
+            RunUntilAssetsLoaded();
             GameManager.Instance().LoadScene("Vista");
             RunUntil(() => GameManager.Instance().IsSceneLoaded("Vista"));
             return CameraManager.Instance();
@@ -690,7 +690,7 @@ namespace Game.Tests
             StartGame();
             try
             {
-                RunUntil(() => CameraManager.Instance() != null && CameraManager.Instance().GetCamera(CameraID.GameCamera0) != null);
+                RunUntilAssetsLoaded();
                 CameraManager cameras = CameraManager.Instance();
                 Screen.SetResolution(1920, 1080, true);
 
@@ -707,6 +707,113 @@ namespace Game.Tests
                 Screen.SetResolution(2580, 1080, true);
                 EngineLoop.RunFrame();
                 Assert.Equal(new Rect(0.0f, 0.0f, 1.0f, 1.0f), cameras.GetCamera(CameraID.GameCamera0).GetViewport());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameTime_StandsStillWhilePausedAndGoesOnFromWhereItStopped()
+        {
+            StartGame();
+            try
+            {
+                RunUntilAssetsLoaded();
+
+                GameTime.Instance().SetPaused(true);
+                EngineLoop.RunFrame();
+                double paused = GameTime.Time;
+                double localAtPause = GameTime.LocalTime;
+                Thread.Sleep(200);
+                EngineLoop.Run(2);
+                Assert.Equal(paused, GameTime.Time, 9);
+                Assert.True(GameTime.LocalTime - localAtPause >= 0.2);
+
+                GameTime.Instance().SetPaused(false);
+                EngineLoop.RunFrame();
+                Assert.InRange(GameTime.Time - paused, 0.0, 0.1);
+                Thread.Sleep(100);
+                EngineLoop.RunFrame();
+                Assert.True(GameTime.Time - paused >= 0.1);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        /// <summary>
+        /// The sound settings asset as the sound designers fill it: a bank for each of the core,
+        /// music, frontend and hud categories, a boot flow and a pause flow above it, and boot
+        /// music.
+        /// </summary>
+        private static Engine.Audio.AudioProperties SoundSettings()
+        {
+            Engine.Audio.AudioProperties audio = Asset<Engine.Audio.AudioProperties>("Audio");
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.Core].Banks.Array = new Engine.Audio.BankId[] { "Init" };
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.Music].Banks.Array = new Engine.Audio.BankId[] { "Music" };
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.FrontEnd].Banks.Array = new Engine.Audio.BankId[] { "Frontend" };
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.Hud].Banks.Array = new Engine.Audio.BankId[] { "Hud" };
+            Engine.Audio.FlowProperties boot = audio.FlowProperties[(int)Engine.Audio.FlowType.Boot];
+            SetSerialized(boot, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Boot", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
+            Engine.Audio.FlowProperties paused = audio.FlowProperties[(int)Engine.Audio.FlowType.EventPaused];
+            SetSerialized(paused, "m_priorityStackLevel", 5);
+            SetSerialized(paused, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Paused", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
+            SetSerialized(audio.MusicProperties[(int)Engine.Audio.MusicType.Boot], "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Music_Boot", null, Engine.Audio.CategoryType.Music, Engine.Audio.CategoryLevel.Vital));
+            return audio;
+        }
+
+        [Fact]
+        public void AudioSystem_LoadsTheBanksOfTheGameStateAndStartsTheBootFlowAndMusicThroughTheSoundEngine()
+        {
+            StartGame(SoundSettings());
+            try
+            {
+                RunUntil(() => Engine.Audio.AudioSystem.IsInitialised() && Engine.Audio.AudioSystem.Instance().m_flowManager.GetCurrentState() == Engine.Audio.FlowType.Boot);
+                Engine.Audio.AudioSystem audio = Engine.Audio.AudioSystem.Instance();
+                Engine.Audio.MusicState music = audio.m_musicManager.GetCurrentState();
+
+                // Boot hands over to the frontend's loading in the frame it finishes, and the bank
+                // manager then loads the frontend's categories with the core and music ones.
+                Assert.IsType<GameStateLoadingFrontend>(GameStateManager.Instance().GetCurrentGameState());
+                Assert.True(audio.m_bankManager.IsBankLoaded("Init"));
+                Assert.True(audio.m_bankManager.IsBankLoaded("Music"));
+                Assert.True(audio.m_bankManager.IsBankLoaded("Frontend"));
+                Assert.False(audio.m_bankManager.IsBankLoaded("Hud"));
+                Assert.Equal(Engine.Audio.MusicType.Boot, music.m_type);
+                Assert.True(music.m_soundEvent.IsEventPlaying());
+
+                // The sound engine ends the silent event, and the event hears of it.
+                EngineLoop.RunFrame();
+                Assert.False(music.m_soundEvent.IsEventPlaying());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void AudioFlows_APauseAboveTheBootFlowTakesOverAndHandsBackWhenItStops()
+        {
+            StartGame(SoundSettings());
+            try
+            {
+                RunUntil(() => Engine.Audio.AudioSystem.IsInitialised() && Engine.Audio.AudioSystem.Instance().m_flowManager.GetCurrentState() == Engine.Audio.FlowType.Boot);
+                Engine.Audio.FlowManager flows = Engine.Audio.AudioSystem.Instance().m_flowManager;
+
+                flows.Pause(true, false, false);
+                Assert.Equal(Engine.Audio.FlowType.EventPaused, flows.GetCurrentState());
+                flows.StartFlow(Engine.Audio.FlowType.FrontEnd);
+                Assert.Equal(Engine.Audio.FlowType.EventPaused, flows.GetCurrentState());
+
+                flows.Pause(false, false, false);
+                Assert.Equal(Engine.Audio.FlowType.FrontEnd, flows.GetCurrentState());
             }
             finally
             {
@@ -904,6 +1011,16 @@ namespace Game.Tests
             {
                 SteamAPI.StandInStoreCheck(true);
             }
+        }
+
+        /// <summary>
+        /// Runs frames until this boot's game manager has started and the modules have heard that
+        /// the assets are loaded.
+        /// </summary>
+        private static void RunUntilAssetsLoaded()
+        {
+            RunUntil(() => GameManager.Instance() != null && GameAssetSystem.IsLoaded());
+            EngineLoop.RunFrame();
         }
 
         /// <summary>Runs frames until the condition holds; fails after maxFrames.</summary>
