@@ -3,9 +3,10 @@ namespace Engine.UI
     /// <summary>
     /// Shows the entries of a content provider in the rows of a UiListDescription, one entry a row
     /// from FirstVisibleItemIndex on, and keeps which entry is current. A row whose entry is
-    /// missing or not valid is hidden. This list does not scroll: it shows the first entries only.
+    /// missing or not valid is hidden. Subclasses say which entries can be reached and which one is
+    /// on the first row.
     /// </summary>
-    public class UiList
+    public abstract class UiList
     {
         protected UiListDescription m_description;
         protected StandardListContentProvider m_contentProvider = null;
@@ -131,19 +132,12 @@ namespace Engine.UI
         /// <summary>
         /// The number of entries the index can reach.
         /// </summary>
-        protected virtual int GetReachableCount()
-        {
-            int count = m_contentProvider != null ? m_contentProvider.GetEntryCount() : 0;
-            return System.Math.Min(count, m_description.ListEntries.Length);
-        }
+        protected abstract int GetReachableCount();
 
         /// <summary>
-        /// Keeps the current entry on a visible row; the plain list never scrolls.
+        /// Keeps the current entry on a visible row.
         /// </summary>
-        protected virtual void UpdateFirstVisibleItem()
-        {
-            m_firstVisibleItemIndex = 0;
-        }
+        protected abstract void UpdateFirstVisibleItem();
 
         private int ClampIndex(int index)
         {

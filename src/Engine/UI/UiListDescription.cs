@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Engine.UI
 {
     /// <summary>
-    /// The list control of a page: its rows, the kind of list that shows entries in them, and the
+    /// The list control of a page: its rows, the scrolling list that shows entries in them, and the
     /// actions its entries take. When it is the page's current selectable, the current entry gets
     /// the pad first, then up and down move through the entries (at either end the press goes on
     /// to the page's navigation), then a pressed button runs its action. Like UiButton it can swap
@@ -12,15 +12,6 @@ namespace Engine.UI
     /// </summary>
     public class UiListDescription : UiSelectable
     {
-        public enum EListType
-        {
-            Scrolling,
-            Fixed,
-        }
-
-        [ShowInUiEditor]
-        public EListType m_listType = EListType.Scrolling;
-
         [ShowInUiEditor]
         public ListEntry[] m_listEntries = new ListEntry[0];
 
@@ -87,14 +78,7 @@ namespace Engine.UI
         {
             if (m_listInstance == null)
             {
-                if (m_listType == EListType.Scrolling)
-                {
-                    m_listInstance = new ScrollingList(this);
-                }
-                else
-                {
-                    m_listInstance = new UiList(this);
-                }
+                m_listInstance = new ScrollingList(this);
             }
             return m_listInstance;
         }
