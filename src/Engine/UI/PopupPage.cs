@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace Engine.UI
 {
 	/// <summary>
@@ -9,8 +7,6 @@ namespace Engine.UI
 	/// </summary>
 	public abstract class PopupPage : UiPage
 	{
-		[HideInInspector] public PageTransitionDescription m_transitionDescription;
-
 		protected PopupData m_data = null;
 
 		protected PopupPage()
@@ -26,23 +22,6 @@ namespace Engine.UI
 		// UiPage interface:
 		////////////////////////////////////////
 		public override EType GetTypeId() { return EType.Popup; }
-
-		/// <summary>
-		/// Without a description the page has no transition, so it opens and closes at once.
-		/// </summary>
-		protected override void Awake()
-		{
-			base.Awake();
-
-			if (m_transitionDescription != null)
-			{
-				m_currentPageTransition = m_transitionDescription.GetTransitionInstance();
-				if (m_currentPageTransition != null)
-				{
-					m_currentPageTransition.RegisterDelegates(this);
-				}
-			}
-		}
 
 		/// <summary>
 		/// With no persona, the popup takes input from any pad when its data allows it.
