@@ -11,7 +11,6 @@ namespace GameDesign
     /// </summary>
     public class GDVehicleFXController : MonoBehaviour
     {
-        private GDVehicleObject m_vehicle;
         private GDVisibilityComponent m_visibility;
         private GDVisibilityComponent.ERadius m_radius;
         private GDFX[] m_fx;
@@ -30,7 +29,6 @@ namespace GameDesign
 
         public void Initialise(GDVehicleObject vehicle, GDVisibilityComponent.ERadius radius)
         {
-            m_vehicle = vehicle;
             m_radius = radius;
             m_playing = new List<GDFX>(8);
             m_culled = new List<GDFX>(8);

@@ -37,16 +37,6 @@ namespace GameDesign
 			get { return m_pendingVehicleChange; }
 		}
 
-		public override float ExplodeCountdownTimer
-		{
-			get { return m_state == EState.Exploding ? m_countdownTimer : 0; }
-		}
-
-		public override float ExplodeCountdownTimerDuration
-		{
-			get { return m_properties.Battle.ExplosionDuration; }
-		}
-
 		public override float RespawnCountdownTimer
 		{
 			get { return m_state == EState.RespawnDelay ? m_respawnCountdownTimer : 0; }

@@ -17,11 +17,6 @@ namespace GameDesign
 		{
 		}
 
-		public override float ExplodeCountdownTimerDuration
-		{
-			get { return m_properties.Elimination.ExplosionDuration; }
-		}
-
 		protected override bool HasRespawnDelay
 		{
 			get { return false; }

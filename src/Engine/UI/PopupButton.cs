@@ -56,15 +56,5 @@ namespace Engine.UI
             m_callback = callback;
             m_flags = flags;
         }
-
-        public void Clear()
-        {
-            m_isValid = false;
-            m_text = null;
-            m_button = UiInput.EInputType.A;
-            m_action = null;
-            m_callback = null;
-            m_flags = 0;
-        }
     }
 }

@@ -12,7 +12,6 @@ namespace Engine.UI
         protected UiPage m_ownerPage = null;
 
         protected GameObject m_cachedGameObject = null;
-        public GameObject CachedGameObject { get { return m_cachedGameObject; } }
 
         /// <summary>
         /// The alpha the image was authored with; SetAlphaScale multiplies this, so repeated

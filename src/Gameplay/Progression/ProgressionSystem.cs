@@ -31,7 +31,6 @@ namespace Gameplay.Progression
             Match,
             LevelUp,
             Box,
-            Purchase,
             Achievement,
             EventReward,
             PromotionPrize,
@@ -50,10 +49,6 @@ namespace Gameplay.Progression
             public int m_amount;
             public AwardReason m_reason;
             public string m_awardId;
-
-            public AwardDescription()
-            {
-            }
 
             public AwardDescription(AwardType type, int amount, AwardReason reason, string awardId = null)
             {
@@ -171,11 +166,6 @@ namespace Gameplay.Progression
         public int[] ScoringConstants
         {
             get { return m_scoringConstants; }
-        }
-
-        public ProgressionRewardData RewardData
-        {
-            get { return m_rewardData; }
         }
 
         public void OnLoginDataReceived(OnlineServices.Contracts.LoginDetails details)

@@ -1,10 +1,9 @@
 namespace OnlineServices.Contracts
 {
   /// <summary>
-  /// The player's progression points once the points were added.
+  /// What the server answers an AddPoints call with; the game reads nothing from it.
   /// </summary>
   public class AddPointsResult
   {
-    public int Points { get; set; }
   }
 }

@@ -8,10 +8,5 @@ namespace OnlineServices.Contracts
   public class ServerValues
   {
     public List<ServerValue> Entries { get; set; }
-
-    public ServerValues()
-    {
-      Entries = new List<ServerValue>();
-    }
   }
 }

@@ -1,10 +1,9 @@
 namespace OnlineServices.Contracts
 {
   /// <summary>
-  /// The asking player's place on the elite leaderboard.
+  /// What the server answers a GetEliteRank call with; the game reads nothing from it.
   /// </summary>
   public class UserRank
   {
-    public long Rank { get; set; }
   }
 }
