@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Engine;
 using Engine.DataAccessSystem;
-using Gameplay;
 using Multiplayer;
 
 namespace Player

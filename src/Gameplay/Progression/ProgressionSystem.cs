@@ -74,7 +74,6 @@ namespace Gameplay.Progression
         private UnlockDescriptionTreeHelper.TreeNode m_unlockDescriptionsTreeForBoxes = new UnlockDescriptionTreeHelper.TreeNode();
 
         private GameRewardGenerator m_rewardGenerator;
-        private bool m_isEventComplete = true;
 
         public ProgressionSystem()
         {
@@ -184,11 +183,12 @@ namespace Gameplay.Progression
         }
 
         /// <summary>
-        /// True when the awards of the last event have all been given.
+        /// True when the awards of the last event have all been given: Award gives each one at
+        /// once, so none is ever waiting.
         /// </summary>
         public bool IsEventComplete
         {
-            get { return m_isEventComplete; }
+            get { return true; }
         }
         #endregion
 
