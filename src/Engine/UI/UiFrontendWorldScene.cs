@@ -118,7 +118,6 @@ namespace Engine.UI
                     m_objects[i].m_object._Shutdown();
                 }
             }
-
         }
 
         public void Open()
