@@ -1306,7 +1306,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerEnter );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
+                                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
 
                                 DoTriggerEnter( obj );
                             }
@@ -1314,7 +1314,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.RequestTriggerEnter );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObjectOwner( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
+                                Networking.SendToObjectOwner( msgToObjOwner, NetworkConstants.k_DefaultChannel );
                             }
                         }
                     }
@@ -1337,7 +1337,7 @@ namespace GameDesign
             {
                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerEnter );
                 msgToObjOwner.Write( obj );
-                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
+                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
 
                 DoTriggerEnter( obj );
             }
@@ -1399,7 +1399,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerExit );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
+                                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
 
                                 DoTriggerExit( obj );
                             }
@@ -1407,7 +1407,7 @@ namespace GameDesign
                             {
                                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.RequestTriggerExit );
                                 msgToObjOwner.Write( obj );
-                                Networking.SendToObjectOwner( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
+                                Networking.SendToObjectOwner( msgToObjOwner, NetworkConstants.k_DefaultChannel );
                             }
                         }
                     }
@@ -1430,7 +1430,7 @@ namespace GameDesign
             {
                 var msgToObjOwner = Networking.StartObjectMessage( (uint)ENetMessageType.NotifyTriggerExit );
                 msgToObjOwner.Write( obj );
-                Networking.SendToObject( msgToObjOwner, UnityEngine.Networking.Channels.DefaultReliable );
+                Networking.SendToObject( msgToObjOwner, NetworkConstants.k_DefaultChannel );
 
                 DoTriggerExit( obj );
             }
@@ -2558,7 +2558,7 @@ namespace GameDesign
         // -------------------------------------
         public virtual int NetworkSendChannel()
         {
-            return UnityEngine.Networking.Channels.DefaultReliable;
+            return NetworkConstants.k_DefaultChannel;
         }
 
         public virtual bool IsNetworkSerializationEnabled()
@@ -2876,7 +2876,7 @@ namespace GameDesign
             msg.WritePackedUInt32( (uint)statusChangeType );
             context.Serialize( msg );
 
-            Networking.SendToObjectOwner( msg, UnityEngine.Networking.Channels.DefaultReliable );
+            Networking.SendToObjectOwner( msg, NetworkConstants.k_DefaultChannel );
         }
         /// <summary>
         /// The field order here must match OnReceiveNotifySetStatus: status, change type, context,
@@ -2890,7 +2890,7 @@ namespace GameDesign
             context.Serialize( msg );
             msg.Write( customPayload );
 
-            Networking.SendToObject( msg, UnityEngine.Networking.Channels.DefaultReliable );
+            Networking.SendToObject( msg, NetworkConstants.k_DefaultChannel );
         }
         /// <summary>
         /// This is valid only while GDObjectStatus values run from 0 up to one less than the count.

@@ -8,7 +8,7 @@ namespace GameDesign
     /// could.
     /// </summary>
     [DebugLogOptions(0xEEFF79, typeof(GDTransform), ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = false, ShowPropertyLayout = true)]
-    [GameAsset(8, Category = "GameDesignTransform", PrefixWithType = true, RemovePrefix = "GDTransform")]
+    [GameAsset(Category = "GameDesignTransform", PrefixWithType = true, RemovePrefix = "GDTransform")]
     public abstract class GDTransform : GDElement
     {
         public abstract GenericTransform GetTransform(ref GDContext context, out bool isValid);

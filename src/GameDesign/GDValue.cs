@@ -4,7 +4,7 @@ using Engine;
 namespace GameDesign
 {
     [DebugLogOptions(0xEEFF79, typeof(GDValue), ShowLog = DebugEntryManager.ShowLogMode.On, ShowTimeStamp = false, ShowHierarchyIndicator = false, ShowPropertyLayout = true)]
-    [GameAsset(8, Category = "GameDesignValue", PrefixWithType = true, RemovePrefix = "GDValue")]
+    [GameAsset(Category = "GameDesignValue", PrefixWithType = true, RemovePrefix = "GDValue")]
     public abstract class GDValue : GDElement
     {
         /// <summary>

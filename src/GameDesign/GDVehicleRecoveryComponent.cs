@@ -104,6 +104,11 @@ namespace GameDesign
 						m_recoveryLogic = new VehicleRecoveryLogicDebug();
 					}
 				break;
+
+				// Invalid assigns no logic, so m_recoveryLogic stays null when Initialise is
+				// called just below.
+				case EGameArchetype.Invalid:
+				break;
 			}
 			m_recoveryLogic.Initialise(this, m_self as GDEntrantObject);
 		}

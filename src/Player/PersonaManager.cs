@@ -447,7 +447,7 @@ namespace Player
         /// </summary>
         public Persona NewLocalPersona(PlatformID platformId, InputProvider inputProvider, int npcDescriptionIndex)
         {
-            Persona localPersona = new Persona(platformId, isLocal: true, npcDescriptionIndex: npcDescriptionIndex, isNpc: false);
+            Persona localPersona = new Persona(platformId, isLocal: true, npcDescriptionIndex: npcDescriptionIndex, isNpc:false);
             localPersona.AddInputProvider(inputProvider, GameInputModule.eInputType.Multiplayer);
             AddPersona(localPersona);
 
@@ -473,7 +473,7 @@ namespace Player
 
         public Persona NewRemotePersona(PlatformID platformId, int npcDescriptionIndex)
         {
-            Persona remotePersona = new Persona(platformId, isLocal: false, npcDescriptionIndex: npcDescriptionIndex, isNpc: npcDescriptionIndex != -1);
+            Persona remotePersona = new Persona(platformId, isLocal: false, npcDescriptionIndex: npcDescriptionIndex, isNpc: false);
             AddPersona(remotePersona);
 
             remotePersona.TriggerCloudLoad();

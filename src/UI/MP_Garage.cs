@@ -1301,10 +1301,10 @@ namespace UI
                 m_textCar.text = m_currentProperties.LocalisationTag;
                 int owned = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(
                     DAOPlayerUnlocks.CountingType.VehicleSpecificOwned,
-                    buttonVehicle.GetVehicleProperties(), null);
+                    buttonVehicle.GetVehicleProperties());
                 int total = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(
                     DAOPlayerUnlocks.CountingType.VehicleSpecificTotal,
-                    buttonVehicle.GetVehicleProperties(), null);
+                    buttonVehicle.GetVehicleProperties());
                 m_stringBuilder.Length = 0;
                 m_stringBuilder.AppendFormat(@"{0}", total);
                 m_textAbilitiesUnlocked.text = owned.ToString();

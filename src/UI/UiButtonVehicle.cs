@@ -401,7 +401,7 @@ namespace UI
 					bool isNew = false;
 					// isNew is filled only by this owned count and drives the new bar.
 					int numVehiclesOwned = playerUnlocks.ComputeNumberOfAvailableUnlocks(DAOPlayerUnlocks.CountingType.VehicleSpecificOwned, m_vehicleProperties, null, out isNew);
-					int numVehicles = playerUnlocks.ComputeNumberOfAvailableUnlocks(DAOPlayerUnlocks.CountingType.VehicleSpecificTotal, m_vehicleProperties, null);
+					int numVehicles = playerUnlocks.ComputeNumberOfAvailableUnlocks(DAOPlayerUnlocks.CountingType.VehicleSpecificTotal, m_vehicleProperties);
 					// Example: 3 owned of 8 gives 0.375. A total of zero gives NaN or infinity in
 					// float division.
 					float progress = (float)numVehiclesOwned / numVehicles;

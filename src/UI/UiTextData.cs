@@ -253,7 +253,7 @@ namespace UI
 										{
 											// Computing the unlock count is done once per open and
 											// cached in m_items.
-											m_items = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioOwned, null, null); 
+											m_items = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioOwned, null); 
 											m_itemsCalculated = true;
 										}
 										
@@ -264,7 +264,7 @@ namespace UI
 									{ 
 										if (m_itemsTotalCalculated == false)
 										{
-											m_itemsTotal = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioTotal, null, null); 
+											m_itemsTotal = daoPlayerUnlocks.ComputeNumberOfAvailableUnlocks(Player.DAOPlayerUnlocks.CountingType.PlayerBioTotal, null); 
 											m_itemsTotalCalculated = true;
 										}
 										
