@@ -29,6 +29,7 @@ namespace Gameplay
         Racing = 0,
         Battle,
         Debug,
+        Invalid,
     } ;
 
     public enum EPlaylistType
