@@ -180,8 +180,8 @@ namespace AI
 						{
 							if(territory.ScoringState == GDContraptionTerritory.EScoringState.eNeutral)
 							{
-								// Assumes exactly two teams: any team that is not Red is treated
-								// as Blue's opponent.
+								// Assumes exactly two teams: any team that is not TeamA is treated
+								// as TeamB's opponent.
 								TeamManager.TeamID teamID = (m_currentRequest.Requestee.Team.ID == TeamManager.TeamID.TeamA) ? TeamManager.TeamID.TeamB : TeamManager.TeamID.TeamA;
 								var enemies = AIManager.Instance().VehiclesInTerritory(territory, teamID);
 								GDVehicleObject enemyInTerritory = null;

@@ -162,7 +162,7 @@ namespace GameDesign
 					else if (loadingContext.TeamsEnabled)
 					{
 						TeamManager.TeamID teamId = entrant.Team.ID;
-						TeamManager.TeamID otherTeamId = (TeamManager.TeamID)((teamId == TeamManager.TeamID.TeamA) ? TeamManager.TeamID.TeamB : TeamManager.TeamID.TeamA);
+						TeamManager.TeamID otherTeamId = (TeamManager.TeamID)((teamId == TeamManager.TeamID.TeamB) ? TeamManager.TeamID.TeamA : TeamManager.TeamID.TeamB);
 						if (flow.GetTeamScore(teamId) == flow.GetTeamScore(otherTeamId))
 						{
 							playSoundEventId = EmoteSystem.Instance().AudioProperties.FinishedNeutralDescription;

@@ -70,8 +70,8 @@ namespace GameDesign
             if( IsLocallyControlled )
             {
                 Gameplay.ELevelFlowState levelFlowState = Gameplay.LevelFlow.Instance().CurrentState;
-                // Finishes only once the level has moved past Playing. Playing itself keeps playing.
-                if( levelFlowState > Gameplay.ELevelFlowState.Playing )
+                // Finishes only once the level has moved past Finishing. Finishing itself keeps playing.
+                if( levelFlowState > Gameplay.ELevelFlowState.Finishing )
                 {
                     m_playerFlow.RequestStateChange( EPlayerFlowState.Finished );
                 }

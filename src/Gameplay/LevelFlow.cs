@@ -28,9 +28,9 @@ namespace Gameplay
 
         public enum EUiNotification
         {
-            OnEnterOvertime,
+            OvertimeActivated,
 
-            MAX
+            Last
         }
 
         public delegate void OnStateChangedDelegate(ELevelFlowState previousState, ELevelFlowState newState);

@@ -62,7 +62,7 @@ namespace Gameplay
 					if (lightState == EStartSequenceLights.Light1)
 					{
 						// First light => play sounds.
-						GDEventSystem.Instance().RegisterLevelFlowNotification((int)default(LevelFlow.EUiNotification));
+						GDEventSystem.Instance().RegisterLevelFlowNotification((int)default(LevelFlowNotification));
 					}
 				}
 			}

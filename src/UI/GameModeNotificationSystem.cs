@@ -209,12 +209,12 @@ namespace UI
 				GDActionArray audioList = null;
 
 				// Generic game mode messages
-				if(eventData.EnumValue < (int)Gameplay.LevelFlow.EUiNotification.MAX)
+				if(eventData.EnumValue < (int)Gameplay.LevelFlow.EUiNotification.Last)
 				{
 					Gameplay.LevelFlow.EUiNotification eMessage = (Gameplay.LevelFlow.EUiNotification)eventData.EnumValue;
 					switch(eMessage)
 					{
-						case Gameplay.LevelFlow.EUiNotification.OnEnterOvertime						:	m_textBuilder.Append(	Engine.Localisation.GetTranslation("lng_overtime_activated" )); break;
+						case Gameplay.LevelFlow.EUiNotification.OvertimeActivated						:	m_textBuilder.Append(	Engine.Localisation.GetTranslation("lng_overtime_activated" )); break;
 						default:break;
 					}
 				}

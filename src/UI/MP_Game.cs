@@ -256,7 +256,7 @@ namespace UI
                 }
                 else
                 {
-                    UnityEngine.Debug.LogError("UI error: current stage tutorial is null when trying to dismiss a notification.");
+                    Engine.DebugLog.LogError("UI error: current stage tutorial is null when trying to dismiss a notification.");
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace UI
                 switch (eventData.Type)
                 {
                     case GDEventType.GameModeMessage:
-                        if (eventData.EnumValue >= (int)Gameplay.LevelFlow.EUiNotification.MAX)
+                        if (eventData.EnumValue >= (int)Gameplay.LevelFlow.EUiNotification.Last)
                         {
                             // Stage ids below 8 are treated as race-tutorial stages and the rest
                             // as battle-tutorial stages.

@@ -106,7 +106,7 @@ namespace UI
 					}
 					else
 					{
-						Debug.Assert( false );
+						DebugLog.Assert( false );
 					}
 				}
 			}
@@ -139,7 +139,7 @@ namespace UI
 					// Reaching the end without a break means the entrant was never given a pill.
 					if ( index >= pillCount )
 					{
-						Debug.Assert( false );
+						DebugLog.Assert( false );
 					}
 				}
 			}
