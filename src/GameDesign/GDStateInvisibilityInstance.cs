@@ -97,7 +97,7 @@ namespace GameDesign
                 GDObjectRelationship objectRelationship = m_owner.CalculateObjectRelationship(viewpointVehicle);
 
                 // The owner always sees itself fully opaque.
-                if ((objectRelationship & GDObjectRelationship.Self) != GDObjectRelationship.None)
+                if ((objectRelationship & GDObjectRelationship.Self) != 0)
                 {
                     m_alpha = 1.0f;
                 }
