@@ -1,11 +1,15 @@
 // The start: plays the engine player's part and no more. It registers what the two scenes that
 // the boot needs hold (BootScene: a GameObject with BootController; GameManagerScene: one with
-// Engine.GameManager, and the OSD and boot cameras), loads BootScene, calls the game's [RuntimeInitializeOnLoadMethod] methods
+// Engine.GameManager, the OSD and boot cameras, and the network manager, Multiplayer.MMNetworkManager,
+// with its player prefab), loads BootScene, calls the game's [RuntimeInitializeOnLoadMethod] methods
 // and runs frames until Application.Quit, or for the number of frames given as the first argument.
 // Scripts are found by name in the game's assembly, as the engine finds them from a scene file.
+// The engine has no assets here: a prefab is an object kept under an inactive holder, so it never
+// wakes, and Instantiate copies it as an active object.
 using System;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 
 public static class EnginePlayer
@@ -23,6 +27,8 @@ public static class EnginePlayer
     {
         Type bootController = GameAssembly.GetType("BootController", true);
         Type gameManager = GameAssembly.GetType("Engine.GameManager", true);
+        Type networkManager = GameAssembly.GetType("Multiplayer.MMNetworkManager", true);
+        Type networkProxy = GameAssembly.GetType("Multiplayer.MMNetworkProxy", true);
         SceneManager.RegisterScene(BootSceneName, () => new GameObject("BootController").AddComponent(bootController));
         SceneManager.RegisterScene(GameManagerSceneName, () =>
         {
@@ -30,6 +36,16 @@ public static class EnginePlayer
             // The cameras that CameraManager finds by name in the root scene.
             new GameObject("OSDCamera").AddComponent<Camera>();
             new GameObject("BootCamera").AddComponent<Camera>();
+            // The network manager, and its player prefab (a NetworkIdentity with the persona's
+            // proxy) under an inactive holder of its own, so that it goes where the manager goes.
+            NetworkManager manager = (NetworkManager)new GameObject("NetworkManager").AddComponent(networkManager);
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            prefabs.transform.SetParent(manager.transform, false);
+            GameObject player = new GameObject("MMNetworkProxy");
+            player.transform.SetParent(prefabs.transform, false);
+            player.AddComponent(networkProxy);
+            manager.playerPrefab = player;
         });
     }
 

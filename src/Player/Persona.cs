@@ -340,8 +340,18 @@ namespace Player
             m_lostConnection = true;
         }
 
+        /// <summary>
+        /// Forgets the network binding that an ended session left. A persona whose proxy is
+        /// spawned in the running session keeps it: a member joins the lobby after its proxy is
+        /// bound.
+        /// </summary>
         public void ResetConnectionInfo()
         {
+            if (m_networkProxy != null && PersonaManager.GetProxyForID(m_networkInstanceId) == m_networkProxy)
+            {
+                return;
+            }
+
             if (m_networkProxy != null && m_networkProxy.BoundPersona == this)
             {
                 m_networkProxy.BoundPersona = null;

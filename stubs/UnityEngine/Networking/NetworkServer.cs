@@ -438,11 +438,16 @@ namespace UnityEngine.Networking
             Object.Destroy(obj);
         }
 
-        /// <summary>Called by a server object's NetworkIdentity as it goes: the clients drop their copies.</summary>
+        /// <summary>
+        /// Called by a server object's NetworkIdentity as it goes: the clients drop their copies,
+        /// and the host's own client, which shares the object, is told that it is gone.
+        /// </summary>
         internal static void OnObjectDestroyed(NetworkIdentity identity)
         {
             if (!s_Objects.Remove(identity.netId))
                 return;
+            if (localClientActive && identity.isClient)
+                identity.OnNetworkDestroy();
             ObjectDestroyMessage msg = new ObjectDestroyMessage();
             msg.netId = identity.netId;
             foreach (NetworkConnection conn in s_Connections.ToArray())
