@@ -72,7 +72,7 @@ namespace Engine.DataAccessSystem
 
             if (m_manager.GetAuthority() == true)
             {
-                int typeOf_DAOAchievements = typeof(DAOAchievements).FullName.GetHashCode();
+                int typeOf_DAOAchievements = HashUtils.HashString(typeof(DAOAchievements).FullName);
                 List<AchievementProgress> achievements = ReadProperty(typeOf_DAOAchievements, c_PropertyName_AchievementProgresses) as List<AchievementProgress>;
                 if (achievements != null)
                 {
@@ -110,7 +110,7 @@ namespace Engine.DataAccessSystem
 
         protected void OnGetPlatformName(string name)
         {
-            int typeOf_DAOLobby = typeof(DAOLobby).FullName.GetHashCode();
+            int typeOf_DAOLobby = HashUtils.HashString(typeof(DAOLobby).FullName);
             WriteProperty(typeOf_DAOLobby, c_PropertyName_PlatformName, name);
 
             OnEventInternal(DataObject.DataObjectEvent.ReadFinish, true);
@@ -121,7 +121,7 @@ namespace Engine.DataAccessSystem
         protected void OnGetAvatar(Texture avatarSprite)
         {
             
-            int typeOf_DAOLobby = typeof(DAOLobby).FullName.GetHashCode();
+            int typeOf_DAOLobby = HashUtils.HashString(typeof(DAOLobby).FullName);
             WriteProperty(typeOf_DAOLobby, c_PropertyName_Avatar, avatarSprite);
          
             OnEventInternal(DataObject.DataObjectEvent.ReadFinish, true);
@@ -129,7 +129,7 @@ namespace Engine.DataAccessSystem
 
         protected void OnGetAchievements(List<AchievementProgress> achievementProgresses)
         {
-            int typeOf_DAOAchievements = typeof(DAOAchievements).FullName.GetHashCode();
+            int typeOf_DAOAchievements = HashUtils.HashString(typeof(DAOAchievements).FullName);
             WriteProperty(typeOf_DAOAchievements, c_PropertyName_AchievementProgresses, achievementProgresses);
 
             OnEventInternal(DataObject.DataObjectEvent.ReadFinish, true);

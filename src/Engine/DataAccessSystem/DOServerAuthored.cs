@@ -42,14 +42,14 @@ namespace Engine.DataAccessSystem
 		public override void		Read()
 		{
 			// Player Progression
-			int type = typeof(Player.DAOPlayerProgression).FullName.GetHashCode();
+			int type = HashUtils.HashString(typeof(Player.DAOPlayerProgression).FullName);
 			// Level and Prestige are stored wrapped rather than as plain ints; Write unwraps them
 			// with an explicit cast.
 			WriteProperty(type, "Level", new ObfuscatedInt(m_serverData.UntrustedLevel));
 			WriteProperty(type, "Prestige", new ObfuscatedInt(m_serverData.UntrustedPrestige));
 
 			// Player Season Progression
-			type = typeof(Player.DAOPlayerSeason).FullName.GetHashCode();
+			type = HashUtils.HashString(typeof(Player.DAOPlayerSeason).FullName);
 			WriteProperty(type, "Rank", m_serverData.Rank);
 			WriteProperty(type, "Trophies", (short)m_serverData.Points);
 			WriteProperty(type, "Division", (byte)m_serverData.Division);
@@ -65,7 +65,7 @@ namespace Engine.DataAccessSystem
 		public override void		Write()
 		{
 			// Player Progression
-			int type = typeof(Player.DAOPlayerProgression).FullName.GetHashCode();
+			int type = HashUtils.HashString(typeof(Player.DAOPlayerProgression).FullName);
 
 
 			object value = ReadProperty(type, "Level");
@@ -80,7 +80,7 @@ namespace Engine.DataAccessSystem
 			}
 
 			// Player Season Progression
-			type = typeof(Player.DAOPlayerSeason).FullName.GetHashCode();
+			type = HashUtils.HashString(typeof(Player.DAOPlayerSeason).FullName);
 
 			value = ReadProperty(type, "Rank");
 			if (value != null)

@@ -115,7 +115,7 @@ namespace Engine.DataAccessSystem
 		public static void RegisterDAO(Type daoType)
 		{
 			string codedName = daoType.FullName;
-			int key = codedName.GetHashCode();
+			int key = HashUtils.HashString(codedName);
 			if (!m_daoDictionary.ContainsKey(key))
 			{
 				m_daoDictionary.Add(key, daoType);

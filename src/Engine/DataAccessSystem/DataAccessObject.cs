@@ -152,7 +152,7 @@ namespace Engine.DataAccessSystem
 		{
 			if ((flags & FieldsFlags) != 0)
 			{
-				int typeNameHash = GetType().FullName.GetHashCode();
+				int typeNameHash = HashUtils.HashString(GetType().FullName);
 
 				foreach (FieldInfo field in FieldInfos)
 				{
@@ -183,7 +183,7 @@ namespace Engine.DataAccessSystem
 		{
 			if ((flags & FieldsFlags) != 0)
 			{
-				int typeNameHash = GetType().FullName.GetHashCode();
+				int typeNameHash = HashUtils.HashString(GetType().FullName);
 
 				foreach (FieldInfo field in FieldInfos)
 				{
@@ -210,7 +210,7 @@ namespace Engine.DataAccessSystem
 				return;
 			}
 
-			int typeNameHash = GetType().FullName.GetHashCode();
+			int typeNameHash = HashUtils.HashString(GetType().FullName);
 			
 			foreach (FieldInfo field in FieldInfos)
 			{
@@ -264,7 +264,7 @@ namespace Engine.DataAccessSystem
 
 		public bool ComputeSyncStatusForField(FieldInfo field, DataAccessPropertyFlags flags)
 		{
-			int typeNameHash = GetType().FullName.GetHashCode();
+			int typeNameHash = HashUtils.HashString(GetType().FullName);
 			
 			object[] attributes = field.GetCustomAttributes(typeof(DataAccessPropertyAttribute), true);
 			if (attributes.Length > 0) 
@@ -309,7 +309,7 @@ namespace Engine.DataAccessSystem
 		// Dump
 		public string DumpToString()
 		{
-			int typeNameHash = GetType().FullName.GetHashCode();
+			int typeNameHash = HashUtils.HashString(GetType().FullName);
 			string str = string.Format("[{0}] = \n", name);
 
 			foreach (FieldInfo field in FieldInfos)

@@ -47,7 +47,7 @@ namespace Engine.DataAccessSystem
             // read all from shared
             object next = null;
 
-            int typeOfVehicleSelection = typeof(Player.DAOLobby).FullName.GetHashCode();
+            int typeOfVehicleSelection = HashUtils.HashString(typeof(Player.DAOLobby).FullName);
             next = m_owner.ReadProperty(typeOfVehicleSelection, "DataChecksumHeader");
             if (next != null)
             {
@@ -62,7 +62,7 @@ namespace Engine.DataAccessSystem
 
         public override void ReadInternal()
         {
-            int typeOfVehicleSelection = typeof(Player.DAOLobby).FullName.GetHashCode();
+            int typeOfVehicleSelection = HashUtils.HashString(typeof(Player.DAOLobby).FullName);
             m_owner.WriteProperty(typeOfVehicleSelection, "DataChecksumHeader", m_dataChecksumHeader);
             m_owner.WriteProperty(typeOfVehicleSelection, "DataChecksum", m_dataCheksum);
         }

@@ -58,7 +58,7 @@ namespace Engine.DataAccessSystem
             object next = null;
 
             // customisation
-            int typeDAO_PlayerCustomisation = typeof(Player.DAOPlayerCustomisation).FullName.GetHashCode();
+            int typeDAO_PlayerCustomisation = HashUtils.HashString(typeof(Player.DAOPlayerCustomisation).FullName);
             next = m_owner.ReadProperty(typeDAO_PlayerCustomisation, "SelectedTitleUnlockIndex");
             if (next != null)
             {
@@ -66,7 +66,7 @@ namespace Engine.DataAccessSystem
             }
 
             // options
-            int typeDAO_PlayerOptions = typeof(Player.DAOPlayerOptions).FullName.GetHashCode();
+            int typeDAO_PlayerOptions = HashUtils.HashString(typeof(Player.DAOPlayerOptions).FullName);
             next = m_owner.ReadProperty(typeDAO_PlayerOptions, "VoiceChatToggle");
             if (next != null)
             {
@@ -79,7 +79,7 @@ namespace Engine.DataAccessSystem
             }
 
             // progression
-            int typeDAO_PlayerProgression = typeof(Player.DAOPlayerProgression).FullName.GetHashCode();
+            int typeDAO_PlayerProgression = HashUtils.HashString(typeof(Player.DAOPlayerProgression).FullName);
             next = m_owner.ReadProperty(typeDAO_PlayerProgression, "Level");
             if (next != null)
             {
@@ -95,14 +95,14 @@ namespace Engine.DataAccessSystem
         public override void ReadInternal()
         {
 
-            int typeDAO_PlayerCustomisation = typeof(Player.DAOPlayerCustomisation).FullName.GetHashCode();
+            int typeDAO_PlayerCustomisation = HashUtils.HashString(typeof(Player.DAOPlayerCustomisation).FullName);
             m_owner.WriteProperty(typeDAO_PlayerCustomisation, "SelectedTitleUnlockIndex", SelectedTitleUnlockIndex);
 
-            int typeDAO_PlayerOptions = typeof(Player.DAOPlayerOptions).FullName.GetHashCode();
+            int typeDAO_PlayerOptions = HashUtils.HashString(typeof(Player.DAOPlayerOptions).FullName);
             m_owner.WriteProperty(typeDAO_PlayerOptions, "VoiceChatToggle", VoiceChatToggle);
             m_owner.WriteProperty(typeDAO_PlayerOptions, "MicToggle", MicToggle);
 
-            int typeDAO_PlayerProgression = typeof(Player.DAOPlayerProgression).FullName.GetHashCode();
+            int typeDAO_PlayerProgression = HashUtils.HashString(typeof(Player.DAOPlayerProgression).FullName);
             m_owner.WriteProperty(typeDAO_PlayerProgression, "Level", new ObfuscatedInt(Level));
             m_owner.WriteProperty(typeDAO_PlayerProgression, "Prestige", new ObfuscatedInt(Prestige));
         }

@@ -60,7 +60,7 @@ namespace Engine.DataAccessSystem
             // read all from shared
             object next = null;
 
-            int typeOfDAO_SyncPoint = typeof(Player.DAOSyncPoint).FullName.GetHashCode();
+            int typeOfDAO_SyncPoint = HashUtils.HashString(typeof(Player.DAOSyncPoint).FullName);
             next = m_owner.ReadProperty(typeOfDAO_SyncPoint, "EntrantSpawningSyncPoint");
             if (next != null)
             {
@@ -95,7 +95,7 @@ namespace Engine.DataAccessSystem
 
         public override void ReadInternal()
         {
-            int typeOfDAO_SyncPoint = typeof(Player.DAOSyncPoint).FullName.GetHashCode();
+            int typeOfDAO_SyncPoint = HashUtils.HashString(typeof(Player.DAOSyncPoint).FullName);
             m_owner.WriteProperty(typeOfDAO_SyncPoint, "EntrantSpawningSyncPoint", m_entrantSpawningSyncPoint);
             m_owner.WriteProperty(typeOfDAO_SyncPoint, "VehicleSelectionSyncPoint", m_vehicleSelectionSyncPoint);
             m_owner.WriteProperty(typeOfDAO_SyncPoint, "LevelHasLoaded", m_levelHasLoaded);

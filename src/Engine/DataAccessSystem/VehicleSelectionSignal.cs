@@ -56,7 +56,7 @@ namespace Engine.DataAccessSystem
             // read all from shared
             object next = null;
 
-            int typeOfVehicleSelection = typeof(Player.DAOLobby).FullName.GetHashCode();
+            int typeOfVehicleSelection = HashUtils.HashString(typeof(Player.DAOLobby).FullName);
             next = m_owner.ReadProperty(typeOfVehicleSelection, "VehicleSelection");
             if (next != null)
             {
@@ -72,7 +72,7 @@ namespace Engine.DataAccessSystem
             // read all from shared
             object next = null;
 
-            int typeOfVehicleSelection = typeof(Player.DAOLobby).FullName.GetHashCode();
+            int typeOfVehicleSelection = HashUtils.HashString(typeof(Player.DAOLobby).FullName);
             next = m_owner.ReadProperty(typeOfVehicleSelection, "VehicleSelection");
             if (next != null)
             {

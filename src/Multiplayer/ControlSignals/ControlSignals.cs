@@ -8,7 +8,7 @@ namespace Multiplayer.ControlSignals
         public int GetSignalType()
         {
             System.Type type = GetType();
-            int hash = type.FullName.GetHashCode();
+            int hash = Engine.HashUtils.HashString(type.FullName);
 
             return hash;
         }
