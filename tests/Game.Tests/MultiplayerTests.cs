@@ -1,0 +1,384 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Engine;
+using Engine.Achievements;
+using Engine.DataAccessSystem;
+using Engine.UI;
+using Gameplay.Progression;
+using Multiplayer;
+using Player;
+using Steamworks;
+using UI;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The multiplayer's own jobs on the booted game: hosting a game, a second peer of this process
+    /// joining it over the in-process network, the game's messages both ways, the personas' data
+    /// (saved, loaded and sent to the other peers) and the achievements counted from the game's
+    /// events.
+    /// </summary>
+    [Collection("Engine")]
+    public class MultiplayerTests : IDisposable
+    {
+        private const string c_remotePlatformId = "76561190000000002";
+
+        private readonly string m_userProfile;
+        private readonly string m_previousUserProfile;
+
+        /// <summary>
+        /// A subsystem of the networked level that keeps what reaches it.
+        /// </summary>
+        public class RecordingSubsystem : GameSubsystem
+        {
+            public readonly List<uint> m_commands = new List<uint>();
+            public readonly List<string> m_texts = new List<string>();
+            public readonly List<Vector3> m_positions = new List<Vector3>();
+
+            public override void OnReceiveNetworkMessage(uint commandID, NetworkUtils.Reader reader)
+            {
+                m_commands.Add(commandID);
+                m_texts.Add(reader.ReadString());
+                m_positions.Add(reader.ReadPackedVector3());
+            }
+        }
+
+        /// <summary>
+        /// The other machine of the session, as the host sees it over the network: a client of the
+        /// engine's that connects to the host's port and keeps every message it gets.
+        /// </summary>
+        private class RemotePeer
+        {
+            public readonly NetworkClient m_client = new NetworkClient();
+            public readonly List<short> m_received = new List<short>();
+
+            public RemotePeer()
+            {
+                for (short msgType = 0; msgType < 70; ++msgType)
+                {
+                    short type = msgType;
+                    m_client.RegisterHandler(type, netMsg => m_received.Add(type));
+                }
+                m_client.Configure(MMNetworkManager.HostTopology);
+            }
+
+            /// <summary>
+            /// Connects to the host and asks for the player of its persona, with the creation
+            /// parameters a peer's MMNetworkManager sends (its persona leads its machine).
+            /// </summary>
+            public void Join(string platformId)
+            {
+                m_client.Connect("localhost", NetworkManager.singleton.networkPort);
+                EngineLoop.RunFrame();
+                Assert.True(m_client.isConnected);
+
+                MMNetworkProxy.CreationParams creationParams = new MMNetworkProxy.CreationParams();
+                creationParams.m_newPlatformId = platformId;
+                creationParams.m_oldPlatformId = platformId;
+                creationParams.m_parentPlatformId = platformId;
+                creationParams.m_playerControllerId = 0;
+                NetworkWriter extra = new NetworkWriter();
+                creationParams.Serialize(extra);
+
+                // The engine's add player request: the controller id and the extra message.
+                NetworkWriter writer = new NetworkWriter();
+                writer.StartMessage(MsgType.AddPlayer);
+                writer.Write((short)0);
+                writer.WriteBytesAndSize(extra.ToArray(), extra.Position);
+                writer.FinishMessage();
+                m_client.SendWriter(writer, Channels.DefaultReliable);
+                EngineLoop.RunFrame();
+            }
+        }
+
+        public MultiplayerTests()
+        {
+            // Saved games go under the user's profile folder, here a folder of the test's own.
+            m_previousUserProfile = Environment.GetEnvironmentVariable("USERPROFILE");
+            m_userProfile = Path.Combine(Path.GetTempPath(), "MultiplayerTests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("USERPROFILE", m_userProfile);
+
+            // A new run of the player, past the store check by the test's own call: no network
+            // manager is left from an earlier run.
+            EngineLoop.Reset();
+            NetworkManager.singleton = null;
+            ForgetEarlierRun();
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                EnginePlayer.Boot(30);
+            }
+            finally
+            {
+                SteamAPI.StandInStoreCheck(true);
+            }
+
+            // The game assets that a persona's data needs, and the overlays of the ui scene: both
+            // scenes are not in this source.
+            LoadGameAssets(ScriptableObject.CreateInstance<AIProperties>(), ScriptableObject.CreateInstance<ProgressionProperties>());
+            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            new GameObject("Overlays").AddComponent<OverlaySystem>().Initialise();
+
+            NewLeadPersona();
+        }
+
+        public void Dispose()
+        {
+            if (MMNetworkManager.NetworkSessionActive)
+            {
+                MMNetworkManager.StopMMNetworkGameSession(true);
+            }
+            Application.Quit();
+            EngineLoop.RunFrame();
+            ForgetEarlierRun();
+            Environment.SetEnvironmentVariable("USERPROFILE", m_previousUserProfile);
+            if (Directory.Exists(m_userProfile))
+            {
+                Directory.Delete(m_userProfile, true);
+            }
+        }
+
+        /// <summary>
+        /// The game manager keeps, for the whole process, that the root scene was loaded and its
+        /// first frame was run; a new run of the player in the same process starts without them.
+        /// </summary>
+        private static void ForgetEarlierRun()
+        {
+            foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
+            {
+                typeof(GameManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
+        }
+
+        /// <summary>
+        /// Sets a serialized field, as the engine does when it loads an asset.
+        /// </summary>
+        private static void SetSerializedField(object target, string name, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException("no field " + name);
+        }
+
+        /// <summary>
+        /// The game asset scene with its loader holding these assets, loaded.
+        /// </summary>
+        private static void LoadGameAssets(params ScriptableObject[] assets)
+        {
+            GameAssetSystem assetSystem = new GameAssetSystem();
+            assetSystem.Initialise();
+            GameAssetSystem.SetGameAssetsScene("GameAssets");
+            GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
+            SetSerializedField(loader, "m_assets", assets);
+            assetSystem.OnSceneLoaded("GameAssets");
+        }
+
+        /// <summary>
+        /// The player who pressed start, as the press start page makes its persona.
+        /// </summary>
+        private static Persona NewLeadPersona()
+        {
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
+            return personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstValidInputProvider());
+        }
+
+        /// <summary>
+        /// Hosting a game from the network page: the game lobby opened, then the server started.
+        /// </summary>
+        private static void HostGame()
+        {
+            GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
+            if (!lobby.IsActive)
+            {
+                lobby.ActivateLobby(null);
+            }
+            if (!lobby.IsOpen)
+            {
+                lobby.OpenLobby();
+            }
+            MMNetworkManager.StartMMGameServer(Gameplay.ELevelType.Track, false);
+            EngineLoop.RunFrame();
+        }
+
+        [Fact]
+        public void HostingAGameGivesTheLeadPersonaItsPlayerOnTheNetwork()
+        {
+            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+
+            HostGame();
+
+            Assert.True(MMNetworkManager.NetworkSessionActive);
+            Assert.True(MMNetworkManager.IsHost);
+            Assert.True(NetworkServer.active);
+            Assert.NotNull(lead.NetworkProxy);
+            Assert.True(lead.NetworkProxy.isLocalPlayer);
+            Assert.Equal(lead.PlatformID.Value, lead.NetworkProxy.PersonaCreationParams.m_newPlatformId);
+            Assert.True(lead.IsNetworkHost);
+            Assert.Same(lead, PersonaManager.Instance().GameLobby.GetMemberByArrayIndex(0));
+        }
+
+        [Fact]
+        public void APeerJoiningTheHostedGameBecomesARemoteMemberOfTheLobby()
+        {
+            HostGame();
+            RemotePeer peer = new RemotePeer();
+
+            peer.Join(c_remotePlatformId);
+
+            Persona remote = PersonaManager.Instance().GetPersonaFromPlatformId(c_remotePlatformId);
+            Assert.NotNull(remote);
+            Assert.False(remote.IsLocal);
+            Assert.False(remote.IsNPC);
+            Assert.NotNull(remote.NetworkProxy);
+            Assert.Same(NetworkServer.connections[peer.m_client.connection.connectionId], remote.NetworkProxy.connectionToClient);
+            Assert.Equal(2, PersonaManager.Instance().GameLobby.MemberCount);
+
+            // The go of the host reaches the human members over their connections, the peer too.
+            MMNetworkManager.SendServerSaysGo();
+            Assert.True(MMNetworkManager.ServerSaysGo);
+            Assert.Contains((short)MessageType.ServerSaysGo, peer.m_received);
+
+            PersonaManager.Instance().GameLobby.SendRoster();
+            Assert.Contains((short)MessageType.GameLobbyRoster_NetShared, peer.m_received);
+            Assert.Contains((short)MessageType.GameLobbyRoster_NetAuthored, peer.m_received);
+        }
+
+        [Fact]
+        public void ThePeersSharedDataReachesItsPersonaOnTheHost()
+        {
+            HostGame();
+            RemotePeer peer = new RemotePeer();
+            peer.Join(c_remotePlatformId);
+            Persona remote = PersonaManager.Instance().GetPersonaFromPlatformId(c_remotePlatformId);
+            uint netId = remote.NetworkInstanceId.Value;
+
+            // The persona as its own machine keeps it: the authority over its shared data.
+            DataAccessManager peersData = new DataAccessManager(DataOwnerType.Persona, () => c_remotePlatformId, () => netId, () => true, () => c_remotePlatformId);
+            peersData.Initialise();
+            peersData.GetDAO<DAOLobby>().FELobbyGroupID = 109775240917UL;
+            peersData.Write(DataAccessPropertyFlags.NetworkShared, true);
+            DONetworked shared = (DONetworked)peersData.DataObjectArray[(int)DataObjectTypes.NetworkShared];
+            peer.m_client.Send((short)MessageType.ClientPersonaUpdated_NetShared, shared.NetworkDataBlob);
+
+            Assert.Equal(109775240917UL, remote.GetDAO<DAOLobby>().FELobbyGroupID);
+        }
+
+        [Fact]
+        public void GameSubsystemMessagesGoFromAPeerToTheHostAndFromTheHostToThePeers()
+        {
+            HostGame();
+            RemotePeer peer = new RemotePeer();
+            peer.Join(c_remotePlatformId);
+            GameSubsystemManager subsystems = GameSubsystemManager.Instance();
+            subsystems.Register<RecordingSubsystem>(GameSubsystemGroup.NetworkedLevel);
+            subsystems.InitGroup(GameSubsystemGroup.NetworkedLevel);
+            subsystems.StartNetworking();
+            // The peer runs the same game: its client takes the game's handler for these messages.
+            short subsystemMessage = (short)MessageType.GameSubsystemMessage;
+            peer.m_client.RegisterHandler(subsystemMessage, NetworkManager.singleton.client.handlers[subsystemMessage]);
+            RecordingSubsystem subsystem = subsystems.GetActiveSubsystem<RecordingSubsystem>();
+
+            NetworkUtils.Writer toHost = subsystem.StartNetworkMessage();
+            toHost.Write("request");
+            toHost.WritePackedVector3(new Vector3(1.5f, -2.25f, 300.125f));
+            subsystem.SendNetworkMessageToHost(7, toHost);
+
+            NetworkUtils.Writer toPeers = subsystem.StartNetworkMessage();
+            toPeers.Write("notify");
+            toPeers.WritePackedVector3(new Vector3(-4f, 0.001f, 12f));
+            subsystem.SendNetworkMessageToClients(9, toPeers);
+
+            // The host's own message comes back to it alone, the host's to the peers reaches the peer.
+            Assert.Equal(new uint[] { 7, 9 }, subsystem.m_commands);
+            Assert.Equal(new[] { "request", "notify" }, subsystem.m_texts);
+            Assert.Equal(new Vector3(1.5f, -2.25f, 300.125f), subsystem.m_positions[0]);
+            Assert.Equal(new Vector3(-4f, 0.001f, 12f), subsystem.m_positions[1]);
+        }
+
+        [Fact]
+        public void APeerThatLeavesIsMarkedAsLostOnTheHost()
+        {
+            HostGame();
+            RemotePeer peer = new RemotePeer();
+            peer.Join(c_remotePlatformId);
+            Persona remote = PersonaManager.Instance().GetPersonaFromPlatformId(c_remotePlatformId);
+
+            peer.m_client.Disconnect();
+            EngineLoop.RunFrame();
+
+            Assert.True(remote.LostConnection);
+            Assert.Equal(NetworkInstanceId.Invalid, remote.NetworkInstanceId);
+            Assert.Single(NetworkServer.objects);
+        }
+
+        [Fact]
+        public void HostingAgainAfterTheSessionStoppedGivesTheLeadItsNewPlayer()
+        {
+            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+            HostGame();
+            MMNetworkProxy first = lead.NetworkProxy;
+
+            MMNetworkManager.StopMMNetworkGameSession(true);
+            Assert.False(MMNetworkManager.NetworkSessionActive);
+            Assert.False(NetworkServer.active);
+            HostGame();
+
+            Assert.NotNull(lead.NetworkProxy);
+            Assert.NotSame(first, lead.NetworkProxy);
+            Assert.Equal(lead.NetworkProxy.netId, lead.NetworkInstanceId);
+        }
+
+        [Fact]
+        public void HostingWithoutAPlayerWhoPressedStartStartsNothing()
+        {
+            PersonaManager.Instance().Clean();
+
+            MMNetworkManager.StartMMGameServer(Gameplay.ELevelType.Track, false);
+
+            Assert.False(MMNetworkManager.NetworkSessionActive);
+            Assert.False(NetworkServer.active);
+        }
+
+        [Fact]
+        public void JoiningAnAddressWhereNobodyHostsEndsDisconnected()
+        {
+            MMNetworkManager.StartMMGameClient("localhost", 7777);
+            Assert.Equal(MMNetworkManager.MMClientState.Starting, MMNetworkManager.MMClientGetState());
+
+            EngineLoop.RunFrame();
+
+            Assert.Equal(MMNetworkManager.MMClientState.Disconnected, MMNetworkManager.MMClientGetState());
+        }
+
+        [Fact]
+        public void TheLeadsProgressSavedInOneRunIsLoadedInTheNext()
+        {
+            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+            DAOPlayerProgression progression = lead.GetDAO<DAOPlayerProgression>();
+            progression.XP = 1234;
+            progression.Level = 7;
+            lead.TriggerCloudSave();
+
+            Persona nextRun = NewLeadPersona();
+
+            Assert.NotSame(lead, nextRun);
+            Assert.True(nextRun.CloudLoaded);
+            Assert.Equal(1234, (int)nextRun.GetDAO<DAOPlayerProgression>().XP);
+            Assert.Equal(7, (int)nextRun.GetDAO<DAOPlayerProgression>().Level);
+        }
+    }
+}
