@@ -1,13 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Engine;
 using Engine.Achievements;
 using Engine.DataAccessSystem;
 using Engine.UI;
 using Gameplay.Progression;
 using Multiplayer;
+using OnlineServer;
+using OnlineServices;
+using OnlineServices.Contracts;
 using Player;
 using Steamworks;
 using UI;
@@ -29,6 +34,7 @@ namespace Game.Tests
         private const string c_remotePlatformId = "76561190000000002";
 
         private readonly string m_userProfile;
+        private OnlineServiceServer m_server;
         private readonly string m_previousUserProfile;
 
         /// <summary>
@@ -71,9 +77,9 @@ namespace Game.Tests
             /// Connects to the host and asks for the player of its persona, with the creation
             /// parameters a peer's MMNetworkManager sends (its persona leads its machine).
             /// </summary>
-            public void Join(string platformId)
+            public void Join(string platformId, string hostAddress = "localhost")
             {
-                m_client.Connect("localhost", NetworkManager.singleton.networkPort);
+                m_client.Connect(hostAddress, NetworkManager.singleton.networkPort);
                 EngineLoop.RunFrame();
                 Assert.True(m_client.isConnected);
 
@@ -129,6 +135,10 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            if (m_server != null)
+            {
+                m_server.Dispose();
+            }
             if (MMNetworkManager.NetworkSessionActive)
             {
                 MMNetworkManager.StopMMNetworkGameSession(true);
@@ -173,10 +183,16 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The game asset scene with its loader holding these assets, loaded.
+        /// The game asset scene with its loader holding these assets, loaded (in place of any
+        /// loaded before).
         /// </summary>
         private static void LoadGameAssets(params ScriptableObject[] assets)
         {
+            GameAssetLoaderComponent earlier = UnityEngine.Object.FindObjectOfType<GameAssetLoaderComponent>();
+            if (earlier != null)
+            {
+                UnityEngine.Object.DestroyImmediate(earlier.gameObject);
+            }
             GameAssetSystem assetSystem = new GameAssetSystem();
             assetSystem.Initialise();
             GameAssetSystem.SetGameAssetsScene("GameAssets");
@@ -194,6 +210,75 @@ namespace Game.Tests
             personaManager.Clean();
             GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
             return personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstValidInputProvider());
+        }
+
+        /// <summary>
+        /// The online services on this machine (the code's Localhost server type), with this
+        /// player logged in.
+        /// </summary>
+        private void StartOnlineServices(string platformToken, string name)
+        {
+            ServiceCaller.InitialiseServerEnvironment(ServerType.Localhost);
+            m_server = new OnlineServiceServer();
+            m_server.OwnershipConfirmed = true;
+            m_server.Start();
+            LogIn(platformToken, name);
+        }
+
+        private static void LogIn(string platformToken, string name)
+        {
+            bool done = false;
+            Account.Login(AccountPlatformType.Steam, platformToken, name, "lng_player_title_default", 0, (bool ok, string error, LoginDetails details) => { done = true; });
+            RunUntil(() => done);
+            Assert.NotNull(Account.SessionToken);
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds.
+        /// </summary>
+        private static void RunUntil(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the game did not get there");
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>
+        /// An achievement as the game's assets describe it.
+        /// </summary>
+        private static AchievementDescription NewAchievement(string name, AchievementMonitor monitor, AchievementCounterIncrementType counter, uint objective)
+        {
+            AchievementDescription achievement = ScriptableObject.CreateInstance<AchievementDescription>();
+            achievement.name = name;
+            SetSerializedField(achievement, "m_valid", true);
+            SetSerializedField(achievement, "m_achievementReference", name.ToUpperInvariant());
+            AchievementCondition condition = new AchievementCondition();
+            condition.m_monitor = monitor;
+            SetSerializedField(achievement, "m_achievementCondition", condition);
+            AchievementObjective achievementObjective = new AchievementObjective();
+            achievementObjective.m_counterIncrementType = counter;
+            achievementObjective.m_objective = objective;
+            achievementObjective.m_notificationIncrement = 1;
+            SetSerializedField(achievement, "m_achievementObjective", achievementObjective);
+            return achievement;
+        }
+
+        /// <summary>
+        /// The achievement system takes the achievements of the loaded game assets; the event that
+        /// tells the modules the assets are loaded is delivered to it alone, as the other modules'
+        /// assets are not here.
+        /// </summary>
+        private static void LoadAchievements(params AchievementDescription[] achievements)
+        {
+            List<ScriptableObject> assets = new List<ScriptableObject>(achievements);
+            assets.Add(ScriptableObject.CreateInstance<AIProperties>());
+            assets.Add(ScriptableObject.CreateInstance<ProgressionProperties>());
+            LoadGameAssets(assets.ToArray());
+            typeof(AchievementSystem).GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(AchievementSystem.Instance(), null);
         }
 
         /// <summary>
@@ -379,6 +464,129 @@ namespace Game.Tests
             Assert.True(nextRun.CloudLoaded);
             Assert.Equal(1234, (int)nextRun.GetDAO<DAOPlayerProgression>().XP);
             Assert.Equal(7, (int)nextRun.GetDAO<DAOPlayerProgression>().Level);
+        }
+        [Fact]
+        public void AGameHostedThroughTheOnlineServicesIsFoundByASearchAndJoinedAtItsAddress()
+        {
+            StartOnlineServices("ticket-host", "Host");
+            GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
+            lobby.ActivateLobby(null);
+            lobby.OpenLobby();
+            MMNetworkManager.StartMMGameServer(Gameplay.ELevelType.Track, true);
+            Assert.True(MMNetworkManager.MatchmakingProvider.IsRunning());
+
+            // The searching player's machine: its own session and its own server browser.
+            ServerBrowserProvider_OnlineServices search = new ServerBrowserProvider_OnlineServices();
+            LogIn("ticket-search", "Searcher");
+            search.StartGameSearch(Gameplay.ELevelType.Track.ToString());
+            RunUntil(() =>
+            {
+                search.Update(Time.deltaTime);
+                return search.GetAvailableGames().Count > 0;
+            });
+
+            IAvailableGame game = search.GetAvailableGames()[0];
+            Assert.Equal(Environment.UserName, game.Description);
+            RemotePeer peer = new RemotePeer();
+            peer.Join(c_remotePlatformId, game.Host);
+            Assert.NotNull(PersonaManager.Instance().GetPersonaFromPlatformId(c_remotePlatformId));
+        }
+
+        [Fact]
+        public void TheNetworkStateTakesTheHostsGameLobbyFromTheMatchmakingResult()
+        {
+            StartOnlineServices("ticket-a", "Player A");
+            string first = Account.SessionToken;
+            LogIn("ticket-b", "Player B");
+            string second = Account.SessionToken;
+            NetworkStateController networkState = NetworkStateController.Instance();
+
+            MatchmakingResult alone = null;
+            Matchmaking.Matchmake(first, "1001", "2001", "race", GameRuleSet.Race, RankingType.NotRanked, 2, 0, false, HostAssignmentType.ServerAssigned, TimeoutOverrideType.Normal,
+                (bool ok, string error, MatchmakingResult details) => { alone = details; });
+            RunUntil(() => alone != null);
+            networkState.SetMatchMakingResult(alone);
+            Assert.True(networkState.IsMatchMakingResultReceived());
+            Assert.False(networkState.IsGameAvailable());
+            Assert.True(networkState.IsGameAvailable(true));
+
+            MatchmakingResult matched = null;
+            Matchmaking.Matchmake(second, "1002", "2002", "race", GameRuleSet.Race, RankingType.NotRanked, 1, 0, false, HostAssignmentType.ServerAssigned, TimeoutOverrideType.Normal,
+                (bool ok, string error, MatchmakingResult details) => { matched = details; });
+            RunUntil(() => matched != null);
+            networkState.SetMatchMakingResult(matched);
+
+            Assert.True(networkState.IsGameAvailable());
+            Assert.Equal(2001UL, networkState.FindGameLobbyToJoin());
+            Assert.Equal(3, networkState.GetNumPlayersInMatchMakingResult());
+        }
+
+        [Fact]
+        public void AchievementsCountTheLeadsEventsUpToTheirObjective()
+        {
+            AchievementDescription tutorial = NewAchievement("AchievementDescriptionTutorial", AchievementMonitor.TutorialCompleted, AchievementCounterIncrementType.increment, 1);
+            AchievementDescription vehicles = NewAchievement("AchievementDescriptionVehicles", AchievementMonitor.MatchCompletedOnlineWithVehicle, AchievementCounterIncrementType.bitfieldCount, 3);
+            LoadAchievements(tutorial, vehicles);
+            AchievementSystem achievements = AchievementSystem.Instance();
+            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+
+            achievements.Trigger(lead, AchievementMonitor.TutorialCompleted);
+            achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 2);
+            achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 5);
+
+            Assert.True(achievements.GetAchievementProgress(lead, tutorial).IsAchieved);
+            AchievementProgress vehicleProgress = achievements.GetAchievementProgress(lead, vehicles);
+            Assert.Equal(2u, vehicleProgress.CurrentProgressAsInt);
+            Assert.False(vehicleProgress.IsAchieved);
+            Assert.True(vehicleProgress.NeedsNotification);
+
+            achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 7);
+            Assert.True(vehicleProgress.IsAchieved);
+            Assert.Equal(2, lead.GetDAO<DAOAchievements>().ComputeNumberOfAchievedAchievements());
+        }
+
+        [Fact]
+        public void AnAchievementCountsAVehicleOnceAndOnlyTheLeadsEvents()
+        {
+            AchievementDescription vehicles = NewAchievement("AchievementDescriptionVehicles", AchievementMonitor.MatchCompletedOnlineWithVehicle, AchievementCounterIncrementType.bitfieldCount, 3);
+            LoadAchievements(vehicles);
+            AchievementSystem achievements = AchievementSystem.Instance();
+            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+            Persona guest = PersonaManager.Instance().NewLocalPersona(new Player.PlatformID("76561190000000003"), null, -1);
+
+            achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 4);
+            achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 4);
+            achievements.Trigger(guest, AchievementMonitor.MatchCompletedOnlineWithVehicle, 1);
+
+            Assert.Equal(1u, achievements.GetAchievementProgress(lead, vehicles).CurrentProgressAsInt);
+            Assert.Equal(0u, achievements.GetAchievementProgress(guest, vehicles).CurrentProgressAsInt);
+        }
+
+        [Fact]
+        public void AnAchievementsProgressSavedInOneRunIsLoadedInTheNext()
+        {
+            AchievementDescription vehicles = NewAchievement("AchievementDescriptionVehicles", AchievementMonitor.MatchCompletedOnlineWithVehicle, AchievementCounterIncrementType.bitfieldCount, 3);
+            LoadAchievements(vehicles);
+            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+            AchievementSystem.Instance().Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 3);
+            lead.TriggerCloudSave();
+
+            Persona nextRun = NewLeadPersona();
+
+            Assert.Equal(1u, AchievementSystem.Instance().GetAchievementProgress(nextRun, vehicles).CurrentProgressAsInt);
+        }
+
+        [Fact]
+        public void ADataTypeIsFoundByTheKeyThatAnotherRunGivesItsName()
+        {
+            // Another run, or a peer, names the type by a key made from its name alone.
+            int key = unchecked((int)2166136261u);
+            foreach (char c in "Player.DAOLobby")
+            {
+                key = unchecked((int)(((uint)key ^ c) * 16777619u));
+            }
+
+            Assert.Equal(typeof(DAOLobby), DataAccessManager.GetDAOTypeFromTypeHashCode(key));
         }
     }
 }
