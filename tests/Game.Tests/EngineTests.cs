@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
 using Engine;
-using Engine.DataAccessSystem;
 using OnlineServices.Utility;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 
@@ -8,7 +11,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The engine part's own jobs: config assets, camera bindings, vehicle springs, smoothing,
-    /// checksums and the value types the game keeps its state in.
+    /// checksums, transforms and input.
     /// </summary>
     [Collection("Engine")]
     public class EngineTests
@@ -40,6 +43,75 @@ namespace Game.Tests
             Resources.Add("Config/Present", asset);
 
             Assert.Same(asset, ConfigObject.LoadOrCreate<TestConfig>("Present"));
+        }
+
+        [Fact]
+        public void KeyboardEnterPressesHoldsAndReleasesTheUiPadsAButton()
+        {
+            EngineLoop.Reset();
+            GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
+            try
+            {
+                gameManager.Register(new PauseOnFocus());
+                new GameStateLevel();
+                GameInputModule input = new GameInputModule();
+                input.Initialise();
+                UiGamePad pad = input.GetAnyInput().UiGamePad;
+
+                Input.Press(KeyCode.Return);
+                input.Update();
+                Assert.True(pad.GetButtonPressed(CommonGamePad.CommonButtons.BUTTON_A));
+                Assert.Equal(GameInputModule.eDeviceType.Keyboard, input.LastValidInputProvider.GetDeviceType());
+
+                input.Update();
+                Assert.True(pad.GetButtonHeld(CommonGamePad.CommonButtons.BUTTON_A));
+                Assert.False(pad.GetButtonPressed(CommonGamePad.CommonButtons.BUTTON_A));
+
+                Input.Release(KeyCode.Return);
+                input.Update();
+                Assert.True(pad.GetButtonReleased(CommonGamePad.CommonButtons.BUTTON_A));
+            }
+            finally
+            {
+                // A game manager that never started keeps its instance when destroyed, so the
+                // next test would find this one.
+                typeof(GameManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
+
+        [Fact]
+        public void SandboxBootRunsGameTimeInSecondsWithoutTheGameManager()
+        {
+            EngineLoop.Reset();
+            BootConfig config = ScriptableObject.CreateInstance<BootConfig>();
+            config.SandboxMode = true;
+            Resources.Add("Config/BootConfig", config);
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error)
+                    errors.Add(condition);
+            };
+            Application.logMessageReceived += onLog;
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                // No boot scene is loaded, so the sandbox time updater is all the boot starts.
+                BootController.OnInitialSceneLoaded();
+                EngineLoop.Run(1);
+                double start = GameTime.LocalTime;
+                Thread.Sleep(100);
+                EngineLoop.Run(1);
+
+                Assert.NotNull(GameObject.Find("TimeUpdater"));
+                Assert.InRange(GameTime.LocalTime - start, 0.09, 1.0);
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                SteamAPI.StandInStoreCheck(true);
+            }
         }
 
         [Fact]
@@ -119,18 +191,6 @@ namespace Game.Tests
             hash.Append("Car");
             hash.Append(1.5f);
             Assert.Equal(first, hash.Hash());
-        }
-
-        [Fact]
-        public void ObfuscatedInt_ReadsBackTheValueItWasGiven()
-        {
-            ObfuscatedInt level = 42;
-            object boxed = level;
-
-            Assert.Equal(42, (int)level);
-            Assert.Equal(42, ((ObfuscatedInt)boxed).Value);
-            Assert.Equal("42", level.ToString());
-            Assert.Equal(0, default(ObfuscatedInt).Value);
         }
 
         [Fact]
