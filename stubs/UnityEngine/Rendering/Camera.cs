@@ -1,8 +1,9 @@
 // Stand-in for the engine's Camera. Plain: there is no display or GPU; a camera keeps its settings,
 // computes its view and projection from its transform and settings, maps between world, viewport
 // and screen points, keeps the command buffers attached to it, and, when rendered, sends its
-// scripts the render messages (OnPreCull, OnPreRender, OnPostRender, OnRenderImage) with
-// Camera.current set, running its command buffers in between.
+// scripts the render messages (OnPreCull, OnPreRender, OnPostRender, OnRenderImage), and the
+// scripts of the renderers it sees OnWillRenderObject, with Camera.current set, running its
+// command buffers in between.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.Rendering;
@@ -272,6 +273,7 @@ namespace UnityEngine
             try
             {
                 SendToScripts("OnPreCull");
+                SendWillRenderObject();
                 SendToScripts("OnPreRender");
                 RunCommandBuffers();
                 SendToScripts("OnPostRender");
@@ -290,6 +292,24 @@ namespace UnityEngine
             {
                 if (camera != null && camera.isActiveAndEnabled)
                     camera.Render();
+            }
+        }
+
+        /// <summary>
+        /// Tells the scripts on each enabled renderer in the camera's culling mask that the camera is
+        /// about to draw it.
+        /// </summary>
+        private void SendWillRenderObject()
+        {
+            foreach (Renderer renderer in FindObjectsOfType<Renderer>())
+            {
+                if (!renderer.enabled || !renderer.gameObject.activeInHierarchy || (cullingMask & (1 << renderer.gameObject.layer)) == 0)
+                    continue;
+                foreach (MonoBehaviour behaviour in renderer.GetComponents<MonoBehaviour>())
+                {
+                    if (behaviour.isActiveAndEnabled)
+                        EngineLoop.Send(behaviour, "OnWillRenderObject");
+                }
             }
         }
 
