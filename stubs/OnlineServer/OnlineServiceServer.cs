@@ -7,6 +7,7 @@
 // is refused here, unless a test's own call sets OwnershipConfirmed.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -56,7 +57,10 @@ namespace OnlineServer
         }
 
         private readonly object m_lock = new object();
-        private readonly HttpListener m_listener = new HttpListener();
+        /// <summary>How long Start waits for the port while another process's server holds it.</summary>
+        private static readonly TimeSpan c_portWait = TimeSpan.FromSeconds(60);
+
+        private HttpListener m_listener = new HttpListener();
         private readonly int m_port;
         private Thread m_thread;
 
@@ -95,11 +99,30 @@ namespace OnlineServer
             get { lock (m_lock) { return new List<string>(m_activeRaceKeys); } }
         }
 
+        /// <summary>
+        /// Starts listening. The port is this machine's one for the code's Localhost address, so
+        /// the server of another process (another test run) may hold it for a while: the start
+        /// waits until it is free.
+        /// </summary>
         public void Start()
         {
-            m_listener.Prefixes.Add("http://localhost:" + m_port + "/");
-            m_listener.Prefixes.Add("http://127.0.0.1:" + m_port + "/");
-            m_listener.Start();
+            Stopwatch waited = Stopwatch.StartNew();
+            while (true)
+            {
+                m_listener.Prefixes.Add("http://localhost:" + m_port + "/");
+                m_listener.Prefixes.Add("http://127.0.0.1:" + m_port + "/");
+                try
+                {
+                    m_listener.Start();
+                    break;
+                }
+                catch (HttpListenerException) when (waited.Elapsed < c_portWait)
+                {
+                    m_listener.Close();
+                    m_listener = new HttpListener();
+                    Thread.Sleep(50);
+                }
+            }
             m_thread = new Thread(Serve) { IsBackground = true, Name = "OnlineServiceServer" };
             m_thread.Start();
         }
