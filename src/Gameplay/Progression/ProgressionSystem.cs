@@ -31,7 +31,6 @@ namespace Gameplay.Progression
             Match,
             LevelUp,
             Box,
-            Purchase,
             Achievement,
             EventReward,
             PromotionPrize,
@@ -50,10 +49,6 @@ namespace Gameplay.Progression
             public int m_amount;
             public AwardReason m_reason;
             public string m_awardId;
-
-            public AwardDescription()
-            {
-            }
 
             public AwardDescription(AwardType type, int amount, AwardReason reason, string awardId = null)
             {
@@ -79,7 +74,6 @@ namespace Gameplay.Progression
         private UnlockDescriptionTreeHelper.TreeNode m_unlockDescriptionsTreeForBoxes = new UnlockDescriptionTreeHelper.TreeNode();
 
         private GameRewardGenerator m_rewardGenerator;
-        private bool m_isEventComplete = true;
 
         public ProgressionSystem()
         {
@@ -173,11 +167,6 @@ namespace Gameplay.Progression
             get { return m_scoringConstants; }
         }
 
-        public ProgressionRewardData RewardData
-        {
-            get { return m_rewardData; }
-        }
-
         public void OnLoginDataReceived(OnlineServices.Contracts.LoginDetails details)
         {
             m_configurationData = details.GameConfigurationData;
@@ -194,11 +183,12 @@ namespace Gameplay.Progression
         }
 
         /// <summary>
-        /// True when the awards of the last event have all been given.
+        /// True when the awards of the last event have all been given: Award gives each one at
+        /// once, so none is ever waiting.
         /// </summary>
         public bool IsEventComplete
         {
-            get { return m_isEventComplete; }
+            get { return true; }
         }
         #endregion
 
