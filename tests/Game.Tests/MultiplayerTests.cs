@@ -34,8 +34,8 @@ namespace Game.Tests
         private const string c_remotePlatformId = "76561190000000002";
 
         private readonly string m_userProfile;
-        private OnlineServiceServer m_server;
         private readonly string m_previousUserProfile;
+        private OnlineServiceServer m_server;
 
         /// <summary>
         /// A subsystem of the networked level that keeps what reaches it.
@@ -363,7 +363,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GameSubsystemMessagesGoFromAPeerToTheHostAndFromTheHostToThePeers()
+        public void GameSubsystemMessagesGoToTheHostAndFromTheHostToThePeers()
         {
             HostGame();
             RemotePeer peer = new RemotePeer();
@@ -387,7 +387,8 @@ namespace Game.Tests
             toPeers.WritePackedVector3(new Vector3(-4f, 0.001f, 12f));
             subsystem.SendNetworkMessageToClients(9, toPeers);
 
-            // The host's own message comes back to it alone, the host's to the peers reaches the peer.
+            // The message to the host goes through the host's own client to its server; the one to
+            // the peers reaches the peer's client and not the host's.
             Assert.Equal(new uint[] { 7, 9 }, subsystem.m_commands);
             Assert.Equal(new[] { "request", "notify" }, subsystem.m_texts);
             Assert.Equal(new Vector3(1.5f, -2.25f, 300.125f), subsystem.m_positions[0]);
