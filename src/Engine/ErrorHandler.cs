@@ -75,6 +75,8 @@ namespace Engine
             m_mainThread = Thread.CurrentThread;
 
             LoadOptions();
+
+            Application.logMessageReceivedThreaded += HandleLog;
         }
 
         public void LoadOptions()
@@ -90,6 +92,7 @@ namespace Engine
 
         public override void OnGameManagerDestroy()
         {
+            Application.logMessageReceivedThreaded -= HandleLog;
             s_instance = null;
         }
 

@@ -822,6 +822,74 @@ namespace Game.Tests
             Assert.Empty(s_errors);
         }
 
+        /// <summary>The error prompt page as the ui scenes hold it, with what the popup system reads.</summary>
+        private class ErrorPromptPage : Engine.UI.PopupPage
+        {
+            public override int GetPageId()
+            {
+                return UI.PP_PromptError.c_pageId;
+            }
+        }
+
+        [Fact]
+        public void ErrorHandler_ShowsALoggedErrorInAPopupUntilContinuedAndNoMoreOnceSuppressed()
+        {
+            BootConfig bootConfig = Asset<BootConfig>("BootConfig");
+            bootConfig.ErrorHandlerOptions.PopupOnError = true;
+            bootConfig.ErrorHandlerOptions.PauseOnPopup = false;
+            StartGame(bootConfig);
+            // The popup system of the ui scene, whose persistent group loads the error prompt.
+            SceneManager.RegisterScene("ui", () =>
+            {
+                new GameObject("MenuSystem").AddComponent<Engine.UI.MenuSystem>();
+                new GameObject("OverlaySystem").AddComponent<Engine.UI.OverlaySystem>();
+                GameObject popupSystem = new GameObject("PopupSystem");
+                popupSystem.AddComponent<Engine.UI.PopupSystem>();
+                GameObject persistent = new GameObject("Persistent");
+                persistent.transform.SetParent(popupSystem.transform);
+                Engine.UI.UiLoadingGroup group = persistent.AddComponent<Engine.UI.UiLoadingGroup>();
+                SetSerialized(group, "m_loadGroup", Engine.UI.UiLoadingGroup.ELoadGroup.Persistent);
+                SetSerialized(group, "m_requiredScenes", new List<string> { "PP_PromptError" });
+            });
+            SceneManager.RegisterScene("PP_PromptError", () => new GameObject("PP_PromptError").AddComponent<ErrorPromptPage>());
+            try
+            {
+                RunUntilAssetsLoaded();
+                RunUntil(() => Engine.UI.PopupSystem.IsReady());
+                Engine.UI.PopupSystem popups = Engine.UI.PopupSystem.Instance();
+                ErrorHandler errors = ErrorHandler.Instance();
+
+                Debug.LogWarning("Wheel warning");
+                Assert.False(popups.IsPopupOpenOrQueued());
+
+                Debug.LogError("Wheel lost");
+                Assert.True(popups.IsPopupOpen());
+                Engine.UI.PopupPage page = (Engine.UI.PopupPage)popups.GetPageById(UI.PP_PromptError.c_pageId);
+                Engine.UI.PopupData shown = page.Data;
+                Assert.Contains("[Error] Wheel lost", shown.TextBody);
+                Assert.Contains("Current State : GameState", shown.TextBody);
+
+                // One error at a time: the next waits until this one is answered.
+                Debug.LogError("Wheel lost again");
+                Assert.Same(shown, page.Data);
+
+                errors.CallbackContinue();
+                RunUntil(() => !popups.IsPopupOpen());
+                Debug.LogError("Wheel lost");
+                Assert.True(popups.IsPopupOpen());
+
+                errors.CallbackSuppress();
+                RunUntil(() => !popups.IsPopupOpen());
+                Debug.LogError("Wheel lost, third time");
+                Assert.False(popups.IsPopupOpenOrQueued());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.All(s_errors, error => Assert.StartsWith("Wheel lost", error));
+        }
+
         #region The game, booted as the start boots it
 
         /// <summary>
@@ -946,8 +1014,9 @@ namespace Game.Tests
         /// <summary>
         /// Boots the game as the start does, past the store check, with what the scenes it loads
         /// hold: the root scene's objects (the sound engine's object among them), the ui scene's
-        /// menu and overlay systems, and a GameAssets scene whose loader holds the assets that the
-        /// modules read when assets load, with the test's own. Returns before the first frame.
+        /// menu, overlay and popup systems, and a GameAssets scene whose loader holds the assets
+        /// that the modules read when assets load, with the test's own (its config objects go to
+        /// Resources, where the game loads them). Returns before the first frame.
         /// </summary>
         private static void StartGame(params ScriptableObject[] assets)
         {
@@ -977,7 +1046,14 @@ namespace Game.Tests
                 loaderAssets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
             if (!Array.Exists(assets, a => a is Gameplay.GameModeSpecificProperties))
                 loaderAssets.Add(Asset<Gameplay.GameModeSpecificProperties>("GameModes"));
-            loaderAssets.AddRange(assets);
+            foreach (ScriptableObject asset in assets)
+            {
+                // The game reads its config objects from Resources, the rest from the loader.
+                if (asset is ConfigObject)
+                    Resources.Add("Config/" + asset.name, asset);
+                else
+                    loaderAssets.Add(asset);
+            }
 
             EnginePlayer.RegisterScenes();
             Type gameManager = typeof(GameManager);
@@ -992,6 +1068,7 @@ namespace Game.Tests
             {
                 new GameObject("MenuSystem").AddComponent<Engine.UI.MenuSystem>();
                 new GameObject("OverlaySystem").AddComponent<Engine.UI.OverlaySystem>();
+                new GameObject("PopupSystem").AddComponent<Engine.UI.PopupSystem>();
             });
             SceneManager.RegisterScene("GameAssets", () =>
             {
