@@ -890,6 +890,112 @@ namespace Game.Tests
             Assert.All(s_errors, error => Assert.StartsWith("Wheel lost", error));
         }
 
+        [Fact]
+        public void ConfigContext_SavesTheVideoSettingsAndTheNextBootReadsAndAppliesThem()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "engine-jobs-" + Guid.NewGuid().ToString("N"));
+            string userProfile = Environment.GetEnvironmentVariable("USERPROFILE");
+            Environment.SetEnvironmentVariable("USERPROFILE", home);
+            UI.VideoSettingsProperties video = Asset<UI.VideoSettingsProperties>("VideoSettings");
+            UI.SettingsValuesElement dim = new UI.SettingsValuesElement();
+            SetSerialized(dim, "m_id", 5);
+            SetSerialized(dim, "m_value", 1.0f);
+            UI.SettingsValuesElement bright = new UI.SettingsValuesElement();
+            SetSerialized(bright, "m_id", 7);
+            SetSerialized(bright, "m_value", 1.4f);
+            video.VideoSettingsArray[(int)UI.VideoSettingsProperties.EVideoSettings.Brightness].SettingValues.Array = new[] { dim, bright };
+            try
+            {
+                StartGame(video);
+                RunUntilAssetsLoaded();
+                DAOConfig config = ConfigContext.Instance().GetDAO();
+                Assert.Equal(5, config.BrightnessID);
+                Assert.Equal(1.0f, Engine.Graphics.PostProcessEffect_TonemappingColourGrading.s_brightnessmultiplier);
+                Assert.NotEqual("PC Custom", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+
+                config.BrightnessID = 7;
+                config.qualityID = 4;
+                ConfigContext.Instance().Save();
+                EndGame();
+
+                StartGame(video);
+                RunUntilAssetsLoaded();
+                Assert.Equal(7, ConfigContext.Instance().GetDAO().BrightnessID);
+                Assert.Equal(1.4f, Engine.Graphics.PostProcessEffect_TonemappingColourGrading.s_brightnessmultiplier);
+                Assert.Equal("PC Custom", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+            }
+            finally
+            {
+                EndGame();
+                Environment.SetEnvironmentVariable("USERPROFILE", userProfile);
+                if (Directory.Exists(home))
+                    Directory.Delete(home, true);
+            }
+            Assert.Empty(s_errors);
+        }
+
+        /// <summary>A light with its quality settings, as a level scene holds it.</summary>
+        private static Light SceneLight(string name, Engine.Graphics.LightQuality.EPriority priority, Engine.Graphics.LightQuality.EShadowMode shadows)
+        {
+            GameObject lamp = new GameObject(name);
+            Light light = lamp.AddComponent<Light>();
+            Engine.Graphics.LightQuality quality = new Engine.Graphics.LightQuality();
+            quality.Priority = priority;
+            quality.ShadowMode = shadows;
+            SetSerialized(lamp.AddComponent<Engine.Graphics.NonFXLightQuality>(), "m_lightQuality", quality);
+            return light;
+        }
+
+        [Fact]
+        public void LightManager_LetsOnTheLightsThatTheChosenQualityAllowsWithHardShadowsOnTheLowestProfile()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Lamps", () =>
+            {
+                SceneLight("Sun", Engine.Graphics.LightQuality.EPriority.AlwaysShow, Engine.Graphics.LightQuality.EShadowMode.AlwaysSoft);
+                SceneLight("Street", Engine.Graphics.LightQuality.EPriority.High, Engine.Graphics.LightQuality.EShadowMode.SoftIfPossible);
+                SceneLight("Porch", Engine.Graphics.LightQuality.EPriority.Medium, Engine.Graphics.LightQuality.EShadowMode.HardIfPossible);
+                SceneLight("Candle", Engine.Graphics.LightQuality.EPriority.Low, Engine.Graphics.LightQuality.EShadowMode.Never);
+                SceneLight("Spare", Engine.Graphics.LightQuality.EPriority.AlwaysOff, Engine.Graphics.LightQuality.EShadowMode.Never);
+            });
+            try
+            {
+                RunUntilAssetsLoaded();
+                DAOConfig config = ConfigContext.Instance().GetDAO();
+                config.qualityID = 0;
+                config.ApplyNewVideoSettings();
+                Assert.Equal("PC Low", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+                GameManager.Instance().LoadScene("Lamps");
+                RunUntil(() => GameManager.Instance().IsSceneLoaded("Lamps"));
+                EngineLoop.RunFrame();
+
+                Light sun = GameObject.Find("Sun").GetComponent<Light>();
+                Light street = GameObject.Find("Street").GetComponent<Light>();
+                Assert.True(sun.enabled);
+                Assert.True(street.enabled);
+                Assert.False(GameObject.Find("Porch").GetComponent<Light>().enabled);
+                Assert.False(GameObject.Find("Candle").GetComponent<Light>().enabled);
+                Assert.False(GameObject.Find("Spare").GetComponent<Light>().enabled);
+                // The engine's first quality level is the lowest profile, which allows no soft shadow.
+                Assert.Equal(LightShadows.Hard, sun.shadows);
+                Assert.Equal(LightShadows.Hard, street.shadows);
+
+                config.qualityID = 2;
+                config.ApplyNewVideoSettings();
+                EngineLoop.RunFrame();
+
+                Assert.Equal("PC High", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+                Assert.True(GameObject.Find("Porch").GetComponent<Light>().enabled);
+                Assert.True(GameObject.Find("Candle").GetComponent<Light>().enabled);
+                Assert.False(GameObject.Find("Spare").GetComponent<Light>().enabled);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
         #region The game, booted as the start boots it
 
         /// <summary>
@@ -1031,9 +1137,12 @@ namespace Game.Tests
             localisation.LanguagesAudioArray[(int)Localisation.Languages.English] = "English(US)";
             localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
             localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
-            List<ScriptableObject> loaderAssets = new List<ScriptableObject>
+            List<ScriptableObject> loaderAssets = new List<ScriptableObject>();
+            ScriptableObject[] defaults =
             {
                 localisation,
+                Asset<Engine.Audio.AudioProperties>("Audio"),
+                Asset<Gameplay.GameModeSpecificProperties>("GameModes"),
                 Asset<UI.VideoSettingsProperties>("VideoSettings"),
                 Asset<Gameplay.CommonVehicleProperties>("CommonVehicle"),
                 Asset<Gameplay.Progression.ProgressionProperties>("Progression"),
@@ -1042,10 +1151,11 @@ namespace Game.Tests
                 Asset<UI.UiProperties>("Ui"),
                 Asset<Tutorials.TutorialProperties>("Tutorial"),
             };
-            if (!Array.Exists(assets, a => a is Engine.Audio.AudioProperties))
-                loaderAssets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
-            if (!Array.Exists(assets, a => a is Gameplay.GameModeSpecificProperties))
-                loaderAssets.Add(Asset<Gameplay.GameModeSpecificProperties>("GameModes"));
+            foreach (ScriptableObject asset in defaults)
+            {
+                if (!Array.Exists(assets, a => a.GetType() == asset.GetType()))
+                    loaderAssets.Add(asset);
+            }
             foreach (ScriptableObject asset in assets)
             {
                 // The game reads its config objects from Resources, the rest from the loader.
