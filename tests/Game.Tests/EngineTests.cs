@@ -996,6 +996,44 @@ namespace Game.Tests
             Assert.Empty(s_errors);
         }
 
+        [Fact]
+        public void PostProcessManager_GivesTheGameCameraTheDepthTexturesThatTheEffectsOfBothStagesNeed()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Showroom", () =>
+            {
+                GameObject showCamera = new GameObject("ShowCam");
+                showCamera.AddComponent<Camera>();
+                Engine.Graphics.PostProcessStack stack = showCamera.AddComponent<Engine.Graphics.PostProcessStack>();
+                stack.m_stackEnabled = true;
+                stack.m_globalSettings = Asset<Engine.Graphics.PostProcessStackGlobal>("GlobalPostProcess");
+            });
+            try
+            {
+                RunUntilAssetsLoaded();
+                GameManager.Instance().LoadScene("Showroom");
+                RunUntil(() => GameManager.Instance().IsSceneLoaded("Showroom"));
+                CameraManager cameras = CameraManager.Instance();
+                CameraLogicSceneCam showLogic = SceneCameraLogic("ShowCam");
+                cameras.SetCameraLogic(CameraID.GameCamera0, showLogic);
+                cameras.SetPostProcessLogic(CameraID.GameCamera0, showLogic.SceneCamera.AttachedPostProcessLogic);
+                cameras.EnableCamera(CameraID.GameCamera0);
+                Camera gameCamera = cameras.GetCamera(CameraID.GameCamera0).GetCameraObject();
+                Assert.Equal(DepthTextureMode.None, gameCamera.depthTextureMode);
+
+                EngineLoop.Run(2);
+
+                // Ambient occlusion before the transparent pass wants depth and normals; the
+                // temporal anti-aliasing after it wants depth and motion vectors.
+                Assert.Equal(DepthTextureMode.Depth | DepthTextureMode.DepthNormals | DepthTextureMode.MotionVectors, gameCamera.depthTextureMode);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
         #region The game, booted as the start boots it
 
         /// <summary>
