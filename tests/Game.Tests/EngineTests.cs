@@ -1139,11 +1139,17 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Shuts down the game a test booted, as the game manager does when it is destroyed, and
-        /// forgets what a game keeps in statics for its one run, so that the next boot starts afresh.
+        /// Shuts down the game a test booted, as the player does when it quits, and forgets what a
+        /// game keeps in statics for its one run, so that the next boot starts afresh.
         /// </summary>
         private static void EndGame()
         {
+            // The player quits: every script hears it and every object of the loaded scenes goes.
+            if (GameManager.Instance() != null && EngineLoop.IsRunning)
+            {
+                Application.Quit();
+                EngineLoop.RunFrame();
+            }
             if (GameManager.Instance() != null)
                 UnityEngine.Object.DestroyImmediate(GameManager.Instance().gameObject);
             Application.logMessageReceived -= KeepError;
