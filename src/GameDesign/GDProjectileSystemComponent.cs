@@ -48,6 +48,15 @@ namespace GameDesign
         /// </summary>
         public abstract float ProjectileSpeed { get; }
 
+        /// <summary>
+        /// After the weapon: the weapon hands the system its asset as it initialises, and activates
+        /// it in its update, before the system's own initialisation and update read them.
+        /// </summary>
+        public override int GetUpdateOrder()
+        {
+            return GDWeaponComponent.UpdateOrder + 1;
+        }
+
         public virtual void Activate()
         {
             m_isActive = true;
