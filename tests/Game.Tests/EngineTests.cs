@@ -1,17 +1,21 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Engine;
 using OnlineServices.Utility;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
     /// The engine part's own jobs: config assets, camera bindings, vehicle springs, smoothing,
-    /// checksums, transforms and input.
+    /// checksums, transforms and input; and the engine modules as the game manager runs them.
     /// </summary>
     [Collection("Engine")]
     public class EngineTests
@@ -19,6 +23,79 @@ namespace Game.Tests
         private class TestConfig : ConfigObject
         {
             public int m_value = 7;
+        }
+
+        /// <summary>A module that says which of the game manager's calls it hears, and when.</summary>
+        private abstract class ProbeModule : GameModule
+        {
+            public static List<string> s_heard = new List<string>();
+
+            protected abstract string Name { get; }
+
+            public override void Initialise() { s_heard.Add(Name + " initialise"); }
+            public override void OnSceneWillStartLoading(string scene) { s_heard.Add(Name + " will load " + scene); }
+            public override void OnSceneLoaded(string scene) { s_heard.Add(Name + " loaded " + scene); }
+            public override void OnSceneWillStartUnloading(string scene) { s_heard.Add(Name + " will unload " + scene); }
+            public override void OnSceneUnloaded(string scene) { s_heard.Add(Name + " unloaded " + scene); }
+            public override void OnGameManagerDestroy() { s_heard.Add(Name + " destroy"); }
+        }
+
+        private class ProbeA : ProbeModule { protected override string Name { get { return "A"; } } }
+        private class ProbeB : ProbeModule { protected override string Name { get { return "B"; } } }
+        private class ProbeC : ProbeModule { protected override string Name { get { return "C"; } } }
+
+        private class ProbeData : GameData
+        {
+            public override void Initialise() { ProbeModule.s_heard.Add("data initialise"); }
+            public override void OnGameManagerDestroy() { ProbeModule.s_heard.Add("data destroy"); }
+        }
+
+        /// <summary>A game state that logs its phases and takes some frames to leave.</summary>
+        private abstract class ProbeState : GameState
+        {
+            public static List<string> s_heard = new List<string>();
+            public int m_framesToDeactivate;
+            private int m_framesDeactivating;
+
+            public override bool IsDefaultStartupState() { return GetName() == "A"; }
+            public override void OnStartActivating(GameState previousState) { s_heard.Add(GetName() + " start activating after " + (previousState == null ? "none" : previousState.GetName())); }
+            public override void OnFinishedActivating(GameState previousState) { s_heard.Add(GetName() + " active"); }
+            public override void OnStartDeactivating(GameState nextState) { m_framesDeactivating = 0; s_heard.Add(GetName() + " start deactivating for " + nextState.GetName()); }
+            public override void OnNextStateChanged(GameState newNextState) { s_heard.Add(GetName() + " now deactivating for " + newNextState.GetName()); }
+            public override void OnCancelDeactivating() { s_heard.Add(GetName() + " cancel deactivating"); }
+            public override void OnFinishedDeactivating(GameState nextState) { s_heard.Add(GetName() + " inactive"); }
+
+            public override void UpdateDeactivating(GameState nextState)
+            {
+                HasFinishedDeactivating = ++m_framesDeactivating > m_framesToDeactivate;
+            }
+        }
+
+        private class StateA : ProbeState { public override string GetName() { return "A"; } }
+        private class StateB : ProbeState { public override string GetName() { return "B"; } }
+        private class StateC : ProbeState { public override string GetName() { return "C"; } }
+
+        /// <summary>A subsystem that logs its calls; this one updates only while the state is fully active.</summary>
+        private class ProbeSubsystem : GameSubsystem
+        {
+            public static List<string> s_heard = new List<string>();
+
+            protected virtual string Name { get { return "steady"; } }
+
+            public override void Initialise() { s_heard.Add(Name + " initialise"); }
+            public override void OnFinishedInitialising() { s_heard.Add(Name + " finished initialising"); }
+            public override void OnDestroy() { s_heard.Add(Name + " destroy"); }
+            public override void Update() { s_heard.Add(Name + " update"); }
+            public override void LateUpdate() { s_heard.Add(Name + " late update"); }
+            public override GameDesign.GDUpdateType GetRequiredUpdates() { return GameDesign.GDUpdateType.Update | GameDesign.GDUpdateType.LateUpdate; }
+        }
+
+        /// <summary>A subsystem that also updates while the game state changes.</summary>
+        private class TransitionProbeSubsystem : ProbeSubsystem
+        {
+            protected override string Name { get { return "eager"; } }
+            public override bool UpdateDuringStateTransitions() { return true; }
+            public override GameDesign.GDUpdateType GetRequiredUpdates() { return GameDesign.GDUpdateType.Update; }
         }
 
         [Fact]
@@ -222,5 +299,625 @@ namespace Game.Tests
             Assert.Equal(Mathf.PI * 0.5f, angle, 4);
             Assert.Equal(1.0f, axis.y, 4);
         }
+
+        [Fact]
+        public void GameAssets_RegisterTheAssetsSceneOnceAndFindThemByTypeAndBaseType()
+        {
+            LevelSetup arena = Asset<LevelSetup>("Arena");
+            LevelSetup track = Asset<LevelSetup>("Track");
+            LevelPropertiesTrack trackProperties = Asset<LevelPropertiesTrack>("Track_Properties");
+            StartGame(arena, track, trackProperties);
+            try
+            {
+                List<string> heard = new List<string>();
+                GameAssetSystem.AfterGameAssetsLoadedTriggered += () => heard.Add("after");
+                GameAssetSystem.OnGameAssetsLoaded += () => heard.Add("loaded");
+
+                RunUntil(() => GameAssetSystem.Instance() != null && GameAssetSystem.IsLoaded());
+                EngineLoop.Run(3);
+
+                Assert.True(SceneManager.GetSceneByName("GameAssets").isLoaded);
+                Assert.Equal(new[] { "loaded", "after" }, heard);
+                Assert.Equal(2, GameAssetSystem.GetAssetCount<LevelSetup>());
+                Assert.Equal(new ScriptableObject[] { arena, track }, GameAssetSystem.GetAssets<LevelSetup>());
+                Assert.Same(trackProperties, GameAssetSystem.GetAsset<LevelPropertiesBase>());
+                Assert.Null(GameAssetSystem.GetAsset<LevelPropertiesArena>());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void Localisation_TranslatesByIdFromTheLanguageFileAndSwitchesLanguage()
+        {
+            WriteLanguageFile("English", "MENU_PLAY", "Play", "MENU_QUIT", "Quit");
+            WriteLanguageFile("French", "MENU_PLAY", "Jouer", "MENU_QUIT", "Quitter");
+            StartGame();
+            try
+            {
+                RunUntil(() => Localisation.Instance() != null && Localisation.Instance().Properties != null);
+
+                Assert.Equal("Play", Localisation.GetTranslation("MENU_PLAY"));
+                Assert.Equal("<MENU_NONE>", Localisation.GetTranslation("MENU_NONE"));
+
+                Localisation.Instance().cmdSetLanguage(new[] { "French" });
+
+                Assert.Equal("Jouer", Localisation.GetTranslation("MENU_PLAY"));
+                Assert.Equal("Quitter", Localisation.GetTranslation("MENU_QUIT"));
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void LevelManager_LoadsTheLevelsScenesForItsGameModeThroughTheGameManagerAndUnloadsThem()
+        {
+            LevelSetup level = Asset<LevelSetup>("Canyon");
+            SetSerialized(level, "m_sceneReferences", new[] { "Assets/Levels/Canyon_Art.unity", "Assets/Levels/Canyon_Design.unity", "Assets/Levels/Canyon_Race.unity", "Assets/Levels/Canyon_TDM.unity" });
+            LevelPropertiesTrack properties = Asset<LevelPropertiesTrack>("Canyon_Properties");
+            Gameplay.GameModeSpecificProperties gameModes = Asset<Gameplay.GameModeSpecificProperties>("GameModes");
+            gameModes.RaceProperties.RequiredDesignLayers.Array = new[] { LevelLayer.Race };
+            StartGame(level, properties, gameModes);
+            SceneManager.RegisterScene("Canyon_Art", () => new GameObject("Terrain"));
+            try
+            {
+                RunUntil(() => LevelManager.Instance() != null && LevelManager.Instance().Initalised);
+                LevelLoadingContext.Instance().GameMode = Gameplay.EGameMode.Race;
+
+                Assert.True(LevelManager.Instance().LoadLevelByName("Canyon"));
+                Assert.False(LevelManager.Instance().IsLevelLoaded());
+                RunUntil(() => LevelManager.Instance().IsLevelLoaded());
+
+                Assert.True(GameManager.Instance().IsSceneLoaded("Canyon_Art"));
+                Assert.True(GameManager.Instance().IsSceneLoaded("Canyon_Design"));
+                Assert.True(GameManager.Instance().IsSceneLoaded("Canyon_Race"));
+                Assert.False(GameManager.Instance().IsSceneLoaded("Canyon_TDM"));
+                Assert.Equal("Canyon_Art", SceneManager.GetActiveScene().name);
+                Assert.Same(properties, LevelManager.Instance().GetCurrentLevelProperties());
+                Assert.Equal(1.0f, LevelManager.Instance().GetLoadingProgression());
+
+                LevelManager.Instance().UnloadLevel();
+                RunUntil(() => LevelManager.Instance().IsLevelUnloaded());
+
+                Assert.False(GameManager.Instance().IsSceneLoaded("Canyon_Art"));
+                Assert.False(GameManager.Instance().IsSceneLoaded("Canyon_Race"));
+                Assert.Null(GameObject.Find("Terrain"));
+                Assert.Null(LevelManager.Instance().GetCurrentLevel());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameManager_InitialisesByPhaseWithTheCallbacksBetweenAndShutsDownInReverse()
+        {
+            StartGame();
+            try
+            {
+                ProbeModule.s_heard = new List<string>();
+                List<string> heard = ProbeModule.s_heard;
+                GameManager.PreEngineModuleRegistration += () => GameManager.Instance().Register(new ProbeA());
+                GameManager.EngineModuleRegistration += () => GameManager.Instance().Register(new ProbeB());
+                GameManager.PostEngineModuleRegistration += () =>
+                {
+                    GameManager.Instance().Register(new ProbeC());
+                    GameManager.Instance().Register(new ProbeData());
+                };
+                GameManager.PreEngineInitCallback += () => heard.Add("pre-engine callback");
+                GameManager.PostEngineInitCallback += () => heard.Add("post-engine callback");
+                GameManager.PostGameInitCallback += () => heard.Add("post-game callback");
+
+                RunUntil(() => GameManager.Instance() != null);
+
+                Assert.Equal(new[] { "A initialise", "pre-engine callback", "B initialise", "post-engine callback", "C initialise", "data initialise", "post-game callback" }, heard.GetRange(0, 7));
+                Assert.NotNull(ConfigContext.Instance());
+                Assert.NotNull(LevelLoadingContext.Instance());
+
+                heard.Clear();
+                UnityEngine.Object.DestroyImmediate(GameManager.Instance().gameObject);
+
+                Assert.Equal(new[] { "data destroy", "C destroy", "B destroy", "A destroy" }, heard);
+                Assert.Null(GameManager.Instance());
+                Assert.Null(ConfigContext.Instance());
+                Assert.Null(LevelLoadingContext.Instance());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameManager_QueuesSceneLoadsAndUnloadsAndTellsModulesInOrderThenInReverse()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Extra", () => new GameObject("ExtraThing"));
+            try
+            {
+                RunUntil(() => GameManager.Instance() != null && GameManager.Instance().IsSceneLoaded("GameAssets") && GameManager.Instance().IsSceneLoaded("ui"));
+                EngineLoop.RunFrame();
+                GameManager gameManager = GameManager.Instance();
+                ProbeModule.s_heard = new List<string>();
+                gameManager.Register(new ProbeA());
+                gameManager.Register(new ProbeB());
+
+                float progress;
+                gameManager.LoadScene("Extra");
+                gameManager.LoadScene("Extra");
+                Assert.True(gameManager.IsSceneLoading("Extra", out progress));
+                Assert.False(gameManager.IsSceneLoaded("Extra"));
+                RunUntil(() => gameManager.IsSceneLoaded("Extra"));
+                EngineLoop.RunFrame();
+                Assert.False(gameManager.IsSceneLoading("Extra", out progress));
+                Assert.NotNull(GameObject.Find("ExtraThing"));
+
+                gameManager.UnloadScene("Extra");
+                Assert.True(gameManager.IsSceneUnloading("Extra"));
+                RunUntil(() => !gameManager.IsSceneUnloading("Extra"));
+
+                Assert.False(gameManager.IsSceneLoaded("Extra"));
+                Assert.Null(GameObject.Find("ExtraThing"));
+                Assert.Equal(new[]
+                {
+                    "A will load Extra", "B will load Extra", "A loaded Extra", "B loaded Extra",
+                    "B will unload Extra", "A will unload Extra", "B unloaded Extra", "A unloaded Extra",
+                }, ProbeModule.s_heard);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameStateManager_ChangesStateOverFramesDeactivatingTheCurrentBeforeActivatingTheNext()
+        {
+            ProbeState.s_heard = new List<string>();
+            GameStateManager states = new GameStateManager();
+            states.Initialise();
+            StateA a = new StateA();
+            StateB b = new StateB();
+            a.m_framesToDeactivate = 2;
+            states.RegisterGameState(a);
+            states.RegisterGameState(b);
+            states.OnFinishedProcessingPreloadedScenes();
+
+            states.Update();
+            Assert.Same(a, states.GetCurrentGameState());
+            Assert.True(a.IsFullyActive);
+            Assert.False(states.IsTransitioning());
+
+            states.TriggerStateChange<StateB>();
+            states.Update();
+            Assert.Equal(GameState.Status.Deactivating, a.CurrentStatus);
+            Assert.Same(b, states.GetNextGameState());
+            states.Update();
+            Assert.Same(a, states.GetCurrentGameState());
+            states.Update();
+
+            Assert.Same(b, states.GetCurrentGameState());
+            Assert.Same(a, states.GetPreviousGameState());
+            Assert.Equal(GameState.Status.Inactive, a.CurrentStatus);
+            Assert.Equal(GameState.Status.Activating, b.CurrentStatus);
+            states.Update();
+            Assert.True(b.IsFullyActive);
+            Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A inactive", "B start activating after A", "B active" }, ProbeState.s_heard);
+        }
+
+        [Fact]
+        public void GameStateManager_ARequestWhileDeactivatingRetargetsOrCancelsTheChange()
+        {
+            ProbeState.s_heard = new List<string>();
+            GameStateManager states = new GameStateManager();
+            states.Initialise();
+            StateA a = new StateA();
+            a.m_framesToDeactivate = 10;
+            states.RegisterGameState(a);
+            states.RegisterGameState(new StateB());
+            states.RegisterGameState(new StateC());
+            states.OnFinishedProcessingPreloadedScenes();
+            states.Update();
+
+            states.TriggerStateChange<StateB>();
+            states.Update();
+            states.TriggerStateChange<StateC>();
+            states.Update();
+            Assert.Equal("C", states.GetNextGameState().GetName());
+            states.TriggerStateChange<StateA>();
+            states.Update();
+            states.Update();
+
+            Assert.Same(a, states.GetCurrentGameState());
+            Assert.Null(states.GetNextGameState());
+            Assert.True(a.IsFullyActive);
+            Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A now deactivating for C", "A cancel deactivating", "A active" }, ProbeState.s_heard);
+        }
+
+        [Fact]
+        public void GameSubsystems_ComeAndGoWithTheirGroupAndUpdateOnlyWhenTheStateAllows()
+        {
+            ProbeSubsystem.s_heard = new List<string>();
+            GameStateManager states = new GameStateManager();
+            states.Initialise();
+            StateA a = new StateA();
+            a.m_framesToDeactivate = 10;
+            states.RegisterGameState(a);
+            states.RegisterGameState(new StateB());
+            states.OnFinishedProcessingPreloadedScenes();
+            states.Update();
+            GameSubsystemManager subsystems = new GameSubsystemManager();
+            subsystems.Initialise();
+            subsystems.Register<ProbeSubsystem>(GameSubsystemGroup.Racing);
+            subsystems.Register<TransitionProbeSubsystem>(GameSubsystemGroup.Racing);
+
+            subsystems.InitGroup(GameSubsystemGroup.Racing);
+            subsystems.InitGroup(GameSubsystemGroup.Racing);
+            Assert.True(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
+            Assert.NotNull(subsystems.GetActiveSubsystem<ProbeSubsystem>());
+            subsystems.Update();
+            subsystems.LateUpdate();
+            Assert.Equal(new[]
+            {
+                "steady initialise", "eager initialise", "steady finished initialising", "eager finished initialising",
+                "steady update", "eager update", "steady late update",
+            }, ProbeSubsystem.s_heard);
+
+            ProbeSubsystem.s_heard.Clear();
+            states.TriggerStateChange<StateB>();
+            states.Update();
+            subsystems.Update();
+            subsystems.LateUpdate();
+            Assert.Equal(new[] { "eager update" }, ProbeSubsystem.s_heard);
+
+            ProbeSubsystem.s_heard.Clear();
+            subsystems.DestroyGroup(GameSubsystemGroup.Racing);
+            subsystems.Update();
+            Assert.Equal(new[] { "eager destroy", "steady destroy" }, ProbeSubsystem.s_heard);
+            Assert.False(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
+            Assert.Null(subsystems.GetActiveSubsystem<ProbeSubsystem>());
+        }
+
+        /// <summary>
+        /// Boots the game with a scene of two cameras, loads it through the game manager and runs
+        /// until the camera manager has taken its cameras.
+        /// </summary>
+        private static CameraManager StartGameWithSceneCameras()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Vista", () =>
+            {
+                GameObject far = new GameObject("FarCam");
+                far.transform.position = new Vector3(10.0f, 5.0f, 0.0f);
+                far.AddComponent<Camera>();
+                GameObject near = new GameObject("NearCam");
+                near.transform.position = new Vector3(0.0f, 1.0f, -4.0f);
+                near.AddComponent<Camera>();
+            });
+            RunUntil(() => Engine.Audio.AudioSystem.IsInitialised());
+            GameManager.Instance().LoadScene("Vista");
+            RunUntil(() => GameManager.Instance().IsSceneLoaded("Vista"));
+            return CameraManager.Instance();
+        }
+
+        private static CameraLogicSceneCam SceneCameraLogic(string cameraName)
+        {
+            return CameraManager.Instance().FindSceneCameraLogic(GameObject.Find(cameraName).GetComponent<Camera>());
+        }
+
+        [Fact]
+        public void CameraManager_BlendsTheGameCameraBetweenSceneCamerasAndDropsThemWithTheirScene()
+        {
+            CameraManager cameras = StartGameWithSceneCameras();
+            try
+            {
+                Assert.True(cameras.GetCameraIndex("Vista.FarCam") >= EnumUtils.Count<CameraID>());
+                CameraLogicSceneCam far = SceneCameraLogic("FarCam");
+                CameraLogicSceneCam near = SceneCameraLogic("NearCam");
+                IRenderCamera gameCamera = cameras.GetCamera(CameraID.GameCamera0);
+
+                cameras.SetCameraLogic(CameraID.GameCamera0, far);
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(10.0f, 5.0f, 0.0f), gameCamera.GetTransform().Position);
+
+                LinearCameraTransition blend = new LinearCameraTransition("Blend");
+                cameras.SetCameraLogic(CameraID.GameCamera0, near, blend, 1.0f);
+                EngineLoop.Run(5);
+                Assert.InRange(blend.Tween, 0.01f, 0.99f);
+                Vector3 between = Vector3.Lerp(new Vector3(10.0f, 5.0f, 0.0f), new Vector3(0.0f, 1.0f, -4.0f), blend.Tween);
+                Assert.True(Vector3.Distance(between, gameCamera.GetTransform().Position) < 0.001f);
+                Assert.False(far.IsActive);
+
+                RunUntil(() => !cameras.GetCameraDirector(CameraID.GameCamera0).IsTransitioning);
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(0.0f, 1.0f, -4.0f), gameCamera.GetTransform().Position);
+                Assert.Same(near, cameras.GetCurrentCameraLogic(CameraID.GameCamera0));
+
+                GameManager.Instance().UnloadScene("Vista");
+                RunUntil(() => !GameManager.Instance().IsSceneLoaded("Vista"));
+                EngineLoop.RunFrame();
+
+                Assert.Equal(-1, cameras.GetCameraIndex("Vista.NearCam"));
+                Assert.Equal(EnumUtils.Count<CameraID>(), cameras.GetCameraCount());
+                Assert.IsType<CameraLogicSnapshot>(cameras.GetCurrentCameraLogic(CameraID.GameCamera0));
+                Assert.Equal(new Vector3(0.0f, 1.0f, -4.0f), gameCamera.GetTransform().Position);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void CameraManager_DisablingACameraDeactivatesItsLogicAndEnablingItActivatesItAgain()
+        {
+            CameraManager cameras = StartGameWithSceneCameras();
+            try
+            {
+                CameraLogicSceneCam far = SceneCameraLogic("FarCam");
+                cameras.SetCameraLogic(CameraID.GameCamera0, far);
+                cameras.EnableCamera(CameraID.GameCamera0);
+                Assert.True(far.IsActive);
+
+                cameras.DisableCamera(CameraID.GameCamera0);
+                Assert.False(far.IsActive);
+                Assert.False(cameras.GetCamera(CameraID.GameCamera0).IsEnabled());
+
+                cameras.EnableCamera(CameraID.GameCamera0);
+                Assert.True(far.IsActive);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void CameraManager_LetterboxesTheViewportsToTheGamesAspectRatioAndFollowsAWindowResize()
+        {
+            StartGame();
+            try
+            {
+                RunUntil(() => CameraManager.Instance() != null && CameraManager.Instance().GetCamera(CameraID.GameCamera0) != null);
+                CameraManager cameras = CameraManager.Instance();
+                Screen.SetResolution(1920, 1080, true);
+
+                cameras.SetSplitScreenMode(SplitScreenMode.SinglePlayer);
+
+                // 16:9 is narrower than the game's 43:18, so bars top and bottom.
+                float bars = (1.0f - (1920.0f / 1080.0f) / 2.3888888f) / 2.0f;
+                Rect game = cameras.GetCamera(CameraID.GameCamera0).GetViewport();
+                Assert.Equal(0.0f, game.x, 4);
+                Assert.Equal(bars, game.y, 4);
+                Assert.Equal(1.0f - 2.0f * bars, game.height, 4);
+                Assert.Equal(game, cameras.GetCamera(CameraID.UiCamera0).GetViewport());
+
+                Screen.SetResolution(2580, 1080, true);
+                EngineLoop.RunFrame();
+                Assert.Equal(new Rect(0.0f, 0.0f, 1.0f, 1.0f), cameras.GetCamera(CameraID.GameCamera0).GetViewport());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        #region The game, booted as the start boots it
+
+        /// <summary>
+        /// The text of the English and French language files, as the localisation tool writes
+        /// them: language, platform, entry count, then id and text pairs.
+        /// </summary>
+        private static void WriteLanguageFile(string language, params string[] idsAndTexts)
+        {
+            string folder = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
+            Directory.CreateDirectory(folder);
+            using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "language_" + language + ".lng"))))
+            {
+                writer.Write(language);
+                writer.Write("Win");
+                writer.Write(idsAndTexts.Length / 2);
+                foreach (string text in idsAndTexts)
+                    writer.Write(text);
+            }
+        }
+
+        /// <summary>
+        /// A data asset as a scene holds it: the engine fills every field it serializes when it
+        /// loads the asset (strings, arrays, lists and serializable classes), so none is null.
+        /// </summary>
+        private static T Asset<T>(string name) where T : ScriptableObject
+        {
+            T asset = ScriptableObject.CreateInstance<T>();
+            asset.name = name;
+            FillSerializedFields(asset, 0);
+            return asset;
+        }
+
+        private static void FillSerializedFields(object target, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(object) && type != typeof(UnityEngine.Object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                        continue;
+                    Type fieldType = field.FieldType;
+                    object value = field.GetValue(target);
+                    if (value == null)
+                    {
+                        if (fieldType == typeof(string))
+                            value = "";
+                        else if (fieldType.IsArray)
+                            value = Array.CreateInstance(fieldType.GetElementType(), 0);
+                        else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                            value = Activator.CreateInstance(fieldType);
+                        else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType)
+                            && fieldType.IsSerializable && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                            value = Activator.CreateInstance(fieldType, true);
+                        else
+                            continue;
+                        field.SetValue(target, value);
+                    }
+                    if (depth >= 8 || value is string || value is UnityEngine.Object || !fieldType.IsClass)
+                        continue;
+                    if (value is IEnumerable)
+                    {
+                        foreach (object element in (IEnumerable)value)
+                        {
+                            if (element != null && !(element is string) && !(element is UnityEngine.Object) && element.GetType().IsClass)
+                                FillSerializedFields(element, depth + 1);
+                        }
+                    }
+                    else
+                    {
+                        FillSerializedFields(value, depth + 1);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The errors and exceptions logged since the game started.</summary>
+        private static readonly List<string> s_errors = new List<string>();
+
+        private static void KeepError(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                s_errors.Add(condition + "\n" + stackTrace);
+        }
+
+        /// <summary>Sets a field that a scene or asset file would fill.</summary>
+        private static void SetSerialized(object target, string fieldName, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, fieldName);
+        }
+
+        private static void SetStatic(Type type, string fieldName, object value)
+        {
+            type.GetField(fieldName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
+        }
+
+        /// <summary>
+        /// Shuts down the game a test booted, as the game manager does when it is destroyed, and
+        /// forgets what a game keeps in statics for its one run, so that the next boot starts afresh.
+        /// </summary>
+        private static void EndGame()
+        {
+            if (GameManager.Instance() != null)
+                UnityEngine.Object.DestroyImmediate(GameManager.Instance().gameObject);
+            Application.logMessageReceived -= KeepError;
+            SetStatic(typeof(GameManager), "s_instance", null);
+            SetStatic(typeof(GameManager), "m_rootSceneLoaded", false);
+            SetStatic(typeof(GameManager), "m_firstUpdateHappened", false);
+            SetStatic(typeof(GameAssetSystem), "s_onAssetsLoadedDelegate", null);
+            SetStatic(typeof(GameAssetSystem), "s_afterAssetsLoadedDelegate", null);
+            Gameplay.GameModeSpecificProperties.s_assetReference = null;
+        }
+
+        /// <summary>
+        /// Boots the game as the start does, past the store check, with what the scenes it loads
+        /// hold: the root scene's objects (the sound engine's object among them), the ui scene's
+        /// menu and overlay systems, and a GameAssets scene whose loader holds the assets that the
+        /// modules read when assets load, with the test's own. Returns before the first frame.
+        /// </summary>
+        private static void StartGame(params ScriptableObject[] assets)
+        {
+            EndGame();
+            EngineLoop.Reset();
+            s_errors.Clear();
+            Application.logMessageReceived += KeepError;
+
+            LocalisationProperties localisation = Asset<LocalisationProperties>("Localisation");
+            localisation.LanguagesStrings[(int)Localisation.Languages.English] = "English";
+            localisation.LanguagesStrings[(int)Localisation.Languages.French] = "French";
+            localisation.LanguagesAudioArray[(int)Localisation.Languages.English] = "English(US)";
+            localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
+            localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+            List<ScriptableObject> loaderAssets = new List<ScriptableObject>
+            {
+                localisation,
+                Asset<UI.VideoSettingsProperties>("VideoSettings"),
+                Asset<Gameplay.CommonVehicleProperties>("CommonVehicle"),
+                Asset<Gameplay.Progression.ProgressionProperties>("Progression"),
+                Asset<LapToolProperties>("LapTool"),
+                Asset<GameDesign.GDSystemProperties>("GDSystem"),
+                Asset<UI.UiProperties>("Ui"),
+                Asset<Tutorials.TutorialProperties>("Tutorial"),
+            };
+            if (!Array.Exists(assets, a => a is Engine.Audio.AudioProperties))
+                loaderAssets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
+            if (!Array.Exists(assets, a => a is Gameplay.GameModeSpecificProperties))
+                loaderAssets.Add(Asset<Gameplay.GameModeSpecificProperties>("GameModes"));
+            loaderAssets.AddRange(assets);
+
+            EnginePlayer.RegisterScenes();
+            Type gameManager = typeof(GameManager);
+            SceneManager.RegisterScene(EnginePlayer.GameManagerSceneName, () =>
+            {
+                new GameObject("GameManager").AddComponent(gameManager);
+                new GameObject("OSDCamera").AddComponent<Camera>();
+                new GameObject("BootCamera").AddComponent<Camera>();
+                new GameObject("WwiseIntegration");
+            });
+            SceneManager.RegisterScene("ui", () =>
+            {
+                new GameObject("MenuSystem").AddComponent<Engine.UI.MenuSystem>();
+                new GameObject("OverlaySystem").AddComponent<Engine.UI.OverlaySystem>();
+            });
+            SceneManager.RegisterScene("GameAssets", () =>
+            {
+                GameAssetLoaderComponent loader = new GameObject("GameAssets").AddComponent<GameAssetLoaderComponent>();
+                SetSerialized(loader, "m_assets", loaderAssets.ToArray());
+            });
+
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                EngineLoop.RunInitializeOnLoadMethods(EnginePlayer.GameAssembly, RuntimeInitializeLoadType.BeforeSceneLoad);
+                SceneManager.LoadScene(EnginePlayer.BootSceneName);
+                EngineLoop.LoadPendingScenes();
+                EngineLoop.RunInitializeOnLoadMethods(EnginePlayer.GameAssembly, RuntimeInitializeLoadType.AfterSceneLoad);
+            }
+            finally
+            {
+                SteamAPI.StandInStoreCheck(true);
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds; fails after maxFrames.</summary>
+        private static void RunUntil(Func<bool> condition, int maxFrames = 300)
+        {
+            for (int frame = 0; frame < maxFrames; frame++)
+            {
+                if (condition())
+                    return;
+                EngineLoop.RunFrame();
+            }
+            Assert.True(condition(), "still waiting after " + maxFrames + " frames");
+        }
+
+        #endregion
     }
 }
