@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Engine;
 using Engine.UI;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -13,7 +15,7 @@ namespace Game.Tests
     /// assets and the choice of the frontend world scene.
     /// </summary>
     [Collection("Engine")]
-    public class UiTests
+    public class UiTests : IDisposable
     {
         private class TestPopupPage : PopupPage
         {
@@ -37,9 +39,11 @@ namespace Game.Tests
 
         private class TestMenuPage : MenuPage
         {
+            public int m_pageId = HashUtils.HashString("MP_UiTest");
+
             public override int GetPageId()
             {
-                return HashUtils.HashString("MP_UiTest");
+                return m_pageId;
             }
         }
 
@@ -95,6 +99,112 @@ namespace Game.Tests
             {
                 InitialiseScene(SceneManager.GetSceneByName(sceneName), UiLoadingGroup.ELoadGroup.Frontend);
             }
+        }
+
+        /// <summary>
+        /// A run of the player ends with the test: it quits, and the game manager forgets that it
+        /// loaded its root scene, as a new process would.
+        /// </summary>
+        public void Dispose()
+        {
+            if (GameManager.Instance() != null)
+            {
+                Application.Quit();
+                EngineLoop.RunFrame();
+            }
+            ForgetEarlierRun();
+        }
+
+        private static void ForgetEarlierRun()
+        {
+            foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
+            {
+                typeof(GameManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
+        }
+
+        /// <summary>
+        /// Sets a serialized field, as the engine does when it loads a scene.
+        /// </summary>
+        private static void SetSerializedField(object target, string name, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException("no field " + name);
+        }
+
+        /// <summary>
+        /// Boots the player past the store check (the test's own call) with the "ui" scene: the
+        /// ui sounds, the screen fade on its canvas, and the menu, overlay and popup systems, each
+        /// with a loading group of every kind listing the page scenes given for it. Returns once
+        /// the boot has loaded the boot group.
+        /// </summary>
+        private static void BootWithUiScene(params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
+        {
+            EngineLoop.Reset();
+            ForgetEarlierRun();
+            SceneManager.RegisterScene("ui", () =>
+            {
+                new GameObject("UiAudio").AddComponent<UiAudio>();
+                GameObject canvas = new GameObject("FadeCanvas");
+                canvas.AddComponent<Canvas>();
+                GameObject fade = new GameObject("Fade");
+                fade.transform.SetParent(canvas.transform);
+                fade.AddComponent<UnityEngine.UI.Image>();
+                fade.AddComponent<UiFade>();
+                foreach (Type systemType in new[] { typeof(MenuSystem), typeof(OverlaySystem), typeof(PopupSystem) })
+                {
+                    GameObject systemObject = new GameObject(systemType.Name);
+                    systemObject.AddComponent(systemType);
+                    foreach (UiLoadingGroup.ELoadGroup group in Enum.GetValues(typeof(UiLoadingGroup.ELoadGroup)))
+                    {
+                        GameObject groupObject = new GameObject(group.ToString());
+                        groupObject.transform.SetParent(systemObject.transform);
+                        UiLoadingGroup loadingGroup = groupObject.AddComponent<UiLoadingGroup>();
+                        SetSerializedField(loadingGroup, "m_loadGroup", group);
+                        foreach (var page in pages)
+                        {
+                            if (page.system == systemType && page.group == group)
+                            {
+                                loadingGroup.AddScene(page.scene);
+                            }
+                        }
+                    }
+                }
+            });
+            foreach (var page in pages)
+            {
+                SceneManager.RegisterScene(page.scene, page.build);
+            }
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                EnginePlayer.Boot(10);
+            }
+            finally
+            {
+                SteamAPI.StandInStoreCheck(true);
+            }
+        }
+
+        /// <summary>
+        /// Loads a ui group as the game states do, running frames until every system has it.
+        /// </summary>
+        private static void LoadUiGroup(UiLoadingGroup.ELoadGroup group)
+        {
+            EngineUiModule.Instance().LoadGroups(group);
+            for (int frame = 0; frame < 10 && !EngineUiModule.Instance().AreGroupsInLoadState(group, UiLoadingGroup.ELoadState.eLoaded); ++frame)
+            {
+                EngineLoop.RunFrame();
+            }
+            EngineLoop.RunFrame();
         }
 
         /// <summary>
@@ -296,7 +406,9 @@ namespace Game.Tests
         {
             StartUi();
             TestWorldSceneSystem worldScenes = NewSystem<TestWorldSceneSystem>("WorldScenes");
-            // With no level manager the level's scene is the blank one.
+            // With no level manager the level's scene is the blank one (a player booted by an
+            // earlier test leaves its level manager behind).
+            typeof(LevelManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             worldScenes.PreLoadGroup(UiLoadingGroup.ELoadGroup.Frontend);
             SceneManager.RegisterScene("WS_Blank", () => new GameObject("WS_Blank").AddComponent<UiFrontendWorldScene>());
             SceneManager.RegisterScene("WS_Other", () => new GameObject("WS_Other").AddComponent<UiFrontendWorldScene>());
@@ -310,6 +422,91 @@ namespace Game.Tests
             Assert.NotNull(current);
             Assert.Equal("WS_Blank", current.gameObject.scene.name);
             Assert.True(current.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void LoadingGroups_TheBootGroupBringsItsPageIntoTheMenusAndUnloadingTakesItOut()
+        {
+            BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () => new GameObject("MP_Boot").AddComponent<UI.MP_Boot>()));
+            MenuSystem menus = MenuSystem.Instance();
+            UiPage page = menus.GetPageById(UI.MP_Boot.c_pageId);
+
+            Assert.NotNull(page);
+            Assert.Same(menus, page.UiSystem);
+            Assert.Equal(UiLoadingGroup.ELoadGroup.Boot, page.LoadGroupMembership);
+            Assert.True(EngineUiModule.Instance().AreGroupsInLoadState(UiLoadingGroup.ELoadGroup.Boot, UiLoadingGroup.ELoadState.eLoaded));
+
+            EngineUiModule.Instance().UnloadGroups(UiLoadingGroup.ELoadGroup.Boot);
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
+
+            Assert.Null(menus.GetPageById(UI.MP_Boot.c_pageId));
+            Assert.False(GameManager.Instance().IsSceneLoaded("MP_Boot"));
+            Assert.True(EngineUiModule.Instance().AreGroupsInLoadState(UiLoadingGroup.ELoadGroup.Boot, UiLoadingGroup.ELoadState.eNotLoaded));
+        }
+
+        /// <summary>
+        /// A menu page scene: the page, whose transitions wait for the screen fade (covered to
+        /// close, clear to open).
+        /// </summary>
+        private static (Type, UiLoadingGroup.ELoadGroup, string, Action) MenuPageScene(string name)
+        {
+            return (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, name, () =>
+            {
+                TestMenuPage page = new GameObject(name).AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString(name);
+                page.m_bidirectionalTransitionDescription = new PageTransitionDescription();
+                page.m_bidirectionalTransitionDescription.FullScreenFadeOnWithClose = true;
+                page.m_bidirectionalTransitionDescription.FullScreenFadeOffWithOpen = true;
+            });
+        }
+
+        private static TestMenuPage MenuPage(string name)
+        {
+            return (TestMenuPage)MenuSystem.Instance().GetPageById(HashUtils.HashString(name));
+        }
+
+        private static void RunFramesUntil(Func<bool> condition)
+        {
+            for (int frame = 0; frame < 200 && !condition(); ++frame)
+            {
+                EngineLoop.RunFrame();
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void Menus_TheNextPageOpensOnceTheScreenIsCoveredAndBackReturnsAlongTheHistory()
+        {
+            BootWithUiScene(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestB"), MenuPageScene("MP_UiTestC"));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            MenuSystem menus = MenuSystem.Instance();
+            TestMenuPage a = MenuPage("MP_UiTestA");
+            TestMenuPage b = MenuPage("MP_UiTestB");
+            TestMenuPage c = MenuPage("MP_UiTestC");
+            menus.Forward(a.m_pageId);
+            RunFramesUntil(() => a.State == UiPage.EState.eState_On);
+            Assert.True(EngineUiModule.Instance().IsUIFadeFullyOff());
+
+            menus.Forward(b.m_pageId);
+            EngineLoop.RunFrame();
+            Assert.Equal(UiPage.EState.eState_TransitionOff, a.State);
+            Assert.Equal(UiPage.EState.eState_Off, b.State);
+            RunFramesUntil(() => b.State == UiPage.EState.eState_On);
+            Assert.False(a.gameObject.activeSelf);
+            Assert.True(EngineUiModule.Instance().IsUIFadeFullyOff());
+
+            menus.Forward(c.m_pageId);
+            RunFramesUntil(() => c.State == UiPage.EState.eState_On);
+            menus.Back();
+            RunFramesUntil(() => b.State == UiPage.EState.eState_On);
+            Assert.Same(b, menus.GetCurrentPage());
+
+            // A page in the history is gone back to, not forward.
+            menus.Forward(a.m_pageId);
+            RunFramesUntil(() => a.State == UiPage.EState.eState_On);
+            Assert.Same(a, menus.GetCurrentPage());
+            Assert.Empty(menus.GetMenuPageHistory());
         }
     }
 }
