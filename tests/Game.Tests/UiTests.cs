@@ -115,12 +115,21 @@ namespace Game.Tests
             ForgetEarlierRun();
         }
 
+        /// <summary>
+        /// What a process keeps from an earlier run of the player: the game manager's root scene
+        /// and first frame, the listeners of the game assets and the language table.
+        /// </summary>
         private static void ForgetEarlierRun()
         {
             foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
             {
                 typeof(GameManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             }
+            foreach (string name in new[] { "s_onAssetsLoadedDelegate", "s_afterAssetsLoadedDelegate" })
+            {
+                typeof(GameAssetSystem).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
+            typeof(Localisation).GetField("m_database", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         /// <summary>
@@ -192,6 +201,34 @@ namespace Game.Tests
             {
                 SteamAPI.StandInStoreCheck(true);
             }
+        }
+
+        /// <summary>
+        /// The game assets that a persona's data needs, registered as the asset scene's loader
+        /// would hold them (that scene is not in this source); the game manager's own asset
+        /// system is left waiting, so no module is told of them.
+        /// </summary>
+        private static GameAssetSystem LoadGameAssets(params ScriptableObject[] assets)
+        {
+            GameAssetSystem assetSystem = new GameAssetSystem();
+            assetSystem.Initialise();
+            GameAssetSystem.SetGameAssetsScene("GameAssets");
+            GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
+            SetSerializedField(loader, "m_assets", assets);
+            assetSystem.OnSceneLoaded("GameAssets");
+            return assetSystem;
+        }
+
+        /// <summary>
+        /// The player who pressed start on the keyboard, as the press start page makes its
+        /// persona, with the game assets that its data needs.
+        /// </summary>
+        private static void NewLeadPersonaOnTheKeyboard()
+        {
+            LoadGameAssets(ScriptableObject.CreateInstance<UI.AIProperties>(), ScriptableObject.CreateInstance<Gameplay.Progression.ProgressionProperties>());
+            Gameplay.Progression.ProgressionSystem.Instance().OnGameAssetsLoaded();
+            GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
+            Player.PersonaManager.Instance().NewLeadPersona(Player.PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstInputOfType(GameInputModule.eDeviceType.Keyboard));
         }
 
         /// <summary>
@@ -449,12 +486,13 @@ namespace Game.Tests
         /// A menu page scene: the page, whose transitions wait for the screen fade (covered to
         /// close, clear to open).
         /// </summary>
-        private static (Type, UiLoadingGroup.ELoadGroup, string, Action) MenuPageScene(string name)
+        private static (Type, UiLoadingGroup.ELoadGroup, string, Action) MenuPageScene(string name, bool showVoipInfo = false)
         {
             return (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, name, () =>
             {
                 TestMenuPage page = new GameObject(name).AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString(name);
+                page.m_showVoipInfo = showVoipInfo;
                 page.m_bidirectionalTransitionDescription = new PageTransitionDescription();
                 page.m_bidirectionalTransitionDescription.FullScreenFadeOnWithClose = true;
                 page.m_bidirectionalTransitionDescription.FullScreenFadeOffWithOpen = true;
@@ -507,6 +545,125 @@ namespace Game.Tests
             RunFramesUntil(() => a.State == UiPage.EState.eState_On);
             Assert.Same(a, menus.GetCurrentPage());
             Assert.Empty(menus.GetMenuPageHistory());
+        }
+
+        private static UiButton NewButton(GameObject page, string name, float y)
+        {
+            GameObject buttonObject = new GameObject(name);
+            buttonObject.AddComponent<RectTransform>();
+            buttonObject.transform.SetParent(page.transform);
+            buttonObject.transform.localPosition = new Vector3(0.0f, y, 0.0f);
+            return buttonObject.AddComponent<UiButton>();
+        }
+
+        [Fact]
+        public void Input_TheLeadsPadMovesTheSelectionDownAndItsAButtonRunsTheSelectedButtonsAction()
+        {
+            int nextPageId = HashUtils.HashString("MP_UiTestNext");
+            UiButton top = null;
+            UiButton below = null;
+            BootWithUiScene(MenuPageScene("MP_UiTestNext"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestButtons", () =>
+            {
+                GameObject pageObject = new GameObject("MP_UiTestButtons");
+                TestMenuPage page = pageObject.AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString("MP_UiTestButtons");
+                page.m_hasInputEvents = true;
+                UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
+                forward.ActionId = 1;
+                forward.TargetPageId = nextPageId;
+                SetSerializedField(page, "m_pageActions", new List<UiAction> { forward });
+                top = NewButton(pageObject, "Top", 0.0f);
+                below = NewButton(pageObject, "Below", -200.0f);
+                UiInput.UiInputToActionMapping pressA = new UiInput.UiInputToActionMapping();
+                pressA.m_inputTypeHashId = HashUtils.HashString("A");
+                pressA.m_actionHashId = 1;
+                below.m_inputActionMappings.Add(pressA);
+                page.m_firstUISelectableForNavInput = top;
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            NewLeadPersonaOnTheKeyboard();
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestButtons"));
+            UiPage buttons = MenuSystem.Instance().GetCurrentPage();
+            Assert.Same(top, buttons.CurrentSelectable);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Same(below, buttons.CurrentSelectable);
+            Assert.Equal(UiSelectable.SelectionState.Highlighted, below.currentSelectionState);
+
+            Input.Press(KeyCode.Return);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Return);
+            RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == nextPageId);
+        }
+
+        [Fact]
+        public void Text_UiTextShowsTheLanguageTableLoadedWithTheGameAssets()
+        {
+            EngineLoop.Reset();
+            ForgetEarlierRun();
+            // The English text table of this platform, as the game's streaming assets hold it.
+            string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
+            string file = System.IO.Path.Combine(folder, "language_english.lng");
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Create(file)))
+            {
+                writer.Write("english");
+                writer.Write("Win");
+                writer.Write(1);
+                writer.Write("lng_play");
+                writer.Write("Play");
+            }
+            try
+            {
+                // The modules as the game manager makes them, told of the loaded assets.
+                new Engine.Audio.AudioSystem();
+                new Localisation().Initialise();
+                LocalisationProperties properties = ScriptableObject.CreateInstance<LocalisationProperties>();
+                properties.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+                properties.LanguagesStrings[(int)Localisation.Languages.English] = "english";
+                LoadGameAssets(properties).Update();
+                UiText title = new GameObject("Title").AddComponent<UiText>();
+                title.m_case = UiText.ECase.Upper;
+
+                title.text = "lng_play";
+                Assert.Equal("PLAY", title.text);
+                title.text = "lng_quit";
+                Assert.Equal("<LNG_QUIT>", title.text);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+                ForgetEarlierRun();
+            }
+        }
+
+        [Fact]
+        public void Overlays_TheVoiceOverlayIsOpenWhileTheCurrentMenuPageShowsVoiceInfo()
+        {
+            BootWithUiScene(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestTalk", true), (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_Voip", () =>
+            {
+                UI.OP_Voip voip = new GameObject("OP_Voip").AddComponent<UI.OP_Voip>();
+                voip.m_voipIndicatorObject = new GameObject("Indicator");
+                voip.m_voipIndicatorObject.transform.SetParent(voip.transform);
+                voip.m_voipIndicatorLoadingObject = new GameObject("LoadingIndicator");
+                voip.m_voipIndicatorLoadingObject.transform.SetParent(voip.transform);
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            MenuSystem menus = MenuSystem.Instance();
+            OverlaySystem overlays = OverlaySystem.Instance();
+            menus.Forward(HashUtils.HashString("MP_UiTestA"));
+            RunFramesUntil(() => MenuPage("MP_UiTestA").State == UiPage.EState.eState_On);
+            Assert.False(overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+
+            menus.Forward(HashUtils.HashString("MP_UiTestTalk"));
+            RunFramesUntil(() => overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+            Assert.True(overlays.GetPageById(UI.OP_Voip.c_pageId).gameObject.activeSelf);
+
+            menus.Back();
+            RunFramesUntil(() => !overlays.IsPageOpen(UI.OP_Voip.c_pageId));
         }
     }
 }
