@@ -8,10 +8,5 @@ namespace OnlineServices.Contracts
   public class DivisionBands
   {
     public List<DivisionBandEntry> Entries { get; set; }
-
-    public DivisionBands()
-    {
-      Entries = new List<DivisionBandEntry>();
-    }
   }
 }

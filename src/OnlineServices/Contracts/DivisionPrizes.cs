@@ -8,10 +8,5 @@ namespace OnlineServices.Contracts
   public class DivisionPrizes
   {
     public List<DivisionPrizeEntry> Entries { get; set; }
-
-    public DivisionPrizes()
-    {
-      Entries = new List<DivisionPrizeEntry>();
-    }
   }
 }

@@ -5,10 +5,5 @@ namespace OnlineServices.Contracts
   public class GetGamesResult
   {
     public List<AvailableGame> Games { get; set; }
-
-    public GetGamesResult()
-    {
-      Games = new List<AvailableGame>();
-    }
   }
 }

@@ -5,10 +5,5 @@ namespace OnlineServices.Contracts
   public class GetPlaylistsResult
   {
     public List<Playlist> Playlists { get; set; }
-
-    public GetPlaylistsResult()
-    {
-      Playlists = new List<Playlist>();
-    }
   }
 }

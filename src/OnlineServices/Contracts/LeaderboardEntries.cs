@@ -11,10 +11,5 @@ namespace OnlineServices.Contracts
     public List<LeaderboardEntry> Entries { get; set; }
     public long PlayerRank { get; set; }
     public long PlayerScore { get; set; }
-
-    public LeaderboardEntries()
-    {
-      Entries = new List<LeaderboardEntry>();
-    }
   }
 }

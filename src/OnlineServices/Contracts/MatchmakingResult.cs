@@ -11,10 +11,5 @@ namespace OnlineServices.Contracts
     public float AverageWaitTimeRanked { get; set; }
     public float AverageWaitTimeNonRanked { get; set; }
     public List<MatchmakingGroup> Groups { get; set; }
-
-    public MatchmakingResult()
-    {
-      Groups = new List<MatchmakingGroup>();
-    }
   }
 }

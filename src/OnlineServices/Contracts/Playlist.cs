@@ -14,13 +14,5 @@ namespace OnlineServices.Contracts
     public List<string> Levels { get; set; }
     public List<string> Vehicles { get; set; }
     public List<PlaylistMutator> Mutators { get; set; }
-
-    public Playlist()
-    {
-      GameModes = new List<string>();
-      Levels = new List<string>();
-      Vehicles = new List<string>();
-      Mutators = new List<PlaylistMutator>();
-    }
   }
 }
