@@ -3,32 +3,20 @@ using UnityEngine.Networking;
 namespace Multiplayer
 {
     /// <summary>
-    /// One member of a platform group, as the group lists it: its platform id, its name, its place
-    /// in the group and the group that owns it. Each platform says how the member is reached.
+    /// One member of a platform group, as the group lists it: its platform id and the group that
+    /// owns it. Each platform says how the member is reached.
     /// </summary>
     public abstract class GroupMember
     {
         public GroupMember(string platformId, string name, int groupIndex, IMultiplayerGroupInfo group)
         {
             m_platformId = platformId;
-            m_name = name;
-            m_groupIndex = groupIndex;
             m_group = group;
         }
 
         public string PlatformId
         {
             get { return m_platformId; }
-        }
-
-        public string Name
-        {
-            get { return m_name; }
-        }
-
-        public int GroupIndex
-        {
-            get { return m_groupIndex; }
         }
 
         public IMultiplayerGroupInfo Group
@@ -52,8 +40,6 @@ namespace Multiplayer
         }
 
         private string m_platformId;
-        private string m_name;
-        private int m_groupIndex;
         private IMultiplayerGroupInfo m_group;
     }
 }
