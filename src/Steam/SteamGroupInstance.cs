@@ -237,7 +237,7 @@ namespace Steam
 			CSteamID me = SteamUser.GetSteamID();
 
 			// Uses the cached owner, which stays Nil while the Steam owner is unapproved. In that
-			// case every member, including the Steam owner, reports IsNotLeader.
+			// case every member, including the Steam owner, reports Member.
 			return m_cachedOwnerID == me ? GroupState.Leader : GroupState.Member ;
 		}
 
