@@ -31,7 +31,7 @@ namespace Multiplayer
             public int m_bytesReceived;
         }
 
-        public ChannelStats[] m_commonChannelStats;
+        private ChannelStats[] m_commonChannelStats;
 
         private KeepAliveController m_keepAlive;
         private bool m_keepAliveFailed;
