@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 
-
 namespace Engine.DataAccessSystem
 {
     [System.Serializable]

@@ -3,7 +3,6 @@ using UnityEngine.Networking;
 
 using Multiplayer.ControlSignals;
 
-
 namespace Engine.DataAccessSystem
 {
     public class DataChecksumSignal : DONetworkSignal.Signal

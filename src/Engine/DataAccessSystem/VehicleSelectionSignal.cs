@@ -4,7 +4,6 @@ using System;
 
 using Multiplayer.ControlSignals;
 
-
 namespace Engine.DataAccessSystem
 {
     public class VehicleSelectionSignal : DONetworkSignal.Signal
