@@ -38,6 +38,19 @@ namespace Engine.DataAccessSystem
             return new ObfuscatedInt(value);
         }
 
+        /// <summary>
+        /// Equal to another ObfuscatedInt of the same value, whatever their masks.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is ObfuscatedInt && ((ObfuscatedInt)obj).Value == Value;
+        }
+
+        public override int GetHashCode()
+        {
+            return Value;
+        }
+
         public override string ToString()
         {
             return Value.ToString();
