@@ -20,10 +20,6 @@ public enum GameAssetType : int
     GameDesignSurfaceAsset = 14,
     GameDesignSurfaceMappings = 15,
     Achievements = 16,
-    /// <summary>
-    /// The achievement descriptions: the same kind as Achievements.
-    /// </summary>
-    AchievementDescription = Achievements,
     PostProcessEffect = 17,
     LapToolProperties = 18,
 }
