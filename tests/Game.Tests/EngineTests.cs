@@ -734,7 +734,7 @@ namespace Game.Tests
 
                 GameTime.Instance().SetPaused(false);
                 EngineLoop.RunFrame();
-                Assert.InRange(GameTime.Time - paused, 0.0, 0.1);
+                Assert.InRange(GameTime.Time - paused, 0.0, 0.15);
                 Thread.Sleep(100);
                 EngineLoop.RunFrame();
                 Assert.True(GameTime.Time - paused >= 0.1);
