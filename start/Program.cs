@@ -1,8 +1,9 @@
 // The start: plays the engine player's part and no more. It registers what the two scenes that
 // the boot needs hold (BootScene: a GameObject with BootController; GameManagerScene: one with
-// Engine.GameManager, the OSD and boot cameras, the coroutine runner of the online calls, and the
-// network manager, Multiplayer.MMNetworkManager, with its player prefab), loads BootScene, calls the game's [RuntimeInitializeOnLoadMethod] methods
-// and runs frames until Application.Quit, or for the number of frames given as the first argument.
+// Engine.GameManager, the OSD and boot cameras, the sound engine's object, the coroutine runner of
+// the online calls, and the network manager, Multiplayer.MMNetworkManager, with its player
+// prefab), loads BootScene, calls the game's [RuntimeInitializeOnLoadMethod] methods and runs
+// frames until Application.Quit, or for the number of frames given as the first argument.
 // Scripts are found by name in the game's assembly, as the engine finds them from a scene file.
 // The engine has no assets here: a prefab is an object kept under an inactive holder, so it never
 // wakes, and Instantiate copies it as an active object.
@@ -37,6 +38,8 @@ public static class EnginePlayer
             // The cameras that CameraManager finds by name in the root scene.
             new GameObject("OSDCamera").AddComponent<Camera>();
             new GameObject("BootCamera").AddComponent<Camera>();
+            // The sound engine's object, under which AudioSystem keeps its audio objects.
+            new GameObject("WwiseIntegration");
             // The runner of the coroutines that the online services' calls run on.
             new GameObject("CoroutineRunner").AddComponent(coroutineRunner);
             // The network manager, and its player prefab (a NetworkIdentity with the persona's

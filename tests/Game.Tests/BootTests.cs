@@ -53,6 +53,9 @@ namespace Game.Tests
             Assert.NotNull(GameManager.Instance().GetGameModule<Steam.SteamModule>());
             Assert.IsType<GameStateBoot>(GameStateManager.Instance().GetCurrentGameState());
             Assert.Empty(errors);
+            Application.Quit();
+            EngineLoop.RunFrame();
+            Assert.Null(GameManager.Instance());
         }
     }
 }
