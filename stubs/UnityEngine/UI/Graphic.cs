@@ -1,6 +1,6 @@
 // Stand-in for the engine's UnityEngine.UI.Graphic: the base of the UI elements that the canvas
-// draws. Plain: nothing is drawn; it keeps its colour and material, marks itself dirty for a
-// rebuild, and cross-fades its renderer's colour over time.
+// draws. Plain: nothing is drawn; it keeps its colour and cross-fades its renderer's colour over
+// time.
 using System.Collections;
 using UnityEngine.EventSystems;
 
@@ -16,15 +16,6 @@ namespace UnityEngine.UI
         private bool m_RaycastTarget = true;
 
         [System.NonSerialized]
-        private bool m_VertsDirty;
-
-        [System.NonSerialized]
-        private bool m_MaterialDirty;
-
-        [System.NonSerialized]
-        private bool m_LayoutDirty;
-
-        [System.NonSerialized]
         private Coroutine m_ColorTween;
 
         protected Graphic()
@@ -34,13 +25,7 @@ namespace UnityEngine.UI
         public virtual Color color
         {
             get { return m_Color; }
-            set
-            {
-                if (m_Color == value)
-                    return;
-                m_Color = value;
-                SetVerticesDirty();
-            }
+            set { m_Color = value; }
         }
 
         public virtual bool raycastTarget
@@ -65,38 +50,17 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>The nearest canvas above this element.</summary>
-        public Canvas canvas
+        // Nothing is drawn, so there is no geometry or layout to rebuild when an element changes.
+        public void SetAllDirty()
         {
-            get { return GetComponentInParent<Canvas>(); }
         }
 
-        /// <summary>Whether a rebuild of the geometry, the material or the layout is pending.</summary>
-        internal bool IsDirty
+        public void SetVerticesDirty()
         {
-            get { return m_VertsDirty || m_MaterialDirty || m_LayoutDirty; }
         }
 
-        public virtual void SetAllDirty()
+        public void SetLayoutDirty()
         {
-            SetLayoutDirty();
-            SetVerticesDirty();
-            SetMaterialDirty();
-        }
-
-        public virtual void SetVerticesDirty()
-        {
-            m_VertsDirty = true;
-        }
-
-        public virtual void SetMaterialDirty()
-        {
-            m_MaterialDirty = true;
-        }
-
-        public virtual void SetLayoutDirty()
-        {
-            m_LayoutDirty = true;
         }
 
         /// <summary>

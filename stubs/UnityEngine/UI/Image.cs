@@ -20,40 +20,21 @@ namespace UnityEngine.UI
         public Sprite sprite
         {
             get { return m_Sprite; }
-            set
-            {
-                if (m_Sprite == value)
-                    return;
-                m_Sprite = value;
-                SetAllDirty();
-            }
+            set { m_Sprite = value; }
         }
 
         /// <summary>A sprite shown in place of the sprite while it is set.</summary>
         public Sprite overrideSprite
         {
             get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
-            set
-            {
-                if (m_OverrideSprite == value)
-                    return;
-                m_OverrideSprite = value;
-                SetAllDirty();
-            }
+            set { m_OverrideSprite = value; }
         }
 
         /// <summary>How much of the image is shown, from 0 to 1.</summary>
         public float fillAmount
         {
             get { return m_FillAmount; }
-            set
-            {
-                float clamped = Mathf.Clamp01(value);
-                if (m_FillAmount == clamped)
-                    return;
-                m_FillAmount = clamped;
-                SetVerticesDirty();
-            }
+            set { m_FillAmount = Mathf.Clamp01(value); }
         }
     }
 }

@@ -17,26 +17,13 @@ namespace UnityEngine.UI
         public Texture texture
         {
             get { return m_Texture; }
-            set
-            {
-                if (m_Texture == value)
-                    return;
-                m_Texture = value;
-                SetVerticesDirty();
-                SetMaterialDirty();
-            }
+            set { m_Texture = value; }
         }
 
         public Rect uvRect
         {
             get { return m_UVRect; }
-            set
-            {
-                if (m_UVRect == value)
-                    return;
-                m_UVRect = value;
-                SetVerticesDirty();
-            }
+            set { m_UVRect = value; }
         }
     }
 }

@@ -20,48 +20,20 @@ namespace UnityEngine.UI
         public Font font
         {
             get { return m_Font; }
-            set
-            {
-                if (m_Font == value)
-                    return;
-                m_Font = value;
-                SetAllDirty();
-            }
+            set { m_Font = value; }
         }
 
         public int fontSize
         {
             get { return m_FontSize; }
-            set
-            {
-                if (m_FontSize == value)
-                    return;
-                m_FontSize = value;
-                SetVerticesDirty();
-                SetLayoutDirty();
-            }
+            set { m_FontSize = value; }
         }
 
         /// <summary>The string shown; null is kept as empty.</summary>
         public virtual string text
         {
             get { return m_Text; }
-            set
-            {
-                if (string.IsNullOrEmpty(value))
-                {
-                    if (string.IsNullOrEmpty(m_Text))
-                        return;
-                    m_Text = string.Empty;
-                    SetVerticesDirty();
-                }
-                else if (m_Text != value)
-                {
-                    m_Text = value;
-                    SetVerticesDirty();
-                    SetLayoutDirty();
-                }
-            }
+            set { m_Text = value ?? string.Empty; }
         }
     }
 }
