@@ -87,18 +87,6 @@ namespace OnlineServer
         /// <summary>The game configuration handed out at login (playlists, events, divisions).</summary>
         public XElement Configuration { get; set; }
 
-        /// <summary>The debug messages the game sent, in order.</summary>
-        public List<string> DebugMessages
-        {
-            get { lock (m_lock) { return new List<string>(m_debugMessages); } }
-        }
-
-        /// <summary>The race keys of the matched games that the game said had started.</summary>
-        public List<string> ActiveRaceKeys
-        {
-            get { lock (m_lock) { return new List<string>(m_activeRaceKeys); } }
-        }
-
         /// <summary>
         /// Starts listening. The port is this machine's one for the code's Localhost address, so
         /// the server of another process (another test run) may hold it for a while: the start

@@ -6,8 +6,6 @@ namespace Steamworks
     [Serializable]
     public struct AppId_t : IEquatable<AppId_t>, IComparable<AppId_t>
     {
-        public static readonly AppId_t Invalid = new AppId_t(0u);
-
         public uint m_AppId;
 
         public AppId_t(uint value)
@@ -16,7 +14,6 @@ namespace Steamworks
         }
 
         public static explicit operator AppId_t(uint value) { return new AppId_t(value); }
-        public static explicit operator uint(AppId_t that) { return that.m_AppId; }
         public static bool operator ==(AppId_t x, AppId_t y) { return x.m_AppId == y.m_AppId; }
         public static bool operator !=(AppId_t x, AppId_t y) { return !(x == y); }
         public override bool Equals(object other) { return other is AppId_t && this == (AppId_t)other; }

@@ -33,8 +33,6 @@ namespace Steamworks
             return true;
         }
 
-        public static explicit operator CSteamID(ulong value) { return new CSteamID(value); }
-        public static explicit operator ulong(CSteamID that) { return that.m_SteamID; }
         public static bool operator ==(CSteamID x, CSteamID y) { return x.m_SteamID == y.m_SteamID; }
         public static bool operator !=(CSteamID x, CSteamID y) { return !(x == y); }
         public override bool Equals(object other) { return other is CSteamID && this == (CSteamID)other; }

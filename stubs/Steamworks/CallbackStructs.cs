@@ -5,7 +5,6 @@ namespace Steamworks
 {
     public struct DlcInstalled_t
     {
-        public AppId_t m_nAppID;
     }
 
     public struct GameOverlayActivated_t
@@ -21,13 +20,11 @@ namespace Steamworks
 
     public struct UserStatsReceived_t
     {
-        public EResult m_eResult;
         public CSteamID m_steamIDUser;
     }
 
     public struct UserStatsStored_t
     {
-        public EResult m_eResult;
     }
 
     public struct EncryptedAppTicketResponse_t

@@ -10,35 +10,29 @@ namespace Steamworks
 
     public struct ControllerHandle_t
     {
-        public ulong m_ControllerHandle;
     }
 
     public struct ControllerActionSetHandle_t
     {
-        public ulong m_ControllerActionSetHandle;
     }
 
     public struct ControllerDigitalActionHandle_t
     {
-        public ulong m_ControllerDigitalActionHandle;
     }
 
     public struct ControllerAnalogActionHandle_t
     {
-        public ulong m_ControllerAnalogActionHandle;
     }
 
     public struct ControllerDigitalActionData_t
     {
         public byte bState;
-        public byte bActive;
     }
 
     public struct ControllerAnalogActionData_t
     {
         public float x;
         public float y;
-        public byte bActive;
     }
 
     public static class SteamController

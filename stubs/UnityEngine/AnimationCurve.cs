@@ -81,16 +81,6 @@ namespace UnityEngine
             }
         }
 
-        public int length
-        {
-            get { return m_keys.Count; }
-        }
-
-        public Keyframe this[int index]
-        {
-            get { return m_keys[index]; }
-        }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
@@ -102,11 +92,6 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
-        }
-
         /// <summary>Adds a key with tangents that smooth it into its neighbours; returns its index, or -1 if a key is at that time.</summary>
         public int AddKey(float time, float value)
         {
@@ -114,24 +99,6 @@ namespace UnityEngine
             if (index >= 0)
                 SmoothAutoTangents();
             return index;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            return Insert(key, false);
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return Insert(key, false);
-        }
-
-        public void RemoveKey(int index)
-        {
-            m_keys.RemoveAt(index);
-            m_autoTangents.RemoveAt(index);
-            SmoothAutoTangents();
         }
 
         private int Insert(Keyframe key, bool autoTangents)
@@ -164,13 +131,6 @@ namespace UnityEngine
                 key.outTangent = tangent;
                 m_keys[i] = key;
             }
-        }
-
-        public void SmoothTangents(int index, float weight)
-        {
-            m_autoTangents[index] = true;
-            SmoothAutoTangents();
-            m_autoTangents[index] = false;
         }
 
         public float Evaluate(float time)

@@ -5,21 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        PS4 = 25,
-        XboxOne = 27,
-        Switch = 32
-    }
-
     public static partial class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -50,46 +35,7 @@ namespace UnityEngine
 
         public static bool isFocused { get; internal set; } = true;
 
-        public static bool isMobilePlatform
-        {
-            get { return false; }
-        }
-
-        public static bool isConsolePlatform
-        {
-            get { return false; }
-        }
-
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.WindowsPlayer; }
-        }
-
-        public static string productName { get; set; } = "Game";
-
-        public static string companyName
-        {
-            get { return "Game"; }
-        }
-
-        public static string version
-        {
-            get { return "1.0"; }
-        }
-
-        public static string unityVersion
-        {
-            get { return "2017.4.0f1"; }
-        }
-
-        public static string identifier
-        {
-            get { return "com.game." + productName; }
-        }
-
         public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
 
         /// <summary>The folder that the program runs from.</summary>
         public static string dataPath
@@ -102,22 +48,6 @@ namespace UnityEngine
             get { return Path.Combine(dataPath, "StreamingAssets"); }
         }
 
-        /// <summary>A folder of this machine's user data, made when first asked for.</summary>
-        public static string persistentDataPath
-        {
-            get
-            {
-                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), companyName, productName);
-                Directory.CreateDirectory(path);
-                return path;
-            }
-        }
-
-        public static string temporaryCachePath
-        {
-            get { return Path.GetTempPath(); }
-        }
-
         public static void Quit()
         {
             if (quitting != null)
@@ -128,16 +58,6 @@ namespace UnityEngine
         public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType)
         {
             s_stackTraceLogTypes[(int)logType] = stackTraceType;
-        }
-
-        public static StackTraceLogType GetStackTraceLogType(LogType logType)
-        {
-            return s_stackTraceLogTypes[(int)logType];
-        }
-
-        public static void OpenURL(string url)
-        {
-            Debug.Log("OpenURL: " + url);
         }
     }
 }

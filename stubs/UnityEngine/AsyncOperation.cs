@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public partial class AsyncOperation : YieldInstruction
+    public partial class AsyncOperation
     {
         private bool m_isDone;
         private float m_progress;
@@ -17,8 +17,6 @@ namespace UnityEngine
         {
             get { return m_progress; }
         }
-
-        public int priority { get; set; }
 
         public bool allowSceneActivation { get; set; } = true;
 

@@ -17,11 +17,6 @@ namespace UnityEngine
             loadType = RuntimeInitializeLoadType.AfterSceneLoad;
         }
 
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
-        {
-            this.loadType = loadType;
-        }
-
         public RuntimeInitializeLoadType loadType { get; private set; }
     }
 
@@ -46,20 +41,12 @@ namespace UnityEngine
             m_Type0 = requiredComponent;
             m_Type1 = requiredComponent2;
         }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
-        }
     }
 
     /// <summary>The base of the attributes that an inspector drawer reads.</summary>
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute
     {
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -141,11 +128,6 @@ namespace UnityEngine
         public AddComponentMenu(string menuName)
         {
             m_AddComponentMenu = menuName;
-        }
-
-        public string componentMenu
-        {
-            get { return m_AddComponentMenu; }
         }
     }
 

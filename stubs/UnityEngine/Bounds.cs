@@ -62,12 +62,6 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
         public void Expand(Vector3 amount)
         {
             m_Extents += amount * 0.5f;
@@ -78,61 +72,6 @@ namespace UnityEngine
             Vector3 lo = min;
             Vector3 hi = max;
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 lo = min, hi = max, otherLo = bounds.min, otherHi = bounds.max;
-            return lo.x <= otherHi.x && hi.x >= otherLo.x && lo.y <= otherHi.y && hi.y >= otherLo.y && lo.z <= otherHi.z && hi.z >= otherLo.z;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
-        }
-
-        /// <summary>Slab test; distance is where the ray enters the box (0 when it starts inside).</summary>
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            float tMin = float.NegativeInfinity;
-            float tMax = float.PositiveInfinity;
-            Vector3 lo = min, hi = max, origin = ray.origin, direction = ray.direction;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Mathf.Abs(direction[i]) < 1E-8f)
-                {
-                    if (origin[i] < lo[i] || origin[i] > hi[i])
-                    {
-                        distance = 0f;
-                        return false;
-                    }
-                    continue;
-                }
-                float t1 = (lo[i] - origin[i]) / direction[i];
-                float t2 = (hi[i] - origin[i]) / direction[i];
-                tMin = Mathf.Max(tMin, Mathf.Min(t1, t2));
-                tMax = Mathf.Min(tMax, Mathf.Max(t1, t2));
-            }
-            if (tMax < Mathf.Max(tMin, 0f))
-            {
-                distance = 0f;
-                return false;
-            }
-            distance = Mathf.Max(tMin, 0f);
-            return true;
         }
 
         public static bool operator ==(Bounds lhs, Bounds rhs)

@@ -1,8 +1,8 @@
 // Stand-in for the engine's player loop. It calls the message methods that scripts write (Awake,
 // OnEnable, Start, FixedUpdate, Update, LateUpdate, OnRenderObject, OnDisable, OnDestroy,
-// OnApplicationQuit...) by name, in the engine's order; steps coroutines once a frame; runs
-// Invoke timers; steps physics contacts and animators; destroys objects at the end of the frame;
-// and stops after Application.Quit.
+// OnApplicationQuit...) by name, in the engine's order; steps coroutines once a frame; steps
+// physics contacts and animators; destroys objects at the end of the frame; and stops after
+// Application.Quit.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,29 +13,10 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        private enum Phase
-        {
-            FixedUpdate,
-            Update,
-            EndOfFrame
-        }
-
         private sealed class Routine
         {
             public Coroutine m_handle;
-            public readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
-            public Phase m_phase = Phase.Update;
-            public float m_waitUntil;
-            public Coroutine m_waitingFor;
-            public AsyncOperation m_waitingOperation;
-        }
-
-        private sealed class Invocation
-        {
-            public MonoBehaviour m_owner;
-            public string m_methodName;
-            public float m_due;
-            public float m_repeatRate;
+            public IEnumerator m_routine;
         }
 
         private sealed class PendingDestroy
@@ -47,7 +28,6 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         private static readonly List<MonoBehaviour> s_toStart = new List<MonoBehaviour>();
         private static readonly List<Routine> s_routines = new List<Routine>();
-        private static readonly List<Invocation> s_invocations = new List<Invocation>();
         private static readonly List<PendingDestroy> s_destroyQueue = new List<PendingDestroy>();
         private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
         private static List<MonoBehaviour> s_deferredAwake;
@@ -129,7 +109,6 @@ namespace UnityEngine
             RunStarts();
             SendToAll("FixedUpdate");
             Physics.Simulate(Time.fixedDeltaTime);
-            StepRoutines(Phase.FixedUpdate);
 
             RunStarts();
             if (!s_focusSent)
@@ -139,15 +118,13 @@ namespace UnityEngine
                 SendApplicationMessage("OnApplicationFocus", Application.isFocused);
             }
             SendToAll("Update");
-            RunInvocations();
-            StepRoutines(Phase.Update);
+            StepRoutines();
             UpdateAnimators();
 
             SendToAll("LateUpdate");
             if (s_renderCameras != null)
                 s_renderCameras();
             SendToAll("OnRenderObject");
-            StepRoutines(Phase.EndOfFrame);
 
             RunDestroys();
             Input.EndFrame();
@@ -175,7 +152,6 @@ namespace UnityEngine
             s_behaviours.Clear();
             s_toStart.Clear();
             s_routines.Clear();
-            s_invocations.Clear();
             s_destroyQueue.Clear();
             s_deferredAwake = null;
             s_deferDepth = 0;
@@ -253,12 +229,7 @@ namespace UnityEngine
                 return;
             try
             {
-                object result = method.Invoke(target, callArgs);
-                // A Start (or other message) written as a coroutine runs as one.
-                IEnumerator routine = result as IEnumerator;
-                MonoBehaviour behaviour = target as MonoBehaviour;
-                if (routine != null && behaviour != null)
-                    StartCoroutine(behaviour, routine, null);
+                method.Invoke(target, callArgs);
             }
             catch (TargetInvocationException e)
             {
@@ -472,7 +443,6 @@ namespace UnityEngine
             {
                 Disable(behaviour);
                 StopAllCoroutines(behaviour);
-                CancelInvoke(behaviour, null);
                 if (behaviour.m_awoken)
                     Send(behaviour, "OnDestroy");
                 s_behaviours.Remove(behaviour);
@@ -485,19 +455,12 @@ namespace UnityEngine
 
         #region Coroutines
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Routine state = new Routine();
             state.m_handle = new Coroutine();
             state.m_handle.m_owner = owner;
-            state.m_handle.m_routine = routine;
-            state.m_handle.m_methodName = methodName;
-            if (routine == null)
-            {
-                state.m_handle.m_finished = true;
-                return state.m_handle;
-            }
-            state.m_stack.Push(routine);
+            state.m_routine = routine;
             s_routines.Add(state);
             Step(state);
             return state.m_handle;
@@ -509,69 +472,28 @@ namespace UnityEngine
             s_routines.Remove(state);
         }
 
+        /// <summary>Runs the routine on to its next yield; whatever it yields, it goes on next frame.</summary>
         private static void Step(Routine state)
         {
-            state.m_waitingFor = null;
-            state.m_waitingOperation = null;
-            state.m_waitUntil = 0.0f;
-            state.m_phase = Phase.Update;
-            while (state.m_stack.Count > 0)
+            bool moved;
+            try
             {
-                IEnumerator top = state.m_stack.Peek();
-                bool moved;
-                try
-                {
-                    moved = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                    Finish(state);
-                    return;
-                }
-                if (state.m_handle.m_finished)
-                    return;
-                if (!moved)
-                {
-                    state.m_stack.Pop();
-                    continue;
-                }
-                object current = top.Current;
-                if (current is WaitForSeconds)
-                {
-                    state.m_waitUntil = Time.time + ((WaitForSeconds)current).m_Seconds;
-                }
-                else if (current is WaitForEndOfFrame)
-                {
-                    state.m_phase = Phase.EndOfFrame;
-                }
-                else if (current is WaitForFixedUpdate)
-                {
-                    state.m_phase = Phase.FixedUpdate;
-                }
-                else if (current is Coroutine)
-                {
-                    state.m_waitingFor = (Coroutine)current;
-                }
-                else if (current is AsyncOperation)
-                {
-                    state.m_waitingOperation = (AsyncOperation)current;
-                }
-                else if (current is IEnumerator)
-                {
-                    state.m_stack.Push((IEnumerator)current);
-                    continue;
-                }
-                return;
+                moved = state.m_routine.MoveNext();
             }
-            Finish(state);
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                moved = false;
+            }
+            if (!moved)
+                Finish(state);
         }
 
-        private static void StepRoutines(Phase phase)
+        private static void StepRoutines()
         {
             foreach (Routine state in s_routines.ToArray())
             {
-                if (state.m_handle.m_finished || state.m_phase != phase)
+                if (state.m_handle.m_finished)
                     continue;
                 MonoBehaviour owner = state.m_handle.m_owner;
                 if (owner.m_destroyed)
@@ -579,15 +501,8 @@ namespace UnityEngine
                     Finish(state);
                     continue;
                 }
-                if (!owner.gameObject.activeInHierarchy)
-                    continue;
-                if (state.m_waitUntil > Time.time)
-                    continue;
-                if (state.m_waitingFor != null && !state.m_waitingFor.m_finished)
-                    continue;
-                if (state.m_waitingOperation != null && !state.m_waitingOperation.isDone)
-                    continue;
-                Step(state);
+                if (owner.gameObject.activeInHierarchy)
+                    Step(state);
             }
         }
 
@@ -600,66 +515,10 @@ namespace UnityEngine
                 Finish(state);
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            Routine state = s_routines.Find(r => r.m_handle.m_owner == owner && r.m_handle.m_routine == routine);
-            if (state != null)
-                Finish(state);
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-        {
-            foreach (Routine state in s_routines.FindAll(r => r.m_handle.m_owner == owner && r.m_handle.m_methodName == methodName))
-                Finish(state);
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Routine state in s_routines.FindAll(r => ReferenceEquals(r.m_handle.m_owner, owner)))
                 Finish(state);
-        }
-
-        #endregion
-
-        #region Invoke
-
-        internal static void Invoke(MonoBehaviour owner, string methodName, float time, float repeatRate)
-        {
-            Invocation invocation = new Invocation();
-            invocation.m_owner = owner;
-            invocation.m_methodName = methodName;
-            invocation.m_due = Time.time + time;
-            invocation.m_repeatRate = repeatRate;
-            s_invocations.Add(invocation);
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string methodName)
-        {
-            s_invocations.RemoveAll(i => ReferenceEquals(i.m_owner, owner) && (methodName == null || i.m_methodName == methodName));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return s_invocations.Exists(i => ReferenceEquals(i.m_owner, owner) && i.m_methodName == methodName);
-        }
-
-        private static void RunInvocations()
-        {
-            foreach (Invocation invocation in s_invocations.ToArray())
-            {
-                if (invocation.m_due > Time.time || !s_invocations.Contains(invocation))
-                    continue;
-                if (invocation.m_owner.m_destroyed)
-                {
-                    s_invocations.Remove(invocation);
-                    continue;
-                }
-                if (invocation.m_repeatRate > 0.0f)
-                    invocation.m_due += invocation.m_repeatRate;
-                else
-                    s_invocations.Remove(invocation);
-                Send(invocation.m_owner, invocation.m_methodName);
-            }
         }
 
         #endregion

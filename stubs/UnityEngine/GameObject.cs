@@ -38,11 +38,6 @@ namespace UnityEngine
             get { return m_transform; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public string tag { get; set; }
 
         public int layer { get; set; }
@@ -74,11 +69,6 @@ namespace UnityEngine
         internal void SetActiveSelfSilently(bool value)
         {
             m_activeSelf = value;
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
         }
 
         public void SetActive(bool value)
@@ -174,16 +164,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component component in m_components)
-            {
-                if (component.GetType().Name == type && !component.m_destroyed)
-                    return component;
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> results = new List<T>();
@@ -199,11 +179,6 @@ namespace UnityEngine
                 if (component is T && !component.m_destroyed)
                     results.Add((T)(object)component);
             }
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return m_components.FindAll(c => type.IsInstanceOfType(c) && !c.m_destroyed).ToArray();
         }
 
         public T GetComponentInChildren<T>()
@@ -226,28 +201,6 @@ namespace UnityEngine
                     return found;
             }
             return default(T);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            if (includeInactive || activeInHierarchy)
-            {
-                Component own = GetComponent(type);
-                if (own != null)
-                    return own;
-            }
-            foreach (Transform child in m_transform.m_children)
-            {
-                Component found = child.gameObject.GetComponentInChildren(type, includeInactive);
-                if (found != null)
-                    return found;
-            }
-            return null;
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -312,33 +265,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                Component found = t.gameObject.GetComponent(type);
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> results = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    results.AddRange(t.gameObject.GetComponents<T>());
-            }
-            return results.ToArray();
-        }
-
         /// <summary>Finds an active object by name, or by a path of names split by '/'.</summary>
         public static GameObject Find(string name)
         {
@@ -376,17 +302,6 @@ namespace UnityEngine
                     return found;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            GameObject[] found = FindGameObjectsWithTag(tag);
-            return found.Length > 0 ? found[0] : null;
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)

@@ -51,38 +51,6 @@ namespace UnityEngine
 
         public GradientMode mode { get; set; }
 
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_colorKeys.Clone(); }
-            set { m_colorKeys = Sorted(value); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_alphaKeys.Clone(); }
-            set { m_alphaKeys = Sorted(value); }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
-        private static GradientColorKey[] Sorted(GradientColorKey[] keys)
-        {
-            GradientColorKey[] copy = (GradientColorKey[])keys.Clone();
-            Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-            return copy;
-        }
-
-        private static GradientAlphaKey[] Sorted(GradientAlphaKey[] keys)
-        {
-            GradientAlphaKey[] copy = (GradientAlphaKey[])keys.Clone();
-            Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-            return copy;
-        }
-
         public Color Evaluate(float time)
         {
             Color color = Color.white;

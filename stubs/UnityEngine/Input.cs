@@ -26,18 +26,6 @@ namespace UnityEngine
                 s_up.Add(key);
         }
 
-        /// <summary>Stand-in only: sets the value of a named axis.</summary>
-        public static void SetAxis(string axisName, float value)
-        {
-            s_axes[axisName] = value;
-        }
-
-        /// <summary>Stand-in only: the characters typed this frame (Input.inputString until the frame ends).</summary>
-        public static void Type(string characters)
-        {
-            s_inputString += characters;
-        }
-
         public static string inputString
         {
             get { return s_inputString; }
@@ -61,20 +49,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_up.Contains(key); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-
-        public static bool anyKey
-        {
-            get { return s_held.Count > 0; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return s_down.Count > 0; }
-        }
 
         public static float GetAxis(string axisName)
         {

@@ -21,24 +21,9 @@ namespace UnityEngine
             return ObjectCopier.Copy(original, Placement.Original, null, Vector3.zero, Quaternion.identity);
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Instantiate(original, parent, false);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return ObjectCopier.Copy(original, instantiateInWorldSpace ? Placement.OriginalWorld : Placement.OriginalLocal, parent, Vector3.zero, Quaternion.identity);
-        }
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return ObjectCopier.Copy(original, Placement.Given, null, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return ObjectCopier.Copy(original, Placement.Given, parent, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object
@@ -46,24 +31,9 @@ namespace UnityEngine
             return (T)Instantiate((Object)original);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent, worldPositionStays);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Instantiate((Object)original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, position, rotation, parent);
         }
 
         /// <summary>The first live object of the type: a component on an active GameObject, or an active GameObject.</summary>

@@ -46,13 +46,6 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= s_names.Length)
-                return string.Empty;
-            return s_names[layer] ?? string.Empty;
-        }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName))

@@ -24,14 +24,6 @@ namespace UnityEngine
         public float m23;
         public float m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
-            m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
-            m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
-            m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
-        }
-
         public float this[int row, int column]
         {
             get { return this[row + column * 4]; }
@@ -111,11 +103,6 @@ namespace UnityEngine
             return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         }
 
-        public Vector4 GetRow(int index)
-        {
-            return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-
         public void SetColumn(int index, Vector4 column)
         {
             this[0, index] = column.x;
@@ -149,20 +136,6 @@ namespace UnityEngine
         public Matrix4x4 inverse
         {
             get { return Inverse(this); }
-        }
-
-        public bool isIdentity
-        {
-            get { return this == identity; }
-        }
-
-        public float determinant
-        {
-            get
-            {
-                float[] inv;
-                return Cofactors(this, out inv);
-            }
         }
 
         public static Matrix4x4 Inverse(Matrix4x4 m)
@@ -204,15 +177,6 @@ namespace UnityEngine
             return a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
         }
 
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = vector.x;
-            m.m13 = vector.y;
-            m.m23 = vector.z;
-            return m;
-        }
-
         public static Matrix4x4 Scale(Vector3 vector)
         {
             Matrix4x4 m = new Matrix4x4();
@@ -248,11 +212,6 @@ namespace UnityEngine
             m.m13 = pos.y;
             m.m23 = pos.z;
             return m;
-        }
-
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
         }
 
         public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)

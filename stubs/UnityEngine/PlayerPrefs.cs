@@ -18,21 +18,6 @@ namespace UnityEngine
             s_values[key] = value;
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
-        public static int GetInt(string key, int defaultValue)
-        {
-            object value;
-            return s_values.TryGetValue(key, out value) && value is int ? (int)value : defaultValue;
-        }
-
-        public static void Save()
-        {
-        }
-
         internal static void Reset()
         {
             s_values.Clear();

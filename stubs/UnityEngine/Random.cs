@@ -28,17 +28,6 @@ namespace UnityEngine
             return state;
         }
 
-        public static void InitState(int seed)
-        {
-            s_state = Seeded(seed);
-        }
-
-        public static State state
-        {
-            get { return s_state; }
-            set { s_state = value; }
-        }
-
         private static uint NextUInt()
         {
             uint t = s_state.s0;
@@ -70,50 +59,6 @@ namespace UnityEngine
             if (max < min)
                 return min - (int)(NextUInt() % (uint)(min - max));
             return min + (int)(NextUInt() % (uint)(max - min));
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 point = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (point.sqrMagnitude <= 1f)
-                        return point;
-                }
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector2 point = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (point.sqrMagnitude <= 1f)
-                        return point;
-                }
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 point = insideUnitSphere;
-                    if (point.sqrMagnitude > 1E-6f)
-                        return point.normalized;
-                }
-            }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return rotationUniform; }
         }
 
         /// <summary>A rotation drawn evenly over all rotations (Shoemake's method).</summary>

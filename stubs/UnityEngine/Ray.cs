@@ -26,11 +26,6 @@ namespace UnityEngine
             set { m_Direction = value.normalized; }
         }
 
-        public Vector3 GetPoint(float distance)
-        {
-            return m_Origin + m_Direction * distance;
-        }
-
         public override string ToString()
         {
             return string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);

@@ -52,12 +52,6 @@ namespace UnityEngine
             get { return s_height; }
         }
 
-        public static bool fullScreen
-        {
-            get { return s_fullScreen; }
-            set { s_fullScreen = value; }
-        }
-
         /// <summary>The display's own mode, whatever the window is set to.</summary>
         public static Resolution currentResolution
         {
@@ -69,11 +63,6 @@ namespace UnityEngine
                 resolution.refreshRate = c_displayRefreshRate;
                 return resolution;
             }
-        }
-
-        public static Resolution[] resolutions
-        {
-            get { return new[] { currentResolution }; }
         }
 
         public static void SetResolution(int width, int height, bool fullscreen)

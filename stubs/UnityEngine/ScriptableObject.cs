@@ -18,18 +18,5 @@ namespace UnityEngine
             EngineLoop.Send(instance, "OnEnable");
             return instance;
         }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                foreach (Type type in assembly.GetTypes())
-                {
-                    if (type.Name == className && typeof(ScriptableObject).IsAssignableFrom(type))
-                        return CreateInstance(type);
-                }
-            }
-            return null;
-        }
     }
 }

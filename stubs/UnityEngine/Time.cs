@@ -14,21 +14,13 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1.0f;
-        public static int captureFramerate { get; set; }
 
         public static float time { get { return s_time; } }
-        public static float fixedTime { get { return s_time; } }
         public static float unscaledTime { get { return s_unscaledTime; } }
-        public static float fixedUnscaledTime { get { return s_unscaledTime; } }
         public static float realtimeSinceStartup { get { return s_unscaledTime; } }
         public static float deltaTime { get { return s_deltaTime; } }
-        public static float smoothDeltaTime { get { return s_deltaTime; } }
         public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-        public static float timeSinceLevelLoad { get { return s_time - s_levelLoadTime; } }
         public static int frameCount { get { return s_frameCount; } }
-        public static int renderedFrameCount { get { return s_frameCount; } }
-        public static bool inFixedTimeStep { get { return false; } }
 
         internal static void Advance()
         {
@@ -37,11 +29,6 @@ namespace UnityEngine
             s_deltaTime = fixedDeltaTime * timeScale;
             s_unscaledTime += s_unscaledDeltaTime;
             s_time += s_deltaTime;
-        }
-
-        internal static void OnLevelLoaded()
-        {
-            s_levelLoadTime = s_time;
         }
 
         internal static void Reset()

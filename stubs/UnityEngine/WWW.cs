@@ -86,11 +86,6 @@ namespace UnityEngine
             }
         }
 
-        public string url
-        {
-            get { return m_url; }
-        }
-
         public bool isDone
         {
             get { return m_download.IsCompleted; }
@@ -113,11 +108,6 @@ namespace UnityEngine
 
         public void Dispose()
         {
-        }
-
-        public static string EscapeURL(string s)
-        {
-            return Uri.EscapeDataString(s);
         }
 
         public static string UnEscapeURL(string s)

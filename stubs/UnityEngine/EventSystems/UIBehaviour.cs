@@ -12,18 +12,6 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        protected virtual void OnEnable()
-        {
-        }
-
-        protected virtual void Start()
-        {
-        }
-
-        protected virtual void OnDisable()
-        {
-        }
-
         protected virtual void OnDestroy()
         {
         }

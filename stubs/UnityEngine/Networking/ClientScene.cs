@@ -37,16 +37,6 @@ namespace UnityEngine.Networking
             get { return s_ReadyConnection; }
         }
 
-        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects
-        {
-            get { return s_Objects; }
-        }
-
-        public static Dictionary<NetworkHash128, GameObject> prefabs
-        {
-            get { return s_Prefabs; }
-        }
-
         internal static void Shutdown()
         {
             s_Objects.Clear();
@@ -92,11 +82,6 @@ namespace UnityEngine.Networking
             s_IsReady = false;
             if (netMsg.conn != null)
                 netMsg.conn.isReady = false;
-        }
-
-        public static bool AddPlayer(NetworkConnection readyConn, short playerControllerId)
-        {
-            return AddPlayer(readyConn, playerControllerId, null);
         }
 
         /// <summary>

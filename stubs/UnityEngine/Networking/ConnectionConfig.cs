@@ -28,11 +28,6 @@ namespace UnityEngine.Networking
         {
             m_Type = value;
         }
-
-        public QosType QOS
-        {
-            get { return m_Type; }
-        }
     }
 
     public class ConnectionConfig
@@ -53,11 +48,6 @@ namespace UnityEngine.Networking
             get { return m_Channels.Count; }
         }
 
-        public List<ChannelQOS> Channels
-        {
-            get { return m_Channels; }
-        }
-
         /// <summary>Adds a channel; returns its id (its index).</summary>
         public byte AddChannel(QosType value)
         {
@@ -65,13 +55,6 @@ namespace UnityEngine.Networking
                 throw new System.ArgumentOutOfRangeException("Channels Count should be less than 256");
             m_Channels.Add(new ChannelQOS(value));
             return (byte)(m_Channels.Count - 1);
-        }
-
-        public QosType GetChannel(byte idx)
-        {
-            if (idx >= m_Channels.Count)
-                throw new System.ArgumentOutOfRangeException("requested index greater than maximum channels count");
-            return m_Channels[idx].QOS;
         }
     }
 }

@@ -18,24 +18,9 @@ namespace UnityEngine.Networking
             }
         }
 
-        public bool isServer
-        {
-            get { return myView != null && myView.isServer; }
-        }
-
-        public bool isClient
-        {
-            get { return myView != null && myView.isClient; }
-        }
-
         public bool isLocalPlayer
         {
             get { return myView != null && myView.isLocalPlayer; }
-        }
-
-        public bool hasAuthority
-        {
-            get { return myView != null && myView.hasAuthority; }
         }
 
         public NetworkInstanceId netId
@@ -43,19 +28,9 @@ namespace UnityEngine.Networking
             get { return myView == null ? NetworkInstanceId.Invalid : myView.netId; }
         }
 
-        public NetworkConnection connectionToServer
-        {
-            get { return myView == null ? null : myView.connectionToServer; }
-        }
-
         public NetworkConnection connectionToClient
         {
             get { return myView == null ? null : myView.connectionToClient; }
-        }
-
-        public short playerControllerId
-        {
-            get { return myView == null ? (short)-1 : myView.playerControllerId; }
         }
 
         public virtual void OnStartServer()

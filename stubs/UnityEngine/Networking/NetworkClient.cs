@@ -48,11 +48,6 @@ namespace UnityEngine.Networking
             s_Clients.Add(this);
         }
 
-        public static List<NetworkClient> allClients
-        {
-            get { return s_Clients; }
-        }
-
         public static bool active
         {
             get { return s_IsActive; }
@@ -61,21 +56,6 @@ namespace UnityEngine.Networking
         public NetworkConnection connection
         {
             get { return m_Connection; }
-        }
-
-        public string serverIp
-        {
-            get { return m_ServerIp; }
-        }
-
-        public int serverPort
-        {
-            get { return m_ServerPort; }
-        }
-
-        public HostTopology hostTopology
-        {
-            get { return m_HostTopology; }
         }
 
         public Dictionary<short, NetworkMessageDelegate> handlers
@@ -196,15 +176,6 @@ namespace UnityEngine.Networking
                 SetActive(false);
         }
 
-        internal static void ShutdownAll()
-        {
-            while (s_Clients.Count != 0)
-                s_Clients[0].Shutdown();
-            s_Clients.Clear();
-            s_IsActive = false;
-            ClientScene.Shutdown();
-        }
-
         private void GenerateError(int error)
         {
             ErrorMessage msg = new ErrorMessage();
@@ -268,16 +239,6 @@ namespace UnityEngine.Networking
                 return false;
             }
             return m_Connection.SendWriter(writer, channelId);
-        }
-
-        public bool SendBytes(byte[] data, int numBytes, int channelId)
-        {
-            if (m_Connection == null || m_AsyncConnect != ConnectState.Connected)
-            {
-                Debug.LogError("NetworkClient SendBytes when not connected to a server");
-                return false;
-            }
-            return m_Connection.SendBytes(data, numBytes, channelId);
         }
 
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)

@@ -31,7 +31,6 @@ namespace UnityEngine.Networking
         public bool isReady;
         public string address;
         public float lastMessageTime;
-        public bool logNetworkMessages;
 
         public NetworkConnection()
         {
@@ -43,11 +42,6 @@ namespace UnityEngine.Networking
             hostId = networkHostId;
             connectionId = networkConnectionId;
             m_HostTopology = hostTopology;
-        }
-
-        public HostTopology hostTopology
-        {
-            get { return m_HostTopology; }
         }
 
         public List<PlayerController> playerControllers
@@ -97,26 +91,11 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public bool InvokeHandler(NetworkMessage netMsg)
-        {
-            NetworkMessageDelegate handler;
-            if (m_MessageHandlers == null || !m_MessageHandlers.TryGetValue(netMsg.msgType, out handler))
-                return false;
-            handler(netMsg);
-            return true;
-        }
-
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             if (m_MessageHandlers == null)
                 m_MessageHandlers = new Dictionary<short, NetworkMessageDelegate>();
             m_MessageHandlers[msgType] = handler;
-        }
-
-        public void UnregisterHandler(short msgType)
-        {
-            if (m_MessageHandlers != null)
-                m_MessageHandlers.Remove(msgType);
         }
 
         internal void SetPlayerController(PlayerController player)

@@ -27,23 +27,10 @@ namespace UnityEngine.Networking
             set { m_BroadcastPort = value; }
         }
 
-        /// <summary>Milliseconds between a server's broadcasts.</summary>
-        public int broadcastInterval
-        {
-            get { return m_BroadcastInterval; }
-            set { m_BroadcastInterval = value; }
-        }
-
         public string broadcastData
         {
             get { return m_BroadcastData; }
             set { m_BroadcastData = value; }
-        }
-
-        public int hostId
-        {
-            get { return m_HostId; }
-            set { m_HostId = value; }
         }
 
         public bool running

@@ -10,11 +10,6 @@ namespace UnityEngine.Networking
     {
         public byte i0, i1, i2, i3, i4, i5, i6, i7, i8, i9, i10, i11, i12, i13, i14, i15;
 
-        public void Reset()
-        {
-            this = new NetworkHash128();
-        }
-
         public bool IsValid()
         {
             return (i0 | i1 | i2 | i3 | i4 | i5 | i6 | i7 | i8 | i9 | i10 | i11 | i12 | i13 | i14 | i15) != 0;
@@ -46,31 +41,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        /// <summary>Reads up to 32 hex digits, two a byte, first byte first.</summary>
-        public static NetworkHash128 Parse(string text)
-        {
-            NetworkHash128 hash = new NetworkHash128();
-            int length = text.Length;
-            for (int i = 0; i < 16; i++)
-            {
-                int high = i * 2 < length ? HexDigit(text[i * 2]) : 0;
-                int low = i * 2 + 1 < length ? HexDigit(text[i * 2 + 1]) : 0;
-                hash[i] = (byte)((high << 4) | low);
-            }
-            return hash;
-        }
-
-        private static int HexDigit(char c)
-        {
-            if (c >= '0' && c <= '9')
-                return c - '0';
-            if (c >= 'a' && c <= 'f')
-                return c - 'a' + 10;
-            if (c >= 'A' && c <= 'F')
-                return c - 'A' + 10;
-            return 0;
-        }
-
         public override string ToString()
         {
             StringBuilder text = new StringBuilder(32);
@@ -100,16 +70,6 @@ namespace UnityEngine.Networking
             for (int i = 0; i < 16; i++)
                 hash = hash * 31 + this[i];
             return hash;
-        }
-
-        public static bool operator ==(NetworkHash128 a, NetworkHash128 b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(NetworkHash128 a, NetworkHash128 b)
-        {
-            return !a.Equals(b);
         }
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
     {
         [SerializeField] private NetworkSceneId m_SceneId;
         [SerializeField] internal NetworkHash128 m_AssetId;
-        [SerializeField] private bool m_ServerOnly;
         [SerializeField] private bool m_LocalPlayerAuthority;
 
         private NetworkInstanceId m_NetId;
@@ -35,11 +34,6 @@ namespace UnityEngine.Networking
             get { return m_IsServer; }
         }
 
-        public bool hasAuthority
-        {
-            get { return m_HasAuthority; }
-        }
-
         public bool isLocalPlayer
         {
             get { return m_IsLocalPlayer; }
@@ -50,36 +44,9 @@ namespace UnityEngine.Networking
             get { return m_NetId; }
         }
 
-        public NetworkSceneId sceneId
-        {
-            get { return m_SceneId; }
-        }
-
         public NetworkHash128 assetId
         {
             get { return m_AssetId; }
-        }
-
-        public bool serverOnly
-        {
-            get { return m_ServerOnly; }
-            set { m_ServerOnly = value; }
-        }
-
-        public bool localPlayerAuthority
-        {
-            get { return m_LocalPlayerAuthority; }
-            set { m_LocalPlayerAuthority = value; }
-        }
-
-        public short playerControllerId
-        {
-            get { return m_PlayerId; }
-        }
-
-        public NetworkConnection connectionToServer
-        {
-            get { return m_ConnectionToServer; }
         }
 
         public NetworkConnection connectionToClient
@@ -202,11 +169,6 @@ namespace UnityEngine.Networking
                 NetworkServer.OnObjectDestroyed(this);
             if (m_IsClient)
                 ClientScene.OnObjectDestroyed(this);
-        }
-
-        public override string ToString()
-        {
-            return name + " (netId " + m_NetId + ")";
         }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine.Networking
     public struct NetworkInstanceId : IEquatable<NetworkInstanceId>
     {
         public static readonly NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
-        internal static readonly NetworkInstanceId Zero = new NetworkInstanceId(0);
 
         private readonly uint m_Value;
 

@@ -14,11 +14,6 @@ namespace UnityEngine.Networking
         private int m_Length;
         private int m_Position;
 
-        public NetworkReader()
-        {
-            m_Buffer = new byte[0];
-        }
-
         public NetworkReader(NetworkWriter writer)
         {
             m_Buffer = writer.ToArray();
@@ -46,19 +41,6 @@ namespace UnityEngine.Networking
         public int Length
         {
             get { return m_Length; }
-        }
-
-        public void SeekZero()
-        {
-            m_Position = 0;
-        }
-
-        /// <summary>Reads from these bytes from now on, from their start.</summary>
-        internal void Replace(byte[] buffer)
-        {
-            m_Buffer = buffer;
-            m_Length = buffer.Length;
-            m_Position = 0;
         }
 
         private void Need(int count, string what)
@@ -105,20 +87,10 @@ namespace UnityEngine.Networking
             return new NetworkInstanceId(ReadPackedUInt32());
         }
 
-        public NetworkSceneId ReadSceneId()
-        {
-            return new NetworkSceneId(ReadPackedUInt32());
-        }
-
         public byte ReadByte()
         {
             Need(1, "ReadByte");
             return m_Buffer[m_Position++];
-        }
-
-        public sbyte ReadSByte()
-        {
-            return (sbyte)ReadByte();
         }
 
         public short ReadInt16()
@@ -151,14 +123,6 @@ namespace UnityEngine.Networking
             return ReadRaw(8, "ReadUInt64");
         }
 
-        public decimal ReadDecimal()
-        {
-            int[] bits = new int[4];
-            for (int i = 0; i < bits.Length; i++)
-                bits[i] = ReadInt32();
-            return new decimal(bits);
-        }
-
         public float ReadSingle()
         {
             return BitConverter.UInt32BitsToSingle((uint)ReadRaw(4, "ReadSingle"));
@@ -180,11 +144,6 @@ namespace UnityEngine.Networking
             string value = s_Encoding.GetString(m_Buffer, m_Position, count);
             m_Position += count;
             return value;
-        }
-
-        public char ReadChar()
-        {
-            return (char)ReadRaw(2, "ReadChar");
         }
 
         public bool ReadBoolean()
@@ -217,26 +176,6 @@ namespace UnityEngine.Networking
             return ReadBytes(count);
         }
 
-        public Vector2 ReadVector2()
-        {
-            return new Vector2(ReadSingle(), ReadSingle());
-        }
-
-        public Vector4 ReadVector4()
-        {
-            return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        }
-
-        public Color ReadColor()
-        {
-            return new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        }
-
-        public Color32 ReadColor32()
-        {
-            return new Color32(ReadByte(), ReadByte(), ReadByte(), ReadByte());
-        }
-
         public Vector3 ReadVector3()
         {
             return new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
@@ -253,35 +192,6 @@ namespace UnityEngine.Networking
             for (int i = 0; i < 16; i++)
                 hash[i] = ReadByte();
             return hash;
-        }
-
-        /// <summary>The object whose netId was written, looked up on this side (server or client).</summary>
-        public NetworkIdentity ReadNetworkIdentity()
-        {
-            NetworkInstanceId netId = ReadNetworkId();
-            if (netId.IsEmpty())
-                return null;
-            GameObject found = NetworkServer.active ? NetworkServer.FindLocalObject(netId) : ClientScene.FindLocalObject(netId);
-            return found == null ? null : found.GetComponent<NetworkIdentity>();
-        }
-
-        public GameObject ReadGameObject()
-        {
-            NetworkIdentity identity = ReadNetworkIdentity();
-            return identity == null ? null : identity.gameObject;
-        }
-
-        public Transform ReadTransform()
-        {
-            NetworkIdentity identity = ReadNetworkIdentity();
-            return identity == null ? null : identity.transform;
-        }
-
-        public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
-        {
-            TMsg msg = new TMsg();
-            msg.Deserialize(this);
-            return msg;
         }
 
         public override string ToString()

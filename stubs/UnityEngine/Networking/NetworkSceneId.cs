@@ -14,26 +14,6 @@ namespace UnityEngine.Networking
             m_Value = value;
         }
 
-        public uint Value
-        {
-            get { return m_Value; }
-        }
-
-        public bool IsEmpty()
-        {
-            return m_Value == 0;
-        }
-
-        public static bool operator ==(NetworkSceneId c1, NetworkSceneId c2)
-        {
-            return c1.m_Value == c2.m_Value;
-        }
-
-        public static bool operator !=(NetworkSceneId c1, NetworkSceneId c2)
-        {
-            return c1.m_Value != c2.m_Value;
-        }
-
         public bool Equals(NetworkSceneId other)
         {
             return m_Value == other.m_Value;

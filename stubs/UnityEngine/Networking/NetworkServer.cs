@@ -37,16 +37,6 @@ namespace UnityEngine.Networking
             get { return s_LocalConnections.Count > 0; }
         }
 
-        public static int listenPort
-        {
-            get { return s_ListenPort; }
-        }
-
-        public static HostTopology hostTopology
-        {
-            get { return s_HostTopology; }
-        }
-
         public static ReadOnlyCollection<NetworkConnection> connections
         {
             get { return s_Connections.AsReadOnly(); }
@@ -55,11 +45,6 @@ namespace UnityEngine.Networking
         public static ReadOnlyCollection<NetworkConnection> localConnections
         {
             get { return s_LocalConnections.AsReadOnly(); }
-        }
-
-        public static Dictionary<short, NetworkMessageDelegate> handlers
-        {
-            get { return s_MessageHandlers; }
         }
 
         public static Dictionary<NetworkInstanceId, NetworkIdentity> objects
@@ -131,11 +116,6 @@ namespace UnityEngine.Networking
         public static void UnregisterHandler(short msgType)
         {
             s_MessageHandlers.Remove(msgType);
-        }
-
-        public static void ClearHandlers()
-        {
-            s_MessageHandlers.Clear();
         }
 
         /// <summary>Called each frame: lets every connection send what it holds.</summary>
@@ -273,17 +253,6 @@ namespace UnityEngine.Networking
             return result;
         }
 
-        public static bool SendToReady(GameObject contextObj, short msgType, MessageBase msg)
-        {
-            bool result = true;
-            foreach (NetworkConnection conn in s_Connections.ToArray())
-            {
-                if (conn != null && conn.isReady)
-                    result &= conn.Send(msgType, msg);
-            }
-            return result;
-        }
-
         #endregion
 
         #region Readiness
@@ -347,11 +316,6 @@ namespace UnityEngine.Networking
             if (s_Objects.TryGetValue(netId, out identity) && identity != null)
                 return identity.gameObject;
             return null;
-        }
-
-        public static void Spawn(GameObject obj)
-        {
-            Spawn(obj, null);
         }
 
         /// <summary>

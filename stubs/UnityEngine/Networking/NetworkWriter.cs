@@ -18,11 +18,6 @@ namespace UnityEngine.Networking
             m_Buffer = new byte[64];
         }
 
-        public NetworkWriter(byte[] buffer)
-        {
-            m_Buffer = buffer;
-        }
-
         /// <summary>Where the next value goes; the bytes before it are the ones written.</summary>
         public short Position
         {
@@ -35,17 +30,6 @@ namespace UnityEngine.Networking
             byte[] bytes = new byte[m_Position];
             Array.Copy(m_Buffer, bytes, m_Position);
             return bytes;
-        }
-
-        /// <summary>The writer's own buffer, longer than what was written.</summary>
-        public byte[] AsArray()
-        {
-            return m_Buffer;
-        }
-
-        internal ArraySegment<byte> AsArraySegment()
-        {
-            return new ArraySegment<byte>(m_Buffer, 0, m_Position);
         }
 
         public void SeekZero()
@@ -101,24 +85,9 @@ namespace UnityEngine.Networking
             WritePackedUInt32(value.Value);
         }
 
-        public void Write(NetworkSceneId value)
-        {
-            WritePackedUInt32(value.Value);
-        }
-
-        public void Write(char value)
-        {
-            WriteRaw(value, 2);
-        }
-
         public void Write(byte value)
         {
             WriteRaw(value);
-        }
-
-        public void Write(sbyte value)
-        {
-            WriteRaw((byte)value);
         }
 
         public void Write(short value)
@@ -159,13 +128,6 @@ namespace UnityEngine.Networking
         public void Write(double value)
         {
             WriteRaw(BitConverter.DoubleToUInt64Bits(value), 8);
-        }
-
-        public void Write(decimal value)
-        {
-            int[] bits = decimal.GetBits(value);
-            for (int i = 0; i < bits.Length; i++)
-                Write(bits[i]);
         }
 
         /// <summary>The UTF-8 byte count as a ushort, then the bytes; null writes as empty.</summary>
@@ -221,41 +183,11 @@ namespace UnityEngine.Networking
             WriteBytesAndSize(buffer, buffer == null ? 0 : buffer.Length);
         }
 
-        public void Write(Vector2 value)
-        {
-            Write(value.x);
-            Write(value.y);
-        }
-
         public void Write(Vector3 value)
         {
             Write(value.x);
             Write(value.y);
             Write(value.z);
-        }
-
-        public void Write(Vector4 value)
-        {
-            Write(value.x);
-            Write(value.y);
-            Write(value.z);
-            Write(value.w);
-        }
-
-        public void Write(Color value)
-        {
-            Write(value.r);
-            Write(value.g);
-            Write(value.b);
-            Write(value.a);
-        }
-
-        public void Write(Color32 value)
-        {
-            Write(value.r);
-            Write(value.g);
-            Write(value.b);
-            Write(value.a);
         }
 
         public void Write(Quaternion value)
@@ -270,27 +202,6 @@ namespace UnityEngine.Networking
         {
             for (int i = 0; i < 16; i++)
                 Write(value[i]);
-        }
-
-        /// <summary>The netId of the object's NetworkIdentity (0 for none).</summary>
-        public void Write(NetworkIdentity value)
-        {
-            Write(value == null ? NetworkInstanceId.Zero : value.netId);
-        }
-
-        public void Write(Transform value)
-        {
-            Write(value == null ? null : value.GetComponent<NetworkIdentity>());
-        }
-
-        public void Write(GameObject value)
-        {
-            Write(value == null ? null : value.GetComponent<NetworkIdentity>());
-        }
-
-        public void Write(MessageBase msg)
-        {
-            msg.Serialize(this);
         }
 
         /// <summary>Starts a framed message: room for its size, then its type.</summary>

@@ -27,10 +27,6 @@ namespace UnityEngine.Rendering
             m_texture = null;
         }
 
-        public RenderTargetIdentifier(string name) : this(Shader.PropertyToID(name))
-        {
-        }
-
         public RenderTargetIdentifier(Texture tex)
         {
             m_type = BuiltinRenderTextureType.None;
@@ -46,16 +42,6 @@ namespace UnityEngine.Rendering
         public static implicit operator RenderTargetIdentifier(int nameID)
         {
             return new RenderTargetIdentifier(nameID);
-        }
-
-        public static implicit operator RenderTargetIdentifier(string name)
-        {
-            return new RenderTargetIdentifier(name);
-        }
-
-        public static implicit operator RenderTargetIdentifier(Texture tex)
-        {
-            return new RenderTargetIdentifier(tex);
         }
     }
 

@@ -37,11 +37,6 @@ namespace UnityEngine.SceneManagement
             get { return m_data == null ? null : m_data.m_name; }
         }
 
-        public string path
-        {
-            get { return m_data == null ? string.Empty : "Assets/Scenes/" + m_data.m_name + ".unity"; }
-        }
-
         public int buildIndex
         {
             get { return m_data == null ? -1 : m_data.m_buildIndex; }
@@ -50,16 +45,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded
         {
             get { return m_data != null && m_data.m_isLoaded; }
-        }
-
-        public bool isDirty
-        {
-            get { return false; }
-        }
-
-        public int rootCount
-        {
-            get { return m_data == null ? 0 : m_data.m_roots.Count; }
         }
 
         public bool IsValid()

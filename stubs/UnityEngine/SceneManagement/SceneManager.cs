@@ -12,12 +12,6 @@ namespace UnityEngine.SceneManagement
         Additive = 1
     }
 
-    public enum UnloadSceneOptions
-    {
-        None = 0,
-        UnloadAllEmbeddedSceneObjects = 1
-    }
-
     public static partial class SceneManager
     {
         private static readonly Dictionary<string, Action> s_builders = new Dictionary<string, Action>();
@@ -116,11 +110,6 @@ namespace UnityEngine.SceneManagement
             get { return s_loaded.Count; }
         }
 
-        public static int sceneCountInBuildSettings
-        {
-            get { return s_buildOrder.Count; }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene(ActiveSceneData);
@@ -152,34 +141,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(null);
         }
 
-        public static Scene GetSceneByPath(string scenePath)
-        {
-            return GetSceneByName(System.IO.Path.GetFileNameWithoutExtension(scenePath));
-        }
-
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (SceneData data in s_loaded)
-            {
-                if (data.m_buildIndex == buildIndex)
-                    return new Scene(data);
-            }
-            return new Scene(null);
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            SceneData data = CreateSceneData(sceneName);
-            s_loaded.Add(data);
-            return new Scene(data);
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go.transform.parent == null && scene.IsValid())
-                go.MoveToScene(scene.Data);
-        }
-
         public static void LoadScene(string sceneName)
         {
             LoadScene(sceneName, LoadSceneMode.Single);
@@ -190,32 +151,9 @@ namespace UnityEngine.SceneManagement
             Queue(sceneName, mode);
         }
 
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex >= 0 && sceneBuildIndex < s_buildOrder.Count)
-                Queue(s_buildOrder[sceneBuildIndex], mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return Queue(sceneName, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= s_buildOrder.Count)
-                return null;
-            return Queue(s_buildOrder[sceneBuildIndex], mode);
         }
 
         private static AsyncOperation Queue(string sceneName, LoadSceneMode mode)
@@ -236,30 +174,6 @@ namespace UnityEngine.SceneManagement
                 return false;
             Unload(scene.Data);
             return true;
-        }
-
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
-        public static bool UnloadScene(Scene scene)
-        {
-            if (!scene.IsValid())
-                return false;
-            Unload(scene.Data);
-            return true;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
-        }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.IsValid())
-                return null;
-            Unload(scene.Data);
-            AsyncOperation operation = new AsyncOperation();
-            operation.Complete();
-            return operation;
         }
 
         private static void Unload(SceneData data)

@@ -38,18 +38,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2 anchorMin
-        {
-            get { return m_anchorMin; }
-            set { ChangeKeepingPositions(() => m_anchorMin = value); }
-        }
-
-        public Vector2 anchorMax
-        {
-            get { return m_anchorMax; }
-            set { ChangeKeepingPositions(() => m_anchorMax = value); }
-        }
-
         public Vector2 pivot
         {
             get { return m_pivot; }

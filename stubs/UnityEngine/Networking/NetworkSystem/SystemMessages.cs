@@ -17,10 +17,6 @@ namespace UnityEngine.Networking.NetworkSystem
     {
         public string value;
 
-        public StringMessage()
-        {
-        }
-
         public StringMessage(string v)
         {
             value = v;
