@@ -1,7 +1,7 @@
 // Stand-in for the engine's UnityEngine.Networking.ClientScene: the client side of players and
 // networked objects. It keeps the local players, the connection the client is ready on, the
-// objects the server spawned for it (by netId), and the prefabs and spawn handlers that make a
-// client's copy of a spawned object from its asset id.
+// objects the server spawned for it (by netId), and the spawn handlers that make a client's copy
+// of a spawned object from its prefab's asset id.
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
@@ -12,11 +12,8 @@ namespace UnityEngine.Networking
 
     public class ClientScene
     {
-        public const int MaxPlayersPerClient = 32;
-
         private static readonly List<PlayerController> s_LocalPlayers = new List<PlayerController>();
         private static readonly Dictionary<NetworkInstanceId, NetworkIdentity> s_Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
-        private static readonly Dictionary<NetworkHash128, GameObject> s_Prefabs = new Dictionary<NetworkHash128, GameObject>();
         private static readonly Dictionary<NetworkHash128, SpawnDelegate> s_SpawnHandlers = new Dictionary<NetworkHash128, SpawnDelegate>();
         private static readonly Dictionary<NetworkHash128, UnSpawnDelegate> s_UnspawnHandlers = new Dictionary<NetworkHash128, UnSpawnDelegate>();
         private static NetworkConnection s_ReadyConnection;
@@ -60,16 +57,8 @@ namespace UnityEngine.Networking
         /// <summary>Tells the server that the client has loaded and is ready for its objects.</summary>
         public static bool Ready(NetworkConnection conn)
         {
-            if (s_IsReady)
-            {
-                Debug.LogError("A connection has already been set as ready. There can only be one.");
+            if (s_IsReady || conn == null)
                 return false;
-            }
-            if (conn == null)
-            {
-                Debug.LogError("Ready() called with invalid connection object: conn=null");
-                return false;
-            }
             s_ReadyConnection = conn;
             s_ReadyConnection.isReady = true;
             s_IsReady = true;
@@ -90,16 +79,6 @@ namespace UnityEngine.Networking
         /// </summary>
         public static bool AddPlayer(NetworkConnection readyConn, short playerControllerId, MessageBase extraMessage)
         {
-            if (playerControllerId < 0)
-            {
-                Debug.LogError("ClientScene::AddPlayer: playerControllerId of " + playerControllerId + " is negative");
-                return false;
-            }
-            if (playerControllerId > MaxPlayersPerClient)
-            {
-                Debug.LogError("ClientScene::AddPlayer: playerControllerId of " + playerControllerId + " is too high, max is " + MaxPlayersPerClient);
-                return false;
-            }
             while (playerControllerId >= s_LocalPlayers.Count)
                 s_LocalPlayers.Add(new PlayerController());
             if (readyConn != null)
@@ -107,15 +86,10 @@ namespace UnityEngine.Networking
                 s_IsReady = true;
                 s_ReadyConnection = readyConn;
             }
-            if (!s_IsReady)
-            {
-                Debug.LogError("Must call AddPlayer() with a connection the first time to become ready.");
-                return false;
-            }
             PlayerController existing;
-            if (s_ReadyConnection.GetPlayerController(playerControllerId, out existing) && existing.gameObject != null)
+            if (!s_IsReady || (s_ReadyConnection.GetPlayerController(playerControllerId, out existing) && existing.gameObject != null))
             {
-                Debug.LogError("ClientScene::AddPlayer: playerControllerId of " + playerControllerId + " already in use.");
+                Debug.LogError("ClientScene.AddPlayer: no ready connection, or player " + playerControllerId + " is there already");
                 return false;
             }
             AddPlayerMessage msg = new AddPlayerMessage();
@@ -134,10 +108,7 @@ namespace UnityEngine.Networking
         {
             PlayerController player;
             if (s_ReadyConnection == null || !s_ReadyConnection.GetPlayerController(playerControllerId, out player))
-            {
-                Debug.LogError("Failed to find player ID " + playerControllerId);
                 return false;
-            }
             RemovePlayerMessage msg = new RemovePlayerMessage();
             msg.playerControllerId = playerControllerId;
             s_ReadyConnection.Send(MsgType.RemovePlayer, msg);
@@ -166,7 +137,7 @@ namespace UnityEngine.Networking
             s_LocalPlayers[msg.playerControllerId] = player;
             if (s_ReadyConnection != null)
                 s_ReadyConnection.SetPlayerController(player);
-            identity.SetLocalPlayer(msg.playerControllerId);
+            identity.SetLocalPlayer();
         }
 
         /// <summary>Forgets the players and readiness of the connection that closed.</summary>
@@ -195,18 +166,12 @@ namespace UnityEngine.Networking
         public static void RegisterPrefab(GameObject prefab, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
         {
             NetworkIdentity identity = prefab == null ? null : prefab.GetComponent<NetworkIdentity>();
-            if (identity == null)
+            if (identity == null || spawnHandler == null || unspawnHandler == null)
             {
-                Debug.LogError("Could not register '" + (prefab == null ? "null" : prefab.name) + "' since it contains no NetworkIdentity component");
-                return;
-            }
-            if (spawnHandler == null || unspawnHandler == null)
-            {
-                Debug.LogError("RegisterPrefab custom spawn function null for " + identity.assetId);
+                Debug.LogError("ClientScene.RegisterPrefab: a prefab with a NetworkIdentity and both handlers is needed");
                 return;
             }
             NetworkHash128 assetId = identity.EnsureAssetId();
-            s_Prefabs[assetId] = prefab;
             s_SpawnHandlers[assetId] = spawnHandler;
             s_UnspawnHandlers[assetId] = unspawnHandler;
         }
@@ -215,11 +180,7 @@ namespace UnityEngine.Networking
         {
             NetworkIdentity identity = prefab == null ? null : prefab.GetComponent<NetworkIdentity>();
             if (identity == null)
-            {
-                Debug.LogError("Could not unregister '" + (prefab == null ? "null" : prefab.name) + "' since it contains no NetworkIdentity component");
                 return;
-            }
-            s_Prefabs.Remove(identity.assetId);
             s_SpawnHandlers.Remove(identity.assetId);
             s_UnspawnHandlers.Remove(identity.assetId);
         }
@@ -228,7 +189,6 @@ namespace UnityEngine.Networking
         internal static void StartLocalObject(NetworkIdentity identity)
         {
             s_Objects[identity.netId] = identity;
-            identity.m_ConnectionToServer = s_ReadyConnection;
             identity.OnStartClient();
         }
 
@@ -244,19 +204,18 @@ namespace UnityEngine.Networking
             SpawnDelegate handler;
             if (!s_SpawnHandlers.TryGetValue(msg.assetId, out handler))
             {
-                Debug.LogError("Failed to spawn server object, did you forget to add it to the NetworkManager? assetId=" + msg.assetId + " netId=" + msg.netId);
+                Debug.LogError("ClientScene: no spawn handler is registered for the asset id of object " + msg.netId);
                 return;
             }
             GameObject obj = handler(msg.position, msg.assetId, msg.spawnData);
             identity = obj == null ? null : obj.GetComponent<NetworkIdentity>();
             if (identity == null)
             {
-                Debug.LogError("Client object spawned for assetId " + msg.assetId + " does not have a NetworkIdentity");
+                Debug.LogError("ClientScene: the spawn handler made no object with a NetworkIdentity for object " + msg.netId);
                 return;
             }
             identity.m_AssetId = msg.assetId;
             identity.SetNetworkInstanceId(msg.netId);
-            identity.m_ConnectionToServer = netMsg.conn;
             s_Objects[msg.netId] = identity;
             identity.DeserializeState(msg.payload, true);
             identity.OnStartClient();

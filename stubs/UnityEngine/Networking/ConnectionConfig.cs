@@ -8,31 +8,12 @@ namespace UnityEngine.Networking
     public enum QosType
     {
         Unreliable = 0,
-        UnreliableFragmented = 1,
-        UnreliableSequenced = 2,
-        Reliable = 3,
-        ReliableFragmented = 4,
-        ReliableSequenced = 5,
-        StateUpdate = 6,
-        ReliableStateUpdate = 7,
-        AllCostDelivery = 8,
-        UnreliableFragmentedSequenced = 9,
-        ReliableFragmentedSequenced = 10
-    }
-
-    public class ChannelQOS
-    {
-        private readonly QosType m_Type;
-
-        public ChannelQOS(QosType value)
-        {
-            m_Type = value;
-        }
+        ReliableSequenced = 5
     }
 
     public class ConnectionConfig
     {
-        private readonly List<ChannelQOS> m_Channels = new List<ChannelQOS>();
+        private readonly List<QosType> m_Channels = new List<QosType>();
 
         public ConnectionConfig()
         {
@@ -51,9 +32,7 @@ namespace UnityEngine.Networking
         /// <summary>Adds a channel; returns its id (its index).</summary>
         public byte AddChannel(QosType value)
         {
-            if (m_Channels.Count > 255)
-                throw new System.ArgumentOutOfRangeException("Channels Count should be less than 256");
-            m_Channels.Add(new ChannelQOS(value));
+            m_Channels.Add(value);
             return (byte)(m_Channels.Count - 1);
         }
     }

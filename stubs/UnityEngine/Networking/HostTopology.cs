@@ -9,10 +9,6 @@ namespace UnityEngine.Networking
 
         public HostTopology(ConnectionConfig defaultConfig, int maxDefaultConnections)
         {
-            if (defaultConfig == null)
-                throw new System.NullReferenceException("config is not defined");
-            if (maxDefaultConnections <= 0)
-                throw new System.ArgumentOutOfRangeException("maxDefaultConnections", "Number of connections should be > 0");
             m_DefConfig = defaultConfig;
             m_MaxDefConnections = maxDefaultConnections;
         }

@@ -1,51 +1,39 @@
 // Stand-in for the engine's UnityEngine.Networking.NetworkBehaviour: a script on a networked
-// object. It answers from the object's NetworkIdentity and is told when the object starts on the
-// server, on a client and as the local player.
+// object. It answers from the object's NetworkIdentity and is told when the object starts on a
+// client and when it goes.
 namespace UnityEngine.Networking
 {
     [RequireComponent(typeof(NetworkIdentity))]
     public class NetworkBehaviour : MonoBehaviour
     {
-        private NetworkIdentity m_MyView;
+        private NetworkIdentity m_identity;
 
-        private NetworkIdentity myView
+        private NetworkIdentity Identity
         {
             get
             {
-                if (m_MyView == null)
-                    m_MyView = GetComponent<NetworkIdentity>();
-                return m_MyView;
+                if (m_identity == null)
+                    m_identity = GetComponent<NetworkIdentity>();
+                return m_identity;
             }
         }
 
         public bool isLocalPlayer
         {
-            get { return myView != null && myView.isLocalPlayer; }
+            get { return Identity != null && Identity.isLocalPlayer; }
         }
 
         public NetworkInstanceId netId
         {
-            get { return myView == null ? NetworkInstanceId.Invalid : myView.netId; }
+            get { return Identity == null ? NetworkInstanceId.Invalid : Identity.netId; }
         }
 
         public NetworkConnection connectionToClient
         {
-            get { return myView == null ? null : myView.connectionToClient; }
-        }
-
-        public virtual void OnStartServer()
-        {
+            get { return Identity == null ? null : Identity.connectionToClient; }
         }
 
         public virtual void OnStartClient()
-        {
-        }
-
-        public virtual void OnStartLocalPlayer()
-        {
-        }
-
-        public virtual void OnStartAuthority()
         {
         }
 

@@ -3,7 +3,6 @@
 // process (the one listening on that port) at the client's next update; a client made with a
 // connection that another transport opened is connected from the start.
 using System.Collections.Generic;
-using UnityEngine.Networking.NetworkSystem;
 
 namespace UnityEngine.Networking
 {
@@ -176,39 +175,19 @@ namespace UnityEngine.Networking
                 SetActive(false);
         }
 
-        private void GenerateError(int error)
-        {
-            ErrorMessage msg = new ErrorMessage();
-            msg.errorCode = error;
-            NetworkWriter writer = new NetworkWriter();
-            msg.Serialize(writer);
-            NetworkMessageDelegate handler;
-            if (!m_MessageHandlers.TryGetValue(MsgType.Error, out handler))
-                return;
-            NetworkMessage netMsg = new NetworkMessage();
-            netMsg.msgType = MsgType.Error;
-            netMsg.reader = new NetworkReader(writer);
-            netMsg.conn = m_Connection;
-            netMsg.channelId = 0;
-            handler(netMsg);
-        }
-
         protected void GenerateConnectError(int error)
         {
-            Debug.LogError("UNet Client Error Connect Error: " + error);
-            GenerateError(error);
+            Debug.LogError("NetworkClient: could not connect (" + (NetworkError)error + ")");
         }
 
         protected void GenerateDataError(int error)
         {
-            Debug.LogError("UNet Client Data Error: " + (NetworkError)error);
-            GenerateError(error);
+            Debug.LogError("NetworkClient: could not receive (" + (NetworkError)error + ")");
         }
 
         protected void GenerateDisconnectError(int error)
         {
-            Debug.LogError("UNet Client Disconnect Error: " + (NetworkError)error);
-            GenerateError(error);
+            Debug.LogError("NetworkClient: could not disconnect (" + (NetworkError)error + ")");
         }
 
         public bool Send(short msgType, MessageBase msg)
@@ -225,7 +204,7 @@ namespace UnityEngine.Networking
         {
             if (m_Connection == null || m_AsyncConnect != ConnectState.Connected)
             {
-                Debug.LogError("NetworkClient SendByChannel when not connected to a server");
+                Debug.LogError("NetworkClient: not connected, message " + msgType + " is not sent");
                 return false;
             }
             return m_Connection.SendByChannel(msgType, msg, channelId);
@@ -235,7 +214,7 @@ namespace UnityEngine.Networking
         {
             if (m_Connection == null || m_AsyncConnect != ConnectState.Connected)
             {
-                Debug.LogError("NetworkClient SendWriter when not connected to a server");
+                Debug.LogError("NetworkClient: not connected, nothing is sent");
                 return false;
             }
             return m_Connection.SendWriter(writer, channelId);

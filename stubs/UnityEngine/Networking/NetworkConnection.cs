@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
         private static readonly NetworkWriter s_SendWriter = new NetworkWriter();
 
         private readonly List<PlayerController> m_PlayerControllers = new List<PlayerController>();
-        private readonly HashSet<NetworkInstanceId> m_ClientOwnedObjects = new HashSet<NetworkInstanceId>();
         private Dictionary<short, NetworkMessageDelegate> m_MessageHandlers;
         private HostTopology m_HostTopology;
         private bool m_Disposed;
@@ -30,7 +29,6 @@ namespace UnityEngine.Networking
         public int connectionId = -1;
         public bool isReady;
         public string address;
-        public float lastMessageTime;
 
         public NetworkConnection()
         {
@@ -49,18 +47,11 @@ namespace UnityEngine.Networking
             get { return m_PlayerControllers; }
         }
 
-        public HashSet<NetworkInstanceId> clientOwnedObjects
-        {
-            get { return m_ClientOwnedObjects; }
-        }
-
         /// <summary>True while a transport host carries this connection.</summary>
         public bool isConnected
         {
             get { return hostId != -1; }
         }
-
-        public NetworkError lastError { get; internal set; }
 
         internal void SetHandlers(Dictionary<short, NetworkMessageDelegate> handlers)
         {
@@ -149,23 +140,14 @@ namespace UnityEngine.Networking
             if (m_HostTopology != null)
             {
                 ConnectionConfig config = m_HostTopology.DefaultConfig;
-                if (channelId < 0 || channelId >= config.ChannelCount)
+                if (channelId < 0 || channelId >= config.ChannelCount || numBytes > config.PacketSize)
                 {
-                    lastError = NetworkError.WrongChannel;
-                    Debug.LogError("SendBytes: invalid channelId " + channelId);
-                    return false;
-                }
-                if (numBytes > config.PacketSize)
-                {
-                    lastError = NetworkError.MessageToLong;
-                    Debug.LogError("Failed to send big message of " + numBytes + " bytes. The maximum is " + config.PacketSize + " bytes on this channel.");
+                    Debug.LogError("NetworkConnection: no channel " + channelId + ", or " + numBytes + " bytes are more than a packet holds");
                     return false;
                 }
             }
             byte error;
-            bool sent = TransportSend(bytes, numBytes, channelId, out error);
-            lastError = (NetworkError)error;
-            return sent;
+            return TransportSend(bytes, numBytes, channelId, out error);
         }
 
         /// <summary>Hands the bytes to the other end in this process.</summary>
@@ -203,11 +185,10 @@ namespace UnityEngine.Networking
                 ushort size = reader.ReadUInt16();
                 short msgType = reader.ReadInt16();
                 byte[] body = reader.ReadBytes(size);
-                lastMessageTime = Time.time;
                 try
                 {
                     if (!InvokeHandler(msgType, new NetworkReader(body), channelId))
-                        Debug.LogError("Unknown message ID " + msgType + " connId:" + connectionId);
+                        Debug.LogError("NetworkConnection " + connectionId + ": no handler for message type " + msgType);
                 }
                 catch (Exception e)
                 {
@@ -247,9 +228,6 @@ namespace UnityEngine.Networking
 
         protected virtual void Dispose(bool disposing)
         {
-            if (m_Disposed)
-                return;
-            m_ClientOwnedObjects.Clear();
             m_Disposed = true;
         }
 
@@ -268,7 +246,7 @@ namespace UnityEngine.Networking
 
         public override string ToString()
         {
-            return string.Format("hostId: {0} connectionId: {1} isReady: {2}", hostId, connectionId, isReady);
+            return "connection " + connectionId + " (host " + hostId + ")";
         }
     }
 }

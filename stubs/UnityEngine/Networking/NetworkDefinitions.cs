@@ -11,18 +11,11 @@ namespace UnityEngine.Networking
     public enum NetworkError
     {
         Ok = 0,
-        WrongHost = 1,
         WrongConnection = 2,
         WrongChannel = 3,
         NoResources = 4,
-        BadMessage = 5,
         Timeout = 6,
-        MessageToLong = 7,
-        WrongOperation = 8,
-        VersionMismatch = 9,
-        CRCMismatch = 10,
-        DNSFailure = 11,
-        UsageError = 12
+        MessageToLong = 7
     }
 
     public class MsgType
@@ -32,7 +25,6 @@ namespace UnityEngine.Networking
         public const short Owner = 4;
         public const short Connect = 32;
         public const short Disconnect = 33;
-        public const short Error = 34;
         public const short Ready = 35;
         public const short NotReady = 36;
         public const short AddPlayer = 37;

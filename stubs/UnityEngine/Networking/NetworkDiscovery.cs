@@ -11,6 +11,7 @@ namespace UnityEngine.Networking
         private static readonly List<NetworkDiscovery> s_running = new List<NetworkDiscovery>();
 
         private const string c_localAddress = "localhost";
+        private const int c_maxDataLength = 1024;
 
         private int m_BroadcastPort = 47777;
         private int m_BroadcastInterval = 1000;
@@ -54,9 +55,9 @@ namespace UnityEngine.Networking
         /// <summary>Gets ready to broadcast or listen; false when the data is too long to send.</summary>
         public bool Initialize()
         {
-            if (m_BroadcastData.Length >= 1024)
+            if (m_BroadcastData.Length >= c_maxDataLength)
             {
-                Debug.LogError("NetworkDiscovery Initialize - data too large. max is 1024");
+                Debug.LogError("NetworkDiscovery: the broadcast data is longer than a broadcast carries");
                 return false;
             }
             m_HostId = 0;
@@ -91,16 +92,8 @@ namespace UnityEngine.Networking
 
         public void StopBroadcast()
         {
-            if (m_HostId == -1)
-            {
-                Debug.LogError("NetworkDiscovery StopBroadcast not initialized");
+            if (m_HostId == -1 || !m_Running)
                 return;
-            }
-            if (!m_Running)
-            {
-                Debug.LogWarning("NetworkDiscovery StopBroadcast not started");
-                return;
-            }
             s_running.Remove(this);
             m_Running = false;
             m_IsServer = false;

@@ -3,7 +3,6 @@
 // scene id of a scene-placed object, whether it runs on the server and/or client, and which
 // connection owns it; it starts its NetworkBehaviours as the object is spawned.
 using System;
-using System.Collections.Generic;
 using System.Text;
 
 namespace UnityEngine.Networking
@@ -12,15 +11,11 @@ namespace UnityEngine.Networking
     {
         [SerializeField] private NetworkSceneId m_SceneId;
         [SerializeField] internal NetworkHash128 m_AssetId;
-        [SerializeField] private bool m_LocalPlayerAuthority;
 
         private NetworkInstanceId m_NetId;
         private bool m_IsClient;
         private bool m_IsServer;
-        private bool m_HasAuthority;
         private bool m_IsLocalPlayer;
-        internal short m_PlayerId = -1;
-        internal NetworkConnection m_ConnectionToServer;
         internal NetworkConnection m_ConnectionToClient;
         internal byte[] m_SpawnData;
 
@@ -74,8 +69,8 @@ namespace UnityEngine.Networking
             {
                 byte[] nameBytes = Encoding.UTF8.GetBytes(gameObject.name);
                 byte[] digest = System.Security.Cryptography.MD5.HashData(nameBytes);
-                for (int i = 0; i < 16; i++)
-                    m_AssetId[i] = digest[i];
+                m_AssetId.m_low = BitConverter.ToUInt64(digest, 0);
+                m_AssetId.m_high = BitConverter.ToUInt64(digest, 8);
             }
             return m_AssetId;
         }
@@ -88,15 +83,6 @@ namespace UnityEngine.Networking
         internal void OnStartServer()
         {
             m_IsServer = true;
-            if (!m_LocalPlayerAuthority)
-                m_HasAuthority = true;
-            foreach (NetworkBehaviour behaviour in Behaviours())
-                behaviour.OnStartServer();
-            if (m_HasAuthority)
-            {
-                foreach (NetworkBehaviour behaviour in Behaviours())
-                    behaviour.OnStartAuthority();
-            }
         }
 
         internal void OnStopServer()
@@ -113,19 +99,9 @@ namespace UnityEngine.Networking
                 behaviour.OnStartClient();
         }
 
-        internal void SetLocalPlayer(short localPlayerControllerId)
+        internal void SetLocalPlayer()
         {
             m_IsLocalPlayer = true;
-            m_PlayerId = localPlayerControllerId;
-            bool hadAuthority = m_HasAuthority;
-            if (m_LocalPlayerAuthority)
-                m_HasAuthority = true;
-            foreach (NetworkBehaviour behaviour in Behaviours())
-            {
-                behaviour.OnStartLocalPlayer();
-                if (m_LocalPlayerAuthority && !hadAuthority)
-                    behaviour.OnStartAuthority();
-            }
         }
 
         internal void OnNetworkDestroy()

@@ -10,8 +10,6 @@ namespace UnityEngine.Networking
     public class NetworkManager : MonoBehaviour
     {
         public static NetworkManager singleton;
-        public static string networkSceneName = string.Empty;
-
         public string networkAddress = "localhost";
         public int networkPort = 7777;
         public int maxConnections = 4;
@@ -170,14 +168,9 @@ namespace UnityEngine.Networking
         /// <summary>Makes the connection's player from playerPrefab and hands it to OnServerCreatedPlayerObject.</summary>
         public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId, NetworkReader extraMessageReader)
         {
-            if (playerPrefab == null)
+            if (playerPrefab == null || playerPrefab.GetComponent<NetworkIdentity>() == null)
             {
-                Debug.LogError("The PlayerPrefab is empty on the NetworkManager. Please setup a PlayerPrefab object.");
-                return;
-            }
-            if (playerPrefab.GetComponent<NetworkIdentity>() == null)
-            {
-                Debug.LogError("The PlayerPrefab does not have a NetworkIdentity. Please add a NetworkIdentity to the player prefab.");
+                Debug.LogError("NetworkManager: a player prefab with a NetworkIdentity is needed to add a player");
                 return;
             }
             GameObject player = (GameObject)Instantiate(playerPrefab, Vector3.zero, Quaternion.identity);
@@ -193,14 +186,12 @@ namespace UnityEngine.Networking
         /// <summary>Called on the server to change every client's scene.</summary>
         public virtual void ServerChangeScene(string newSceneName)
         {
-            networkSceneName = newSceneName;
             NetworkServer.SetAllClientsNotReady();
             NetworkServer.SendToAll(MsgType.Scene, new StringMessage(newSceneName));
         }
 
         public void CM_ServerChangeScene(string newSceneName)
         {
-            networkSceneName = newSceneName;
             ServerChangeScene(newSceneName);
         }
 
@@ -212,7 +203,6 @@ namespace UnityEngine.Networking
         {
             networkClient.RegisterHandler(MsgType.Connect, OnClientConnectInternal);
             networkClient.RegisterHandler(MsgType.Disconnect, OnClientDisconnectInternal);
-            networkClient.RegisterHandler(MsgType.Error, OnClientErrorInternal);
             networkClient.RegisterHandler(MsgType.Scene, OnClientSceneInternal);
         }
 
@@ -224,12 +214,6 @@ namespace UnityEngine.Networking
         private void OnClientDisconnectInternal(NetworkMessage netMsg)
         {
             OnClientDisconnect(netMsg.conn);
-        }
-
-        private void OnClientErrorInternal(NetworkMessage netMsg)
-        {
-            ErrorMessage msg = netMsg.ReadMessage<ErrorMessage>();
-            OnClientError(netMsg.conn, msg.errorCode);
         }
 
         /// <summary>The host's own client takes no scene change: the host made it.</summary>
@@ -251,14 +235,9 @@ namespace UnityEngine.Networking
             StopClient(true);
         }
 
-        public virtual void OnClientError(NetworkConnection conn, int errorCode)
-        {
-        }
-
-        /// <summary>The server asked this client to change to the scene; the game loads it.</summary>
+        /// <summary>The server asked this client to change to the scene; the game's manager loads it.</summary>
         public virtual void CM_OnClientSceneChangeRequest(string newSceneName)
         {
-            networkSceneName = newSceneName;
         }
 
         /// <summary>The game has loaded the scene the server asked for.</summary>

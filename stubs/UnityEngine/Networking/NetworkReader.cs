@@ -7,7 +7,6 @@ namespace UnityEngine.Networking
 {
     public class NetworkReader
     {
-        private const int c_MaxStringLength = 1024 * 32;
         private static readonly UTF8Encoding s_Encoding = new UTF8Encoding();
 
         private byte[] m_Buffer;
@@ -43,15 +42,15 @@ namespace UnityEngine.Networking
             get { return m_Length; }
         }
 
-        private void Need(int count, string what)
+        private void Need(int count)
         {
             if (m_Position + count > m_Length)
-                throw new IndexOutOfRangeException("NetworkReader:" + what + " out of range:" + ToString());
+                throw new IndexOutOfRangeException("NetworkReader: " + count + " bytes more asked for at " + m_Position + " of " + m_Length);
         }
 
-        private ulong ReadRaw(int byteCount, string what)
+        private ulong ReadRaw(int byteCount)
         {
-            Need(byteCount, what);
+            Need(byteCount);
             ulong value = 0;
             for (int i = 0; i < byteCount; i++)
                 value |= (ulong)m_Buffer[m_Position++] << (8 * i);
@@ -62,7 +61,7 @@ namespace UnityEngine.Networking
         {
             ulong value = ReadPackedUInt64();
             if (value > uint.MaxValue)
-                throw new IndexOutOfRangeException("ReadPackedUInt32() failure: " + value);
+                throw new IndexOutOfRangeException("NetworkReader: packed value " + value + " is more than 32 bits");
             return (uint)value;
         }
 
@@ -78,7 +77,7 @@ namespace UnityEngine.Networking
                     return value;
                 shift += 7;
                 if (shift >= 64)
-                    throw new IndexOutOfRangeException("ReadPackedUInt64() failure: too many bytes");
+                    throw new IndexOutOfRangeException("NetworkReader: packed value of more than 64 bits");
             }
         }
 
@@ -89,48 +88,48 @@ namespace UnityEngine.Networking
 
         public byte ReadByte()
         {
-            Need(1, "ReadByte");
+            Need(1);
             return m_Buffer[m_Position++];
         }
 
         public short ReadInt16()
         {
-            return (short)ReadRaw(2, "ReadInt16");
+            return (short)ReadRaw(2);
         }
 
         public ushort ReadUInt16()
         {
-            return (ushort)ReadRaw(2, "ReadUInt16");
+            return (ushort)ReadRaw(2);
         }
 
         public int ReadInt32()
         {
-            return (int)ReadRaw(4, "ReadInt32");
+            return (int)ReadRaw(4);
         }
 
         public uint ReadUInt32()
         {
-            return (uint)ReadRaw(4, "ReadUInt32");
+            return (uint)ReadRaw(4);
         }
 
         public long ReadInt64()
         {
-            return (long)ReadRaw(8, "ReadInt64");
+            return (long)ReadRaw(8);
         }
 
         public ulong ReadUInt64()
         {
-            return ReadRaw(8, "ReadUInt64");
+            return ReadRaw(8);
         }
 
         public float ReadSingle()
         {
-            return BitConverter.UInt32BitsToSingle((uint)ReadRaw(4, "ReadSingle"));
+            return BitConverter.UInt32BitsToSingle((uint)ReadRaw(4));
         }
 
         public double ReadDouble()
         {
-            return BitConverter.UInt64BitsToDouble(ReadRaw(8, "ReadDouble"));
+            return BitConverter.UInt64BitsToDouble(ReadRaw(8));
         }
 
         public string ReadString()
@@ -138,9 +137,7 @@ namespace UnityEngine.Networking
             ushort count = ReadUInt16();
             if (count == 0)
                 return string.Empty;
-            if (count >= c_MaxStringLength)
-                throw new IndexOutOfRangeException("ReadString() too long: " + count);
-            Need(count, "ReadString");
+            Need(count);
             string value = s_Encoding.GetString(m_Buffer, m_Position, count);
             m_Position += count;
             return value;
@@ -153,8 +150,6 @@ namespace UnityEngine.Networking
 
         public byte[] ReadBytes(int count)
         {
-            if (count < 0)
-                throw new IndexOutOfRangeException("NetworkReader ReadBytes " + count);
             byte[] bytes = new byte[count];
             ReadBytes(bytes, count);
             return bytes;
@@ -163,7 +158,7 @@ namespace UnityEngine.Networking
         /// <summary>Reads count bytes into the start of buffer.</summary>
         public void ReadBytes(byte[] buffer, int count)
         {
-            Need(count, "ReadBytes");
+            Need(count);
             Array.Copy(m_Buffer, m_Position, buffer, 0, count);
             m_Position += count;
         }
@@ -189,14 +184,9 @@ namespace UnityEngine.Networking
         public NetworkHash128 ReadNetworkHash128()
         {
             NetworkHash128 hash = new NetworkHash128();
-            for (int i = 0; i < 16; i++)
-                hash[i] = ReadByte();
+            hash.m_low = ReadUInt64();
+            hash.m_high = ReadUInt64();
             return hash;
-        }
-
-        public override string ToString()
-        {
-            return "NetBuf sz:" + m_Length + " pos:" + m_Position;
         }
     }
 }

@@ -192,10 +192,7 @@ namespace UnityEngine.Networking
         {
             Activate();
             if (s_Connections.Count > 0 && s_Connections[0] != null)
-            {
-                Debug.LogError("Local Connection already exists");
                 return null;
-            }
             NetworkConnection serverEnd = new NetworkConnection();
             serverEnd.Initialize("localClient", 0, 0, s_HostTopology);
             serverEnd.m_IsLocal = true;
@@ -325,15 +322,10 @@ namespace UnityEngine.Networking
         /// </summary>
         public static void Spawn(GameObject obj, byte[] spawnData)
         {
-            if (!s_Active)
-            {
-                Debug.LogError("SpawnObject for " + obj + ", NetworkServer is not active. Cannot spawn objects without an active server.");
-                return;
-            }
             NetworkIdentity identity = obj == null ? null : obj.GetComponent<NetworkIdentity>();
-            if (identity == null)
+            if (!s_Active || identity == null)
             {
-                Debug.LogError("SpawnObject " + obj + " has no NetworkIdentity. Please add a NetworkIdentity to " + obj);
+                Debug.LogError("NetworkServer.Spawn: the server is not running, or " + obj + " has no NetworkIdentity");
                 return;
             }
             if (!identity.netId.IsEmpty() && s_Objects.ContainsKey(identity.netId))
@@ -367,23 +359,13 @@ namespace UnityEngine.Networking
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
         {
             NetworkIdentity identity = player == null ? null : player.GetComponent<NetworkIdentity>();
-            if (identity == null)
-            {
-                Debug.Log("AddPlayer: playerGameObject has no NetworkIdentity. Please add a NetworkIdentity to " + player);
-                return false;
-            }
             PlayerController existing;
-            if (conn.GetPlayerController(playerControllerId, out existing) && existing.gameObject != null)
-            {
-                Debug.Log("AddPlayer: player object already exists for playerControllerId of " + playerControllerId);
+            if (identity == null || (conn.GetPlayerController(playerControllerId, out existing) && existing.gameObject != null))
                 return false;
-            }
-            identity.m_PlayerId = playerControllerId;
             identity.m_ConnectionToClient = conn;
             conn.SetPlayerController(new PlayerController(player, playerControllerId));
             SetClientReady(conn);
             Spawn(player, identity.m_SpawnData);
-            conn.clientOwnedObjects.Add(identity.netId);
             OwnerMessage owner = new OwnerMessage();
             owner.netId = identity.netId;
             owner.playerControllerId = playerControllerId;
@@ -416,10 +398,7 @@ namespace UnityEngine.Networking
             msg.netId = identity.netId;
             foreach (NetworkConnection conn in s_Connections.ToArray())
             {
-                if (conn == null || conn.m_IsLocal)
-                    continue;
-                conn.clientOwnedObjects.Remove(identity.netId);
-                if (conn.isReady)
+                if (conn != null && !conn.m_IsLocal && conn.isReady)
                     conn.Send(MsgType.ObjectDestroy, msg);
             }
         }

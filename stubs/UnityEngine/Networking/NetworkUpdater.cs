@@ -5,7 +5,7 @@ namespace UnityEngine.Networking
 {
     internal sealed class NetworkUpdater : MonoBehaviour
     {
-        private const string c_Name = "UNETStaticUpdate";
+        private const string c_Name = "NetworkUpdater";
         private static NetworkUpdater s_Instance;
 
         /// <summary>Makes the updater, unless a live one is in the loaded scenes.</summary>

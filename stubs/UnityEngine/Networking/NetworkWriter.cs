@@ -7,7 +7,6 @@ namespace UnityEngine.Networking
 {
     public class NetworkWriter
     {
-        private const int c_MaxStringLength = 1024 * 32;
         private static readonly UTF8Encoding s_Encoding = new UTF8Encoding();
 
         private byte[] m_Buffer;
@@ -139,8 +138,8 @@ namespace UnityEngine.Networking
                 return;
             }
             byte[] bytes = s_Encoding.GetBytes(value);
-            if (bytes.Length >= c_MaxStringLength)
-                throw new IndexOutOfRangeException("Serialize(string) too long: " + value.Length);
+            if (bytes.Length > ushort.MaxValue)
+                throw new ArgumentException("NetworkWriter: a string of " + bytes.Length + " bytes is longer than its length field counts");
             Write((ushort)bytes.Length);
             Write(bytes, 0, bytes.Length);
         }
@@ -173,7 +172,7 @@ namespace UnityEngine.Networking
                 return;
             }
             if (count > ushort.MaxValue)
-                throw new IndexOutOfRangeException("NetworkWriter WriteBytesAndSize: buffer is too large (" + count + ") bytes. The maximum buffer size is 64K bytes.");
+                throw new ArgumentException("NetworkWriter: " + count + " bytes are more than their size field counts");
             Write((ushort)count);
             Write(buffer, 0, count);
         }
@@ -200,8 +199,8 @@ namespace UnityEngine.Networking
 
         public void Write(NetworkHash128 value)
         {
-            for (int i = 0; i < 16; i++)
-                Write(value[i]);
+            Write(value.m_low);
+            Write(value.m_high);
         }
 
         /// <summary>Starts a framed message: room for its size, then its type.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.Networking.NetworkSystem messages: a message without
-// content, one carrying a string, and the error a client's Error handler reads.
+// content and one carrying a string.
 namespace UnityEngine.Networking.NetworkSystem
 {
     public class EmptyMessage : MessageBase
@@ -30,21 +30,6 @@ namespace UnityEngine.Networking.NetworkSystem
         public override void Serialize(NetworkWriter writer)
         {
             writer.Write(value);
-        }
-    }
-
-    public class ErrorMessage : MessageBase
-    {
-        public int errorCode;
-
-        public override void Deserialize(NetworkReader reader)
-        {
-            errorCode = reader.ReadUInt16();
-        }
-
-        public override void Serialize(NetworkWriter writer)
-        {
-            writer.Write((ushort)errorCode);
         }
     }
 }
