@@ -1,16 +1,13 @@
-// Stand-in for the engine's Input: no device is here, so no key, button or axis is down unless a
-// test presses one through the stand-in's Press and Release.
+// Stand-in for the engine's Input: no device is here, so no key or button is down unless a test
+// presses one through the stand-in's Press and Release, no axis is moved and nothing is typed.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public static partial class Input
+    public static class Input
     {
         private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
-        private static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
-        private static string s_inputString = string.Empty;
 
         /// <summary>Stand-in only: holds a key down from now until Release.</summary>
         public static void Press(KeyCode key)
@@ -22,29 +19,23 @@ namespace UnityEngine
         /// <summary>Stand-in only: lets a held key go.</summary>
         public static void Release(KeyCode key)
         {
-            if (s_held.Remove(key))
-                s_up.Add(key);
+            s_held.Remove(key);
         }
 
         public static string inputString
         {
-            get { return s_inputString; }
+            get { return string.Empty; }
         }
 
         internal static void EndFrame()
         {
-            s_inputString = string.Empty;
             s_down.Clear();
-            s_up.Clear();
         }
 
         internal static void Reset()
         {
-            s_inputString = string.Empty;
             s_held.Clear();
             s_down.Clear();
-            s_up.Clear();
-            s_axes.Clear();
         }
 
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
@@ -54,13 +45,12 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName)
         {
-            float value;
-            return s_axes.TryGetValue(axisName, out value) ? value : 0.0f;
+            return 0.0f;
         }
 
         public static float GetAxisRaw(string axisName)
         {
-            return GetAxis(axisName);
+            return 0.0f;
         }
     }
 }
