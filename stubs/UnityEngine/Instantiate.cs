@@ -18,12 +18,12 @@ namespace UnityEngine
     {
         public static Object Instantiate(Object original)
         {
-            return ObjectCopier.Copy(original, Placement.Original, null, Vector3.zero, Quaternion.identity);
+            return ObjectCopier.Copy(original, null, null);
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            return ObjectCopier.Copy(original, Placement.Given, null, position, rotation);
+            return ObjectCopier.Copy(original, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object
@@ -81,19 +81,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Where Instantiate puts the copy of a GameObject.</summary>
-    internal enum Placement
-    {
-        /// <summary>At the root, where the original is in the world.</summary>
-        Original,
-        /// <summary>Under the parent, with the original's local position, rotation and scale.</summary>
-        OriginalLocal,
-        /// <summary>Under the parent, where the original is in the world.</summary>
-        OriginalWorld,
-        /// <summary>At the position and rotation given (under the parent, if one is given).</summary>
-        Given
-    }
-
     /// <summary>The copying that Object.Instantiate does.</summary>
     internal static class ObjectCopier
     {
@@ -106,7 +93,8 @@ namespace UnityEngine
             public readonly List<Component> m_copies = new List<Component>();
         }
 
-        public static Object Copy(Object original, Placement placement, Transform parent, Vector3 position, Quaternion rotation)
+        /// <summary>A copy of the original; a GameObject's copy is at the position and rotation given, else where the original is.</summary>
+        public static Object Copy(Object original, Vector3? position, Quaternion? rotation)
         {
             if (original == null)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -117,13 +105,13 @@ namespace UnityEngine
             if (gameObject != null)
             {
                 Copying copying = new Copying();
-                GameObject copy = CopyHierarchy(gameObject, placement, parent, position, rotation, copying);
+                GameObject copy = CopyHierarchy(gameObject, position, rotation, copying);
                 return component != null ? (Object)copying.m_map[component] : copy;
             }
             return CopyAsset(original);
         }
 
-        private static GameObject CopyHierarchy(GameObject original, Placement placement, Transform parent, Vector3 position, Quaternion rotation, Copying copying)
+        private static GameObject CopyHierarchy(GameObject original, Vector3? position, Quaternion? rotation, Copying copying)
         {
             EngineLoop.BeginDeferredAwake();
             try
@@ -132,21 +120,8 @@ namespace UnityEngine
                 copy.name = original.name + "(Clone)";
                 Transform source = original.transform;
                 Transform target = copy.transform;
-                if (parent != null)
-                    target.SetParent(parent, false);
-                switch (placement)
-                {
-                    case Placement.OriginalLocal:
-                        break;
-                    case Placement.Given:
-                        target.position = position;
-                        target.rotation = rotation;
-                        break;
-                    default:
-                        target.position = source.position;
-                        target.rotation = source.rotation;
-                        break;
-                }
+                target.position = position ?? source.position;
+                target.rotation = rotation ?? source.rotation;
                 for (int i = 0; i < copying.m_originals.Count; i++)
                 {
                     ISerializationCallbackReceiver receiver = copying.m_originals[i] as ISerializationCallbackReceiver;

@@ -5,12 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World = 0,
-        Self = 1
-    }
-
     public partial class Transform : Component, IEnumerable
     {
         internal Transform m_parent;
@@ -249,18 +243,10 @@ namespace UnityEngine
             return rotation * Vector3.Scale(lossyScale, vector);
         }
 
+        /// <summary>Turns by the angle about the axis, in the transform's own space.</summary>
         public void Rotate(Vector3 axis, float angle)
         {
-            Rotate(axis, angle, Space.Self);
-        }
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            Quaternion delta = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self)
-                localRotation = localRotation * delta;
-            else
-                rotation = delta * rotation;
+            localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         }
 
         public IEnumerator GetEnumerator()
