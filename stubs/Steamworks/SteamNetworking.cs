@@ -5,9 +5,7 @@ namespace Steamworks
     public enum EP2PSend
     {
         k_EP2PSendUnreliable = 0,
-        k_EP2PSendUnreliableNoDelay = 1,
-        k_EP2PSendReliable = 2,
-        k_EP2PSendReliableWithBuffering = 3
+        k_EP2PSendReliable = 2
     }
 
     public static class SteamNetworking

@@ -7,12 +7,10 @@ namespace UnityEngine
 {
     public enum WrapMode
     {
-        Once = 1,
+        Default = 0,
         Loop = 2,
         PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1
+        ClampForever = 8
     }
 
     [Serializable]

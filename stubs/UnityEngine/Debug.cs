@@ -16,8 +16,7 @@ namespace UnityEngine
     public enum StackTraceLogType
     {
         None = 0,
-        ScriptOnly = 1,
-        Full = 2
+        ScriptOnly = 1
     }
 
     public static partial class Debug

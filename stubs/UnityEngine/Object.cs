@@ -1,7 +1,5 @@
 // Stand-in for the engine's UnityEngine.Object: the base of every engine object. Plain: a name,
 // an instance id, Destroy at the end of the frame, and a destroyed object comparing equal to null.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public partial class Object
@@ -122,13 +120,7 @@ namespace UnityEngine
 
     public enum HideFlags
     {
-        None = 0,
         HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
         DontSave = 52,
         HideAndDontSave = 61
     }

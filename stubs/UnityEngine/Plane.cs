@@ -1,6 +1,4 @@
 // Stand-in for the engine's Plane: a unit normal and the distance from the origin, computed for real.
-using System;
-
 namespace UnityEngine
 {
     public partial struct Plane

@@ -1,6 +1,4 @@
 // Stand-in for the engine's Ray: an origin and a unit direction.
-using System;
-
 namespace UnityEngine
 {
     public partial struct Ray

@@ -16,7 +16,5 @@ public class AkCallbackManager
     public class AkEventCallbackInfo
     {
         public uint playingID;
-        public uint eventID;
-        public UnityEngine.GameObject gameObj;
     }
 }

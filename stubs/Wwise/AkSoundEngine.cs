@@ -16,10 +16,7 @@ public static class AkSoundEngine
     private sealed class PostedEvent
     {
         public int m_frame;
-        public string m_eventName;
-        public uint m_eventID;
         public uint m_playingID;
-        public GameObject m_gameObject;
         public uint m_flags;
         public AkCallbackManager.EventCallbackPackage m_callbackPackage;
     }
@@ -130,12 +127,9 @@ public static class AkSoundEngine
     {
         PostedEvent posted = new PostedEvent();
         posted.m_frame = Time.frameCount;
-        posted.m_eventName = in_pszEventName;
-        posted.m_eventID = GetIDFromString(in_pszEventName);
         posted.m_playingID = s_nextPlayingId++;
         if (s_nextPlayingId == AK_INVALID_PLAYING_ID)
             s_nextPlayingId++;
-        posted.m_gameObject = in_gameObjectID;
         posted.m_flags = in_uFlags;
         posted.m_callbackPackage = in_pCallbackPackage;
         s_postedEvents.Add(posted);
@@ -158,8 +152,6 @@ public static class AkSoundEngine
                 continue;
             AkCallbackManager.AkEventCallbackInfo info = new AkCallbackManager.AkEventCallbackInfo();
             info.playingID = posted.m_playingID;
-            info.eventID = posted.m_eventID;
-            info.gameObj = posted.m_gameObject;
             package.m_Callback(package.m_Cookie, AkCallbackType.AK_EndOfEvent, info);
         }
     }

@@ -2,7 +2,6 @@
 // clips by name; a state plays by the scaled game time from when it was started (or its time was
 // set), and stops at the end of its clip unless it loops. Clips carry no curves here, so sampling
 // moves nothing.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,8 +1,6 @@
 // Stand-in for the engine's QualitySettings. Plain: the project's quality levels are not loaded, so
 // the levels are the engine's default list, starting at the first; the settings keep what they are
 // set to.
-using System;
-
 namespace UnityEngine
 {
     public enum ShadowResolution
