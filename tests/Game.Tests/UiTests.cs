@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Engine;
@@ -117,7 +118,8 @@ namespace Game.Tests
 
         /// <summary>
         /// What a process keeps from an earlier run of the player: the game manager's root scene
-        /// and first frame, the listeners of the game assets and the language table.
+        /// and first frame, the listeners of the game assets, the language table and the game
+        /// mode asset.
         /// </summary>
         private static void ForgetEarlierRun()
         {
@@ -130,6 +132,66 @@ namespace Game.Tests
                 typeof(GameAssetSystem).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             }
             typeof(Localisation).GetField("m_database", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Gameplay.GameModeSpecificProperties.s_assetReference = null;
+        }
+
+        /// <summary>
+        /// A data asset as the engine loads it: every field it serializes (strings, arrays, lists,
+        /// serializable classes) is filled, none is null.
+        /// </summary>
+        private static T Asset<T>() where T : ScriptableObject
+        {
+            T asset = ScriptableObject.CreateInstance<T>();
+            FillSerializedFields(asset, 0);
+            return asset;
+        }
+
+        private static void FillSerializedFields(object target, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(object) && type != typeof(UnityEngine.Object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                    {
+                        continue;
+                    }
+                    Type fieldType = field.FieldType;
+                    object value = field.GetValue(target);
+                    if (value == null)
+                    {
+                        if (fieldType == typeof(string))
+                        {
+                            value = "";
+                        }
+                        else if (fieldType.IsArray)
+                        {
+                            value = Array.CreateInstance(fieldType.GetElementType(), 0);
+                        }
+                        else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && fieldType.IsSerializable
+                            && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                        {
+                            value = Activator.CreateInstance(fieldType, true);
+                        }
+                        else
+                        {
+                            continue;
+                        }
+                        field.SetValue(target, value);
+                    }
+                    if (depth < 8 && fieldType.IsClass && !(value is string) && !(value is UnityEngine.Object))
+                    {
+                        IEnumerable elements = value as IEnumerable;
+                        foreach (object element in elements != null ? elements : new[] { value })
+                        {
+                            if (element != null && element.GetType().IsClass && !(element is string) && !(element is UnityEngine.Object))
+                            {
+                                FillSerializedFields(element, depth + 1);
+                            }
+                        }
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -157,11 +219,46 @@ namespace Game.Tests
         /// </summary>
         private static void BootWithUiScene(params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
         {
+            BootWithUiScene(false, pages);
+        }
+
+        /// <summary>
+        /// With the game assets: the sound engine's object (which the root scene holds) and the
+        /// game asset scene, whose loader holds the data assets that the modules read when the
+        /// assets load, so that the boot state can go on.
+        /// </summary>
+        private static void BootWithUiScene(bool withGameAssets, params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
+        {
             EngineLoop.Reset();
             ForgetEarlierRun();
+            if (withGameAssets)
+            {
+                UnityEngine.Object.DontDestroyOnLoad(new GameObject("WwiseIntegration"));
+                SceneManager.RegisterScene("GameAssets", () =>
+                {
+                    LocalisationProperties localisation = Asset<LocalisationProperties>();
+                    localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+                    localisation.LanguagesStrings[(int)Localisation.Languages.English] = "english";
+                    GameAssetLoaderComponent loader = new GameObject("GameAssets").AddComponent<GameAssetLoaderComponent>();
+                    SetSerializedField(loader, "m_assets", new ScriptableObject[]
+                    {
+                        localisation,
+                        Asset<Engine.Audio.AudioProperties>(),
+                        Asset<UI.VideoSettingsProperties>(),
+                        Asset<Gameplay.CommonVehicleProperties>(),
+                        Asset<Gameplay.Progression.ProgressionProperties>(),
+                        Asset<LapToolProperties>(),
+                        Asset<GameDesign.GDSystemProperties>(),
+                        Asset<UI.UiProperties>(),
+                        Asset<Tutorials.TutorialProperties>(),
+                        Asset<Gameplay.GameModeSpecificProperties>(),
+                        Asset<UI.UiAudioEventCache>(),
+                    });
+                });
+            }
             SceneManager.RegisterScene("ui", () =>
             {
-                new GameObject("UiAudio").AddComponent<UiAudio>();
+                new GameObject("UiAudio").AddComponent<UiAudio>().m_defaultEvents = new UiAudioEvents();
                 GameObject canvas = new GameObject("FadeCanvas");
                 canvas.AddComponent<Canvas>();
                 GameObject fade = new GameObject("Fade");
@@ -462,16 +559,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LoadingGroups_TheBootGroupBringsItsPageIntoTheMenusAndUnloadingTakesItOut()
+        public void LoadingGroups_UnloadingTheBootGroupShutsItsPageDownAndTakesItOutOfTheMenus()
         {
             BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () => new GameObject("MP_Boot").AddComponent<UI.MP_Boot>()));
             MenuSystem menus = MenuSystem.Instance();
-            UiPage page = menus.GetPageById(UI.MP_Boot.c_pageId);
-
-            Assert.NotNull(page);
-            Assert.Same(menus, page.UiSystem);
-            Assert.Equal(UiLoadingGroup.ELoadGroup.Boot, page.LoadGroupMembership);
-            Assert.True(EngineUiModule.Instance().AreGroupsInLoadState(UiLoadingGroup.ELoadGroup.Boot, UiLoadingGroup.ELoadState.eLoaded));
+            Assert.Same(menus, menus.GetPageById(UI.MP_Boot.c_pageId).UiSystem);
 
             EngineUiModule.Instance().UnloadGroups(UiLoadingGroup.ELoadGroup.Boot);
             EngineLoop.RunFrame();
@@ -599,12 +691,12 @@ namespace Game.Tests
             RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == nextPageId);
         }
 
-        [Fact]
-        public void Text_UiTextShowsTheLanguageTableLoadedWithTheGameAssets()
+        /// <summary>
+        /// The English text table of this platform, as the game's streaming assets hold it; returns
+        /// its path.
+        /// </summary>
+        private static string WriteLanguageFile(params string[] idsAndTexts)
         {
-            EngineLoop.Reset();
-            ForgetEarlierRun();
-            // The English text table of this platform, as the game's streaming assets hold it.
             string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
             string file = System.IO.Path.Combine(folder, "language_english.lng");
             System.IO.Directory.CreateDirectory(folder);
@@ -612,10 +704,21 @@ namespace Game.Tests
             {
                 writer.Write("english");
                 writer.Write("Win");
-                writer.Write(1);
-                writer.Write("lng_play");
-                writer.Write("Play");
+                writer.Write(idsAndTexts.Length / 2);
+                foreach (string text in idsAndTexts)
+                {
+                    writer.Write(text);
+                }
             }
+            return file;
+        }
+
+        [Fact]
+        public void Text_UiTextShowsTheLanguageTableLoadedWithTheGameAssets()
+        {
+            EngineLoop.Reset();
+            ForgetEarlierRun();
+            string file = WriteLanguageFile("lng_play", "Play");
             try
             {
                 // The modules as the game manager makes them, told of the loaded assets.
@@ -664,6 +767,63 @@ namespace Game.Tests
 
             menus.Back();
             RunFramesUntil(() => !overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+        }
+
+        [Fact]
+        public void Boot_OpensTheBootPageAndThePromptsOnceItsGroupsAreLoadedThenLoadsTheFrontend()
+        {
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error)
+                    errors.Add(condition + stackTrace);
+            };
+            Application.logMessageReceived += onLog;
+            string languageFile = WriteLanguageFile("lng_back", "Back");
+            try
+            {
+                BootWithUiScene(true,
+                    (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                    {
+                        UI.MP_Boot boot = new GameObject("MP_Boot").AddComponent<UI.MP_Boot>();
+                        boot.m_gameVersionNumber = NewText(boot.gameObject, "Version");
+                        boot.m_gameVersionNumber.m_requiresTranslation = false;
+                        boot.m_serverName = NewText(boot.gameObject, "Server");
+                    }),
+                    (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Persistent, "OP_ButtonPrompt", () =>
+                    {
+                        UI.OP_ButtonPrompt prompts = new GameObject("OP_ButtonPrompt").AddComponent<UI.OP_ButtonPrompt>();
+                        for (int i = 0; i < (int)UI.OP_ButtonPrompt.EConstants.MaxPrompts; ++i)
+                        {
+                            prompts.m_textArray[i] = NewText(prompts.gameObject, "Prompt" + i);
+                            GameObject icon = new GameObject("Icon" + i);
+                            icon.transform.SetParent(prompts.transform);
+                            prompts.m_imageArray[i] = icon.AddComponent<UiImage>();
+                        }
+                    }),
+                    MenuPageScene("MP_UiTestFrontend"));
+                RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
+                UI.MP_Boot boot = (UI.MP_Boot)MenuSystem.Instance().GetCurrentPage();
+                Assert.Equal(UiPage.EState.eState_On, boot.State);
+                Assert.Equal("135923.5", boot.m_gameVersionNumber.text);
+                Assert.True(OverlaySystem.Instance().IsPageOpen(UI.OP_ButtonPrompt.c_pageId));
+
+                RunFramesUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingFrontend);
+                RunFramesUntil(() => MenuPage("MP_UiTestFrontend") != null && EngineUiModule.Instance().IsUIFadeFullyOff());
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                System.IO.File.Delete(languageFile);
+            }
+        }
+
+        private static UiText NewText(GameObject parent, string name)
+        {
+            GameObject textObject = new GameObject(name);
+            textObject.transform.SetParent(parent.transform);
+            return textObject.AddComponent<UiText>();
         }
     }
 }
