@@ -825,5 +825,45 @@ namespace Game.Tests
             textObject.transform.SetParent(parent.transform);
             return textObject.AddComponent<UiText>();
         }
+
+        /// <summary>
+        /// A page action that moves the menus forward to a page, with its input mapping.
+        /// </summary>
+        private static UiInput.UiInputToActionMapping ForwardOn(UiPage page, string input, string targetPage)
+        {
+            List<UiAction> actions = (List<UiAction>)typeof(UiPage).GetField("m_pageActions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+            UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
+            forward.ActionId = actions.Count + 1;
+            forward.TargetPageId = HashUtils.HashString(targetPage);
+            actions.Add(forward);
+            UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
+            mapping.m_inputTypeHashId = HashUtils.HashString(input);
+            mapping.m_actionHashId = forward.ActionId;
+            return mapping;
+        }
+
+        [Fact]
+        public void Input_TheLeftBumperRunsThePagesLBActionNotItsRBAction()
+        {
+            BootWithUiScene(MenuPageScene("MP_UiTestLeft"), MenuPageScene("MP_UiTestRight"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestTabs", () =>
+            {
+                TestMenuPage page = new GameObject("MP_UiTestTabs").AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString("MP_UiTestTabs");
+                page.m_hasInputEvents = true;
+                page.m_pageInputActionMappings.Add(ForwardOn(page, "LB", "MP_UiTestLeft"));
+                page.m_pageInputActionMappings.Add(ForwardOn(page, "RB", "MP_UiTestRight"));
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            NewLeadPersonaOnTheKeyboard();
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestTabs"));
+
+            // The keyboard's left bumper key.
+            Input.Press(KeyCode.Q);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Q);
+
+            RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() != HashUtils.HashString("MP_UiTestTabs"));
+            Assert.Equal(HashUtils.HashString("MP_UiTestLeft"), MenuSystem.Instance().GetCurrentPageId());
+        }
     }
 }

@@ -85,8 +85,7 @@ namespace Engine.UI
         };
 
         /// <summary>
-        /// Button ids per input type; LB and RB are swapped relative to their enum order, and the
-        /// trigger entries use 22 and 23.
+        /// The CommonGamePad button of each input type; the trigger entries use 22 and 23.
         /// </summary>
         public static readonly int[] c_inputButtonId = new int[] 
         { 
@@ -94,8 +93,8 @@ namespace Engine.UI
             1,     //EInputType.B,
             2,     //EInputType.X,
             3,     //EInputType.Y,
-            5,     //EInputType.LB,
-            4,     //EInputType.RB,
+            4,     //EInputType.LB,
+            5,     //EInputType.RB,
             22,    //EInputType.LT,
             23,    //EInputType.RT,
             7,     //EInputType.Start,
