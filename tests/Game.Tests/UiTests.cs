@@ -865,5 +865,59 @@ namespace Game.Tests
             RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() != HashUtils.HashString("MP_UiTestTabs"));
             Assert.Equal(HashUtils.HashString("MP_UiTestLeft"), MenuSystem.Instance().GetCurrentPageId());
         }
+
+        [Fact]
+        public void Popups_TheLeadMovesToADialoguesSecondOptionAndPressesItWhichRunsItsActionAndClosesThePopup()
+        {
+            UiButton[] options = new UiButton[3];
+            BootWithUiScene((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
+            {
+                UI.PP_DialogueSmall page = new GameObject("PP_DialogueSmall").AddComponent<UI.PP_DialogueSmall>();
+                page.m_hasInputEvents = true;
+                page.m_titleText = NewText(page.gameObject, "Title");
+                page.m_bodyText = NewText(page.gameObject, "Body");
+                List<UiAction> actions = new List<UiAction>();
+                for (int i = 0; i < options.Length; ++i)
+                {
+                    actions.Add(ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
+                    // Option buttons animate (the popup sets their animators' time).
+                    options[i] = NewButton(page.gameObject, "Option" + i, -100.0f * i);
+                    options[i].gameObject.AddComponent<Animator>();
+                    SetSerializedField(options[i], "m_Transition", UiSelectable.Transition.Animation);
+                }
+                SetSerializedField(page, "m_pageActions", actions);
+                page.m_option1Button = options[0];
+                page.m_option2Button = options[1];
+                page.m_option3Button = options[2];
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            NewLeadPersonaOnTheKeyboard();
+            UI.PT_Dialogue dialogue = ScriptableObject.CreateInstance<UI.PT_Dialogue>();
+            dialogue.PopupId = UI.PP_DialogueSmall.c_pageId;
+            dialogue.Option1Text = "Yes";
+            dialogue.Option2Text = "No";
+            bool chosen = false;
+            UiAction_DynamicCallback no = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
+            no.Callback = () => chosen = true;
+            dialogue.OnOption2Event = no;
+            Assert.True(PopupSystem.Trigger(dialogue));
+            UiPage popup = PopupSystem.Instance().Get();
+            Assert.Same(options[0], popup.CurrentSelectable);
+            Assert.False(options[2].gameObject.activeSelf);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Same(options[1], popup.CurrentSelectable);
+            Input.Press(KeyCode.Return);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Return);
+            EngineLoop.RunFrame();
+
+            Assert.True(chosen);
+            Assert.False(PopupSystem.Instance().IsPopupOpen());
+            Assert.False(popup.gameObject.activeSelf);
+        }
     }
 }
