@@ -12,8 +12,10 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The menus' own jobs: the popup queue, the scrolling lists, the popups built from trigger
-    /// assets and the choice of the frontend world scene.
+    /// The menus' own jobs: the ui scene's systems and loading groups as the boot starts them,
+    /// menu navigation, the lead's input through selection to actions, the overlays that follow
+    /// the menus, translated texts, the popup queue, the scrolling lists, the popups built from
+    /// trigger assets and the choice of the frontend world scene.
     /// </summary>
     [Collection("Engine")]
     public class UiTests : IDisposable
@@ -118,8 +120,8 @@ namespace Game.Tests
 
         /// <summary>
         /// What a process keeps from an earlier run of the player: the game manager's root scene
-        /// and first frame, the listeners of the game assets, the language table and the game
-        /// mode asset.
+        /// and first frame, the listeners of the game assets, the language table, and the game
+        /// mode and input icon assets.
         /// </summary>
         private static void ForgetEarlierRun()
         {
@@ -133,6 +135,7 @@ namespace Game.Tests
             }
             typeof(Localisation).GetField("m_database", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Gameplay.GameModeSpecificProperties.s_assetReference = null;
+            typeof(UiInputProperties).GetField("s_properties", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         /// <summary>
@@ -305,7 +308,7 @@ namespace Game.Tests
         /// would hold them (that scene is not in this source); the game manager's own asset
         /// system is left waiting, so no module is told of them.
         /// </summary>
-        private static GameAssetSystem LoadGameAssets(params ScriptableObject[] assets)
+        private static void LoadGameAssets(params ScriptableObject[] assets)
         {
             GameAssetSystem assetSystem = new GameAssetSystem();
             assetSystem.Initialise();
@@ -313,16 +316,18 @@ namespace Game.Tests
             GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
             SetSerializedField(loader, "m_assets", assets);
             assetSystem.OnSceneLoaded("GameAssets");
-            return assetSystem;
         }
 
         /// <summary>
         /// The player who pressed start on the keyboard, as the press start page makes its
-        /// persona, with the game assets that its data needs.
+        /// persona, with the game assets that its data needs (and the test's own).
         /// </summary>
-        private static void NewLeadPersonaOnTheKeyboard()
+        private static void NewLeadPersonaOnTheKeyboard(params ScriptableObject[] moreAssets)
         {
-            LoadGameAssets(ScriptableObject.CreateInstance<UI.AIProperties>(), ScriptableObject.CreateInstance<Gameplay.Progression.ProgressionProperties>());
+            List<ScriptableObject> assets = new List<ScriptableObject>(moreAssets);
+            assets.Add(ScriptableObject.CreateInstance<UI.AIProperties>());
+            assets.Add(ScriptableObject.CreateInstance<Gameplay.Progression.ProgressionProperties>());
+            LoadGameAssets(assets.ToArray());
             Gameplay.Progression.ProgressionSystem.Instance().OnGameAssetsLoaded();
             GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
             Player.PersonaManager.Instance().NewLeadPersona(Player.PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstInputOfType(GameInputModule.eDeviceType.Keyboard));
@@ -660,16 +665,9 @@ namespace Game.Tests
                 TestMenuPage page = pageObject.AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString("MP_UiTestButtons");
                 page.m_hasInputEvents = true;
-                UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
-                forward.ActionId = 1;
-                forward.TargetPageId = nextPageId;
-                SetSerializedField(page, "m_pageActions", new List<UiAction> { forward });
                 top = NewButton(pageObject, "Top", 0.0f);
                 below = NewButton(pageObject, "Below", -200.0f);
-                UiInput.UiInputToActionMapping pressA = new UiInput.UiInputToActionMapping();
-                pressA.m_inputTypeHashId = HashUtils.HashString("A");
-                pressA.m_actionHashId = 1;
-                below.m_inputActionMappings.Add(pressA);
+                below.m_inputActionMappings.Add(MapAction(page, "A", ForwardTo("MP_UiTestNext")));
                 page.m_firstUISelectableForNavInput = top;
             }));
             LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
@@ -714,36 +712,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Text_UiTextShowsTheLanguageTableLoadedWithTheGameAssets()
-        {
-            EngineLoop.Reset();
-            ForgetEarlierRun();
-            string file = WriteLanguageFile("lng_play", "Play");
-            try
-            {
-                // The modules as the game manager makes them, told of the loaded assets.
-                new Engine.Audio.AudioSystem();
-                new Localisation().Initialise();
-                LocalisationProperties properties = ScriptableObject.CreateInstance<LocalisationProperties>();
-                properties.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
-                properties.LanguagesStrings[(int)Localisation.Languages.English] = "english";
-                LoadGameAssets(properties).Update();
-                UiText title = new GameObject("Title").AddComponent<UiText>();
-                title.m_case = UiText.ECase.Upper;
-
-                title.text = "lng_play";
-                Assert.Equal("PLAY", title.text);
-                title.text = "lng_quit";
-                Assert.Equal("<LNG_QUIT>", title.text);
-            }
-            finally
-            {
-                System.IO.File.Delete(file);
-                ForgetEarlierRun();
-            }
-        }
-
-        [Fact]
         public void Overlays_TheVoiceOverlayIsOpenWhileTheCurrentMenuPageShowsVoiceInfo()
         {
             BootWithUiScene(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestTalk", true), (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_Voip", () =>
@@ -770,7 +738,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Boot_OpensTheBootPageAndThePromptsOnceItsGroupsAreLoadedThenLoadsTheFrontend()
+        public void Boot_OpensTheTranslatedBootPageAndThePromptsOnceItsGroupsAreLoadedThenLoadsTheFrontend()
         {
             List<string> errors = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) =>
@@ -780,6 +748,7 @@ namespace Game.Tests
             };
             Application.logMessageReceived += onLog;
             string languageFile = WriteLanguageFile("lng_back", "Back");
+            UiText title = null;
             try
             {
                 BootWithUiScene(true,
@@ -789,23 +758,18 @@ namespace Game.Tests
                         boot.m_gameVersionNumber = NewText(boot.gameObject, "Version");
                         boot.m_gameVersionNumber.m_requiresTranslation = false;
                         boot.m_serverName = NewText(boot.gameObject, "Server");
+                        title = NewText(boot.gameObject, "Title");
+                        title.rawText = "lng_back";
+                        title.m_case = UiText.ECase.Upper;
                     }),
-                    (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Persistent, "OP_ButtonPrompt", () =>
-                    {
-                        UI.OP_ButtonPrompt prompts = new GameObject("OP_ButtonPrompt").AddComponent<UI.OP_ButtonPrompt>();
-                        for (int i = 0; i < (int)UI.OP_ButtonPrompt.EConstants.MaxPrompts; ++i)
-                        {
-                            prompts.m_textArray[i] = NewText(prompts.gameObject, "Prompt" + i);
-                            GameObject icon = new GameObject("Icon" + i);
-                            icon.transform.SetParent(prompts.transform);
-                            prompts.m_imageArray[i] = icon.AddComponent<UiImage>();
-                        }
-                    }),
+                    PromptOverlayScene(null),
                     MenuPageScene("MP_UiTestFrontend"));
                 RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
                 UI.MP_Boot boot = (UI.MP_Boot)MenuSystem.Instance().GetCurrentPage();
                 Assert.Equal(UiPage.EState.eState_On, boot.State);
                 Assert.Equal("135923.5", boot.m_gameVersionNumber.text);
+                // The page's title, woken when it opened, in the language loaded with the assets.
+                Assert.Equal("BACK", title.text);
                 Assert.True(OverlaySystem.Instance().IsPageOpen(UI.OP_ButtonPrompt.c_pageId));
 
                 RunFramesUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingFrontend);
@@ -819,6 +783,29 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The prompt overlay's scene, in the persistent group: the page with its prompt texts
+        /// and icons.
+        /// </summary>
+        private static (Type, UiLoadingGroup.ELoadGroup, string, Action) PromptOverlayScene(Action<UI.OP_ButtonPrompt> built)
+        {
+            return (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Persistent, "OP_ButtonPrompt", () =>
+            {
+                UI.OP_ButtonPrompt prompts = new GameObject("OP_ButtonPrompt").AddComponent<UI.OP_ButtonPrompt>();
+                for (int i = 0; i < (int)UI.OP_ButtonPrompt.EConstants.MaxPrompts; ++i)
+                {
+                    prompts.m_textArray[i] = NewText(prompts.gameObject, "Prompt" + i);
+                    GameObject icon = new GameObject("Icon" + i);
+                    icon.transform.SetParent(prompts.transform);
+                    prompts.m_imageArray[i] = icon.AddComponent<UiImage>();
+                }
+                if (built != null)
+                {
+                    built(prompts);
+                }
+            });
+        }
+
         private static UiText NewText(GameObject parent, string name)
         {
             GameObject textObject = new GameObject(name);
@@ -827,19 +814,24 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A page action that moves the menus forward to a page, with its input mapping.
+        /// Adds the action to the page's actions, mapped to the input as a page scene maps it.
         /// </summary>
-        private static UiInput.UiInputToActionMapping ForwardOn(UiPage page, string input, string targetPage)
+        private static UiInput.UiInputToActionMapping MapAction(UiPage page, string input, UiAction action)
         {
-            List<UiAction> actions = (List<UiAction>)typeof(UiPage).GetField("m_pageActions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
-            UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
-            forward.ActionId = actions.Count + 1;
-            forward.TargetPageId = HashUtils.HashString(targetPage);
-            actions.Add(forward);
+            page.PageActions.Add(action);
+            action.ActionId = page.PageActions.Count;
             UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
             mapping.m_inputTypeHashId = HashUtils.HashString(input);
-            mapping.m_actionHashId = forward.ActionId;
+            mapping.m_actionHashId = action.ActionId;
             return mapping;
+        }
+
+        private static UiAction_MenuForward ForwardTo(string pageName, string promptText = null)
+        {
+            UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
+            forward.TargetPageId = HashUtils.HashString(pageName);
+            forward.PromptText = promptText;
+            return forward;
         }
 
         [Fact]
@@ -850,8 +842,8 @@ namespace Game.Tests
                 TestMenuPage page = new GameObject("MP_UiTestTabs").AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString("MP_UiTestTabs");
                 page.m_hasInputEvents = true;
-                page.m_pageInputActionMappings.Add(ForwardOn(page, "LB", "MP_UiTestLeft"));
-                page.m_pageInputActionMappings.Add(ForwardOn(page, "RB", "MP_UiTestRight"));
+                page.m_pageInputActionMappings.Add(MapAction(page, "LB", ForwardTo("MP_UiTestLeft")));
+                page.m_pageInputActionMappings.Add(MapAction(page, "RB", ForwardTo("MP_UiTestRight")));
             }));
             LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
             NewLeadPersonaOnTheKeyboard();
@@ -918,6 +910,54 @@ namespace Game.Tests
             Assert.True(chosen);
             Assert.False(PopupSystem.Instance().IsPopupOpen());
             Assert.False(popup.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Overlays_ThePromptsShowTheSelectedButtonsAndItsPagesActionsWithTheKeyboardsIcons()
+        {
+            UI.OP_ButtonPrompt prompts = null;
+            UiButton select = null;
+            UiButton plain = null;
+            BootWithUiScene(
+                PromptOverlayScene(page => prompts = page),
+                (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestPrompts", () =>
+                {
+                    TestMenuPage page = new GameObject("MP_UiTestPrompts").AddComponent<TestMenuPage>();
+                    page.m_pageId = HashUtils.HashString("MP_UiTestPrompts");
+                    page.m_hasInputEvents = true;
+                    UiAction_MenuBack back = ScriptableObject.CreateInstance<UiAction_MenuBack>();
+                    back.PromptText = "lng_back";
+                    page.m_pageInputActionMappings.Add(MapAction(page, "B", back));
+                    select = NewButton(page.gameObject, "Select", 0.0f);
+                    select.m_inputActionMappings.Add(MapAction(page, "A", ForwardTo("MP_UiTestNext", "lng_select")));
+                    plain = NewButton(page.gameObject, "Plain", -200.0f);
+                    page.m_firstUISelectableForNavInput = select;
+                }));
+            UiInputProperties icons = Asset<UiInputProperties>();
+            // The keyboard's icons are in the asset's fifth set.
+            UiButtonIcons keyboardIcons = ((UiButtonIconArray)typeof(UiInputProperties).GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icons))[4];
+            Sprite enter = new Sprite();
+            Sprite escape = new Sprite();
+            keyboardIcons.ButtonSprites[(int)UiInputIcons.A] = enter;
+            keyboardIcons.ButtonSprites[(int)UiInputIcons.B] = escape;
+            NewLeadPersonaOnTheKeyboard(icons);
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            OverlaySystem.Instance().Open(UI.OP_ButtonPrompt.c_pageId, null);
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestPrompts"));
+            EngineLoop.RunFrame();
+
+            Assert.Equal(new[] { "lng_select", "lng_back", "" }, new[] { prompts.m_textArray[0].text, prompts.m_textArray[1].text, prompts.m_textArray[2].text });
+            Assert.Same(enter, prompts.m_imageArray[0].sprite);
+            Assert.Same(escape, prompts.m_imageArray[1].sprite);
+            Assert.False(prompts.m_textArray[2].gameObject.activeSelf);
+
+            // The button below has no action of its own: only the page's remains.
+            MenuSystem.Instance().GetCurrentPage().SetSelected(plain);
+            EngineLoop.RunFrame();
+            Assert.Equal("lng_back", prompts.m_textArray[0].text);
+            Assert.Same(escape, prompts.m_imageArray[0].sprite);
+            Assert.False(prompts.m_textArray[1].gameObject.activeSelf);
         }
     }
 }
