@@ -959,5 +959,48 @@ namespace Game.Tests
             Assert.Same(escape, prompts.m_imageArray[0].sprite);
             Assert.False(prompts.m_textArray[1].gameObject.activeSelf);
         }
+
+        private static UI.UiSimpleButtonPrompt NewPrompt(GameObject page, string name)
+        {
+            GameObject promptObject = new GameObject(name);
+            promptObject.transform.SetParent(page.transform);
+            UI.UiSimpleButtonPrompt prompt = promptObject.AddComponent<UI.UiSimpleButtonPrompt>();
+            prompt.m_text = NewText(promptObject, "Text");
+            prompt.m_icon = new GameObject("Icon").AddComponent<UiImage>();
+            prompt.m_icon.transform.SetParent(promptObject.transform);
+            return prompt;
+        }
+
+        [Fact]
+        public void Popups_AnErrorRaisedBeforeAnyoneLeadsShowsOnTheSmallPromptAndAnyPadAnswersIt()
+        {
+            BootWithUiScene((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_PromptSmall", () =>
+            {
+                UI.PP_PromptSmall page = new GameObject("PP_PromptSmall").AddComponent<UI.PP_PromptSmall>();
+                page.m_hasInputEvents = true;
+                page.m_titleText = NewText(page.gameObject, "Title");
+                page.m_bodyText = NewText(page.gameObject, "Body");
+                page.m_singlePrompt = NewPrompt(page.gameObject, "Single");
+                page.m_leftPrompt = NewPrompt(page.gameObject, "Left");
+                page.m_rightPrompt = NewPrompt(page.gameObject, "Right");
+                page.m_spinner = new GameObject("Spinner").AddComponent<UiImage>();
+                page.m_spinner.transform.SetParent(page.transform);
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            bool answered = false;
+
+            Assert.True(PopupSystem.TriggerError(10, EErrorId.FailedToFindPlatfom, "lng_ok", UiInput.EInputType.A, () => answered = true));
+            UI.PP_PromptSmall prompt = Assert.IsType<UI.PP_PromptSmall>(PopupSystem.Instance().Get());
+            Assert.Equal("lng_error_failed_to_find_platform", prompt.m_titleText.text);
+            Assert.True(prompt.m_singlePrompt.Valid);
+
+            Input.Press(KeyCode.Return);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Return);
+            EngineLoop.RunFrame();
+
+            Assert.True(answered);
+            Assert.False(PopupSystem.Instance().IsPopupOpen());
+        }
     }
 }

@@ -51,7 +51,11 @@ namespace Engine.UI
         private UiPage m_triggeredPage = null;
         private Player.Persona m_triggeredPersona = null;
         private int m_priority = 0;
-        private int m_pageId = UiSystemBase.INVALID_PAGE_ID;
+        /// <summary>
+        /// Popups made without a trigger (errors, a removed pad) show on the small prompt page,
+        /// the one with a spinner and an input callback, unless the caller names another.
+        /// </summary>
+        private int m_pageId = global::UI.PP_PromptSmall.c_pageId;
         private EErrorId m_errorId = EErrorId.Invalid;
         private int m_flags = 0;
         private string m_textTitle = null;
