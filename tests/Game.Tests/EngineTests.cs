@@ -338,7 +338,7 @@ namespace Game.Tests
             StartGame();
             try
             {
-                RunUntil(() => Localisation.Instance() != null && Localisation.Instance().Properties != null);
+                RunUntilAssetsLoaded();
 
                 Assert.Equal("Play", Localisation.GetTranslation("MENU_PLAY"));
                 Assert.Equal("<MENU_NONE>", Localisation.GetTranslation("MENU_NONE"));
@@ -367,7 +367,7 @@ namespace Game.Tests
             SceneManager.RegisterScene("Canyon_Art", () => new GameObject("Terrain"));
             try
             {
-                RunUntil(() => LevelManager.Instance() != null && LevelManager.Instance().Initalised);
+                RunUntilAssetsLoaded();
                 LevelLoadingContext.Instance().GameMode = Gameplay.EGameMode.Race;
 
                 Assert.True(LevelManager.Instance().LoadLevelByName("Canyon"));
@@ -604,7 +604,7 @@ namespace Game.Tests
                 near.transform.position = new Vector3(0.0f, 1.0f, -4.0f);
                 near.AddComponent<Camera>();
             });
-            RunUntil(() => Engine.Audio.AudioSystem.IsInitialised());
+            RunUntilAssetsLoaded();
             GameManager.Instance().LoadScene("Vista");
             RunUntil(() => GameManager.Instance().IsSceneLoaded("Vista"));
             return CameraManager.Instance();
@@ -690,7 +690,7 @@ namespace Game.Tests
             StartGame();
             try
             {
-                RunUntil(() => CameraManager.Instance() != null && CameraManager.Instance().GetCamera(CameraID.GameCamera0) != null);
+                RunUntilAssetsLoaded();
                 CameraManager cameras = CameraManager.Instance();
                 Screen.SetResolution(1920, 1080, true);
 
@@ -707,6 +707,325 @@ namespace Game.Tests
                 Screen.SetResolution(2580, 1080, true);
                 EngineLoop.RunFrame();
                 Assert.Equal(new Rect(0.0f, 0.0f, 1.0f, 1.0f), cameras.GetCamera(CameraID.GameCamera0).GetViewport());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void GameTime_StandsStillWhilePausedAndGoesOnFromWhereItStopped()
+        {
+            StartGame();
+            try
+            {
+                RunUntilAssetsLoaded();
+
+                GameTime.Instance().SetPaused(true);
+                EngineLoop.RunFrame();
+                double paused = GameTime.Time;
+                double localAtPause = GameTime.LocalTime;
+                Thread.Sleep(200);
+                EngineLoop.Run(2);
+                Assert.Equal(paused, GameTime.Time, 9);
+                Assert.True(GameTime.LocalTime - localAtPause >= 0.2);
+
+                GameTime.Instance().SetPaused(false);
+                EngineLoop.RunFrame();
+                Assert.InRange(GameTime.Time - paused, 0.0, 0.15);
+                Thread.Sleep(100);
+                EngineLoop.RunFrame();
+                Assert.True(GameTime.Time - paused >= 0.1);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        /// <summary>
+        /// The sound settings asset as the sound designers fill it: a bank for each of the core,
+        /// music, frontend and hud categories, a boot flow and a pause flow above it, and boot
+        /// music.
+        /// </summary>
+        private static Engine.Audio.AudioProperties SoundSettings()
+        {
+            Engine.Audio.AudioProperties audio = Asset<Engine.Audio.AudioProperties>("Audio");
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.Core].Banks.Array = new Engine.Audio.BankId[] { "Init" };
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.Music].Banks.Array = new Engine.Audio.BankId[] { "Music" };
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.FrontEnd].Banks.Array = new Engine.Audio.BankId[] { "Frontend" };
+            audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.Hud].Banks.Array = new Engine.Audio.BankId[] { "Hud" };
+            Engine.Audio.FlowProperties boot = audio.FlowProperties[(int)Engine.Audio.FlowType.Boot];
+            SetSerialized(boot, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Boot", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
+            Engine.Audio.FlowProperties paused = audio.FlowProperties[(int)Engine.Audio.FlowType.EventPaused];
+            SetSerialized(paused, "m_priorityStackLevel", 5);
+            SetSerialized(paused, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Paused", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
+            SetSerialized(audio.MusicProperties[(int)Engine.Audio.MusicType.Boot], "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Music_Boot", null, Engine.Audio.CategoryType.Music, Engine.Audio.CategoryLevel.Vital));
+            return audio;
+        }
+
+        [Fact]
+        public void AudioSystem_LoadsTheBanksOfTheGameStateAndStartsTheBootFlowAndMusicThroughTheSoundEngine()
+        {
+            StartGame(SoundSettings());
+            try
+            {
+                RunUntil(() => Engine.Audio.AudioSystem.IsInitialised() && Engine.Audio.AudioSystem.Instance().m_flowManager.GetCurrentState() == Engine.Audio.FlowType.Boot);
+                Engine.Audio.AudioSystem audio = Engine.Audio.AudioSystem.Instance();
+                Engine.Audio.MusicState music = audio.m_musicManager.GetCurrentState();
+
+                // Boot hands over to the frontend's loading in the frame it finishes, and the bank
+                // manager then loads the frontend's categories with the core and music ones.
+                Assert.IsType<GameStateLoadingFrontend>(GameStateManager.Instance().GetCurrentGameState());
+                Assert.True(audio.m_bankManager.IsBankLoaded("Init"));
+                Assert.True(audio.m_bankManager.IsBankLoaded("Music"));
+                Assert.True(audio.m_bankManager.IsBankLoaded("Frontend"));
+                Assert.False(audio.m_bankManager.IsBankLoaded("Hud"));
+                Assert.Equal(Engine.Audio.MusicType.Boot, music.m_type);
+                Assert.True(music.m_soundEvent.IsEventPlaying());
+
+                // The sound engine ends the silent event, and the event hears of it.
+                EngineLoop.RunFrame();
+                Assert.False(music.m_soundEvent.IsEventPlaying());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void AudioFlows_APauseAboveTheBootFlowTakesOverAndHandsBackWhenItStops()
+        {
+            StartGame(SoundSettings());
+            try
+            {
+                RunUntil(() => Engine.Audio.AudioSystem.IsInitialised() && Engine.Audio.AudioSystem.Instance().m_flowManager.GetCurrentState() == Engine.Audio.FlowType.Boot);
+                Engine.Audio.FlowManager flows = Engine.Audio.AudioSystem.Instance().m_flowManager;
+
+                flows.Pause(true, false, false);
+                Assert.Equal(Engine.Audio.FlowType.EventPaused, flows.GetCurrentState());
+                flows.StartFlow(Engine.Audio.FlowType.FrontEnd);
+                Assert.Equal(Engine.Audio.FlowType.EventPaused, flows.GetCurrentState());
+
+                flows.Pause(false, false, false);
+                Assert.Equal(Engine.Audio.FlowType.FrontEnd, flows.GetCurrentState());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        /// <summary>The error prompt page as the ui scenes hold it, with what the popup system reads.</summary>
+        private class ErrorPromptPage : Engine.UI.PopupPage
+        {
+            public override int GetPageId()
+            {
+                return UI.PP_PromptError.c_pageId;
+            }
+        }
+
+        [Fact]
+        public void ErrorHandler_ShowsALoggedErrorInAPopupUntilContinuedAndNoMoreOnceSuppressed()
+        {
+            BootConfig bootConfig = Asset<BootConfig>("BootConfig");
+            bootConfig.ErrorHandlerOptions.PopupOnError = true;
+            bootConfig.ErrorHandlerOptions.PauseOnPopup = false;
+            StartGame(bootConfig);
+            // The popup system of the ui scene, whose persistent group loads the error prompt.
+            SceneManager.RegisterScene("ui", () =>
+            {
+                new GameObject("MenuSystem").AddComponent<Engine.UI.MenuSystem>();
+                new GameObject("OverlaySystem").AddComponent<Engine.UI.OverlaySystem>();
+                GameObject popupSystem = new GameObject("PopupSystem");
+                popupSystem.AddComponent<Engine.UI.PopupSystem>();
+                GameObject persistent = new GameObject("Persistent");
+                persistent.transform.SetParent(popupSystem.transform);
+                Engine.UI.UiLoadingGroup group = persistent.AddComponent<Engine.UI.UiLoadingGroup>();
+                SetSerialized(group, "m_loadGroup", Engine.UI.UiLoadingGroup.ELoadGroup.Persistent);
+                SetSerialized(group, "m_requiredScenes", new List<string> { "PP_PromptError" });
+            });
+            SceneManager.RegisterScene("PP_PromptError", () => new GameObject("PP_PromptError").AddComponent<ErrorPromptPage>());
+            try
+            {
+                RunUntilAssetsLoaded();
+                RunUntil(() => Engine.UI.PopupSystem.IsReady());
+                Engine.UI.PopupSystem popups = Engine.UI.PopupSystem.Instance();
+                ErrorHandler errors = ErrorHandler.Instance();
+
+                Debug.LogWarning("Wheel warning");
+                Assert.False(popups.IsPopupOpenOrQueued());
+
+                Debug.LogError("Wheel lost");
+                Assert.True(popups.IsPopupOpen());
+                Engine.UI.PopupPage page = (Engine.UI.PopupPage)popups.GetPageById(UI.PP_PromptError.c_pageId);
+                Engine.UI.PopupData shown = page.Data;
+                Assert.Contains("[Error] Wheel lost", shown.TextBody);
+                Assert.Contains("Current State : GameState", shown.TextBody);
+
+                // One error at a time: the next waits until this one is answered.
+                Debug.LogError("Wheel lost again");
+                Assert.Same(shown, page.Data);
+
+                errors.CallbackContinue();
+                RunUntil(() => !popups.IsPopupOpen());
+                Debug.LogError("Wheel lost");
+                Assert.True(popups.IsPopupOpen());
+
+                errors.CallbackSuppress();
+                RunUntil(() => !popups.IsPopupOpen());
+                Debug.LogError("Wheel lost, third time");
+                Assert.False(popups.IsPopupOpenOrQueued());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.All(s_errors, error => Assert.StartsWith("Wheel lost", error));
+        }
+
+        [Fact]
+        public void ConfigContext_SavesTheVideoSettingsAndTheNextBootReadsAndAppliesThem()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "engine-jobs-" + Guid.NewGuid().ToString("N"));
+            string userProfile = Environment.GetEnvironmentVariable("USERPROFILE");
+            Environment.SetEnvironmentVariable("USERPROFILE", home);
+            UI.VideoSettingsProperties video = Asset<UI.VideoSettingsProperties>("VideoSettings");
+            UI.SettingsValuesElement dim = new UI.SettingsValuesElement();
+            SetSerialized(dim, "m_id", 5);
+            SetSerialized(dim, "m_value", 1.0f);
+            UI.SettingsValuesElement bright = new UI.SettingsValuesElement();
+            SetSerialized(bright, "m_id", 7);
+            SetSerialized(bright, "m_value", 1.4f);
+            video.VideoSettingsArray[(int)UI.VideoSettingsProperties.EVideoSettings.Brightness].SettingValues.Array = new[] { dim, bright };
+            try
+            {
+                StartGame(video);
+                RunUntilAssetsLoaded();
+                DAOConfig config = ConfigContext.Instance().GetDAO();
+                Assert.Equal(5, config.BrightnessID);
+                Assert.Equal(1.0f, Engine.Graphics.PostProcessEffect_TonemappingColourGrading.s_brightnessmultiplier);
+                Assert.NotEqual("PC Custom", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+
+                config.BrightnessID = 7;
+                config.qualityID = 4;
+                ConfigContext.Instance().Save();
+                EndGame();
+
+                StartGame(video);
+                RunUntilAssetsLoaded();
+                Assert.Equal(7, ConfigContext.Instance().GetDAO().BrightnessID);
+                Assert.Equal(1.4f, Engine.Graphics.PostProcessEffect_TonemappingColourGrading.s_brightnessmultiplier);
+                Assert.Equal("PC Custom", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+            }
+            finally
+            {
+                EndGame();
+                Environment.SetEnvironmentVariable("USERPROFILE", userProfile);
+                if (Directory.Exists(home))
+                    Directory.Delete(home, true);
+            }
+            Assert.Empty(s_errors);
+        }
+
+        /// <summary>A light with its quality settings, as a level scene holds it.</summary>
+        private static Light SceneLight(string name, Engine.Graphics.LightQuality.EPriority priority, Engine.Graphics.LightQuality.EShadowMode shadows)
+        {
+            GameObject lamp = new GameObject(name);
+            Light light = lamp.AddComponent<Light>();
+            Engine.Graphics.LightQuality quality = new Engine.Graphics.LightQuality();
+            quality.Priority = priority;
+            quality.ShadowMode = shadows;
+            SetSerialized(lamp.AddComponent<Engine.Graphics.NonFXLightQuality>(), "m_lightQuality", quality);
+            return light;
+        }
+
+        [Fact]
+        public void LightManager_LetsOnTheLightsThatTheChosenQualityAllowsWithHardShadowsOnTheLowestProfile()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Lamps", () =>
+            {
+                SceneLight("Sun", Engine.Graphics.LightQuality.EPriority.AlwaysShow, Engine.Graphics.LightQuality.EShadowMode.AlwaysSoft);
+                SceneLight("Street", Engine.Graphics.LightQuality.EPriority.High, Engine.Graphics.LightQuality.EShadowMode.SoftIfPossible);
+                SceneLight("Porch", Engine.Graphics.LightQuality.EPriority.Medium, Engine.Graphics.LightQuality.EShadowMode.HardIfPossible);
+                SceneLight("Candle", Engine.Graphics.LightQuality.EPriority.Low, Engine.Graphics.LightQuality.EShadowMode.Never);
+                SceneLight("Spare", Engine.Graphics.LightQuality.EPriority.AlwaysOff, Engine.Graphics.LightQuality.EShadowMode.Never);
+            });
+            try
+            {
+                RunUntilAssetsLoaded();
+                DAOConfig config = ConfigContext.Instance().GetDAO();
+                config.qualityID = 0;
+                config.ApplyNewVideoSettings();
+                Assert.Equal("PC Low", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+                GameManager.Instance().LoadScene("Lamps");
+                RunUntil(() => GameManager.Instance().IsSceneLoaded("Lamps"));
+                EngineLoop.RunFrame();
+
+                Light sun = GameObject.Find("Sun").GetComponent<Light>();
+                Light street = GameObject.Find("Street").GetComponent<Light>();
+                Assert.True(sun.enabled);
+                Assert.True(street.enabled);
+                Assert.False(GameObject.Find("Porch").GetComponent<Light>().enabled);
+                Assert.False(GameObject.Find("Candle").GetComponent<Light>().enabled);
+                Assert.False(GameObject.Find("Spare").GetComponent<Light>().enabled);
+                // The engine's first quality level is the lowest profile, which allows no soft shadow.
+                Assert.Equal(LightShadows.Hard, sun.shadows);
+                Assert.Equal(LightShadows.Hard, street.shadows);
+
+                config.qualityID = 2;
+                config.ApplyNewVideoSettings();
+                EngineLoop.RunFrame();
+
+                Assert.Equal("PC High", Engine.Graphics.QualityManager.Instance().CurrentQualityProfile.Name);
+                Assert.True(GameObject.Find("Porch").GetComponent<Light>().enabled);
+                Assert.True(GameObject.Find("Candle").GetComponent<Light>().enabled);
+                Assert.False(GameObject.Find("Spare").GetComponent<Light>().enabled);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void PostProcessManager_GivesTheGameCameraTheDepthTexturesThatTheEffectsOfBothStagesNeed()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Showroom", () =>
+            {
+                GameObject showCamera = new GameObject("ShowCam");
+                showCamera.AddComponent<Camera>();
+                Engine.Graphics.PostProcessStack stack = showCamera.AddComponent<Engine.Graphics.PostProcessStack>();
+                stack.m_stackEnabled = true;
+                stack.m_globalSettings = Asset<Engine.Graphics.PostProcessStackGlobal>("GlobalPostProcess");
+            });
+            try
+            {
+                RunUntilAssetsLoaded();
+                GameManager.Instance().LoadScene("Showroom");
+                RunUntil(() => GameManager.Instance().IsSceneLoaded("Showroom"));
+                CameraManager cameras = CameraManager.Instance();
+                CameraLogicSceneCam showLogic = SceneCameraLogic("ShowCam");
+                cameras.SetCameraLogic(CameraID.GameCamera0, showLogic);
+                cameras.SetPostProcessLogic(CameraID.GameCamera0, showLogic.SceneCamera.AttachedPostProcessLogic);
+                cameras.EnableCamera(CameraID.GameCamera0);
+                Camera gameCamera = cameras.GetCamera(CameraID.GameCamera0).GetCameraObject();
+                Assert.Equal(DepthTextureMode.None, gameCamera.depthTextureMode);
+
+                EngineLoop.Run(2);
+
+                // Ambient occlusion before the transparent pass wants depth and normals; the
+                // temporal anti-aliasing after it wants depth and motion vectors.
+                Assert.Equal(DepthTextureMode.Depth | DepthTextureMode.DepthNormals | DepthTextureMode.MotionVectors, gameCamera.depthTextureMode);
             }
             finally
             {
@@ -820,11 +1139,17 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Shuts down the game a test booted, as the game manager does when it is destroyed, and
-        /// forgets what a game keeps in statics for its one run, so that the next boot starts afresh.
+        /// Shuts down the game a test booted, as the player does when it quits, and forgets what a
+        /// game keeps in statics for its one run, so that the next boot starts afresh.
         /// </summary>
         private static void EndGame()
         {
+            // The player quits: every script hears it and every object of the loaded scenes goes.
+            if (GameManager.Instance() != null && EngineLoop.IsRunning)
+            {
+                Application.Quit();
+                EngineLoop.RunFrame();
+            }
             if (GameManager.Instance() != null)
                 UnityEngine.Object.DestroyImmediate(GameManager.Instance().gameObject);
             Application.logMessageReceived -= KeepError;
@@ -839,8 +1164,9 @@ namespace Game.Tests
         /// <summary>
         /// Boots the game as the start does, past the store check, with what the scenes it loads
         /// hold: the root scene's objects (the sound engine's object among them), the ui scene's
-        /// menu and overlay systems, and a GameAssets scene whose loader holds the assets that the
-        /// modules read when assets load, with the test's own. Returns before the first frame.
+        /// menu, overlay and popup systems, and a GameAssets scene whose loader holds the assets
+        /// that the modules read when assets load, with the test's own (its config objects go to
+        /// Resources, where the game loads them). Returns before the first frame.
         /// </summary>
         private static void StartGame(params ScriptableObject[] assets)
         {
@@ -855,9 +1181,12 @@ namespace Game.Tests
             localisation.LanguagesAudioArray[(int)Localisation.Languages.English] = "English(US)";
             localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
             localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
-            List<ScriptableObject> loaderAssets = new List<ScriptableObject>
+            List<ScriptableObject> loaderAssets = new List<ScriptableObject>();
+            ScriptableObject[] defaults =
             {
                 localisation,
+                Asset<Engine.Audio.AudioProperties>("Audio"),
+                Asset<Gameplay.GameModeSpecificProperties>("GameModes"),
                 Asset<UI.VideoSettingsProperties>("VideoSettings"),
                 Asset<Gameplay.CommonVehicleProperties>("CommonVehicle"),
                 Asset<Gameplay.Progression.ProgressionProperties>("Progression"),
@@ -866,11 +1195,19 @@ namespace Game.Tests
                 Asset<UI.UiProperties>("Ui"),
                 Asset<Tutorials.TutorialProperties>("Tutorial"),
             };
-            if (!Array.Exists(assets, a => a is Engine.Audio.AudioProperties))
-                loaderAssets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
-            if (!Array.Exists(assets, a => a is Gameplay.GameModeSpecificProperties))
-                loaderAssets.Add(Asset<Gameplay.GameModeSpecificProperties>("GameModes"));
-            loaderAssets.AddRange(assets);
+            foreach (ScriptableObject asset in defaults)
+            {
+                if (!Array.Exists(assets, a => a.GetType() == asset.GetType()))
+                    loaderAssets.Add(asset);
+            }
+            foreach (ScriptableObject asset in assets)
+            {
+                // The game reads its config objects from Resources, the rest from the loader.
+                if (asset is ConfigObject)
+                    Resources.Add("Config/" + asset.name, asset);
+                else
+                    loaderAssets.Add(asset);
+            }
 
             EnginePlayer.RegisterScenes();
             Type gameManager = typeof(GameManager);
@@ -885,6 +1222,7 @@ namespace Game.Tests
             {
                 new GameObject("MenuSystem").AddComponent<Engine.UI.MenuSystem>();
                 new GameObject("OverlaySystem").AddComponent<Engine.UI.OverlaySystem>();
+                new GameObject("PopupSystem").AddComponent<Engine.UI.PopupSystem>();
             });
             SceneManager.RegisterScene("GameAssets", () =>
             {
@@ -904,6 +1242,16 @@ namespace Game.Tests
             {
                 SteamAPI.StandInStoreCheck(true);
             }
+        }
+
+        /// <summary>
+        /// Runs frames until this boot's game manager has started and the modules have heard that
+        /// the assets are loaded.
+        /// </summary>
+        private static void RunUntilAssetsLoaded()
+        {
+            RunUntil(() => GameManager.Instance() != null && GameAssetSystem.IsLoaded());
+            EngineLoop.RunFrame();
         }
 
         /// <summary>Runs frames until the condition holds; fails after maxFrames.</summary>

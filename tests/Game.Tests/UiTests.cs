@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Engine;
 using Engine.UI;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -13,7 +15,7 @@ namespace Game.Tests
     /// assets and the choice of the frontend world scene.
     /// </summary>
     [Collection("Engine")]
-    public class UiTests
+    public class UiTests : IDisposable
     {
         private class TestPopupPage : PopupPage
         {
@@ -37,9 +39,11 @@ namespace Game.Tests
 
         private class TestMenuPage : MenuPage
         {
+            public int m_pageId = HashUtils.HashString("MP_UiTest");
+
             public override int GetPageId()
             {
-                return HashUtils.HashString("MP_UiTest");
+                return m_pageId;
             }
         }
 
@@ -95,6 +99,149 @@ namespace Game.Tests
             {
                 InitialiseScene(SceneManager.GetSceneByName(sceneName), UiLoadingGroup.ELoadGroup.Frontend);
             }
+        }
+
+        /// <summary>
+        /// A run of the player ends with the test: it quits, and the game manager forgets that it
+        /// loaded its root scene, as a new process would.
+        /// </summary>
+        public void Dispose()
+        {
+            if (GameManager.Instance() != null)
+            {
+                Application.Quit();
+                EngineLoop.RunFrame();
+            }
+            ForgetEarlierRun();
+        }
+
+        /// <summary>
+        /// What a process keeps from an earlier run of the player: the game manager's root scene
+        /// and first frame, the listeners of the game assets and the language table.
+        /// </summary>
+        private static void ForgetEarlierRun()
+        {
+            foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
+            {
+                typeof(GameManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
+            foreach (string name in new[] { "s_onAssetsLoadedDelegate", "s_afterAssetsLoadedDelegate" })
+            {
+                typeof(GameAssetSystem).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
+            typeof(Localisation).GetField("m_database", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        }
+
+        /// <summary>
+        /// Sets a serialized field, as the engine does when it loads a scene.
+        /// </summary>
+        private static void SetSerializedField(object target, string name, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException("no field " + name);
+        }
+
+        /// <summary>
+        /// Boots the player past the store check (the test's own call) with the "ui" scene: the
+        /// ui sounds, the screen fade on its canvas, and the menu, overlay and popup systems, each
+        /// with a loading group of every kind listing the page scenes given for it. Returns once
+        /// the boot has loaded the boot group.
+        /// </summary>
+        private static void BootWithUiScene(params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
+        {
+            EngineLoop.Reset();
+            ForgetEarlierRun();
+            SceneManager.RegisterScene("ui", () =>
+            {
+                new GameObject("UiAudio").AddComponent<UiAudio>();
+                GameObject canvas = new GameObject("FadeCanvas");
+                canvas.AddComponent<Canvas>();
+                GameObject fade = new GameObject("Fade");
+                fade.transform.SetParent(canvas.transform);
+                fade.AddComponent<UnityEngine.UI.Image>();
+                fade.AddComponent<UiFade>();
+                foreach (Type systemType in new[] { typeof(MenuSystem), typeof(OverlaySystem), typeof(PopupSystem) })
+                {
+                    GameObject systemObject = new GameObject(systemType.Name);
+                    systemObject.AddComponent(systemType);
+                    foreach (UiLoadingGroup.ELoadGroup group in Enum.GetValues(typeof(UiLoadingGroup.ELoadGroup)))
+                    {
+                        GameObject groupObject = new GameObject(group.ToString());
+                        groupObject.transform.SetParent(systemObject.transform);
+                        UiLoadingGroup loadingGroup = groupObject.AddComponent<UiLoadingGroup>();
+                        SetSerializedField(loadingGroup, "m_loadGroup", group);
+                        foreach (var page in pages)
+                        {
+                            if (page.system == systemType && page.group == group)
+                            {
+                                loadingGroup.AddScene(page.scene);
+                            }
+                        }
+                    }
+                }
+            });
+            foreach (var page in pages)
+            {
+                SceneManager.RegisterScene(page.scene, page.build);
+            }
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                EnginePlayer.Boot(10);
+            }
+            finally
+            {
+                SteamAPI.StandInStoreCheck(true);
+            }
+        }
+
+        /// <summary>
+        /// The game assets that a persona's data needs, registered as the asset scene's loader
+        /// would hold them (that scene is not in this source); the game manager's own asset
+        /// system is left waiting, so no module is told of them.
+        /// </summary>
+        private static GameAssetSystem LoadGameAssets(params ScriptableObject[] assets)
+        {
+            GameAssetSystem assetSystem = new GameAssetSystem();
+            assetSystem.Initialise();
+            GameAssetSystem.SetGameAssetsScene("GameAssets");
+            GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
+            SetSerializedField(loader, "m_assets", assets);
+            assetSystem.OnSceneLoaded("GameAssets");
+            return assetSystem;
+        }
+
+        /// <summary>
+        /// The player who pressed start on the keyboard, as the press start page makes its
+        /// persona, with the game assets that its data needs.
+        /// </summary>
+        private static void NewLeadPersonaOnTheKeyboard()
+        {
+            LoadGameAssets(ScriptableObject.CreateInstance<UI.AIProperties>(), ScriptableObject.CreateInstance<Gameplay.Progression.ProgressionProperties>());
+            Gameplay.Progression.ProgressionSystem.Instance().OnGameAssetsLoaded();
+            GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
+            Player.PersonaManager.Instance().NewLeadPersona(Player.PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstInputOfType(GameInputModule.eDeviceType.Keyboard));
+        }
+
+        /// <summary>
+        /// Loads a ui group as the game states do, running frames until every system has it.
+        /// </summary>
+        private static void LoadUiGroup(UiLoadingGroup.ELoadGroup group)
+        {
+            EngineUiModule.Instance().LoadGroups(group);
+            for (int frame = 0; frame < 10 && !EngineUiModule.Instance().AreGroupsInLoadState(group, UiLoadingGroup.ELoadState.eLoaded); ++frame)
+            {
+                EngineLoop.RunFrame();
+            }
+            EngineLoop.RunFrame();
         }
 
         /// <summary>
@@ -296,7 +443,9 @@ namespace Game.Tests
         {
             StartUi();
             TestWorldSceneSystem worldScenes = NewSystem<TestWorldSceneSystem>("WorldScenes");
-            // With no level manager the level's scene is the blank one.
+            // With no level manager the level's scene is the blank one (a player booted by an
+            // earlier test leaves its level manager behind).
+            typeof(LevelManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             worldScenes.PreLoadGroup(UiLoadingGroup.ELoadGroup.Frontend);
             SceneManager.RegisterScene("WS_Blank", () => new GameObject("WS_Blank").AddComponent<UiFrontendWorldScene>());
             SceneManager.RegisterScene("WS_Other", () => new GameObject("WS_Other").AddComponent<UiFrontendWorldScene>());
@@ -310,6 +459,211 @@ namespace Game.Tests
             Assert.NotNull(current);
             Assert.Equal("WS_Blank", current.gameObject.scene.name);
             Assert.True(current.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void LoadingGroups_TheBootGroupBringsItsPageIntoTheMenusAndUnloadingTakesItOut()
+        {
+            BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () => new GameObject("MP_Boot").AddComponent<UI.MP_Boot>()));
+            MenuSystem menus = MenuSystem.Instance();
+            UiPage page = menus.GetPageById(UI.MP_Boot.c_pageId);
+
+            Assert.NotNull(page);
+            Assert.Same(menus, page.UiSystem);
+            Assert.Equal(UiLoadingGroup.ELoadGroup.Boot, page.LoadGroupMembership);
+            Assert.True(EngineUiModule.Instance().AreGroupsInLoadState(UiLoadingGroup.ELoadGroup.Boot, UiLoadingGroup.ELoadState.eLoaded));
+
+            EngineUiModule.Instance().UnloadGroups(UiLoadingGroup.ELoadGroup.Boot);
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
+
+            Assert.Null(menus.GetPageById(UI.MP_Boot.c_pageId));
+            Assert.False(GameManager.Instance().IsSceneLoaded("MP_Boot"));
+            Assert.True(EngineUiModule.Instance().AreGroupsInLoadState(UiLoadingGroup.ELoadGroup.Boot, UiLoadingGroup.ELoadState.eNotLoaded));
+        }
+
+        /// <summary>
+        /// A menu page scene: the page, whose transitions wait for the screen fade (covered to
+        /// close, clear to open).
+        /// </summary>
+        private static (Type, UiLoadingGroup.ELoadGroup, string, Action) MenuPageScene(string name, bool showVoipInfo = false)
+        {
+            return (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, name, () =>
+            {
+                TestMenuPage page = new GameObject(name).AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString(name);
+                page.m_showVoipInfo = showVoipInfo;
+                page.m_bidirectionalTransitionDescription = new PageTransitionDescription();
+                page.m_bidirectionalTransitionDescription.FullScreenFadeOnWithClose = true;
+                page.m_bidirectionalTransitionDescription.FullScreenFadeOffWithOpen = true;
+            });
+        }
+
+        private static TestMenuPage MenuPage(string name)
+        {
+            return (TestMenuPage)MenuSystem.Instance().GetPageById(HashUtils.HashString(name));
+        }
+
+        private static void RunFramesUntil(Func<bool> condition)
+        {
+            for (int frame = 0; frame < 200 && !condition(); ++frame)
+            {
+                EngineLoop.RunFrame();
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void Menus_TheNextPageOpensOnceTheScreenIsCoveredAndBackReturnsAlongTheHistory()
+        {
+            BootWithUiScene(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestB"), MenuPageScene("MP_UiTestC"));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            MenuSystem menus = MenuSystem.Instance();
+            TestMenuPage a = MenuPage("MP_UiTestA");
+            TestMenuPage b = MenuPage("MP_UiTestB");
+            TestMenuPage c = MenuPage("MP_UiTestC");
+            menus.Forward(a.m_pageId);
+            RunFramesUntil(() => a.State == UiPage.EState.eState_On);
+            Assert.True(EngineUiModule.Instance().IsUIFadeFullyOff());
+
+            menus.Forward(b.m_pageId);
+            EngineLoop.RunFrame();
+            Assert.Equal(UiPage.EState.eState_TransitionOff, a.State);
+            Assert.Equal(UiPage.EState.eState_Off, b.State);
+            RunFramesUntil(() => b.State == UiPage.EState.eState_On);
+            Assert.False(a.gameObject.activeSelf);
+            Assert.True(EngineUiModule.Instance().IsUIFadeFullyOff());
+
+            menus.Forward(c.m_pageId);
+            RunFramesUntil(() => c.State == UiPage.EState.eState_On);
+            menus.Back();
+            RunFramesUntil(() => b.State == UiPage.EState.eState_On);
+            Assert.Same(b, menus.GetCurrentPage());
+
+            // A page in the history is gone back to, not forward.
+            menus.Forward(a.m_pageId);
+            RunFramesUntil(() => a.State == UiPage.EState.eState_On);
+            Assert.Same(a, menus.GetCurrentPage());
+            Assert.Empty(menus.GetMenuPageHistory());
+        }
+
+        private static UiButton NewButton(GameObject page, string name, float y)
+        {
+            GameObject buttonObject = new GameObject(name);
+            buttonObject.AddComponent<RectTransform>();
+            buttonObject.transform.SetParent(page.transform);
+            buttonObject.transform.localPosition = new Vector3(0.0f, y, 0.0f);
+            return buttonObject.AddComponent<UiButton>();
+        }
+
+        [Fact]
+        public void Input_TheLeadsPadMovesTheSelectionDownAndItsAButtonRunsTheSelectedButtonsAction()
+        {
+            int nextPageId = HashUtils.HashString("MP_UiTestNext");
+            UiButton top = null;
+            UiButton below = null;
+            BootWithUiScene(MenuPageScene("MP_UiTestNext"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestButtons", () =>
+            {
+                GameObject pageObject = new GameObject("MP_UiTestButtons");
+                TestMenuPage page = pageObject.AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString("MP_UiTestButtons");
+                page.m_hasInputEvents = true;
+                UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
+                forward.ActionId = 1;
+                forward.TargetPageId = nextPageId;
+                SetSerializedField(page, "m_pageActions", new List<UiAction> { forward });
+                top = NewButton(pageObject, "Top", 0.0f);
+                below = NewButton(pageObject, "Below", -200.0f);
+                UiInput.UiInputToActionMapping pressA = new UiInput.UiInputToActionMapping();
+                pressA.m_inputTypeHashId = HashUtils.HashString("A");
+                pressA.m_actionHashId = 1;
+                below.m_inputActionMappings.Add(pressA);
+                page.m_firstUISelectableForNavInput = top;
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            NewLeadPersonaOnTheKeyboard();
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestButtons"));
+            UiPage buttons = MenuSystem.Instance().GetCurrentPage();
+            Assert.Same(top, buttons.CurrentSelectable);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Same(below, buttons.CurrentSelectable);
+            Assert.Equal(UiSelectable.SelectionState.Highlighted, below.currentSelectionState);
+
+            Input.Press(KeyCode.Return);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Return);
+            RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == nextPageId);
+        }
+
+        [Fact]
+        public void Text_UiTextShowsTheLanguageTableLoadedWithTheGameAssets()
+        {
+            EngineLoop.Reset();
+            ForgetEarlierRun();
+            // The English text table of this platform, as the game's streaming assets hold it.
+            string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
+            string file = System.IO.Path.Combine(folder, "language_english.lng");
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Create(file)))
+            {
+                writer.Write("english");
+                writer.Write("Win");
+                writer.Write(1);
+                writer.Write("lng_play");
+                writer.Write("Play");
+            }
+            try
+            {
+                // The modules as the game manager makes them, told of the loaded assets.
+                new Engine.Audio.AudioSystem();
+                new Localisation().Initialise();
+                LocalisationProperties properties = ScriptableObject.CreateInstance<LocalisationProperties>();
+                properties.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+                properties.LanguagesStrings[(int)Localisation.Languages.English] = "english";
+                LoadGameAssets(properties).Update();
+                UiText title = new GameObject("Title").AddComponent<UiText>();
+                title.m_case = UiText.ECase.Upper;
+
+                title.text = "lng_play";
+                Assert.Equal("PLAY", title.text);
+                title.text = "lng_quit";
+                Assert.Equal("<LNG_QUIT>", title.text);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+                ForgetEarlierRun();
+            }
+        }
+
+        [Fact]
+        public void Overlays_TheVoiceOverlayIsOpenWhileTheCurrentMenuPageShowsVoiceInfo()
+        {
+            BootWithUiScene(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestTalk", true), (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_Voip", () =>
+            {
+                UI.OP_Voip voip = new GameObject("OP_Voip").AddComponent<UI.OP_Voip>();
+                voip.m_voipIndicatorObject = new GameObject("Indicator");
+                voip.m_voipIndicatorObject.transform.SetParent(voip.transform);
+                voip.m_voipIndicatorLoadingObject = new GameObject("LoadingIndicator");
+                voip.m_voipIndicatorLoadingObject.transform.SetParent(voip.transform);
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            MenuSystem menus = MenuSystem.Instance();
+            OverlaySystem overlays = OverlaySystem.Instance();
+            menus.Forward(HashUtils.HashString("MP_UiTestA"));
+            RunFramesUntil(() => MenuPage("MP_UiTestA").State == UiPage.EState.eState_On);
+            Assert.False(overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+
+            menus.Forward(HashUtils.HashString("MP_UiTestTalk"));
+            RunFramesUntil(() => overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+            Assert.True(overlays.GetPageById(UI.OP_Voip.c_pageId).gameObject.activeSelf);
+
+            menus.Back();
+            RunFramesUntil(() => !overlays.IsPageOpen(UI.OP_Voip.c_pageId));
         }
     }
 }
