@@ -1,14 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using Engine;
+using GameDesign;
 using Gameplay;
+using Gameplay.Mutator;
 using Gameplay.Progression;
 using Player;
 using Progression;
 using Progression.Shared;
+using Steamworks;
 using Tutorials;
 using UI;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -16,10 +24,11 @@ namespace Game.Tests
     /// <summary>
     /// The gameplay's own jobs (src/Gameplay, src/Player, src/Progression, src/Tutorials): a
     /// player's progression through levels, coins, unlocks and boxes, and the tutorial's stages,
-    /// run on the game assets as the asset scene hands them in.
+    /// run on the game assets as the asset scene hands them in; and a level of each game mode
+    /// played on the booted game, from the vehicles spawning on their grid to the outro.
     /// </summary>
     [Collection("Engine")]
-    public class GameplayTests
+    public class GameplayTests : IDisposable
     {
         private const int c_unlockPrice = 40;
         private const int c_duplicateValue = 5;
@@ -101,6 +110,288 @@ namespace Game.Tests
         private static Persona NewLocalPlayer()
         {
             return new Persona(new Player.PlatformID("76561190000000001"), true, -1, false);
+        }
+
+        //---------------------------------------------------------------
+        // A level on the booted game
+
+        /// <summary>
+        /// Assets that the game keeps in a static field once it has looked them up: one instance
+        /// for every level of these tests.
+        /// </summary>
+        private static readonly GameModeSpecificProperties s_gameModes = ScriptableObject.CreateInstance<GameModeSpecificProperties>();
+        private static readonly MutatorProperties s_mutators = ScriptableObject.CreateInstance<MutatorProperties>();
+        private static readonly GDModificationProperties s_modifications = ScriptableObject.CreateInstance<GDModificationProperties>();
+
+        private const string c_levelName = "TestLevel";
+        private const float c_introDuration = 0.2f;
+
+        private bool m_booted;
+        private readonly List<string> m_errors = new List<string>();
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+            {
+                m_errors.Add(condition);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (m_booted)
+            {
+                Application.logMessageReceived -= OnLog;
+                Application.Quit();
+                EngineLoop.RunFrame();
+                ForgetEarlierRun();
+                GameModeSpecificProperties.s_assetReference = null;
+                SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
+                SetStaticField(typeof(GDModificationSetup), "s_properties", null);
+            }
+        }
+
+        private static void SetStaticField(Type type, string name, object value)
+        {
+            type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+        }
+
+        /// <summary>
+        /// The game manager keeps, for the whole process, that the root scene was loaded and its
+        /// first frame was run; a new run of the player in the same process starts without them.
+        /// </summary>
+        private static void ForgetEarlierRun()
+        {
+            foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
+            {
+                SetStaticField(typeof(GameManager), name, false);
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds (the level's clock is the game's own real-time
+        /// clock).
+        /// </summary>
+        private static void RunUntil(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the game did not get there");
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+        }
+
+        private static void RunUntilLevelFlowIn(ELevelFlowState state)
+        {
+            RunUntil(() => LevelFlow.Instance() != null && LevelFlow.Instance().CurrentState == state);
+        }
+
+        /// <summary>
+        /// A prefab: an object under an inactive holder, so that it stays out of play while its
+        /// copies are active.
+        /// </summary>
+        private static GameObject NewPrefab(string name, GameObject holder)
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.transform.SetParent(holder.transform, false);
+            return prefab;
+        }
+
+        /// <summary>
+        /// The level's art scene: a starting grid of four spawn points a team (one grid when teams
+        /// are off), as the level designer places them.
+        /// </summary>
+        private static void BuildLevelScene(bool teams)
+        {
+            for (int group = 0; group < (teams ? 2 : 1); ++group)
+            {
+                GameObject gridObject = new GameObject("StartingGrid" + group);
+                VehicleSpawnGroup grid = teams ? (VehicleSpawnGroup)gridObject.AddComponent<VehicleSpawnGroupTeam>() : gridObject.AddComponent<VehicleSpawnGroupRace>();
+                SetSerializedField(grid, "m_startingGrid", true);
+                if (teams)
+                {
+                    SetSerializedField(grid, "m_teamAffinity", (VehicleSpawnGroupTeam.ETeamAffinity)group);
+                }
+                VehicleSpawnPoint[] points = new VehicleSpawnPoint[teams ? 6 : 12];
+                for (int i = 0; i < 4; ++i)
+                {
+                    GameObject pointObject = new GameObject("Spawn" + i);
+                    pointObject.transform.SetParent(gridObject.transform, false);
+                    pointObject.transform.localPosition = new Vector3(i * 10f, 0f, group * 100f);
+                    points[i] = pointObject.AddComponent<VehicleSpawnPoint>();
+                }
+                SetSerializedField(grid, "m_spawnPoints", points);
+            }
+        }
+
+        /// <summary>
+        /// The assets of one vehicle: its properties, set-up, model, sound bank and default
+        /// customisation, and the physical vehicle prefab that the resources hold.
+        /// </summary>
+        private static List<ScriptableObject> BuildVehicle(GameObject prefabs)
+        {
+            VehicleProperties buggy = ScriptableObject.CreateInstance<VehicleProperties>();
+            buggy.name = "Buggy";
+            SetSerializedField(buggy, "m_availableInMaster", true);
+            SetSerializedField(buggy.DefaultModel, "m_referenceName", "Buggy_Model");
+            VehicleSetup setup = ScriptableObject.CreateInstance<VehicleSetup>();
+            GDVehicle gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
+            SetSerializedField(gameplayAsset, "m_statusSetup", ScriptableObject.CreateInstance<GDStatusSetup>());
+            SetSerializedField(setup, "m_vehicleGameplay", gameplayAsset);
+            Resources.Add("Vehicles/Buggy/Buggy_Setup", setup);
+            VehicleModel model = ScriptableObject.CreateInstance<VehicleModel>();
+            SetSerializedField(model, "m_prefab", NewPrefab("BuggyModel", prefabs));
+            GDVehicleAudio audio = ScriptableObject.CreateInstance<GDVehicleAudio>();
+            SetSerializedField(audio, "m_bankName", new Engine.Audio.BankId("Buggy"));
+            SetSerializedField(model, "m_vehicleAudio", audio);
+            Resources.Add("Vehicles/Buggy/Buggy_Model", model);
+
+            GameObject physical = NewPrefab("PhysicalVehicle", prefabs);
+            physical.AddComponent<Rigidbody>();
+            physical.AddComponent<GDVehicleObject>();
+            physical.AddComponent<GDVehicleAndDeployableNetworking>();
+            foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
+            {
+                NewPrefab(root, physical);
+            }
+            GameObject gameplay = physical.transform.Find("Gameplay").gameObject;
+            gameplay.AddComponent<GDVehicleAIComponent>();
+            gameplay.AddComponent<GDModificationComponent>();
+            Resources.Add("Vehicles/Common/PhysicalVehicle", physical);
+
+            List<ScriptableObject> assets = new List<ScriptableObject> { buggy };
+            foreach (UnlockDescription unlock in new UnlockDescription[] { ScriptableObject.CreateInstance<EmoteDescription>(), ScriptableObject.CreateInstance<KillMarkerDescription>(), ScriptableObject.CreateInstance<SkinDescription>(), ScriptableObject.CreateInstance<KillScreenDescription>() })
+            {
+                unlock.name = "Buggy" + unlock.GetType().Name;
+                unlock.m_vehicleReference = buggy;
+                unlock.m_unlockedByDefault = true;
+                unlock.m_valid = true;
+                unlock.m_rarityType = ERarityType.Common;
+                assets.Add(unlock);
+            }
+            SetSerializedField(assets[3], "m_model", buggy.DefaultModel);
+            return assets;
+        }
+
+        /// <summary>
+        /// Boots the game past the store check (the test's own call), hands the modules that play a
+        /// level their assets, and starts a local game of this mode on a level with its starting
+        /// grid: the lead player and the NPCs that fill the lobby, each with a random vehicle. The
+        /// level loads, then the game goes from spawning the vehicles into the level itself.
+        /// </summary>
+        private void StartLocalGame(EGameMode gameMode, bool teams, int players)
+        {
+            EngineLoop.Reset();
+            NetworkManager.singleton = null;
+            ForgetEarlierRun();
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                EnginePlayer.Boot(30);
+            }
+            finally
+            {
+                SteamAPI.StandInStoreCheck(true);
+            }
+            m_booted = true;
+            Application.logMessageReceived += OnLog;
+
+            // What the root scene holds for the sound engine, and the ui scene's systems.
+            new GameObject("WwiseIntegration");
+            Engine.Audio.AudioSystem.Instance().Initialise();
+            new GameObject("Overlays").AddComponent<Engine.UI.OverlaySystem>().Initialise();
+            new GameObject("Menus").AddComponent<Engine.UI.MenuSystem>().Initialise();
+            new GameObject("Popups").AddComponent<Engine.UI.PopupSystem>().Initialise();
+
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject entrant = NewPrefab("Entrant", prefabs);
+            entrant.AddComponent<NetworkIdentity>();
+            entrant.AddComponent<GDEntrantObject>();
+            entrant.AddComponent<GDPlayerFlowComponent>();
+            CommonVehicleProperties common = ScriptableObject.CreateInstance<CommonVehicleProperties>();
+            SetSerializedField(common, "m_entrantPrefab", entrant);
+
+            // A countdown of five lights over the intro.
+            IntroSequenceProperties intro = ScriptableObject.CreateInstance<IntroSequenceProperties>();
+            intro.Default.TotalDuration = c_introDuration;
+            for (int light = (int)EStartSequenceLights.ReadyUp; light <= (int)EStartSequenceLights.Go; ++light)
+            {
+                intro.Default.LightTimes[light] = new StartSequenceTimeEntry { Time = (light - 1) * c_introDuration / 5f };
+            }
+            intro.Default.OnAfterDeserialize();
+
+            LevelSetup level = ScriptableObject.CreateInstance<LevelSetup>();
+            level.name = c_levelName;
+            SetSerializedField(level, "m_sceneReferences", new[] { "Levels/" + c_levelName + "_Art.unity" });
+            LevelProperties levelProperties = teams ? (LevelProperties)ScriptableObject.CreateInstance<LevelPropertiesArena>() : ScriptableObject.CreateInstance<LevelPropertiesTrack>();
+            levelProperties.name = c_levelName + "_Properties";
+            GameObject introCamera = NewPrefab("IntroCamera", prefabs);
+            GameObject lens = NewPrefab("Lens", introCamera);
+            lens.AddComponent<Camera>();
+            lens.AddComponent<GDAnimationFX>();
+            SetSerializedField(levelProperties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
+            SceneManager.RegisterScene(c_levelName + "_Art", () => BuildLevelScene(teams));
+            foreach (GameModeProperties mode in new GameModeProperties[] { s_gameModes.TeamDeathmatchProperties })
+            {
+                SetSerializedField(mode, "m_eventFinishedActions", new GDActionArray());
+            }
+
+            // The music after a game picks one of four tracks by the lead's place.
+            Engine.Audio.AudioProperties audio = ScriptableObject.CreateInstance<Engine.Audio.AudioProperties>();
+            SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.PostRace], "m_soundSwitchIds", new Engine.Audio.SoundSwitchIdArray(4));
+
+            List<ScriptableObject> assets = new List<ScriptableObject>
+            {
+                m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>(), audio,
+                ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
+                s_gameModes, s_mutators, s_modifications, common, intro, level, levelProperties
+            };
+            assets.AddRange(BuildVehicle(prefabs));
+            LoadGameAssets(assets.ToArray());
+            GameModeSpecificProperties.s_assetReference = s_gameModes;
+            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
+            SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
+            foreach (object module in new object[] { Engine.Audio.AudioSystem.Instance(), VehicleLoaderModule.Instance(), LevelManager.Instance(), ProgressionSystem.Instance(), LevelLoadingContext.Instance() })
+            {
+                module.GetType().GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(module, null);
+            }
+
+            // The local game as its settings pages leave it, launched.
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), GameInputModule.Instance().GetFirstValidInputProvider());
+            LevelLoadingContext context = LevelLoadingContext.Instance();
+            context.LobbyType = Gameplay.ELobbyType.Local;
+            context.StartSkirmishLobby();
+            context.GameMode = gameMode;
+            context.TeamsEnabled = teams;
+            context.CarSelection = ECarSelection.Random;
+            context.LevelName = c_levelName;
+            context.SetPropertiesBasedOnLevelType(levelProperties.LevelType);
+            context.BackFillWithAIForTotalNumPlayers(players);
+            context.SetupTeams();
+            context.SetupVehicleSpawnPoints();
+            context.SetupVehiclesForLoading();
+
+            // What the level's loading state does, then on to spawning the vehicles.
+            LevelManager.Instance().LoadLevelFromContext();
+            VehicleLoaderModule.Instance().StartLoadingVehicles();
+            RunUntil(() => LevelManager.Instance().IsLevelLoaded() && VehicleLoaderModule.Instance().AreInitialVehiclesLoaded());
+            GameStateManager.Instance().TriggerStateChange<GameStateSpawnVehicles>();
+        }
+
+        /// <summary>
+        /// The vehicle of an entrant destroyed by another's, as the game design does when its
+        /// health runs out.
+        /// </summary>
+        private static void Destroy(GDEntrantObject victim, GDEntrantObject killer)
+        {
+            GDContext context = victim.Vehicle.Context;
+            context.CurrentAggressor = killer.Vehicle;
+            victim.Vehicle.SetStatus(GDObjectStatus.Destroyed, ref context);
         }
 
         [Fact]
@@ -193,6 +484,33 @@ namespace Game.Tests
             tutorial.Update();
 
             Assert.Equal(TutorialModule.ETutorialStage.Complete, tutorial.GetCurrentTutorialStageId());
+        }
+    
+
+        [Fact]
+        public void ATeamDeathmatchSpawnsTheTeamsOnTheirGridsCountsDownIntoPlayAndEndsAtTheKillLimit()
+        {
+            SetSerializedField(s_gameModes.TeamDeathmatchProperties, "m_targetScore", 1);
+            StartLocalGame(EGameMode.TeamDeathmatch, true, 2);
+
+            RunUntilLevelFlowIn(ELevelFlowState.Intro);
+            LevelFlow flow = LevelFlow.Instance();
+            Assert.Equal(EStartSequenceLights.ReadyUp, flow.GetCountdownState());
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+            GDEntrantObject npc = EntrantSystem.Instance().GetEntrant(1);
+            Assert.Equal(TeamManager.TeamID.TeamA, lead.Team.ID);
+            Assert.Equal(TeamManager.TeamID.TeamB, npc.Team.ID);
+            Assert.Equal(new Vector3(0f, 0f, 0f), lead.Vehicle.transform.position);
+            Assert.Equal(new Vector3(0f, 0f, 100f), npc.Vehicle.transform.position);
+
+            Destroy(npc, lead);
+            RunUntilLevelFlowIn(ELevelFlowState.Outro);
+
+            Assert.Equal(1, flow.GetTeamScore(TeamManager.TeamID.TeamA));
+            Assert.Equal(0, flow.GetTeamScore(TeamManager.TeamID.TeamB));
+            Assert.Equal(EPlayerFlowState.Finished, lead.PlayerFlow.CurrentState);
+            Assert.Empty(m_errors);
         }
     }
 }
