@@ -142,6 +142,12 @@ namespace Game.Tests
             if (m_booted)
             {
                 Application.logMessageReceived -= OnLog;
+                // The level is left as the game leaves it, which takes its subsystems down.
+                if (GameStateManager.Instance().GetCurrentGameState() is GameStateLevel)
+                {
+                    GameStateManager.Instance().TriggerStateChange<GameStateUnloadingLevel>();
+                    RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateUnloadingLevel);
+                }
                 Application.Quit();
                 EngineLoop.RunFrame();
                 ForgetEarlierRun();
@@ -298,9 +304,7 @@ namespace Game.Tests
             m_booted = true;
             Application.logMessageReceived += OnLog;
 
-            // What the root scene holds for the sound engine, and the ui scene's systems.
-            new GameObject("WwiseIntegration");
-            Engine.Audio.AudioSystem.Instance().Initialise();
+            // The ui scene's systems.
             new GameObject("Overlays").AddComponent<Engine.UI.OverlaySystem>().Initialise();
             new GameObject("Menus").AddComponent<Engine.UI.MenuSystem>().Initialise();
             new GameObject("Popups").AddComponent<Engine.UI.PopupSystem>().Initialise();
