@@ -1002,5 +1002,54 @@ namespace Game.Tests
             Assert.True(answered);
             Assert.False(PopupSystem.Instance().IsPopupOpen());
         }
+
+        [Fact]
+        public void Input_TheLeadsPadMovesDownAListAndPastItsLastEntryOnToTheButtonBelow()
+        {
+            UiListDescription list = null;
+            UiButton below = null;
+            BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestList", () =>
+            {
+                TestMenuPage page = new GameObject("MP_UiTestList").AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString("MP_UiTestList");
+                page.m_hasInputEvents = true;
+                GameObject listObject = new GameObject("List");
+                listObject.AddComponent<RectTransform>();
+                listObject.transform.SetParent(page.transform);
+                list = listObject.AddComponent<UiListDescription>();
+                list.m_listEntries = new ListEntry[] { NewRow(listObject, "Row0"), NewRow(listObject, "Row1") };
+                below = NewButton(page.gameObject, "Below", -300.0f);
+                page.m_firstUISelectableForNavInput = list;
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            NewLeadPersonaOnTheKeyboard();
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestList"));
+            StandardListContentProvider provider = new StandardListContentProvider();
+            provider.Add(new TestEntryDescription(0));
+            provider.Add(new TestEntryDescription(1));
+            UiList entries = list.GetListInstance();
+            entries.SetContentProvider(provider);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Equal(1, entries.CurrentIndex);
+            Assert.Same(list, MenuSystem.Instance().GetCurrentPage().CurrentSelectable);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Equal(1, entries.CurrentIndex);
+            Assert.Same(below, MenuSystem.Instance().GetCurrentPage().CurrentSelectable);
+        }
+
+        private static ListEntry NewRow(GameObject list, string name)
+        {
+            GameObject rowObject = new GameObject(name);
+            rowObject.transform.SetParent(list.transform);
+            return rowObject.AddComponent<TestEntry>();
+        }
     }
 }
