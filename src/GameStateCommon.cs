@@ -18,8 +18,8 @@ public abstract class GameStateCommon : GameState
     }
 
     /// <summary>
-    /// Network quit handling only happens when this player leaves (Quit or a later reason, not
-    /// finishing or following the host), and only in lobbies other than local, tutorial or debug.
+    /// Network quit handling only happens for errors at or above Quit, and only in lobbies other
+    /// than local, tutorial or debug.
     /// </summary>
     protected void SendQuitMessage()
     {

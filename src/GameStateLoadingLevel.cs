@@ -132,7 +132,7 @@ public class GameStateLoadingLevel : GameStateCommon
 				UiServer.Instance().TriggerNetworkAutoQuitGame(UiServer.AutoQuitReason.eNetworkError);
 			}
 
-			// Any error at or above ForcedQuitHostDisconnected aborts straight to unloading, and
+			// Any error at or above ForcedQuitHostLeft aborts straight to unloading, and
 			// Idle stops the switch below from advancing the sync.
 			if (GameStateManager.Instance().ErrorId >= GameStateManager.Error.ForcedQuitHostLeft)
 			{

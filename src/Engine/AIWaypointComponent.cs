@@ -80,7 +80,7 @@ namespace Engine
 
             if ( m_ctfWaypoint )
             {
-                // The icon file name must match a team name, for example "waypoint_Team1.png".
+                // The icon file name must match a team name, for example "waypoint_TeamA.png".
                 m_waypointIconName = "waypoint_" + m_forTeam.ToString();
                 Gizmos.color = m_forTeam == TeamManager.TeamID.TeamA ? new Color( 0, 131.0f / 255.0f, 232.0f / 255.0f ) : new Color( 1, 43.0f / 255.0f, 43.0f / 255.0f );
             }

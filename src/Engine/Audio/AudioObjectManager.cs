@@ -27,7 +27,7 @@ namespace Engine.Audio
             {
                 ObjectCategoryProperties categoryProperties = objectCategoryProperties[i];
                 AudioObjectList newObjectList = new AudioObjectList();
-                // Every category except Managed is shared; managed objects join their list themselves.
+                // Every category except Managed is shared.
                 newObjectList.Initialise(((AudioObjectCategory)i).ToString(), (int)categoryProperties.PoolSize, (i != (int)AudioObjectCategory.Managed));
                 m_lists[i] = newObjectList;
             }
