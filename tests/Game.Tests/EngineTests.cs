@@ -1181,6 +1181,9 @@ namespace Game.Tests
             localisation.LanguagesAudioArray[(int)Localisation.Languages.English] = "English(US)";
             localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
             localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+            // The game reads the English language file when its assets load.
+            if (!File.Exists(Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_English.lng")))
+                WriteLanguageFile("English");
             List<ScriptableObject> loaderAssets = new List<ScriptableObject>();
             ScriptableObject[] defaults =
             {
