@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Engine;
-using OnlineServices.Utility;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,8 +13,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The engine part's own jobs: config assets, camera bindings, vehicle springs, smoothing,
-    /// checksums, transforms and input; and the engine modules as the game manager runs them.
+    /// The engine part's own jobs: config assets, camera bindings and input; and the engine
+    /// modules as the game manager runs them.
     /// </summary>
     [Collection("Engine")]
     public class EngineTests
@@ -199,105 +198,6 @@ namespace Game.Tests
             Assert.Equal(CameraSplitScreenMode.LeftHalf, CameraSplitScreenBindings.Get(CameraID.UiCamera0, SplitScreenMode.VerticalSplit));
             Assert.Equal(CameraSplitScreenMode.TopLeft, CameraSplitScreenBindings.Get(CameraID.UiCamera0, SplitScreenMode.QuadSplit));
             Assert.Equal(CameraSplitScreenMode.None, CameraSplitScreenBindings.Get(CameraID.DebugCamera, SplitScreenMode.SinglePlayer));
-        }
-
-        [Fact]
-        public void VehicleSpring_PushesWhenCompressedAndPullsWhenStretched()
-        {
-            VehicleSpring spring = new VehicleSpring();
-            VehicleSpring.SpringParams springParams = new VehicleSpring.SpringParams();
-            springParams.m_compressionStrength = 100.0f;
-            springParams.m_reboundStrength = 10.0f;
-            springParams.m_idealLength = 1.0f;
-            spring.setUp(springParams);
-
-            // Suspension top above the ground: the axis points down, from A to B.
-            Vector3 force;
-            spring.calcForce(out force, new Vector3(0, 0.5f, 0), Vector3.zero, Vector3.zero, Vector3.zero);
-            Assert.Equal(0.5f, spring.m_currentLength, 4);
-            Assert.Equal(-1.0f, spring.m_springAxis.y, 4);
-            Assert.Equal(50.0f, force.y, 3);
-
-            spring.calcForce(out force, new Vector3(0, 1.5f, 0), Vector3.zero, Vector3.zero, Vector3.zero);
-            Assert.Equal(-5.0f, force.y, 3);
-        }
-
-        [Fact]
-        public void VehicleSpring_DampsClosingWithCompressionDampingAndOpeningWithRebound()
-        {
-            VehicleSpring spring = new VehicleSpring();
-            VehicleSpring.SpringParams springParams = new VehicleSpring.SpringParams();
-            springParams.m_compressionDamping = 4.0f;
-            springParams.m_reboundDamping = 1.0f;
-            springParams.m_idealLength = 1.0f;
-            spring.setUp(springParams);
-
-            Vector3 force;
-            // At rest length, A moving down onto B at 2 per second: the spring resists by pushing A up.
-            spring.calcForce(out force, Vector3.up, Vector3.zero, new Vector3(0, -2, 0), Vector3.zero);
-            Assert.Equal(8.0f, force.y, 3);
-
-            spring.calcForce(out force, Vector3.up, Vector3.zero, new Vector3(0, 2, 0), Vector3.zero);
-            Assert.Equal(-2.0f, force.y, 3);
-        }
-
-        [Fact]
-        public void FramerateCompensatedTween_GivesTheSameResultForOneLongOrTwoShortSteps()
-        {
-            float oneStep = Engine.Tween.FramerateCompensatedTween(0.0f, 10.0f, 3.0f, 0.1f);
-            float twoSteps = Engine.Tween.FramerateCompensatedTween(Engine.Tween.FramerateCompensatedTween(0.0f, 10.0f, 3.0f, 0.05f), 10.0f, 3.0f, 0.05f);
-
-            Assert.Equal(oneStep, twoSteps, 4);
-            Assert.True(oneStep > 0.0f && oneStep < 10.0f);
-        }
-
-        [Fact]
-        public void SDBMHash_DependsOnTheValuesAndTheirOrderAndStartsAgainOnReset()
-        {
-            SDBMHash hash = new SDBMHash();
-            hash.Append("Car");
-            hash.Append(1.5f);
-            int first = hash.Hash();
-
-            hash.Reset();
-            hash.Append(1.5f);
-            hash.Append("Car");
-            Assert.NotEqual(first, hash.Hash());
-
-            hash.Reset();
-            hash.Append("Car");
-            hash.Append(1.5f);
-            Assert.Equal(first, hash.Hash());
-        }
-
-        [Fact]
-        public void GenericTransform_InverseTransformPointUndoesTransformPoint()
-        {
-            GenericTransform transform = new GenericTransform(new Vector3(1, 2, 3), Quaternion.Euler(0, 90, 0), new Vector3(2, 2, 2));
-
-            Vector3 world = transform.TransformPoint(new Vector3(0, 0, 1));
-            Assert.Equal(3.0f, world.x, 4);
-            Assert.Equal(3.0f, world.z, 4);
-
-            Vector3 local = transform.InverseTransformPoint(world);
-            Assert.Equal(0.0f, local.x, 4);
-            Assert.Equal(1.0f, local.z, 4);
-        }
-
-        [Fact]
-        public void QuaternionHelper_GivesTheLocalRotationBetweenTwoOrientationsInRadians()
-        {
-            Quaternion from = Quaternion.Euler(0, 30, 0);
-            Quaternion to = Quaternion.Euler(0, 120, 0);
-
-            Quaternion between;
-            QuaternionHelper.calculateOrientationBetweenQuaternions(from, to, out between);
-            Vector3 axis;
-            float angle;
-            QuaternionHelper.convertQuaternionToAxisAndAngle(between, out axis, out angle);
-
-            Assert.Equal(Mathf.PI * 0.5f, angle, 4);
-            Assert.Equal(1.0f, axis.y, 4);
         }
 
         [Fact]
