@@ -63,6 +63,12 @@ namespace GameDesign
         {
             base.OnUpdate();
 
+            // A duration of 0 is infinite: the state stays until it is removed.
+            if ((m_state as GDStateTimed).Duration <= 0.0f)
+            {
+                return;
+            }
+
             // Expiry is checked before the decrement, so removal happens on the first update after
             // the timer reaches zero or less.
             if (m_coundownTimer <= 0)
