@@ -228,6 +228,7 @@ namespace Gameplay
             switch (command)
             {
                 case ENetCommand.RequestRestartFlow:
+                    RestartFlowInternal();
                     SendNetworkMessageToClients((uint)ENetCommand.NotifyRestartFlow);
                     break;
                 case ENetCommand.NotifyRestartFlow:

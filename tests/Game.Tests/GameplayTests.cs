@@ -150,6 +150,10 @@ namespace Game.Tests
                 }
                 Application.Quit();
                 EngineLoop.RunFrame();
+                if (Multiplayer.MMNetworkManager.NetworkSessionActive)
+                {
+                    Multiplayer.MMNetworkManager.StopMMNetworkGameSession(true);
+                }
                 ForgetEarlierRun();
                 GameModeSpecificProperties.s_assetReference = null;
                 SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
@@ -287,7 +291,7 @@ namespace Game.Tests
         /// grid: the lead player and the NPCs that fill the lobby, each with a random vehicle. The
         /// level loads, then the game goes from spawning the vehicles into the level itself.
         /// </summary>
-        private void StartLocalGame(EGameMode gameMode, bool teams, int players)
+        private void StartLocalGame(EGameMode gameMode, bool teams, int players, bool hosted = false)
         {
             EngineLoop.Reset();
             NetworkManager.singleton = null;
@@ -346,11 +350,12 @@ namespace Game.Tests
             // The music after a game picks one of four tracks by the lead's place.
             Engine.Audio.AudioProperties audio = ScriptableObject.CreateInstance<Engine.Audio.AudioProperties>();
             SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.PostRace], "m_soundSwitchIds", new Engine.Audio.SoundSwitchIdArray(4));
+            SetSerializedField(audio, "m_restartEventDescription", new Engine.Audio.SoundEventDescription());
 
             List<ScriptableObject> assets = new List<ScriptableObject>
             {
                 m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>(), audio,
-                ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
+                ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(), ScriptableObject.CreateInstance<GDSurfaceMappings>(),
                 s_gameModes, s_mutators, s_modifications, common, intro, level, levelProperties
             };
             assets.AddRange(BuildVehicle(prefabs));
@@ -370,6 +375,13 @@ namespace Game.Tests
             LevelLoadingContext context = LevelLoadingContext.Instance();
             context.LobbyType = Gameplay.ELobbyType.Local;
             context.StartSkirmishLobby();
+            if (hosted)
+            {
+                // The game is hosted for other machines to join.
+                personaManager.GameLobby.OpenLobby();
+                Multiplayer.MMNetworkManager.StartMMGameServer(levelProperties.LevelType, false);
+                EngineLoop.RunFrame();
+            }
             context.GameMode = gameMode;
             context.TeamsEnabled = teams;
             context.CarSelection = ECarSelection.Random;
@@ -381,9 +393,11 @@ namespace Game.Tests
             context.SetupVehiclesForLoading();
 
             // What the level's loading state does, then on to spawning the vehicles.
+            GameSubsystemManager.Instance().InitGroup(GameSubsystemGroup.LevelIncludingLoading);
             LevelManager.Instance().LoadLevelFromContext();
             VehicleLoaderModule.Instance().StartLoadingVehicles();
             RunUntil(() => LevelManager.Instance().IsLevelLoaded() && VehicleLoaderModule.Instance().AreInitialVehiclesLoaded());
+            GameSubsystemManager.Instance().StartNetworking();
             GameStateManager.Instance().TriggerStateChange<GameStateSpawnVehicles>();
         }
 
@@ -514,6 +528,55 @@ namespace Game.Tests
             Assert.Equal(1, flow.GetTeamScore(TeamManager.TeamID.TeamA));
             Assert.Equal(0, flow.GetTeamScore(TeamManager.TeamID.TeamB));
             Assert.Equal(EPlayerFlowState.Finished, lead.PlayerFlow.CurrentState);
+            Assert.Empty(m_errors);
+        }
+
+        /// <summary>
+        /// Another machine of the session, connected to the host's port: it sends game subsystem
+        /// messages in the game's own form and keeps the commands of those it gets.
+        /// </summary>
+        private static NetworkClient ConnectPeer(List<uint> received)
+        {
+            NetworkClient client = new NetworkClient();
+            client.RegisterHandler((short)Multiplayer.MessageType.GameSubsystemMessage, netMsg =>
+            {
+                netMsg.reader.ReadInt32();
+                received.Add(netMsg.reader.ReadPackedUInt32());
+            });
+            client.Configure(Multiplayer.MMNetworkManager.HostTopology);
+            client.Connect("localhost", NetworkManager.singleton.networkPort);
+            EngineLoop.RunFrame();
+            Assert.True(client.isConnected);
+            return client;
+        }
+
+        private static void SendToHost<T>(NetworkClient peer, uint command) where T : GameSubsystem
+        {
+            NetworkWriter writer = new NetworkWriter();
+            writer.StartMessage((short)Multiplayer.MessageType.GameSubsystemMessage);
+            writer.Write(GameSubsystem.GetUID<T>());
+            writer.WritePackedUInt32(command);
+            writer.WritePackedUInt32(0);
+            writer.FinishMessage();
+            peer.SendWriter(writer, Channels.DefaultReliable);
+            EngineLoop.RunFrame();
+        }
+
+        [Fact]
+        public void APeersRequestToRestartTheGameRestartsItOnTheHost()
+        {
+            StartLocalGame(EGameMode.TeamDeathmatch, true, 2, hosted: true);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            List<uint> received = new List<uint>();
+            NetworkClient peer = ConnectPeer(received);
+
+            // LevelFlowSystem's RequestRestartFlow, then its NotifyRestartFlow back to the peers.
+            SendToHost<LevelFlowSystem>(peer, 0);
+            EngineLoop.RunFrame();
+            peer.Disconnect();
+
+            Assert.Contains(1u, received);
+            Assert.True(LevelFlow.Instance().CurrentState < ELevelFlowState.Playing);
             Assert.Empty(m_errors);
         }
     }
