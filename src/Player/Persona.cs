@@ -485,6 +485,9 @@ namespace Player
                 return;
             }
 
+            // The pads map their buttons with the layout the player chose in the options.
+            m_inputCollector.SetMappingId(GetDAO<DAOPlayerOptions>().joypadConfigurationID);
+
             // Single player reads every provider the persona holds, multiplayer only its own.
             m_inputCollector.Update(GameInputModule.Instance().GetInputType() == GameInputModule.eInputType.SinglePlayer);
 

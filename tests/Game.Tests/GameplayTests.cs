@@ -112,6 +112,29 @@ namespace Game.Tests
             return new Persona(new Player.PlatformID("76561190000000001"), true, -1, false);
         }
 
+        [Fact]
+        public void APadMapsItsButtonsWithTheLayoutThePlayerChoseInTheOptions()
+        {
+            Boot();
+            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
+            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            UnityPad pad = new UnityPad(0);
+            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), pad);
+            // The layout where A and B are the triggers.
+            lead.GetDAO<DAOPlayerOptions>().joypadConfigurationID = 1;
+
+            Input.Press(KeyCode.JoystickButton0);
+            pad.Update();
+            EngineLoop.RunFrame();
+
+            GameplayGamePad gamePad = lead.InputCollector.GameplayGamePad;
+            // Outside a level the game's pad is paused; what the player presses is still read.
+            Assert.Equal(1f, gamePad.GetAxisValueIgnorePause(CommonGamePad.CommonAxes.AXIS_RIGHT_TRIGGER));
+            Assert.False(gamePad.GetButtonHeldIgnorePause(CommonGamePad.CommonButtons.BUTTON_A));
+        }
+
         //---------------------------------------------------------------
         // A level on the booted game
 
@@ -127,6 +150,7 @@ namespace Game.Tests
         private const float c_introDuration = 0.2f;
 
         private bool m_booted;
+        private bool m_levelStarted;
         private readonly List<string> m_errors = new List<string>();
 
         private void OnLog(string condition, string stackTrace, LogType type)
@@ -155,6 +179,9 @@ namespace Game.Tests
                     Multiplayer.MMNetworkManager.StopMMNetworkGameSession(true);
                 }
                 ForgetEarlierRun();
+            }
+            if (m_levelStarted)
+            {
                 GameModeSpecificProperties.s_assetReference = null;
                 SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
                 SetStaticField(typeof(GDModificationSetup), "s_properties", null);
@@ -286,12 +313,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Boots the game past the store check (the test's own call), hands the modules that play a
-        /// level their assets, and starts a local game of this mode on a level with its starting
-        /// grid: the lead player and the NPCs that fill the lobby, each with a random vehicle. The
-        /// level loads, then the game goes from spawning the vehicles into the level itself.
+        /// Boots the game past the store check (the test's own call), with the systems of the ui
+        /// scene.
         /// </summary>
-        private void StartLocalGame(EGameMode gameMode, bool teams, int players, bool hosted = false)
+        private void Boot()
         {
             EngineLoop.Reset();
             NetworkManager.singleton = null;
@@ -312,6 +337,17 @@ namespace Game.Tests
             new GameObject("Overlays").AddComponent<Engine.UI.OverlaySystem>().Initialise();
             new GameObject("Menus").AddComponent<Engine.UI.MenuSystem>().Initialise();
             new GameObject("Popups").AddComponent<Engine.UI.PopupSystem>().Initialise();
+        }
+
+        /// <summary>
+        /// Boots the game, hands the modules that play a level their assets, and starts a local game
+        /// of this mode on a level with its starting grid: the lead player and the NPCs that fill
+        /// the lobby, each with a random vehicle. The level loads, then the game goes from spawning
+        /// the vehicles into the level itself.
+        /// </summary>
+        private void StartLocalGame(EGameMode gameMode, bool teams, int players, bool hosted = false)
+        {
+            Boot();
 
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
@@ -360,6 +396,7 @@ namespace Game.Tests
             };
             assets.AddRange(BuildVehicle(prefabs));
             LoadGameAssets(assets.ToArray());
+            m_levelStarted = true;
             GameModeSpecificProperties.s_assetReference = s_gameModes;
             SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
             SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
