@@ -112,6 +112,29 @@ namespace Game.Tests
             return new Persona(new Player.PlatformID("76561190000000001"), true, -1, false);
         }
 
+        [Fact]
+        public void APadMapsItsButtonsWithTheLayoutThePlayerChoseInTheOptions()
+        {
+            Boot();
+            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
+            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            UnityPad pad = new UnityPad(0);
+            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), pad);
+            // The layout where A and B are the triggers.
+            lead.GetDAO<DAOPlayerOptions>().joypadConfigurationID = 1;
+
+            Input.Press(KeyCode.JoystickButton0);
+            pad.Update();
+            EngineLoop.RunFrame();
+
+            GameplayGamePad gamePad = lead.InputCollector.GameplayGamePad;
+            // Outside a level the game's pad is paused; what the player presses is still read.
+            Assert.Equal(1f, gamePad.GetAxisValueIgnorePause(CommonGamePad.CommonAxes.AXIS_RIGHT_TRIGGER));
+            Assert.False(gamePad.GetButtonHeldIgnorePause(CommonGamePad.CommonButtons.BUTTON_A));
+        }
+
         //---------------------------------------------------------------
         // A level on the booted game
 
@@ -127,6 +150,7 @@ namespace Game.Tests
         private const float c_introDuration = 0.2f;
 
         private bool m_booted;
+        private bool m_levelStarted;
         private readonly List<string> m_errors = new List<string>();
 
         private void OnLog(string condition, string stackTrace, LogType type)
@@ -150,7 +174,14 @@ namespace Game.Tests
                 }
                 Application.Quit();
                 EngineLoop.RunFrame();
+                if (Multiplayer.MMNetworkManager.NetworkSessionActive)
+                {
+                    Multiplayer.MMNetworkManager.StopMMNetworkGameSession(true);
+                }
                 ForgetEarlierRun();
+            }
+            if (m_levelStarted)
+            {
                 GameModeSpecificProperties.s_assetReference = null;
                 SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
                 SetStaticField(typeof(GDModificationSetup), "s_properties", null);
@@ -282,12 +313,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Boots the game past the store check (the test's own call), hands the modules that play a
-        /// level their assets, and starts a local game of this mode on a level with its starting
-        /// grid: the lead player and the NPCs that fill the lobby, each with a random vehicle. The
-        /// level loads, then the game goes from spawning the vehicles into the level itself.
+        /// Boots the game past the store check (the test's own call), with the systems of the ui
+        /// scene.
         /// </summary>
-        private void StartLocalGame(EGameMode gameMode, bool teams, int players)
+        private void Boot()
         {
             EngineLoop.Reset();
             NetworkManager.singleton = null;
@@ -308,6 +337,17 @@ namespace Game.Tests
             new GameObject("Overlays").AddComponent<Engine.UI.OverlaySystem>().Initialise();
             new GameObject("Menus").AddComponent<Engine.UI.MenuSystem>().Initialise();
             new GameObject("Popups").AddComponent<Engine.UI.PopupSystem>().Initialise();
+        }
+
+        /// <summary>
+        /// Boots the game, hands the modules that play a level their assets, and starts a local game
+        /// of this mode on a level with its starting grid: the lead player and the NPCs that fill
+        /// the lobby, each with a random vehicle. The level loads, then the game goes from spawning
+        /// the vehicles into the level itself.
+        /// </summary>
+        private void StartLocalGame(EGameMode gameMode, bool teams, int players, bool hosted = false)
+        {
+            Boot();
 
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
@@ -346,15 +386,17 @@ namespace Game.Tests
             // The music after a game picks one of four tracks by the lead's place.
             Engine.Audio.AudioProperties audio = ScriptableObject.CreateInstance<Engine.Audio.AudioProperties>();
             SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.PostRace], "m_soundSwitchIds", new Engine.Audio.SoundSwitchIdArray(4));
+            SetSerializedField(audio, "m_restartEventDescription", new Engine.Audio.SoundEventDescription());
 
             List<ScriptableObject> assets = new List<ScriptableObject>
             {
                 m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>(), audio,
-                ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
+                ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(), ScriptableObject.CreateInstance<GDSurfaceMappings>(),
                 s_gameModes, s_mutators, s_modifications, common, intro, level, levelProperties
             };
             assets.AddRange(BuildVehicle(prefabs));
             LoadGameAssets(assets.ToArray());
+            m_levelStarted = true;
             GameModeSpecificProperties.s_assetReference = s_gameModes;
             SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
             SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
@@ -370,6 +412,13 @@ namespace Game.Tests
             LevelLoadingContext context = LevelLoadingContext.Instance();
             context.LobbyType = Gameplay.ELobbyType.Local;
             context.StartSkirmishLobby();
+            if (hosted)
+            {
+                // The game is hosted for other machines to join.
+                personaManager.GameLobby.OpenLobby();
+                Multiplayer.MMNetworkManager.StartMMGameServer(levelProperties.LevelType, false);
+                EngineLoop.RunFrame();
+            }
             context.GameMode = gameMode;
             context.TeamsEnabled = teams;
             context.CarSelection = ECarSelection.Random;
@@ -381,9 +430,11 @@ namespace Game.Tests
             context.SetupVehiclesForLoading();
 
             // What the level's loading state does, then on to spawning the vehicles.
+            GameSubsystemManager.Instance().InitGroup(GameSubsystemGroup.LevelIncludingLoading);
             LevelManager.Instance().LoadLevelFromContext();
             VehicleLoaderModule.Instance().StartLoadingVehicles();
             RunUntil(() => LevelManager.Instance().IsLevelLoaded() && VehicleLoaderModule.Instance().AreInitialVehiclesLoaded());
+            GameSubsystemManager.Instance().StartNetworking();
             GameStateManager.Instance().TriggerStateChange<GameStateSpawnVehicles>();
         }
 
@@ -514,6 +565,55 @@ namespace Game.Tests
             Assert.Equal(1, flow.GetTeamScore(TeamManager.TeamID.TeamA));
             Assert.Equal(0, flow.GetTeamScore(TeamManager.TeamID.TeamB));
             Assert.Equal(EPlayerFlowState.Finished, lead.PlayerFlow.CurrentState);
+            Assert.Empty(m_errors);
+        }
+
+        /// <summary>
+        /// Another machine of the session, connected to the host's port: it sends game subsystem
+        /// messages in the game's own form and keeps the commands of those it gets.
+        /// </summary>
+        private static NetworkClient ConnectPeer(List<uint> received)
+        {
+            NetworkClient client = new NetworkClient();
+            client.RegisterHandler((short)Multiplayer.MessageType.GameSubsystemMessage, netMsg =>
+            {
+                netMsg.reader.ReadInt32();
+                received.Add(netMsg.reader.ReadPackedUInt32());
+            });
+            client.Configure(Multiplayer.MMNetworkManager.HostTopology);
+            client.Connect("localhost", NetworkManager.singleton.networkPort);
+            EngineLoop.RunFrame();
+            Assert.True(client.isConnected);
+            return client;
+        }
+
+        private static void SendToHost<T>(NetworkClient peer, uint command) where T : GameSubsystem
+        {
+            NetworkWriter writer = new NetworkWriter();
+            writer.StartMessage((short)Multiplayer.MessageType.GameSubsystemMessage);
+            writer.Write(GameSubsystem.GetUID<T>());
+            writer.WritePackedUInt32(command);
+            writer.WritePackedUInt32(0);
+            writer.FinishMessage();
+            peer.SendWriter(writer, Channels.DefaultReliable);
+            EngineLoop.RunFrame();
+        }
+
+        [Fact]
+        public void APeersRequestToRestartTheGameRestartsItOnTheHost()
+        {
+            StartLocalGame(EGameMode.TeamDeathmatch, true, 2, hosted: true);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            List<uint> received = new List<uint>();
+            NetworkClient peer = ConnectPeer(received);
+
+            // LevelFlowSystem's RequestRestartFlow, then its NotifyRestartFlow back to the peers.
+            SendToHost<LevelFlowSystem>(peer, 0);
+            EngineLoop.RunFrame();
+            peer.Disconnect();
+
+            Assert.Contains(1u, received);
+            Assert.True(LevelFlow.Instance().CurrentState < ELevelFlowState.Playing);
             Assert.Empty(m_errors);
         }
     }
