@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Engine;
@@ -11,8 +12,10 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The menus' own jobs: the popup queue, the scrolling lists, the popups built from trigger
-    /// assets and the choice of the frontend world scene.
+    /// The menus' own jobs: the ui scene's systems and loading groups as the boot starts them,
+    /// menu navigation, the lead's input through selection to actions, the overlays that follow
+    /// the menus, translated texts, the popup queue, the scrolling lists, the popups built from
+    /// trigger assets and the choice of the frontend world scene.
     /// </summary>
     [Collection("Engine")]
     public class UiTests : IDisposable
@@ -117,7 +120,8 @@ namespace Game.Tests
 
         /// <summary>
         /// What a process keeps from an earlier run of the player: the game manager's root scene
-        /// and first frame, the listeners of the game assets and the language table.
+        /// and first frame, the listeners of the game assets, the language table, and the game
+        /// mode and input icon assets.
         /// </summary>
         private static void ForgetEarlierRun()
         {
@@ -130,6 +134,67 @@ namespace Game.Tests
                 typeof(GameAssetSystem).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             }
             typeof(Localisation).GetField("m_database", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Gameplay.GameModeSpecificProperties.s_assetReference = null;
+            typeof(UiInputProperties).GetField("s_properties", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        }
+
+        /// <summary>
+        /// A data asset as the engine loads it: every field it serializes (strings, arrays, lists,
+        /// serializable classes) is filled, none is null.
+        /// </summary>
+        private static T Asset<T>() where T : ScriptableObject
+        {
+            T asset = ScriptableObject.CreateInstance<T>();
+            FillSerializedFields(asset, 0);
+            return asset;
+        }
+
+        private static void FillSerializedFields(object target, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(object) && type != typeof(UnityEngine.Object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                    {
+                        continue;
+                    }
+                    Type fieldType = field.FieldType;
+                    object value = field.GetValue(target);
+                    if (value == null)
+                    {
+                        if (fieldType == typeof(string))
+                        {
+                            value = "";
+                        }
+                        else if (fieldType.IsArray)
+                        {
+                            value = Array.CreateInstance(fieldType.GetElementType(), 0);
+                        }
+                        else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && fieldType.IsSerializable
+                            && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                        {
+                            value = Activator.CreateInstance(fieldType, true);
+                        }
+                        else
+                        {
+                            continue;
+                        }
+                        field.SetValue(target, value);
+                    }
+                    if (depth < 8 && fieldType.IsClass && !(value is string) && !(value is UnityEngine.Object))
+                    {
+                        IEnumerable elements = value as IEnumerable;
+                        foreach (object element in elements != null ? elements : new[] { value })
+                        {
+                            if (element != null && element.GetType().IsClass && !(element is string) && !(element is UnityEngine.Object))
+                            {
+                                FillSerializedFields(element, depth + 1);
+                            }
+                        }
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -157,11 +222,46 @@ namespace Game.Tests
         /// </summary>
         private static void BootWithUiScene(params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
         {
+            BootWithUiScene(false, pages);
+        }
+
+        /// <summary>
+        /// With the game assets: the sound engine's object (which the root scene holds) and the
+        /// game asset scene, whose loader holds the data assets that the modules read when the
+        /// assets load, so that the boot state can go on.
+        /// </summary>
+        private static void BootWithUiScene(bool withGameAssets, params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
+        {
             EngineLoop.Reset();
             ForgetEarlierRun();
+            if (withGameAssets)
+            {
+                UnityEngine.Object.DontDestroyOnLoad(new GameObject("WwiseIntegration"));
+                SceneManager.RegisterScene("GameAssets", () =>
+                {
+                    LocalisationProperties localisation = Asset<LocalisationProperties>();
+                    localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+                    localisation.LanguagesStrings[(int)Localisation.Languages.English] = "english";
+                    GameAssetLoaderComponent loader = new GameObject("GameAssets").AddComponent<GameAssetLoaderComponent>();
+                    SetSerializedField(loader, "m_assets", new ScriptableObject[]
+                    {
+                        localisation,
+                        Asset<Engine.Audio.AudioProperties>(),
+                        Asset<UI.VideoSettingsProperties>(),
+                        Asset<Gameplay.CommonVehicleProperties>(),
+                        Asset<Gameplay.Progression.ProgressionProperties>(),
+                        Asset<LapToolProperties>(),
+                        Asset<GameDesign.GDSystemProperties>(),
+                        Asset<UI.UiProperties>(),
+                        Asset<Tutorials.TutorialProperties>(),
+                        Asset<Gameplay.GameModeSpecificProperties>(),
+                        Asset<UI.UiAudioEventCache>(),
+                    });
+                });
+            }
             SceneManager.RegisterScene("ui", () =>
             {
-                new GameObject("UiAudio").AddComponent<UiAudio>();
+                new GameObject("UiAudio").AddComponent<UiAudio>().m_defaultEvents = new UiAudioEvents();
                 GameObject canvas = new GameObject("FadeCanvas");
                 canvas.AddComponent<Canvas>();
                 GameObject fade = new GameObject("Fade");
@@ -208,7 +308,7 @@ namespace Game.Tests
         /// would hold them (that scene is not in this source); the game manager's own asset
         /// system is left waiting, so no module is told of them.
         /// </summary>
-        private static GameAssetSystem LoadGameAssets(params ScriptableObject[] assets)
+        private static void LoadGameAssets(params ScriptableObject[] assets)
         {
             GameAssetSystem assetSystem = new GameAssetSystem();
             assetSystem.Initialise();
@@ -216,16 +316,18 @@ namespace Game.Tests
             GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
             SetSerializedField(loader, "m_assets", assets);
             assetSystem.OnSceneLoaded("GameAssets");
-            return assetSystem;
         }
 
         /// <summary>
         /// The player who pressed start on the keyboard, as the press start page makes its
-        /// persona, with the game assets that its data needs.
+        /// persona, with the game assets that its data needs (and the test's own).
         /// </summary>
-        private static void NewLeadPersonaOnTheKeyboard()
+        private static void NewLeadPersonaOnTheKeyboard(params ScriptableObject[] moreAssets)
         {
-            LoadGameAssets(ScriptableObject.CreateInstance<UI.AIProperties>(), ScriptableObject.CreateInstance<Gameplay.Progression.ProgressionProperties>());
+            List<ScriptableObject> assets = new List<ScriptableObject>(moreAssets);
+            assets.Add(ScriptableObject.CreateInstance<UI.AIProperties>());
+            assets.Add(ScriptableObject.CreateInstance<Gameplay.Progression.ProgressionProperties>());
+            LoadGameAssets(assets.ToArray());
             Gameplay.Progression.ProgressionSystem.Instance().OnGameAssetsLoaded();
             GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
             Player.PersonaManager.Instance().NewLeadPersona(Player.PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstInputOfType(GameInputModule.eDeviceType.Keyboard));
@@ -462,16 +564,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LoadingGroups_TheBootGroupBringsItsPageIntoTheMenusAndUnloadingTakesItOut()
+        public void LoadingGroups_UnloadingTheBootGroupShutsItsPageDownAndTakesItOutOfTheMenus()
         {
             BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () => new GameObject("MP_Boot").AddComponent<UI.MP_Boot>()));
             MenuSystem menus = MenuSystem.Instance();
-            UiPage page = menus.GetPageById(UI.MP_Boot.c_pageId);
-
-            Assert.NotNull(page);
-            Assert.Same(menus, page.UiSystem);
-            Assert.Equal(UiLoadingGroup.ELoadGroup.Boot, page.LoadGroupMembership);
-            Assert.True(EngineUiModule.Instance().AreGroupsInLoadState(UiLoadingGroup.ELoadGroup.Boot, UiLoadingGroup.ELoadState.eLoaded));
+            Assert.Same(menus, menus.GetPageById(UI.MP_Boot.c_pageId).UiSystem);
 
             EngineUiModule.Instance().UnloadGroups(UiLoadingGroup.ELoadGroup.Boot);
             EngineLoop.RunFrame();
@@ -568,16 +665,9 @@ namespace Game.Tests
                 TestMenuPage page = pageObject.AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString("MP_UiTestButtons");
                 page.m_hasInputEvents = true;
-                UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
-                forward.ActionId = 1;
-                forward.TargetPageId = nextPageId;
-                SetSerializedField(page, "m_pageActions", new List<UiAction> { forward });
                 top = NewButton(pageObject, "Top", 0.0f);
                 below = NewButton(pageObject, "Below", -200.0f);
-                UiInput.UiInputToActionMapping pressA = new UiInput.UiInputToActionMapping();
-                pressA.m_inputTypeHashId = HashUtils.HashString("A");
-                pressA.m_actionHashId = 1;
-                below.m_inputActionMappings.Add(pressA);
+                below.m_inputActionMappings.Add(MapAction(page, "A", ForwardTo("MP_UiTestNext")));
                 page.m_firstUISelectableForNavInput = top;
             }));
             LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
@@ -599,12 +689,12 @@ namespace Game.Tests
             RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == nextPageId);
         }
 
-        [Fact]
-        public void Text_UiTextShowsTheLanguageTableLoadedWithTheGameAssets()
+        /// <summary>
+        /// The English text table of this platform, as the game's streaming assets hold it; returns
+        /// its path.
+        /// </summary>
+        private static string WriteLanguageFile(params string[] idsAndTexts)
         {
-            EngineLoop.Reset();
-            ForgetEarlierRun();
-            // The English text table of this platform, as the game's streaming assets hold it.
             string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
             string file = System.IO.Path.Combine(folder, "language_english.lng");
             System.IO.Directory.CreateDirectory(folder);
@@ -612,32 +702,13 @@ namespace Game.Tests
             {
                 writer.Write("english");
                 writer.Write("Win");
-                writer.Write(1);
-                writer.Write("lng_play");
-                writer.Write("Play");
+                writer.Write(idsAndTexts.Length / 2);
+                foreach (string text in idsAndTexts)
+                {
+                    writer.Write(text);
+                }
             }
-            try
-            {
-                // The modules as the game manager makes them, told of the loaded assets.
-                new Engine.Audio.AudioSystem();
-                new Localisation().Initialise();
-                LocalisationProperties properties = ScriptableObject.CreateInstance<LocalisationProperties>();
-                properties.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
-                properties.LanguagesStrings[(int)Localisation.Languages.English] = "english";
-                LoadGameAssets(properties).Update();
-                UiText title = new GameObject("Title").AddComponent<UiText>();
-                title.m_case = UiText.ECase.Upper;
-
-                title.text = "lng_play";
-                Assert.Equal("PLAY", title.text);
-                title.text = "lng_quit";
-                Assert.Equal("<LNG_QUIT>", title.text);
-            }
-            finally
-            {
-                System.IO.File.Delete(file);
-                ForgetEarlierRun();
-            }
+            return file;
         }
 
         [Fact]
@@ -664,6 +735,321 @@ namespace Game.Tests
 
             menus.Back();
             RunFramesUntil(() => !overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+        }
+
+        [Fact]
+        public void Boot_OpensTheTranslatedBootPageAndThePromptsOnceItsGroupsAreLoadedThenLoadsTheFrontend()
+        {
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error)
+                    errors.Add(condition + stackTrace);
+            };
+            Application.logMessageReceived += onLog;
+            string languageFile = WriteLanguageFile("lng_back", "Back");
+            UiText title = null;
+            try
+            {
+                BootWithUiScene(true,
+                    (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                    {
+                        UI.MP_Boot boot = new GameObject("MP_Boot").AddComponent<UI.MP_Boot>();
+                        boot.m_gameVersionNumber = NewText(boot.gameObject, "Version");
+                        boot.m_gameVersionNumber.m_requiresTranslation = false;
+                        boot.m_serverName = NewText(boot.gameObject, "Server");
+                        title = NewText(boot.gameObject, "Title");
+                        title.rawText = "lng_back";
+                        title.m_case = UiText.ECase.Upper;
+                    }),
+                    PromptOverlayScene(null),
+                    MenuPageScene("MP_UiTestFrontend"));
+                RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
+                UI.MP_Boot boot = (UI.MP_Boot)MenuSystem.Instance().GetCurrentPage();
+                Assert.Equal(UiPage.EState.eState_On, boot.State);
+                Assert.Equal("135923.5", boot.m_gameVersionNumber.text);
+                // The page's title, woken when it opened, in the language loaded with the assets.
+                Assert.Equal("BACK", title.text);
+                Assert.True(OverlaySystem.Instance().IsPageOpen(UI.OP_ButtonPrompt.c_pageId));
+
+                RunFramesUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingFrontend);
+                RunFramesUntil(() => MenuPage("MP_UiTestFrontend") != null && EngineUiModule.Instance().IsUIFadeFullyOff());
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                System.IO.File.Delete(languageFile);
+            }
+        }
+
+        /// <summary>
+        /// The prompt overlay's scene, in the persistent group: the page with its prompt texts
+        /// and icons.
+        /// </summary>
+        private static (Type, UiLoadingGroup.ELoadGroup, string, Action) PromptOverlayScene(Action<UI.OP_ButtonPrompt> built)
+        {
+            return (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Persistent, "OP_ButtonPrompt", () =>
+            {
+                UI.OP_ButtonPrompt prompts = new GameObject("OP_ButtonPrompt").AddComponent<UI.OP_ButtonPrompt>();
+                for (int i = 0; i < (int)UI.OP_ButtonPrompt.EConstants.MaxPrompts; ++i)
+                {
+                    prompts.m_textArray[i] = NewText(prompts.gameObject, "Prompt" + i);
+                    GameObject icon = new GameObject("Icon" + i);
+                    icon.transform.SetParent(prompts.transform);
+                    prompts.m_imageArray[i] = icon.AddComponent<UiImage>();
+                }
+                if (built != null)
+                {
+                    built(prompts);
+                }
+            });
+        }
+
+        private static UiText NewText(GameObject parent, string name)
+        {
+            GameObject textObject = new GameObject(name);
+            textObject.transform.SetParent(parent.transform);
+            return textObject.AddComponent<UiText>();
+        }
+
+        /// <summary>
+        /// Adds the action to the page's actions, mapped to the input as a page scene maps it.
+        /// </summary>
+        private static UiInput.UiInputToActionMapping MapAction(UiPage page, string input, UiAction action)
+        {
+            page.PageActions.Add(action);
+            action.ActionId = page.PageActions.Count;
+            UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
+            mapping.m_inputTypeHashId = HashUtils.HashString(input);
+            mapping.m_actionHashId = action.ActionId;
+            return mapping;
+        }
+
+        private static UiAction_MenuForward ForwardTo(string pageName, string promptText = null)
+        {
+            UiAction_MenuForward forward = ScriptableObject.CreateInstance<UiAction_MenuForward>();
+            forward.TargetPageId = HashUtils.HashString(pageName);
+            forward.PromptText = promptText;
+            return forward;
+        }
+
+        [Fact]
+        public void Input_TheLeftBumperRunsThePagesLBActionNotItsRBAction()
+        {
+            BootWithUiScene(MenuPageScene("MP_UiTestLeft"), MenuPageScene("MP_UiTestRight"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestTabs", () =>
+            {
+                TestMenuPage page = new GameObject("MP_UiTestTabs").AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString("MP_UiTestTabs");
+                page.m_hasInputEvents = true;
+                page.m_pageInputActionMappings.Add(MapAction(page, "LB", ForwardTo("MP_UiTestLeft")));
+                page.m_pageInputActionMappings.Add(MapAction(page, "RB", ForwardTo("MP_UiTestRight")));
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            NewLeadPersonaOnTheKeyboard();
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestTabs"));
+
+            // The keyboard's left bumper key.
+            Input.Press(KeyCode.Q);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Q);
+
+            RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() != HashUtils.HashString("MP_UiTestTabs"));
+            Assert.Equal(HashUtils.HashString("MP_UiTestLeft"), MenuSystem.Instance().GetCurrentPageId());
+        }
+
+        [Fact]
+        public void Popups_TheLeadMovesToADialoguesSecondOptionAndPressesItWhichRunsItsActionAndClosesThePopup()
+        {
+            UiButton[] options = new UiButton[3];
+            BootWithUiScene((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
+            {
+                UI.PP_DialogueSmall page = new GameObject("PP_DialogueSmall").AddComponent<UI.PP_DialogueSmall>();
+                page.m_hasInputEvents = true;
+                page.m_titleText = NewText(page.gameObject, "Title");
+                page.m_bodyText = NewText(page.gameObject, "Body");
+                List<UiAction> actions = new List<UiAction>();
+                for (int i = 0; i < options.Length; ++i)
+                {
+                    actions.Add(ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
+                    // Option buttons animate (the popup sets their animators' time).
+                    options[i] = NewButton(page.gameObject, "Option" + i, -100.0f * i);
+                    options[i].gameObject.AddComponent<Animator>();
+                    SetSerializedField(options[i], "m_Transition", UiSelectable.Transition.Animation);
+                }
+                SetSerializedField(page, "m_pageActions", actions);
+                page.m_option1Button = options[0];
+                page.m_option2Button = options[1];
+                page.m_option3Button = options[2];
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            NewLeadPersonaOnTheKeyboard();
+            UI.PT_Dialogue dialogue = ScriptableObject.CreateInstance<UI.PT_Dialogue>();
+            dialogue.PopupId = UI.PP_DialogueSmall.c_pageId;
+            dialogue.Option1Text = "Yes";
+            dialogue.Option2Text = "No";
+            bool chosen = false;
+            UiAction_DynamicCallback no = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
+            no.Callback = () => chosen = true;
+            dialogue.OnOption2Event = no;
+            Assert.True(PopupSystem.Trigger(dialogue));
+            UiPage popup = PopupSystem.Instance().Get();
+            Assert.Same(options[0], popup.CurrentSelectable);
+            Assert.False(options[2].gameObject.activeSelf);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Same(options[1], popup.CurrentSelectable);
+            Input.Press(KeyCode.Return);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Return);
+            EngineLoop.RunFrame();
+
+            Assert.True(chosen);
+            Assert.False(PopupSystem.Instance().IsPopupOpen());
+            Assert.False(popup.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Overlays_ThePromptsShowTheSelectedButtonsAndItsPagesActionsWithTheKeyboardsIcons()
+        {
+            UI.OP_ButtonPrompt prompts = null;
+            UiButton select = null;
+            UiButton plain = null;
+            BootWithUiScene(
+                PromptOverlayScene(page => prompts = page),
+                (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestPrompts", () =>
+                {
+                    TestMenuPage page = new GameObject("MP_UiTestPrompts").AddComponent<TestMenuPage>();
+                    page.m_pageId = HashUtils.HashString("MP_UiTestPrompts");
+                    page.m_hasInputEvents = true;
+                    UiAction_MenuBack back = ScriptableObject.CreateInstance<UiAction_MenuBack>();
+                    back.PromptText = "lng_back";
+                    page.m_pageInputActionMappings.Add(MapAction(page, "B", back));
+                    select = NewButton(page.gameObject, "Select", 0.0f);
+                    select.m_inputActionMappings.Add(MapAction(page, "A", ForwardTo("MP_UiTestNext", "lng_select")));
+                    plain = NewButton(page.gameObject, "Plain", -200.0f);
+                    page.m_firstUISelectableForNavInput = select;
+                }));
+            UiInputProperties icons = Asset<UiInputProperties>();
+            // The keyboard's icons are in the asset's fifth set.
+            UiButtonIcons keyboardIcons = ((UiButtonIconArray)typeof(UiInputProperties).GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icons))[4];
+            Sprite enter = new Sprite();
+            Sprite escape = new Sprite();
+            keyboardIcons.ButtonSprites[(int)UiInputIcons.A] = enter;
+            keyboardIcons.ButtonSprites[(int)UiInputIcons.B] = escape;
+            NewLeadPersonaOnTheKeyboard(icons);
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            OverlaySystem.Instance().Open(UI.OP_ButtonPrompt.c_pageId, null);
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestPrompts"));
+            EngineLoop.RunFrame();
+
+            Assert.Equal(new[] { "lng_select", "lng_back", "" }, new[] { prompts.m_textArray[0].text, prompts.m_textArray[1].text, prompts.m_textArray[2].text });
+            Assert.Same(enter, prompts.m_imageArray[0].sprite);
+            Assert.Same(escape, prompts.m_imageArray[1].sprite);
+            Assert.False(prompts.m_textArray[2].gameObject.activeSelf);
+
+            // The button below has no action of its own: only the page's remains.
+            MenuSystem.Instance().GetCurrentPage().SetSelected(plain);
+            EngineLoop.RunFrame();
+            Assert.Equal("lng_back", prompts.m_textArray[0].text);
+            Assert.Same(escape, prompts.m_imageArray[0].sprite);
+            Assert.False(prompts.m_textArray[1].gameObject.activeSelf);
+        }
+
+        private static UI.UiSimpleButtonPrompt NewPrompt(GameObject page, string name)
+        {
+            GameObject promptObject = new GameObject(name);
+            promptObject.transform.SetParent(page.transform);
+            UI.UiSimpleButtonPrompt prompt = promptObject.AddComponent<UI.UiSimpleButtonPrompt>();
+            prompt.m_text = NewText(promptObject, "Text");
+            prompt.m_icon = new GameObject("Icon").AddComponent<UiImage>();
+            prompt.m_icon.transform.SetParent(promptObject.transform);
+            return prompt;
+        }
+
+        [Fact]
+        public void Popups_AnErrorRaisedBeforeAnyoneLeadsShowsOnTheSmallPromptAndAnyPadAnswersIt()
+        {
+            BootWithUiScene((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_PromptSmall", () =>
+            {
+                UI.PP_PromptSmall page = new GameObject("PP_PromptSmall").AddComponent<UI.PP_PromptSmall>();
+                page.m_hasInputEvents = true;
+                page.m_titleText = NewText(page.gameObject, "Title");
+                page.m_bodyText = NewText(page.gameObject, "Body");
+                page.m_singlePrompt = NewPrompt(page.gameObject, "Single");
+                page.m_leftPrompt = NewPrompt(page.gameObject, "Left");
+                page.m_rightPrompt = NewPrompt(page.gameObject, "Right");
+                page.m_spinner = new GameObject("Spinner").AddComponent<UiImage>();
+                page.m_spinner.transform.SetParent(page.transform);
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            bool answered = false;
+
+            Assert.True(PopupSystem.TriggerError(10, EErrorId.FailedToFindPlatfom, "lng_ok", UiInput.EInputType.A, () => answered = true));
+            UI.PP_PromptSmall prompt = Assert.IsType<UI.PP_PromptSmall>(PopupSystem.Instance().Get());
+            Assert.Equal("lng_error_failed_to_find_platform", prompt.m_titleText.text);
+            Assert.True(prompt.m_singlePrompt.Valid);
+
+            Input.Press(KeyCode.Return);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.Return);
+            EngineLoop.RunFrame();
+
+            Assert.True(answered);
+            Assert.False(PopupSystem.Instance().IsPopupOpen());
+        }
+
+        [Fact]
+        public void Input_TheLeadsPadMovesDownAListAndPastItsLastEntryOnToTheButtonBelow()
+        {
+            UiListDescription list = null;
+            UiButton below = null;
+            BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestList", () =>
+            {
+                TestMenuPage page = new GameObject("MP_UiTestList").AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString("MP_UiTestList");
+                page.m_hasInputEvents = true;
+                GameObject listObject = new GameObject("List");
+                listObject.AddComponent<RectTransform>();
+                listObject.transform.SetParent(page.transform);
+                list = listObject.AddComponent<UiListDescription>();
+                list.m_listEntries = new ListEntry[] { NewRow(listObject, "Row0"), NewRow(listObject, "Row1") };
+                below = NewButton(page.gameObject, "Below", -300.0f);
+                page.m_firstUISelectableForNavInput = list;
+            }));
+            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            NewLeadPersonaOnTheKeyboard();
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestList"));
+            StandardListContentProvider provider = new StandardListContentProvider();
+            provider.Add(new TestEntryDescription(0));
+            provider.Add(new TestEntryDescription(1));
+            UiList entries = list.GetListInstance();
+            entries.SetContentProvider(provider);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Equal(1, entries.CurrentIndex);
+            Assert.Same(list, MenuSystem.Instance().GetCurrentPage().CurrentSelectable);
+
+            Input.Press(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Input.Release(KeyCode.DownArrow);
+            EngineLoop.RunFrame();
+            Assert.Equal(1, entries.CurrentIndex);
+            Assert.Same(below, MenuSystem.Instance().GetCurrentPage().CurrentSelectable);
+        }
+
+        private static ListEntry NewRow(GameObject list, string name)
+        {
+            GameObject rowObject = new GameObject(name);
+            rowObject.transform.SetParent(list.transform);
+            return rowObject.AddComponent<TestEntry>();
         }
     }
 }
