@@ -7,9 +7,6 @@ namespace UnityEngine
     {
         private static readonly int s_mainTexId = Shader.PropertyToID("_MainTex");
 
-        /// <summary>The material whose pass was last set (Material.SetPass).</summary>
-        internal static Material s_activeMaterial;
-
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {
             RenderTexture.active = dest;

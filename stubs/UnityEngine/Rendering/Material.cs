@@ -82,14 +82,10 @@ namespace UnityEngine
                 m_tags[tag] = val;
         }
 
-        /// <summary>Makes this material's pass the one that GL and DrawMeshNow draw with; true if the pass exists.</summary>
+        /// <summary>True if the pass exists: a shader here has one pass. There is nothing to draw with it.</summary>
         public bool SetPass(int pass)
         {
-            // A shader here has one pass.
-            if (pass != 0)
-                return false;
-            Graphics.s_activeMaterial = this;
-            return true;
+            return pass == 0;
         }
     }
 }

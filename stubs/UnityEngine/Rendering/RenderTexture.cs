@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         private static readonly List<RenderTexture> s_pool = new List<RenderTexture>();
 
-        internal Color m_clearColor = Color.black;
         private bool m_temporary;
 
         private RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
