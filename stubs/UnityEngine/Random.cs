@@ -1,49 +1,16 @@
-// Stand-in for the engine's Random: a seedable xorshift128 generator with the engine's helpers
-// (Range with an inclusive float and an exclusive int maximum, value, points in and on the unit
-// sphere, uniform rotations).
-using System;
-
+// Stand-in for the engine's Random: numbers from the runtime's generator, with the helpers the code
+// calls (Range with an inclusive float and an exclusive int maximum, value, uniform rotations).
 namespace UnityEngine
 {
-    public static partial class Random
+    public static class Random
     {
-        [Serializable]
-        public struct State
-        {
-            internal uint s0;
-            internal uint s1;
-            internal uint s2;
-            internal uint s3;
-        }
-
-        private static State s_state = Seeded(Environment.TickCount);
-
-        private static State Seeded(int seed)
-        {
-            State state;
-            state.s0 = (uint)seed;
-            state.s1 = state.s0 * 1812433253u + 1u;
-            state.s2 = state.s1 * 1812433253u + 1u;
-            state.s3 = state.s2 * 1812433253u + 1u;
-            return state;
-        }
-
-        private static uint NextUInt()
-        {
-            uint t = s_state.s0;
-            t ^= t << 11;
-            t ^= t >> 8;
-            s_state.s0 = s_state.s1;
-            s_state.s1 = s_state.s2;
-            s_state.s2 = s_state.s3;
-            s_state.s3 = s_state.s3 ^ (s_state.s3 >> 19) ^ t;
-            return s_state.s3;
-        }
+        private const int c_valueSteps = 1 << 24;
+        private static readonly System.Random s_random = new System.Random();
 
         /// <summary>A number in 0..1, both ends included.</summary>
         public static float value
         {
-            get { return (NextUInt() & 0x7FFFFFu) / 8388607f; }
+            get { return s_random.Next(c_valueSteps + 1) / (float)c_valueSteps; }
         }
 
         public static float Range(float min, float max)
@@ -51,14 +18,14 @@ namespace UnityEngine
             return min + (max - min) * value;
         }
 
-        /// <summary>An int from min up to max, max excluded (min when the range is empty).</summary>
+        /// <summary>An int from min up to max, max excluded (min when the range is empty; down from min when max is below it).</summary>
         public static int Range(int min, int max)
         {
             if (min == max)
                 return min;
             if (max < min)
-                return min - (int)(NextUInt() % (uint)(min - max));
-            return min + (int)(NextUInt() % (uint)(max - min));
+                return min - s_random.Next(min - max);
+            return s_random.Next(min, max);
         }
 
         /// <summary>A rotation drawn evenly over all rotations (Shoemake's method).</summary>
