@@ -9,7 +9,11 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
-        private static readonly StackTraceLogType[] s_stackTraceLogTypes = new StackTraceLogType[5];
+        private static readonly StackTraceLogType[] s_stackTraceLogTypes =
+        {
+            StackTraceLogType.ScriptOnly, StackTraceLogType.ScriptOnly, StackTraceLogType.ScriptOnly,
+            StackTraceLogType.ScriptOnly, StackTraceLogType.ScriptOnly
+        };
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
@@ -58,6 +62,12 @@ namespace UnityEngine
         public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType)
         {
             s_stackTraceLogTypes[(int)logType] = stackTraceType;
+        }
+
+        /// <summary>Whether messages of this type carry a stack trace (each type does until set otherwise).</summary>
+        internal static bool HasStackTrace(LogType logType)
+        {
+            return s_stackTraceLogTypes[(int)logType] != StackTraceLogType.None;
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the engine's Debug: log calls write to the console with their level and reach
-// Application.logMessageReceived; drawing calls draw nothing.
+// Application.logMessageReceived, with the stack trace that Application.SetStackTraceLogType asks
+// for (an exception's own trace for an exception); drawing calls draw nothing.
 using System;
 
 namespace UnityEngine
@@ -25,7 +26,13 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             Console.WriteLine("[" + type + "] " + text);
-            Application.RaiseLogMessage(text, type == LogType.Exception ? Environment.StackTrace : string.Empty, type);
+            string stackTrace = string.Empty;
+            Exception exception = message as Exception;
+            if (exception != null)
+                stackTrace = exception.StackTrace ?? string.Empty;
+            else if (Application.HasStackTrace(type))
+                stackTrace = new System.Diagnostics.StackTrace(2, true).ToString();
+            Application.RaiseLogMessage(text, stackTrace, type);
         }
 
         public static void Log(object message) { Write(LogType.Log, message); }
