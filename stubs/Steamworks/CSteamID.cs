@@ -15,22 +15,10 @@ namespace Steamworks
             m_SteamID = ulSteamID;
         }
 
-        /// <summary>
-        /// True when the id's fields make a usable id: a known universe and account type
-        /// (bits 56-63 and 52-55), and an account number (low 32 bits) for an individual.
-        /// </summary>
+        /// <summary>True for an id the store client handed out; Nil (no account, no lobby) is not one.</summary>
         public bool IsValid()
         {
-            uint accountId = (uint)(m_SteamID & 0xFFFFFFFFul);
-            uint accountType = (uint)((m_SteamID >> 52) & 0xFul);
-            uint universe = (uint)(m_SteamID >> 56);
-            if (accountType == 0 || accountType >= 11)
-                return false;
-            if (universe == 0 || universe >= 5)
-                return false;
-            if (accountType == 1 && accountId == 0)
-                return false;
-            return true;
+            return m_SteamID != 0;
         }
 
         public static bool operator ==(CSteamID x, CSteamID y) { return x.m_SteamID == y.m_SteamID; }

@@ -2,15 +2,12 @@
 // the store client, and for the result of one asynchronous call. They keep their handler and
 // the call they wait for; with no client running, SteamAPI.RunCallbacks has nothing to deliver.
 using System;
-using System.Collections.Generic;
 
 namespace Steamworks
 {
     public sealed class Callback<T>
     {
         public delegate void DispatchDelegate(T param);
-
-        private static readonly List<Callback<T>> s_registered = new List<Callback<T>>();
 
         private readonly DispatchDelegate m_Func;
 
@@ -19,7 +16,6 @@ namespace Steamworks
             if (func == null)
                 throw new ArgumentNullException("func");
             m_Func = func;
-            s_registered.Add(this);
         }
 
         public static Callback<T> Create(DispatchDelegate func)
