@@ -36,7 +36,6 @@ namespace OnlineServer
 
         private class WaitingGroup
         {
-            public string SessionToken;
             public string GroupLobbyId;
             public string GameLobbyId;
             public int GroupSize;
@@ -69,8 +68,6 @@ namespace OnlineServer
         private readonly Dictionary<string, List<RegisteredGame>> m_games = new Dictionary<string, List<RegisteredGame>>();
         private readonly List<double> m_rankedWaits = new List<double>();
         private readonly List<double> m_nonRankedWaits = new List<double>();
-        private readonly List<string> m_activeRaceKeys = new List<string>();
-        private readonly List<string> m_debugMessages = new List<string>();
 
         public OnlineServiceServer(int port = c_defaultPort)
         {
@@ -352,7 +349,6 @@ namespace OnlineServer
                 group = new WaitingGroup() { GroupLobbyId = groupLobbyId, Entered = DateTime.UtcNow };
                 pool.Groups.Add(group);
             }
-            group.SessionToken = Text(request, "SessionToken");
             group.GameLobbyId = Text(request, "GameLobbyId");
             group.GroupSize = Number(request, "GroupSize");
 
@@ -412,14 +408,12 @@ namespace OnlineServer
                     m_pools.Remove(entry.Key);
                 }
             }
-            m_activeRaceKeys.Add(raceKey);
             return new XElement("RegisterActiveGameWithPlayersResult");
         }
 
         private XElement DebugMessage(XElement request)
         {
             Session(request);
-            m_debugMessages.Add(Text(request, "Message"));
             return new XElement("DebugMessageResult");
         }
 
