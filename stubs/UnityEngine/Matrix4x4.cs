@@ -52,7 +52,7 @@ namespace UnityEngine
                     case 13: return m13;
                     case 14: return m23;
                     case 15: return m33;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                    default: throw new IndexOutOfRangeException("a matrix element index is 0 to 15, a row or column 0 to 3");
                 }
             }
             set
@@ -75,7 +75,7 @@ namespace UnityEngine
                     case 13: m13 = value; break;
                     case 14: m23 = value; break;
                     case 15: m33 = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                    default: throw new IndexOutOfRangeException("a matrix element index is 0 to 15, a row or column 0 to 3");
                 }
             }
         }

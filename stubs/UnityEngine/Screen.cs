@@ -1,5 +1,5 @@
 // Stand-in for the engine's Screen and Resolution: no display is here, so the screen is a plain
-// 1920x1080 at 60 Hz window that keeps the resolution and full-screen state it is set to.
+// 1920x1080 at 60 Hz window that keeps the resolution it is set to.
 namespace UnityEngine
 {
     public partial struct Resolution
@@ -40,7 +40,6 @@ namespace UnityEngine
 
         private static int s_width = c_displayWidth;
         private static int s_height = c_displayHeight;
-        private static bool s_fullScreen = true;
 
         public static int width
         {
@@ -69,14 +68,12 @@ namespace UnityEngine
         {
             s_width = width;
             s_height = height;
-            s_fullScreen = fullscreen;
         }
 
         internal static void Reset()
         {
             s_width = c_displayWidth;
             s_height = c_displayHeight;
-            s_fullScreen = true;
         }
     }
 }

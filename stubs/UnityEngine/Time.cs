@@ -9,7 +9,6 @@ namespace UnityEngine
         private static float s_deltaTime;
         private static float s_unscaledDeltaTime;
         private static int s_frameCount;
-        private static float s_levelLoadTime;
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
@@ -38,7 +37,6 @@ namespace UnityEngine
             s_deltaTime = 0f;
             s_unscaledDeltaTime = 0f;
             s_frameCount = 0;
-            s_levelLoadTime = 0f;
             timeScale = 1.0f;
             fixedDeltaTime = 0.02f;
         }

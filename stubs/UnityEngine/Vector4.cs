@@ -38,7 +38,7 @@ namespace UnityEngine
                     case 1: return y;
                     case 2: return z;
                     case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+                    default: throw new IndexOutOfRangeException("Vector4 components are 0 to 3");
                 }
             }
             set
@@ -49,7 +49,7 @@ namespace UnityEngine
                     case 1: y = value; break;
                     case 2: z = value; break;
                     case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+                    default: throw new IndexOutOfRangeException("Vector4 components are 0 to 3");
                 }
             }
         }
