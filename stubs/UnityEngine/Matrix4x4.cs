@@ -214,18 +214,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
-
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
             float cotangent = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);

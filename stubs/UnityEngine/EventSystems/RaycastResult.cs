@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.EventSystems.RaycastResult: one hit that a raycaster
-// found under a pointer, as the raycaster fills it in.
+// found under a pointer, as the game's raycasters fill it in.
 namespace UnityEngine.EventSystems
 {
     public struct RaycastResult
@@ -8,7 +8,6 @@ namespace UnityEngine.EventSystems
         public BaseRaycaster module;
         public float distance;
         public float index;
-        public int depth;
         public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;

@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.EventSystems.UIBehaviour: the base of the UI components,
-// whose message methods (Awake, OnEnable, Start, OnDisable, OnDestroy) subclasses override.
+// whose message methods Awake and OnDestroy subclasses override.
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -14,11 +14,6 @@ namespace UnityEngine.EventSystems
 
         protected virtual void OnDestroy()
         {
-        }
-
-        public virtual bool IsActive()
-        {
-            return isActiveAndEnabled;
         }
     }
 }

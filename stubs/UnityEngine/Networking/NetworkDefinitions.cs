@@ -12,10 +12,8 @@ namespace UnityEngine.Networking
     {
         Ok = 0,
         WrongConnection = 2,
-        WrongChannel = 3,
         NoResources = 4,
-        Timeout = 6,
-        MessageToLong = 7
+        Timeout = 6
     }
 
     public class MsgType

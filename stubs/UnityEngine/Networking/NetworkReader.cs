@@ -13,12 +13,6 @@ namespace UnityEngine.Networking
         private int m_Length;
         private int m_Position;
 
-        public NetworkReader(NetworkWriter writer)
-        {
-            m_Buffer = writer.ToArray();
-            m_Length = m_Buffer.Length;
-        }
-
         public NetworkReader(byte[] buffer)
         {
             m_Buffer = buffer;

@@ -7,8 +7,5 @@ namespace UnityEngine
         private Canvas()
         {
         }
-
-        /// <summary>The camera a screen-space or world canvas is seen through (null for an overlay).</summary>
-        public Camera worldCamera { get; set; }
     }
 }

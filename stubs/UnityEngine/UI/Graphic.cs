@@ -12,9 +12,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private Color m_Color = Color.white;
 
-        [SerializeField]
-        private bool m_RaycastTarget = true;
-
         [System.NonSerialized]
         private Coroutine m_ColorTween;
 
@@ -26,12 +23,6 @@ namespace UnityEngine.UI
         {
             get { return m_Color; }
             set { m_Color = value; }
-        }
-
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
         }
 
         public RectTransform rectTransform
