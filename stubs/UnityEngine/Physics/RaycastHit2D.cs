@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         internal Vector2 m_Point;
         internal Vector2 m_Normal;
-        internal float m_Distance;
         internal Collider2D m_Collider;
 
         public Vector2 point
