@@ -96,7 +96,7 @@ namespace UnityEngine
 
         public override int GetHashCode()
         {
-            return center.GetHashCode() ^ (extents.GetHashCode() << 2);
+            return HashCode.Combine(center, extents);
         }
 
         public override string ToString()

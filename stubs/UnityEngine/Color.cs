@@ -140,7 +140,7 @@ namespace UnityEngine
 
         public override int GetHashCode()
         {
-            return ((Vector4)this).GetHashCode();
+            return HashCode.Combine(r, g, b, a);
         }
 
         public override string ToString()

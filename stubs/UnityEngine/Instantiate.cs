@@ -97,7 +97,7 @@ namespace UnityEngine
         public static Object Copy(Object original, Vector3? position, Quaternion? rotation)
         {
             if (original == null)
-                throw new ArgumentException("The Object you want to instantiate is null.");
+                throw new ArgumentException("Instantiate: the original is null");
             GameObject gameObject = original as GameObject;
             Component component = original as Component;
             if (component != null)

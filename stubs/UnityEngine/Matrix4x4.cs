@@ -311,7 +311,7 @@ namespace UnityEngine
 
         public override int GetHashCode()
         {
-            return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+            return HashCode.Combine(GetColumn(0), GetColumn(1), GetColumn(2), GetColumn(3));
         }
 
         public override string ToString()

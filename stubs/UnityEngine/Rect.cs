@@ -90,7 +90,7 @@ namespace UnityEngine
 
         public override int GetHashCode()
         {
-            return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+            return HashCode.Combine(x, y, width, height);
         }
 
         public override string ToString()

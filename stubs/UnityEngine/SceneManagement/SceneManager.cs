@@ -166,7 +166,6 @@ namespace UnityEngine.SceneManagement
             return load.m_operation;
         }
 
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
         public static bool UnloadScene(string sceneName)
         {
             Scene scene = GetSceneByName(sceneName);
