@@ -37,22 +37,4 @@ namespace Steamworks
             return false;
         }
     }
-
-    public static class Packsize
-    {
-        /// <summary>True: the stand-in's structures have the layout its callers expect.</summary>
-        public static bool Test()
-        {
-            return true;
-        }
-    }
-
-    public static class DllCheck
-    {
-        /// <summary>True: there is no native library here whose version could be wrong.</summary>
-        public static bool Test()
-        {
-            return true;
-        }
-    }
 }

@@ -3,11 +3,6 @@
 // no controller is connected and every action reads as released.
 namespace Steamworks
 {
-    public static class Constants
-    {
-        public const int STEAM_CONTROLLER_MAX_COUNT = 16;
-    }
-
     public struct ControllerHandle_t
     {
     }

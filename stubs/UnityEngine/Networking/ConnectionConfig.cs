@@ -1,16 +1,10 @@
-// Stand-in for the engine's UnityEngine.Networking.ConnectionConfig and QosType: the channels a
-// connection carries (each with its quality of service) and the packet size. The in-process
+// Stand-in for the engine's UnityEngine.Networking.ConnectionConfig: the channels a connection
+// carries (each with its quality of service) and the packet size. The in-process
 // transport keeps them and holds each message to the packet size.
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
 {
-    public enum QosType
-    {
-        Unreliable = 0,
-        ReliableSequenced = 5
-    }
-
     public class ConnectionConfig
     {
         private readonly List<QosType> m_Channels = new List<QosType>();

@@ -1,21 +1,6 @@
-// Stand-in for the engine's UnityEngine.Networking constants: the default channels, the transport
-// error codes, and the ids of the system messages.
+// Stand-in for the engine's UnityEngine.Networking.MsgType: the ids of the system messages.
 namespace UnityEngine.Networking
 {
-    public class Channels
-    {
-        public const int DefaultReliable = 0;
-        public const int DefaultUnreliable = 1;
-    }
-
-    public enum NetworkError
-    {
-        Ok = 0,
-        WrongConnection = 2,
-        NoResources = 4,
-        Timeout = 6
-    }
-
     public class MsgType
     {
         public const short ObjectDestroy = 1;

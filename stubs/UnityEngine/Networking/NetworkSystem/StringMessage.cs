@@ -1,18 +1,6 @@
-// Stand-in for the engine's UnityEngine.Networking.NetworkSystem messages: a message without
-// content and one carrying a string.
+// Stand-in for the engine's UnityEngine.Networking.NetworkSystem.StringMessage: a message carrying one string.
 namespace UnityEngine.Networking.NetworkSystem
 {
-    public class EmptyMessage : MessageBase
-    {
-        public override void Deserialize(NetworkReader reader)
-        {
-        }
-
-        public override void Serialize(NetworkWriter writer)
-        {
-        }
-    }
-
     public class StringMessage : MessageBase
     {
         public string value;
