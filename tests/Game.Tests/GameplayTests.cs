@@ -135,6 +135,71 @@ namespace Game.Tests
             Assert.False(gamePad.GetButtonHeldIgnorePause(CommonGamePad.CommonButtons.BUTTON_A));
         }
 
+        [Fact]
+        public void LocalPlayersSignInToTheFreeSeatsOfTheLocalLobbyAndNPCsFillTheRest()
+        {
+            Boot();
+            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
+            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), new UnityPad(0));
+            LevelLoadingContext.Instance().LobbyType = Gameplay.ELobbyType.Local;
+            LevelLoadingContext.Instance().StartSkirmishLobby();
+            GameLobbyGroup lobby = personaManager.GameLobby;
+
+            // As the sign-in page adds the pads that press start, and drops one that backs out.
+            Persona first = lobby.AddLocalPlayer(new UnityPad(1), new Player.PlatformID(lead.PlatformID + ":101"), lobby.GetNextAvailableLobbyIndex());
+            Persona second = lobby.AddLocalPlayer(new UnityPad(2), new Player.PlatformID(lead.PlatformID + ":102"), lobby.GetNextAvailableLobbyIndex());
+            lobby.RemoveLobbyMember(first);
+            Persona third = lobby.AddLocalPlayer(new UnityPad(3), new Player.PlatformID(lead.PlatformID + ":101"), lobby.GetNextAvailableLobbyIndex());
+            LevelLoadingContext.Instance().BackFillWithAIForTotalNumPlayers(4);
+
+            Assert.Equal(4, lobby.MemberCount);
+            Assert.Equal(3, personaManager.LocalPersonaCount);
+            Assert.Equal(0, lead.LobbyIndex);
+            Assert.Equal(1, third.LobbyIndex);
+            Assert.Equal(2, second.LobbyIndex);
+            Persona npc = lobby.GetMemberByArrayIndex(3);
+            Assert.True(npc.IsNPC && npc.IsLocal && !npc.IsLocalLead);
+            Assert.Equal(3, npc.LobbyIndex);
+            Assert.Same(lead, personaManager.LocalLeadPersona);
+        }
+
+        [Fact]
+        public void AVehicleWearsASkinOnlyOnceThePlayerOwnsIt()
+        {
+            Boot();
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            List<ScriptableObject> assets = BuildVehicle(prefabs);
+            VehicleProperties buggy = (VehicleProperties)assets[0];
+            SkinDescription gold = ScriptableObject.CreateInstance<SkinDescription>();
+            gold.name = "BuggyGoldSkin";
+            gold.m_vehicleReference = buggy;
+            gold.m_valid = true;
+            gold.m_rarityType = ERarityType.Common;
+            assets.Add(gold);
+            assets.Add(m_progressionProperties);
+            assets.Add(ScriptableObject.CreateInstance<AIProperties>());
+            assets.Add(ScriptableObject.CreateInstance<CommonVehicleProperties>());
+            LoadGameAssets(assets.ToArray());
+            HandAssetsTo(VehicleLoaderModule.Instance(), ProgressionSystem.Instance());
+            PersonaManager.Instance().Clean();
+            Persona lead = PersonaManager.Instance().NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
+            DAOPlayerCustomisation customisation = lead.GetDAO<DAOPlayerCustomisation>();
+            DAOPlayerUnlocks unlocks = lead.GetDAO<DAOPlayerUnlocks>();
+
+            Assert.False(CustomisationSystem.Instance().SelectCustomisation(lead, gold, buggy));
+            Assert.Equal("BuggySkinDescription", customisation.GetVehicleCustomisation(buggy, unlocks).SkinDescription.name);
+
+            lead.GetDAO<DAOPlayerProgression>().Duplicates = c_unlockPrice;
+            Assert.True(ProgressionSystem.Instance().BuyUnlock(lead, gold));
+            Assert.True(CustomisationSystem.Instance().SelectCustomisation(lead, gold, buggy));
+            Assert.Same(gold, customisation.GetVehicleCustomisation(buggy, unlocks).SkinDescription);
+            Assert.Empty(m_errors);
+        }
+
         //---------------------------------------------------------------
         // A level on the booted game
 
@@ -313,6 +378,17 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Tells these modules that the game assets are loaded, as the asset system does.
+        /// </summary>
+        private static void HandAssetsTo(params object[] modules)
+        {
+            foreach (object module in modules)
+            {
+                module.GetType().GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(module, null);
+            }
+        }
+
+        /// <summary>
         /// Boots the game past the store check (the test's own call), with the systems of the ui
         /// scene.
         /// </summary>
@@ -400,10 +476,7 @@ namespace Game.Tests
             GameModeSpecificProperties.s_assetReference = s_gameModes;
             SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
             SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
-            foreach (object module in new object[] { Engine.Audio.AudioSystem.Instance(), VehicleLoaderModule.Instance(), LevelManager.Instance(), ProgressionSystem.Instance(), LevelLoadingContext.Instance() })
-            {
-                module.GetType().GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(module, null);
-            }
+            HandAssetsTo(Engine.Audio.AudioSystem.Instance(), VehicleLoaderModule.Instance(), LevelManager.Instance(), ProgressionSystem.Instance(), LevelLoadingContext.Instance());
 
             // The local game as its settings pages leave it, launched.
             PersonaManager personaManager = PersonaManager.Instance();
