@@ -98,6 +98,11 @@ namespace Engine
 			return m_mappingId;
 		}
 
+		public void SetMappingId(int mappingId)
+		{
+			m_mappingId = mappingId;
+		}
+
 		/// <summary>
 		/// The player's rumble; until one is set, effects are ignored.
 		/// </summary>
