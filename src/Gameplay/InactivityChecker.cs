@@ -188,9 +188,9 @@ namespace Gameplay
                 if (m_lastRoundWithActivity != roundNumber)
                 {
                     ELevelFlowState flowState = levelFlow.CurrentState;
-                    // States ordered up to Finishing count as "before the first round". This keeps
-                    // the marker updated, so the first round never counts as inactive.
-                    bool beforeFirstRound = flowState <= ELevelFlowState.Finishing;
+                    // The states before the first Playing keep the marker updated, so the first round
+                    // never counts as inactive.
+                    bool beforeFirstRound = flowState < ELevelFlowState.Playing;
                     if (hasInputThisFrame || beforeFirstRound)
                     {
                         m_lastRoundWithActivity = roundNumber;
