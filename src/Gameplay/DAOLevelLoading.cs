@@ -117,11 +117,19 @@ namespace Gameplay
         }
 
         /// <summary>
-        /// Falls back to the asset's initial value when the lobby has not set this mutator.
-        /// Overrides are not consulted here.
+        /// An override (added at the console) wins over the lobby's value; without either, the
+        /// asset's initial value is used.
         /// </summary>
         public float GetMutator(MutatorType mutatorType)
         {
+            for (int i = 0; i < OverridenMutators.Count; ++i)
+            {
+                if (OverridenMutators[i].m_type == mutatorType)
+                {
+                    return OverridenMutators[i].m_value;
+                }
+            }
+
             var totalMutatorInList = Mutators.Count;
 
             for(int i = 0; i < totalMutatorInList; ++i)

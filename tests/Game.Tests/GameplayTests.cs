@@ -200,6 +200,24 @@ namespace Game.Tests
             Assert.Empty(m_errors);
         }
 
+        [Fact]
+        public void AMutatorAddedAtTheConsoleOverridesTheLobbysOwn()
+        {
+            Boot();
+            LoadGameAssets(s_gameModes, s_mutators, s_modifications);
+            SetAssetCaches();
+            LevelLoadingContext context = LevelLoadingContext.Instance();
+            context.GameMode = EGameMode.Race;
+            context.AddMutator(MutatorType.RaceLapCount, 2f);
+            context.SetProperties(EGameArchetype.Racing);
+            Assert.Equal(2, context.LapLimit);
+
+            Engine.Console.ExecuteConsoleCommand("mutators_add", new[] { "RaceLapCount", "5" });
+            context.SetProperties(EGameArchetype.Racing);
+
+            Assert.Equal(5, context.LapLimit);
+        }
+
         //---------------------------------------------------------------
         // A level on the booted game
 
@@ -215,7 +233,7 @@ namespace Game.Tests
         private const float c_introDuration = 0.2f;
 
         private bool m_booted;
-        private bool m_levelStarted;
+        private bool m_assetCachesSet;
         private readonly List<string> m_errors = new List<string>();
 
         private void OnLog(string condition, string stackTrace, LogType type)
@@ -245,7 +263,7 @@ namespace Game.Tests
                 }
                 ForgetEarlierRun();
             }
-            if (m_levelStarted)
+            if (m_assetCachesSet)
             {
                 GameModeSpecificProperties.s_assetReference = null;
                 SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
@@ -378,6 +396,18 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The assets that the game keeps once looked up, as it would find them among the loaded
+        /// game assets.
+        /// </summary>
+        private void SetAssetCaches()
+        {
+            m_assetCachesSet = true;
+            GameModeSpecificProperties.s_assetReference = s_gameModes;
+            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
+            SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
+        }
+
+        /// <summary>
         /// Tells these modules that the game assets are loaded, as the asset system does.
         /// </summary>
         private static void HandAssetsTo(params object[] modules)
@@ -472,10 +502,7 @@ namespace Game.Tests
             };
             assets.AddRange(BuildVehicle(prefabs));
             LoadGameAssets(assets.ToArray());
-            m_levelStarted = true;
-            GameModeSpecificProperties.s_assetReference = s_gameModes;
-            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
-            SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
+            SetAssetCaches();
             HandAssetsTo(Engine.Audio.AudioSystem.Instance(), VehicleLoaderModule.Instance(), LevelManager.Instance(), ProgressionSystem.Instance(), LevelLoadingContext.Instance());
 
             // The local game as its settings pages leave it, launched.
