@@ -278,7 +278,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The game manager keeps, for the whole process, that the root scene was loaded and its
-        /// first frame was run; a new run of the player in the same process starts without them.
+        /// first frame was run, and the console the commands of the modules that registered them;
+        /// a new run of the player in the same process starts without them.
         /// </summary>
         private static void ForgetEarlierRun()
         {
@@ -286,6 +287,7 @@ namespace Game.Tests
             {
                 SetStaticField(typeof(GameManager), name, false);
             }
+            ((System.Collections.IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         /// <summary>
