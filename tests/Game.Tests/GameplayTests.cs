@@ -218,6 +218,40 @@ namespace Game.Tests
             Assert.Equal(5, context.LapLimit);
         }
 
+        [Fact]
+        public void APlayerWhoseDataDiffersFromTheOthersWithTheSameVehiclesIsRemovedFromTheGame()
+        {
+            Boot();
+            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
+            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
+            GameLobbyGroup lobby = personaManager.GameLobby;
+            lobby.ActivateLobby(null);
+            List<Persona> players = new List<Persona> { lead };
+            for (int i = 0; i < 3; ++i)
+            {
+                Persona remote = personaManager.NewRemotePersona(new Player.PlatformID("7656119000000001" + i), -1);
+                lobby.AddLobbyMember(remote, false);
+                players.Add(remote);
+            }
+            // Every player loaded the same vehicles; the last one's data of them is not the others'.
+            foreach (Persona player in players)
+            {
+                player.GetDAO<DAOLobby>().DataChecksumHeader = 17;
+                player.GetDAO<DAOLobby>().DataChecksum = player == players[3] ? 1234 : 5678;
+            }
+
+            UnreasonableBehaviourSystem.Instance().CompareHashes();
+
+            Assert.Equal(3, lobby.MemberCount);
+            for (int i = 0; i < 3; ++i)
+            {
+                Assert.Same(players[i], lobby.GetMemberByArrayIndex(i));
+            }
+        }
+
         //---------------------------------------------------------------
         // A level on the booted game
 
