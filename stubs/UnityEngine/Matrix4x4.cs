@@ -52,7 +52,7 @@ namespace UnityEngine
                     case 13: return m13;
                     case 14: return m23;
                     case 15: return m33;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                    default: throw new IndexOutOfRangeException("a matrix element index is 0 to 15, a row or column 0 to 3");
                 }
             }
             set
@@ -75,7 +75,7 @@ namespace UnityEngine
                     case 13: m13 = value; break;
                     case 14: m23 = value; break;
                     case 15: m33 = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                    default: throw new IndexOutOfRangeException("a matrix element index is 0 to 15, a row or column 0 to 3");
                 }
             }
         }
@@ -211,18 +211,6 @@ namespace UnityEngine
             m.m03 = pos.x;
             m.m13 = pos.y;
             m.m23 = pos.z;
-            return m;
-        }
-
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
             return m;
         }
 
