@@ -135,6 +135,123 @@ namespace Game.Tests
             Assert.False(gamePad.GetButtonHeldIgnorePause(CommonGamePad.CommonButtons.BUTTON_A));
         }
 
+        [Fact]
+        public void LocalPlayersSignInToTheFreeSeatsOfTheLocalLobbyAndNPCsFillTheRest()
+        {
+            Boot();
+            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
+            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), new UnityPad(0));
+            LevelLoadingContext.Instance().LobbyType = Gameplay.ELobbyType.Local;
+            LevelLoadingContext.Instance().StartSkirmishLobby();
+            GameLobbyGroup lobby = personaManager.GameLobby;
+
+            // As the sign-in page adds the pads that press start, and drops one that backs out.
+            Persona first = lobby.AddLocalPlayer(new UnityPad(1), new Player.PlatformID(lead.PlatformID + ":101"), lobby.GetNextAvailableLobbyIndex());
+            Persona second = lobby.AddLocalPlayer(new UnityPad(2), new Player.PlatformID(lead.PlatformID + ":102"), lobby.GetNextAvailableLobbyIndex());
+            lobby.RemoveLobbyMember(first);
+            Persona third = lobby.AddLocalPlayer(new UnityPad(3), new Player.PlatformID(lead.PlatformID + ":101"), lobby.GetNextAvailableLobbyIndex());
+            LevelLoadingContext.Instance().BackFillWithAIForTotalNumPlayers(4);
+
+            Assert.Equal(4, lobby.MemberCount);
+            Assert.Equal(3, personaManager.LocalPersonaCount);
+            Assert.Equal(0, lead.LobbyIndex);
+            Assert.Equal(1, third.LobbyIndex);
+            Assert.Equal(2, second.LobbyIndex);
+            Persona npc = lobby.GetMemberByArrayIndex(3);
+            Assert.True(npc.IsNPC && npc.IsLocal && !npc.IsLocalLead);
+            Assert.Equal(3, npc.LobbyIndex);
+            Assert.Same(lead, personaManager.LocalLeadPersona);
+        }
+
+        [Fact]
+        public void AVehicleWearsASkinOnlyOnceThePlayerOwnsIt()
+        {
+            Boot();
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            List<ScriptableObject> assets = BuildVehicle(prefabs);
+            VehicleProperties buggy = (VehicleProperties)assets[0];
+            SkinDescription gold = ScriptableObject.CreateInstance<SkinDescription>();
+            gold.name = "BuggyGoldSkin";
+            gold.m_vehicleReference = buggy;
+            gold.m_valid = true;
+            gold.m_rarityType = ERarityType.Common;
+            assets.Add(gold);
+            assets.Add(m_progressionProperties);
+            assets.Add(ScriptableObject.CreateInstance<AIProperties>());
+            assets.Add(ScriptableObject.CreateInstance<CommonVehicleProperties>());
+            LoadGameAssets(assets.ToArray());
+            HandAssetsTo(VehicleLoaderModule.Instance(), ProgressionSystem.Instance());
+            PersonaManager.Instance().Clean();
+            Persona lead = PersonaManager.Instance().NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
+            DAOPlayerCustomisation customisation = lead.GetDAO<DAOPlayerCustomisation>();
+            DAOPlayerUnlocks unlocks = lead.GetDAO<DAOPlayerUnlocks>();
+
+            Assert.False(CustomisationSystem.Instance().SelectCustomisation(lead, gold, buggy));
+            Assert.Equal("BuggySkinDescription", customisation.GetVehicleCustomisation(buggy, unlocks).SkinDescription.name);
+
+            lead.GetDAO<DAOPlayerProgression>().Duplicates = c_unlockPrice;
+            Assert.True(ProgressionSystem.Instance().BuyUnlock(lead, gold));
+            Assert.True(CustomisationSystem.Instance().SelectCustomisation(lead, gold, buggy));
+            Assert.Same(gold, customisation.GetVehicleCustomisation(buggy, unlocks).SkinDescription);
+            Assert.Empty(m_errors);
+        }
+
+        [Fact]
+        public void AMutatorAddedAtTheConsoleOverridesTheLobbysOwn()
+        {
+            Boot();
+            LoadGameAssets(s_gameModes, s_mutators, s_modifications);
+            SetAssetCaches();
+            LevelLoadingContext context = LevelLoadingContext.Instance();
+            context.GameMode = EGameMode.Race;
+            context.AddMutator(MutatorType.RaceLapCount, 2f);
+            context.SetProperties(EGameArchetype.Racing);
+            Assert.Equal(2, context.LapLimit);
+
+            Engine.Console.ExecuteConsoleCommand("mutators_add", new[] { "RaceLapCount", "5" });
+            context.SetProperties(EGameArchetype.Racing);
+
+            Assert.Equal(5, context.LapLimit);
+        }
+
+        [Fact]
+        public void APlayerWhoseDataDiffersFromTheOthersWithTheSameVehiclesIsRemovedFromTheGame()
+        {
+            Boot();
+            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
+            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            PersonaManager personaManager = PersonaManager.Instance();
+            personaManager.Clean();
+            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
+            GameLobbyGroup lobby = personaManager.GameLobby;
+            lobby.ActivateLobby(null);
+            List<Persona> players = new List<Persona> { lead };
+            for (int i = 0; i < 3; ++i)
+            {
+                Persona remote = personaManager.NewRemotePersona(new Player.PlatformID("7656119000000001" + i), -1);
+                lobby.AddLobbyMember(remote, false);
+                players.Add(remote);
+            }
+            // Every player loaded the same vehicles; the last one's data of them is not the others'.
+            foreach (Persona player in players)
+            {
+                player.GetDAO<DAOLobby>().DataChecksumHeader = 17;
+                player.GetDAO<DAOLobby>().DataChecksum = player == players[3] ? 1234 : 5678;
+            }
+
+            UnreasonableBehaviourSystem.Instance().CompareHashes();
+
+            Assert.Equal(3, lobby.MemberCount);
+            for (int i = 0; i < 3; ++i)
+            {
+                Assert.Same(players[i], lobby.GetMemberByArrayIndex(i));
+            }
+        }
+
         //---------------------------------------------------------------
         // A level on the booted game
 
@@ -150,7 +267,7 @@ namespace Game.Tests
         private const float c_introDuration = 0.2f;
 
         private bool m_booted;
-        private bool m_levelStarted;
+        private bool m_assetCachesSet;
         private readonly List<string> m_errors = new List<string>();
 
         private void OnLog(string condition, string stackTrace, LogType type)
@@ -180,7 +297,7 @@ namespace Game.Tests
                 }
                 ForgetEarlierRun();
             }
-            if (m_levelStarted)
+            if (m_assetCachesSet)
             {
                 GameModeSpecificProperties.s_assetReference = null;
                 SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
@@ -195,7 +312,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The game manager keeps, for the whole process, that the root scene was loaded and its
-        /// first frame was run; a new run of the player in the same process starts without them.
+        /// first frame was run, and the console the commands of the modules that registered them;
+        /// a new run of the player in the same process starts without them.
         /// </summary>
         private static void ForgetEarlierRun()
         {
@@ -203,6 +321,7 @@ namespace Game.Tests
             {
                 SetStaticField(typeof(GameManager), name, false);
             }
+            ((System.Collections.IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         /// <summary>
@@ -313,6 +432,29 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The assets that the game keeps once looked up, as it would find them among the loaded
+        /// game assets.
+        /// </summary>
+        private void SetAssetCaches()
+        {
+            m_assetCachesSet = true;
+            GameModeSpecificProperties.s_assetReference = s_gameModes;
+            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
+            SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
+        }
+
+        /// <summary>
+        /// Tells these modules that the game assets are loaded, as the asset system does.
+        /// </summary>
+        private static void HandAssetsTo(params object[] modules)
+        {
+            foreach (object module in modules)
+            {
+                module.GetType().GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(module, null);
+            }
+        }
+
+        /// <summary>
         /// Boots the game past the store check (the test's own call), with the systems of the ui
         /// scene.
         /// </summary>
@@ -396,14 +538,8 @@ namespace Game.Tests
             };
             assets.AddRange(BuildVehicle(prefabs));
             LoadGameAssets(assets.ToArray());
-            m_levelStarted = true;
-            GameModeSpecificProperties.s_assetReference = s_gameModes;
-            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
-            SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
-            foreach (object module in new object[] { Engine.Audio.AudioSystem.Instance(), VehicleLoaderModule.Instance(), LevelManager.Instance(), ProgressionSystem.Instance(), LevelLoadingContext.Instance() })
-            {
-                module.GetType().GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(module, null);
-            }
+            SetAssetCaches();
+            HandAssetsTo(Engine.Audio.AudioSystem.Instance(), VehicleLoaderModule.Instance(), LevelManager.Instance(), ProgressionSystem.Instance(), LevelLoadingContext.Instance());
 
             // The local game as its settings pages leave it, launched.
             PersonaManager personaManager = PersonaManager.Instance();
