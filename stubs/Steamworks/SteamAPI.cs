@@ -1,6 +1,8 @@
 // Stand-in for the Steamworks store and sign-in client API. No Steam client runs on this machine:
 // Init answers false, and the store check answers that the game must be relaunched from the
 // store. Only a test's own call to StandInStoreCheck may answer otherwise.
+using System;
+
 namespace Steamworks
 {
     public static class SteamAPI
@@ -16,6 +18,10 @@ namespace Steamworks
         /// <summary>True when the game was not started by the store client and must be relaunched from it.</summary>
         public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
         {
+            if (s_relaunchRequired)
+            {
+                Console.WriteLine("Steamworks stand-in: the game was not started by the store client; relaunch it from the store");
+            }
             return s_relaunchRequired;
         }
 
