@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -9,6 +8,7 @@ using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestSupport;
 
 namespace Game.Tests
 {
@@ -259,7 +259,7 @@ namespace Game.Tests
         public void LevelManager_LoadsTheLevelsScenesForItsGameModeThroughTheGameManagerAndUnloadsThem()
         {
             LevelSetup level = Asset<LevelSetup>("Canyon");
-            SetSerialized(level, "m_sceneReferences", new[] { "Assets/Levels/Canyon_Art.unity", "Assets/Levels/Canyon_Design.unity", "Assets/Levels/Canyon_Race.unity", "Assets/Levels/Canyon_TDM.unity" });
+            SetSerializedField(level, "m_sceneReferences", new[] { "Assets/Levels/Canyon_Art.unity", "Assets/Levels/Canyon_Design.unity", "Assets/Levels/Canyon_Race.unity", "Assets/Levels/Canyon_TDM.unity" });
             LevelPropertiesTrack properties = Asset<LevelPropertiesTrack>("Canyon_Properties");
             Gameplay.GameModeSpecificProperties gameModes = Asset<Gameplay.GameModeSpecificProperties>("GameModes");
             gameModes.RaceProperties.RequiredDesignLayers.Array = new[] { LevelLayer.Race };
@@ -659,11 +659,11 @@ namespace Game.Tests
             audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.FrontEnd].Banks.Array = new Engine.Audio.BankId[] { "Frontend" };
             audio.BankCategoryProperties[(int)Engine.Audio.CategoryType.Hud].Banks.Array = new Engine.Audio.BankId[] { "Hud" };
             Engine.Audio.FlowProperties boot = audio.FlowProperties[(int)Engine.Audio.FlowType.Boot];
-            SetSerialized(boot, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Boot", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
+            SetSerializedField(boot, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Boot", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
             Engine.Audio.FlowProperties paused = audio.FlowProperties[(int)Engine.Audio.FlowType.EventPaused];
-            SetSerialized(paused, "m_priorityStackLevel", 5);
-            SetSerialized(paused, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Paused", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
-            SetSerialized(audio.MusicProperties[(int)Engine.Audio.MusicType.Boot], "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Music_Boot", null, Engine.Audio.CategoryType.Music, Engine.Audio.CategoryLevel.Vital));
+            SetSerializedField(paused, "m_priorityStackLevel", 5);
+            SetSerializedField(paused, "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Flow_Paused", null, Engine.Audio.CategoryType.Core, Engine.Audio.CategoryLevel.Vital));
+            SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.Boot], "m_soundEventDescription", new Engine.Audio.SoundEventDescription("Play_Music_Boot", null, Engine.Audio.CategoryType.Music, Engine.Audio.CategoryLevel.Vital));
             return audio;
         }
 
@@ -748,8 +748,8 @@ namespace Game.Tests
                 GameObject persistent = new GameObject("Persistent");
                 persistent.transform.SetParent(popupSystem.transform);
                 Engine.UI.UiLoadingGroup group = persistent.AddComponent<Engine.UI.UiLoadingGroup>();
-                SetSerialized(group, "m_loadGroup", Engine.UI.UiLoadingGroup.ELoadGroup.Persistent);
-                SetSerialized(group, "m_requiredScenes", new List<string> { "PP_PromptError" });
+                SetSerializedField(group, "m_loadGroup", Engine.UI.UiLoadingGroup.ELoadGroup.Persistent);
+                SetSerializedField(group, "m_requiredScenes", new List<string> { "PP_PromptError" });
             });
             SceneManager.RegisterScene("PP_PromptError", () => new GameObject("PP_PromptError").AddComponent<ErrorPromptPage>());
             try
@@ -798,11 +798,11 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("USERPROFILE", home);
             UI.VideoSettingsProperties video = Asset<UI.VideoSettingsProperties>("VideoSettings");
             UI.SettingsValuesElement dim = new UI.SettingsValuesElement();
-            SetSerialized(dim, "m_id", 5);
-            SetSerialized(dim, "m_value", 1.0f);
+            SetSerializedField(dim, "m_id", 5);
+            SetSerializedField(dim, "m_value", 1.0f);
             UI.SettingsValuesElement bright = new UI.SettingsValuesElement();
-            SetSerialized(bright, "m_id", 7);
-            SetSerialized(bright, "m_value", 1.4f);
+            SetSerializedField(bright, "m_id", 7);
+            SetSerializedField(bright, "m_value", 1.4f);
             video.VideoSettingsArray[(int)UI.VideoSettingsProperties.EVideoSettings.Brightness].SettingValues.Array = new[] { dim, bright };
             try
             {
@@ -842,7 +842,7 @@ namespace Game.Tests
             Engine.Graphics.LightQuality quality = new Engine.Graphics.LightQuality();
             quality.Priority = priority;
             quality.ShadowMode = shadows;
-            SetSerialized(lamp.AddComponent<Engine.Graphics.NonFXLightQuality>(), "m_lightQuality", quality);
+            SetSerializedField(lamp.AddComponent<Engine.Graphics.NonFXLightQuality>(), "m_lightQuality", quality);
             return light;
         }
 
@@ -966,49 +966,6 @@ namespace Game.Tests
             return asset;
         }
 
-        private static void FillSerializedFields(object target, int depth)
-        {
-            for (Type type = target.GetType(); type != null && type != typeof(object) && type != typeof(UnityEngine.Object); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
-                        continue;
-                    Type fieldType = field.FieldType;
-                    object value = field.GetValue(target);
-                    if (value == null)
-                    {
-                        if (fieldType == typeof(string))
-                            value = "";
-                        else if (fieldType.IsArray)
-                            value = Array.CreateInstance(fieldType.GetElementType(), 0);
-                        else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-                            value = Activator.CreateInstance(fieldType);
-                        else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType)
-                            && fieldType.IsSerializable && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                            value = Activator.CreateInstance(fieldType, true);
-                        else
-                            continue;
-                        field.SetValue(target, value);
-                    }
-                    if (depth >= 8 || value is string || value is UnityEngine.Object || !fieldType.IsClass)
-                        continue;
-                    if (value is IEnumerable)
-                    {
-                        foreach (object element in (IEnumerable)value)
-                        {
-                            if (element != null && !(element is string) && !(element is UnityEngine.Object) && element.GetType().IsClass)
-                                FillSerializedFields(element, depth + 1);
-                        }
-                    }
-                    else
-                    {
-                        FillSerializedFields(value, depth + 1);
-                    }
-                }
-            }
-        }
-
         /// <summary>The errors and exceptions logged since the game started.</summary>
         private static readonly List<string> s_errors = new List<string>();
 
@@ -1016,26 +973,6 @@ namespace Game.Tests
         {
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 s_errors.Add(condition + "\n" + stackTrace);
-        }
-
-        /// <summary>Sets a field that a scene or asset file would fill.</summary>
-        private static void SetSerialized(object target, string fieldName, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, fieldName);
-        }
-
-        private static void SetStatic(Type type, string fieldName, object value)
-        {
-            type.GetField(fieldName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
         }
 
         /// <summary>
@@ -1053,12 +990,8 @@ namespace Game.Tests
             if (GameManager.Instance() != null)
                 UnityEngine.Object.DestroyImmediate(GameManager.Instance().gameObject);
             Application.logMessageReceived -= KeepError;
-            SetStatic(typeof(GameManager), "s_instance", null);
-            SetStatic(typeof(GameManager), "m_rootSceneLoaded", false);
-            SetStatic(typeof(GameManager), "m_firstUpdateHappened", false);
-            SetStatic(typeof(GameAssetSystem), "s_onAssetsLoadedDelegate", null);
-            SetStatic(typeof(GameAssetSystem), "s_afterAssetsLoadedDelegate", null);
-            Gameplay.GameModeSpecificProperties.s_assetReference = null;
+            SetStaticField(typeof(GameManager), "s_instance", null);
+            ForgetEarlierRun();
         }
 
         /// <summary>
@@ -1130,7 +1063,7 @@ namespace Game.Tests
             SceneManager.RegisterScene("GameAssets", () =>
             {
                 GameAssetLoaderComponent loader = new GameObject("GameAssets").AddComponent<GameAssetLoaderComponent>();
-                SetSerialized(loader, "m_assets", loaderAssets.ToArray());
+                SetSerializedField(loader, "m_assets", loaderAssets.ToArray());
             });
 
             SteamAPI.StandInStoreCheck(false);
@@ -1155,18 +1088,6 @@ namespace Game.Tests
         {
             RunUntil(() => GameManager.Instance() != null && GameAssetSystem.IsLoaded());
             EngineLoop.RunFrame();
-        }
-
-        /// <summary>Runs frames until the condition holds; fails after maxFrames.</summary>
-        private static void RunUntil(Func<bool> condition, int maxFrames = 300)
-        {
-            for (int frame = 0; frame < maxFrames; frame++)
-            {
-                if (condition())
-                    return;
-                EngineLoop.RunFrame();
-            }
-            Assert.True(condition(), "still waiting after " + maxFrames + " frames");
         }
 
         #endregion

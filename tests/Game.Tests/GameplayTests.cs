@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Reflection;
-using System.Threading;
 using Engine;
 using GameDesign;
 using Gameplay;
@@ -11,13 +9,13 @@ using Gameplay.Progression;
 using Player;
 using Progression;
 using Progression.Shared;
-using Steamworks;
 using Tutorials;
 using UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestSupport;
 
 namespace Game.Tests
 {
@@ -72,36 +70,6 @@ namespace Game.Tests
             m_progression = new ProgressionSystem();
             m_progression.Initialise();
             new VehicleLoaderModule().Initialise();
-        }
-
-        /// <summary>
-        /// Sets a serialized field, as the engine does when it loads an asset.
-        /// </summary>
-        private static void SetSerializedField(object target, string name, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException("no field " + name);
-        }
-
-        /// <summary>
-        /// The game asset scene with its loader holding these assets, loaded.
-        /// </summary>
-        private static void LoadGameAssets(params ScriptableObject[] assets)
-        {
-            GameAssetSystem assetSystem = new GameAssetSystem();
-            assetSystem.Initialise();
-            GameAssetSystem.SetGameAssetsScene("GameAssets");
-            GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
-            SetSerializedField(loader, "m_assets", assets);
-            assetSystem.OnSceneLoaded("GameAssets");
         }
 
         /// <summary>
@@ -305,40 +273,6 @@ namespace Game.Tests
             }
         }
 
-        private static void SetStaticField(Type type, string name, object value)
-        {
-            type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
-        }
-
-        /// <summary>
-        /// The game manager keeps, for the whole process, that the root scene was loaded and its
-        /// first frame was run, and the console the commands of the modules that registered them;
-        /// a new run of the player in the same process starts without them.
-        /// </summary>
-        private static void ForgetEarlierRun()
-        {
-            foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
-            {
-                SetStaticField(typeof(GameManager), name, false);
-            }
-            ((System.Collections.IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-        }
-
-        /// <summary>
-        /// Runs frames until the condition holds (the level's clock is the game's own real-time
-        /// clock).
-        /// </summary>
-        private static void RunUntil(Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the game did not get there");
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-        }
-
         private static void RunUntilLevelFlowIn(ELevelFlowState state)
         {
             RunUntil(() => LevelFlow.Instance() != null && LevelFlow.Instance().CurrentState == state);
@@ -463,15 +397,7 @@ namespace Game.Tests
             EngineLoop.Reset();
             NetworkManager.singleton = null;
             ForgetEarlierRun();
-            SteamAPI.StandInStoreCheck(false);
-            try
-            {
-                EnginePlayer.Boot(30);
-            }
-            finally
-            {
-                SteamAPI.StandInStoreCheck(true);
-            }
+            BootPastStoreCheck(30);
             m_booted = true;
             Application.logMessageReceived += OnLog;
 

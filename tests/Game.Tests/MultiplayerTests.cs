@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -14,11 +13,11 @@ using OnlineServer;
 using OnlineServices;
 using OnlineServices.Contracts;
 using Player;
-using Steamworks;
 using UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
+using static Game.Tests.TestSupport;
 
 namespace Game.Tests
 {
@@ -114,15 +113,7 @@ namespace Game.Tests
             EngineLoop.Reset();
             NetworkManager.singleton = null;
             ForgetEarlierRun();
-            SteamAPI.StandInStoreCheck(false);
-            try
-            {
-                EnginePlayer.Boot(30);
-            }
-            finally
-            {
-                SteamAPI.StandInStoreCheck(true);
-            }
+            BootPastStoreCheck(30);
 
             // The game assets that a persona's data needs, and the overlays of the ui scene: both
             // scenes are not in this source.
@@ -151,54 +142,6 @@ namespace Game.Tests
             {
                 Directory.Delete(m_userProfile, true);
             }
-        }
-
-        /// <summary>
-        /// The game manager keeps, for the whole process, that the root scene was loaded and its
-        /// first frame was run; a new run of the player in the same process starts without them.
-        /// </summary>
-        private static void ForgetEarlierRun()
-        {
-            foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
-            {
-                typeof(GameManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            }
-        }
-
-        /// <summary>
-        /// Sets a serialized field, as the engine does when it loads an asset.
-        /// </summary>
-        private static void SetSerializedField(object target, string name, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException("no field " + name);
-        }
-
-        /// <summary>
-        /// The game asset scene with its loader holding these assets, loaded (in place of any
-        /// loaded before).
-        /// </summary>
-        private static void LoadGameAssets(params ScriptableObject[] assets)
-        {
-            GameAssetLoaderComponent earlier = UnityEngine.Object.FindObjectOfType<GameAssetLoaderComponent>();
-            if (earlier != null)
-            {
-                UnityEngine.Object.DestroyImmediate(earlier.gameObject);
-            }
-            GameAssetSystem assetSystem = new GameAssetSystem();
-            assetSystem.Initialise();
-            GameAssetSystem.SetGameAssetsScene("GameAssets");
-            GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
-            SetSerializedField(loader, "m_assets", assets);
-            assetSystem.OnSceneLoaded("GameAssets");
         }
 
         /// <summary>
@@ -231,20 +174,6 @@ namespace Game.Tests
             Account.Login(AccountPlatformType.Steam, platformToken, name, "lng_player_title_default", 0, (bool ok, string error, LoginDetails details) => { done = true; });
             RunUntil(() => done);
             Assert.NotNull(Account.SessionToken);
-        }
-
-        /// <summary>
-        /// Runs frames until the condition holds.
-        /// </summary>
-        private static void RunUntil(Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the game did not get there");
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
         }
 
         /// <summary>

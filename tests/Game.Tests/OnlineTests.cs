@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Threading;
 using Engine.Coroutines;
 using OnlineServer;
 using OnlineServices;
 using OnlineServices.Contracts;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestSupport;
 
 namespace Game.Tests
 {
@@ -33,20 +32,6 @@ namespace Game.Tests
         public void Dispose()
         {
             m_server.Dispose();
-        }
-
-        /// <summary>
-        /// Runs frames until the call has answered.
-        /// </summary>
-        private static void RunUntil(Func<bool> answered)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!answered())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "no answer from the service call");
-                EngineLoop.RunFrame();
-                Thread.Sleep(2);
-            }
         }
 
         private static string LogIn(string platformToken, string name)

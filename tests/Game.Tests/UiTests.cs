@@ -1,13 +1,12 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Engine;
 using Engine.UI;
-using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestSupport;
 
 namespace Game.Tests
 {
@@ -119,26 +118,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// What a process keeps from an earlier run of the player: the game manager's root scene
-        /// and first frame, the listeners of the game assets, the language table, and the game
-        /// mode and input icon assets.
-        /// </summary>
-        private static void ForgetEarlierRun()
-        {
-            foreach (string name in new[] { "m_rootSceneLoaded", "m_firstUpdateHappened" })
-            {
-                typeof(GameManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            }
-            foreach (string name in new[] { "s_onAssetsLoadedDelegate", "s_afterAssetsLoadedDelegate" })
-            {
-                typeof(GameAssetSystem).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            }
-            typeof(Localisation).GetField("m_database", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            Gameplay.GameModeSpecificProperties.s_assetReference = null;
-            typeof(UiInputProperties).GetField("s_properties", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        }
-
-        /// <summary>
         /// A data asset as the engine loads it: every field it serializes (strings, arrays, lists,
         /// serializable classes) is filled, none is null.
         /// </summary>
@@ -147,71 +126,6 @@ namespace Game.Tests
             T asset = ScriptableObject.CreateInstance<T>();
             FillSerializedFields(asset, 0);
             return asset;
-        }
-
-        private static void FillSerializedFields(object target, int depth)
-        {
-            for (Type type = target.GetType(); type != null && type != typeof(object) && type != typeof(UnityEngine.Object); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
-                    {
-                        continue;
-                    }
-                    Type fieldType = field.FieldType;
-                    object value = field.GetValue(target);
-                    if (value == null)
-                    {
-                        if (fieldType == typeof(string))
-                        {
-                            value = "";
-                        }
-                        else if (fieldType.IsArray)
-                        {
-                            value = Array.CreateInstance(fieldType.GetElementType(), 0);
-                        }
-                        else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && fieldType.IsSerializable
-                            && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                        {
-                            value = Activator.CreateInstance(fieldType, true);
-                        }
-                        else
-                        {
-                            continue;
-                        }
-                        field.SetValue(target, value);
-                    }
-                    if (depth < 8 && fieldType.IsClass && !(value is string) && !(value is UnityEngine.Object))
-                    {
-                        IEnumerable elements = value as IEnumerable;
-                        foreach (object element in elements != null ? elements : new[] { value })
-                        {
-                            if (element != null && element.GetType().IsClass && !(element is string) && !(element is UnityEngine.Object))
-                            {
-                                FillSerializedFields(element, depth + 1);
-                            }
-                        }
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// Sets a serialized field, as the engine does when it loads a scene.
-        /// </summary>
-        private static void SetSerializedField(object target, string name, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException("no field " + name);
         }
 
         /// <summary>
@@ -292,30 +206,7 @@ namespace Game.Tests
             {
                 SceneManager.RegisterScene(page.scene, page.build);
             }
-            SteamAPI.StandInStoreCheck(false);
-            try
-            {
-                EnginePlayer.Boot(10);
-            }
-            finally
-            {
-                SteamAPI.StandInStoreCheck(true);
-            }
-        }
-
-        /// <summary>
-        /// The game assets that a persona's data needs, registered as the asset scene's loader
-        /// would hold them (that scene is not in this source); the game manager's own asset
-        /// system is left waiting, so no module is told of them.
-        /// </summary>
-        private static void LoadGameAssets(params ScriptableObject[] assets)
-        {
-            GameAssetSystem assetSystem = new GameAssetSystem();
-            assetSystem.Initialise();
-            GameAssetSystem.SetGameAssetsScene("GameAssets");
-            GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
-            SetSerializedField(loader, "m_assets", assets);
-            assetSystem.OnSceneLoaded("GameAssets");
+            BootPastStoreCheck(10);
         }
 
         /// <summary>
@@ -382,6 +273,21 @@ namespace Game.Tests
             EngineLoop.LoadPendingScenes();
         }
 
+        /// <summary>
+        /// A popup system that has taken its one popup page's scene.
+        /// </summary>
+        private static TestPopupSystem StartPopups(out TestPopupPage page)
+        {
+            StartUi();
+            TestPopupSystem popups = NewSystem<TestPopupSystem>("Popups");
+            TestPopupPage loaded = null;
+            SceneManager.RegisterScene("PP_UiTest", () => loaded = new GameObject("PP_UiTest").AddComponent<TestPopupPage>());
+            LoadScenes("PP_UiTest");
+            popups.TakeScene("PP_UiTest");
+            page = loaded;
+            return popups;
+        }
+
         private static PopupData NewPopup(int priority)
         {
             PopupData data = new PopupData();
@@ -393,12 +299,8 @@ namespace Game.Tests
         [Fact]
         public void Popups_AHigherPriorityPopupBumpsTheOneShownWhichComesBackAfterIt()
         {
-            StartUi();
-            TestPopupSystem popups = NewSystem<TestPopupSystem>("Popups");
-            TestPopupPage page = null;
-            SceneManager.RegisterScene("PP_UiTest", () => page = new GameObject("PP_UiTest").AddComponent<TestPopupPage>());
-            LoadScenes("PP_UiTest");
-            popups.TakeScene("PP_UiTest");
+            TestPopupPage page;
+            TestPopupSystem popups = StartPopups(out page);
             UiTimeDelta delta = EngineUiModule.Instance().TimeDeltaZero;
 
             PopupData low = NewPopup(1);
@@ -424,12 +326,8 @@ namespace Game.Tests
         [Fact]
         public void Popups_ALowerPriorityPopupWaitsForTheOneShown()
         {
-            StartUi();
-            TestPopupSystem popups = NewSystem<TestPopupSystem>("Popups");
-            TestPopupPage page = null;
-            SceneManager.RegisterScene("PP_UiTest", () => page = new GameObject("PP_UiTest").AddComponent<TestPopupPage>());
-            LoadScenes("PP_UiTest");
-            popups.TakeScene("PP_UiTest");
+            TestPopupPage page;
+            TestPopupSystem popups = StartPopups(out page);
             UiTimeDelta delta = EngineUiModule.Instance().TimeDeltaZero;
 
             PopupData high = NewPopup(5);
@@ -601,15 +499,6 @@ namespace Game.Tests
             return (TestMenuPage)MenuSystem.Instance().GetPageById(HashUtils.HashString(name));
         }
 
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            for (int frame = 0; frame < 200 && !condition(); ++frame)
-            {
-                EngineLoop.RunFrame();
-            }
-            Assert.True(condition());
-        }
-
         [Fact]
         public void Menus_TheNextPageOpensOnceTheScreenIsCoveredAndBackReturnsAlongTheHistory()
         {
@@ -620,26 +509,26 @@ namespace Game.Tests
             TestMenuPage b = MenuPage("MP_UiTestB");
             TestMenuPage c = MenuPage("MP_UiTestC");
             menus.Forward(a.m_pageId);
-            RunFramesUntil(() => a.State == UiPage.EState.eState_On);
+            RunUntil(() => a.State == UiPage.EState.eState_On);
             Assert.True(EngineUiModule.Instance().IsUIFadeFullyOff());
 
             menus.Forward(b.m_pageId);
             EngineLoop.RunFrame();
             Assert.Equal(UiPage.EState.eState_TransitionOff, a.State);
             Assert.Equal(UiPage.EState.eState_Off, b.State);
-            RunFramesUntil(() => b.State == UiPage.EState.eState_On);
+            RunUntil(() => b.State == UiPage.EState.eState_On);
             Assert.False(a.gameObject.activeSelf);
             Assert.True(EngineUiModule.Instance().IsUIFadeFullyOff());
 
             menus.Forward(c.m_pageId);
-            RunFramesUntil(() => c.State == UiPage.EState.eState_On);
+            RunUntil(() => c.State == UiPage.EState.eState_On);
             menus.Back();
-            RunFramesUntil(() => b.State == UiPage.EState.eState_On);
+            RunUntil(() => b.State == UiPage.EState.eState_On);
             Assert.Same(b, menus.GetCurrentPage());
 
             // A page in the history is gone back to, not forward.
             menus.Forward(a.m_pageId);
-            RunFramesUntil(() => a.State == UiPage.EState.eState_On);
+            RunUntil(() => a.State == UiPage.EState.eState_On);
             Assert.Same(a, menus.GetCurrentPage());
             Assert.Empty(menus.GetMenuPageHistory());
         }
@@ -686,7 +575,7 @@ namespace Game.Tests
             Input.Press(KeyCode.Return);
             EngineLoop.RunFrame();
             Input.Release(KeyCode.Return);
-            RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == nextPageId);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == nextPageId);
         }
 
         /// <summary>
@@ -726,15 +615,15 @@ namespace Game.Tests
             MenuSystem menus = MenuSystem.Instance();
             OverlaySystem overlays = OverlaySystem.Instance();
             menus.Forward(HashUtils.HashString("MP_UiTestA"));
-            RunFramesUntil(() => MenuPage("MP_UiTestA").State == UiPage.EState.eState_On);
+            RunUntil(() => MenuPage("MP_UiTestA").State == UiPage.EState.eState_On);
             Assert.False(overlays.IsPageOpen(UI.OP_Voip.c_pageId));
 
             menus.Forward(HashUtils.HashString("MP_UiTestTalk"));
-            RunFramesUntil(() => overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+            RunUntil(() => overlays.IsPageOpen(UI.OP_Voip.c_pageId));
             Assert.True(overlays.GetPageById(UI.OP_Voip.c_pageId).gameObject.activeSelf);
 
             menus.Back();
-            RunFramesUntil(() => !overlays.IsPageOpen(UI.OP_Voip.c_pageId));
+            RunUntil(() => !overlays.IsPageOpen(UI.OP_Voip.c_pageId));
         }
 
         [Fact]
@@ -764,7 +653,7 @@ namespace Game.Tests
                     }),
                     PromptOverlayScene(null),
                     MenuPageScene("MP_UiTestFrontend"));
-                RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
                 UI.MP_Boot boot = (UI.MP_Boot)MenuSystem.Instance().GetCurrentPage();
                 Assert.Equal(UiPage.EState.eState_On, boot.State);
                 Assert.Equal("135923.5", boot.m_gameVersionNumber.text);
@@ -772,8 +661,8 @@ namespace Game.Tests
                 Assert.Equal("BACK", title.text);
                 Assert.True(OverlaySystem.Instance().IsPageOpen(UI.OP_ButtonPrompt.c_pageId));
 
-                RunFramesUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingFrontend);
-                RunFramesUntil(() => MenuPage("MP_UiTestFrontend") != null && EngineUiModule.Instance().IsUIFadeFullyOff());
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingFrontend);
+                RunUntil(() => MenuPage("MP_UiTestFrontend") != null && EngineUiModule.Instance().IsUIFadeFullyOff());
                 Assert.Empty(errors);
             }
             finally
@@ -854,7 +743,7 @@ namespace Game.Tests
             EngineLoop.RunFrame();
             Input.Release(KeyCode.Q);
 
-            RunFramesUntil(() => MenuSystem.Instance().GetCurrentPageId() != HashUtils.HashString("MP_UiTestTabs"));
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() != HashUtils.HashString("MP_UiTestTabs"));
             Assert.Equal(HashUtils.HashString("MP_UiTestLeft"), MenuSystem.Instance().GetCurrentPageId());
         }
 

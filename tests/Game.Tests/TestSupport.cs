@@ -1,0 +1,157 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using Engine;
+using Engine.UI;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// What the tests do as the engine player would: fill the fields that a scene or asset file
+    /// holds, load the game asset scene, run frames, and start a new run of the player in the same
+    /// process.
+    /// </summary>
+    internal static class TestSupport
+    {
+        /// <summary>
+        /// Sets a serialized field, as the engine does when it loads an asset or a scene object.
+        /// </summary>
+        public static void SetSerializedField(object target, string name, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException("no field " + name);
+        }
+
+        public static void SetStaticField(Type type, string name, object value)
+        {
+            type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+        }
+
+        /// <summary>
+        /// A data asset as the engine loads it: every field it serializes (strings, arrays, lists,
+        /// serializable classes) is filled, none is null.
+        /// </summary>
+        public static void FillSerializedFields(object target, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(object) && type != typeof(UnityEngine.Object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                        continue;
+                    Type fieldType = field.FieldType;
+                    object value = field.GetValue(target);
+                    if (value == null)
+                    {
+                        if (fieldType == typeof(string))
+                            value = "";
+                        else if (fieldType.IsArray)
+                            value = Array.CreateInstance(fieldType.GetElementType(), 0);
+                        else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                            value = Activator.CreateInstance(fieldType);
+                        else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType)
+                            && fieldType.IsSerializable && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                            value = Activator.CreateInstance(fieldType, true);
+                        else
+                            continue;
+                        field.SetValue(target, value);
+                    }
+                    if (depth >= 8 || value is string || value is UnityEngine.Object || !fieldType.IsClass)
+                        continue;
+                    if (value is IEnumerable)
+                    {
+                        foreach (object element in (IEnumerable)value)
+                        {
+                            if (element != null && !(element is string) && !(element is UnityEngine.Object) && element.GetType().IsClass)
+                                FillSerializedFields(element, depth + 1);
+                        }
+                    }
+                    else
+                    {
+                        FillSerializedFields(value, depth + 1);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The game asset scene with its loader holding these assets, loaded (in place of any
+        /// loaded before).
+        /// </summary>
+        public static void LoadGameAssets(params ScriptableObject[] assets)
+        {
+            GameAssetLoaderComponent earlier = UnityEngine.Object.FindObjectOfType<GameAssetLoaderComponent>();
+            if (earlier != null)
+            {
+                UnityEngine.Object.DestroyImmediate(earlier.gameObject);
+            }
+            GameAssetSystem assetSystem = new GameAssetSystem();
+            assetSystem.Initialise();
+            GameAssetSystem.SetGameAssetsScene("GameAssets");
+            GameAssetLoaderComponent loader = new GameObject("GameAssetLoader").AddComponent<GameAssetLoaderComponent>();
+            SetSerializedField(loader, "m_assets", assets);
+            assetSystem.OnSceneLoaded("GameAssets");
+        }
+
+        /// <summary>
+        /// Boots the player past the store check (the test's own call) and runs the frames given.
+        /// </summary>
+        public static void BootPastStoreCheck(int frames)
+        {
+            SteamAPI.StandInStoreCheck(false);
+            try
+            {
+                EnginePlayer.Boot(frames);
+            }
+            finally
+            {
+                SteamAPI.StandInStoreCheck(true);
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds (the game's clocks run on real time).
+        /// </summary>
+        public static void RunUntil(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the game did not get there");
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>
+        /// What a process keeps from an earlier run of the player, and a new run starts without:
+        /// the game manager's root scene and first frame, the console's commands, the listeners of
+        /// the game assets, the language table, and the game mode and input icon assets.
+        /// </summary>
+        public static void ForgetEarlierRun()
+        {
+            SetStaticField(typeof(GameManager), "m_rootSceneLoaded", false);
+            SetStaticField(typeof(GameManager), "m_firstUpdateHappened", false);
+            ((IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            SetStaticField(typeof(GameAssetSystem), "s_onAssetsLoadedDelegate", null);
+            SetStaticField(typeof(GameAssetSystem), "s_afterAssetsLoadedDelegate", null);
+            SetStaticField(typeof(Localisation), "m_database", null);
+            Gameplay.GameModeSpecificProperties.s_assetReference = null;
+            SetStaticField(typeof(UiInputProperties), "s_properties", null);
+        }
+    }
+}
