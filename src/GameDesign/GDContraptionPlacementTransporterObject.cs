@@ -259,7 +259,7 @@ namespace GameDesign
         public bool GetObjectSlotTransform(GDObject obj, out Engine.GenericTransform slotTransform)
         {
             SlotEntry slotEntry;
-            if (m_allocatedSlots != null && m_allocatedSlots.TryGetValue(obj, out slotEntry) && slotEntry.Slot < m_slots.Length)
+            if (m_allocatedSlots.TryGetValue(obj, out slotEntry) && slotEntry.Slot < m_slots.Length)
             {
                 slotTransform = new Engine.GenericTransform(m_slots[slotEntry.Slot].transform);
                 return true;
