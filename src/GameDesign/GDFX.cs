@@ -178,11 +178,12 @@ namespace GameDesign
         }
 
         /// <summary>
-        /// The check that a subclass runs through a pool of its own; the base FX has none (its
-        /// stop by itself runs through the FXAutoStop pool).
+        /// The FX's check run through the pooled updates: here, whether it is time to stop by
+        /// itself. Subclasses with a check of their own run it through their own pool.
         /// </summary>
         public virtual void StaggeredUpdate()
         {
+            UpdateAutoStop();
         }
 
         private void RecordInitialScale()
