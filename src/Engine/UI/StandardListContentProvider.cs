@@ -49,10 +49,7 @@ namespace Engine.UI
         /// </summary>
         public void UpdateAt(int index)
         {
-            if (index >= 0 && index < m_entries.Count)
-            {
-                SetListsDirty();
-            }
+            SetListsDirty();
         }
 
         public void Bind(UiList list)

@@ -27,13 +27,8 @@ namespace Engine.UI
             get { return m_currentIndex; }
             set
             {
-                int index = ClampIndex(value);
-                if (index != m_currentIndex)
-                {
-                    m_currentIndex = index;
-                    UpdateFirstVisibleItem();
-                    m_isDirty = true;
-                }
+                // Refresh clamps the index and brings its entry onto a row.
+                m_currentIndex = value;
                 Refresh();
             }
         }
