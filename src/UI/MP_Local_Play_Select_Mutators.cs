@@ -2,6 +2,7 @@ using UnityEngine;
 using Player;
 using Engine;
 using Gameplay;
+using Mutator = Gameplay.Mutator;
 using Engine.UI;
 
 using System.Collections.Generic;
@@ -174,7 +175,7 @@ namespace UI
                     // elimination entries start at 0.
                     if (i == 0)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.EliminationAirstrike);
+                        enabled = context.GetMutator(Mutator.MutatorType.EliminationAirstrike);
                         selectedEntryID = sSettings.EliminationMutators[i].DefaultEntryID;
                         for (int j = 0; j < sSettings.EliminationMutators[i].SettingValues.Array.Length; j++)
                         {
@@ -210,7 +211,7 @@ namespace UI
                     // setting.
                     if (i == 1)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.RaceWeaponPickups);
+                        enabled = context.GetMutator(Mutator.MutatorType.RaceWeaponPickups);
                         selectedEntryID = rSettings.RaceMutators[i].DefaultEntryID;
                         for (int j = 0; j < rSettings.RaceMutators[i].SettingValues.Array.Length; j++)
                         {
@@ -245,51 +246,51 @@ namespace UI
                     // asset changes which setting each toggle controls.
                     if (i == 0)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.XpModifier);
+                        enabled = context.GetMutator(Mutator.MutatorType.XpModifier);
                         gotIt = true;
                     }
                     else if (i == 1)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.RandomSpawn);
+                        enabled = context.GetMutator(Mutator.MutatorType.RandomSpawn);
                         gotIt = true;
                     }
                     else if (i == 2)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.UltimateChargeModifier);
+                        enabled = context.GetMutator(Mutator.MutatorType.UltimateChargeModifier);
                         gotIt = true;
                     }
                     else if (i == 3)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.Abilities);
+                        enabled = context.GetMutator(Mutator.MutatorType.Abilities);
                         gotIt = true;
                     }
                     else if (i == 4)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.PrimaryWeapon);
+                        enabled = context.GetMutator(Mutator.MutatorType.PrimaryWeapon);
                         gotIt = true;
                     }
                     else if (i == 5)
                     {
                         // Only the second read is kept, so the battle respawn duration decides the
                         // starting value.
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.RaceRecoveryExplosionDuration);
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.BattleRecoveryRespawnDuration);
+                        enabled = context.GetMutator(Mutator.MutatorType.RaceRecoveryExplosionDuration);
+                        enabled = context.GetMutator(Mutator.MutatorType.BattleRecoveryRespawnDuration);
                         gotIt = true;
                     }
                     else if (i == 6)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.RaceRecoveryFallsDuration);
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.BattleRecoveryFallsRespawnDuration);
+                        enabled = context.GetMutator(Mutator.MutatorType.RaceRecoveryFallsDuration);
+                        enabled = context.GetMutator(Mutator.MutatorType.BattleRecoveryFallsRespawnDuration);
                         gotIt = true;
                     }
                     else if (i == 7)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.VehicleHealthModifier);
+                        enabled = context.GetMutator(Mutator.MutatorType.VehicleHealthModifier);
                         gotIt = true;
                     }
                     else if (i == 8)
                     {
-                        enabled = context.GetMutator(Gameplay.Mutator.MutatorType.HealthPickups);
+                        enabled = context.GetMutator(Mutator.MutatorType.HealthPickups);
                         gotIt = true;
                     }
 
@@ -356,7 +357,7 @@ namespace UI
                         if ((sSettings.EliminationMutators[j].SettingNameLocTag == m_entryList[i].SettingNameLocTag) && (j == 0))
                         {
                             // On/off mutators count as enabled only when the toggle is at index 1.
-                            context.AddMutator(Gameplay.Mutator.MutatorType.EliminationAirstrike, (m_uiToggleArray[i].CurrentIndex == 1));
+                            context.AddMutator(Mutator.MutatorType.EliminationAirstrike, (m_uiToggleArray[i].CurrentIndex == 1));
                         }
                     }
                 }
@@ -373,7 +374,7 @@ namespace UI
                     {
                         if ((rSettings.RaceMutators[j].SettingNameLocTag == m_entryList[i].SettingNameLocTag) && (j == 1))
                         {
-                            context.AddMutator(Gameplay.Mutator.MutatorType.RaceWeaponPickups, (m_uiToggleArray[i].CurrentIndex == 1));
+                            context.AddMutator(Mutator.MutatorType.RaceWeaponPickups, (m_uiToggleArray[i].CurrentIndex == 1));
                         }
                     }
                 }
@@ -394,43 +395,43 @@ namespace UI
                                 // The numeric value is read from the unsorted SettingValues using
                                 // the toggle index, which gives the shown value only if the asset
                                 // stores values in ID order.
-                                context.AddMutator(Gameplay.Mutator.MutatorType.XpModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.XpModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
                             }
                             else if (j == 1)
                             {
-                                context.AddMutator(Gameplay.Mutator.MutatorType.RandomSpawn, (m_uiToggleArray[i].CurrentIndex == 1));
+                                context.AddMutator(Mutator.MutatorType.RandomSpawn, (m_uiToggleArray[i].CurrentIndex == 1));
                             }
                             else if (j == 2)
                             {
-                                context.AddMutator(Gameplay.Mutator.MutatorType.UltimateChargeModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.UltimateChargeModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
                             }
                             else if (j == 3)
                             {
-                                context.AddMutator(Gameplay.Mutator.MutatorType.Abilities, (m_uiToggleArray[i].CurrentIndex == 1));
+                                context.AddMutator(Mutator.MutatorType.Abilities, (m_uiToggleArray[i].CurrentIndex == 1));
                             }
                             else if (j == 4)
                             {
-                                context.AddMutator(Gameplay.Mutator.MutatorType.PrimaryWeapon, (m_uiToggleArray[i].CurrentIndex == 1));
+                                context.AddMutator(Mutator.MutatorType.PrimaryWeapon, (m_uiToggleArray[i].CurrentIndex == 1));
                             }
                             else if (j == 5)
                             {
                                 // One toggle sets both the race and the battle variants to the
                                 // same value.
-                                context.AddMutator(Gameplay.Mutator.MutatorType.RaceRecoveryExplosionDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
-                                context.AddMutator(Gameplay.Mutator.MutatorType.BattleRecoveryRespawnDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.RaceRecoveryExplosionDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.BattleRecoveryRespawnDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
                             }
                             else if (j == 6)
                             {
-                                context.AddMutator(Gameplay.Mutator.MutatorType.RaceRecoveryFallsDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
-                                context.AddMutator(Gameplay.Mutator.MutatorType.BattleRecoveryFallsRespawnDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.RaceRecoveryFallsDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.BattleRecoveryFallsRespawnDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
                             }
                             else if (j == 7)
                             {
-                                context.AddMutator(Gameplay.Mutator.MutatorType.VehicleHealthModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.VehicleHealthModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
                             }
                             else if (j == 8)
                             {
-                                context.AddMutator(Gameplay.Mutator.MutatorType.HealthPickups, (m_uiToggleArray[i].CurrentIndex == 1));
+                                context.AddMutator(Mutator.MutatorType.HealthPickups, (m_uiToggleArray[i].CurrentIndex == 1));
                             }
                         }
                     }

@@ -3,6 +3,7 @@ using Engine;
 using System.Collections.Generic;
 using UnityEngine;
 using Engine.UiCommon;
+using UiCommon = Engine.UiCommon;
 
 namespace UI
 {
@@ -322,13 +323,13 @@ namespace UI
                 // read directly.
                 if (error == "InvalidSessionToken")
                 {
-                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new Engine.UiCommon.SimpleCallback(OnErrorRetryWithSignIn));
+                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorRetryWithSignIn));
                 }
                 else
                 {
-                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new Engine.UiCommon.SimpleCallback(OnErrorRetry));
+                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorRetry));
                 }
-                errorPopup.SetButton(1, "lng_cancel", UiInput.EInputType.B, new Engine.UiCommon.SimpleCallback(OnErrorBack));
+                errorPopup.SetButton(1, "lng_cancel", UiInput.EInputType.B, new UiCommon.SimpleCallback(OnErrorBack));
                 errorPopup.AddFlags(PopupSystem.EFlags.CloseOnTransitionToGame);
                 PopupSystem.Trigger(errorPopup);
             }
@@ -343,8 +344,8 @@ namespace UI
             if (m_state != EState.eState_Off)
             {
                 PopupData errorPopup = PopupSystem.GetError(100, EErrorId.UnableToAccessLeaderboards);
-                errorPopup.SetButton(0, "lng_connect", UiInput.EInputType.A, new Engine.UiCommon.SimpleCallback(OnErrorConnect));
-                errorPopup.SetButton(1, "lng_back", UiInput.EInputType.B, new Engine.UiCommon.SimpleCallback(OnErrorBack));
+                errorPopup.SetButton(0, "lng_connect", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorConnect));
+                errorPopup.SetButton(1, "lng_back", UiInput.EInputType.B, new UiCommon.SimpleCallback(OnErrorBack));
                 errorPopup.AddFlags(PopupSystem.EFlags.CloseOnTransitionToGame);
                 PopupSystem.Trigger(errorPopup);
             }

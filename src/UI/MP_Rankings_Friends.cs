@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Engine.UiCommon;
+using UiCommon = Engine.UiCommon;
 
 namespace UI
 {
@@ -308,13 +309,13 @@ namespace UI
                 // directly.
                 if (error == "InvalidSessionToken")
                 {
-                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new Engine.UiCommon.SimpleCallback(OnErrorRetryWithSignIn));
+                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorRetryWithSignIn));
                 }
                 else
                 {
-                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new Engine.UiCommon.SimpleCallback(OnErrorRetry));
+                    errorPopup.SetButton(0, "lng_retry", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorRetry));
                 }
-                errorPopup.SetButton(1, "lng_cancel", UiInput.EInputType.B, new Engine.UiCommon.SimpleCallback(OnErrorBack));
+                errorPopup.SetButton(1, "lng_cancel", UiInput.EInputType.B, new UiCommon.SimpleCallback(OnErrorBack));
                 errorPopup.AddFlags(PopupSystem.EFlags.CloseOnTransitionToGame);
                 PopupSystem.Trigger(errorPopup);
             }
@@ -325,8 +326,8 @@ namespace UI
             if (m_state != EState.eState_Off)
             {
                 PopupData errorPopup = PopupSystem.GetError(100, EErrorId.UnableToAccessLeaderboards);
-                errorPopup.SetButton(0, "lng_connect", UiInput.EInputType.A, new Engine.UiCommon.SimpleCallback(OnErrorConnect));
-                errorPopup.SetButton(1, "lng_back", UiInput.EInputType.B, new Engine.UiCommon.SimpleCallback(OnErrorBack));
+                errorPopup.SetButton(0, "lng_connect", UiInput.EInputType.A, new UiCommon.SimpleCallback(OnErrorConnect));
+                errorPopup.SetButton(1, "lng_back", UiInput.EInputType.B, new UiCommon.SimpleCallback(OnErrorBack));
                 errorPopup.AddFlags(PopupSystem.EFlags.CloseOnTransitionToGame);
                 PopupSystem.Trigger(errorPopup);
             }
