@@ -59,7 +59,7 @@ namespace Engine
         /// </summary>
         public static void projectVectorOnToPlane(out Vector3 projected, Vector3 vector, Vector3 normal)
         {
-            projected = vector - (normal * Vector3.Dot(vector, normal));
+            projected = VectorUtils.ProjectVectorOnPlane(vector, normal);
         }
 
         /// <summary>
