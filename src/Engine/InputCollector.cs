@@ -167,7 +167,7 @@ namespace Engine
 				{
 					for (int i = 0, count = providers.Count; i < count; ++i)
 					{
-						if (providers[i] == null || !providers[i].IsConnected())
+						if (!providers[i].IsConnected())
 						{
 							continue;
 						}
