@@ -18,6 +18,14 @@ namespace Engine
         }
 
         /// <summary>
+        /// As FramerateCompensatedTween, turning the rotation towards target spherically.
+        /// </summary>
+        public static Quaternion FramerateCompensatedTween(Quaternion current, Quaternion target, float strength, float deltaTime)
+        {
+            return Quaternion.Slerp(current, target, CompensatedFraction(strength, deltaTime));
+        }
+
+        /// <summary>
         /// As FramerateCompensatedTween, turning the vector towards target spherically.
         /// </summary>
         public static Vector3 FramerateCompensatedSlerp(Vector3 current, Vector3 target, float strength, float deltaTime)

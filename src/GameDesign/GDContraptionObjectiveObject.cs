@@ -474,7 +474,7 @@ namespace GameDesign
 				if (flag && m_transform.rotation != Quaternion.identity)
 				{
 					Quaternion from = m_transform.rotation;
-					m_transform.rotation = Quaternion.Slerp(from, Quaternion.identity, Tween.FramerateCompensatedTween(0.0f, 1.0f, 0.8f, Time.deltaTime));
+					m_transform.rotation = Tween.FramerateCompensatedTween(from, Quaternion.identity, 0.8f, Time.deltaTime);
 				}
 				// This stops counting once it reaches the cooldown. Pickup compares it against
 				// m_dropCooldown, so it must be reset to 0 on every state change that should block
