@@ -14,15 +14,10 @@ namespace Steam
 	public class Groups_Steam
 	{
 		private const int c_frontEndGroupMaxMembers = (int)Gameplay.EConstants.MaxEliminationGroupSize;
-		/// <summary>
-		/// A game lobby is only joined by the players the matchmaker put together, so it takes as
-		/// many members as a Steam lobby can hold.
-		/// </summary>
-		private const int c_gameGroupMaxMembers = 250;
 		private const int c_channelCount = 4;
 
 		private SteamGroupInstance m_frontEndGroup = new SteamGroupInstance(c_frontEndGroupMaxMembers, false);
-		private SteamGroupInstance m_gameGroup = new SteamGroupInstance(c_gameGroupMaxMembers, true);
+		private SteamGroupInstance m_gameGroup = new SteamGroupInstance(Player.GameLobbyGroup.MaxGameLobbyGroupSize, true);
 
 		private Callback<LobbyCreated_t> m_lobbyCreated;
 		private Callback<LobbyEnter_t> m_lobbyEntered;
