@@ -489,11 +489,11 @@ namespace Player
             m_inputCollector.SetMappingId(GetDAO<DAOPlayerOptions>().joypadConfigurationID);
 
             // Single player reads every provider the persona holds, multiplayer only its own.
-            m_inputCollector.Update(GameInputModule.Instance().GetInputType() == GameInputModule.eInputType.SinglePlayer);
+            bool singlePlayer = GameInputModule.Instance().GetInputType() == GameInputModule.eInputType.SinglePlayer;
+            m_inputCollector.Update(singlePlayer);
 
             // The device last used on the machine becomes this persona's last input when it is one
             // of the persona's own.
-            bool singlePlayer = GameInputModule.Instance().GetInputType() == GameInputModule.eInputType.SinglePlayer;
             InputProvider lastProvider = GameInputModule.Instance().LastValidInputProvider;
             if (lastProvider != null && lastProvider != m_lastValidInput &&
                 (singlePlayer ? m_inputCollector.HasInputProvider(lastProvider) : m_inputCollector.HasLocalInputProvider(lastProvider)))
@@ -523,15 +523,10 @@ namespace Player
 
         private void CreateDataManager(DataOwnerType ownerType)
         {
-            m_dataManager = new DataAccessManager(ownerType, GetId, GetNetId, GetAuthority, GetPlatformId);
+            m_dataManager = new DataAccessManager(ownerType, GetPlatformId, GetNetId, GetAuthority, GetPlatformId);
             m_dataManager.RegisterToEvents(DataObjectTypes.Cloud, OnCloudEvent);
             m_dataManager.RegisterToEvents(DataObjectTypes.NetworkShared, OnNetworkSharedEvent);
             m_dataManager.Initialise();
-        }
-
-        private string GetId()
-        {
-            return m_platformId.Value;
         }
 
         private uint GetNetId()
