@@ -472,7 +472,7 @@ namespace Engine.DataAccessSystem
 		/// 64 rows of 256 bytes, row 0 lands at offset 63 × 256 = 16128. The buffer must hold at
 		/// least 64 × 64 × 4 bytes.
 		/// </summary>
-		private byte[] InvertBufferInYAxis(byte[] srcBuffer, int bufferSize)
+		internal static byte[] InvertBufferInYAxis(byte[] srcBuffer, int bufferSize)
 		{
 			int avatarSize = c_mediumAvatarSize;
 			int channelCount = c_avatarImageChannelCount; // 4 color channels for RGBA

@@ -86,19 +86,13 @@ namespace Engine.UiCommon
                 int avatarId = SteamFriends.GetMediumFriendAvatar(new CSteamID(m_platformId.ToULong()));
                 if (avatarId != c_absentAvatarHandle && avatarId != c_invalidAvatarHandle)
                 {
-                    int rowSize = c_avatarImageChannelCount * c_mediumAvatarSize;
-                    int bufferSize = rowSize * c_mediumAvatarSize;
+                    int bufferSize = c_avatarImageChannelCount * c_mediumAvatarSize * c_mediumAvatarSize;
                     byte[] bufferSrc = new byte[bufferSize];
 
                     if (SteamUtils.GetImageRGBA(avatarId, bufferSrc, bufferSize))
                     {
                         // The store's rows run top down; the texture's run bottom up.
-                        byte[] bufferDst = new byte[bufferSize];
-                        for (int y = 0; y < c_mediumAvatarSize; ++y)
-                        {
-                            System.Array.Copy(bufferSrc, y * rowSize, bufferDst, (c_mediumAvatarSize - y - 1) * rowSize, rowSize);
-                        }
-
+                        byte[] bufferDst = Engine.DataAccessSystem.DOPlatformSteam.InvertBufferInYAxis(bufferSrc, bufferSize);
                         m_avatar = new Texture2D(c_mediumAvatarSize, c_mediumAvatarSize, TextureFormat.RGBA32, false, false);
                         m_avatar.LoadRawTextureData(bufferDst);
                         m_avatar.name = "SteamAvatar_" + m_platformId.Value;
