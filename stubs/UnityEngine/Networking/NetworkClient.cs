@@ -42,7 +42,7 @@ namespace UnityEngine.Networking
             m_AsyncConnect = ConnectState.Connected;
             conn.SetHandlers(m_MessageHandlers);
             conn.m_OnPeerClosed = OnPeerClosed;
-            RegisterSystemHandlers(false);
+            ClientScene.RegisterSystemHandlers(this, false);
             SetActive(true);
             s_Clients.Add(this);
         }
@@ -85,18 +85,13 @@ namespace UnityEngine.Networking
             s_IsActive = state;
         }
 
-        internal void RegisterSystemHandlers(bool localClient)
-        {
-            ClientScene.RegisterSystemHandlers(this, localClient);
-        }
-
         /// <summary>Starts connecting to the server on that port; the next update connects or fails.</summary>
         public void Connect(string serverIp, int serverPort)
         {
             m_ServerIp = serverIp;
             m_ServerPort = serverPort;
             m_AsyncConnect = ConnectState.Connecting;
-            RegisterSystemHandlers(false);
+            ClientScene.RegisterSystemHandlers(this, false);
             SetActive(true);
         }
 
@@ -108,7 +103,7 @@ namespace UnityEngine.Networking
             m_Connection.Initialize(m_ServerIp, 0, 0, m_HostTopology);
             m_Connection.SetHandlers(m_MessageHandlers);
             m_Connection.m_OnPeerClosed = OnPeerClosed;
-            RegisterSystemHandlers(true);
+            ClientScene.RegisterSystemHandlers(this, true);
             SetActive(true);
             NetworkServer.AddLocalClient(m_Connection);
             m_AsyncConnect = ConnectState.Connected;
@@ -138,13 +133,11 @@ namespace UnityEngine.Networking
             m_AsyncConnect = ConnectState.Disconnected;
         }
 
-        /// <summary>Called once a frame: connects a client that asked to, and sends what the connection holds.</summary>
+        /// <summary>Called once a frame: connects a client that asked to.</summary>
         public virtual void Update()
         {
             if (m_AsyncConnect == ConnectState.Connecting)
                 TryConnect();
-            else if (m_AsyncConnect == ConnectState.Connected && m_Connection != null)
-                m_Connection.FlushChannels();
         }
 
         internal static void UpdateClients()

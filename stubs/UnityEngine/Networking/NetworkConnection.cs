@@ -14,7 +14,6 @@ namespace UnityEngine.Networking
         private readonly List<PlayerController> m_PlayerControllers = new List<PlayerController>();
         private Dictionary<short, NetworkMessageDelegate> m_MessageHandlers;
         private HostTopology m_HostTopology;
-        private bool m_Disposed;
 
         /// <summary>The other end, in this process; null once disconnected.</summary>
         internal NetworkConnection m_Peer;
@@ -169,18 +168,8 @@ namespace UnityEngine.Networking
         /// <summary>Splits the bytes into messages and calls the handler of each one's type.</summary>
         public virtual void TransportReceive(byte[] bytes, int numBytes, int channelId)
         {
-            HandleBytes(bytes, numBytes, channelId);
-        }
-
-        protected void HandleBytes(byte[] buffer, int receivedSize, int channelId)
-        {
-            NetworkReader reader = new NetworkReader(buffer, 0, receivedSize);
-            HandleReader(reader, receivedSize, channelId);
-        }
-
-        protected void HandleReader(NetworkReader reader, int receivedSize, int channelId)
-        {
-            while (reader.Position < receivedSize)
+            NetworkReader reader = new NetworkReader(bytes, 0, numBytes);
+            while (reader.Position < numBytes)
             {
                 ushort size = reader.ReadUInt16();
                 short msgType = reader.ReadInt16();
@@ -220,15 +209,9 @@ namespace UnityEngine.Networking
             }
         }
 
+        /// <summary>An in-process connection holds nothing to free.</summary>
         public void Dispose()
         {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-            m_Disposed = true;
         }
 
         internal static void Pair(NetworkConnection a, NetworkConnection b)

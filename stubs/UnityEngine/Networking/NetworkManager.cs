@@ -52,20 +52,18 @@ namespace UnityEngine.Networking
 
         #region Starting and stopping
 
-        public bool StartServer()
+        public void StartServer()
         {
             NetworkServer.Configure(Topology());
             NetworkServer.Listen(networkPort);
             RegisterServerMessages();
             isNetworkActive = true;
-            return true;
         }
 
         /// <summary>Starts the server and the host's own client on it; returns that client.</summary>
         public NetworkClient StartHost()
         {
-            if (!StartServer())
-                return null;
+            StartServer();
             client = new NetworkClient();
             client.Configure(Topology());
             RegisterClientMessages(client);

@@ -53,25 +53,15 @@ namespace UnityEngine.Networking
 
         public uint ReadPackedUInt32()
         {
-            ulong value = ReadPackedUInt64();
-            if (value > uint.MaxValue)
-                throw new IndexOutOfRangeException("NetworkReader: packed value " + value + " is more than 32 bits");
-            return (uint)value;
-        }
-
-        public ulong ReadPackedUInt64()
-        {
-            ulong value = 0;
+            uint value = 0;
             int shift = 0;
             while (true)
             {
                 byte b = ReadByte();
-                value |= (ulong)(b & 0x7F) << shift;
+                value |= (uint)(b & 0x7F) << shift;
                 if ((b & 0x80) == 0)
                     return value;
                 shift += 7;
-                if (shift >= 64)
-                    throw new IndexOutOfRangeException("NetworkReader: packed value of more than 64 bits");
             }
         }
 

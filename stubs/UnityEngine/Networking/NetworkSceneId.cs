@@ -5,33 +5,13 @@ using System;
 namespace UnityEngine.Networking
 {
     [Serializable]
-    public struct NetworkSceneId : IEquatable<NetworkSceneId>
+    public struct NetworkSceneId
     {
         private readonly uint m_Value;
 
         public NetworkSceneId(uint value)
         {
             m_Value = value;
-        }
-
-        public bool Equals(NetworkSceneId other)
-        {
-            return m_Value == other.m_Value;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is NetworkSceneId && Equals((NetworkSceneId)obj);
-        }
-
-        public override int GetHashCode()
-        {
-            return (int)m_Value;
-        }
-
-        public override string ToString()
-        {
-            return m_Value.ToString();
         }
     }
 }

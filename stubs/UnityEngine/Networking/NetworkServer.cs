@@ -118,18 +118,6 @@ namespace UnityEngine.Networking
             s_MessageHandlers.Remove(msgType);
         }
 
-        /// <summary>Called each frame: lets every connection send what it holds.</summary>
-        internal static void Update()
-        {
-            if (!s_Active)
-                return;
-            foreach (NetworkConnection conn in s_Connections.ToArray())
-            {
-                if (conn != null)
-                    conn.FlushChannels();
-            }
-        }
-
         #region Connections
 
         private static bool SetConnectionAtIndex(NetworkConnection conn)
@@ -170,8 +158,6 @@ namespace UnityEngine.Networking
         {
             if (conn.connectionId < 0)
                 return false;
-            if (conn.connectionId < s_Connections.Count && s_Connections[conn.connectionId] != null)
-                return false;
             return SetConnectionAtIndex(conn);
         }
 
@@ -187,12 +173,12 @@ namespace UnityEngine.Networking
             conn.InvokeHandlerNoData(MsgType.Disconnect);
         }
 
-        /// <summary>The server's end of the host's own client; the client's end is returned.</summary>
-        internal static NetworkConnection AddLocalClient(NetworkConnection clientEnd)
+        /// <summary>Makes the server's end of the host's own client and pairs it with the client's end.</summary>
+        internal static void AddLocalClient(NetworkConnection clientEnd)
         {
             Activate();
             if (s_Connections.Count > 0 && s_Connections[0] != null)
-                return null;
+                return;
             NetworkConnection serverEnd = new NetworkConnection();
             serverEnd.Initialize("localClient", 0, 0, s_HostTopology);
             serverEnd.m_IsLocal = true;
@@ -202,7 +188,6 @@ namespace UnityEngine.Networking
             s_LocalConnections.Add(serverEnd);
             serverEnd.m_OnPeerClosed = () => RemoveConnection(serverEnd);
             serverEnd.InvokeHandlerNoData(MsgType.Connect);
-            return serverEnd;
         }
 
         /// <summary>An in-process client asks to connect; true when the server took it.</summary>
@@ -299,7 +284,7 @@ namespace UnityEngine.Networking
             {
                 netMsg.conn.RemovePlayerController(playerControllerId);
                 if (player.gameObject != null)
-                    Destroy(player.gameObject);
+                    Object.Destroy(player.gameObject);
             }
         }
 
@@ -376,14 +361,6 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        /// <summary>Destroys the object on the server and on every client.</summary>
-        public static void Destroy(GameObject obj)
-        {
-            if (obj == null)
-                return;
-            Object.Destroy(obj);
-        }
-
         /// <summary>
         /// Called by a server object's NetworkIdentity as it goes: the clients drop their copies,
         /// and the host's own client, which shares the object, is told that it is gone.
@@ -408,7 +385,7 @@ namespace UnityEngine.Networking
             foreach (PlayerController player in conn.playerControllers.ToArray())
             {
                 if (player.IsValid && player.gameObject != null)
-                    Destroy(player.gameObject);
+                    Object.Destroy(player.gameObject);
             }
             conn.playerControllers.Clear();
         }

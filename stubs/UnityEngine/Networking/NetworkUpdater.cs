@@ -1,6 +1,6 @@
 // Part of the UnityEngine.Networking stand-in: the engine updates its networking once a frame;
-// this hidden object does it in the stand-in's player loop (NetworkServer.Update, every
-// NetworkClient.Update, then the local-network discovery broadcasts).
+// this hidden object does it in the stand-in's player loop (every NetworkClient.Update, then the
+// local-network discovery broadcasts).
 namespace UnityEngine.Networking
 {
     internal sealed class NetworkUpdater : MonoBehaviour
@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
 
         private void Update()
         {
-            NetworkServer.Update();
             NetworkClient.UpdateClients();
             NetworkDiscovery.UpdateAll();
         }

@@ -66,11 +66,6 @@ namespace UnityEngine.Networking
         /// <summary>Seven bits a byte, low first; the top bit says another byte follows.</summary>
         public void WritePackedUInt32(uint value)
         {
-            WritePackedUInt64(value);
-        }
-
-        public void WritePackedUInt64(ulong value)
-        {
             while (value >= 0x80)
             {
                 WriteRaw((byte)((value & 0x7F) | 0x80));

@@ -10,11 +10,6 @@ namespace UnityEngine.Networking.NetworkSystem
             value = v;
         }
 
-        public override void Deserialize(NetworkReader reader)
-        {
-            value = reader.ReadString();
-        }
-
         public override void Serialize(NetworkWriter writer)
         {
             writer.Write(value);
