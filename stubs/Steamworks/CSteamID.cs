@@ -4,7 +4,7 @@ using System;
 namespace Steamworks
 {
     [Serializable]
-    public struct CSteamID : IEquatable<CSteamID>, IComparable<CSteamID>
+    public struct CSteamID
     {
         public static readonly CSteamID Nil = new CSteamID();
 
@@ -23,10 +23,6 @@ namespace Steamworks
 
         public static bool operator ==(CSteamID x, CSteamID y) { return x.m_SteamID == y.m_SteamID; }
         public static bool operator !=(CSteamID x, CSteamID y) { return !(x == y); }
-        public override bool Equals(object other) { return other is CSteamID && this == (CSteamID)other; }
-        public override int GetHashCode() { return m_SteamID.GetHashCode(); }
-        public bool Equals(CSteamID other) { return m_SteamID == other.m_SteamID; }
-        public int CompareTo(CSteamID other) { return m_SteamID.CompareTo(other.m_SteamID); }
         public override string ToString() { return m_SteamID.ToString(); }
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for the Steamworks Callback<T> and CallResult<T>: a handler for a kind of report from
 // the store client, and for the result of one asynchronous call. They keep their handler and
 // the call they wait for; with no client running, SteamAPI.RunCallbacks has nothing to deliver.
-using System;
-
 namespace Steamworks
 {
     public sealed class Callback<T>
@@ -13,8 +11,6 @@ namespace Steamworks
 
         private Callback(DispatchDelegate func)
         {
-            if (func == null)
-                throw new ArgumentNullException("func");
             m_Func = func;
         }
 

@@ -5,7 +5,7 @@ using System;
 namespace Steamworks
 {
     [Serializable]
-    public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
+    public struct SteamAPICall_t
     {
         public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0x0ul);
 
@@ -15,17 +15,10 @@ namespace Steamworks
         {
             m_SteamAPICall = value;
         }
-
-        public static bool operator ==(SteamAPICall_t x, SteamAPICall_t y) { return x.m_SteamAPICall == y.m_SteamAPICall; }
-        public static bool operator !=(SteamAPICall_t x, SteamAPICall_t y) { return !(x == y); }
-        public override bool Equals(object other) { return other is SteamAPICall_t && this == (SteamAPICall_t)other; }
-        public override int GetHashCode() { return m_SteamAPICall.GetHashCode(); }
-        public bool Equals(SteamAPICall_t other) { return m_SteamAPICall == other.m_SteamAPICall; }
-        public override string ToString() { return m_SteamAPICall.ToString(); }
     }
 
     [Serializable]
-    public struct HAuthTicket : IEquatable<HAuthTicket>
+    public struct HAuthTicket
     {
         public static readonly HAuthTicket Invalid = new HAuthTicket(0);
 
@@ -35,12 +28,5 @@ namespace Steamworks
         {
             m_HAuthTicket = value;
         }
-
-        public static bool operator ==(HAuthTicket x, HAuthTicket y) { return x.m_HAuthTicket == y.m_HAuthTicket; }
-        public static bool operator !=(HAuthTicket x, HAuthTicket y) { return !(x == y); }
-        public override bool Equals(object other) { return other is HAuthTicket && this == (HAuthTicket)other; }
-        public override int GetHashCode() { return m_HAuthTicket.GetHashCode(); }
-        public bool Equals(HAuthTicket other) { return m_HAuthTicket == other.m_HAuthTicket; }
-        public override string ToString() { return m_HAuthTicket.ToString(); }
     }
 }
