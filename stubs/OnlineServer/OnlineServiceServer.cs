@@ -61,7 +61,6 @@ namespace OnlineServer
 
         private HttpListener m_listener = new HttpListener();
         private readonly int m_port;
-        private Thread m_thread;
 
         private readonly Dictionary<string, Account> m_accounts = new Dictionary<string, Account>();
         private readonly Dictionary<string, MatchPool> m_pools = new Dictionary<string, MatchPool>();
@@ -108,8 +107,7 @@ namespace OnlineServer
                     Thread.Sleep(50);
                 }
             }
-            m_thread = new Thread(Serve) { IsBackground = true, Name = "OnlineServiceServer" };
-            m_thread.Start();
+            new Thread(Serve) { IsBackground = true, Name = "OnlineServiceServer" }.Start();
         }
 
         public void Dispose()
@@ -195,7 +193,7 @@ namespace OnlineServer
 
         private static XElement Failure(string reason)
         {
-            return new XElement("Error", new XElement("Reason", reason), new XElement("ReasonDetail", reason));
+            return new XElement("Error", new XElement("ReasonDetail", reason));
         }
 
         private XElement Handle(string action, XElement request)
@@ -274,11 +272,9 @@ namespace OnlineServer
                 account.Title = Text(request, "Title");
             }
 
-            XElement configuration = new XElement(Configuration);
-            configuration.Name = "GameConfigurationData";
             return new XElement("LoginDetails",
                 new XElement("SessionToken", account.SessionToken),
-                configuration,
+                new XElement(Configuration),
                 new XElement("ServerTime", DateTime.UtcNow.ToString(c_dateFormat, CultureInfo.InvariantCulture)));
         }
 
@@ -436,10 +432,7 @@ namespace OnlineServer
                 new XElement("PlatformID", account.PlatformToken),
                 new XElement("Name", account.Name),
                 new XElement("Title", account.Title),
-                new XElement("Points", account.Points),
-                new XElement("Division", 0),
-                new XElement("UntrustedPrestige", 0),
-                new XElement("UntrustedLevel", 0));
+                new XElement("Points", account.Points));
         }
 
         private XElement Entries(IEnumerable<Account> rows, Account player, List<Account> ranking)
