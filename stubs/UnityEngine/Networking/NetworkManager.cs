@@ -132,19 +132,9 @@ namespace UnityEngine.Networking
 
         private void RegisterServerMessages()
         {
-            NetworkServer.RegisterHandler(MsgType.Connect, OnServerConnectInternal);
-            NetworkServer.RegisterHandler(MsgType.Disconnect, OnServerDisconnectInternal);
+            NetworkServer.RegisterHandler(MsgType.Connect, netMsg => OnServerConnect(netMsg.conn));
+            NetworkServer.RegisterHandler(MsgType.Disconnect, netMsg => OnServerDisconnect(netMsg.conn));
             NetworkServer.RegisterHandler(MsgType.AddPlayer, OnServerAddPlayerMessageInternal);
-        }
-
-        private void OnServerConnectInternal(NetworkMessage netMsg)
-        {
-            OnServerConnect(netMsg.conn);
-        }
-
-        private void OnServerDisconnectInternal(NetworkMessage netMsg)
-        {
-            OnServerDisconnect(netMsg.conn);
         }
 
         private void OnServerAddPlayerMessageInternal(NetworkMessage netMsg)
@@ -199,19 +189,9 @@ namespace UnityEngine.Networking
 
         private void RegisterClientMessages(NetworkClient networkClient)
         {
-            networkClient.RegisterHandler(MsgType.Connect, OnClientConnectInternal);
-            networkClient.RegisterHandler(MsgType.Disconnect, OnClientDisconnectInternal);
+            networkClient.RegisterHandler(MsgType.Connect, netMsg => OnClientConnect(netMsg.conn));
+            networkClient.RegisterHandler(MsgType.Disconnect, netMsg => OnClientDisconnect(netMsg.conn));
             networkClient.RegisterHandler(MsgType.Scene, OnClientSceneInternal);
-        }
-
-        private void OnClientConnectInternal(NetworkMessage netMsg)
-        {
-            OnClientConnect(netMsg.conn);
-        }
-
-        private void OnClientDisconnectInternal(NetworkMessage netMsg)
-        {
-            OnClientDisconnect(netMsg.conn);
         }
 
         /// <summary>The host's own client takes no scene change: the host made it.</summary>
