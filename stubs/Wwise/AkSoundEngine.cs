@@ -128,8 +128,6 @@ public static class AkSoundEngine
         PostedEvent posted = new PostedEvent();
         posted.m_frame = Time.frameCount;
         posted.m_playingID = s_nextPlayingId++;
-        if (s_nextPlayingId == AK_INVALID_PLAYING_ID)
-            s_nextPlayingId++;
         posted.m_flags = in_uFlags;
         posted.m_callbackPackage = in_pCallbackPackage;
         s_postedEvents.Add(posted);
