@@ -1,5 +1,6 @@
 // Stand-in for the engine's AnimationCurve and Keyframe: keys with in and out tangents, evaluated
-// as cubic Hermite segments, with the wrap modes before the first key and after the last.
+// as cubic Hermite segments, held at the first key's value before it and the last key's after it;
+// and WrapMode, which the animation stand-in's clips take.
 using System;
 using System.Collections.Generic;
 
@@ -52,18 +53,12 @@ namespace UnityEngine
 
         public AnimationCurve()
         {
-            preWrapMode = WrapMode.ClampForever;
-            postWrapMode = WrapMode.ClampForever;
         }
 
-        public AnimationCurve(params Keyframe[] keys) : this()
+        public AnimationCurve(params Keyframe[] keys)
         {
             this.keys = keys;
         }
-
-        public WrapMode preWrapMode { get; set; }
-
-        public WrapMode postWrapMode { get; set; }
 
         public Keyframe[] keys
         {
@@ -140,10 +135,6 @@ namespace UnityEngine
                 return m_keys[0].value;
             float start = m_keys[0].time;
             float end = m_keys[count - 1].time;
-            if (time < start)
-                time = Wrap(time, start, end, preWrapMode);
-            else if (time > end)
-                time = Wrap(time, start, end, postWrapMode);
             if (time <= start)
                 return m_keys[0].value;
             if (time >= end)
@@ -154,27 +145,9 @@ namespace UnityEngine
             return EvaluateSegment(m_keys[segment], m_keys[segment + 1], time);
         }
 
-        private static float Wrap(float time, float start, float end, WrapMode mode)
-        {
-            float length = end - start;
-            if (length <= 0f)
-                return start;
-            switch (mode)
-            {
-                case WrapMode.Loop:
-                    return start + Mathf.Repeat(time - start, length);
-                case WrapMode.PingPong:
-                    return start + Mathf.PingPong(time - start, length);
-                default:
-                    return Mathf.Clamp(time, start, end);
-            }
-        }
-
         private static float EvaluateSegment(Keyframe from, Keyframe to, float time)
         {
             float dt = to.time - from.time;
-            if (float.IsInfinity(from.outTangent) || float.IsInfinity(to.inTangent))
-                return from.value;
             float t = (time - from.time) / dt;
             float t2 = t * t;
             float t3 = t2 * t;

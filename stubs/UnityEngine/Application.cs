@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
 
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
@@ -37,25 +36,16 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public static bool isFocused { get; internal set; } = true;
-
         public static int targetFrameRate { get; set; } = -1;
 
-        /// <summary>The folder that the program runs from.</summary>
-        public static string dataPath
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, "Data"); }
-        }
-
+        /// <summary>The StreamingAssets folder of the Data folder beside the program.</summary>
         public static string streamingAssetsPath
         {
-            get { return Path.Combine(dataPath, "StreamingAssets"); }
+            get { return Path.Combine(AppContext.BaseDirectory, "Data", "StreamingAssets"); }
         }
 
         public static void Quit()
         {
-            if (quitting != null)
-                quitting();
             EngineLoop.RequestQuit();
         }
 

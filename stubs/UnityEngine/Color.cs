@@ -77,11 +77,6 @@ namespace UnityEngine
 
         public static Color HSVToRGB(float H, float S, float V)
         {
-            return HSVToRGB(H, S, V, true);
-        }
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
             Color result = new Color(V, V, V, 1f);
             if (S == 0f)
                 return result;
@@ -99,12 +94,6 @@ namespace UnityEngine
                 case 3: result = new Color(p, q, V); break;
                 case 4: result = new Color(t, p, V); break;
                 default: result = new Color(V, p, q); break;
-            }
-            if (!hdr)
-            {
-                result.r = Mathf.Clamp01(result.r);
-                result.g = Mathf.Clamp01(result.g);
-                result.b = Mathf.Clamp01(result.b);
             }
             return result;
         }

@@ -55,16 +55,7 @@ namespace UnityEngine
         public static int RunInitializeOnLoadMethods(Assembly assembly, RuntimeInitializeLoadType loadType)
         {
             List<MethodInfo> methods = new List<MethodInfo>();
-            Type[] types;
-            try
-            {
-                types = assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                types = Array.FindAll(e.Types, t => t != null);
-            }
-            foreach (Type type in types)
+            foreach (Type type in assembly.GetTypes())
             {
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -115,7 +106,7 @@ namespace UnityEngine
             {
                 // The player's window has the focus from the start, and says so once.
                 s_focusSent = true;
-                SendApplicationMessage("OnApplicationFocus", Application.isFocused);
+                SendApplicationMessage("OnApplicationFocus", true);
             }
             SendToAll("Update");
             StepRoutines();

@@ -42,8 +42,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public bool activeSelf
         {
             get { return m_activeSelf; }
@@ -89,8 +87,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             Component component;
-            if (typeof(ScriptableObject).IsAssignableFrom(componentType))
-                throw new ArgumentException("A ScriptableObject is not a component: " + componentType);
             if (componentType == typeof(Transform) || componentType.IsSubclassOf(typeof(Transform)))
             {
                 // A RectTransform (or other transform) replaces the plain transform, keeping its place.

@@ -1,15 +1,8 @@
-// Stand-in for the engine's Gradient: colour keys and alpha keys over 0..1, blended (or held, in
-// fixed mode) when evaluated.
+// Stand-in for the engine's Gradient: colour keys and alpha keys over 0..1, blended when evaluated.
 using System;
 
 namespace UnityEngine
 {
-    public enum GradientMode
-    {
-        Blend = 0,
-        Fixed = 1
-    }
-
     [Serializable]
     public partial struct GradientColorKey
     {
@@ -49,8 +42,6 @@ namespace UnityEngine
             m_alphaKeys = new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         }
 
-        public GradientMode mode { get; set; }
-
         public Color Evaluate(float time)
         {
             Color color = Color.white;
@@ -63,7 +54,7 @@ namespace UnityEngine
                 {
                     if (time <= m_colorKeys[i].time)
                     {
-                        if (i == 0 || mode == GradientMode.Fixed)
+                        if (i == 0)
                             color = m_colorKeys[i].color;
                         else
                             color = Color.Lerp(m_colorKeys[i - 1].color, m_colorKeys[i].color, Mathf.InverseLerp(m_colorKeys[i - 1].time, m_colorKeys[i].time, time));
@@ -79,7 +70,7 @@ namespace UnityEngine
                 {
                     if (time <= m_alphaKeys[i].time)
                     {
-                        if (i == 0 || mode == GradientMode.Fixed)
+                        if (i == 0)
                             alpha = m_alphaKeys[i].alpha;
                         else
                             alpha = Mathf.Lerp(m_alphaKeys[i - 1].alpha, m_alphaKeys[i].alpha, Mathf.InverseLerp(m_alphaKeys[i - 1].time, m_alphaKeys[i].time, time));

@@ -157,7 +157,6 @@ namespace UnityEngine
             GameObject copy = new GameObject(original.name);
             copy.tag = original.tag;
             copy.layer = original.layer;
-            copy.isStatic = original.isStatic;
             copy.SetActiveSelfSilently(original.activeSelf);
             copying.m_map[original] = copy;
 

@@ -15,13 +15,11 @@ namespace UnityEngine
         public Vector3 origin
         {
             get { return m_Origin; }
-            set { m_Origin = value; }
         }
 
         public Vector3 direction
         {
             get { return m_Direction; }
-            set { m_Direction = value.normalized; }
         }
 
         public override string ToString()

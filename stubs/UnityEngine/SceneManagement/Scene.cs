@@ -66,16 +66,6 @@ namespace UnityEngine.SceneManagement
                 rootGameObjects.AddRange(m_data.m_roots);
         }
 
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs.m_data == rhs.m_data;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs.m_data != rhs.m_data;
-        }
-
         public override bool Equals(object other)
         {
             return other is Scene && ((Scene)other).m_data == m_data;

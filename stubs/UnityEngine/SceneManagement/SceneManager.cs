@@ -30,10 +30,6 @@ namespace UnityEngine.SceneManagement
             public AsyncOperation m_operation;
         }
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
-
         /// <summary>
         /// Stand-in only: says what a scene holds, in the place of the scene asset. The builder
         /// creates the scene's objects; it runs each time the scene loads.
@@ -119,10 +115,7 @@ namespace UnityEngine.SceneManagement
         {
             if (!scene.IsValid() || !s_loaded.Contains(scene.Data))
                 return false;
-            Scene previous = GetActiveScene();
             s_active = scene.Data;
-            if (activeSceneChanged != null && previous != scene)
-                activeSceneChanged(previous, scene);
             return true;
         }
 
@@ -185,8 +178,6 @@ namespace UnityEngine.SceneManagement
             s_loaded.Remove(data);
             if (s_active == data)
                 s_active = s_loaded.Count > 0 ? s_loaded[0] : null;
-            if (sceneUnloaded != null)
-                sceneUnloaded(new Scene(data));
         }
 
         /// <summary>
@@ -199,12 +190,6 @@ namespace UnityEngine.SceneManagement
             s_pending.Clear();
             foreach (PendingLoad load in pending)
             {
-                if (!load.m_operation.allowSceneActivation)
-                {
-                    load.m_operation.SetProgress(0.9f);
-                    s_pending.Add(load);
-                    continue;
-                }
                 if (load.m_mode == LoadSceneMode.Single)
                 {
                     foreach (SceneData data in s_loaded.ToArray())
@@ -231,8 +216,6 @@ namespace UnityEngine.SceneManagement
                     }
                 }
                 load.m_operation.Complete();
-                if (sceneLoaded != null)
-                    sceneLoaded(new Scene(scene), load.m_mode);
             }
         }
     }
