@@ -14,14 +14,15 @@ namespace UnityEngine
 
         public bool Raycast(Ray ray, out float enter)
         {
-            float vdot = Vector3.Dot(ray.direction, m_Normal);
-            float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-            if (Mathf.Approximately(vdot, 0f))
+            // How fast the ray nears the plane, and how far from it the ray starts.
+            float approach = Vector3.Dot(ray.direction, m_Normal);
+            float height = Vector3.Dot(ray.origin, m_Normal) + m_Distance;
+            if (approach == 0f)
             {
                 enter = 0f;
                 return false;
             }
-            enter = ndot / vdot;
+            enter = -height / approach;
             return enter > 0f;
         }
     }

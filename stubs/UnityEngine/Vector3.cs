@@ -177,7 +177,7 @@ namespace UnityEngine
 
         public static bool operator ==(Vector3 lhs, Vector3 rhs)
         {
-            return (lhs - rhs).sqrMagnitude < 9.99999944E-11f;
+            return (lhs - rhs).sqrMagnitude < 1E-10f;
         }
 
         public static bool operator !=(Vector3 lhs, Vector3 rhs)

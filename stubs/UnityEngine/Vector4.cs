@@ -70,7 +70,7 @@ namespace UnityEngine
 
         public static bool operator ==(Vector4 lhs, Vector4 rhs)
         {
-            return (lhs - rhs).sqrMagnitude < 9.99999944E-11f;
+            return (lhs - rhs).sqrMagnitude < 1E-10f;
         }
 
         public static bool operator !=(Vector4 lhs, Vector4 rhs)
