@@ -38,8 +38,8 @@ namespace UnityEngine
             m_OutTangent = outTangent;
         }
 
-        public float time { get { return m_Time; } set { m_Time = value; } }
-        public float value { get { return m_Value; } set { m_Value = value; } }
+        public float time { get { return m_Time; } }
+        public float value { get { return m_Value; } }
         public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
         public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
     }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public Vector3 center
         {
             get { return m_Center; }
-            set { m_Center = value; }
         }
 
         public Vector3 size
@@ -30,19 +29,16 @@ namespace UnityEngine
         public Vector3 extents
         {
             get { return m_Extents; }
-            set { m_Extents = value; }
         }
 
         public Vector3 min
         {
             get { return m_Center - m_Extents; }
-            set { SetMinMax(value, max); }
         }
 
         public Vector3 max
         {
             get { return m_Center + m_Extents; }
-            set { SetMinMax(min, value); }
         }
 
         public void SetMinMax(Vector3 min, Vector3 max)

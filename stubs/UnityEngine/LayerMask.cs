@@ -31,7 +31,6 @@ namespace UnityEngine
         public int value
         {
             get { return m_Mask; }
-            set { m_Mask = value; }
         }
 
         public static implicit operator int(LayerMask mask)

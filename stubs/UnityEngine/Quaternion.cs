@@ -27,7 +27,6 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get { return ToEuler(this); }
-            set { this = Euler(value); }
         }
 
         public static Quaternion Normalize(Quaternion q)

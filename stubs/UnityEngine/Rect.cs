@@ -27,37 +27,31 @@ namespace UnityEngine
         public Vector2 size
         {
             get { return new Vector2(m_Width, m_Height); }
-            set { m_Width = value.x; m_Height = value.y; }
         }
 
         public Vector2 center
         {
             get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-            set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
         public float xMin
         {
             get { return m_XMin; }
-            set { float oldxmax = xMax; m_XMin = value; m_Width = oldxmax - m_XMin; }
         }
 
         public float yMin
         {
             get { return m_YMin; }
-            set { float oldymax = yMax; m_YMin = value; m_Height = oldymax - m_YMin; }
         }
 
         public float xMax
         {
             get { return m_Width + m_XMin; }
-            set { m_Width = value - m_XMin; }
         }
 
         public float yMax
         {
             get { return m_Height + m_YMin; }
-            set { m_Height = value - m_YMin; }
         }
 
         public void Set(float x, float y, float width, float height)
