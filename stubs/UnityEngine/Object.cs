@@ -31,7 +31,7 @@ namespace UnityEngine
         public override bool Equals(object other)
         {
             Object otherObject = other as Object;
-            if (otherObject == null && other != null)
+            if (ReferenceEquals(otherObject, null) && other != null)
                 return false;
             return Compare(this, otherObject);
         }
