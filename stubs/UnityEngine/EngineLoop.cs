@@ -497,7 +497,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine)
+        internal static void StopCoroutine(Coroutine routine)
         {
             if (routine == null)
                 return;

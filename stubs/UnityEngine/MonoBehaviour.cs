@@ -17,7 +17,7 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine)
         {
-            EngineLoop.StopCoroutine(this, routine);
+            EngineLoop.StopCoroutine(routine);
         }
     }
 }
