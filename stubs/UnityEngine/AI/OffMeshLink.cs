@@ -12,7 +12,7 @@ namespace UnityEngine
 
         public bool activated { get; set; } = true;
 
-        public float costOverride { get; set; } = -1.0f;
+        public float costOverride { get; set; }
 
         /// <summary>True while the link can be used: enabled, activated, and with both ends set.</summary>
         internal bool IsUsable

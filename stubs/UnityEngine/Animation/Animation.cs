@@ -17,7 +17,6 @@ namespace UnityEngine
             this.clip = clip;
             this.name = name;
             speed = 1.0f;
-            weight = 1.0f;
             wrapMode = clip != null ? clip.wrapMode : WrapMode.Default;
         }
 

@@ -25,7 +25,6 @@ namespace UnityEngine
 
     public enum CollisionDetectionMode
     {
-        Discrete = 0,
         Continuous = 1
     }
 }

@@ -33,9 +33,9 @@ namespace UnityEngine
 
         public float drag { get; set; }
 
-        public float angularDrag { get; set; } = 0.05f;
+        public float angularDrag { get; set; }
 
-        public bool useGravity { get; set; } = true;
+        public bool useGravity { get; set; }
 
         public bool isKinematic { get; set; }
 
@@ -43,11 +43,11 @@ namespace UnityEngine
 
         public RigidbodyInterpolation interpolation { get; set; }
 
-        public CollisionDetectionMode collisionDetectionMode { get; set; } = CollisionDetectionMode.Discrete;
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
 
         public float maxAngularVelocity { get; set; } = 7.0f;
 
-        public float maxDepenetrationVelocity { get; set; } = 1e32f;
+        public float maxDepenetrationVelocity { get; set; }
 
         /// <summary>The centre of mass in local space: the transform's origin unless set.</summary>
         public Vector3 centerOfMass

@@ -37,15 +37,15 @@ namespace UnityEngine
 
         public int cullingMask { get; set; } = -1;
 
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public CameraClearFlags clearFlags { get; set; }
 
-        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0.0f);
+        public Color backgroundColor { get; set; }
 
-        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
+        public RenderingPath renderingPath { get; set; }
 
         public bool hdr { get; set; }
 
-        public bool useOcclusionCulling { get; set; } = true;
+        public bool useOcclusionCulling { get; set; }
 
         public DepthTextureMode depthTextureMode { get; set; }
 

@@ -13,7 +13,6 @@ namespace UnityEngine
 
     public enum RenderingPath
     {
-        UsePlayerSettings = -1,
         Forward = 1,
         DeferredShading = 3
     }

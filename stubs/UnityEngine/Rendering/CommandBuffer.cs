@@ -56,7 +56,7 @@ namespace UnityEngine.Rendering
 
         private readonly List<Action<Context>> m_commands = new List<Action<Context>>();
 
-        public string name { get; set; } = string.Empty;
+        public string name { get; set; }
 
         public void Clear()
         {

@@ -4,7 +4,7 @@ namespace UnityEngine
 {
     public static class Gizmos
     {
-        public static Color color { get; set; } = Color.white;
+        public static Color color { get; set; }
 
         public static void DrawLine(Vector3 from, Vector3 to)
         {

@@ -49,24 +49,24 @@ namespace UnityEngine
             SetQualityLevel(index, true);
         }
 
-        public static int vSyncCount { get; set; } = 1;
+        public static int vSyncCount { get; set; }
 
-        public static int pixelLightCount { get; set; } = 4;
+        public static int pixelLightCount { get; set; }
 
         public static int masterTextureLimit { get; set; }
 
-        public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
+        public static AnisotropicFiltering anisotropicFiltering { get; set; }
 
-        public static bool realtimeReflectionProbes { get; set; } = true;
+        public static bool realtimeReflectionProbes { get; set; }
 
-        public static float lodBias { get; set; } = 1.0f;
+        public static float lodBias { get; set; }
 
-        public static int particleRaycastBudget { get; set; } = 256;
+        public static int particleRaycastBudget { get; set; }
 
-        public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.Medium;
+        public static ShadowResolution shadowResolution { get; set; }
 
-        public static float shadowDistance { get; set; } = 40.0f;
+        public static float shadowDistance { get; set; }
 
-        public static int shadowCascades { get; set; } = 2;
+        public static int shadowCascades { get; set; }
     }
 }

@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public bool receiveShadows { get; set; } = true;
 
-        public bool motionVectors { get; set; } = true;
+        public bool motionVectors { get; set; }
 
         public int sortingOrder { get; set; }
 

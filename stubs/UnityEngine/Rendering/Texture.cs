@@ -16,7 +16,7 @@ namespace UnityEngine
             get { return m_height; }
         }
 
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public FilterMode filterMode { get; set; }
 
         public TextureWrapMode wrapMode { get; set; }
     }
