@@ -39,7 +39,7 @@ namespace UnityEngine
             {
                 if (m_material == null)
                 {
-                    m_material = new PhysicMaterial(m_sharedMaterial != null ? m_sharedMaterial.name + " (Instance)" : "Default (Instance)");
+                    m_material = new PhysicMaterial();
                     if (m_sharedMaterial != null)
                     {
                         m_material.dynamicFriction = m_sharedMaterial.dynamicFriction;

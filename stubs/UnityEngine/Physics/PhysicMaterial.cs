@@ -4,16 +4,6 @@ namespace UnityEngine
 {
     public class PhysicMaterial : Object
     {
-        public PhysicMaterial()
-        {
-            dynamicFriction = 0.6f;
-        }
-
-        public PhysicMaterial(string name) : this()
-        {
-            this.name = name;
-        }
-
         public float dynamicFriction { get; set; }
 
         public float bounciness { get; set; }

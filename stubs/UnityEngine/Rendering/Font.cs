@@ -35,7 +35,7 @@ namespace UnityEngine
             {
                 if (m_material == null)
                 {
-                    m_material = new Material(Shader.Find("GUI/Text Shader"));
+                    m_material = new Material((Shader)null);
                     m_material.name = name;
                 }
                 return m_material;

@@ -36,7 +36,7 @@ namespace UnityEngine
         internal Mesh Copy()
         {
             Mesh copy = new Mesh();
-            copy.name = name + " Instance";
+            copy.name = name;
             copy.m_vertices = (Vector3[])m_vertices.Clone();
             copy.m_uv = (Vector2[])m_uv.Clone();
             copy.m_colors = (Color[])m_colors.Clone();

@@ -75,7 +75,6 @@ namespace UnityEngine
             }
             RenderTexture texture = new RenderTexture(width, height, depthBuffer, format, readWrite, antiAliasing);
             texture.m_temporary = true;
-            texture.name = "TempBuffer " + texture.GetInstanceID() + " " + width + "x" + height;
             return texture;
         }
 

@@ -93,7 +93,6 @@ namespace UnityEngine
             if (shared == null || m_instanced[index])
                 return shared;
             Material copy = new Material(shared);
-            copy.name = shared.name + " (Instance)";
             m_sharedMaterials[index] = copy;
             m_instanced[index] = true;
             return copy;
