@@ -10,34 +10,17 @@ namespace UnityEngine
     {
         private const float c_duration = 5.0f;
         private const float c_startLifetime = 5.0f;
-        private const int c_maxParticles = 1000;
 
         /// <summary>Overrides for the particles of one Emit call.</summary>
         public struct EmitParams
         {
-            internal bool m_PositionSet;
-            internal Vector3 m_Position;
-
-            public Vector3 position
-            {
-                get { return m_Position; }
-                set
-                {
-                    m_Position = value;
-                    m_PositionSet = true;
-                }
-            }
+            public Vector3 position { get; set; }
 
             public bool applyShapeToPosition { get; set; }
         }
 
-        private struct Particle
-        {
-            public float m_birth;
-            public Vector3 m_position;
-        }
-
-        private readonly List<Particle> m_particles = new List<Particle>();
+        /// <summary>When each live particle was born.</summary>
+        private readonly List<float> m_particles = new List<float>();
         private bool m_playing;
         private float m_playStart;
 
@@ -54,7 +37,7 @@ namespace UnityEngine
         private int LiveParticles()
         {
             float now = Time.time;
-            m_particles.RemoveAll(p => now - p.m_birth >= c_startLifetime);
+            m_particles.RemoveAll(birth => now - birth >= c_startLifetime);
             return m_particles.Count;
         }
 
@@ -127,13 +110,8 @@ namespace UnityEngine
         public void Emit(EmitParams emitParams, int count)
         {
             LiveParticles();
-            for (int i = 0; i < count && m_particles.Count < c_maxParticles; i++)
-            {
-                Particle particle = new Particle();
-                particle.m_birth = Time.time;
-                particle.m_position = emitParams.m_PositionSet ? emitParams.m_Position : transform.position;
-                m_particles.Add(particle);
-            }
+            for (int i = 0; i < count; i++)
+                m_particles.Add(Time.time);
         }
     }
 }

@@ -8,8 +8,6 @@ namespace UnityEngine
         private Vector3 m_velocity;
         private Vector3 m_angularVelocity;
         private float m_mass = 1.0f;
-        private bool m_hasCenterOfMass;
-        private Vector3 m_centerOfMass;
         private Vector3 m_inertiaTensor = Vector3.one;
         private bool m_sleeping;
 
@@ -50,11 +48,7 @@ namespace UnityEngine
         public float maxDepenetrationVelocity { get; set; }
 
         /// <summary>The centre of mass in local space: the transform's origin unless set.</summary>
-        public Vector3 centerOfMass
-        {
-            get { return m_hasCenterOfMass ? m_centerOfMass : Vector3.zero; }
-            set { m_centerOfMass = value; m_hasCenterOfMass = true; }
-        }
+        public Vector3 centerOfMass { get; set; }
 
         public Vector3 worldCenterOfMass
         {

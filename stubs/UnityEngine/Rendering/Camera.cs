@@ -23,8 +23,6 @@ namespace UnityEngine
         private readonly Dictionary<CameraEvent, List<CommandBuffer>> m_commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
         private bool m_hasProjectionMatrix;
         private Matrix4x4 m_projectionMatrix;
-        private bool m_hasNonJitteredProjectionMatrix;
-        private Matrix4x4 m_nonJitteredProjectionMatrix;
         private Rect m_rect = new Rect(0.0f, 0.0f, 1.0f, 1.0f);
 
         public float fieldOfView { get; set; } = 60.0f;
@@ -149,19 +147,9 @@ namespace UnityEngine
         public void ResetProjectionMatrix()
         {
             m_hasProjectionMatrix = false;
-            m_hasNonJitteredProjectionMatrix = false;
         }
 
-        /// <summary>The projection without a jitter: the one set here, else the projection.</summary>
-        public Matrix4x4 nonJitteredProjectionMatrix
-        {
-            get { return m_hasNonJitteredProjectionMatrix ? m_nonJitteredProjectionMatrix : projectionMatrix; }
-            set
-            {
-                m_nonJitteredProjectionMatrix = value;
-                m_hasNonJitteredProjectionMatrix = true;
-            }
-        }
+        public Matrix4x4 nonJitteredProjectionMatrix { get; set; }
 
         /// <summary>World to view space: the camera looks down its negative z, as in the engine.</summary>
         public Matrix4x4 worldToCameraMatrix

@@ -1,21 +1,13 @@
 // Stand-in for the engine's Graphics: blits, render targets and immediate mesh draws. Plain: there
-// is no GPU; a blit makes its destination the active target and hands its source to the material
-// as _MainTex, as the engine does; a draw goes to the active target and leaves nothing to read.
+// is no GPU; a blit makes its destination the active target; a draw goes to the active target and
+// leaves nothing to read.
 namespace UnityEngine
 {
     public static class Graphics
     {
-        private static readonly int s_mainTexId = Shader.PropertyToID("_MainTex");
-
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {
             RenderTexture.active = dest;
-            if (mat != null)
-            {
-                if (source != null)
-                    mat.SetTexture(s_mainTexId, source);
-                mat.SetPass(pass < 0 ? 0 : pass);
-            }
         }
 
         public static void Blit(Texture source, RenderTexture dest, Material mat)

@@ -14,7 +14,6 @@ namespace UnityEngine
         private readonly HashSet<string> m_keywords = new HashSet<string>();
         private readonly Dictionary<string, string> m_tags = new Dictionary<string, string>();
         private Shader m_shader;
-        private int m_renderQueue = -1;
 
         public Material(Shader shader)
         {
@@ -41,19 +40,14 @@ namespace UnityEngine
             set { m_properties.SetTextureOffset(s_mainTexId, value); }
         }
 
-        /// <summary>The material's own queue if set, else its shader's.</summary>
-        public int renderQueue
-        {
-            get { return m_renderQueue >= 0 || m_shader == null ? m_renderQueue : m_shader.renderQueue; }
-            set { m_renderQueue = value; }
-        }
+        public int renderQueue { get; set; }
 
         private void CopyPropertiesFromMaterial(Material mat)
         {
             m_properties.CopyFrom(mat.m_properties);
             m_keywords.Clear();
             m_keywords.UnionWith(mat.m_keywords);
-            m_renderQueue = mat.m_renderQueue;
+            renderQueue = mat.renderQueue;
             m_tags.Clear();
             foreach (KeyValuePair<string, string> tag in mat.m_tags)
                 m_tags[tag.Key] = tag.Value;

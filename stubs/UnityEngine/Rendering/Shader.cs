@@ -22,8 +22,6 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public int renderQueue { get; set; } = 2000;
-
         /// <summary>The shader of that name, made blank on first use; null for no name.</summary>
         public static Shader Find(string name)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private Color[] m_pixels;
-        private byte[] m_rawData;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
@@ -58,80 +57,36 @@ namespace UnityEngine
             return Color.Lerp(bottom, top, fy);
         }
 
-        private void SetPixels(Color[] colors)
-        {
-            Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length));
-            m_rawData = null;
-        }
-
         public void SetPixels32(Color32[] colors)
         {
-            SetPixels(Array.ConvertAll(colors, c => (Color)c));
+            Array.Copy(Array.ConvertAll(colors, c => (Color)c), m_pixels, Math.Min(colors.Length, m_pixels.Length));
         }
 
         public void Apply()
         {
         }
 
-        private int BytesPerPixel
-        {
-            get
-            {
-                switch (format)
-                {
-                    case TextureFormat.Alpha8:
-                    case TextureFormat.R8:
-                        return 1;
-                    case TextureFormat.RGB24:
-                        return 3;
-                    default:
-                        return 4;
-                }
-            }
-        }
-
-        /// <summary>The pixels as bytes in the texture's format (or the raw data last loaded).</summary>
+        /// <summary>The pixels as bytes in the texture's format: ARGB32, else RGBA32.</summary>
         public byte[] GetRawTextureData()
         {
-            if (m_rawData != null)
-                return (byte[])m_rawData.Clone();
-            int size = BytesPerPixel;
-            byte[] data = new byte[m_pixels.Length * size];
+            byte[] data = new byte[m_pixels.Length * 4];
             for (int i = 0; i < m_pixels.Length; i++)
             {
                 Color32 c = m_pixels[i];
-                int o = i * size;
-                switch (format)
+                int o = i * 4;
+                if (format == TextureFormat.ARGB32)
                 {
-                    case TextureFormat.Alpha8:
-                        data[o] = c.a;
-                        break;
-                    case TextureFormat.R8:
-                        data[o] = c.r;
-                        break;
-                    case TextureFormat.RGB24:
-                        data[o] = c.r;
-                        data[o + 1] = c.g;
-                        data[o + 2] = c.b;
-                        break;
-                    case TextureFormat.ARGB32:
-                        data[o] = c.a;
-                        data[o + 1] = c.r;
-                        data[o + 2] = c.g;
-                        data[o + 3] = c.b;
-                        break;
-                    case TextureFormat.BGRA32:
-                        data[o] = c.b;
-                        data[o + 1] = c.g;
-                        data[o + 2] = c.r;
-                        data[o + 3] = c.a;
-                        break;
-                    default:
-                        data[o] = c.r;
-                        data[o + 1] = c.g;
-                        data[o + 2] = c.b;
-                        data[o + 3] = c.a;
-                        break;
+                    data[o] = c.a;
+                    data[o + 1] = c.r;
+                    data[o + 2] = c.g;
+                    data[o + 3] = c.b;
+                }
+                else
+                {
+                    data[o] = c.r;
+                    data[o + 1] = c.g;
+                    data[o + 2] = c.b;
+                    data[o + 3] = c.a;
                 }
             }
             return data;
@@ -140,35 +95,14 @@ namespace UnityEngine
         /// <summary>Fills the pixels from bytes in the texture's format.</summary>
         public void LoadRawTextureData(byte[] data)
         {
-            int size = BytesPerPixel;
-            for (int i = 0; i < m_pixels.Length && (i + 1) * size <= data.Length; i++)
+            for (int i = 0; i < m_pixels.Length && (i + 1) * 4 <= data.Length; i++)
             {
-                int o = i * size;
-                Color32 c;
-                switch (format)
-                {
-                    case TextureFormat.Alpha8:
-                        c = new Color32(255, 255, 255, data[o]);
-                        break;
-                    case TextureFormat.R8:
-                        c = new Color32(data[o], 0, 0, 255);
-                        break;
-                    case TextureFormat.RGB24:
-                        c = new Color32(data[o], data[o + 1], data[o + 2], 255);
-                        break;
-                    case TextureFormat.ARGB32:
-                        c = new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]);
-                        break;
-                    case TextureFormat.BGRA32:
-                        c = new Color32(data[o + 2], data[o + 1], data[o], data[o + 3]);
-                        break;
-                    default:
-                        c = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]);
-                        break;
-                }
-                m_pixels[i] = c;
+                int o = i * 4;
+                if (format == TextureFormat.ARGB32)
+                    m_pixels[i] = new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]);
+                else
+                    m_pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]);
             }
-            m_rawData = (byte[])data.Clone();
         }
     }
 }

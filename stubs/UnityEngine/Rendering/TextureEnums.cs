@@ -15,12 +15,8 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
         RGBA32 = 4,
-        ARGB32 = 5,
-        BGRA32 = 14,
-        R8 = 63
+        ARGB32 = 5
     }
 
     public enum RenderTextureFormat
