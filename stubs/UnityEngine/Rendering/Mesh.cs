@@ -130,8 +130,6 @@ namespace UnityEngine
 
         public void SetTriangles(int[] triangles, int submesh)
         {
-            if (submesh < 0)
-                throw new ArgumentOutOfRangeException("submesh");
             subMeshCount = Math.Max(subMeshCount, submesh + 1);
             m_subMeshes[submesh] = (int[])triangles.Clone();
             RecalculateBounds();

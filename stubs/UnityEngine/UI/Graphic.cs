@@ -32,13 +32,7 @@ namespace UnityEngine.UI
 
         public CanvasRenderer canvasRenderer
         {
-            get
-            {
-                CanvasRenderer renderer = GetComponent<CanvasRenderer>();
-                if (renderer == null)
-                    renderer = gameObject.AddComponent<CanvasRenderer>();
-                return renderer;
-            }
+            get { return GetComponent<CanvasRenderer>(); }
         }
 
         // Nothing is drawn, so there is no geometry or layout to rebuild when an element changes.
@@ -65,8 +59,7 @@ namespace UnityEngine.UI
             Color start = renderer.GetColor();
             if (!useAlpha)
                 targetColor.a = start.a;
-            if (m_ColorTween != null && ReferenceEquals(m_ColorTween.m_owner, this))
-                StopCoroutine(m_ColorTween);
+            StopCoroutine(m_ColorTween);
             m_ColorTween = null;
             if (start == targetColor)
                 return;
