@@ -4,7 +4,6 @@
 // is of area 0 ("Walkable", mask bit 1). Paths are straight where the surface holds all the way,
 // else they go by one usable OffMeshLink; otherwise they stop where the surface ends.
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -41,17 +40,6 @@ namespace UnityEngine
                     surface.m_ground.Add(shape);
             }
             return surface;
-        }
-
-        private static List<OffMeshLink> Links()
-        {
-            List<OffMeshLink> links = new List<OffMeshLink>();
-            foreach (SceneData scene in SceneManager.LoadedScenes())
-            {
-                foreach (GameObject root in scene.m_roots.ToArray())
-                    links.AddRange(root.GetComponentsInChildren<OffMeshLink>());
-            }
-            return links;
         }
 
         /// <summary>The walkable point straight below or above the given point, within reach; false if none.</summary>
@@ -193,7 +181,7 @@ namespace UnityEngine
             Vector3 reached = last;
             if (targetOnMesh)
             {
-                foreach (OffMeshLink link in Links())
+                foreach (OffMeshLink link in Object.FindObjectsOfType<OffMeshLink>())
                 {
                     if (!link.IsUsable)
                         continue;

@@ -4,7 +4,6 @@
 // overlap. There is no simulation: bodies move only as the code moves them.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -32,18 +31,8 @@ namespace UnityEngine
         /// <summary>The live colliders of the loaded scenes.</summary>
         internal static List<Collider> LiveColliders()
         {
-            List<Collider> colliders = new List<Collider>();
-            foreach (SceneData scene in SceneManager.LoadedScenes())
-            {
-                foreach (GameObject root in scene.m_roots.ToArray())
-                {
-                    foreach (Collider collider in root.GetComponentsInChildren<Collider>())
-                    {
-                        if (collider.IsLive)
-                            colliders.Add(collider);
-                    }
-                }
-            }
+            List<Collider> colliders = new List<Collider>(Object.FindObjectsOfType<Collider>());
+            colliders.RemoveAll(collider => !collider.IsLive);
             return colliders;
         }
 

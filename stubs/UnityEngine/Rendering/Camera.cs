@@ -7,7 +7,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.Rendering;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -61,18 +60,8 @@ namespace UnityEngine
         {
             get
             {
-                List<Camera> cameras = new List<Camera>();
-                foreach (SceneData scene in SceneManager.LoadedScenes())
-                {
-                    foreach (GameObject root in scene.m_roots.ToArray())
-                    {
-                        foreach (Camera camera in root.GetComponentsInChildren<Camera>())
-                        {
-                            if (camera.isActiveAndEnabled)
-                                cameras.Add(camera);
-                        }
-                    }
-                }
+                List<Camera> cameras = new List<Camera>(FindObjectsOfType<Camera>());
+                cameras.RemoveAll(camera => !camera.isActiveAndEnabled);
                 // A stable sort keeps the scene order for cameras of equal depth.
                 List<KeyValuePair<int, Camera>> ordered = new List<KeyValuePair<int, Camera>>();
                 for (int i = 0; i < cameras.Count; i++)
