@@ -1,4 +1,4 @@
-// Stand-in for the engine's AnimationClip: a named clip asset with a length and frame rate. Plain:
+// Stand-in for the engine's AnimationClip: a named clip asset with a length and a wrap mode. Plain:
 // a clip holds no curves here (clip assets are not loaded), so sampling it moves nothing.
 namespace UnityEngine
 {

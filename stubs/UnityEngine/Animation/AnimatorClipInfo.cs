@@ -1,4 +1,4 @@
-// Stand-in for the engine's AnimatorClipInfo: a clip that an Animator state plays, with its weight.
+// Stand-in for the engine's AnimatorClipInfo: a clip that an Animator state plays.
 namespace UnityEngine
 {
     public struct AnimatorClipInfo

@@ -1,7 +1,7 @@
 // Stand-in for the engine's ParticleSystem. Plain: nothing is drawn; the system keeps its settings,
 // whether it plays, and the particles it emitted (when each was born and how long it lives), and
 // answers IsAlive from them and the scaled game time. As in the engine, a system plays for 5
-// seconds (or on, when it loops) and a particle lives 5 seconds unless its emission says otherwise.
+// seconds (or on, when it loops) and a particle lives 5 seconds.
 using System.Collections.Generic;
 
 namespace UnityEngine

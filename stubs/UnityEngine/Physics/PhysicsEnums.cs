@@ -1,5 +1,5 @@
 // Stand-in for the engine's physics enums: how a force is applied, whether queries see triggers,
-// and the rigidbody's interpolation, collision detection and constraint settings.
+// and the rigidbody's interpolation and collision detection settings.
 namespace UnityEngine
 {
     public enum ForceMode

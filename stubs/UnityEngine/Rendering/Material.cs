@@ -1,6 +1,6 @@
 // Stand-in for the engine's Material: a shader and the property values given to it. Plain: it keeps
 // its colours, floats, vectors, matrices, textures and keywords by name, and answers its colours
-// and floats from them.
+// from them.
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,6 +1,5 @@
 // Stand-in for the engine's RenderTexture: a texture that cameras and blits draw into. Plain: there
-// is no GPU; it keeps its description and the colour it was last cleared to; temporary ones come
-// from a pool and go back to it.
+// is no GPU; it keeps its description; temporary ones come from a pool and go back to it.
 using System.Collections.Generic;
 
 namespace UnityEngine

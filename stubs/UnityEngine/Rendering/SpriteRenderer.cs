@@ -1,5 +1,5 @@
-// Stand-in for the engine's SpriteRenderer: draws a sprite in the world. Plain: it keeps its sprite,
-// tint and flips.
+// Stand-in for the engine's SpriteRenderer: draws a sprite in the world. Plain: it keeps its sprite
+// and gives its bounds.
 namespace UnityEngine
 {
     public sealed class SpriteRenderer : Renderer
