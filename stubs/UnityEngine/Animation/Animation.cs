@@ -1,7 +1,6 @@
 // Stand-in for the engine's legacy Animation component and its AnimationState. Plain: it keeps its
 // clips by name; a state plays by the scaled game time from when it was started (or its time was
-// set), and stops at the end of its clip unless it loops. Clips carry no curves here, so sampling
-// moves nothing.
+// set), and stops at the end of its clip. Clips carry no curves here, so sampling moves nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,7 +16,6 @@ namespace UnityEngine
             this.clip = clip;
             this.name = name;
             speed = 1.0f;
-            wrapMode = clip != null ? clip.wrapMode : WrapMode.Default;
         }
 
         public AnimationClip clip { get; private set; }
@@ -27,8 +25,6 @@ namespace UnityEngine
         public float speed { get; set; }
 
         public float weight { get; set; }
-
-        public WrapMode wrapMode { get; set; }
 
         public float length
         {
@@ -59,17 +55,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>True while enabled and not yet past the end of a clip that does not loop.</summary>
+        /// <summary>True while enabled and not yet past the end of its clip.</summary>
         internal bool IsPlaying
         {
-            get
-            {
-                if (!m_running)
-                    return false;
-                if (wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong || wrapMode == WrapMode.ClampForever)
-                    return true;
-                return time < length;
-            }
+            get { return m_running && time < length; }
         }
     }
 

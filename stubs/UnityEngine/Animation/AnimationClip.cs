@@ -9,8 +9,6 @@ namespace UnityEngine
 
         public bool legacy { get; set; }
 
-        public WrapMode wrapMode { get; set; }
-
         /// <summary>Poses the object as the clip has it at the given time; a clip without curves leaves it as it is.</summary>
         public void SampleAnimation(GameObject go, float time)
         {

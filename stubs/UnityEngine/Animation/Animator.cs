@@ -223,7 +223,7 @@ namespace UnityEngine
                 state.m_entered = false;
             }
             if (!float.IsNegativeInfinity(normalizedTime))
-                state.m_time = normalizedTime * Info(state).length;
+                state.m_time = normalizedTime * Info(state).m_Length;
             else if (!sameState)
                 state.m_time = 0.0f;
             if (!state.m_entered)

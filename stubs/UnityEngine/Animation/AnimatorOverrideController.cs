@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public sealed class AnimationClipPair
     {
-        public AnimationClip originalClip;
         public AnimationClip overrideClip;
     }
 
@@ -22,7 +21,6 @@ namespace UnityEngine
                 for (int i = 0; i < originals.Length; i++)
                 {
                     pairs[i] = new AnimationClipPair();
-                    pairs[i].originalClip = originals[i];
                     pairs[i].overrideClip = originals[i];
                 }
                 return pairs;

@@ -30,11 +30,6 @@ namespace UnityEngine
             get { return m_NormalizedTime; }
         }
 
-        public float length
-        {
-            get { return m_Length; }
-        }
-
         public float speed
         {
             get { return m_Speed; }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's CapsuleCollider: a capsule along a local axis (0 = x, 1 = y, 2 = z).
+// Stand-in for the engine's CapsuleCollider: a capsule along its local y axis, the only one the code uses.
 namespace UnityEngine
 {
     public class CapsuleCollider : Collider
@@ -9,24 +9,13 @@ namespace UnityEngine
 
         public float height { get; set; } = 2.0f;
 
-        public int direction { get; set; } = 1;
-
         internal override PhysicsShape GetShape()
         {
             Vector3 scale = AbsScale(transform.lossyScale);
-            Vector3 axis = Vector3.zero;
-            axis[direction] = 1.0f;
-            float axisScale = scale[direction];
-            float radiusScale = 0.0f;
-            for (int i = 0; i < 3; i++)
-            {
-                if (i != direction)
-                    radiusScale = Mathf.Max(radiusScale, scale[i]);
-            }
-            float worldRadius = Mathf.Abs(radius) * radiusScale;
-            float half = Mathf.Max(0.0f, Mathf.Abs(height) * axisScale * 0.5f - worldRadius);
+            float worldRadius = Mathf.Abs(radius) * Mathf.Max(scale.x, scale.z);
+            float half = Mathf.Max(0.0f, Mathf.Abs(height) * scale.y * 0.5f - worldRadius);
             Vector3 worldCenter = transform.TransformPoint(center);
-            Vector3 worldAxis = transform.rotation * axis;
+            Vector3 worldAxis = transform.rotation * Vector3.up;
             return PhysicsShape.Capsule(worldCenter - worldAxis * half, worldCenter + worldAxis * half, worldRadius);
         }
     }

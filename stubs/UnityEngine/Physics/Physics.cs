@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0.0f, -9.81f, 0.0f);
 
-        public static bool queriesHitTriggers { get; set; } = true;
-
         #region The world
 
         /// <summary>The live colliders of the loaded scenes.</summary>
@@ -40,11 +38,7 @@ namespace UnityEngine
         {
             if ((layerMask & (1 << collider.gameObject.layer)) == 0)
                 return false;
-            if (!collider.isTrigger)
-                return true;
-            if (queryTriggerInteraction == QueryTriggerInteraction.UseGlobal)
-                return queriesHitTriggers;
-            return queryTriggerInteraction == QueryTriggerInteraction.Collide;
+            return !collider.isTrigger || queryTriggerInteraction != QueryTriggerInteraction.Ignore;
         }
 
         private static long PairKey(Collider a, Collider b)

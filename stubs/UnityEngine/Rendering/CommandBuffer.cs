@@ -155,14 +155,9 @@ namespace UnityEngine.Rendering
                 SetRenderTarget(colors[0]);
         }
 
+        /// <summary>Queues a mesh draw; with nothing to draw on, it is let go.</summary>
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass)
         {
-            m_commands.Add(context =>
-            {
-                if (material != null)
-                    material.SetPass(shaderPass < 0 ? 0 : shaderPass);
-                Graphics.DrawMeshNow(mesh, matrix, submeshIndex);
-            });
         }
 
         public void SetGlobalFloat(string name, float value)

@@ -35,10 +35,6 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex)
-        {
-        }
-
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix)
         {
         }

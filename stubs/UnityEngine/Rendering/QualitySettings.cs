@@ -37,16 +37,11 @@ namespace UnityEngine
             return s_level;
         }
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+        public static void SetQualityLevel(int index)
         {
             if (index < 0 || index >= s_names.Length)
                 return;
             s_level = index;
-        }
-
-        public static void SetQualityLevel(int index)
-        {
-            SetQualityLevel(index, true);
         }
 
         public static int vSyncCount { get; set; }

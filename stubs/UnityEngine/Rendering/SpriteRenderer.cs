@@ -1,15 +1,8 @@
-// Stand-in for the engine's SpriteRenderer: draws a sprite in the world. Plain: it keeps its sprite
-// and gives its bounds.
+// Stand-in for the engine's SpriteRenderer: draws a sprite in the world. Plain: nothing draws; it
+// keeps a renderer's settings.
 namespace UnityEngine
 {
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
-
-        internal override bool GetLocalBounds(out Bounds bounds)
-        {
-            bounds = sprite != null ? sprite.bounds : new Bounds();
-            return sprite != null;
-        }
     }
 }
