@@ -85,8 +85,6 @@ namespace UnityEngine.Rendering
                 return temporary;
             if (target.m_nameID >= 0)
                 return Shader.GetGlobalTexture(target.m_nameID);
-            if (target.m_type == BuiltinRenderTextureType.CurrentActive)
-                return RenderTexture.active;
             if (target.m_type == BuiltinRenderTextureType.CameraTarget && context.m_camera != null)
                 return context.m_camera.targetTexture;
             return null;

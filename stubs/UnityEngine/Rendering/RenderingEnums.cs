@@ -10,7 +10,6 @@ namespace UnityEngine.Rendering
     public enum BuiltinRenderTextureType
     {
         None = 0,
-        CurrentActive = 1,
         CameraTarget = 2,
         GBuffer0 = 10
     }
