@@ -4,7 +4,6 @@
 // overlap. There is no simulation: bodies move only as the code moves them.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -25,25 +24,13 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0.0f, -9.81f, 0.0f);
 
-        public static bool queriesHitTriggers { get; set; } = true;
-
         #region The world
 
         /// <summary>The live colliders of the loaded scenes.</summary>
         internal static List<Collider> LiveColliders()
         {
-            List<Collider> colliders = new List<Collider>();
-            foreach (SceneData scene in SceneManager.LoadedScenes())
-            {
-                foreach (GameObject root in scene.m_roots.ToArray())
-                {
-                    foreach (Collider collider in root.GetComponentsInChildren<Collider>())
-                    {
-                        if (collider.IsLive)
-                            colliders.Add(collider);
-                    }
-                }
-            }
+            List<Collider> colliders = new List<Collider>(Object.FindObjectsOfType<Collider>());
+            colliders.RemoveAll(collider => !collider.IsLive);
             return colliders;
         }
 
@@ -51,11 +38,7 @@ namespace UnityEngine
         {
             if ((layerMask & (1 << collider.gameObject.layer)) == 0)
                 return false;
-            if (!collider.isTrigger)
-                return true;
-            if (queryTriggerInteraction == QueryTriggerInteraction.UseGlobal)
-                return queriesHitTriggers;
-            return queryTriggerInteraction == QueryTriggerInteraction.Collide;
+            return !collider.isTrigger || queryTriggerInteraction != QueryTriggerInteraction.Ignore;
         }
 
         private static long PairKey(Collider a, Collider b)

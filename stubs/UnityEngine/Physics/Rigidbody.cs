@@ -8,8 +8,6 @@ namespace UnityEngine
         private Vector3 m_velocity;
         private Vector3 m_angularVelocity;
         private float m_mass = 1.0f;
-        private bool m_hasCenterOfMass;
-        private Vector3 m_centerOfMass;
         private Vector3 m_inertiaTensor = Vector3.one;
         private bool m_sleeping;
 
@@ -33,9 +31,9 @@ namespace UnityEngine
 
         public float drag { get; set; }
 
-        public float angularDrag { get; set; } = 0.05f;
+        public float angularDrag { get; set; }
 
-        public bool useGravity { get; set; } = true;
+        public bool useGravity { get; set; }
 
         public bool isKinematic { get; set; }
 
@@ -43,18 +41,14 @@ namespace UnityEngine
 
         public RigidbodyInterpolation interpolation { get; set; }
 
-        public CollisionDetectionMode collisionDetectionMode { get; set; } = CollisionDetectionMode.Discrete;
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
 
         public float maxAngularVelocity { get; set; } = 7.0f;
 
-        public float maxDepenetrationVelocity { get; set; } = 1e32f;
+        public float maxDepenetrationVelocity { get; set; }
 
         /// <summary>The centre of mass in local space: the transform's origin unless set.</summary>
-        public Vector3 centerOfMass
-        {
-            get { return m_hasCenterOfMass ? m_centerOfMass : Vector3.zero; }
-            set { m_centerOfMass = value; m_hasCenterOfMass = true; }
-        }
+        public Vector3 centerOfMass { get; set; }
 
         public Vector3 worldCenterOfMass
         {

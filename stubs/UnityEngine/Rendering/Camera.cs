@@ -7,7 +7,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.Rendering;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -23,8 +22,6 @@ namespace UnityEngine
         private readonly Dictionary<CameraEvent, List<CommandBuffer>> m_commandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
         private bool m_hasProjectionMatrix;
         private Matrix4x4 m_projectionMatrix;
-        private bool m_hasNonJitteredProjectionMatrix;
-        private Matrix4x4 m_nonJitteredProjectionMatrix;
         private Rect m_rect = new Rect(0.0f, 0.0f, 1.0f, 1.0f);
 
         public float fieldOfView { get; set; } = 60.0f;
@@ -37,15 +34,15 @@ namespace UnityEngine
 
         public int cullingMask { get; set; } = -1;
 
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public CameraClearFlags clearFlags { get; set; }
 
-        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0.0f);
+        public Color backgroundColor { get; set; }
 
-        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
+        public RenderingPath renderingPath { get; set; }
 
         public bool hdr { get; set; }
 
-        public bool useOcclusionCulling { get; set; } = true;
+        public bool useOcclusionCulling { get; set; }
 
         public DepthTextureMode depthTextureMode { get; set; }
 
@@ -63,18 +60,8 @@ namespace UnityEngine
         {
             get
             {
-                List<Camera> cameras = new List<Camera>();
-                foreach (SceneData scene in SceneManager.LoadedScenes())
-                {
-                    foreach (GameObject root in scene.m_roots.ToArray())
-                    {
-                        foreach (Camera camera in root.GetComponentsInChildren<Camera>())
-                        {
-                            if (camera.isActiveAndEnabled)
-                                cameras.Add(camera);
-                        }
-                    }
-                }
+                List<Camera> cameras = new List<Camera>(FindObjectsOfType<Camera>());
+                cameras.RemoveAll(camera => !camera.isActiveAndEnabled);
                 // A stable sort keeps the scene order for cameras of equal depth.
                 List<KeyValuePair<int, Camera>> ordered = new List<KeyValuePair<int, Camera>>();
                 for (int i = 0; i < cameras.Count; i++)
@@ -149,19 +136,9 @@ namespace UnityEngine
         public void ResetProjectionMatrix()
         {
             m_hasProjectionMatrix = false;
-            m_hasNonJitteredProjectionMatrix = false;
         }
 
-        /// <summary>The projection without a jitter: the one set here, else the projection.</summary>
-        public Matrix4x4 nonJitteredProjectionMatrix
-        {
-            get { return m_hasNonJitteredProjectionMatrix ? m_nonJitteredProjectionMatrix : projectionMatrix; }
-            set
-            {
-                m_nonJitteredProjectionMatrix = value;
-                m_hasNonJitteredProjectionMatrix = true;
-            }
-        }
+        public Matrix4x4 nonJitteredProjectionMatrix { get; set; }
 
         /// <summary>World to view space: the camera looks down its negative z, as in the engine.</summary>
         public Matrix4x4 worldToCameraMatrix

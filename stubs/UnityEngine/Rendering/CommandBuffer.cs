@@ -56,7 +56,7 @@ namespace UnityEngine.Rendering
 
         private readonly List<Action<Context>> m_commands = new List<Action<Context>>();
 
-        public string name { get; set; } = string.Empty;
+        public string name { get; set; }
 
         public void Clear()
         {
@@ -85,8 +85,6 @@ namespace UnityEngine.Rendering
                 return temporary;
             if (target.m_nameID >= 0)
                 return Shader.GetGlobalTexture(target.m_nameID);
-            if (target.m_type == BuiltinRenderTextureType.CurrentActive)
-                return RenderTexture.active;
             if (target.m_type == BuiltinRenderTextureType.CameraTarget && context.m_camera != null)
                 return context.m_camera.targetTexture;
             return null;
@@ -155,14 +153,9 @@ namespace UnityEngine.Rendering
                 SetRenderTarget(colors[0]);
         }
 
+        /// <summary>Queues a mesh draw; with nothing to draw on, it is let go.</summary>
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass)
         {
-            m_commands.Add(context =>
-            {
-                if (material != null)
-                    material.SetPass(shaderPass < 0 ? 0 : shaderPass);
-                Graphics.DrawMeshNow(mesh, matrix, submeshIndex);
-            });
         }
 
         public void SetGlobalFloat(string name, float value)

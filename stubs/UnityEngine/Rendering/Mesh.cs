@@ -36,7 +36,7 @@ namespace UnityEngine
         internal Mesh Copy()
         {
             Mesh copy = new Mesh();
-            copy.name = name + " Instance";
+            copy.name = name;
             copy.m_vertices = (Vector3[])m_vertices.Clone();
             copy.m_uv = (Vector2[])m_uv.Clone();
             copy.m_colors = (Color[])m_colors.Clone();
@@ -130,8 +130,6 @@ namespace UnityEngine
 
         public void SetTriangles(int[] triangles, int submesh)
         {
-            if (submesh < 0)
-                throw new ArgumentOutOfRangeException("submesh");
             subMeshCount = Math.Max(subMeshCount, submesh + 1);
             m_subMeshes[submesh] = (int[])triangles.Clone();
             RecalculateBounds();

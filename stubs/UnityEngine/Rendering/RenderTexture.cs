@@ -1,6 +1,5 @@
 // Stand-in for the engine's RenderTexture: a texture that cameras and blits draw into. Plain: there
-// is no GPU; it keeps its description and the colour it was last cleared to; temporary ones come
-// from a pool and go back to it.
+// is no GPU; it keeps its description; temporary ones come from a pool and go back to it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -75,7 +74,6 @@ namespace UnityEngine
             }
             RenderTexture texture = new RenderTexture(width, height, depthBuffer, format, readWrite, antiAliasing);
             texture.m_temporary = true;
-            texture.name = "TempBuffer " + texture.GetInstanceID() + " " + width + "x" + height;
             return texture;
         }
 

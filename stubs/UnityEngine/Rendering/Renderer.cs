@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public bool receiveShadows { get; set; } = true;
 
-        public bool motionVectors { get; set; } = true;
+        public bool motionVectors { get; set; }
 
         public int sortingOrder { get; set; }
 
@@ -93,7 +93,6 @@ namespace UnityEngine
             if (shared == null || m_instanced[index])
                 return shared;
             Material copy = new Material(shared);
-            copy.name = shared.name + " (Instance)";
             m_sharedMaterials[index] = copy;
             m_instanced[index] = true;
             return copy;
