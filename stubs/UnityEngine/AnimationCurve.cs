@@ -1,19 +1,10 @@
 // Stand-in for the engine's AnimationCurve and Keyframe: keys with in and out tangents, evaluated
-// as cubic Hermite segments, held at the first key's value before it and the last key's after it;
-// and WrapMode, which the animation stand-in's clips take.
+// as cubic Hermite segments, held at the first key's value before it and the last key's after it.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode
-    {
-        Default = 0,
-        Loop = 2,
-        PingPong = 4,
-        ClampForever = 8
-    }
-
     [Serializable]
     public partial struct Keyframe
     {
