@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Engine;
+using Engine.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Game.Tests.TestSupport;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A run of the game from the start, past the store check (the test's own call), with what the
+    /// scenes and asset files that the game loads would hold, built in code: the root scene (as
+    /// the start registers it), the "ui" scene (the ui sounds, the screen fade, and the menu,
+    /// overlay, popup and world scene systems, each with a loading group of every kind listing
+    /// the page scenes added for it), the page scenes, and the GameAssets scene, whose loader
+    /// holds the data assets. The game's own modules load all of it and hand it on. The run ends
+    /// with the test (Dispose): the game quits and the process forgets what it kept of the run.
+    /// </summary>
+    internal sealed class TestGame : IDisposable
+    {
+        private readonly List<(Type system, UiLoadingGroup.ELoadGroup group, string scene)> m_pages = new List<(Type, UiLoadingGroup.ELoadGroup, string)>();
+        private readonly List<ScriptableObject> m_assets = new List<ScriptableObject>();
+        private readonly HashSet<ScriptableObject> m_defaults = new HashSet<ScriptableObject>();
+
+        /// <summary>The errors and exceptions logged since the run started.</summary>
+        public readonly List<string> Errors = new List<string>();
+
+        public TestGame()
+        {
+            EngineLoop.Reset();
+            UnityEngine.Networking.NetworkManager.singleton = null;
+            ForgetEarlierRun();
+            Application.logMessageReceived += KeepError;
+
+            LocalisationProperties localisation = Asset<LocalisationProperties>("Localisation");
+            localisation.LanguagesStrings[(int)Localisation.Languages.English] = "English";
+            localisation.LanguagesStrings[(int)Localisation.Languages.French] = "French";
+            localisation.LanguagesAudioArray[(int)Localisation.Languages.English] = "English(US)";
+            localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
+            localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
+            // The game reads the English language file when its assets load.
+            string english = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_English.lng");
+            if (!File.Exists(english))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(english));
+                File.WriteAllText(english, "");
+            }
+            m_assets.Add(localisation);
+            m_assets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
+            m_assets.Add(Asset<Gameplay.GameModeSpecificProperties>("GameModes"));
+            m_assets.Add(Asset<UI.VideoSettingsProperties>("VideoSettings"));
+            m_assets.Add(Asset<Gameplay.CommonVehicleProperties>("CommonVehicle"));
+            m_assets.Add(Asset<Gameplay.Progression.ProgressionProperties>("Progression"));
+            m_assets.Add(Asset<LapToolProperties>("LapTool"));
+            m_assets.Add(Asset<GameDesign.GDSystemProperties>("GDSystem"));
+            m_assets.Add(Asset<UI.UiProperties>("Ui"));
+            m_assets.Add(Asset<Tutorials.TutorialProperties>("Tutorial"));
+            m_assets.Add(Asset<UI.AIProperties>("AI"));
+            m_assets.Add(Asset<UI.UiAudioEventCache>("UiAudioEvents"));
+            m_defaults.UnionWith(m_assets);
+        }
+
+        private void KeepError(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                Errors.Add(condition + "\n" + stackTrace);
+        }
+
+        /// <summary>
+        /// A data asset as the engine loads it: every field it serializes is filled, none is null.
+        /// </summary>
+        public static T Asset<T>(string name) where T : ScriptableObject
+        {
+            T asset = ScriptableObject.CreateInstance<T>();
+            asset.name = name;
+            FillSerializedFields(asset, 0);
+            return asset;
+        }
+
+        /// <summary>
+        /// The asset of the game assets scene of this type (given or default), so that a test sets
+        /// what its file would hold.
+        /// </summary>
+        public T Get<T>() where T : ScriptableObject
+        {
+            return (T)m_assets.Find(asset => asset is T);
+        }
+
+        /// <summary>
+        /// Adds assets to the game assets scene, in place of a default of the same type; a config
+        /// object goes to Resources, where the game loads it.
+        /// </summary>
+        public TestGame WithAssets(params ScriptableObject[] assets)
+        {
+            foreach (ScriptableObject asset in assets)
+            {
+                if (asset is ConfigObject)
+                {
+                    Resources.Add("Config/" + asset.name, asset);
+                    continue;
+                }
+                m_assets.RemoveAll(existing => existing.GetType() == asset.GetType() && m_defaults.Contains(existing));
+                m_assets.Add(asset);
+            }
+            return this;
+        }
+
+        /// <summary>A page scene, built as its scene file would hold it, in a ui system's group.</summary>
+        public TestGame WithPage(Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)
+        {
+            m_pages.Add((system, group, scene));
+            SceneManager.RegisterScene(scene, build);
+            return this;
+        }
+
+        /// <summary>
+        /// A menu page in the frontend group, as its scene holds it: its serialized fields filled,
+        /// as the engine fills them, then what the test builds.
+        /// </summary>
+        public TestGame WithMenuPage<T>(string scene, Action<T> build = null) where T : MenuPage
+        {
+            return WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, scene, () =>
+            {
+                T page = new GameObject(scene).AddComponent<T>();
+                FillSerializedFields(page, 0);
+                page.m_hasInputEvents = true;
+                if (build != null)
+                    build(page);
+            });
+        }
+
+        /// <summary>
+        /// Registers the scenes and boots the game as the start does, past the store check, then
+        /// runs frames until the condition holds (none: until the frontend is up).
+        /// </summary>
+        public TestGame Start(Func<bool> until = null)
+        {
+            EnginePlayer.RegisterScenes();
+            ScriptableObject[] assets = m_assets.ToArray();
+            SceneManager.RegisterScene("GameAssets", () =>
+            {
+                GameAssetLoaderComponent loader = new GameObject("GameAssets").AddComponent<GameAssetLoaderComponent>();
+                SetSerializedField(loader, "m_assets", assets);
+            });
+            var pages = m_pages.ToArray();
+            SceneManager.RegisterScene("ui", () =>
+            {
+                new GameObject("UiAudio").AddComponent<UiAudio>().m_defaultEvents = new UiAudioEvents();
+                GameObject canvas = new GameObject("FadeCanvas");
+                canvas.AddComponent<Canvas>();
+                GameObject fade = new GameObject("Fade");
+                fade.transform.SetParent(canvas.transform);
+                fade.AddComponent<UnityEngine.UI.Image>();
+                fade.AddComponent<UiFade>();
+                foreach (Type systemType in new[] { typeof(MenuSystem), typeof(OverlaySystem), typeof(PopupSystem), typeof(FrontendWorldSceneSystem) })
+                {
+                    GameObject systemObject = new GameObject(systemType.Name);
+                    systemObject.AddComponent(systemType);
+                    foreach (UiLoadingGroup.ELoadGroup group in Enum.GetValues(typeof(UiLoadingGroup.ELoadGroup)))
+                    {
+                        GameObject groupObject = new GameObject(group.ToString());
+                        groupObject.transform.SetParent(systemObject.transform);
+                        UiLoadingGroup loadingGroup = groupObject.AddComponent<UiLoadingGroup>();
+                        SetSerializedField(loadingGroup, "m_loadGroup", group);
+                        foreach (var page in pages)
+                        {
+                            if (page.system == systemType && page.group == group)
+                                loadingGroup.AddScene(page.scene);
+                        }
+                    }
+                }
+            });
+            BootPastStoreCheck(1);
+            RunUntil(until ?? (() => GameStateManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend));
+            return this;
+        }
+
+        /// <summary>Presses a key for a frame and lets it go the next.</summary>
+        public static void Press(KeyCode key)
+        {
+            Input.Press(key);
+            EngineLoop.RunFrame();
+            Input.Release(key);
+            EngineLoop.RunFrame();
+        }
+
+        public void Dispose()
+        {
+            if (GameManager.Instance() != null && EngineLoop.IsRunning)
+            {
+                Application.Quit();
+                EngineLoop.RunFrame();
+            }
+            if (Multiplayer.MMNetworkManager.NetworkSessionActive)
+            {
+                Multiplayer.MMNetworkManager.StopMMNetworkGameSession(true);
+            }
+            Application.logMessageReceived -= KeepError;
+            ForgetEarlierRun();
+        }
+    }
+}
