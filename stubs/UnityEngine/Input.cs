@@ -1,5 +1,6 @@
 // Stand-in for the engine's Input: no device is here, so no key or button is down unless a test
-// presses one through the stand-in's Press and Release, no axis is moved and nothing is typed.
+// presses one through the stand-in's Press and Release, no axis is moved, and nothing is typed
+// unless a test types it through the stand-in's Type: it is the frame's inputString.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,6 +9,7 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
+        private static string s_typed = string.Empty;
 
         /// <summary>Stand-in only: holds a key down from now until Release.</summary>
         public static void Press(KeyCode key)
@@ -22,20 +24,29 @@ namespace UnityEngine
             s_held.Remove(key);
         }
 
+        /// <summary>Stand-in only: types these characters in the coming frame.</summary>
+        public static void Type(string characters)
+        {
+            s_typed += characters;
+        }
+
+        /// <summary>The characters typed this frame.</summary>
         public static string inputString
         {
-            get { return string.Empty; }
+            get { return s_typed; }
         }
 
         internal static void EndFrame()
         {
             s_down.Clear();
+            s_typed = string.Empty;
         }
 
         internal static void Reset()
         {
             s_held.Clear();
             s_down.Clear();
+            s_typed = string.Empty;
         }
 
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
