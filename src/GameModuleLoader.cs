@@ -45,6 +45,7 @@ internal static class GameModuleLoader
 
         // Online
         gm.Register(new NetworkStateController());
+        gm.Register(new NetworkFlooder());
 
         // Game
         gm.Register(new GameInputModule());

@@ -36,5 +36,6 @@ public class GameSubsystemsRegistration
         manager.Register<InactivityChecker>(GameSubsystemGroup.Level);
         manager.Register<FramerateMonitor>(GameSubsystemGroup.Level);
         manager.Register<DeserterTrackingSubsystem>(GameSubsystemGroup.Level);
+        manager.Register<NetStatsLogger>(GameSubsystemGroup.NetworkedLevel);
     }
 }

@@ -36,6 +36,8 @@ namespace Engine
 			gameManager.Register(new EngineUiModule());
 			gameManager.Register(new Localisation());
 			gameManager.Register(new AudioSystem());
+			gameManager.Register(new Console());
+			gameManager.Register(new LiveLinkModule());
 
 			gameManager.Register(new ConfigContext());
 		}

@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Engine;
+using Engine.UI;
+using Multiplayer;
+using Player;
+using UI;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+using static Game.Tests.TestSupport;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The developer tools on the booted game: the console opened with the backquote key and its
+    /// typed commands, LiveLink's web server that runs them, the network flooder sending its
+    /// messages from the host to a peer, and the stats logger of the networked level.
+    /// </summary>
+    [Collection("Engine")]
+    public class DevToolsTests
+    {
+        /// <summary>
+        /// Starts the run until its frontend is up: the game state manager of an earlier run in
+        /// this process is forgotten, so that its frontend does not count.
+        /// </summary>
+        private static void Start(TestGame game)
+        {
+            SetStaticField(typeof(GameStateManager), "s_instance", null);
+            game.Start();
+        }
+
+        /// <summary>
+        /// Types a command at the console and sends it with Return.
+        /// </summary>
+        private static void TypeCommand(string command)
+        {
+            Input.Type(command);
+            EngineLoop.RunFrame();
+            TestGame.Press(KeyCode.Return);
+        }
+
+        [Fact]
+        public void TheBackquoteOpensTheConsoleWhereATypedCommandChangesTheLanguage()
+        {
+            // The French language file: its language, its platform, its count, then id and text.
+            string french = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_French.lng");
+            Directory.CreateDirectory(Path.GetDirectoryName(french));
+            using (BinaryWriter writer = new BinaryWriter(File.Create(french)))
+            {
+                writer.Write("French");
+                writer.Write("Win");
+                writer.Write(1);
+                writer.Write("lng_hello");
+                writer.Write("Bonjour");
+            }
+            using (TestGame game = new TestGame())
+            {
+                Start(game);
+                Assert.False(Engine.Console.Instance().IsActive());
+
+                TestGame.Press(KeyCode.BackQuote);
+                Assert.True(Engine.Console.Instance().IsActive());
+                TypeCommand("loc_setlanguage French");
+
+                Assert.Equal(Localisation.Languages.French, Localisation.Instance().LanguagesArray[(int)Localisation.LocalisationType.Text]);
+                Assert.Equal("Bonjour", Localisation.GetTranslation("lng_hello"));
+                Assert.Empty(game.Errors);
+            }
+            File.Delete(french);
+        }
+
+        [Fact]
+        public void LiveLinkRunsAConsoleCommandPostedToItAndAnswersAnUnknownCommandAsSuch()
+        {
+            using (TestGame game = new TestGame())
+            using (HttpClient client = new HttpClient())
+            {
+                Start(game);
+
+                // The command runs on the game's frame, which answers the request.
+                Task<HttpResponseMessage> post = client.PostAsync("http://localhost:8084/console?timemult&2", new StringContent(""));
+                RunUntil(() => post.IsCompleted);
+                Assert.Equal("Time scalar set to 2", post.Result.Content.ReadAsStringAsync().Result);
+                Assert.Equal(2f, Time.timeScale);
+
+                string unknown = client.PostAsync("http://localhost:8084/nothing", new StringContent("")).Result.Content.ReadAsStringAsync().Result;
+                Assert.Equal(LiveLinkModule.HTMLMessage("Unknown command nothing"), unknown);
+            }
+        }
+
+        /// <summary>
+        /// Boots the game with its boot and press start pages, presses start with Return, and hosts
+        /// a game as the network page does: the game lobby opened, then the server started.
+        /// </summary>
+        private static void HostGame(TestGame game)
+        {
+            game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+            {
+                MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
+                FillSerializedFields(boot, 0);
+                boot.m_gameVersionNumber = new GameObject("Version").AddComponent<UiText>();
+                boot.m_serverName = new GameObject("Server").AddComponent<UiText>();
+            })
+            .WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = new GameObject("PressStart"));
+            Start(game);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId);
+            TestGame.Press(KeyCode.Return);
+            RunUntil(() => PersonaManager.Instance().LocalLeadPersona != null);
+
+            GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
+            lobby.ActivateLobby(null);
+            lobby.OpenLobby();
+            MMNetworkManager.StartMMGameServer(Gameplay.ELevelType.Track, false);
+            EngineLoop.RunFrame();
+        }
+
+        [Fact]
+        public void NetfloodTypedAtTheConsoleSendsTheFloodMessagesFromTheHostToAPeer()
+        {
+            using (TestGame game = new TestGame())
+            {
+                HostGame(game);
+                // The peer, another machine of the session, keeps the flood messages it gets: the
+                // command (0, the payload), the channel and the payload, whose byte i is i mod 256.
+                List<(uint command, int channel, byte[] payload)> received = new List<(uint, int, byte[])>();
+                NetworkClient peer = new NetworkClient();
+                peer.RegisterHandler((short)MessageType.NetworkFlooder, netMsg =>
+                {
+                    uint command = netMsg.reader.ReadPackedUInt32();
+                    received.Add((command, netMsg.channelId, netMsg.reader.ReadBytes((int)netMsg.reader.ReadPackedUInt32())));
+                });
+                peer.Configure(MMNetworkManager.HostTopology);
+                peer.Connect("localhost", NetworkManager.singleton.networkPort);
+                EngineLoop.RunFrame();
+                Assert.True(peer.isConnected);
+
+                TestGame.Press(KeyCode.BackQuote);
+                TypeCommand("netflood size 300");
+                TypeCommand("netflood enable reliable");
+                RunUntil(() => received.Count > 0);
+
+                Assert.Equal(0u, received[0].command);
+                Assert.Equal(Channels.DefaultReliable, received[0].channel);
+                Assert.Equal(300, received[0].payload.Length);
+                Assert.Equal(43, received[0].payload[299]);
+            }
+        }
+
+        [Fact]
+        public void TheStatsLoggerOfTheNetworkedLevelWritesItsSamplesWhenTheGroupEnds()
+        {
+            File.Delete("NetStatsClient.log");
+            File.Delete("NetStatsServer.log");
+            using (TestGame game = new TestGame())
+            {
+                HostGame(game);
+                // The networked level's subsystems, as the level state starts and ends them.
+                GameSubsystemManager.Instance().InitGroup(GameSubsystemGroup.NetworkedLevel);
+                EngineLoop.RunFrame();
+                Assert.False(File.Exists("NetStatsClient.log"));
+
+                GameSubsystemManager.Instance().DestroyGroup(GameSubsystemGroup.NetworkedLevel);
+
+                string[] client = File.ReadAllLines("NetStatsClient.log");
+                Assert.Equal("nbMessagesOut;nbBufferedMessagesOut;nbBytesOut;nbMessagesIn;nbBytesIn", client[4]);
+                Assert.Equal("0;0;0;0;", client[6]);
+                Assert.True(File.Exists("NetStatsServer.log"));
+                Assert.Empty(game.Errors);
+            }
+            File.Delete("NetStatsClient.log");
+            File.Delete("NetStatsServer.log");
+        }
+    }
+}
