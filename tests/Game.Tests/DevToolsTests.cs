@@ -23,16 +23,6 @@ namespace Game.Tests
     public class DevToolsTests
     {
         /// <summary>
-        /// Starts the run until its frontend is up: the game state manager of an earlier run in
-        /// this process is forgotten, so that its frontend does not count.
-        /// </summary>
-        private static void Start(TestGame game)
-        {
-            SetStaticField(typeof(GameStateManager), "s_instance", null);
-            game.Start();
-        }
-
-        /// <summary>
         /// Types a command at the console and sends it with Return.
         /// </summary>
         private static void TypeCommand(string command)
@@ -58,7 +48,7 @@ namespace Game.Tests
             }
             using (TestGame game = new TestGame())
             {
-                Start(game);
+                game.Start();
                 Assert.False(Engine.Console.Instance().IsActive());
 
                 TestGame.Press(KeyCode.BackQuote);
@@ -78,7 +68,7 @@ namespace Game.Tests
             using (TestGame game = new TestGame())
             using (HttpClient client = new HttpClient())
             {
-                Start(game);
+                game.Start();
 
                 // The command runs on the game's frame, which answers the request.
                 Task<HttpResponseMessage> post = client.PostAsync("http://localhost:8084/console?timemult&2", new StringContent(""));
@@ -105,7 +95,7 @@ namespace Game.Tests
                 boot.m_serverName = new GameObject("Server").AddComponent<UiText>();
             })
             .WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = new GameObject("PressStart"));
-            Start(game);
+            game.Start();
             RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId);
             TestGame.Press(KeyCode.Return);
             RunUntil(() => PersonaManager.Instance().LocalLeadPersona != null);
