@@ -156,7 +156,7 @@ namespace UI
             // Sync up the host on startup for lobby variables that gets reset.
             if (UnityEngine.Networking.NetworkManager.singleton.isNetworkActive && MMNetworkManager.IsHost)
             {
-                DAOGameLobby mpLobbyDAO = null;
+                DAOGameLobby mpLobbyDAO = LevelLoadingContext.Instance().DataManager.GetDAO<DAOGameLobby>();
                 mpLobbyDAO.AiVehicleIndex = 0;
                 mpLobbyDAO.CountdownStarted = false;
                 mpLobbyDAO.CountdownTimer = 0.0f;
@@ -276,7 +276,7 @@ namespace UI
 
                 if (LevelLoadingContext.IsNetworkActive)
                 {
-                    DAOGameLobby daoGameLobby = null;
+                    DAOGameLobby daoGameLobby = LevelLoadingContext.Instance().DataManager.GetDAO<DAOGameLobby>();
                     
                     // The host publishes the countdown and all match settings every frame, so
                     // clients and the context stay in step with the toggles.

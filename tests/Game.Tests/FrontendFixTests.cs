@@ -1,0 +1,125 @@
+using System.IO;
+using Engine;
+using Engine.UI;
+using Player;
+using UI;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.TestSupport;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Frontend jobs run from the start, past the store check: hosting a game from the network
+    /// page, the season prizes page, and the titles the title page lists.
+    /// </summary>
+    [Collection("Engine")]
+    public class FrontendFixTests
+    {
+        /// <summary>
+        /// The English text table of the game's streaming assets, with no entries (TestGame leaves
+        /// an empty file, which the game cannot read).
+        /// </summary>
+        private static TestGame NewGame()
+        {
+            string english = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_English.lng");
+            Directory.CreateDirectory(Path.GetDirectoryName(english));
+            using (BinaryWriter writer = new BinaryWriter(File.Create(english)))
+            {
+                writer.Write("English");
+                writer.Write("Win");
+                writer.Write(0);
+            }
+            return new TestGame();
+        }
+
+        private static GameObject NewChild(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        private static UiText NewText(GameObject parent, string name)
+        {
+            return NewChild(parent, name).AddComponent<UiText>();
+        }
+
+        private static UiListDescription NewList(GameObject parent, string name)
+        {
+            GameObject listObject = NewChild(parent, name);
+            listObject.AddComponent<RectTransform>();
+            UiListDescription list = listObject.AddComponent<UiListDescription>();
+            list.m_listEntries = new ListEntry[0];
+            return list;
+        }
+
+        /// <summary>
+        /// The boot and press start pages, as their scenes hold them.
+        /// </summary>
+        private static TestGame WithStartPages(TestGame game)
+        {
+            return game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                {
+                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
+                    boot.m_gameVersionNumber = NewText(boot.gameObject, "Version");
+                    boot.m_serverName = NewText(boot.gameObject, "Server");
+                })
+                .WithMenuPage<MP_PressStart>("MP_PressStart", page =>
+                {
+                    page.m_objectPressStart = NewChild(page.gameObject, "PressStart");
+                });
+        }
+
+        /// <summary>
+        /// Boots to the press start page and presses start with Return: the lead persona.
+        /// </summary>
+        private static void PressStart()
+        {
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId && MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
+            TestGame.Press(KeyCode.Return);
+            RunUntil(() => PersonaManager.Instance().LocalLeadPersona != null);
+        }
+
+        [Fact]
+        public void HostingARaceFromTheNetworkPageOpensTheTrackLobby()
+        {
+            using (TestGame game = NewGame())
+            {
+                // A race track, as its level setup and properties assets hold it.
+                LevelSetup track = ScriptableObject.CreateInstance<LevelSetup>();
+                track.name = "TestTrack";
+                LevelPropertiesTrack trackProperties = TestGame.Asset<LevelPropertiesTrack>("TestTrack_Properties");
+                SetSerializedField(trackProperties, "m_availableInMaster", true);
+                WithStartPages(game.WithAssets(track, trackProperties))
+                    .WithMenuPage<MP_MainMenu>("MP_MainMenu")
+                    .WithMenuPage<MP_NetworkSelect>("MP_NetworkSelect")
+                    .WithMenuPage<MP_LobbyTrack>("MP_LobbyTrack", page =>
+                    {
+                        page.m_gameModeToggle = NewChild(page.gameObject, "GameMode").AddComponent<UiToggle>();
+                        page.m_levelToggle = NewChild(page.gameObject, "Level").AddComponent<UiToggle>();
+                        page.m_teamsIndicator = NewChild(page.gameObject, "Teams").AddComponent<TeamsIndicator>();
+                        page.m_teamsIndicator.m_teamA = NewList(page.m_teamsIndicator.gameObject, "TeamA");
+                        page.m_teamsIndicator.m_teamB = NewList(page.m_teamsIndicator.gameObject, "TeamB");
+                    })
+                    .Start();
+                PressStart();
+
+                MenuSystem.Instance().Forward(MP_MainMenu.c_pageId);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPage() is MP_MainMenu menu && menu.State == UiPage.EState.eState_On);
+                ((MP_MainMenu)MenuSystem.Instance().GetCurrentPage()).OnNetworkRacePressed();
+                RunUntil(() => MenuSystem.Instance().GetCurrentPage() is MP_NetworkSelect page && page.State == UiPage.EState.eState_On);
+                ((MP_NetworkSelect)MenuSystem.Instance().GetCurrentPage()).HostGame();
+                RunUntil(() => MenuSystem.Instance().GetCurrentPage() is MP_LobbyTrack page && page.State == UiPage.EState.eState_On);
+                EngineLoop.RunFrame();
+
+                // The host publishes the lobby's countdown, not started, with all its time left.
+                Assert.True(Multiplayer.MMNetworkManager.IsHost);
+                Gameplay.DAOGameLobby lobby = LevelLoadingContext.Instance().DataManager.GetDAO<Gameplay.DAOGameLobby>();
+                Assert.False(lobby.CountdownStarted);
+                Assert.Equal(30.0f, lobby.CountdownTimer);
+                Assert.Empty(game.Errors);
+            }
+        }
+    }
+}
