@@ -1021,6 +1021,7 @@ namespace UI
         {
           m_loginDetails = details;
           m_configurationResult = details.GameConfigurationData;
+          OnlineServices.ServerConfiguration.Initialise(details.GameConfigurationData.ServerValues);
           SetServerTime(details.ServerTime);
           Gameplay.Progression.ProgressionSystem.Instance().OnLoginDataReceived(details);
           LevelLoadingContext.Instance().Playlists = details.GameConfigurationData.Playlists;

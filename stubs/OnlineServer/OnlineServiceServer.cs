@@ -80,7 +80,7 @@ namespace OnlineServer
         /// </summary>
         public bool OwnershipConfirmed { get; set; }
 
-        /// <summary>The game configuration handed out at login (playlists, events, divisions).</summary>
+        /// <summary>The game configuration handed out at login (playlists, events, divisions, server values).</summary>
         public XElement Configuration { get; set; }
 
         /// <summary>

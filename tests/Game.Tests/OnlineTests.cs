@@ -76,7 +76,12 @@ namespace Game.Tests
                     new System.Xml.Linq.XElement("Playlists",
                         new System.Xml.Linq.XElement("Playlist",
                             new System.Xml.Linq.XElement("Type", "quick"),
-                            new System.Xml.Linq.XElement("SubType", "race")))));
+                            new System.Xml.Linq.XElement("SubType", "race")))),
+                new System.Xml.Linq.XElement("ServerValues",
+                    new System.Xml.Linq.XElement("Entries",
+                        new System.Xml.Linq.XElement("ServerValue",
+                            new System.Xml.Linq.XElement("Name", "Config_MatchmakingTimeout_Soft"),
+                            new System.Xml.Linq.XElement("Value", "20")))));
 
             LoginDetails received = null;
             bool done = false;
@@ -91,6 +96,9 @@ namespace Game.Tests
             Assert.False(string.IsNullOrEmpty(Account.SessionToken));
             Assert.Equal(received.SessionToken, Account.SessionToken);
             Assert.Equal("race", received.GameConfigurationData.Playlists.Playlists[0].SubType);
+            ServerValue serverValue = Assert.Single(received.GameConfigurationData.ServerValues.Entries);
+            Assert.Equal("Config_MatchmakingTimeout_Soft", serverValue.Name);
+            Assert.Equal(20, serverValue.Value);
             Assert.True(DateTime.TryParseExact(received.ServerTime, "yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out _));
         }
 

@@ -4,7 +4,7 @@ namespace OnlineServices.Contracts
 {
   /// <summary>
   /// The game configuration the server hands out at login: season dates, the current event, the
-  /// playlists and the division bands and prizes.
+  /// playlists, the division bands and prizes, and the server values.
   /// </summary>
   public class ConfigurationResult
   {
@@ -14,5 +14,6 @@ namespace OnlineServices.Contracts
     public GetPlaylistsResult Playlists { get; set; }
     public DivisionBands DivisionBands { get; set; }
     public DivisionPrizes DivisionPrizes { get; set; }
+    public ServerValues ServerValues { get; set; }
   }
 }
