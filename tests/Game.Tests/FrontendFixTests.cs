@@ -45,6 +45,11 @@ namespace Game.Tests
             return NewChild(parent, name).AddComponent<UiText>();
         }
 
+        private static UiImage NewImage(GameObject parent, string name)
+        {
+            return NewChild(parent, name).AddComponent<UiImage>();
+        }
+
         private static UiListDescription NewList(GameObject parent, string name)
         {
             GameObject listObject = NewChild(parent, name);
@@ -118,6 +123,39 @@ namespace Game.Tests
                 Gameplay.DAOGameLobby lobby = LevelLoadingContext.Instance().DataManager.GetDAO<Gameplay.DAOGameLobby>();
                 Assert.False(lobby.CountdownStarted);
                 Assert.Equal(30.0f, lobby.CountdownTimer);
+                Assert.Empty(game.Errors);
+            }
+        }
+
+        [Fact]
+        public void TheSeasonPrizesPageSetsItsElitePanelsWhenItOpens()
+        {
+            UiElitePrizePanel panel = null;
+            using (TestGame game = NewGame())
+            {
+                WithStartPages(game)
+                    .WithMenuPage<MP_Season_Prizes>("MP_Season_Prizes", page =>
+                    {
+                        panel = NewChild(page.gameObject, "Elite").AddComponent<UiElitePrizePanel>();
+                        panel.m_textBand = NewText(panel.gameObject, "Band");
+                        panel.m_prizeLootBoxIcon = NewImage(panel.gameObject, "LootBoxIcon");
+                        panel.m_prizeLootBoxText = NewText(panel.gameObject, "LootBoxText");
+                        panel.m_prizeTitleIcon = NewImage(panel.gameObject, "TitleIcon");
+                        panel.m_prizeTitleText = NewText(panel.gameObject, "TitleText");
+                        page.m_elitePrizePanels.Array = new[] { panel };
+                        page.m_elitePrizes = new[] { new MP_Season_Prizes.ElitePrize() { m_minRank = 10, m_isTitle = true, m_title = "lng_title_champion" } };
+                    })
+                    .Start();
+                PressStart();
+
+                MenuSystem.Instance().Forward(MP_Season_Prizes.c_pageId);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPage() is MP_Season_Prizes page && page.State == UiPage.EState.eState_On);
+
+                Assert.Equal("lng_prize_top 10", panel.m_textBand.text);
+                Assert.Equal("lng_title_champion", panel.m_prizeTitleText.text);
+                Assert.True(panel.m_prizeTitleIcon.gameObject.activeSelf);
+                Assert.False(panel.m_prizeLootBoxIcon.gameObject.activeSelf);
+                Assert.False(panel.m_prizeLootBoxText.gameObject.activeSelf);
                 Assert.Empty(game.Errors);
             }
         }
