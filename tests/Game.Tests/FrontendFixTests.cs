@@ -159,5 +159,77 @@ namespace Game.Tests
                 Assert.Empty(game.Errors);
             }
         }
+
+        /// <summary>
+        /// A player title, as its asset holds it.
+        /// </summary>
+        private static Progression.PlayerTitleDescription NewTitle(string name, bool unlockedByDefault)
+        {
+            Progression.PlayerTitleDescription title = TestGame.Asset<Progression.PlayerTitleDescription>("UnlockDescription_" + name);
+            title.m_valid = true;
+            title.m_nameLocTag = "lng_title_" + name;
+            title.m_titleLocTag = "lng_title_" + name;
+            title.m_unlockedByDefault = unlockedByDefault;
+            title.m_availableInBoxes = false;
+            return title;
+        }
+
+        private static TitleSelectEntry NewTitleRow(GameObject list, string name)
+        {
+            TitleSelectEntry row = NewChild(list, name).AddComponent<TitleSelectEntry>();
+            row.m_text = NewText(row.gameObject, "Text");
+            row.m_dlcText = NewText(row.gameObject, "DlcText");
+            row.m_tick = NewChild(row.gameObject, "Tick");
+            row.m_lock = NewChild(row.gameObject, "Lock");
+            row.m_newIcon = NewChild(row.gameObject, "New");
+            row.m_star = NewChild(row.gameObject, "Star");
+            return row;
+        }
+
+        [Fact]
+        public void ALockedTitleIsListedWithTheAchievementItNeedsAndChoosingItIsRefused()
+        {
+            TitleSelectEntry lockedRow = null;
+            // The title everyone has, and one that an achievement rewards, which the player lacks.
+            Progression.PlayerTitleDescription rookie = NewTitle("rookie", true);
+            Progression.PlayerTitleDescription champion = NewTitle("champion", false);
+            Engine.Achievements.AchievementDescription achievement = TestGame.Asset<Engine.Achievements.AchievementDescription>("AchievementDescription_Champion");
+            SetSerializedField(achievement, "m_achievementReference", "CHAMPION");
+            AssetReference reward = new AssetReference();
+            SetSerializedField(reward, "m_referenceName", champion.name);
+            SetSerializedField(achievement, "m_unlockReward", reward);
+            using (TestGame game = NewGame())
+            {
+                WithStartPages(game.WithAssets(rookie, champion, achievement))
+                    .WithMenuPage<MP_TitleSelect>("MP_TitleSelect", page =>
+                    {
+                        page.m_titleSelectPageList = NewList(page.gameObject, "Titles");
+                        lockedRow = NewTitleRow(page.m_titleSelectPageList.gameObject, "Row1");
+                        page.m_titleSelectPageList.m_listEntries = new ListEntry[] { NewTitleRow(page.m_titleSelectPageList.gameObject, "Row0"), lockedRow };
+                        page.m_firstUISelectableForNavInput = page.m_titleSelectPageList;
+                        page.m_scrollbar = NewChild(page.gameObject, "Scrollbar").AddComponent<Scrollbar>();
+                        page.m_scrollbar.m_scrollbarBackground = NewImage(page.m_scrollbar.gameObject, "Background");
+                        page.m_scrollbar.m_scrollbarHighlight = NewImage(page.m_scrollbar.gameObject, "Highlight");
+                    })
+                    .Start();
+                PressStart();
+                DAOPlayerCustomisation customisation = PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerCustomisation>();
+                Assert.Equal("lng_title_rookie", customisation.GetTitleLoctag());
+
+                MenuSystem.Instance().Forward(MP_TitleSelect.c_pageId);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPage() is MP_TitleSelect page && page.State == UiPage.EState.eState_On);
+                MP_TitleSelect titles = (MP_TitleSelect)MenuSystem.Instance().GetCurrentPage();
+                TestGame.Press(KeyCode.DownArrow);
+
+                Assert.True(lockedRow.m_lock.activeSelf);
+                Assert.Equal("lng_achievement_required ()", lockedRow.m_text.text);
+                titles.OnItemSelected();
+                EngineLoop.RunFrame();
+                Assert.Same(titles, MenuSystem.Instance().GetCurrentPage());
+                Assert.Equal("lng_title_rookie", customisation.GetTitleLoctag());
+                Assert.Empty(game.Errors);
+            }
+        }
     }
 }
+

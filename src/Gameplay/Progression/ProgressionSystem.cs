@@ -15,7 +15,7 @@ namespace Gameplay.Progression
     /// trophies), the boxes opened through the reward generator, and the configuration the online
     /// services send at login (divisions, prizes, scoring constants).
     /// </summary>
-    public class ProgressionSystem : GameData
+    public class ProgressionSystem : GameModule
     {
         public enum AwardType
         {
@@ -236,7 +236,7 @@ namespace Gameplay.Progression
         }
 
         /// <summary>
-        /// The player titles the persona owns, in the unlocks' order.
+        /// The player titles to show the persona, owned or locked, in the unlocks' order.
         /// </summary>
         public List<UnlockDescription> BuildListOfTitlesToDisplay(Persona persona)
         {
@@ -247,7 +247,6 @@ namespace Gameplay.Progression
             selectRequest.m_daoPlayerUnlocks = persona.GetDAO<DAOPlayerUnlocks>();
             selectRequest.Add(new UnlockDescriptionTreeHelper.SelectRule(UnlockDescriptionTreeHelper.SelectRuleType.Valid, true, false, true, false));
             selectRequest.Add(new UnlockDescriptionTreeHelper.SelectRule(UnlockDescriptionTreeHelper.SelectRuleType.Type, ERewardType.PlayerTitle, true, true, false));
-            selectRequest.Add(new UnlockDescriptionTreeHelper.SelectRule(UnlockDescriptionTreeHelper.SelectRuleType.Owned, true, false, true, false));
 
             UnlockDescriptionTreeHelper.SortRequest sortRequest = new UnlockDescriptionTreeHelper.SortRequest();
             sortRequest.m_daoPlayerUnlocks = selectRequest.m_daoPlayerUnlocks;
