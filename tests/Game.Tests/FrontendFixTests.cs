@@ -1,4 +1,3 @@
-using System.IO;
 using Engine;
 using Engine.UI;
 using Player;
@@ -16,23 +15,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class FrontendFixTests
     {
-        /// <summary>
-        /// The English text table of the game's streaming assets, with no entries (TestGame leaves
-        /// an empty file, which the game cannot read).
-        /// </summary>
-        private static TestGame NewGame()
-        {
-            string english = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_English.lng");
-            Directory.CreateDirectory(Path.GetDirectoryName(english));
-            using (BinaryWriter writer = new BinaryWriter(File.Create(english)))
-            {
-                writer.Write("English");
-                writer.Write("Win");
-                writer.Write(0);
-            }
-            return new TestGame();
-        }
-
         private static GameObject NewChild(GameObject parent, string name)
         {
             GameObject child = new GameObject(name);
@@ -89,7 +71,7 @@ namespace Game.Tests
         [Fact]
         public void HostingARaceFromTheNetworkPageOpensTheTrackLobby()
         {
-            using (TestGame game = NewGame())
+            using (TestGame game = new TestGame())
             {
                 // A race track, as its level setup and properties assets hold it.
                 LevelSetup track = ScriptableObject.CreateInstance<LevelSetup>();
@@ -131,7 +113,7 @@ namespace Game.Tests
         public void TheSeasonPrizesPageSetsItsElitePanelsWhenItOpens()
         {
             UiElitePrizePanel panel = null;
-            using (TestGame game = NewGame())
+            using (TestGame game = new TestGame())
             {
                 WithStartPages(game)
                     .WithMenuPage<MP_Season_Prizes>("MP_Season_Prizes", page =>
@@ -198,7 +180,7 @@ namespace Game.Tests
             AssetReference reward = new AssetReference();
             SetSerializedField(reward, "m_referenceName", champion.name);
             SetSerializedField(achievement, "m_unlockReward", reward);
-            using (TestGame game = NewGame())
+            using (TestGame game = new TestGame())
             {
                 WithStartPages(game.WithAssets(rookie, champion, achievement))
                     .WithMenuPage<MP_TitleSelect>("MP_TitleSelect", page =>

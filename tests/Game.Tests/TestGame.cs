@@ -42,17 +42,14 @@ namespace Game.Tests
             localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
             localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
             // The game reads the English language file when its assets load: its language, its
-            // platform and its count of texts, here none.
+            // platform and its count of texts, here none (a test may write its own after this).
             string english = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_English.lng");
-            if (!File.Exists(english))
+            Directory.CreateDirectory(Path.GetDirectoryName(english));
+            using (BinaryWriter writer = new BinaryWriter(File.Create(english)))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(english));
-                using (BinaryWriter writer = new BinaryWriter(File.Create(english)))
-                {
-                    writer.Write("English");
-                    writer.Write("Win");
-                    writer.Write(0);
-                }
+                writer.Write("English");
+                writer.Write("Win");
+                writer.Write(0);
             }
             m_assets.Add(localisation);
             m_assets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
