@@ -330,7 +330,7 @@ namespace Gameplay
 
             for (int i = 0; i < teamEntriesCount; ++i)
             {
-                m_teamEntries[m_teamIndicesScratchBuffer[i]].Rank = i;
+                m_teamEntries[m_teamIndicesScratchBuffer[i]].Rank = teamEntriesCount - i - 1;
             }
         }
 

@@ -187,9 +187,9 @@ namespace Gameplay
         }
 
         /// <summary>
-        /// Array.Sort sorts the scores in ascending order and moves the indices with them. Rank 0
-        /// is therefore the lowest score. For example, points {3, 7} give ranks {0, 1}. Array.Sort
-        /// is not stable, so the order of tied teams is not defined.
+        /// Array.Sort sorts the scores in ascending order and moves the indices with them. Ranks
+        /// are given from the end, so rank 0 is the highest score: points {3, 7} give ranks {1, 0}.
+        /// Array.Sort is not stable, so the order of tied teams is not defined.
         /// </summary>
         private void RefreshTeamRanks()
         {
@@ -204,7 +204,7 @@ namespace Gameplay
             for (int scoreEntryIndex = 0; scoreEntryIndex < teamCount; scoreEntryIndex++)
             {
                 int teamIndex = m_teamIndicesScratchBuffer[scoreEntryIndex];
-                m_teamEntries[teamIndex].Rank = scoreEntryIndex;
+                m_teamEntries[teamIndex].Rank = teamCount - scoreEntryIndex - 1;
             }
         }
     }

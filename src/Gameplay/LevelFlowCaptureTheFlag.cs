@@ -327,7 +327,7 @@ namespace Gameplay
         }
 
         /// <summary>
-        /// Same ascending ranking as in the bounty flow: rank 0 holds the lowest score.
+        /// Same ranking as in the bounty flow: rank 0 holds the highest score.
         /// </summary>
         private void RefreshTeamRanks()
         {
@@ -342,7 +342,7 @@ namespace Gameplay
             for (int scoreEntryIndex = 0; scoreEntryIndex < teamCount; scoreEntryIndex++)
             {
                 int teamIndex = m_teamIndicesScratchBuffer[scoreEntryIndex];
-                m_teamEntries[teamIndex].Rank = scoreEntryIndex;
+                m_teamEntries[teamIndex].Rank = teamCount - scoreEntryIndex - 1;
             }
         }
 

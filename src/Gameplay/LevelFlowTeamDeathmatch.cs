@@ -185,12 +185,12 @@ namespace Gameplay
 			}
 
 			// Sorting the scores together with the paired indices moves each team index along with
-			// its score. A team's rank is its position in that sorted order.
+			// its score. The order is ascending, so the last team (the most kills) gets rank 0.
 			Array.Sort(m_teamScoresScratchBuffer, m_teamIndicesScratchBuffer);
 
 			for (int rankIndex = 0; rankIndex < teamCount; ++rankIndex)
 			{
-				m_teamEntries[m_teamIndicesScratchBuffer[rankIndex]].Rank = rankIndex;
+				m_teamEntries[m_teamIndicesScratchBuffer[rankIndex]].Rank = teamCount - rankIndex - 1;
 			}
 		}
 

@@ -678,5 +678,33 @@ namespace Game.Tests
             Assert.True(LevelFlow.Instance().CurrentState < ELevelFlowState.Playing);
             Assert.Empty(m_errors);
         }
+
+        [Theory]
+        [InlineData(EGameMode.TeamDeathmatch)]
+        [InlineData(EGameMode.CaptureTheFlag)]
+        [InlineData(EGameMode.BombDelivery)]
+        [InlineData(EGameMode.Bounty)]
+        public void TheTeamAheadRanksFirst(EGameMode mode)
+        {
+            // A kill needs the other team's vehicle; the objective modes score without one (and
+            // an NPC of capture the flag would look for flags, which this level does not hold).
+            StartLocalGame(mode, true, mode == EGameMode.TeamDeathmatch ? 2 : 1);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            LevelFlow flow = LevelFlow.Instance();
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+
+            // The lead's team scores once: a kill, a flag or the bomb brought home, a token banked.
+            switch (mode)
+            {
+                case EGameMode.TeamDeathmatch: Destroy(EntrantSystem.Instance().GetEntrant(1), lead); break;
+                case EGameMode.CaptureTheFlag: ((LevelFlowCaptureTheFlag)flow).OnTeamScored(lead.Team.ID); break;
+                case EGameMode.BombDelivery: ((LevelFlowBombDelivery)flow).OnTeamScored(lead.Team.ID); break;
+                case EGameMode.Bounty: ((LevelFlowBounty)flow).OnPlayerEnteredScoreZone(lead.Team.ID, 1); break;
+            }
+
+            Assert.Equal(1, flow.GetTeamScore(lead.Team.ID));
+            Assert.Equal(0, flow.GetEntrantRank(lead));
+            Assert.Empty(m_errors);
+        }
     }
 }
