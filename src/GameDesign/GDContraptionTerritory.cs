@@ -918,7 +918,10 @@ namespace GameDesign
             LevelFlowTerritory territoryLevelFlow = LevelFlow.Instance() as Gameplay.LevelFlowTerritory;
             if ( territoryLevelFlow != null )
             {
-                territoryLevelFlow.TeamEntries[(int)teamId].Points += points;
+                for ( int point = 0; point < points; ++point )
+                {
+                    territoryLevelFlow.OnTeamScored( teamId );
+                }
 
 
                 GDActionArray events;

@@ -257,12 +257,12 @@ namespace Gameplay
 			}
 
 			// Sorting the scores together with the paired indices leaves each team index at its
-			// position in score order, which becomes its rank.
+			// position in ascending score order, so the last (the most points) gets rank 0.
 			Array.Sort(m_teamScoresScratchBuffer, m_teamIndicesScratchBuffer);
 
 			for (int rankIndex = 0; rankIndex < teamCount; ++rankIndex)
 			{
-				m_teamEntries[m_teamIndicesScratchBuffer[rankIndex]].Rank = rankIndex;
+				m_teamEntries[m_teamIndicesScratchBuffer[rankIndex]].Rank = teamCount - rankIndex - 1;
 			}
 		}
 

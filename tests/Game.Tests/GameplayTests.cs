@@ -706,5 +706,28 @@ namespace Game.Tests
             Assert.Equal(0, flow.GetEntrantRank(lead));
             Assert.Empty(m_errors);
         }
+
+        [Fact]
+        public void TheTeamHoldingATerritoryScoresItsPointsAndRanksFirst()
+        {
+            StartLocalGame(EGameMode.Territory, true, 2);
+            // A territory of the level, as its scene holds it.
+            GameObject zone = new GameObject("Territory");
+            zone.SetActive(false);
+            GDContraptionTerritory territory = zone.AddComponent<GDContraptionTerritory>();
+            FillSerializedFields(territory, 0);
+            zone.SetActive(true);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+
+            // A scoring tick of the lead's team, worth four points.
+            territory.OnTeamScored(lead.Team.ID, 4);
+
+            LevelFlow flow = LevelFlow.Instance();
+            Assert.Equal(4, flow.GetTeamScore(lead.Team.ID));
+            Assert.Equal(0, flow.GetEntrantRank(lead));
+            Assert.Equal(1, flow.GetEntrantRank(EntrantSystem.Instance().GetEntrant(1)));
+            Assert.Empty(m_errors);
+        }
     }
 }
