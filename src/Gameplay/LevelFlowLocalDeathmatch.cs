@@ -466,9 +466,10 @@ namespace Gameplay
             eventData.Type == GDEventType.Kill &&
             eventData.Context.CurrentObject is GDVehicleObject)
          {
-            // A kill with an owner credits that owner with one point.
+            // A kill with an owner credits that owner with one point, unless the owner wrecked
+            // its own vehicle.
             GDEntrantObject aggressor = eventData.Context.Owner;
-            if (aggressor != null)
+            if (aggressor != null && aggressor != eventData.Context.CurrentObject.Context.Owner)
             {
                EntrantData entrantData = GetEntrantData(aggressor);
                ++entrantData.Kills;
@@ -495,7 +496,7 @@ namespace Gameplay
                RefreshRanks();
             }
             else if (eventData.Context.CurrentObject != null &&
-                     eventData.Context.CurrentAggressor == eventData.Context.CurrentObject)
+                     (aggressor != null || eventData.Context.CurrentAggressor == eventData.Context.CurrentObject))
             {
                aggressor = eventData.Context.CurrentObject.Context.Owner;
                EntrantData entrantData = GetEntrantData(aggressor);

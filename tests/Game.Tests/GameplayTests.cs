@@ -729,5 +729,42 @@ namespace Game.Tests
             Assert.Equal(1, flow.GetEntrantRank(EntrantSystem.Instance().GetEntrant(1)));
             Assert.Empty(m_errors);
         }
+
+        [Fact]
+        public void InALocalDeathmatchWreckingOnesOwnVehicleCostsAPoint()
+        {
+            StartLocalGame(EGameMode.LocalDeathmatch, true, 2);
+            // The level's starting grid for this mode, and the mode's settings and intro as their
+            // assets hold them.
+            FillSerializedFields(s_gameModes.LocalDeathmatchProperties, 0);
+            GameObject grid = new GameObject("LocalDeathmatchGrid");
+            grid.SetActive(false);
+            VehicleSpawnGroupLocalDeathmatch group = grid.AddComponent<VehicleSpawnGroupLocalDeathmatch>();
+            SetSerializedField(group, "m_startingGrid", true);
+            VehicleSpawnPoint[] points = new VehicleSpawnPoint[4];
+            for (int i = 0; i < points.Length; ++i)
+            {
+                GameObject point = new GameObject("Spawn" + i);
+                point.transform.SetParent(grid.transform, false);
+                point.transform.localPosition = new Vector3(i * 10f, 0f, 0f);
+                points[i] = point.AddComponent<VehicleSpawnPoint>();
+            }
+            SetSerializedField(group, "m_spawnPoints", points);
+            grid.SetActive(true);
+            IntroSequencePropertiesEntry intro = GameAssetSystem.GetAsset<IntroSequenceProperties>().LocalDeathmatch;
+            intro.TotalDuration = c_introDuration;
+            intro.OnAfterDeserialize();
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            LevelFlow flow = LevelFlow.Instance();
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+            Destroy(EntrantSystem.Instance().GetEntrant(1), lead);
+            Assert.Equal(1, flow.GetEntrantPoints(lead));
+
+            // The lead wrecks its own vehicle.
+            Destroy(lead, lead);
+
+            Assert.Equal(0, flow.GetEntrantPoints(lead));
+            Assert.Empty(m_errors);
+        }
     }
 }
