@@ -83,10 +83,10 @@ namespace UI
                         enemyTeam = TeamManager.Instance().GetTeam(TeamManager.TeamID.TeamA);
                     }
 
-                    // The friendly text builder holds the enemy score and the enemy builder the
-                    // friendly score; the text fields take them in the same crossed way.
-                    m_stringBuilderFriendly.AppendFormat("Enemy Team ({0}): ", enemyTeam.GetName());
-                    m_stringBuilderEnemy.AppendFormat("Friendly Team ({0}): ", friendlyTeam.GetName());
+                    // The two teams are crossed above (enemyTeam is the lead's own), and so are
+                    // the builders, so each text field shows its own team.
+                    m_stringBuilderFriendly.AppendFormat("Friendly Team ({0}): ", enemyTeam.GetName());
+                    m_stringBuilderEnemy.AppendFormat("Enemy Team ({0}): ", friendlyTeam.GetName());
 
                     // Builders are cleared and reused each frame, so the score text does not
                     // allocate.

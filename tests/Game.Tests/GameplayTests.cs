@@ -766,5 +766,31 @@ namespace Game.Tests
             Assert.Equal(0, flow.GetEntrantPoints(lead));
             Assert.Empty(m_errors);
         }
+
+        [Fact]
+        public void TheKillsIndicatorLabelsEachTeamAsTheLeadSeesIt()
+        {
+            SetSerializedField(s_gameModes.TeamDeathmatchProperties, "m_targetScore", 2);
+            StartLocalGame(EGameMode.TeamDeathmatch, true, 2);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+            GDEntrantObject npc = EntrantSystem.Instance().GetEntrant(1);
+            Destroy(npc, lead);
+
+            // The HUD's kills indicator as its page holds it, updated as the page does each frame.
+            GameObject indicatorObject = new GameObject("KillsIndicator");
+            indicatorObject.SetActive(false);
+            KillsIndicator indicator = indicatorObject.AddComponent<KillsIndicator>();
+            indicator.m_soloComponent = new GameObject("Solo");
+            indicator.m_teamComponent = new GameObject("Teams");
+            indicator.m_friendlyTeamKillsText = new GameObject("Friendly").AddComponent<Engine.UI.UiText>();
+            indicator.m_enemyTeamKillsText = new GameObject("Enemy").AddComponent<Engine.UI.UiText>();
+            indicatorObject.SetActive(true);
+            indicator._Update();
+
+            Assert.Equal("Friendly Team (" + lead.Team.GetName() + "): 1/2", indicator.m_friendlyTeamKillsText.text);
+            Assert.Equal("Enemy Team (" + npc.Team.GetName() + "): 0/2", indicator.m_enemyTeamKillsText.text);
+            Assert.Empty(m_errors);
+        }
     }
 }
