@@ -557,6 +557,7 @@ namespace GameDesign
 
 			GDContext context = m_self != null ? m_self.Context : new GDContext();
 			context.CurrentWeapon = (m_weapon != null ? m_weapon.WeaponAsset : null); // hack to get around nasty cachin behaviour in Execute.
+			context.CurrentPosition = m_emissionTransform.Position;
 			m_asset.OnFire.Execute(ref context);
 		}
 
@@ -634,6 +635,7 @@ namespace GameDesign
 
 			GDContext context = m_self != null ? m_self.Context : new GDContext();
 			context.CurrentWeapon = (m_weapon != null ? m_weapon.WeaponAsset : null); // hack to get around nasty cachin behaviour in Execute.
+			context.CurrentPosition = m_emissionTransform.Position;
 			m_asset.OnFire.Execute(ref context);
 		}
 
@@ -902,6 +904,7 @@ namespace GameDesign
 			if (m_asset != null)
 			{
 				// Call event handler for firing projectiles
+				context.CurrentPosition = m_emissionTransform.Position;
 				m_asset.OnFire.Execute(ref context);
 			}
 
