@@ -678,5 +678,119 @@ namespace Game.Tests
             Assert.True(LevelFlow.Instance().CurrentState < ELevelFlowState.Playing);
             Assert.Empty(m_errors);
         }
+
+        [Theory]
+        [InlineData(EGameMode.TeamDeathmatch)]
+        [InlineData(EGameMode.CaptureTheFlag)]
+        [InlineData(EGameMode.BombDelivery)]
+        [InlineData(EGameMode.Bounty)]
+        public void TheTeamAheadRanksFirst(EGameMode mode)
+        {
+            // A kill needs the other team's vehicle; the objective modes score without one (and
+            // an NPC of capture the flag would look for flags, which this level does not hold).
+            StartLocalGame(mode, true, mode == EGameMode.TeamDeathmatch ? 2 : 1);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            LevelFlow flow = LevelFlow.Instance();
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+
+            // The lead's team scores once: a kill, a flag or the bomb brought home, a token banked.
+            switch (mode)
+            {
+                case EGameMode.TeamDeathmatch: Destroy(EntrantSystem.Instance().GetEntrant(1), lead); break;
+                case EGameMode.CaptureTheFlag: ((LevelFlowCaptureTheFlag)flow).OnTeamScored(lead.Team.ID); break;
+                case EGameMode.BombDelivery: ((LevelFlowBombDelivery)flow).OnTeamScored(lead.Team.ID); break;
+                case EGameMode.Bounty: ((LevelFlowBounty)flow).OnPlayerEnteredScoreZone(lead.Team.ID, 1); break;
+            }
+
+            Assert.Equal(1, flow.GetTeamScore(lead.Team.ID));
+            Assert.Equal(0, flow.GetEntrantRank(lead));
+            Assert.Empty(m_errors);
+        }
+
+        [Fact]
+        public void TheTeamHoldingATerritoryScoresItsPointsAndRanksFirst()
+        {
+            StartLocalGame(EGameMode.Territory, true, 2);
+            // A territory of the level, as its scene holds it.
+            GameObject zone = new GameObject("Territory");
+            zone.SetActive(false);
+            GDContraptionTerritory territory = zone.AddComponent<GDContraptionTerritory>();
+            FillSerializedFields(territory, 0);
+            zone.SetActive(true);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+
+            // A scoring tick of the lead's team, worth four points.
+            territory.OnTeamScored(lead.Team.ID, 4);
+
+            LevelFlow flow = LevelFlow.Instance();
+            Assert.Equal(4, flow.GetTeamScore(lead.Team.ID));
+            Assert.Equal(0, flow.GetEntrantRank(lead));
+            Assert.Equal(1, flow.GetEntrantRank(EntrantSystem.Instance().GetEntrant(1)));
+            Assert.Empty(m_errors);
+        }
+
+        [Fact]
+        public void InALocalDeathmatchWreckingOnesOwnVehicleCostsAPoint()
+        {
+            StartLocalGame(EGameMode.LocalDeathmatch, true, 2);
+            // The level's starting grid for this mode, and the mode's settings and intro as their
+            // assets hold them.
+            FillSerializedFields(s_gameModes.LocalDeathmatchProperties, 0);
+            GameObject grid = new GameObject("LocalDeathmatchGrid");
+            grid.SetActive(false);
+            VehicleSpawnGroupLocalDeathmatch group = grid.AddComponent<VehicleSpawnGroupLocalDeathmatch>();
+            SetSerializedField(group, "m_startingGrid", true);
+            VehicleSpawnPoint[] points = new VehicleSpawnPoint[4];
+            for (int i = 0; i < points.Length; ++i)
+            {
+                GameObject point = new GameObject("Spawn" + i);
+                point.transform.SetParent(grid.transform, false);
+                point.transform.localPosition = new Vector3(i * 10f, 0f, 0f);
+                points[i] = point.AddComponent<VehicleSpawnPoint>();
+            }
+            SetSerializedField(group, "m_spawnPoints", points);
+            grid.SetActive(true);
+            IntroSequencePropertiesEntry intro = GameAssetSystem.GetAsset<IntroSequenceProperties>().LocalDeathmatch;
+            intro.TotalDuration = c_introDuration;
+            intro.OnAfterDeserialize();
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            LevelFlow flow = LevelFlow.Instance();
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+            Destroy(EntrantSystem.Instance().GetEntrant(1), lead);
+            Assert.Equal(1, flow.GetEntrantPoints(lead));
+
+            // The lead wrecks its own vehicle.
+            Destroy(lead, lead);
+
+            Assert.Equal(0, flow.GetEntrantPoints(lead));
+            Assert.Empty(m_errors);
+        }
+
+        [Fact]
+        public void TheKillsIndicatorLabelsEachTeamAsTheLeadSeesIt()
+        {
+            SetSerializedField(s_gameModes.TeamDeathmatchProperties, "m_targetScore", 2);
+            StartLocalGame(EGameMode.TeamDeathmatch, true, 2);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+            GDEntrantObject npc = EntrantSystem.Instance().GetEntrant(1);
+            Destroy(npc, lead);
+
+            // The HUD's kills indicator as its page holds it, updated as the page does each frame.
+            GameObject indicatorObject = new GameObject("KillsIndicator");
+            indicatorObject.SetActive(false);
+            KillsIndicator indicator = indicatorObject.AddComponent<KillsIndicator>();
+            indicator.m_soloComponent = new GameObject("Solo");
+            indicator.m_teamComponent = new GameObject("Teams");
+            indicator.m_friendlyTeamKillsText = new GameObject("Friendly").AddComponent<Engine.UI.UiText>();
+            indicator.m_enemyTeamKillsText = new GameObject("Enemy").AddComponent<Engine.UI.UiText>();
+            indicatorObject.SetActive(true);
+            indicator._Update();
+
+            Assert.Equal("Friendly Team (" + lead.Team.GetName() + "): 1/2", indicator.m_friendlyTeamKillsText.text);
+            Assert.Equal("Enemy Team (" + npc.Team.GetName() + "): 0/2", indicator.m_enemyTeamKillsText.text);
+            Assert.Empty(m_errors);
+        }
     }
 }
