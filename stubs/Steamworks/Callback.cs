@@ -1,6 +1,6 @@
 // Stand-in for the Steamworks Callback<T> and CallResult<T>: a handler for a kind of report from
-// the store client, and for the result of one asynchronous call. They keep their handler and
-// the call they wait for; with no client running, SteamAPI.RunCallbacks has nothing to deliver.
+// the store client, and for the result of one asynchronous call. They register with the client
+// (StoreClient), whose reports SteamAPI.RunCallbacks delivers to them.
 namespace Steamworks
 {
     public sealed class Callback<T>
@@ -12,6 +12,7 @@ namespace Steamworks
         private Callback(DispatchDelegate func)
         {
             m_Func = func;
+            StoreClient.Register(typeof(T), report => m_Func((T)report));
         }
 
         public static Callback<T> Create(DispatchDelegate func)
@@ -25,7 +26,6 @@ namespace Steamworks
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
         private readonly APIDispatchDelegate m_Func;
-        private SteamAPICall_t m_hAPICall = SteamAPICall_t.Invalid;
 
         private CallResult(APIDispatchDelegate func)
         {
@@ -40,7 +40,7 @@ namespace Steamworks
         /// <summary>Waits for the result of this call (none comes for a call that could not be made).</summary>
         public void Set(SteamAPICall_t hAPICall)
         {
-            m_hAPICall = hAPICall;
+            StoreClient.Await(hAPICall, (report, ioFailure) => m_Func((T)report, ioFailure));
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Steamworks callback structures that src/ handles: what the store client
-// would report about DLC, the overlay, personas, stats, tickets, lobbies and peer sessions.
-// No client runs here, so none is ever reported; the handlers keep their form.
+// reports about DLC, the overlay, personas, stats, tickets, lobbies and peer sessions. The
+// in-process client (StoreClient) reports those of tickets, stats and lobbies.
 namespace Steamworks
 {
     public struct DlcInstalled_t

@@ -19,6 +19,7 @@ namespace Steamworks
         k_EVoiceResultOK = 0,
         k_EVoiceResultNotInitialized = 1,
         k_EVoiceResultNotRecording = 2,
+        k_EVoiceResultNoData = 3,
         k_EVoiceResultBufferTooSmall = 4
     }
 

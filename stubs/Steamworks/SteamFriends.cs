@@ -1,12 +1,14 @@
 // Stand-in for the Steamworks SteamFriends: names, avatars and the overlay of the store's
-// friends. No store client runs here: no one is known, no request is made, no overlay opens.
+// friends. The in-process client (StoreClient), while a test runs it, knows the names of its
+// accounts at once, so no request is made; no account is a friend or has an avatar, and no
+// overlay opens. With no client running, no one is known.
 namespace Steamworks
 {
     public static class SteamFriends
     {
         public static string GetPersonaName()
         {
-            return string.Empty;
+            return GetFriendPersonaName(SteamUser.GetSteamID());
         }
 
         public static int GetFriendCount(EFriendFlags iFriendFlags)
@@ -21,7 +23,8 @@ namespace Steamworks
 
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
-            return string.Empty;
+            StoreClient.Account account = StoreClient.GetAccount(steamIDFriend);
+            return account != null ? account.Name : string.Empty;
         }
 
         /// <summary>0: the user has no avatar that could be fetched.</summary>
@@ -30,7 +33,7 @@ namespace Steamworks
             return 0;
         }
 
-        /// <summary>False: no information is being requested.</summary>
+        /// <summary>False: no information is being requested, what is known is at hand.</summary>
         public static bool RequestUserInformation(CSteamID steamIDUser, bool bRequireNameOnly)
         {
             return false;

@@ -140,10 +140,12 @@ namespace Game.Tests
         /// <summary>
         /// What a process keeps from an earlier run of the player, and a new run starts without:
         /// the game manager's root scene and first frame, the console's commands, the listeners of
-        /// the game assets, the language table, and the game mode and input icon assets.
+        /// the game assets, the language table, the game mode and input icon assets, and the
+        /// loading screens' timer.
         /// </summary>
         public static void ForgetEarlierRun()
         {
+            SetStaticField(typeof(GameStateCommon), "s_loadingTimer", 0f);
             SetStaticField(typeof(GameManager), "m_rootSceneLoaded", false);
             SetStaticField(typeof(GameManager), "m_firstUpdateHappened", false);
             ((IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();

@@ -1,0 +1,106 @@
+using System;
+using Engine;
+using Engine.UI;
+using Player;
+using Steamworks;
+using UI;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.TestSupport;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The jobs that go through the store client, with the stand-in client running (the test's
+    /// own call, undone when the test ends): signing in from the press start page, the lead's
+    /// store lobby, control signals, the keep alive, voice chat and achievements.
+    /// </summary>
+    [Collection("Engine")]
+    public class StoreClientTests : IDisposable
+    {
+        public void Dispose()
+        {
+            SteamAPI.StandInClient(false, false);
+        }
+
+        /// <summary>
+        /// A run of the game with the store client running, its account logged on or not, up to
+        /// the press start page faded in, with the pages that signing in goes through.
+        /// </summary>
+        private static TestGame StartAtPressStart(bool loggedOn, params ScriptableObject[] assets)
+        {
+            SteamAPI.StandInClient(true, loggedOn);
+            TestGame game = new TestGame();
+            game.WithAssets(assets).WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                {
+                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
+                    boot.m_gameVersionNumber = NewChild(boot.gameObject, "Version").AddComponent<UiText>();
+                    boot.m_serverName = NewChild(boot.gameObject, "Server").AddComponent<UiText>();
+                })
+                .WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = NewChild(page.gameObject, "PressStart"))
+                .WithMenuPage<MP_Home>("MP_Home", page =>
+                {
+                    page.m_panelSmall = NewChild(page.gameObject, "PanelSmall");
+                    page.m_panelLarge = NewChild(page.gameObject, "PanelLarge");
+                    page.m_panelDebug = NewChild(page.gameObject, "PanelDebug");
+                    page.m_buttonQuit = NewChild(page.m_panelLarge, "Quit").AddComponent<UiButton>();
+                    page.m_buttonDebug = NewChild(page.m_panelDebug, "Debug").AddComponent<UiButton>();
+                })
+                .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_PromptSmall", () =>
+                {
+                    PP_PromptSmall prompt = new GameObject("PP_PromptSmall").AddComponent<PP_PromptSmall>();
+                    prompt.m_hasInputEvents = true;
+                    prompt.m_titleText = NewChild(prompt.gameObject, "Title").AddComponent<UiText>();
+                    prompt.m_bodyText = NewChild(prompt.gameObject, "Body").AddComponent<UiText>();
+                    prompt.m_singlePrompt = NewPrompt(prompt.gameObject, "Single");
+                    prompt.m_leftPrompt = NewPrompt(prompt.gameObject, "Left");
+                    prompt.m_rightPrompt = NewPrompt(prompt.gameObject, "Right");
+                    prompt.m_spinner = NewChild(prompt.gameObject, "Spinner").AddComponent<UiImage>();
+                })
+                .Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId
+                    && EngineUiModule.Instance().IsUIFadeFullyOff());
+            return game;
+        }
+
+        private static GameObject NewChild(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        private static UiSimpleButtonPrompt NewPrompt(GameObject parent, string name)
+        {
+            UiSimpleButtonPrompt prompt = NewChild(parent, name).AddComponent<UiSimpleButtonPrompt>();
+            prompt.m_text = NewChild(prompt.gameObject, "Text").AddComponent<UiText>();
+            prompt.m_icon = NewChild(prompt.gameObject, "Icon").AddComponent<UiImage>();
+            return prompt;
+        }
+
+        /// <summary>
+        /// Presses start with the client's account not logged on and goes on offline from the
+        /// error it raises (Continue, the keyboard's A), to the home page.
+        /// </summary>
+        private static TestGame StartOffline(params ScriptableObject[] assets)
+        {
+            TestGame game = StartAtPressStart(false, assets);
+            TestGame.Press(KeyCode.Return);
+            RunUntil(() => PopupSystem.Instance().IsPopupOpen() && PopupSystem.Instance().Get().State == UiPage.EState.eState_On);
+            Assert.Equal(EErrorId.FailedToConnectToPlatformNetwork, PopupSystem.Instance().Get().Data.ErrorId);
+            TestGame.Press(KeyCode.Return);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
+            return game;
+        }
+
+        [Fact]
+        public void PressingStartWhileTheClientIsNotLoggedOnGoesOfflineToTheHomePage()
+        {
+            using (TestGame game = StartOffline())
+            {
+                Assert.True(PersonaManager.Instance().FrontendLobby.OfflineMode);
+                Assert.Equal(SteamUser.GetSteamID().ToString(), PersonaManager.Instance().LocalLeadPersona.GetPlatformId());
+                Assert.Empty(game.Errors);
+            }
+        }
+    }
+}
