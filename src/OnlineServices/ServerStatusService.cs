@@ -18,25 +18,25 @@ namespace OnlineServices
             Pritarel = new PritarelClass();
         }
 
-        public MessageClass Message;
-        public ServerStatusClass ServerStatus;
-        public PritarelClass Pritarel;
+        public MessageClass Message { get; set; }
+        public ServerStatusClass ServerStatus { get; set; }
+        public PritarelClass Pritarel { get; set; }
 
         public class MessageClass
         {
-            public bool display;
-            public bool localize;
-            public string Value;
+            public bool display { get; set; }
+            public bool localize { get; set; }
+            public string Value { get; set; }
         }
 
         public class ServerStatusClass
         {
-            public bool accessible;
+            public bool accessible { get; set; }
         }
 
         public class PritarelClass
         {
-            public bool enabled;
+            public bool enabled { get; set; }
         }
     }
 

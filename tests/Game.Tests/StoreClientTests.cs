@@ -1,6 +1,8 @@
 using System;
+using System.Xml.Linq;
 using Engine;
 using Engine.UI;
+using OnlineServer;
 using Player;
 using Steamworks;
 using UI;
@@ -92,6 +94,37 @@ namespace Game.Tests
             return game;
         }
 
+        /// <summary>
+        /// Signs in online from the press start page, the client's account logged on and the
+        /// online server (on this machine) confirming ownership (the test's own call): the game
+        /// makes the lead's store lobby, which another account joins; then the job runs, and no
+        /// error may have been logged.
+        /// </summary>
+        private static void InALobbyWithASecondAccount(Action<FrontendLobbyGroup, StandInAccount> job)
+        {
+            using (OnlineServiceServer server = new OnlineServiceServer())
+            {
+                server.OwnershipConfirmed = true;
+                server.Configuration = new XElement("GameConfigurationData",
+                    new XElement("CurrentEvent", new XElement("CurrentEvent", new XElement("BackgroundImageURL", "http://localhost/Event.png"))),
+                    new XElement("Playlists", new XElement("Playlists")));
+                server.Start();
+                BootConfig boot = TestGame.Asset<BootConfig>("BootConfig");
+                boot.ServerEnvionment = OnlineServices.ServerType.Localhost;
+                using (TestGame game = StartAtPressStart(true, boot))
+                {
+                    TestGame.Press(KeyCode.Return);
+                    RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
+                    FrontendLobbyGroup lobby = PersonaManager.Instance().FrontendLobby;
+                    StandInAccount second = new StandInAccount("Second");
+                    Assert.True(second.JoinLobby(new CSteamID(lobby.LobbyID)));
+                    RunUntil(() => lobby.MemberCount == 2);
+                    job(lobby, second);
+                    Assert.Empty(game.Errors);
+                }
+            }
+        }
+
         [Fact]
         public void PressingStartWhileTheClientIsNotLoggedOnGoesOfflineToTheHomePage()
         {
@@ -101,6 +134,17 @@ namespace Game.Tests
                 Assert.Equal(SteamUser.GetSteamID().ToString(), PersonaManager.Instance().LocalLeadPersona.GetPlatformId());
                 Assert.Empty(game.Errors);
             }
+        }
+
+        [Fact]
+        public void TheLeadsStoreLobbyListsTheAccountThatJoinsIt()
+        {
+            InALobbyWithASecondAccount((lobby, second) =>
+            {
+                Assert.False(lobby.OfflineMode);
+                Assert.Equal(Multiplayer.GroupState.Leader, lobby.GroupState);
+                Assert.Equal(new[] { SteamUser.GetSteamID().ToString(), second.SteamID.ToString() }, lobby.InternalMembers.ConvertAll(member => member.PlatformId));
+            });
         }
     }
 }
