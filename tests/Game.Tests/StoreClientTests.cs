@@ -1,12 +1,17 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Engine;
 using Engine.UI;
+using Multiplayer.ControlSignals;
+using Multiplayer.KeepAlive;
 using OnlineServer;
 using Player;
+using Steam;
 using Steamworks;
 using UI;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -20,6 +25,9 @@ namespace Game.Tests
     [Collection("Engine")]
     public class StoreClientTests : IDisposable
     {
+        [DllImport("VoicePlayback")]
+        private static extern long voiceplayback_bytesplayed();
+
         public void Dispose()
         {
             SteamAPI.StandInClient(false, false);
@@ -125,6 +133,40 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A control signal as the game's signal processor puts it on the wire.</summary>
+        private static byte[] SignalPacket(IControlSignalData signal, ulong lobbyId)
+        {
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write(lobbyId);
+            writer.Write(signal.GetSignalType());
+            signal.Serialise(writer);
+            return writer.ToArray();
+        }
+
+        /// <summary>
+        /// The next control signal of the kind that the lead has sent the account in the lobby,
+        /// past the others; the reader stands at the signal's own data.
+        /// </summary>
+        private static NetworkReader NextSignalFromTheLead(StandInAccount account, IControlSignalData kind, ulong lobbyId)
+        {
+            NetworkReader found = null;
+            RunUntil(() =>
+            {
+                byte[] packet;
+                CSteamID sender;
+                while (found == null && (packet = account.ReadP2PPacket(SteamNetworkConnection.GroupControlChannel, out sender)) != null)
+                {
+                    NetworkReader reader = new NetworkReader(packet);
+                    if (sender == SteamUser.GetSteamID() && reader.ReadUInt64() == lobbyId && reader.ReadInt32() == kind.GetSignalType())
+                    {
+                        found = reader;
+                    }
+                }
+                return found != null;
+            });
+            return found;
+        }
+
         [Fact]
         public void PressingStartWhileTheClientIsNotLoggedOnGoesOfflineToTheHomePage()
         {
@@ -144,6 +186,41 @@ namespace Game.Tests
                 Assert.False(lobby.OfflineMode);
                 Assert.Equal(Multiplayer.GroupState.Leader, lobby.GroupState);
                 Assert.Equal(new[] { SteamUser.GetSteamID().ToString(), second.SteamID.ToString() }, lobby.InternalMembers.ConvertAll(member => member.PlatformId));
+            });
+        }
+
+        [Fact]
+        public void AKeepAlivePingFromAMemberIsAnsweredWithItsTime()
+        {
+            InALobbyWithASecondAccount((lobby, second) =>
+            {
+                KeepAliveSignal ping = new KeepAliveSignal();
+                ping.m_timeSent = 1234567;
+                Assert.True(second.SendP2PPacket(SteamUser.GetSteamID(), SignalPacket(ping, lobby.LobbyID), SteamNetworkConnection.GroupControlChannel));
+
+                NetworkReader reader = NextSignalFromTheLead(second, ping, lobby.LobbyID);
+                Assert.Equal(1234567L, reader.ReadInt64());
+                Assert.True(reader.ReadBoolean());
+            });
+        }
+
+        [Fact]
+        public void VoiceFromAMemberIsPlayedBack()
+        {
+            InALobbyWithASecondAccount((lobby, second) =>
+            {
+                // The sender's id, then its voice: 16-bit samples, the stand-in client's plain encoding.
+                byte[] id = System.Text.Encoding.ASCII.GetBytes(second.SteamID.ToString());
+                byte[] samples = new byte[480];
+                byte[] packet = new byte[1 + id.Length + samples.Length];
+                packet[0] = (byte)id.Length;
+                id.CopyTo(packet, 1);
+                samples.CopyTo(packet, 1 + id.Length);
+                long played = voiceplayback_bytesplayed();
+
+                Assert.True(second.SendP2PPacket(SteamUser.GetSteamID(), packet, SteamNetworkConnection.VOIPChannel));
+                RunUntil(() => voiceplayback_bytesplayed() > played);
+                Assert.Equal(played + samples.Length, voiceplayback_bytesplayed());
             });
         }
     }
