@@ -91,28 +91,38 @@ namespace Steam
 						break;
 					}
 
-					switch (channel)
+					if (!ReceiveLobbyChannel(m_packetBuffer, (int)bytesRead, sender.ToString(), channel))
 					{
-					case SteamNetworkConnection.GroupControlChannel:
-						SignalProcessor.ReceiveControlSignalData(m_packetBuffer, (int)bytesRead, sender.ToString());
-						break;
-					case SteamNetworkConnection.VOIPChannel:
-						if (VOIP.VOIPGameModule.Instance() != null)
-						{
-							VOIP.VOIPGameModule.Instance().OnReceivedVoiceData(m_packetBuffer, bytesRead);
-						}
-						break;
-					default:
 						byte[] packet = new byte[bytesRead];
 						System.Buffer.BlockCopy(m_packetBuffer, 0, packet, 0, (int)bytesRead);
 						if (!m_frontEndGroup.HandleDataRead(packet, bytesRead, sender, channel))
 						{
 							m_gameGroup.HandleDataRead(packet, bytesRead, sender, channel);
 						}
-						break;
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Hands a packet of the lobby's own channels on: the control signals to the signal
+		/// processor and the voice data to the voice chat. False for the game's channels.
+		/// </summary>
+		public static bool ReceiveLobbyChannel(byte[] packet, int numBytes, string sender, int channel)
+		{
+			switch (channel)
+			{
+			case SteamNetworkConnection.GroupControlChannel:
+				SignalProcessor.ReceiveControlSignalData(packet, numBytes, sender);
+				return true;
+			case SteamNetworkConnection.VOIPChannel:
+				if (VOIP.VOIPGameModule.Instance() != null)
+				{
+					VOIP.VOIPGameModule.Instance().OnReceivedVoiceData(packet, (uint)numBytes);
+				}
+				return true;
+			}
+			return false;
 		}
 
 		/// <summary>

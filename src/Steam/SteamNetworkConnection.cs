@@ -74,8 +74,9 @@ namespace Steam
 		}
 
 		/// <summary>
-		/// A connection to this user itself hands the bytes straight back; any other goes out as a
-		/// Steam packet, reliable on the reliable game channel and the control channel.
+		/// A connection to this user itself hands the bytes straight back, each channel where a
+		/// received packet of it goes; any other goes out as a Steam packet, reliable on the
+		/// reliable game channel and the control channel.
 		/// </summary>
 		public override bool TransportSend(byte[] bytes, int numBytes, int channelId, out byte error)
 		{
@@ -90,7 +91,10 @@ namespace Steam
 				error = (byte)NetworkError.Ok;
 				byte[] copy = new byte[numBytes];
 				System.Array.Copy(bytes, copy, numBytes);
-				TransportRecieve(copy, numBytes, channelId);
+				if (!Groups_Steam.ReceiveLobbyChannel(copy, numBytes, address, channelId))
+				{
+					TransportRecieve(copy, numBytes, channelId);
+				}
 				return true;
 			}
 

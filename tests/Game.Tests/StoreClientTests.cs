@@ -190,6 +190,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALeaderChangeSentToAllMembersArrivesAtTheLeadItselfAndAtTheOtherMember()
+        {
+            InALobbyWithASecondAccount((lobby, second) =>
+            {
+                lobby.ChangeLeader(new Player.PlatformID(second.SteamID.ToString()));
+
+                // The lead's own copy hands the store lobby over; the other member gets the signal.
+                RunUntil(() => lobby.GroupState == Multiplayer.GroupState.Member);
+                Assert.Equal(second.SteamID, SteamMatchmaking.GetLobbyOwner(new CSteamID(lobby.LobbyID)));
+                NetworkReader reader = NextSignalFromTheLead(second, new ChangeLeaderSignal(), lobby.LobbyID);
+                Assert.Equal(second.SteamID.ToString(), reader.ReadString());
+            });
+        }
+
+        [Fact]
         public void AKeepAlivePingFromAMemberIsAnsweredWithItsTime()
         {
             InALobbyWithASecondAccount((lobby, second) =>
