@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Engine;
+using Engine.Achievements;
 using Engine.UI;
 using Multiplayer.ControlSignals;
 using Multiplayer.KeepAlive;
@@ -237,6 +238,31 @@ namespace Game.Tests
                 RunUntil(() => voiceplayback_bytesplayed() > played);
                 Assert.Equal(played + samples.Length, voiceplayback_bytesplayed());
             });
+        }
+
+        [Fact]
+        public void AnAchievementTheLeadCompletesReachesTheStore()
+        {
+            AchievementDescription tutorial = TestGame.Asset<AchievementDescription>("AchievementDescriptionTutorial");
+            SetSerializedField(tutorial, "m_valid", true);
+            SetSerializedField(tutorial, "m_achievementReference", "TUTORIAL");
+            AchievementCondition condition = new AchievementCondition();
+            condition.m_monitor = AchievementMonitor.TutorialCompleted;
+            SetSerializedField(tutorial, "m_achievementCondition", condition);
+            AchievementObjective objective = new AchievementObjective();
+            objective.m_counterIncrementType = AchievementCounterIncrementType.increment;
+            objective.m_objective = 1;
+            SetSerializedField(tutorial, "m_achievementObjective", objective);
+            using (TestGame game = StartOffline(tutorial))
+            {
+                Persona lead = PersonaManager.Instance().LocalLeadPersona;
+                AchievementSystem.Instance().Trigger(lead, AchievementMonitor.TutorialCompleted);
+
+                bool achieved = false;
+                RunUntil(() => SteamUserStats.GetUserAchievement(SteamUser.GetSteamID(), "TUTORIAL", out achieved) && achieved);
+                Assert.False(AchievementSystem.Instance().GetAchievementProgress(lead, tutorial).NeedsCompletion);
+                Assert.Empty(game.Errors);
+            }
         }
     }
 }

@@ -436,6 +436,18 @@ namespace Engine.Achievements
         {
             if (!m_initialised)
                 return;
+
+            // The lead's achievements go to the platform when they are out of sync there.
+            Persona leadPersona = PersonaManager.Instance().LocalLeadPersona;
+            if (leadPersona != null)
+            {
+                DAOAchievements daoAchievements = leadPersona.GetDAO<DAOAchievements>();
+                if (!daoAchievements.IsSync(DataAccessSystem.DataAccessPropertyFlags.Platform))
+                {
+                    daoAchievements.Write(DataAccessSystem.DataAccessPropertyFlags.Platform);
+                    leadPersona.DataManager.Write(DataAccessSystem.DataAccessPropertyFlags.Platform, false);
+                }
+            }
         }
 
         #region Interface
