@@ -139,11 +139,13 @@ namespace Game.Tests
 
         /// <summary>
         /// What a process keeps from an earlier run of the player, and a new run starts without:
-        /// the game manager's root scene and first frame, the game state manager, the console's commands, the listeners of
-        /// the game assets, the language table, and the game mode and input icon assets.
+        /// the game manager's root scene and first frame, the game state manager, the console's
+        /// commands, the listeners of the game assets, the language table, the game mode and input
+        /// icon assets, and the loading screens' timer.
         /// </summary>
         public static void ForgetEarlierRun()
         {
+            SetStaticField(typeof(GameStateCommon), "s_loadingTimer", 0f);
             SetStaticField(typeof(GameManager), "m_rootSceneLoaded", false);
             SetStaticField(typeof(GameManager), "m_firstUpdateHappened", false);
             SetStaticField(typeof(GameStateManager), "s_instance", null);
