@@ -105,9 +105,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Signs in online from the press start page, the client's account logged on and the
-        /// online server (on this machine) confirming ownership (the test's own call): the game
-        /// makes the lead's store lobby, which another account joins; then the job runs, and no
-        /// error may have been logged.
+        /// online server (on this machine) confirming ownership (the test's own call) and handing
+        /// out its configuration with a server value: the game makes the lead's store lobby, which
+        /// another account joins; then the job runs, and no error may have been logged.
         /// </summary>
         private static void InALobbyWithASecondAccount(Action<FrontendLobbyGroup, StandInAccount> job)
         {
@@ -116,7 +116,9 @@ namespace Game.Tests
                 server.OwnershipConfirmed = true;
                 server.Configuration = new XElement("GameConfigurationData",
                     new XElement("CurrentEvent", new XElement("CurrentEvent", new XElement("BackgroundImageURL", "http://localhost/Event.png"))),
-                    new XElement("Playlists", new XElement("Playlists")));
+                    new XElement("Playlists", new XElement("Playlists")),
+                    new XElement("ServerValues", new XElement("Entries", new XElement("ServerValue",
+                        new XElement("Name", "Config_MatchmakingTimeout_Soft"), new XElement("Value", "20")))));
                 server.Start();
                 BootConfig boot = TestGame.Asset<BootConfig>("BootConfig");
                 boot.ServerEnvionment = OnlineServices.ServerType.Localhost;
@@ -185,6 +187,10 @@ namespace Game.Tests
             InALobbyWithASecondAccount((lobby, second) =>
             {
                 Assert.False(lobby.OfflineMode);
+                // The server values that the login handed out.
+                int softTimeout;
+                Assert.True(OnlineServices.ServerConfiguration.GetValue(OnlineServices.ServerConfiguration.KnowValues.Config_MatchmakingTimeout_Soft, out softTimeout));
+                Assert.Equal(20, softTimeout);
                 Assert.Equal(Multiplayer.GroupState.Leader, lobby.GroupState);
                 Assert.Equal(new[] { SteamUser.GetSteamID().ToString(), second.SteamID.ToString() }, lobby.InternalMembers.ConvertAll(member => member.PlatformId));
             });
