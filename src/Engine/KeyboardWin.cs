@@ -222,6 +222,23 @@ namespace Engine
 		}
 
 		/// <summary>
+		/// The virtual-key code of a key (or main mouse button) pressed this frame, -1 when none
+		/// was.
+		/// </summary>
+		public int GetKeyPressed()
+		{
+			for (int key = 0; key <= c_mouseRightKey; ++key)
+			{
+				KeyCode keyCode = ToKeyCode(key);
+				if (keyCode != KeyCode.None && Input.GetKeyDown(keyCode))
+				{
+					return key;
+				}
+			}
+			return -1;
+		}
+
+		/// <summary>
 		/// The text shown for a key. Letters, digits and function keys are their own text; other
 		/// keys have a name. isLocalisation is false for all of them. False for an unknown key.
 		/// </summary>
