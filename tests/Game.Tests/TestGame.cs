@@ -46,7 +46,13 @@ namespace Game.Tests
             if (!File.Exists(english))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(english));
-                File.WriteAllText(english, "");
+                // Its language, platform and count of texts: none.
+                using (BinaryWriter writer = new BinaryWriter(File.Create(english)))
+                {
+                    writer.Write("English");
+                    writer.Write("Win");
+                    writer.Write(0);
+                }
             }
             m_assets.Add(localisation);
             m_assets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));

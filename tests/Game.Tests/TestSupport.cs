@@ -139,13 +139,16 @@ namespace Game.Tests
 
         /// <summary>
         /// What a process keeps from an earlier run of the player, and a new run starts without:
-        /// the game manager's root scene and first frame, the console's commands, the listeners of
-        /// the game assets, the language table, and the game mode and input icon assets.
+        /// the game manager's root scene and first frame, the game state manager and the loading
+        /// screens' time, the console's commands, the listeners of the game assets, the language
+        /// table, and the game mode and input icon assets.
         /// </summary>
         public static void ForgetEarlierRun()
         {
             SetStaticField(typeof(GameManager), "m_rootSceneLoaded", false);
             SetStaticField(typeof(GameManager), "m_firstUpdateHappened", false);
+            SetStaticField(typeof(GameStateManager), "s_instance", null);
+            SetStaticField(typeof(GameStateCommon), "s_loadingTimer", 0f);
             ((IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             SetStaticField(typeof(GameAssetSystem), "s_onAssetsLoadedDelegate", null);
             SetStaticField(typeof(GameAssetSystem), "s_afterAssetsLoadedDelegate", null);
