@@ -2,7 +2,7 @@
 // OnEnable, Start, FixedUpdate, Update, LateUpdate, OnRenderObject, OnDisable, OnDestroy,
 // OnApplicationQuit...) by name, in the engine's order; steps coroutines once a frame; steps
 // physics contacts and animators; destroys objects at the end of the frame; and stops after
-// Application.Quit.
+// Application.Quit, writing the player prefs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -171,6 +171,7 @@ namespace UnityEngine
                 foreach (GameObject root in scene.m_roots.ToArray())
                     DestroyNow(root);
             }
+            PlayerPrefs.Save();
             s_stopped = true;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Engine;
 using Engine.UI;
 using UI;
@@ -10,7 +11,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// What the game's jobs need of its host, the engine: a button's event wired in its page's
-    /// scene.
+    /// scene, and player prefs that last between runs.
     /// </summary>
     [Collection("Engine")]
     public class HostTests
@@ -92,6 +93,35 @@ namespace Game.Tests
                 TestGame.Press(KeyCode.Return);
                 RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Play.c_pageId);
                 Assert.Empty(game.Errors);
+            }
+        }
+
+        [Fact]
+        public void PlayerPrefs_TheFirstRunFlagSetInOneRunIsReadInTheNext()
+        {
+            // The prefs of these runs go to a folder of the test's own, not the user's.
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string folder = Path.Combine(Path.GetTempPath(), "HostTests-" + Guid.NewGuid());
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            try
+            {
+                // The first run sets the resolution found for the graphics card, 1680x1050 for
+                // the plain device, and marks the run; the next leaves the display's own.
+                using (TestGame game = new TestGame())
+                {
+                    game.Start();
+                    Assert.Equal(1680, Screen.width);
+                }
+                using (TestGame game = new TestGame())
+                {
+                    game.Start();
+                    Assert.Equal(1920, Screen.width);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+                Directory.Delete(folder, true);
             }
         }
     }
