@@ -1,7 +1,7 @@
 // Stand-in for the engine's player loop. It calls the message methods that scripts write (Awake,
 // OnEnable, Start, FixedUpdate, Update, LateUpdate, OnRenderObject, OnDisable, OnDestroy,
 // OnApplicationQuit...) by name, in the engine's order; steps coroutines once a frame; steps
-// physics contacts and animators; destroys objects at the end of the frame; and stops after
+// physics and animators; destroys objects at the end of the frame; and stops after
 // Application.Quit, writing the player prefs.
 using System;
 using System.Collections;

@@ -1,7 +1,8 @@
 // Stand-in for the engine's Physics: queries (rays, sphere sweeps, overlaps) answered from the
 // colliders that exist, by their simple world shapes; and Simulate, the engine's step after each
-// fixed update, which sends the trigger and collision messages for the pairs of colliders that
-// overlap. There is no simulation: bodies move only as the code moves them.
+// fixed update, which moves the bodies by their velocities and sends the trigger and collision
+// messages for the pairs of colliders that overlap. No contacts are solved: a body goes where its
+// velocity takes it.
 using System;
 using System.Collections.Generic;
 
@@ -167,12 +168,15 @@ namespace UnityEngine
         #region Messages
 
         /// <summary>
-        /// Steps the physics world: there is no movement to simulate, so this only finds the pairs of
-        /// colliders that overlap and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Stay/Exit
-        /// to the scripts of both sides, as the engine does after each fixed step.
+        /// Steps the physics world: moves each active body by its velocities, then finds the pairs
+        /// of colliders that overlap and sends OnTriggerEnter/Stay/Exit and
+        /// OnCollisionEnter/Stay/Exit to the scripts of both sides, as the engine does after each
+        /// fixed step.
         /// </summary>
         public static void Simulate(float step)
         {
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+                body.Step(step);
             List<Collider> colliders = LiveColliders();
             List<PhysicsShape> shapes = colliders.ConvertAll(c => c.GetShape());
             List<Vector3> mins = new List<Vector3>();

@@ -1,6 +1,7 @@
-// Stand-in for the engine's Rigidbody. There is no physics simulation: the body keeps the velocity,
-// mass and settings it is given; forces change its velocities as one fixed step of the engine
-// would; its position and rotation are those of its transform.
+// Stand-in for the engine's Rigidbody. The body keeps the velocity, mass and settings it is given;
+// forces change its velocities as one fixed step of the engine would; each physics step moves a
+// body that isn't kinematic by its velocity and turns it by its angular velocity, as the engine's
+// step does (no contacts are solved); its position and rotation are those of its transform.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -133,6 +134,22 @@ namespace UnityEngine
         {
             AddForce(force, mode);
             AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
+        }
+
+        /// <summary>
+        /// The engine's step for this body: its velocities slowed by its drag, its turn capped at
+        /// maxAngularVelocity, then moved and turned by them over the step.
+        /// </summary>
+        internal void Step(float step)
+        {
+            if (isKinematic)
+                return;
+            m_velocity *= Mathf.Clamp01(1.0f - drag * step);
+            m_angularVelocity = Vector3.ClampMagnitude(m_angularVelocity * Mathf.Clamp01(1.0f - angularDrag * step), maxAngularVelocity);
+            transform.position += m_velocity * step;
+            float turn = m_angularVelocity.magnitude * step * Mathf.Rad2Deg;
+            if (turn > 0.0f)
+                transform.rotation = Quaternion.AngleAxis(turn, m_angularVelocity.normalized) * transform.rotation;
         }
 
         public Vector3 GetPointVelocity(Vector3 worldPoint)
