@@ -320,7 +320,7 @@ namespace Game.Tests
         /// The assets of one vehicle: its properties, set-up, model, sound bank and default
         /// customisation, and the physical vehicle prefab that the resources hold.
         /// </summary>
-        private static List<ScriptableObject> BuildVehicle(GameObject prefabs)
+        internal static List<ScriptableObject> BuildVehicle(GameObject prefabs)
         {
             VehicleProperties buggy = ScriptableObject.CreateInstance<VehicleProperties>();
             buggy.name = "Buggy";
