@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Engine;
 using Engine.UI;
@@ -16,8 +18,27 @@ namespace Game.Tests
     /// pages and launched, the player's profile, titles, credits, boxes, garage and rankings.
     /// </summary>
     [Collection("Engine")]
-    public class FrontendTests
+    public class FrontendTests : IDisposable
     {
+        private readonly string m_previousUserProfile = Environment.GetEnvironmentVariable("USERPROFILE");
+        private readonly string m_userProfile = Path.Combine(Path.GetTempPath(), "FrontendTests-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// The player's saved games go under the user's profile folder, here a folder of the test's
+        /// own.
+        /// </summary>
+        public FrontendTests()
+        {
+            Environment.SetEnvironmentVariable("USERPROFILE", m_userProfile);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("USERPROFILE", m_previousUserProfile);
+            if (Directory.Exists(m_userProfile))
+                Directory.Delete(m_userProfile, true);
+        }
+
         /// <summary>
         /// What a page's scene holds under it: each object that the page's editor sets (a game
         /// object, or a component of the field's type) is a child object of its own, with what its
@@ -73,7 +94,7 @@ namespace Game.Tests
         /// <summary>
         /// The page method that a control's input runs, wired as the page's scene wires it.
         /// </summary>
-        private static void Wire(UiPage page, UiButton control, string input, Engine.UiCommon.SimpleCallback method)
+        private static void Wire(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, Engine.UiCommon.SimpleCallback method)
         {
             UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
             action.Callback = method;
@@ -82,7 +103,7 @@ namespace Game.Tests
             UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
             mapping.m_inputTypeHashId = HashUtils.HashString(input);
             mapping.m_actionHashId = action.ActionId;
-            control.m_inputActionMappings.Add(mapping);
+            mappings.Add(mapping);
         }
 
         /// <summary>
@@ -102,7 +123,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The boot page and the title screen, whose scenes the game loads first.
+        /// The boot page, the title screen and the home page (its play button first).
         /// </summary>
         private static TestGame WithTitleScreen(TestGame game)
         {
@@ -112,22 +133,44 @@ namespace Game.Tests
                     FillSerializedFields(boot, 0);
                     BuildChildren(boot);
                 })
-                .WithMenuPage("MP_PressStart", Scene<MP_PressStart>());
+                .WithMenuPage("MP_PressStart", Scene<MP_PressStart>())
+                .WithMenuPage("MP_Home", Scene<MP_Home>(page =>
+                {
+                    page.m_firstUISelectableForNavInput = page.m_buttonPlay;
+                    Wire(page, page.m_buttonPlay.m_inputActionMappings, "A", page.OnPlayPressed);
+                }));
         }
 
         /// <summary>
         /// Start pressed on the keyboard at the title screen, where the game makes the lead
-        /// player; then this page. (The sign-in after it needs the store client, which does not
-        /// run here, so the way on to the home page is the test's.)
+        /// player, whom it returns once the home page is open. The sign-in after it finds no store
+        /// client here, and the game goes on offline, as the continue of the sign-in's error does.
         /// </summary>
-        private static T PressStartThenOpen<T>(int pageId) where T : MenuPage
+        private static Persona PressStart()
         {
             RunUntil(() => IsOpen(MP_PressStart.c_pageId));
             TestGame.Press(KeyCode.Return);
-            Assert.NotNull(PersonaManager.Instance().LocalLeadPersona);
+            UiServer.Instance().TriggerGoOffline(null, true);
+            RunUntil(() => IsOpen(MP_Home.c_pageId));
+            return PersonaManager.Instance().LocalLeadPersona;
+        }
+
+        /// <summary>The page, open.</summary>
+        private static T Open<T>(int pageId) where T : MenuPage
+        {
             MenuSystem.Instance().Forward(pageId);
             RunUntil(() => IsOpen(pageId));
             return (T)MenuSystem.Instance().GetCurrentPage();
+        }
+
+        /// <summary>A player title of the game's unlocks.</summary>
+        private static Progression.PlayerTitleDescription Title(string name)
+        {
+            Progression.PlayerTitleDescription title = TestGame.Asset<Progression.PlayerTitleDescription>(name);
+            title.m_valid = true;
+            title.m_nameLocTag = "lng_title_" + name;
+            title.m_titleLocTag = "lng_title_" + name;
+            return title;
         }
 
         /// <summary>A vehicle of the game, for local play.</summary>
@@ -172,7 +215,7 @@ namespace Game.Tests
                         page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
                         page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
                         page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
-                        Wire(page, page.m_buttonSkirmish, "A", page.OnSkirmish);
+                        Wire(page, page.m_buttonSkirmish.m_inputActionMappings, "A", page.OnSkirmish);
                     }))
                     .WithMenuPage("MP_Local_Play_Sign_In", Scene<MP_Local_Play_Sign_In>())
                     .WithMenuPage("MP_Local_Play_Select_Options", Scene<MP_Local_Play_Select_Options>(page =>
@@ -187,19 +230,20 @@ namespace Game.Tests
                         page.m_panelOptions = options;
                         page.m_panelLaunch = Child<SkirmishPanelLaunch>(page, "Launch");
                         foreach (UiButton mode in new[] { modes.m_buttonOption1, modes.m_buttonOption2, modes.m_buttonOption3 })
-                            Wire(page, mode, "A", page.OnSelectGameMode);
-                        Wire(page, tracks.m_buttonSelect, "A", page.OnSelectTrack);
+                            Wire(page, mode.m_inputActionMappings, "A", page.OnSelectGameMode);
+                        Wire(page, tracks.m_buttonSelect.m_inputActionMappings, "A", page.OnSelectTrack);
                         foreach (UiToggle option in new[] { options.m_toggleOption1, options.m_toggleOption2, options.m_toggleOption3, options.m_toggleOption4 })
-                            Wire(page, option, "A", page.OnSetOptions);
+                            Wire(page, option.m_inputActionMappings, "A", page.OnSetOptions);
                     }))
                     .Start();
-                PressStartThenOpen<MP_Play>(MP_Play.c_pageId);
-                Persona lead = PersonaManager.Instance().LocalLeadPersona;
+                Persona lead = PressStart();
                 // A player who has played the tutorial, as the lead's saved progression holds it.
                 lead.GetDAO<DAOPlayerProgression>().TutorialComplete = true;
                 LevelLoadingContext context = LevelLoadingContext.Instance();
 
-                // Skirmish, then the keyboard signs in and starts.
+                // Play, skirmish, then the keyboard signs in and starts.
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Play.c_pageId));
                 TestGame.Press(KeyCode.Return);
                 RunUntil(() => IsOpen(MP_Local_Play_Sign_In.c_pageId));
                 Assert.Equal(0, lead.GetNumProviders(GameInputModule.eInputType.Multiplayer));
@@ -231,6 +275,81 @@ namespace Game.Tests
                 TestGame.Press(KeyCode.Return);
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingLevel);
                 Assert.Equal("Docks", context.LevelName);
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        [Fact]
+        public void PlayerProfile_ShowsTheLeadsLevelAndItsProgressAndTheEliteBadgeOfTheHighestDivisionReached()
+        {
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                IntArray xpRequired = new IntArray(3);
+                xpRequired[0] = 100;
+                xpRequired[1] = 200;
+                xpRequired[2] = 300;
+                SetSerializedField(game.Get<Gameplay.Progression.ProgressionProperties>(), "m_xpRequiredArray", xpRequired);
+                DivisionProperties divisions = TestGame.Asset<DivisionProperties>("Divisions");
+                SetSerializedField(divisions, "m_divisions", new DivisionElementArray(3));
+                game.WithAssets(divisions)
+                    .WithMenuPage("MP_Player_Profile", Scene<MP_Player_Profile>())
+                    .Start();
+                // The lead's saved progression: level 2 and a quarter of the way to the next, in
+                // the second of three divisions, having reached the third (the elite) before.
+                Persona lead = PressStart();
+                lead.GetDAO<DAOPlayerProgression>().Level = 2;
+                lead.GetDAO<DAOPlayerProgression>().XP = 50;
+                lead.GetDAO<DAOPlayerSeason>().Division = 1;
+                lead.GetDAO<DAOPlayerStats>().HighestDivision = 2;
+
+                MP_Player_Profile profile = Open<MP_Player_Profile>(MP_Player_Profile.c_pageId);
+                EngineLoop.RunFrame();
+
+                Assert.Equal("2", profile.m_levelIndicator.m_levelText.rawText);
+                Assert.Equal(0.25f, profile.m_XPPercentageWheel.fillAmount);
+                Assert.False(profile.m_currentEliteRank.activeSelf);
+                Assert.True(profile.m_highestEliteRank.activeSelf);
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        [Fact]
+        public void TitleSelect_AnOwnedTitleChosenIsWornAndThePageGoesBack()
+        {
+            Progression.PlayerTitleDescription champion = Title("Champion");
+            Progression.PlayerTitleDescription rookie = Title("Rookie");
+            rookie.m_unlockedByDefault = true;
+            TitleSelectEntry[] rows = new TitleSelectEntry[2];
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(champion, rookie)
+                    .WithMenuPage("MP_TitleSelect", Scene<MP_TitleSelect>(page =>
+                    {
+                        UiListDescription list = page.m_titleSelectPageList;
+                        rows[0] = Child<TitleSelectEntry>(list, "Row0");
+                        rows[1] = Child<TitleSelectEntry>(list, "Row1");
+                        list.m_listEntries = rows;
+                        page.m_firstUISelectableForNavInput = list;
+                        Wire(page, list.m_inputActionMappings, "A", page.OnItemSelected);
+                    }))
+                    .Start();
+                // The lead's saved unlocks hold the champion's title besides the default.
+                Persona lead = PressStart();
+                lead.GetDAO<DAOPlayerUnlocks>().AddUnlock(champion, false);
+                MP_TitleSelect titles = Open<MP_TitleSelect>(MP_TitleSelect.c_pageId);
+                UiList list = titles.m_titleSelectPageList.GetListInstance();
+
+                // The title worn is the one ticked and current.
+                Assert.Equal("Rookie", ((TitleSelectEntryDescription)list.CurrentEntry).TitleID);
+                Assert.True(rows[1].m_tick.activeSelf);
+                Assert.False(rows[0].m_tick.activeSelf);
+
+                TestGame.Press(KeyCode.UpArrow);
+                Assert.Equal("Champion", ((TitleSelectEntryDescription)list.CurrentEntry).TitleID);
+                TestGame.Press(KeyCode.Return);
+
+                RunUntil(() => IsOpen(MP_Home.c_pageId));
+                Assert.Equal("lng_title_Champion", lead.GetDAO<DAOPlayerCustomisation>().GetTitleLoctag());
                 Assert.Empty(game.Errors);
             }
         }
