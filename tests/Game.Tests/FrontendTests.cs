@@ -40,9 +40,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// What a page's scene holds under it: each object that the page's editor sets (a game
+        /// What a page's scene holds under it: each object field that the scene sets (a game
         /// object, or a component of the field's type) is a child object of its own, with what its
-        /// own editor fields hold in turn.
+        /// own fields hold in turn.
         /// </summary>
         private static void BuildChildren(Component owner, int depth = 0)
         {
@@ -51,14 +51,19 @@ namespace Game.Tests
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     Type fieldType = field.FieldType;
-                    bool isObject = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && !typeof(Transform).IsAssignableFrom(fieldType));
-                    if (!isObject || field.GetCustomAttribute<ShowInUiEditor>() == null || (UnityEngine.Object)field.GetValue(owner) != null)
+                    bool isObject = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract);
+                    // The game's own widgets have every serialized object set; the engine ui's,
+                    // those its editor shows.
+                    bool set = field.GetCustomAttribute<ShowInUiEditor>() != null
+                        || (type.Namespace == "UI" && (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null));
+                    if (!isObject || !set || (UnityEngine.Object)field.GetValue(owner) != null)
                         continue;
-                    if (fieldType == typeof(GameObject))
+                    if (fieldType == typeof(GameObject) || typeof(Transform).IsAssignableFrom(fieldType))
                     {
                         GameObject child = new GameObject(field.Name);
+                        child.AddComponent<RectTransform>();
                         child.transform.SetParent(owner.transform);
-                        field.SetValue(owner, child);
+                        field.SetValue(owner, fieldType == typeof(GameObject) ? (object)child : child.GetComponent(fieldType));
                         continue;
                     }
                     field.SetValue(owner, Child(fieldType, owner, field.Name, depth + 1));
@@ -98,6 +103,12 @@ namespace Game.Tests
         {
             UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
             action.Callback = method;
+            Map(page, mappings, input, action);
+        }
+
+        /// <summary>An action of the page, run by this input of a control (or of the page).</summary>
+        private static void Map(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, UiAction action)
+        {
             page.PageActions.Add(action);
             action.ActionId = page.PageActions.Count;
             UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
@@ -127,6 +138,8 @@ namespace Game.Tests
         /// </summary>
         private static TestGame WithTitleScreen(TestGame game)
         {
+            // The ui asset's picture of a player who has none.
+            SetSerializedField(game.Get<UI.UiProperties>(), "m_defaultPersonaAvatar", Icon());
             return game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
                 {
                     MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
@@ -180,6 +193,12 @@ namespace Game.Tests
             SetSerializedField(vehicle, "m_availableInMaster", true);
             SetSerializedField(vehicle, "m_availableInSkirmishAuto", true);
             return vehicle;
+        }
+
+        /// <summary>A picture, as an asset's sprite.</summary>
+        private static Sprite Icon()
+        {
+            return Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false, false), new Rect(0, 0, 1, 1), Vector2.zero);
         }
 
         /// <summary>True once this menu page is the current one and fully open.</summary>
@@ -350,6 +369,144 @@ namespace Game.Tests
 
                 RunUntil(() => IsOpen(MP_Home.c_pageId));
                 Assert.Equal("lng_title_Champion", lead.GetDAO<DAOPlayerCustomisation>().GetTitleLoctag());
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>A section of the credits asset: its title and its lines.</summary>
+        private static CreditPropertiesElement Section(string title, params string[] lines)
+        {
+            CreditPropertiesElement section = new CreditPropertiesElement();
+            SetSerializedField(section, "m_sectionTitle", title);
+            StringArray body = new StringArray(lines.Length);
+            for (int i = 0; i < lines.Length; ++i)
+                body[i] = lines[i];
+            SetSerializedField(section, "m_sectionBodylist", body);
+            return section;
+        }
+
+        [Fact]
+        public void Credits_ShowTheFirstSectionsAndEachSlotTakesTheNextSectionOnceItScrollsPastTheTopThenTheFirstAgain()
+        {
+            CreditsProperties credits = TestGame.Asset<CreditsProperties>("Credits");
+            credits.CreditElementArray = new CreditPropertiesElementArray(3);
+            credits.CreditElementArray[0] = Section("Design", "Ann", "Bob");
+            credits.CreditElementArray[1] = Section("Code", "Cy");
+            credits.CreditElementArray[2] = Section("Music", "Di");
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(credits)
+                    .WithMenuPage("MP_Settings_Credits", Scene<MP_Settings_Credits>(page =>
+                    {
+                        page.m_titleArray = new UITextArray(2);
+                        page.m_bodyArray = new UITextArray(2);
+                        for (int i = 0; i < 2; ++i)
+                        {
+                            page.m_titleArray[i] = Child<UiText>(page, "Title" + i);
+                            page.m_bodyArray[i] = Child<UiText>(page, "Body" + i);
+                        }
+                        page.m_scrollspeed = 5.0f;
+                    }))
+                    .Start();
+                PressStart();
+
+                MP_Settings_Credits page = Open<MP_Settings_Credits>(MP_Settings_Credits.c_pageId);
+                UITextArray titles = page.m_titleArray;
+                Assert.Equal("Design", titles[0].rawText);
+                Assert.Equal("Ann\nBob", page.m_bodyArray[0].rawText);
+                Assert.Equal("Code", titles[1].rawText);
+                Assert.True(titles[1].rectTransform.localPosition.y < titles[0].rectTransform.localPosition.y);
+
+                RunUntil(() => titles[0].rawText == "Music");
+                Assert.Equal("Di", page.m_bodyArray[0].rawText);
+                Assert.True(titles[0].rectTransform.localPosition.y < titles[1].rectTransform.localPosition.y);
+                RunUntil(() => titles[1].rawText == "Design");
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>
+        /// The frontend's world scene: its loot box camera, the loot box with its effects, and the
+        /// four places that show what a box held.
+        /// </summary>
+        private static void BuildWorldScene()
+        {
+            UiFrontendWorldScene scene = new GameObject("WS_Blank").AddComponent<UiFrontendWorldScene>();
+            UiFrontendWorldScene.UiSceneCamera camera = new UiFrontendWorldScene.UiSceneCamera();
+            camera.m_id = UiFrontendWorldScene.ECamera.LootBox;
+            camera.m_camera = Child<Camera>(scene, "LootBoxCamera");
+            UiFrontendWorldScene.UiSceneObject box = new UiFrontendWorldScene.UiSceneObject();
+            box.m_id = UiFrontendWorldScene.EObjects.LootBox;
+            // The box is hidden until a page shows it.
+            box.m_object = Child<LootBox>(scene, "LootBox");
+            box.m_object.gameObject.AddComponent<GameDesign.GDContraptionLootBox>();
+            box.m_object.gameObject.SetActive(false);
+            UiFrontendWorldScene.UiScenePositionList places = new UiFrontendWorldScene.UiScenePositionList();
+            places.m_id = UiFrontendWorldScene.EPosition.LootBox;
+            for (int i = 0; i < 4; ++i)
+                places.m_positions.Add((UiFrontendScenePositions)Child(typeof(LootBox).Assembly.GetType("UI.UiFrontendScenePositionsLootbox"), scene, "Place" + i));
+            SetSerializedField(scene, "m_cameras", new List<UiFrontendWorldScene.UiSceneCamera> { camera });
+            SetSerializedField(scene, "m_objects", new List<UiFrontendWorldScene.UiSceneObject> { box });
+            SetSerializedField(scene, "m_positions", new List<UiFrontendWorldScene.UiScenePositionList> { places });
+        }
+
+        [Fact]
+        public void OpenPacks_TheLeadsBoxOpensToItsPrizesAndThenNoneIsLeft()
+        {
+            Progression.PlayerTitleDescription[] prizes = { Title("Champion"), Title("Ace"), Title("Hero"), Title("Star") };
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                // A box holds four prizes; a title's icon, and the common rarity's look.
+                Gameplay.Progression.ProgressionProperties progressionProperties = game.Get<Gameplay.Progression.ProgressionProperties>();
+                progressionProperties.RewardData.PrizesPerBox = 4;
+                progressionProperties.UnlockTypes[(int)Progression.Shared.ERewardType.PlayerTitle].m_icon = Icon();
+                UiRarityProperties rarities = TestGame.Asset<UiRarityProperties>("Rarities");
+                SetSerializedField(rarities, "m_rarity", new RarityElementArray(1));
+                rarities.Rarity[0] = new RarityElement();
+                game.WithAssets(prizes)
+                    .WithAssets(rarities)
+                    .WithPage(typeof(FrontendWorldSceneSystem), UiLoadingGroup.ELoadGroup.Frontend, "WS_Blank", BuildWorldScene)
+                    .WithMenuPage("MP_Open_Packs", Scene<MP_Open_Packs>(page => Wire(page, page.m_pageInputActionMappings, "A", page.OnOpenPacks)))
+                    .WithMenuPage("MP_Open_Packs_Contents", Scene<MP_Open_Packs_Contents>(page =>
+                    {
+                        for (int i = 0; i < 4; ++i)
+                        {
+                            page.m_lootBoxDescriptionArray[i] = Child<LootBoxDescriptionTwo>(page, "Prize" + i);
+                            page.m_lootBoxDescriptionArray[i].m_lootId = i;
+                        }
+                        Map(page, page.m_pageInputActionMappings, "B", ScriptableObject.CreateInstance<UiAction_MenuBack>());
+                    }))
+                    .Start();
+                // The lead's saved progression holds one box.
+                Persona lead = PressStart();
+                DAOPlayerProgression progression = lead.GetDAO<DAOPlayerProgression>();
+                progression.Boxes = 1;
+
+                MP_Open_Packs packs = Open<MP_Open_Packs>(MP_Open_Packs.c_pageId);
+                LootBox box = (LootBox)FrontendWorldSceneSystem.Instance().GetCurrentScene().GetObject(UiFrontendWorldScene.EObjects.LootBox);
+                Assert.Equal("1", box.m_text.rawText);
+                Assert.True(packs.m_openParent.activeSelf);
+                Assert.False(packs.m_noBoxesParent.activeSelf);
+
+                // Opened: the box's four prizes are the lead's, each shown in its place.
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Open_Packs_Contents.c_pageId));
+                MP_Open_Packs_Contents contents = (MP_Open_Packs_Contents)MenuSystem.Instance().GetCurrentPage();
+                RunUntil(() => !string.IsNullOrEmpty(contents.m_lootBoxDescriptionArray[3].m_itemNameText.rawText));
+                Assert.Equal(0, (int)progression.Boxes);
+                for (int i = 0; i < 4; ++i)
+                {
+                    Assert.True(lead.GetDAO<DAOPlayerUnlocks>().HasUnlock(prizes[i]));
+                    // The award history starts with the box itself.
+                    Assert.Equal("lng_title_" + progression.AwardHistory[i + 1].m_awardId, contents.m_lootBoxDescriptionArray[i].m_itemNameText.rawText);
+                }
+
+                // Back, with none left.
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => IsOpen(MP_Open_Packs.c_pageId));
+                Assert.Equal("0", box.m_text.rawText);
+                Assert.True(packs.m_noBoxesParent.activeSelf);
+                Assert.False(packs.m_openParent.activeSelf);
                 Assert.Empty(game.Errors);
             }
         }
