@@ -6,6 +6,7 @@ using Engine;
 using Engine.UI;
 using Gameplay;
 using Player;
+using Progression;
 using UI;
 using UnityEngine;
 using Xunit;
@@ -51,11 +52,23 @@ namespace Game.Tests
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     Type fieldType = field.FieldType;
-                    bool isObject = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract);
                     // The game's own widgets have every serialized object set; the engine ui's,
                     // those its editor shows.
                     bool set = field.GetCustomAttribute<ShowInUiEditor>() != null
                         || (type.Namespace == "UI" && (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null));
+                    FieldInfo arrayField = fieldType.GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (set && arrayField != null && typeof(Component).IsAssignableFrom(arrayField.FieldType.GetElementType()))
+                    {
+                        // An array of widgets, each its own child.
+                        Array elements = (Array)arrayField.GetValue(field.GetValue(owner));
+                        for (int i = 0; i < elements.Length; ++i)
+                        {
+                            if ((UnityEngine.Object)elements.GetValue(i) == null)
+                                elements.SetValue(Child(elements.GetType().GetElementType(), owner, field.Name + i, depth + 1), i);
+                        }
+                        continue;
+                    }
+                    bool isObject = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract);
                     if (!isObject || !set || (UnityEngine.Object)field.GetValue(owner) != null)
                         continue;
                     if (fieldType == typeof(GameObject) || typeof(Transform).IsAssignableFrom(fieldType))
@@ -138,9 +151,12 @@ namespace Game.Tests
         /// </summary>
         private static TestGame WithTitleScreen(TestGame game)
         {
-            // The ui asset's picture of a player who has none.
+            // The ui asset's picture of a player who has none, and the title every player has.
             SetSerializedField(game.Get<UI.UiProperties>(), "m_defaultPersonaAvatar", Icon());
-            return game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+            Progression.PlayerTitleDescription rookie = Title("Rookie");
+            rookie.m_unlockedByDefault = true;
+            rookie.m_availableInBoxes = false;
+            return game.WithAssets(rookie).WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
                 {
                     MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
                     FillSerializedFields(boot, 0);
@@ -336,12 +352,10 @@ namespace Game.Tests
         public void TitleSelect_AnOwnedTitleChosenIsWornAndThePageGoesBack()
         {
             Progression.PlayerTitleDescription champion = Title("Champion");
-            Progression.PlayerTitleDescription rookie = Title("Rookie");
-            rookie.m_unlockedByDefault = true;
             TitleSelectEntry[] rows = new TitleSelectEntry[2];
             using (TestGame game = WithTitleScreen(new TestGame()))
             {
-                game.WithAssets(champion, rookie)
+                game.WithAssets(champion)
                     .WithMenuPage("MP_TitleSelect", Scene<MP_TitleSelect>(page =>
                     {
                         UiListDescription list = page.m_titleSelectPageList;
@@ -360,10 +374,10 @@ namespace Game.Tests
 
                 // The title worn is the one ticked and current.
                 Assert.Equal("Rookie", ((TitleSelectEntryDescription)list.CurrentEntry).TitleID);
-                Assert.True(rows[1].m_tick.activeSelf);
-                Assert.False(rows[0].m_tick.activeSelf);
+                Assert.True(rows[0].m_tick.activeSelf);
+                Assert.False(rows[1].m_tick.activeSelf);
 
-                TestGame.Press(KeyCode.UpArrow);
+                TestGame.Press(KeyCode.DownArrow);
                 Assert.Equal("Champion", ((TitleSelectEntryDescription)list.CurrentEntry).TitleID);
                 TestGame.Press(KeyCode.Return);
 
@@ -507,6 +521,128 @@ namespace Game.Tests
                 Assert.Equal("0", box.m_text.rawText);
                 Assert.True(packs.m_noBoxesParent.activeSelf);
                 Assert.False(packs.m_openParent.activeSelf);
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>A skin of the vehicle, of this rarity.</summary>
+        private static Progression.SkinDescription Skin(string name, VehicleProperties vehicle, Progression.Shared.ERarityType rarity)
+        {
+            Progression.SkinDescription skin = TestGame.Asset<Progression.SkinDescription>(name);
+            skin.m_valid = true;
+            skin.m_vehicleReference = vehicle;
+            skin.m_rarityType = rarity;
+            skin.m_nameLocTag = "lng_" + name;
+            return skin;
+        }
+
+        /// <summary>
+        /// The dialogue popup's scene: the page with its title, body and three option buttons, each
+        /// option's action taken from the popup's data.
+        /// </summary>
+        private static void BuildDialoguePopup()
+        {
+            PP_DialogueSmall page = new GameObject("PP_DialogueSmall").AddComponent<PP_DialogueSmall>();
+            FillSerializedFields(page, 0);
+            page.m_hasInputEvents = true;
+            BuildChildren(page);
+            for (int i = 0; i < 3; ++i)
+                page.PageActions.Add(ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
+            page.m_option2Button.transform.localPosition = new Vector3(0.0f, -100.0f, 0.0f);
+            page.m_option3Button.transform.localPosition = new Vector3(0.0f, -200.0f, 0.0f);
+        }
+
+        /// <summary>A dialogue popup's asset, its first option running this.</summary>
+        private static PT_Dialogue Dialogue(Engine.UiCommon.SimpleCallback option1)
+        {
+            PT_Dialogue dialogue = TestGame.Asset<PT_Dialogue>("Dialogue");
+            dialogue.PopupId = PP_DialogueSmall.c_pageId;
+            dialogue.TitleText = "lng_title";
+            dialogue.BodyText = "lng_body";
+            dialogue.Option1Text = "lng_ok";
+            UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
+            action.Callback = option1;
+            dialogue.OnOption1Event = action;
+            return dialogue;
+        }
+
+        [Fact]
+        public void Garage_AnOwnedSkinIsWornOneAffordableIsBoughtAndOneTooDearIsRefused()
+        {
+            VehicleProperties buggy = Vehicle("Buggy");
+            Progression.SkinDescription blue = Skin("BuggyBlue", buggy, Progression.Shared.ERarityType.Common);
+            Progression.SkinDescription red = Skin("BuggyRed", buggy, Progression.Shared.ERarityType.Common);
+            Progression.SkinDescription chrome = Skin("BuggyChrome", buggy, Progression.Shared.ERarityType.Epic);
+            PT_Dialogue outOfCoins = null;
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                // A common unlock costs 40 coins, an epic one 500.
+                int[] prices = new int[Enum.GetValues(typeof(Progression.Shared.ERarityType)).Length];
+                prices[(int)Progression.Shared.ERarityType.Common] = 40;
+                prices[(int)Progression.Shared.ERarityType.Epic] = 500;
+                SetSerializedField(game.Get<Gameplay.Progression.ProgressionProperties>().RewardData, "m_unlockCostPerRarity", prices);
+                game.WithAssets(buggy, blue, red, chrome)
+                    .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", BuildDialoguePopup)
+                    .WithMenuPage("MP_Garage", Scene<MP_Garage>(page =>
+                    {
+                        UiButtonVehicle car = Child<UiButtonVehicle>(page, "Buggy");
+                        car.m_vehicleProperties = buggy;
+                        page.m_vehicleButtons = new UiButtonVehicleExtendedArray(1);
+                        page.m_vehicleButtons[0] = car;
+                        page.m_highlightSelect = car;
+                        page.m_firstUISelectableForNavInput = car;
+                        Wire(page, car.m_inputActionMappings, "A", page.OnSelectCar);
+                        UiButtonAbilityPanel skins = Child<UiButtonAbilityPanel>(page, "Skins");
+                        page.m_highlightType = skins;
+                        Wire(page, skins.m_inputActionMappings, "A", page.OnSelectType);
+                        UiListDescription list = page.m_list;
+                        list.m_listEntries = new ListEntry[4];
+                        for (int i = 0; i < 4; ++i)
+                            list.m_listEntries[i] = (ListEntry)Child(typeof(MP_Garage).Assembly.GetType("UI.CustomisationItemEntry"), list, "Row" + i);
+                        page.m_highlightList = list;
+                        Wire(page, list.m_inputActionMappings, "A", page.OnSelectItem);
+                        PT_Dialogue buy = Dialogue(null);
+                        ((UiAction_DynamicCallback)buy.OnOption1Event).Callback = buy.OnBuyItem;
+                        page.m_popupTriggerBuyItem = buy;
+                        outOfCoins = Dialogue(PopupSystem.OnSimpleCancel);
+                        page.m_popupTriggerOutOfCoins = outOfCoins;
+                    }))
+                    .Start();
+                // The lead's saved progression: the blue skin and 50 coins.
+                Persona lead = PressStart();
+                lead.GetDAO<DAOPlayerUnlocks>().AddUnlock(blue, false);
+                DAOPlayerProgression progression = lead.GetDAO<DAOPlayerProgression>();
+                progression.Duplicates = 50;
+
+                MP_Garage garage = Open<MP_Garage>(MP_Garage.c_pageId);
+                DAOPlayerUnlocks unlocks = lead.GetDAO<DAOPlayerUnlocks>();
+                Func<UnlockDescription> worn = () => lead.GetDAO<DAOPlayerCustomisation>().GetVehicleCustomisation(buggy, unlocks).SkinDescription;
+
+                // The car, its skins: the owned one first, then by rarity.
+                TestGame.Press(KeyCode.Return);
+                TestGame.Press(KeyCode.Return);
+                UiList items = garage.m_list.GetListInstance();
+                Assert.Same(blue, ((CustomisationItemEntryDescription)items.CurrentEntry).Content);
+                TestGame.Press(KeyCode.Return);
+                Assert.Same(blue, worn());
+
+                // The common one is bought from its popup; the epic one is more than is left.
+                TestGame.Press(KeyCode.DownArrow);
+                Assert.Same(red, ((CustomisationItemEntryDescription)items.CurrentEntry).Content);
+                TestGame.Press(KeyCode.Return);
+                Assert.Same(garage.m_popupTriggerBuyItem, PopupSystem.Instance().Get().Data.Trigger);
+                TestGame.Press(KeyCode.Return);
+                Assert.True(unlocks.HasUnlock(red));
+                Assert.Equal(10, (int)progression.Duplicates);
+                RunUntil(() => !PopupSystem.Instance().IsPopupOpenOrQueued());
+
+                TestGame.Press(KeyCode.DownArrow);
+                Assert.Same(chrome, ((CustomisationItemEntryDescription)items.CurrentEntry).Content);
+                TestGame.Press(KeyCode.Return);
+                Assert.Same(outOfCoins, PopupSystem.Instance().Get().Data.Trigger);
+                Assert.False(unlocks.HasUnlock(chrome));
+                Assert.Equal(10, (int)progression.Duplicates);
+                Assert.Same(blue, worn());
                 Assert.Empty(game.Errors);
             }
         }
