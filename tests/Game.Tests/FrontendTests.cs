@@ -202,6 +202,19 @@ namespace Game.Tests
             return title;
         }
 
+        /// <summary>The divisions asset, with this many divisions.</summary>
+        private static DivisionProperties Divisions(int count)
+        {
+            DivisionProperties divisions = TestGame.Asset<DivisionProperties>("Divisions");
+            SetSerializedField(divisions, "m_divisions", new DivisionElementArray(count));
+            for (int i = 0; i < count; ++i)
+            {
+                divisions.Divisions[i] = new DivisionElement();
+                SetSerializedField(divisions.Divisions[i], "m_id", i);
+            }
+            return divisions;
+        }
+
         /// <summary>A vehicle of the game, for local play.</summary>
         private static VehicleProperties Vehicle(string name)
         {
@@ -324,9 +337,7 @@ namespace Game.Tests
                 xpRequired[1] = 200;
                 xpRequired[2] = 300;
                 SetSerializedField(game.Get<Gameplay.Progression.ProgressionProperties>(), "m_xpRequiredArray", xpRequired);
-                DivisionProperties divisions = TestGame.Asset<DivisionProperties>("Divisions");
-                SetSerializedField(divisions, "m_divisions", new DivisionElementArray(3));
-                game.WithAssets(divisions)
+                game.WithAssets(Divisions(3))
                     .WithMenuPage("MP_Player_Profile", Scene<MP_Player_Profile>())
                     .Start();
                 // The lead's saved progression: level 2 and a quarter of the way to the next, in
@@ -643,6 +654,82 @@ namespace Game.Tests
                 Assert.False(unlocks.HasUnlock(chrome));
                 Assert.Equal(10, (int)progression.Duplicates);
                 Assert.Same(blue, worn());
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>
+        /// An account of the online services logged in, with these points: the lead's from this
+        /// machine, another player's as their own machine would. The last one logged in is this
+        /// machine's session.
+        /// </summary>
+        private static void LogIn(string platformToken, string name, int points)
+        {
+            bool done = false;
+            OnlineServices.Account.Login(OnlineServices.Contracts.AccountPlatformType.Steam, platformToken, name, "lng_title_Rookie", 0, (bool ok, string error, OnlineServices.Contracts.LoginDetails details) => done = ok);
+            RunUntil(() => done);
+            done = false;
+            OnlineServices.Contracts.AddPointsParams add = new OnlineServices.Contracts.AddPointsParams();
+            add.SessionToken = OnlineServices.Account.SessionToken;
+            add.Points = points;
+            OnlineServices.GameProgression.AddPoints(add, (bool ok, string error, OnlineServices.Contracts.AddPointsResult result) => done = ok);
+            RunUntil(() => done);
+        }
+
+        /// <summary>A rankings page's scene: its two lists of rows and the player's own pill.</summary>
+        private static void BuildRankings(UiListDescription pillsA, UiListDescription pillsB, UiListDescription own)
+        {
+            foreach (UiListDescription list in new[] { pillsA, pillsB, own })
+            {
+                list.m_listEntries = new ListEntry[3];
+                for (int i = 0; i < 3; ++i)
+                    list.m_listEntries[i] = Child<LeaderboardInfoEntry>(list, "Row" + i);
+            }
+        }
+
+        private static string[] Rows(UiListDescription list, Func<LeaderboardInfoEntry, UiText> text)
+        {
+            return Array.ConvertAll(list.m_listEntries, row => text((LeaderboardInfoEntry)row).rawText);
+        }
+
+        [Fact]
+        public void Rankings_TheElitePlayersAndTheFriendsComeFromTheOnlineServicesWithTheLeadAtItsPlace()
+        {
+            PrestigeProperties prestiges = TestGame.Asset<PrestigeProperties>("Prestiges");
+            SetSerializedField(prestiges, "m_prestiges", new PrestigeElementArray(1));
+            prestiges.Prestiges[0] = new PrestigeElement();
+            using (OnlineServer.OnlineServiceServer server = new OnlineServer.OnlineServiceServer())
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(Divisions(3), prestiges)
+                    .WithMenuPage("MP_Rankings_Elite_Players", Scene<MP_Rankings_Elite_Players>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
+                    .WithMenuPage("MP_Rankings_Friends", Scene<MP_Rankings_Friends>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
+                    .Start();
+                Persona lead = PressStart();
+
+                // The online services on this machine (the code's Localhost server), which know
+                // two other players; then the lead logs in, as its sign-in would.
+                server.OwnershipConfirmed = true;
+                server.Start();
+                OnlineServices.ServiceCaller.InitialiseServerEnvironment(OnlineServices.ServerType.Localhost);
+                LogIn("76561190000000011", "Ann", 300);
+                LogIn("76561190000000012", "Bob", 100);
+                LogIn(lead.PlatformID.Value, "Lead", 200);
+
+                // The elite: every account by points, the lead's row current.
+                MP_Rankings_Elite_Players elite = Open<MP_Rankings_Elite_Players>(MP_Rankings_Elite_Players.c_pageId);
+                RunUntil(() => !elite.m_spinner.activeSelf);
+                Assert.True(elite.m_leaderboardAParent.activeSelf);
+                Assert.Equal(new[] { "Ann", "Lead", "Bob" }, Rows(elite.m_leaderboardPillsA, row => row.m_nameText));
+                Assert.Equal(new[] { "1", "2", "3" }, Rows(elite.m_leaderboardPillsA, row => row.m_positionValue));
+                Assert.Equal(new[] { "300", "200", "100" }, Rows(elite.m_leaderboardPillsA, row => row.m_pointsValue));
+                Assert.Equal(1, elite.m_leaderboardPillsA.GetListInstance().CurrentIndex);
+
+                // The friends: the store client's friends (none run here) and the lead.
+                MP_Rankings_Friends friends = Open<MP_Rankings_Friends>(MP_Rankings_Friends.c_pageId);
+                RunUntil(() => !friends.m_spinner.activeSelf);
+                Assert.True(friends.m_leaderboardAParent.activeSelf);
+                Assert.Equal(new[] { "Lead", "", "" }, Rows(friends.m_leaderboardPillsA, row => row.m_nameText));
                 Assert.Empty(game.Errors);
             }
         }
