@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using Engine;
 using Engine.UI;
@@ -21,23 +20,11 @@ namespace Game.Tests
     [Collection("Engine")]
     public class FrontendTests : IDisposable
     {
-        private readonly string m_previousUserProfile = Environment.GetEnvironmentVariable("USERPROFILE");
-        private readonly string m_userProfile = Path.Combine(Path.GetTempPath(), "FrontendTests-" + Guid.NewGuid().ToString("N"));
-
-        /// <summary>
-        /// The player's saved games go under the user's profile folder, here a folder of the test's
-        /// own.
-        /// </summary>
-        public FrontendTests()
-        {
-            Environment.SetEnvironmentVariable("USERPROFILE", m_userProfile);
-        }
+        private readonly IDisposable m_profileFolder = OwnProfileFolder();
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("USERPROFILE", m_previousUserProfile);
-            if (Directory.Exists(m_userProfile))
-                Directory.Delete(m_userProfile, true);
+            m_profileFolder.Dispose();
         }
 
         /// <summary>

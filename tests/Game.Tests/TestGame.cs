@@ -41,12 +41,18 @@ namespace Game.Tests
             localisation.LanguagesAudioArray[(int)Localisation.Languages.English] = "English(US)";
             localisation.LanguagesAudioArray[(int)Localisation.Languages.French] = "French(France)";
             localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
-            // The game reads the English language file when its assets load.
+            // The game reads the English language file when its assets load: its language, its
+            // platform and its count of texts, here none.
             string english = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_English.lng");
             if (!File.Exists(english))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(english));
-                File.WriteAllText(english, "");
+                using (BinaryWriter writer = new BinaryWriter(File.Create(english)))
+                {
+                    writer.Write("English");
+                    writer.Write("Win");
+                    writer.Write(0);
+                }
             }
             m_assets.Add(localisation);
             m_assets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));

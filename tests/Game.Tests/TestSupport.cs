@@ -139,12 +139,15 @@ namespace Game.Tests
 
         /// <summary>
         /// What a process keeps from an earlier run of the player, and a new run starts without:
-        /// the game manager's root scene and first frame, the console's commands, the listeners of
-        /// the game assets, the language table, and the game mode and input icon assets.
+        /// the game manager's root scene and first frame, its game states and their loading timer,
+        /// the console's commands, the listeners of the game assets, the language table, and the
+        /// game mode and input icon assets.
         /// </summary>
         public static void ForgetEarlierRun()
         {
             SetStaticField(typeof(GameManager), "m_rootSceneLoaded", false);
+            SetStaticField(typeof(GameStateManager), "s_instance", null);
+            SetStaticField(typeof(GameStateCommon), "s_loadingTimer", 0.0f);
             SetStaticField(typeof(GameManager), "m_firstUpdateHappened", false);
             ((IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             SetStaticField(typeof(GameAssetSystem), "s_onAssetsLoadedDelegate", null);
@@ -152,6 +155,33 @@ namespace Game.Tests
             SetStaticField(typeof(Localisation), "m_database", null);
             Gameplay.GameModeSpecificProperties.s_assetReference = null;
             SetStaticField(typeof(UiInputProperties), "s_properties", null);
+        }
+
+        /// <summary>
+        /// Keeps the player's saved games, which the game writes under the user's profile folder,
+        /// in a folder of the caller's own until it is disposed.
+        /// </summary>
+        public static IDisposable OwnProfileFolder()
+        {
+            return new ProfileFolder();
+        }
+
+        private sealed class ProfileFolder : IDisposable
+        {
+            private readonly string m_previous = Environment.GetEnvironmentVariable("USERPROFILE");
+            private readonly string m_folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+
+            public ProfileFolder()
+            {
+                Environment.SetEnvironmentVariable("USERPROFILE", m_folder);
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("USERPROFILE", m_previous);
+                if (System.IO.Directory.Exists(m_folder))
+                    System.IO.Directory.Delete(m_folder, true);
+            }
         }
     }
 }

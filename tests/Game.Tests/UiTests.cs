@@ -4,7 +4,6 @@ using System.Reflection;
 using Engine;
 using Engine.UI;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -75,217 +74,64 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>
-        /// The ui systems as the ui module holds them, each taking the pages of a loaded scene
-        /// through its own scene set-up, as its loading group has it do when the scene loads.
-        /// </summary>
-        private class TestPopupSystem : PopupSystem
-        {
-            public void TakeScene(string sceneName)
-            {
-                InitialiseScene(SceneManager.GetSceneByName(sceneName), UiLoadingGroup.ELoadGroup.Frontend);
-            }
-        }
-
-        private class TestOverlaySystem : OverlaySystem
-        {
-            public void TakeScene(string sceneName)
-            {
-                InitialiseScene(SceneManager.GetSceneByName(sceneName), UiLoadingGroup.ELoadGroup.Frontend);
-            }
-        }
-
-        private class TestWorldSceneSystem : FrontendWorldSceneSystem
-        {
-            public void TakeScene(string sceneName)
-            {
-                InitialiseScene(SceneManager.GetSceneByName(sceneName), UiLoadingGroup.ELoadGroup.Frontend);
-            }
-        }
+        private TestGame m_game;
+        private readonly IDisposable m_profileFolder = OwnProfileFolder();
 
         /// <summary>
-        /// A run of the player ends with the test: it quits, and the game manager forgets that it
-        /// loaded its root scene, as a new process would.
+        /// A run of the player ends with the test: it quits, and the process forgets what it kept
+        /// of the run.
         /// </summary>
         public void Dispose()
         {
-            if (GameManager.Instance() != null)
+            if (m_game != null)
             {
-                Application.Quit();
-                EngineLoop.RunFrame();
+                m_game.Dispose();
             }
-            ForgetEarlierRun();
+            m_profileFolder.Dispose();
         }
 
         /// <summary>
-        /// A data asset as the engine loads it: every field it serializes (strings, arrays, lists,
-        /// serializable classes) is filled, none is null.
+        /// A run of the game from the start with the "ui" scene (the ui sounds, the screen fade,
+        /// and the ui systems, each with a loading group of every kind listing the page scenes
+        /// given for it) and the game assets; started by the test.
         /// </summary>
-        private static T Asset<T>() where T : ScriptableObject
+        private TestGame Boot(params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
         {
-            T asset = ScriptableObject.CreateInstance<T>();
-            FillSerializedFields(asset, 0);
-            return asset;
-        }
-
-        /// <summary>
-        /// Boots the player past the store check (the test's own call) with the "ui" scene: the
-        /// ui sounds, the screen fade on its canvas, and the menu, overlay and popup systems, each
-        /// with a loading group of every kind listing the page scenes given for it. Returns once
-        /// the boot has loaded the boot group.
-        /// </summary>
-        private static void BootWithUiScene(params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
-        {
-            BootWithUiScene(false, pages);
-        }
-
-        /// <summary>
-        /// With the game assets: the sound engine's object (which the root scene holds) and the
-        /// game asset scene, whose loader holds the data assets that the modules read when the
-        /// assets load, so that the boot state can go on.
-        /// </summary>
-        private static void BootWithUiScene(bool withGameAssets, params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
-        {
-            EngineLoop.Reset();
-            ForgetEarlierRun();
-            if (withGameAssets)
-            {
-                UnityEngine.Object.DontDestroyOnLoad(new GameObject("WwiseIntegration"));
-                SceneManager.RegisterScene("GameAssets", () =>
-                {
-                    LocalisationProperties localisation = Asset<LocalisationProperties>();
-                    localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
-                    localisation.LanguagesStrings[(int)Localisation.Languages.English] = "english";
-                    GameAssetLoaderComponent loader = new GameObject("GameAssets").AddComponent<GameAssetLoaderComponent>();
-                    SetSerializedField(loader, "m_assets", new ScriptableObject[]
-                    {
-                        localisation,
-                        Asset<Engine.Audio.AudioProperties>(),
-                        Asset<UI.VideoSettingsProperties>(),
-                        Asset<Gameplay.CommonVehicleProperties>(),
-                        Asset<Gameplay.Progression.ProgressionProperties>(),
-                        Asset<LapToolProperties>(),
-                        Asset<GameDesign.GDSystemProperties>(),
-                        Asset<UI.UiProperties>(),
-                        Asset<Tutorials.TutorialProperties>(),
-                        Asset<Gameplay.GameModeSpecificProperties>(),
-                        Asset<UI.UiAudioEventCache>(),
-                    });
-                });
-            }
-            SceneManager.RegisterScene("ui", () =>
-            {
-                new GameObject("UiAudio").AddComponent<UiAudio>().m_defaultEvents = new UiAudioEvents();
-                GameObject canvas = new GameObject("FadeCanvas");
-                canvas.AddComponent<Canvas>();
-                GameObject fade = new GameObject("Fade");
-                fade.transform.SetParent(canvas.transform);
-                fade.AddComponent<UnityEngine.UI.Image>();
-                fade.AddComponent<UiFade>();
-                foreach (Type systemType in new[] { typeof(MenuSystem), typeof(OverlaySystem), typeof(PopupSystem) })
-                {
-                    GameObject systemObject = new GameObject(systemType.Name);
-                    systemObject.AddComponent(systemType);
-                    foreach (UiLoadingGroup.ELoadGroup group in Enum.GetValues(typeof(UiLoadingGroup.ELoadGroup)))
-                    {
-                        GameObject groupObject = new GameObject(group.ToString());
-                        groupObject.transform.SetParent(systemObject.transform);
-                        UiLoadingGroup loadingGroup = groupObject.AddComponent<UiLoadingGroup>();
-                        SetSerializedField(loadingGroup, "m_loadGroup", group);
-                        foreach (var page in pages)
-                        {
-                            if (page.system == systemType && page.group == group)
-                            {
-                                loadingGroup.AddScene(page.scene);
-                            }
-                        }
-                    }
-                }
-            });
+            m_game = new TestGame();
             foreach (var page in pages)
             {
-                SceneManager.RegisterScene(page.scene, page.build);
+                m_game.WithPage(page.system, page.group, page.scene, page.build);
             }
-            BootPastStoreCheck(10);
+            return m_game;
+        }
+
+        /// <summary>
+        /// The frontend is up, and the screen's fade into it is over (no page takes input while
+        /// the screen fades).
+        /// </summary>
+        private static bool FrontendUp()
+        {
+            return GameStateManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend && !EngineUiModule.Instance().IsUIFadeFading();
         }
 
         /// <summary>
         /// The player who pressed start on the keyboard, as the press start page makes its
-        /// persona, with the game assets that its data needs (and the test's own).
+        /// persona.
         /// </summary>
-        private static void NewLeadPersonaOnTheKeyboard(params ScriptableObject[] moreAssets)
+        private static void NewLeadPersonaOnTheKeyboard()
         {
-            List<ScriptableObject> assets = new List<ScriptableObject>(moreAssets);
-            assets.Add(ScriptableObject.CreateInstance<UI.AIProperties>());
-            assets.Add(ScriptableObject.CreateInstance<Gameplay.Progression.ProgressionProperties>());
-            LoadGameAssets(assets.ToArray());
-            Gameplay.Progression.ProgressionSystem.Instance().OnGameAssetsLoaded();
             GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
             Player.PersonaManager.Instance().NewLeadPersona(Player.PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstInputOfType(GameInputModule.eDeviceType.Keyboard));
         }
 
         /// <summary>
-        /// Loads a ui group as the game states do, running frames until every system has it.
+        /// The game with the popup system's one popup page, in the persistent group; returns the
+        /// page.
         /// </summary>
-        private static void LoadUiGroup(UiLoadingGroup.ELoadGroup group)
+        private TestPopupPage StartPopups()
         {
-            EngineUiModule.Instance().LoadGroups(group);
-            for (int frame = 0; frame < 10 && !EngineUiModule.Instance().AreGroupsInLoadState(group, UiLoadingGroup.ELoadState.eLoaded); ++frame)
-            {
-                EngineLoop.RunFrame();
-            }
-            EngineLoop.RunFrame();
-        }
-
-        /// <summary>
-        /// What the ui scene sets up before any page opens: the ui module and the overlay system.
-        /// </summary>
-        private static void StartUi()
-        {
-            EngineLoop.Reset();
-            new EngineUiModule().Initialise();
-            new GameObject("Overlays").AddComponent<OverlaySystem>().Initialise();
-        }
-
-        /// <summary>
-        /// A ui system with its frontend loading group under it, initialised as the ui module does.
-        /// </summary>
-        private static T NewSystem<T>(string name) where T : UiSystemBase
-        {
-            GameObject systemObject = new GameObject(name);
-            T system = systemObject.AddComponent<T>();
-            GameObject groupObject = new GameObject("Frontend");
-            groupObject.transform.SetParent(systemObject.transform);
-            groupObject.AddComponent<UiLoadingGroup>();
-            system.Initialise();
-            return system;
-        }
-
-        /// <summary>
-        /// Loads the registered scenes, as the game manager does for a loading group.
-        /// </summary>
-        private static void LoadScenes(params string[] sceneNames)
-        {
-            foreach (string sceneName in sceneNames)
-            {
-                SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
-            }
-            EngineLoop.LoadPendingScenes();
-        }
-
-        /// <summary>
-        /// A popup system that has taken its one popup page's scene.
-        /// </summary>
-        private static TestPopupSystem StartPopups(out TestPopupPage page)
-        {
-            StartUi();
-            TestPopupSystem popups = NewSystem<TestPopupSystem>("Popups");
-            TestPopupPage loaded = null;
-            SceneManager.RegisterScene("PP_UiTest", () => loaded = new GameObject("PP_UiTest").AddComponent<TestPopupPage>());
-            LoadScenes("PP_UiTest");
-            popups.TakeScene("PP_UiTest");
-            page = loaded;
-            return popups;
+            Boot((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_UiTest", () => new GameObject("PP_UiTest").AddComponent<TestPopupPage>())).Start(FrontendUp);
+            return (TestPopupPage)PopupSystem.Instance().GetPageById(TestPopupPage.c_pageId);
         }
 
         private static PopupData NewPopup(int priority)
@@ -299,9 +145,8 @@ namespace Game.Tests
         [Fact]
         public void Popups_AHigherPriorityPopupBumpsTheOneShownWhichComesBackAfterIt()
         {
-            TestPopupPage page;
-            TestPopupSystem popups = StartPopups(out page);
-            UiTimeDelta delta = EngineUiModule.Instance().TimeDeltaZero;
+            TestPopupPage page = StartPopups();
+            PopupSystem popups = PopupSystem.Instance();
 
             PopupData low = NewPopup(1);
             PopupData high = NewPopup(5);
@@ -311,14 +156,14 @@ namespace Game.Tests
             Assert.Equal(UiPage.EState.eState_On, page.State);
 
             popups.Add(high, null);
-            popups.GameUpdate(delta);
-            popups.GameUpdate(delta);
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
             Assert.Same(high, page.Data);
             Assert.Equal(UiPage.EState.eState_On, page.State);
 
             popups.Remove(high, null);
-            popups.GameUpdate(delta);
-            popups.GameUpdate(delta);
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
             Assert.Same(low, page.Data);
             Assert.Equal(0, popups.GetQueueCount());
         }
@@ -326,15 +171,14 @@ namespace Game.Tests
         [Fact]
         public void Popups_ALowerPriorityPopupWaitsForTheOneShown()
         {
-            TestPopupPage page;
-            TestPopupSystem popups = StartPopups(out page);
-            UiTimeDelta delta = EngineUiModule.Instance().TimeDeltaZero;
+            TestPopupPage page = StartPopups();
+            PopupSystem popups = PopupSystem.Instance();
 
             PopupData high = NewPopup(5);
             PopupData low = NewPopup(1);
             popups.Add(high, null);
             popups.Add(low, null);
-            popups.GameUpdate(delta);
+            EngineLoop.RunFrame();
 
             Assert.Same(high, page.Data);
             Assert.Same(low, popups.GetQueue(0));
@@ -343,15 +187,11 @@ namespace Game.Tests
         [Fact]
         public void Overlays_OpenTogetherAndAClosedOneLeavesTheOthersOpen()
         {
-            StartUi();
-            TestOverlaySystem overlays = NewSystem<TestOverlaySystem>("Overlays");
             int hudId = HashUtils.HashString("OP_UiTestHud");
             int clockId = HashUtils.HashString("OP_UiTestClock");
-            SceneManager.RegisterScene("OP_UiTestHud", () => new GameObject("OP_UiTestHud").AddComponent<TestOverlayPage>().m_pageId = hudId);
-            SceneManager.RegisterScene("OP_UiTestClock", () => new GameObject("OP_UiTestClock").AddComponent<TestOverlayPage>().m_pageId = clockId);
-            LoadScenes("OP_UiTestHud", "OP_UiTestClock");
-            overlays.TakeScene("OP_UiTestHud");
-            overlays.TakeScene("OP_UiTestClock");
+            Boot((typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_UiTestHud", () => new GameObject("OP_UiTestHud").AddComponent<TestOverlayPage>().m_pageId = hudId),
+                (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_UiTestClock", () => new GameObject("OP_UiTestClock").AddComponent<TestOverlayPage>().m_pageId = clockId)).Start(FrontendUp);
+            OverlaySystem overlays = OverlaySystem.Instance();
 
             overlays.Open(hudId, null);
             overlays.Open(clockId, null);
@@ -359,7 +199,7 @@ namespace Game.Tests
             Assert.True(overlays.IsPageOpen(clockId));
 
             overlays.Close(hudId, null);
-            overlays.GameUpdate(EngineUiModule.Instance().TimeDeltaZero);
+            EngineLoop.RunFrame();
 
             Assert.False(overlays.IsPageOpen(hudId));
             Assert.True(overlays.IsPageOpen(clockId));
@@ -441,19 +281,11 @@ namespace Game.Tests
         [Fact]
         public void WorldScenes_TheSceneOfTheLevelIsOpenedRatherThanARandomOne()
         {
-            StartUi();
-            TestWorldSceneSystem worldScenes = NewSystem<TestWorldSceneSystem>("WorldScenes");
-            // With no level manager the level's scene is the blank one (a player booted by an
-            // earlier test leaves its level manager behind).
-            typeof(LevelManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            worldScenes.PreLoadGroup(UiLoadingGroup.ELoadGroup.Frontend);
-            SceneManager.RegisterScene("WS_Blank", () => new GameObject("WS_Blank").AddComponent<UiFrontendWorldScene>());
-            SceneManager.RegisterScene("WS_Other", () => new GameObject("WS_Other").AddComponent<UiFrontendWorldScene>());
-            LoadScenes("WS_Blank", "WS_Other");
-            worldScenes.TakeScene("WS_Blank");
-            worldScenes.TakeScene("WS_Other");
-
-            worldScenes.OpenSceneBasedOnCurrentLevel();
+            // No level has been played, so the level's scene is the blank one; the frontend opens it
+            // as it starts.
+            Boot((typeof(FrontendWorldSceneSystem), UiLoadingGroup.ELoadGroup.Frontend, "WS_Blank", () => new GameObject("WS_Blank").AddComponent<UiFrontendWorldScene>()),
+                (typeof(FrontendWorldSceneSystem), UiLoadingGroup.ELoadGroup.Frontend, "WS_Other", () => new GameObject("WS_Other").AddComponent<UiFrontendWorldScene>())).Start(FrontendUp);
+            FrontendWorldSceneSystem worldScenes = FrontendWorldSceneSystem.Instance();
 
             UiFrontendWorldScene current = worldScenes.GetCurrentScene();
             Assert.NotNull(current);
@@ -464,7 +296,8 @@ namespace Game.Tests
         [Fact]
         public void LoadingGroups_UnloadingTheBootGroupShutsItsPageDownAndTakesItOutOfTheMenus()
         {
-            BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () => new GameObject("MP_Boot").AddComponent<UI.MP_Boot>()));
+            Boot((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () => new GameObject("MP_Boot").AddComponent<UI.MP_Boot>()))
+                .Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetPageById(UI.MP_Boot.c_pageId) != null);
             MenuSystem menus = MenuSystem.Instance();
             Assert.Same(menus, menus.GetPageById(UI.MP_Boot.c_pageId).UiSystem);
 
@@ -502,8 +335,7 @@ namespace Game.Tests
         [Fact]
         public void Menus_TheNextPageOpensOnceTheScreenIsCoveredAndBackReturnsAlongTheHistory()
         {
-            BootWithUiScene(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestB"), MenuPageScene("MP_UiTestC"));
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            Boot(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestB"), MenuPageScene("MP_UiTestC")).Start(FrontendUp);
             MenuSystem menus = MenuSystem.Instance();
             TestMenuPage a = MenuPage("MP_UiTestA");
             TestMenuPage b = MenuPage("MP_UiTestB");
@@ -511,6 +343,8 @@ namespace Game.Tests
             menus.Forward(a.m_pageId);
             RunUntil(() => a.State == UiPage.EState.eState_On);
             Assert.True(EngineUiModule.Instance().IsUIFadeFullyOff());
+            // The pages the game went through before.
+            List<MenuPageHistory> historyBeforeA = new List<MenuPageHistory>(menus.GetMenuPageHistory());
 
             menus.Forward(b.m_pageId);
             EngineLoop.RunFrame();
@@ -530,7 +364,7 @@ namespace Game.Tests
             menus.Forward(a.m_pageId);
             RunUntil(() => a.State == UiPage.EState.eState_On);
             Assert.Same(a, menus.GetCurrentPage());
-            Assert.Empty(menus.GetMenuPageHistory());
+            Assert.Equal(historyBeforeA, menus.GetMenuPageHistory());
         }
 
         private static UiButton NewButton(GameObject page, string name, float y)
@@ -548,7 +382,7 @@ namespace Game.Tests
             int nextPageId = HashUtils.HashString("MP_UiTestNext");
             UiButton top = null;
             UiButton below = null;
-            BootWithUiScene(MenuPageScene("MP_UiTestNext"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestButtons", () =>
+            Boot(MenuPageScene("MP_UiTestNext"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestButtons", () =>
             {
                 GameObject pageObject = new GameObject("MP_UiTestButtons");
                 TestMenuPage page = pageObject.AddComponent<TestMenuPage>();
@@ -558,8 +392,7 @@ namespace Game.Tests
                 below = NewButton(pageObject, "Below", -200.0f);
                 below.m_inputActionMappings.Add(MapAction(page, "A", ForwardTo("MP_UiTestNext")));
                 page.m_firstUISelectableForNavInput = top;
-            }));
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            })).Start(FrontendUp);
             NewLeadPersonaOnTheKeyboard();
             MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestButtons"));
             UiPage buttons = MenuSystem.Instance().GetCurrentPage();
@@ -585,11 +418,11 @@ namespace Game.Tests
         private static string WriteLanguageFile(params string[] idsAndTexts)
         {
             string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
-            string file = System.IO.Path.Combine(folder, "language_english.lng");
+            string file = System.IO.Path.Combine(folder, "language_English.lng");
             System.IO.Directory.CreateDirectory(folder);
             using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Create(file)))
             {
-                writer.Write("english");
+                writer.Write("English");
                 writer.Write("Win");
                 writer.Write(idsAndTexts.Length / 2);
                 foreach (string text in idsAndTexts)
@@ -603,15 +436,14 @@ namespace Game.Tests
         [Fact]
         public void Overlays_TheVoiceOverlayIsOpenWhileTheCurrentMenuPageShowsVoiceInfo()
         {
-            BootWithUiScene(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestTalk", true), (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_Voip", () =>
+            Boot(MenuPageScene("MP_UiTestA"), MenuPageScene("MP_UiTestTalk", true), (typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_Voip", () =>
             {
                 UI.OP_Voip voip = new GameObject("OP_Voip").AddComponent<UI.OP_Voip>();
                 voip.m_voipIndicatorObject = new GameObject("Indicator");
                 voip.m_voipIndicatorObject.transform.SetParent(voip.transform);
                 voip.m_voipIndicatorLoadingObject = new GameObject("LoadingIndicator");
                 voip.m_voipIndicatorLoadingObject.transform.SetParent(voip.transform);
-            }));
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            })).Start(FrontendUp);
             MenuSystem menus = MenuSystem.Instance();
             OverlaySystem overlays = OverlaySystem.Instance();
             menus.Forward(HashUtils.HashString("MP_UiTestA"));
@@ -629,19 +461,11 @@ namespace Game.Tests
         [Fact]
         public void Boot_OpensTheTranslatedBootPageAndThePromptsOnceItsGroupsAreLoadedThenLoadsTheFrontend()
         {
-            List<string> errors = new List<string>();
-            Application.LogCallback onLog = (condition, stackTrace, type) =>
-            {
-                if (type == LogType.Exception || type == LogType.Error)
-                    errors.Add(condition + stackTrace);
-            };
-            Application.logMessageReceived += onLog;
             string languageFile = WriteLanguageFile("lng_back", "Back");
             UiText title = null;
             try
             {
-                BootWithUiScene(true,
-                    (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                Boot((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
                     {
                         UI.MP_Boot boot = new GameObject("MP_Boot").AddComponent<UI.MP_Boot>();
                         boot.m_gameVersionNumber = NewText(boot.gameObject, "Version");
@@ -652,22 +476,23 @@ namespace Game.Tests
                         title.m_case = UiText.ECase.Upper;
                     }),
                     PromptOverlayScene(null),
-                    MenuPageScene("MP_UiTestFrontend"));
-                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
+                    MenuPageScene("MP_UiTestFrontend"))
+                    .Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
                 UI.MP_Boot boot = (UI.MP_Boot)MenuSystem.Instance().GetCurrentPage();
                 Assert.Equal(UiPage.EState.eState_On, boot.State);
                 Assert.Equal("135923.5", boot.m_gameVersionNumber.text);
                 // The page's title, woken when it opened, in the language loaded with the assets.
                 Assert.Equal("BACK", title.text);
-                Assert.True(OverlaySystem.Instance().IsPageOpen(UI.OP_ButtonPrompt.c_pageId));
+                // The prompts open once the persistent group and the assets are loaded.
+                RunUntil(() => OverlaySystem.Instance().IsPageOpen(UI.OP_ButtonPrompt.c_pageId));
+                Assert.Same(boot, MenuSystem.Instance().GetCurrentPage());
 
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingFrontend);
                 RunUntil(() => MenuPage("MP_UiTestFrontend") != null && EngineUiModule.Instance().IsUIFadeFullyOff());
-                Assert.Empty(errors);
+                Assert.Empty(m_game.Errors);
             }
             finally
             {
-                Application.logMessageReceived -= onLog;
                 System.IO.File.Delete(languageFile);
             }
         }
@@ -726,15 +551,14 @@ namespace Game.Tests
         [Fact]
         public void Input_TheLeftBumperRunsThePagesLBActionNotItsRBAction()
         {
-            BootWithUiScene(MenuPageScene("MP_UiTestLeft"), MenuPageScene("MP_UiTestRight"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestTabs", () =>
+            Boot(MenuPageScene("MP_UiTestLeft"), MenuPageScene("MP_UiTestRight"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestTabs", () =>
             {
                 TestMenuPage page = new GameObject("MP_UiTestTabs").AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString("MP_UiTestTabs");
                 page.m_hasInputEvents = true;
                 page.m_pageInputActionMappings.Add(MapAction(page, "LB", ForwardTo("MP_UiTestLeft")));
                 page.m_pageInputActionMappings.Add(MapAction(page, "RB", ForwardTo("MP_UiTestRight")));
-            }));
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            })).Start(FrontendUp);
             NewLeadPersonaOnTheKeyboard();
             MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestTabs"));
 
@@ -751,7 +575,7 @@ namespace Game.Tests
         public void Popups_TheLeadMovesToADialoguesSecondOptionAndPressesItWhichRunsItsActionAndClosesThePopup()
         {
             UiButton[] options = new UiButton[3];
-            BootWithUiScene((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
+            Boot((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
             {
                 UI.PP_DialogueSmall page = new GameObject("PP_DialogueSmall").AddComponent<UI.PP_DialogueSmall>();
                 page.m_hasInputEvents = true;
@@ -770,8 +594,7 @@ namespace Game.Tests
                 page.m_option1Button = options[0];
                 page.m_option2Button = options[1];
                 page.m_option3Button = options[2];
-            }));
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            })).Start(FrontendUp);
             NewLeadPersonaOnTheKeyboard();
             UI.PT_Dialogue dialogue = ScriptableObject.CreateInstance<UI.PT_Dialogue>();
             dialogue.PopupId = UI.PP_DialogueSmall.c_pageId;
@@ -807,7 +630,14 @@ namespace Game.Tests
             UI.OP_ButtonPrompt prompts = null;
             UiButton select = null;
             UiButton plain = null;
-            BootWithUiScene(
+            UiInputProperties icons = TestGame.Asset<UiInputProperties>("UiInput");
+            // The keyboard's icons are in the asset's fifth set.
+            UiButtonIcons keyboardIcons = ((UiButtonIconArray)typeof(UiInputProperties).GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icons))[4];
+            Sprite enter = new Sprite();
+            Sprite escape = new Sprite();
+            keyboardIcons.ButtonSprites[(int)UiInputIcons.A] = enter;
+            keyboardIcons.ButtonSprites[(int)UiInputIcons.B] = escape;
+            Boot(
                 PromptOverlayScene(page => prompts = page),
                 (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestPrompts", () =>
                 {
@@ -821,22 +651,13 @@ namespace Game.Tests
                     select.m_inputActionMappings.Add(MapAction(page, "A", ForwardTo("MP_UiTestNext", "lng_select")));
                     plain = NewButton(page.gameObject, "Plain", -200.0f);
                     page.m_firstUISelectableForNavInput = select;
-                }));
-            UiInputProperties icons = Asset<UiInputProperties>();
-            // The keyboard's icons are in the asset's fifth set.
-            UiButtonIcons keyboardIcons = ((UiButtonIconArray)typeof(UiInputProperties).GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icons))[4];
-            Sprite enter = new Sprite();
-            Sprite escape = new Sprite();
-            keyboardIcons.ButtonSprites[(int)UiInputIcons.A] = enter;
-            keyboardIcons.ButtonSprites[(int)UiInputIcons.B] = escape;
-            NewLeadPersonaOnTheKeyboard(icons);
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+                })).WithAssets(icons).Start(FrontendUp);
+            NewLeadPersonaOnTheKeyboard();
             OverlaySystem.Instance().Open(UI.OP_ButtonPrompt.c_pageId, null);
             MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestPrompts"));
             EngineLoop.RunFrame();
 
-            Assert.Equal(new[] { "lng_select", "lng_back", "" }, new[] { prompts.m_textArray[0].text, prompts.m_textArray[1].text, prompts.m_textArray[2].text });
+            Assert.Equal(new[] { "lng_select", "lng_back", "" }, new[] { prompts.m_textArray[0].rawText, prompts.m_textArray[1].rawText, prompts.m_textArray[2].rawText });
             Assert.Same(enter, prompts.m_imageArray[0].sprite);
             Assert.Same(escape, prompts.m_imageArray[1].sprite);
             Assert.False(prompts.m_textArray[2].gameObject.activeSelf);
@@ -844,7 +665,7 @@ namespace Game.Tests
             // The button below has no action of its own: only the page's remains.
             MenuSystem.Instance().GetCurrentPage().SetSelected(plain);
             EngineLoop.RunFrame();
-            Assert.Equal("lng_back", prompts.m_textArray[0].text);
+            Assert.Equal("lng_back", prompts.m_textArray[0].rawText);
             Assert.Same(escape, prompts.m_imageArray[0].sprite);
             Assert.False(prompts.m_textArray[1].gameObject.activeSelf);
         }
@@ -863,7 +684,7 @@ namespace Game.Tests
         [Fact]
         public void Popups_AnErrorRaisedBeforeAnyoneLeadsShowsOnTheSmallPromptAndAnyPadAnswersIt()
         {
-            BootWithUiScene((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_PromptSmall", () =>
+            Boot((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_PromptSmall", () =>
             {
                 UI.PP_PromptSmall page = new GameObject("PP_PromptSmall").AddComponent<UI.PP_PromptSmall>();
                 page.m_hasInputEvents = true;
@@ -874,8 +695,7 @@ namespace Game.Tests
                 page.m_rightPrompt = NewPrompt(page.gameObject, "Right");
                 page.m_spinner = new GameObject("Spinner").AddComponent<UiImage>();
                 page.m_spinner.transform.SetParent(page.transform);
-            }));
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Persistent);
+            })).Start(FrontendUp);
             bool answered = false;
 
             Assert.True(PopupSystem.TriggerError(10, EErrorId.FailedToFindPlatfom, "lng_ok", UiInput.EInputType.A, () => answered = true));
@@ -897,7 +717,7 @@ namespace Game.Tests
         {
             UiListDescription list = null;
             UiButton below = null;
-            BootWithUiScene((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestList", () =>
+            Boot((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestList", () =>
             {
                 TestMenuPage page = new GameObject("MP_UiTestList").AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString("MP_UiTestList");
@@ -909,8 +729,7 @@ namespace Game.Tests
                 list.m_listEntries = new ListEntry[] { NewRow(listObject, "Row0"), NewRow(listObject, "Row1") };
                 below = NewButton(page.gameObject, "Below", -300.0f);
                 page.m_firstUISelectableForNavInput = list;
-            }));
-            LoadUiGroup(UiLoadingGroup.ELoadGroup.Frontend);
+            })).Start(FrontendUp);
             NewLeadPersonaOnTheKeyboard();
             MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestList"));
             StandardListContentProvider provider = new StandardListContentProvider();
