@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using Engine;
 using Steamworks;
@@ -124,35 +123,31 @@ namespace Game.Tests
         [Fact]
         public void KeyboardEnterPressesHoldsAndReleasesTheUiPadsAButton()
         {
-            EngineLoop.Reset();
-            GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
+            StartGame();
             try
             {
-                gameManager.Register(new PauseOnFocus());
-                new GameStateLevel();
-                GameInputModule input = new GameInputModule();
-                input.Initialise();
+                RunUntilAssetsLoaded();
+                GameInputModule input = GameInputModule.Instance();
                 UiGamePad pad = input.GetAnyInput().UiGamePad;
 
                 Input.Press(KeyCode.Return);
-                input.Update();
+                EngineLoop.RunFrame();
                 Assert.True(pad.GetButtonPressed(CommonGamePad.CommonButtons.BUTTON_A));
                 Assert.Equal(GameInputModule.eDeviceType.Keyboard, input.LastValidInputProvider.GetDeviceType());
 
-                input.Update();
+                EngineLoop.RunFrame();
                 Assert.True(pad.GetButtonHeld(CommonGamePad.CommonButtons.BUTTON_A));
                 Assert.False(pad.GetButtonPressed(CommonGamePad.CommonButtons.BUTTON_A));
 
                 Input.Release(KeyCode.Return);
-                input.Update();
+                EngineLoop.RunFrame();
                 Assert.True(pad.GetButtonReleased(CommonGamePad.CommonButtons.BUTTON_A));
             }
             finally
             {
-                // A game manager that never started keeps its instance when destroyed, so the
-                // next test would find this one.
-                typeof(GameManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                EndGame();
             }
+            Assert.Empty(s_errors);
         }
 
         [Fact]

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using System.Threading;
 using Engine;
 using Engine.Achievements;
 using Engine.DataAccessSystem;
-using Engine.UI;
-using Gameplay.Progression;
 using Multiplayer;
 using OnlineServer;
 using OnlineServices;
 using OnlineServices.Contracts;
 using Player;
-using UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -32,9 +26,16 @@ namespace Game.Tests
     {
         private const string c_remotePlatformId = "76561190000000002";
 
-        private readonly string m_userProfile;
-        private readonly string m_previousUserProfile;
+        private readonly IDisposable m_profileFolder = OwnProfileFolder();
+        private readonly TestGame m_game;
         private OnlineServiceServer m_server;
+
+        /// <summary>
+        /// The achievements of the game assets: the tutorial completed, and online matches
+        /// completed with three vehicles.
+        /// </summary>
+        private readonly AchievementDescription m_tutorial = NewAchievement("AchievementDescriptionTutorial", AchievementMonitor.TutorialCompleted, AchievementCounterIncrementType.increment, 1);
+        private readonly AchievementDescription m_vehicles = NewAchievement("AchievementDescriptionVehicles", AchievementMonitor.MatchCompletedOnlineWithVehicle, AchievementCounterIncrementType.bitfieldCount, 3);
 
         /// <summary>
         /// A subsystem of the networked level that keeps what reaches it.
@@ -103,23 +104,9 @@ namespace Game.Tests
 
         public MultiplayerTests()
         {
-            // Saved games go under the user's profile folder, here a folder of the test's own.
-            m_previousUserProfile = Environment.GetEnvironmentVariable("USERPROFILE");
-            m_userProfile = Path.Combine(Path.GetTempPath(), "MultiplayerTests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("USERPROFILE", m_userProfile);
-
-            // A new run of the player, past the store check by the test's own call: no network
-            // manager is left from an earlier run.
-            EngineLoop.Reset();
-            NetworkManager.singleton = null;
-            ForgetEarlierRun();
-            BootPastStoreCheck(30);
-
-            // The game assets that a persona's data needs, and the overlays of the ui scene: both
-            // scenes are not in this source.
-            LoadGameAssets(ScriptableObject.CreateInstance<AIProperties>(), ScriptableObject.CreateInstance<ProgressionProperties>());
-            ProgressionSystem.Instance().OnGameAssetsLoaded();
-            new GameObject("Overlays").AddComponent<OverlaySystem>().Initialise();
+            // A new run of the player from the start, past the store check by the test's own call,
+            // with the ui scene and the game assets (and their achievements), up to the frontend.
+            m_game = new TestGame().WithAssets(m_tutorial, m_vehicles).Start();
 
             NewLeadPersona();
         }
@@ -130,18 +117,8 @@ namespace Game.Tests
             {
                 m_server.Dispose();
             }
-            if (MMNetworkManager.NetworkSessionActive)
-            {
-                MMNetworkManager.StopMMNetworkGameSession(true);
-            }
-            Application.Quit();
-            EngineLoop.RunFrame();
-            ForgetEarlierRun();
-            Environment.SetEnvironmentVariable("USERPROFILE", m_previousUserProfile);
-            if (Directory.Exists(m_userProfile))
-            {
-                Directory.Delete(m_userProfile, true);
-            }
+            m_game.Dispose();
+            m_profileFolder.Dispose();
         }
 
         /// <summary>
@@ -194,20 +171,6 @@ namespace Game.Tests
             achievementObjective.m_notificationIncrement = 1;
             SetSerializedField(achievement, "m_achievementObjective", achievementObjective);
             return achievement;
-        }
-
-        /// <summary>
-        /// The achievement system takes the achievements of the loaded game assets; the event that
-        /// tells the modules the assets are loaded is delivered to it alone, as the other modules'
-        /// assets are not here.
-        /// </summary>
-        private static void LoadAchievements(params AchievementDescription[] achievements)
-        {
-            List<ScriptableObject> assets = new List<ScriptableObject>(achievements);
-            assets.Add(ScriptableObject.CreateInstance<AIProperties>());
-            assets.Add(ScriptableObject.CreateInstance<ProgressionProperties>());
-            LoadGameAssets(assets.ToArray());
-            typeof(AchievementSystem).GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(AchievementSystem.Instance(), null);
         }
 
         /// <summary>
@@ -454,9 +417,8 @@ namespace Game.Tests
         [Fact]
         public void AchievementsCountTheLeadsEventsUpToTheirObjective()
         {
-            AchievementDescription tutorial = NewAchievement("AchievementDescriptionTutorial", AchievementMonitor.TutorialCompleted, AchievementCounterIncrementType.increment, 1);
-            AchievementDescription vehicles = NewAchievement("AchievementDescriptionVehicles", AchievementMonitor.MatchCompletedOnlineWithVehicle, AchievementCounterIncrementType.bitfieldCount, 3);
-            LoadAchievements(tutorial, vehicles);
+            AchievementDescription tutorial = m_tutorial;
+            AchievementDescription vehicles = m_vehicles;
             AchievementSystem achievements = AchievementSystem.Instance();
             Persona lead = PersonaManager.Instance().LocalLeadPersona;
 
@@ -478,8 +440,7 @@ namespace Game.Tests
         [Fact]
         public void AnAchievementCountsAVehicleOnceAndOnlyTheLeadsEvents()
         {
-            AchievementDescription vehicles = NewAchievement("AchievementDescriptionVehicles", AchievementMonitor.MatchCompletedOnlineWithVehicle, AchievementCounterIncrementType.bitfieldCount, 3);
-            LoadAchievements(vehicles);
+            AchievementDescription vehicles = m_vehicles;
             AchievementSystem achievements = AchievementSystem.Instance();
             Persona lead = PersonaManager.Instance().LocalLeadPersona;
             Persona guest = PersonaManager.Instance().NewLocalPersona(new Player.PlatformID("76561190000000003"), null, -1);
@@ -495,8 +456,7 @@ namespace Game.Tests
         [Fact]
         public void AnAchievementsProgressSavedInOneRunIsLoadedInTheNext()
         {
-            AchievementDescription vehicles = NewAchievement("AchievementDescriptionVehicles", AchievementMonitor.MatchCompletedOnlineWithVehicle, AchievementCounterIncrementType.bitfieldCount, 3);
-            LoadAchievements(vehicles);
+            AchievementDescription vehicles = m_vehicles;
             Persona lead = PersonaManager.Instance().LocalLeadPersona;
             AchievementSystem.Instance().Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 3);
             lead.TriggerCloudSave();

@@ -18,12 +18,15 @@ namespace Game.Tests
     public class OnlineTests : IDisposable
     {
         private readonly OnlineServiceServer m_server;
+        private readonly TestGame m_game;
 
+        /// <summary>
+        /// A run of the game from the start, up to the coroutine runner of the online calls, which
+        /// the root scene holds; the online services on this machine.
+        /// </summary>
         public OnlineTests()
         {
-            EngineLoop.Reset();
-            new GameObject("CoroutineRunner").AddComponent<CoroutineRunner>();
-            EngineLoop.RunFrame();
+            m_game = new TestGame().Start(() => UnityEngine.Object.FindObjectOfType<CoroutineRunner>() != null);
             ServiceCaller.InitialiseServerEnvironment(ServerType.Localhost);
             m_server = new OnlineServiceServer();
             m_server.Start();
@@ -32,6 +35,7 @@ namespace Game.Tests
         public void Dispose()
         {
             m_server.Dispose();
+            m_game.Dispose();
         }
 
         private static string LogIn(string platformToken, string name)
