@@ -156,5 +156,32 @@ namespace Game.Tests
             Gameplay.GameModeSpecificProperties.s_assetReference = null;
             SetStaticField(typeof(UiInputProperties), "s_properties", null);
         }
+
+        /// <summary>
+        /// Keeps the player's saved games, which the game writes under the user's profile folder,
+        /// in a folder of the caller's own until it is disposed.
+        /// </summary>
+        public static IDisposable OwnProfileFolder()
+        {
+            return new ProfileFolder();
+        }
+
+        private sealed class ProfileFolder : IDisposable
+        {
+            private readonly string m_previous = Environment.GetEnvironmentVariable("USERPROFILE");
+            private readonly string m_folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+
+            public ProfileFolder()
+            {
+                Environment.SetEnvironmentVariable("USERPROFILE", m_folder);
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("USERPROFILE", m_previous);
+                if (System.IO.Directory.Exists(m_folder))
+                    System.IO.Directory.Delete(m_folder, true);
+            }
+        }
     }
 }

@@ -1,0 +1,724 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Engine;
+using Engine.UI;
+using Gameplay;
+using Player;
+using Progression;
+using UI;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.TestSupport;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The frontend's pages, from the start past the store check: local play set up through its
+    /// pages and launched, the player's profile, titles, credits, boxes, garage and rankings.
+    /// </summary>
+    [Collection("Engine")]
+    public class FrontendTests : IDisposable
+    {
+        private readonly IDisposable m_profileFolder = OwnProfileFolder();
+
+        public void Dispose()
+        {
+            m_profileFolder.Dispose();
+        }
+
+        /// <summary>
+        /// What a page's scene holds under it: each object field that the scene sets (a game
+        /// object, or a component of the field's type) is a child object of its own, with what its
+        /// own fields hold in turn.
+        /// </summary>
+        private static void BuildChildren(Component owner, int depth = 0)
+        {
+            for (Type type = owner.GetType(); type.Assembly != typeof(Component).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType;
+                    // The game's own widgets have every serialized object set; the engine ui's,
+                    // those its editor shows.
+                    bool set = field.GetCustomAttribute<ShowInUiEditor>() != null
+                        || (type.Namespace == "UI" && (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null));
+                    FieldInfo arrayField = fieldType.GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (set && arrayField != null && typeof(Component).IsAssignableFrom(arrayField.FieldType.GetElementType()))
+                    {
+                        // An array of widgets, each its own child.
+                        Array elements = (Array)arrayField.GetValue(field.GetValue(owner));
+                        for (int i = 0; i < elements.Length; ++i)
+                        {
+                            if ((UnityEngine.Object)elements.GetValue(i) == null)
+                                elements.SetValue(Child(elements.GetType().GetElementType(), owner, field.Name + i, depth + 1), i);
+                        }
+                        continue;
+                    }
+                    bool isObject = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract);
+                    if (!isObject || !set || (UnityEngine.Object)field.GetValue(owner) != null)
+                        continue;
+                    if (fieldType == typeof(GameObject) || typeof(Transform).IsAssignableFrom(fieldType))
+                    {
+                        GameObject child = new GameObject(field.Name);
+                        child.AddComponent<RectTransform>();
+                        child.transform.SetParent(owner.transform);
+                        field.SetValue(owner, fieldType == typeof(GameObject) ? (object)child : child.GetComponent(fieldType));
+                        continue;
+                    }
+                    field.SetValue(owner, Child(fieldType, owner, field.Name, depth + 1));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A control or widget under its parent, with what its editor fields hold (a selectable
+        /// control has its animator).
+        /// </summary>
+        private static Component Child(Type type, Component parent, string name, int depth = 0)
+        {
+            GameObject child = new GameObject(name);
+            child.AddComponent<RectTransform>();
+            child.transform.SetParent(parent.transform);
+            if (typeof(UiSelectable).IsAssignableFrom(type))
+                child.AddComponent<Animator>();
+            Component component = child.AddComponent(type);
+            FillSerializedFields(component, 0);
+            if (component is UiSelectable)
+                SetSerializedField(component, "m_Transition", UiSelectable.Transition.Animation);
+            if (depth < 3)
+                BuildChildren(component, depth);
+            return component;
+        }
+
+        private static T Child<T>(Component parent, string name) where T : Component
+        {
+            return (T)Child(typeof(T), parent, name);
+        }
+
+        /// <summary>
+        /// The page method that a control's input runs, wired as the page's scene wires it.
+        /// </summary>
+        private static void Wire(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, Engine.UiCommon.SimpleCallback method)
+        {
+            UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
+            action.Callback = method;
+            Map(page, mappings, input, action);
+        }
+
+        /// <summary>An action of the page, run by this input of a control (or of the page).</summary>
+        private static void Map(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, UiAction action)
+        {
+            page.PageActions.Add(action);
+            action.ActionId = page.PageActions.Count;
+            UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
+            mapping.m_inputTypeHashId = HashUtils.HashString(input);
+            mapping.m_actionHashId = action.ActionId;
+            mappings.Add(mapping);
+        }
+
+        /// <summary>
+        /// A page's scene: what its editor fields hold, and its transitions, which wait for the
+        /// screen fade (covered to close, clear to open); then what the test adds.
+        /// </summary>
+        private static Action<T> Scene<T>(Action<T> build = null) where T : MenuPage
+        {
+            return page =>
+            {
+                BuildChildren(page);
+                page.m_bidirectionalTransitionDescription.FullScreenFadeOnWithClose = true;
+                page.m_bidirectionalTransitionDescription.FullScreenFadeOffWithOpen = true;
+                if (build != null)
+                    build(page);
+            };
+        }
+
+        /// <summary>
+        /// The boot page, the title screen and the home page (its play button first).
+        /// </summary>
+        private static TestGame WithTitleScreen(TestGame game)
+        {
+            // The ui asset's picture of a player who has none, and the title every player has.
+            SetSerializedField(game.Get<UI.UiProperties>(), "m_defaultPersonaAvatar", Icon());
+            Progression.PlayerTitleDescription rookie = Title("Rookie");
+            rookie.m_unlockedByDefault = true;
+            rookie.m_availableInBoxes = false;
+            return game.WithAssets(rookie).WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                {
+                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
+                    FillSerializedFields(boot, 0);
+                    BuildChildren(boot);
+                })
+                .WithMenuPage("MP_PressStart", Scene<MP_PressStart>())
+                .WithMenuPage("MP_Home", Scene<MP_Home>(page =>
+                {
+                    page.m_firstUISelectableForNavInput = page.m_buttonPlay;
+                    Wire(page, page.m_buttonPlay.m_inputActionMappings, "A", page.OnPlayPressed);
+                }));
+        }
+
+        /// <summary>
+        /// Start pressed on the keyboard at the title screen, where the game makes the lead
+        /// player, whom it returns once the home page is open. The sign-in after it finds no store
+        /// client here, and the game goes on offline, as the continue of the sign-in's error does.
+        /// </summary>
+        private static Persona PressStart()
+        {
+            RunUntil(() => IsOpen(MP_PressStart.c_pageId));
+            TestGame.Press(KeyCode.Return);
+            UiServer.Instance().TriggerGoOffline(null, true);
+            RunUntil(() => IsOpen(MP_Home.c_pageId));
+            return PersonaManager.Instance().LocalLeadPersona;
+        }
+
+        /// <summary>The page, open.</summary>
+        private static T Open<T>(int pageId) where T : MenuPage
+        {
+            MenuSystem.Instance().Forward(pageId);
+            RunUntil(() => IsOpen(pageId));
+            return (T)MenuSystem.Instance().GetCurrentPage();
+        }
+
+        /// <summary>A player title of the game's unlocks.</summary>
+        private static Progression.PlayerTitleDescription Title(string name)
+        {
+            Progression.PlayerTitleDescription title = TestGame.Asset<Progression.PlayerTitleDescription>(name);
+            title.m_valid = true;
+            title.m_nameLocTag = "lng_title_" + name;
+            title.m_titleLocTag = "lng_title_" + name;
+            return title;
+        }
+
+        /// <summary>The divisions asset, with this many divisions.</summary>
+        private static DivisionProperties Divisions(int count)
+        {
+            DivisionProperties divisions = TestGame.Asset<DivisionProperties>("Divisions");
+            SetSerializedField(divisions, "m_divisions", new DivisionElementArray(count));
+            for (int i = 0; i < count; ++i)
+            {
+                divisions.Divisions[i] = new DivisionElement();
+                SetSerializedField(divisions.Divisions[i], "m_id", i);
+            }
+            return divisions;
+        }
+
+        /// <summary>A vehicle of the game, for local play.</summary>
+        private static VehicleProperties Vehicle(string name)
+        {
+            VehicleProperties vehicle = TestGame.Asset<VehicleProperties>(name);
+            SetSerializedField(vehicle, "m_availableInMaster", true);
+            SetSerializedField(vehicle, "m_availableInSkirmishAuto", true);
+            return vehicle;
+        }
+
+        /// <summary>A picture, as an asset's sprite.</summary>
+        private static Sprite Icon()
+        {
+            return Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false, false), new Rect(0, 0, 1, 1), Vector2.zero);
+        }
+
+        /// <summary>True once this menu page is the current one and fully open.</summary>
+        private static bool IsOpen(int pageId)
+        {
+            return MenuSystem.Instance().GetCurrentPageId() == pageId && MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On;
+        }
+
+        /// <summary>A level's setup and properties assets, listed for local play.</summary>
+        private static ScriptableObject[] Level<T>(string name) where T : LevelProperties
+        {
+            LevelSetup level = TestGame.Asset<LevelSetup>(name);
+            SetSerializedField(level, "m_sceneReferences", new[] { "Levels/" + name + ".unity" });
+            T properties = TestGame.Asset<T>(name + "_Properties");
+            SetSerializedField(properties, "m_availableInMaster", true);
+            SetSerializedField(properties, "m_availableInUi", true);
+            return new ScriptableObject[] { level, properties };
+        }
+
+        [Fact]
+        public void LocalPlay_TheKeyboardSignsInChoosesAModeALevelAndAScoreLimitKeptInItsRangeThenLaunches()
+        {
+            SkirmishPanelTrack tracks = null;
+            SkirmishPanelOptions options = null;
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(Level<LevelPropertiesLocalArena>("Docks"))
+                    .WithAssets(Level<LevelPropertiesLocalArena>("Quarry"))
+                    .WithAssets(Vehicle("Buggy"), Vehicle("Tank"), Vehicle("Truck"), Vehicle("Van"), TestGame.Asset<GameDesign.GDSurfaceMappings>("Surfaces"))
+                    .WithMenuPage("MP_Play", Scene<MP_Play>(page =>
+                    {
+                        page.m_buttonQuickPlay.m_lobbyId = ELobbyType.Quick;
+                        page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
+                        page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
+                        page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
+                        Wire(page, page.m_buttonSkirmish.m_inputActionMappings, "A", page.OnSkirmish);
+                    }))
+                    .WithMenuPage("MP_Local_Play_Sign_In", Scene<MP_Local_Play_Sign_In>())
+                    .WithMenuPage("MP_Local_Play_Select_Options", Scene<MP_Local_Play_Select_Options>(page =>
+                    {
+                        SkirmishPanelGameMode modes = Child<SkirmishPanelGameMode>(page, "Modes");
+                        modes.m_buttonOption2.transform.localPosition = new Vector3(0.0f, -100.0f, 0.0f);
+                        modes.m_buttonOption3.transform.localPosition = new Vector3(0.0f, -200.0f, 0.0f);
+                        tracks = Child<SkirmishPanelTrack>(page, "Tracks");
+                        options = Child<SkirmishPanelOptions>(page, "Options");
+                        page.m_panelGameMode = modes;
+                        page.m_panelLevel = tracks;
+                        page.m_panelOptions = options;
+                        page.m_panelLaunch = Child<SkirmishPanelLaunch>(page, "Launch");
+                        foreach (UiButton mode in new[] { modes.m_buttonOption1, modes.m_buttonOption2, modes.m_buttonOption3 })
+                            Wire(page, mode.m_inputActionMappings, "A", page.OnSelectGameMode);
+                        Wire(page, tracks.m_buttonSelect.m_inputActionMappings, "A", page.OnSelectTrack);
+                        foreach (UiToggle option in new[] { options.m_toggleOption1, options.m_toggleOption2, options.m_toggleOption3, options.m_toggleOption4 })
+                            Wire(page, option.m_inputActionMappings, "A", page.OnSetOptions);
+                    }))
+                    .Start();
+                Persona lead = PressStart();
+                // A player who has played the tutorial, as the lead's saved progression holds it.
+                lead.GetDAO<DAOPlayerProgression>().TutorialComplete = true;
+                LevelLoadingContext context = LevelLoadingContext.Instance();
+
+                // Play, skirmish, then the keyboard signs in and starts.
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Play.c_pageId));
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Local_Play_Sign_In.c_pageId));
+                Assert.Equal(0, lead.GetNumProviders(GameInputModule.eInputType.Multiplayer));
+                TestGame.Press(KeyCode.Return);
+                Assert.Equal(1, lead.GetNumProviders(GameInputModule.eInputType.Multiplayer));
+                Assert.Equal(1, PersonaManager.Instance().GameLobby.MemberCount);
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Local_Play_Select_Options.c_pageId));
+
+                // The second mode; the first level after random; the score limit, which stays at
+                // its lowest going left and steps up going right.
+                TestGame.Press(KeyCode.DownArrow);
+                TestGame.Press(KeyCode.Return);
+                Assert.Equal(EGameMode.LocalDeathmatch, context.GameMode);
+                Assert.Equal("lng_random", tracks.m_buttonSelect.m_titleText.rawText);
+                TestGame.Press(KeyCode.UpArrow);
+                Assert.Equal("lng_Docks", tracks.m_buttonSelect.m_titleText.rawText);
+                TestGame.Press(KeyCode.Return);
+                Assert.Equal("Docks", context.LevelName);
+                Assert.False(context.LevelIsRandom);
+                UiToggle scoreLimit = options.m_toggleOption2;
+                Assert.Same(scoreLimit, MenuSystem.Instance().GetCurrentPage().CurrentSelectable);
+                TestGame.Press(KeyCode.LeftArrow);
+                Assert.Equal(5, ((UiToggleDataInt)scoreLimit.CurrentObject).m_value);
+                TestGame.Press(KeyCode.RightArrow);
+                TestGame.Press(KeyCode.Return);
+                Assert.Equal(10, context.PointsLimit);
+
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingLevel);
+                Assert.Equal("Docks", context.LevelName);
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        [Fact]
+        public void PlayerProfile_ShowsTheLeadsLevelAndItsProgressAndTheEliteBadgeOfTheHighestDivisionReached()
+        {
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                IntArray xpRequired = new IntArray(3);
+                xpRequired[0] = 100;
+                xpRequired[1] = 200;
+                xpRequired[2] = 300;
+                SetSerializedField(game.Get<Gameplay.Progression.ProgressionProperties>(), "m_xpRequiredArray", xpRequired);
+                game.WithAssets(Divisions(3))
+                    .WithMenuPage("MP_Player_Profile", Scene<MP_Player_Profile>())
+                    .Start();
+                // The lead's saved progression: level 2 and a quarter of the way to the next, in
+                // the second of three divisions, having reached the third (the elite) before.
+                Persona lead = PressStart();
+                lead.GetDAO<DAOPlayerProgression>().Level = 2;
+                lead.GetDAO<DAOPlayerProgression>().XP = 50;
+                lead.GetDAO<DAOPlayerSeason>().Division = 1;
+                lead.GetDAO<DAOPlayerStats>().HighestDivision = 2;
+
+                MP_Player_Profile profile = Open<MP_Player_Profile>(MP_Player_Profile.c_pageId);
+                EngineLoop.RunFrame();
+
+                Assert.Equal("2", profile.m_levelIndicator.m_levelText.rawText);
+                Assert.Equal(0.25f, profile.m_XPPercentageWheel.fillAmount);
+                Assert.False(profile.m_currentEliteRank.activeSelf);
+                Assert.True(profile.m_highestEliteRank.activeSelf);
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        [Fact]
+        public void TitleSelect_AnOwnedTitleChosenIsWornAndThePageGoesBack()
+        {
+            Progression.PlayerTitleDescription champion = Title("Champion");
+            TitleSelectEntry[] rows = new TitleSelectEntry[2];
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(champion)
+                    .WithMenuPage("MP_TitleSelect", Scene<MP_TitleSelect>(page =>
+                    {
+                        UiListDescription list = page.m_titleSelectPageList;
+                        rows[0] = Child<TitleSelectEntry>(list, "Row0");
+                        rows[1] = Child<TitleSelectEntry>(list, "Row1");
+                        list.m_listEntries = rows;
+                        page.m_firstUISelectableForNavInput = list;
+                        Wire(page, list.m_inputActionMappings, "A", page.OnItemSelected);
+                    }))
+                    .Start();
+                // The lead's saved unlocks hold the champion's title besides the default.
+                Persona lead = PressStart();
+                lead.GetDAO<DAOPlayerUnlocks>().AddUnlock(champion, false);
+                MP_TitleSelect titles = Open<MP_TitleSelect>(MP_TitleSelect.c_pageId);
+                UiList list = titles.m_titleSelectPageList.GetListInstance();
+
+                // The title worn is the one ticked and current.
+                Assert.Equal("Rookie", ((TitleSelectEntryDescription)list.CurrentEntry).TitleID);
+                Assert.True(rows[0].m_tick.activeSelf);
+                Assert.False(rows[1].m_tick.activeSelf);
+
+                TestGame.Press(KeyCode.DownArrow);
+                Assert.Equal("Champion", ((TitleSelectEntryDescription)list.CurrentEntry).TitleID);
+                TestGame.Press(KeyCode.Return);
+
+                RunUntil(() => IsOpen(MP_Home.c_pageId));
+                Assert.Equal("lng_title_Champion", lead.GetDAO<DAOPlayerCustomisation>().GetTitleLoctag());
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>A section of the credits asset: its title and its lines.</summary>
+        private static CreditPropertiesElement Section(string title, params string[] lines)
+        {
+            CreditPropertiesElement section = new CreditPropertiesElement();
+            SetSerializedField(section, "m_sectionTitle", title);
+            StringArray body = new StringArray(lines.Length);
+            for (int i = 0; i < lines.Length; ++i)
+                body[i] = lines[i];
+            SetSerializedField(section, "m_sectionBodylist", body);
+            return section;
+        }
+
+        [Fact]
+        public void Credits_ShowTheFirstSectionsAndEachSlotTakesTheNextSectionOnceItScrollsPastTheTopThenTheFirstAgain()
+        {
+            CreditsProperties credits = TestGame.Asset<CreditsProperties>("Credits");
+            credits.CreditElementArray = new CreditPropertiesElementArray(3);
+            credits.CreditElementArray[0] = Section("Design", "Ann", "Bob");
+            credits.CreditElementArray[1] = Section("Code", "Cy");
+            credits.CreditElementArray[2] = Section("Music", "Di");
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(credits)
+                    .WithMenuPage("MP_Settings_Credits", Scene<MP_Settings_Credits>(page =>
+                    {
+                        page.m_titleArray = new UITextArray(2);
+                        page.m_bodyArray = new UITextArray(2);
+                        for (int i = 0; i < 2; ++i)
+                        {
+                            page.m_titleArray[i] = Child<UiText>(page, "Title" + i);
+                            page.m_bodyArray[i] = Child<UiText>(page, "Body" + i);
+                        }
+                        page.m_scrollspeed = 5.0f;
+                    }))
+                    .Start();
+                PressStart();
+
+                MP_Settings_Credits page = Open<MP_Settings_Credits>(MP_Settings_Credits.c_pageId);
+                UITextArray titles = page.m_titleArray;
+                Assert.Equal("Design", titles[0].rawText);
+                Assert.Equal("Ann\nBob", page.m_bodyArray[0].rawText);
+                Assert.Equal("Code", titles[1].rawText);
+                Assert.True(titles[1].rectTransform.localPosition.y < titles[0].rectTransform.localPosition.y);
+
+                RunUntil(() => titles[0].rawText == "Music");
+                Assert.Equal("Di", page.m_bodyArray[0].rawText);
+                Assert.True(titles[0].rectTransform.localPosition.y < titles[1].rectTransform.localPosition.y);
+                RunUntil(() => titles[1].rawText == "Design");
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>
+        /// The frontend's world scene: its loot box camera, the loot box with its effects, and the
+        /// four places that show what a box held.
+        /// </summary>
+        private static void BuildWorldScene()
+        {
+            UiFrontendWorldScene scene = new GameObject("WS_Blank").AddComponent<UiFrontendWorldScene>();
+            UiFrontendWorldScene.UiSceneCamera camera = new UiFrontendWorldScene.UiSceneCamera();
+            camera.m_id = UiFrontendWorldScene.ECamera.LootBox;
+            camera.m_camera = Child<Camera>(scene, "LootBoxCamera");
+            UiFrontendWorldScene.UiSceneObject box = new UiFrontendWorldScene.UiSceneObject();
+            box.m_id = UiFrontendWorldScene.EObjects.LootBox;
+            // The box is hidden until a page shows it.
+            box.m_object = Child<LootBox>(scene, "LootBox");
+            box.m_object.gameObject.AddComponent<GameDesign.GDContraptionLootBox>();
+            box.m_object.gameObject.SetActive(false);
+            UiFrontendWorldScene.UiScenePositionList places = new UiFrontendWorldScene.UiScenePositionList();
+            places.m_id = UiFrontendWorldScene.EPosition.LootBox;
+            for (int i = 0; i < 4; ++i)
+                places.m_positions.Add((UiFrontendScenePositions)Child(typeof(LootBox).Assembly.GetType("UI.UiFrontendScenePositionsLootbox"), scene, "Place" + i));
+            SetSerializedField(scene, "m_cameras", new List<UiFrontendWorldScene.UiSceneCamera> { camera });
+            SetSerializedField(scene, "m_objects", new List<UiFrontendWorldScene.UiSceneObject> { box });
+            SetSerializedField(scene, "m_positions", new List<UiFrontendWorldScene.UiScenePositionList> { places });
+        }
+
+        [Fact]
+        public void OpenPacks_TheLeadsBoxOpensToItsPrizesAndThenNoneIsLeft()
+        {
+            Progression.PlayerTitleDescription[] prizes = { Title("Champion"), Title("Ace"), Title("Hero"), Title("Star") };
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                // A box holds four prizes; a title's icon, and the common rarity's look.
+                Gameplay.Progression.ProgressionProperties progressionProperties = game.Get<Gameplay.Progression.ProgressionProperties>();
+                progressionProperties.RewardData.PrizesPerBox = 4;
+                progressionProperties.UnlockTypes[(int)Progression.Shared.ERewardType.PlayerTitle].m_icon = Icon();
+                UiRarityProperties rarities = TestGame.Asset<UiRarityProperties>("Rarities");
+                SetSerializedField(rarities, "m_rarity", new RarityElementArray(1));
+                rarities.Rarity[0] = new RarityElement();
+                game.WithAssets(prizes)
+                    .WithAssets(rarities)
+                    .WithPage(typeof(FrontendWorldSceneSystem), UiLoadingGroup.ELoadGroup.Frontend, "WS_Blank", BuildWorldScene)
+                    .WithMenuPage("MP_Open_Packs", Scene<MP_Open_Packs>(page => Wire(page, page.m_pageInputActionMappings, "A", page.OnOpenPacks)))
+                    .WithMenuPage("MP_Open_Packs_Contents", Scene<MP_Open_Packs_Contents>(page =>
+                    {
+                        for (int i = 0; i < 4; ++i)
+                        {
+                            page.m_lootBoxDescriptionArray[i] = Child<LootBoxDescriptionTwo>(page, "Prize" + i);
+                            page.m_lootBoxDescriptionArray[i].m_lootId = i;
+                        }
+                        Map(page, page.m_pageInputActionMappings, "B", ScriptableObject.CreateInstance<UiAction_MenuBack>());
+                    }))
+                    .Start();
+                // The lead's saved progression holds one box.
+                Persona lead = PressStart();
+                DAOPlayerProgression progression = lead.GetDAO<DAOPlayerProgression>();
+                progression.Boxes = 1;
+
+                MP_Open_Packs packs = Open<MP_Open_Packs>(MP_Open_Packs.c_pageId);
+                LootBox box = (LootBox)FrontendWorldSceneSystem.Instance().GetCurrentScene().GetObject(UiFrontendWorldScene.EObjects.LootBox);
+                Assert.Equal("1", box.m_text.rawText);
+                Assert.True(packs.m_openParent.activeSelf);
+                Assert.False(packs.m_noBoxesParent.activeSelf);
+
+                // Opened: the box's four prizes are the lead's, each shown in its place.
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Open_Packs_Contents.c_pageId));
+                MP_Open_Packs_Contents contents = (MP_Open_Packs_Contents)MenuSystem.Instance().GetCurrentPage();
+                RunUntil(() => !string.IsNullOrEmpty(contents.m_lootBoxDescriptionArray[3].m_itemNameText.rawText));
+                Assert.Equal(0, (int)progression.Boxes);
+                for (int i = 0; i < 4; ++i)
+                {
+                    Assert.True(lead.GetDAO<DAOPlayerUnlocks>().HasUnlock(prizes[i]));
+                    // The award history starts with the box itself.
+                    Assert.Equal("lng_title_" + progression.AwardHistory[i + 1].m_awardId, contents.m_lootBoxDescriptionArray[i].m_itemNameText.rawText);
+                }
+
+                // Back, with none left.
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => IsOpen(MP_Open_Packs.c_pageId));
+                Assert.Equal("0", box.m_text.rawText);
+                Assert.True(packs.m_noBoxesParent.activeSelf);
+                Assert.False(packs.m_openParent.activeSelf);
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>A skin of the vehicle, of this rarity.</summary>
+        private static Progression.SkinDescription Skin(string name, VehicleProperties vehicle, Progression.Shared.ERarityType rarity)
+        {
+            Progression.SkinDescription skin = TestGame.Asset<Progression.SkinDescription>(name);
+            skin.m_valid = true;
+            skin.m_vehicleReference = vehicle;
+            skin.m_rarityType = rarity;
+            skin.m_nameLocTag = "lng_" + name;
+            return skin;
+        }
+
+        /// <summary>
+        /// The dialogue popup's scene: the page with its title, body and three option buttons, each
+        /// option's action taken from the popup's data.
+        /// </summary>
+        private static void BuildDialoguePopup()
+        {
+            PP_DialogueSmall page = new GameObject("PP_DialogueSmall").AddComponent<PP_DialogueSmall>();
+            FillSerializedFields(page, 0);
+            page.m_hasInputEvents = true;
+            BuildChildren(page);
+            for (int i = 0; i < 3; ++i)
+                page.PageActions.Add(ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
+            page.m_option2Button.transform.localPosition = new Vector3(0.0f, -100.0f, 0.0f);
+            page.m_option3Button.transform.localPosition = new Vector3(0.0f, -200.0f, 0.0f);
+        }
+
+        /// <summary>A dialogue popup's asset, its first option running this.</summary>
+        private static PT_Dialogue Dialogue(Engine.UiCommon.SimpleCallback option1)
+        {
+            PT_Dialogue dialogue = TestGame.Asset<PT_Dialogue>("Dialogue");
+            dialogue.PopupId = PP_DialogueSmall.c_pageId;
+            dialogue.TitleText = "lng_title";
+            dialogue.BodyText = "lng_body";
+            dialogue.Option1Text = "lng_ok";
+            UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
+            action.Callback = option1;
+            dialogue.OnOption1Event = action;
+            return dialogue;
+        }
+
+        [Fact]
+        public void Garage_AnOwnedSkinIsWornOneAffordableIsBoughtAndOneTooDearIsRefused()
+        {
+            VehicleProperties buggy = Vehicle("Buggy");
+            Progression.SkinDescription blue = Skin("BuggyBlue", buggy, Progression.Shared.ERarityType.Common);
+            Progression.SkinDescription red = Skin("BuggyRed", buggy, Progression.Shared.ERarityType.Common);
+            Progression.SkinDescription chrome = Skin("BuggyChrome", buggy, Progression.Shared.ERarityType.Epic);
+            PT_Dialogue outOfCoins = null;
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                // A common unlock costs 40 coins, an epic one 500.
+                int[] prices = new int[Enum.GetValues(typeof(Progression.Shared.ERarityType)).Length];
+                prices[(int)Progression.Shared.ERarityType.Common] = 40;
+                prices[(int)Progression.Shared.ERarityType.Epic] = 500;
+                SetSerializedField(game.Get<Gameplay.Progression.ProgressionProperties>().RewardData, "m_unlockCostPerRarity", prices);
+                game.WithAssets(buggy, blue, red, chrome)
+                    .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", BuildDialoguePopup)
+                    .WithMenuPage("MP_Garage", Scene<MP_Garage>(page =>
+                    {
+                        UiButtonVehicle car = Child<UiButtonVehicle>(page, "Buggy");
+                        car.m_vehicleProperties = buggy;
+                        page.m_vehicleButtons = new UiButtonVehicleExtendedArray(1);
+                        page.m_vehicleButtons[0] = car;
+                        page.m_highlightSelect = car;
+                        page.m_firstUISelectableForNavInput = car;
+                        Wire(page, car.m_inputActionMappings, "A", page.OnSelectCar);
+                        UiButtonAbilityPanel skins = Child<UiButtonAbilityPanel>(page, "Skins");
+                        page.m_highlightType = skins;
+                        Wire(page, skins.m_inputActionMappings, "A", page.OnSelectType);
+                        UiListDescription list = page.m_list;
+                        list.m_listEntries = new ListEntry[4];
+                        for (int i = 0; i < 4; ++i)
+                            list.m_listEntries[i] = (ListEntry)Child(typeof(MP_Garage).Assembly.GetType("UI.CustomisationItemEntry"), list, "Row" + i);
+                        page.m_highlightList = list;
+                        Wire(page, list.m_inputActionMappings, "A", page.OnSelectItem);
+                        PT_Dialogue buy = Dialogue(null);
+                        ((UiAction_DynamicCallback)buy.OnOption1Event).Callback = buy.OnBuyItem;
+                        page.m_popupTriggerBuyItem = buy;
+                        outOfCoins = Dialogue(PopupSystem.OnSimpleCancel);
+                        page.m_popupTriggerOutOfCoins = outOfCoins;
+                    }))
+                    .Start();
+                // The lead's saved progression: the blue skin and 50 coins.
+                Persona lead = PressStart();
+                lead.GetDAO<DAOPlayerUnlocks>().AddUnlock(blue, false);
+                DAOPlayerProgression progression = lead.GetDAO<DAOPlayerProgression>();
+                progression.Duplicates = 50;
+
+                MP_Garage garage = Open<MP_Garage>(MP_Garage.c_pageId);
+                DAOPlayerUnlocks unlocks = lead.GetDAO<DAOPlayerUnlocks>();
+                Func<UnlockDescription> worn = () => lead.GetDAO<DAOPlayerCustomisation>().GetVehicleCustomisation(buggy, unlocks).SkinDescription;
+
+                // The car, its skins: the owned one first, then by rarity.
+                TestGame.Press(KeyCode.Return);
+                TestGame.Press(KeyCode.Return);
+                UiList items = garage.m_list.GetListInstance();
+                Assert.Same(blue, ((CustomisationItemEntryDescription)items.CurrentEntry).Content);
+                TestGame.Press(KeyCode.Return);
+                Assert.Same(blue, worn());
+
+                // The common one is bought from its popup; the epic one is more than is left.
+                TestGame.Press(KeyCode.DownArrow);
+                Assert.Same(red, ((CustomisationItemEntryDescription)items.CurrentEntry).Content);
+                TestGame.Press(KeyCode.Return);
+                Assert.Same(garage.m_popupTriggerBuyItem, PopupSystem.Instance().Get().Data.Trigger);
+                TestGame.Press(KeyCode.Return);
+                Assert.True(unlocks.HasUnlock(red));
+                Assert.Equal(10, (int)progression.Duplicates);
+                RunUntil(() => !PopupSystem.Instance().IsPopupOpenOrQueued());
+
+                TestGame.Press(KeyCode.DownArrow);
+                Assert.Same(chrome, ((CustomisationItemEntryDescription)items.CurrentEntry).Content);
+                TestGame.Press(KeyCode.Return);
+                Assert.Same(outOfCoins, PopupSystem.Instance().Get().Data.Trigger);
+                Assert.False(unlocks.HasUnlock(chrome));
+                Assert.Equal(10, (int)progression.Duplicates);
+                Assert.Same(blue, worn());
+                Assert.Empty(game.Errors);
+            }
+        }
+    
+        /// <summary>
+        /// An account of the online services logged in, with these points: the lead's from this
+        /// machine, another player's as their own machine would. The last one logged in is this
+        /// machine's session.
+        /// </summary>
+        private static void LogIn(string platformToken, string name, int points)
+        {
+            bool done = false;
+            OnlineServices.Account.Login(OnlineServices.Contracts.AccountPlatformType.Steam, platformToken, name, "lng_title_Rookie", 0, (bool ok, string error, OnlineServices.Contracts.LoginDetails details) => done = ok);
+            RunUntil(() => done);
+            done = false;
+            OnlineServices.Contracts.AddPointsParams add = new OnlineServices.Contracts.AddPointsParams();
+            add.SessionToken = OnlineServices.Account.SessionToken;
+            add.Points = points;
+            OnlineServices.GameProgression.AddPoints(add, (bool ok, string error, OnlineServices.Contracts.AddPointsResult result) => done = ok);
+            RunUntil(() => done);
+        }
+
+        /// <summary>A rankings page's scene: its two lists of rows and the player's own pill.</summary>
+        private static void BuildRankings(UiListDescription pillsA, UiListDescription pillsB, UiListDescription own)
+        {
+            foreach (UiListDescription list in new[] { pillsA, pillsB, own })
+            {
+                list.m_listEntries = new ListEntry[3];
+                for (int i = 0; i < 3; ++i)
+                    list.m_listEntries[i] = Child<LeaderboardInfoEntry>(list, "Row" + i);
+            }
+        }
+
+        private static string[] Rows(UiListDescription list, Func<LeaderboardInfoEntry, UiText> text)
+        {
+            return Array.ConvertAll(list.m_listEntries, row => text((LeaderboardInfoEntry)row).rawText);
+        }
+
+        [Fact]
+        public void Rankings_TheElitePlayersAndTheFriendsComeFromTheOnlineServicesWithTheLeadAtItsPlace()
+        {
+            PrestigeProperties prestiges = TestGame.Asset<PrestigeProperties>("Prestiges");
+            SetSerializedField(prestiges, "m_prestiges", new PrestigeElementArray(1));
+            prestiges.Prestiges[0] = new PrestigeElement();
+            using (OnlineServer.OnlineServiceServer server = new OnlineServer.OnlineServiceServer())
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(Divisions(3), prestiges)
+                    .WithMenuPage("MP_Rankings_Elite_Players", Scene<MP_Rankings_Elite_Players>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
+                    .WithMenuPage("MP_Rankings_Friends", Scene<MP_Rankings_Friends>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
+                    .Start();
+                Persona lead = PressStart();
+
+                // The online services on this machine (the code's Localhost server), which know
+                // two other players; then the lead logs in, as its sign-in would.
+                server.OwnershipConfirmed = true;
+                server.Start();
+                OnlineServices.ServiceCaller.InitialiseServerEnvironment(OnlineServices.ServerType.Localhost);
+                LogIn("76561190000000011", "Ann", 300);
+                LogIn("76561190000000012", "Bob", 100);
+                LogIn(lead.PlatformID.Value, "Lead", 200);
+
+                // The elite: every account by points, the lead's row current.
+                MP_Rankings_Elite_Players elite = Open<MP_Rankings_Elite_Players>(MP_Rankings_Elite_Players.c_pageId);
+                RunUntil(() => !elite.m_spinner.activeSelf);
+                Assert.True(elite.m_leaderboardAParent.activeSelf);
+                Assert.Equal(new[] { "Ann", "Lead", "Bob" }, Rows(elite.m_leaderboardPillsA, row => row.m_nameText));
+                Assert.Equal(new[] { "1", "2", "3" }, Rows(elite.m_leaderboardPillsA, row => row.m_positionValue));
+                Assert.Equal(new[] { "300", "200", "100" }, Rows(elite.m_leaderboardPillsA, row => row.m_pointsValue));
+                Assert.Equal(1, elite.m_leaderboardPillsA.GetListInstance().CurrentIndex);
+
+                // The friends: the store client's friends (none run here) and the lead.
+                MP_Rankings_Friends friends = Open<MP_Rankings_Friends>(MP_Rankings_Friends.c_pageId);
+                RunUntil(() => !friends.m_spinner.activeSelf);
+                Assert.True(friends.m_leaderboardAParent.activeSelf);
+                Assert.Equal(new[] { "Lead", "", "" }, Rows(friends.m_leaderboardPillsA, row => row.m_nameText));
+                Assert.Empty(game.Errors);
+            }
+        }
+    }
+}
