@@ -596,6 +596,7 @@ namespace Multiplayer
             NetworkClient.RegisterHandler(59,
                               Player.GameLobbyGroup.NetworkSharedGameLobbyRoster.HandleNetworkServerLobbyRoster);
             NetworkClient.RegisterHandler(61, KeepAlive.KeepAliveMessage.OnReceived);
+            NetworkFlooder.Instance().RegisterNetworkMessageHandlers();
         }
 
         public override void OnClientConnect( NetworkConnection conn )

@@ -136,6 +136,9 @@ namespace Game.Tests
                 Assert.Equal(Channels.DefaultReliable, received[0].channel);
                 Assert.Equal(300, received[0].payload.Length);
                 Assert.Equal(43, received[0].payload[299]);
+                // The host's own client takes the flood as the flooder's message.
+                RunUntil(() => NetworkFlooder.Instance().FloodMessagesReceived > 0);
+                Assert.Empty(game.Errors);
             }
         }
 
