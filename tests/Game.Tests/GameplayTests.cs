@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Engine;
 using GameDesign;
 using Gameplay;
@@ -13,7 +12,6 @@ using Tutorials;
 using UI;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -22,8 +20,8 @@ namespace Game.Tests
     /// <summary>
     /// The gameplay's own jobs (src/Gameplay, src/Player, src/Progression, src/Tutorials): a
     /// player's progression through levels, coins, unlocks and boxes, and the tutorial's stages,
-    /// run on the game assets as the asset scene hands them in; and a level of each game mode
-    /// played on the booted game, from the vehicles spawning on their grid to the outro.
+    /// on the booted game with the assets that its asset scene hands in; and a level of each game
+    /// mode launched from its frontend, from the vehicles spawning on their grid to the outro.
     /// </summary>
     [Collection("Engine")]
     public class GameplayTests : IDisposable
@@ -33,12 +31,11 @@ namespace Game.Tests
 
         private readonly ProgressionProperties m_progressionProperties;
         private readonly PlayerTitleDescription m_title;
-        private readonly ProgressionSystem m_progression;
+        /// <summary>The run of the game of each test, with the level that it can launch.</summary>
+        private readonly TestLevel m_level = new TestLevel();
 
         public GameplayTests()
         {
-            EngineLoop.Reset();
-
             // The progression asset: three levels of 100, 200 and 300 XP, a box holds one prize,
             // a common unlock costs 40 coins and is worth 5 when drawn again.
             m_progressionProperties = ScriptableObject.CreateInstance<ProgressionProperties>();
@@ -63,13 +60,7 @@ namespace Game.Tests
             m_title.m_nameLocTag = "lng_title_champion";
             m_title.m_titleLocTag = "lng_title_champion";
 
-            LoadGameAssets(m_progressionProperties, m_title,
-                ScriptableObject.CreateInstance<AIProperties>(),
-                ScriptableObject.CreateInstance<CommonVehicleProperties>());
-
-            m_progression = new ProgressionSystem();
-            m_progression.Initialise();
-            new VehicleLoaderModule().Initialise();
+            m_level.Game.WithAssets(m_progressionProperties, m_title);
         }
 
         /// <summary>
@@ -83,9 +74,7 @@ namespace Game.Tests
         [Fact]
         public void APadMapsItsButtonsWithTheLayoutThePlayerChoseInTheOptions()
         {
-            Boot();
-            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
-            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            m_level.Start();
             PersonaManager personaManager = PersonaManager.Instance();
             personaManager.Clean();
             UnityPad pad = new UnityPad(0);
@@ -106,9 +95,7 @@ namespace Game.Tests
         [Fact]
         public void LocalPlayersSignInToTheFreeSeatsOfTheLocalLobbyAndNPCsFillTheRest()
         {
-            Boot();
-            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
-            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            m_level.Start();
             PersonaManager personaManager = PersonaManager.Instance();
             personaManager.Clean();
             Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), new UnityPad(0));
@@ -137,22 +124,14 @@ namespace Game.Tests
         [Fact]
         public void AVehicleWearsASkinOnlyOnceThePlayerOwnsIt()
         {
-            Boot();
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            List<ScriptableObject> assets = BuildVehicle(prefabs);
-            VehicleProperties buggy = (VehicleProperties)assets[0];
+            VehicleProperties buggy = m_level.Vehicle;
             SkinDescription gold = ScriptableObject.CreateInstance<SkinDescription>();
             gold.name = "BuggyGoldSkin";
             gold.m_vehicleReference = buggy;
             gold.m_valid = true;
             gold.m_rarityType = ERarityType.Common;
-            assets.Add(gold);
-            assets.Add(m_progressionProperties);
-            assets.Add(ScriptableObject.CreateInstance<AIProperties>());
-            assets.Add(ScriptableObject.CreateInstance<CommonVehicleProperties>());
-            LoadGameAssets(assets.ToArray());
-            HandAssetsTo(VehicleLoaderModule.Instance(), ProgressionSystem.Instance());
+            m_level.WithVehicle().Game.WithAssets(gold);
+            m_level.Start();
             PersonaManager.Instance().Clean();
             Persona lead = PersonaManager.Instance().NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
             DAOPlayerCustomisation customisation = lead.GetDAO<DAOPlayerCustomisation>();
@@ -171,9 +150,7 @@ namespace Game.Tests
         [Fact]
         public void AMutatorAddedAtTheConsoleOverridesTheLobbysOwn()
         {
-            Boot();
-            LoadGameAssets(s_gameModes, s_mutators, s_modifications);
-            SetAssetCaches();
+            m_level.Start();
             LevelLoadingContext context = LevelLoadingContext.Instance();
             context.GameMode = EGameMode.Race;
             context.AddMutator(MutatorType.RaceLapCount, 2f);
@@ -189,9 +166,7 @@ namespace Game.Tests
         [Fact]
         public void APlayerWhoseDataDiffersFromTheOthersWithTheSameVehiclesIsRemovedFromTheGame()
         {
-            Boot();
-            LoadGameAssets(m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>());
-            ProgressionSystem.Instance().OnGameAssetsLoaded();
+            m_level.Start();
             PersonaManager personaManager = PersonaManager.Instance();
             personaManager.Clean();
             Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
@@ -224,280 +199,35 @@ namespace Game.Tests
         // A level on the booted game
 
         /// <summary>
-        /// Assets that the game keeps in a static field once it has looked them up: one instance
-        /// for every level of these tests.
+        /// The game modes asset, which the tests set before a level launches.
         /// </summary>
-        private static readonly GameModeSpecificProperties s_gameModes = ScriptableObject.CreateInstance<GameModeSpecificProperties>();
-        private static readonly MutatorProperties s_mutators = ScriptableObject.CreateInstance<MutatorProperties>();
-        private static readonly GDModificationProperties s_modifications = ScriptableObject.CreateInstance<GDModificationProperties>();
+        private static readonly GameModeSpecificProperties s_gameModes = TestGame.Asset<GameModeSpecificProperties>("GameModes");
 
-        private const string c_levelName = "TestLevel";
-        private const float c_introDuration = 0.2f;
-
-        private bool m_booted;
-        private bool m_assetCachesSet;
-        private readonly List<string> m_errors = new List<string>();
-
-        private void OnLog(string condition, string stackTrace, LogType type)
+        /// <summary>The errors and exceptions logged since the run started.</summary>
+        private List<string> m_errors
         {
-            if (type == LogType.Exception || type == LogType.Error)
-            {
-                m_errors.Add(condition);
-            }
+            get { return m_level.Game.Errors; }
         }
 
         public void Dispose()
         {
-            if (m_booted)
-            {
-                Application.logMessageReceived -= OnLog;
-                // The level is left as the game leaves it, which takes its subsystems down.
-                if (GameStateManager.Instance().GetCurrentGameState() is GameStateLevel)
-                {
-                    GameStateManager.Instance().TriggerStateChange<GameStateUnloadingLevel>();
-                    RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateUnloadingLevel);
-                }
-                Application.Quit();
-                EngineLoop.RunFrame();
-                if (Multiplayer.MMNetworkManager.NetworkSessionActive)
-                {
-                    Multiplayer.MMNetworkManager.StopMMNetworkGameSession(true);
-                }
-                ForgetEarlierRun();
-            }
-            if (m_assetCachesSet)
-            {
-                GameModeSpecificProperties.s_assetReference = null;
-                SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
-                SetStaticField(typeof(GDModificationSetup), "s_properties", null);
-            }
+            m_level.Dispose();
         }
 
         private static void RunUntilLevelFlowIn(ELevelFlowState state)
         {
-            RunUntil(() => LevelFlow.Instance() != null && LevelFlow.Instance().CurrentState == state);
+            TestLevel.RunUntilLevelFlowIn(state);
         }
 
         /// <summary>
-        /// A prefab: an object under an inactive holder, so that it stays out of play while its
-        /// copies are active.
-        /// </summary>
-        private static GameObject NewPrefab(string name, GameObject holder)
-        {
-            GameObject prefab = new GameObject(name);
-            prefab.transform.SetParent(holder.transform, false);
-            return prefab;
-        }
-
-        /// <summary>
-        /// The level's art scene: a starting grid of four spawn points a team (one grid when teams
-        /// are off), as the level designer places them.
-        /// </summary>
-        private static void BuildLevelScene(bool teams)
-        {
-            for (int group = 0; group < (teams ? 2 : 1); ++group)
-            {
-                GameObject gridObject = new GameObject("StartingGrid" + group);
-                VehicleSpawnGroup grid = teams ? (VehicleSpawnGroup)gridObject.AddComponent<VehicleSpawnGroupTeam>() : gridObject.AddComponent<VehicleSpawnGroupRace>();
-                SetSerializedField(grid, "m_startingGrid", true);
-                if (teams)
-                {
-                    SetSerializedField(grid, "m_teamAffinity", (VehicleSpawnGroupTeam.ETeamAffinity)group);
-                }
-                VehicleSpawnPoint[] points = new VehicleSpawnPoint[teams ? 6 : 12];
-                for (int i = 0; i < 4; ++i)
-                {
-                    GameObject pointObject = new GameObject("Spawn" + i);
-                    pointObject.transform.SetParent(gridObject.transform, false);
-                    pointObject.transform.localPosition = new Vector3(i * 10f, 0f, group * 100f);
-                    points[i] = pointObject.AddComponent<VehicleSpawnPoint>();
-                }
-                SetSerializedField(grid, "m_spawnPoints", points);
-            }
-        }
-
-        /// <summary>
-        /// The assets of one vehicle: its properties, set-up, model, sound bank and default
-        /// customisation, and the physical vehicle prefab that the resources hold.
-        /// </summary>
-        private static List<ScriptableObject> BuildVehicle(GameObject prefabs)
-        {
-            VehicleProperties buggy = ScriptableObject.CreateInstance<VehicleProperties>();
-            buggy.name = "Buggy";
-            SetSerializedField(buggy, "m_availableInMaster", true);
-            SetSerializedField(buggy.DefaultModel, "m_referenceName", "Buggy_Model");
-            VehicleSetup setup = ScriptableObject.CreateInstance<VehicleSetup>();
-            GDVehicle gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
-            SetSerializedField(gameplayAsset, "m_statusSetup", ScriptableObject.CreateInstance<GDStatusSetup>());
-            SetSerializedField(setup, "m_vehicleGameplay", gameplayAsset);
-            Resources.Add("Vehicles/Buggy/Buggy_Setup", setup);
-            VehicleModel model = ScriptableObject.CreateInstance<VehicleModel>();
-            SetSerializedField(model, "m_prefab", NewPrefab("BuggyModel", prefabs));
-            GDVehicleAudio audio = ScriptableObject.CreateInstance<GDVehicleAudio>();
-            SetSerializedField(audio, "m_bankName", new Engine.Audio.BankId("Buggy"));
-            SetSerializedField(model, "m_vehicleAudio", audio);
-            Resources.Add("Vehicles/Buggy/Buggy_Model", model);
-
-            GameObject physical = NewPrefab("PhysicalVehicle", prefabs);
-            physical.AddComponent<Rigidbody>();
-            physical.AddComponent<GDVehicleObject>();
-            physical.AddComponent<GDVehicleAndDeployableNetworking>();
-            foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
-            {
-                NewPrefab(root, physical);
-            }
-            GameObject gameplay = physical.transform.Find("Gameplay").gameObject;
-            gameplay.AddComponent<GDVehicleAIComponent>();
-            gameplay.AddComponent<GDModificationComponent>();
-            Resources.Add("Vehicles/Common/PhysicalVehicle", physical);
-
-            List<ScriptableObject> assets = new List<ScriptableObject> { buggy };
-            foreach (UnlockDescription unlock in new UnlockDescription[] { ScriptableObject.CreateInstance<EmoteDescription>(), ScriptableObject.CreateInstance<KillMarkerDescription>(), ScriptableObject.CreateInstance<SkinDescription>(), ScriptableObject.CreateInstance<KillScreenDescription>() })
-            {
-                unlock.name = "Buggy" + unlock.GetType().Name;
-                unlock.m_vehicleReference = buggy;
-                unlock.m_unlockedByDefault = true;
-                unlock.m_valid = true;
-                unlock.m_rarityType = ERarityType.Common;
-                assets.Add(unlock);
-            }
-            SetSerializedField(assets[3], "m_model", buggy.DefaultModel);
-            return assets;
-        }
-
-        /// <summary>
-        /// The assets that the game keeps once looked up, as it would find them among the loaded
-        /// game assets.
-        /// </summary>
-        private void SetAssetCaches()
-        {
-            m_assetCachesSet = true;
-            GameModeSpecificProperties.s_assetReference = s_gameModes;
-            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", s_mutators);
-            SetStaticField(typeof(GDModificationSetup), "s_properties", s_modifications);
-        }
-
-        /// <summary>
-        /// Tells these modules that the game assets are loaded, as the asset system does.
-        /// </summary>
-        private static void HandAssetsTo(params object[] modules)
-        {
-            foreach (object module in modules)
-            {
-                module.GetType().GetMethod("OnGameAssetsLoaded", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(module, null);
-            }
-        }
-
-        /// <summary>
-        /// Boots the game past the store check (the test's own call), with the systems of the ui
-        /// scene.
-        /// </summary>
-        private void Boot()
-        {
-            EngineLoop.Reset();
-            NetworkManager.singleton = null;
-            ForgetEarlierRun();
-            BootPastStoreCheck(30);
-            m_booted = true;
-            Application.logMessageReceived += OnLog;
-
-            // The ui scene's systems.
-            new GameObject("Overlays").AddComponent<Engine.UI.OverlaySystem>().Initialise();
-            new GameObject("Menus").AddComponent<Engine.UI.MenuSystem>().Initialise();
-            new GameObject("Popups").AddComponent<Engine.UI.PopupSystem>().Initialise();
-        }
-
-        /// <summary>
-        /// Boots the game, hands the modules that play a level their assets, and starts a local game
-        /// of this mode on a level with its starting grid: the lead player and the NPCs that fill
-        /// the lobby, each with a random vehicle. The level loads, then the game goes from spawning
-        /// the vehicles into the level itself.
+        /// Boots the game and launches a local game of this mode from the frontend, on the level
+        /// of its kind with its starting grid: the lead player and the NPCs that fill the lobby,
+        /// each with a random vehicle, loaded and spawned by the game into the level.
         /// </summary>
         private void StartLocalGame(EGameMode gameMode, bool teams, int players, bool hosted = false)
         {
-            Boot();
-
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject entrant = NewPrefab("Entrant", prefabs);
-            entrant.AddComponent<NetworkIdentity>();
-            entrant.AddComponent<GDEntrantObject>();
-            entrant.AddComponent<GDPlayerFlowComponent>();
-            CommonVehicleProperties common = ScriptableObject.CreateInstance<CommonVehicleProperties>();
-            SetSerializedField(common, "m_entrantPrefab", entrant);
-
-            // A countdown of five lights over the intro.
-            IntroSequenceProperties intro = ScriptableObject.CreateInstance<IntroSequenceProperties>();
-            intro.Default.TotalDuration = c_introDuration;
-            for (int light = (int)EStartSequenceLights.ReadyUp; light <= (int)EStartSequenceLights.Go; ++light)
-            {
-                intro.Default.LightTimes[light] = new StartSequenceTimeEntry { Time = (light - 1) * c_introDuration / 5f };
-            }
-            intro.Default.OnAfterDeserialize();
-
-            LevelSetup level = ScriptableObject.CreateInstance<LevelSetup>();
-            level.name = c_levelName;
-            SetSerializedField(level, "m_sceneReferences", new[] { "Levels/" + c_levelName + "_Art.unity" });
-            LevelProperties levelProperties = teams ? (LevelProperties)ScriptableObject.CreateInstance<LevelPropertiesArena>() : ScriptableObject.CreateInstance<LevelPropertiesTrack>();
-            levelProperties.name = c_levelName + "_Properties";
-            GameObject introCamera = NewPrefab("IntroCamera", prefabs);
-            GameObject lens = NewPrefab("Lens", introCamera);
-            lens.AddComponent<Camera>();
-            lens.AddComponent<GDAnimationFX>();
-            SetSerializedField(levelProperties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
-            SceneManager.RegisterScene(c_levelName + "_Art", () => BuildLevelScene(teams));
-            foreach (GameModeProperties mode in new GameModeProperties[] { s_gameModes.TeamDeathmatchProperties })
-            {
-                SetSerializedField(mode, "m_eventFinishedActions", new GDActionArray());
-            }
-
-            // The music after a game picks one of four tracks by the lead's place.
-            Engine.Audio.AudioProperties audio = ScriptableObject.CreateInstance<Engine.Audio.AudioProperties>();
-            SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.PostRace], "m_soundSwitchIds", new Engine.Audio.SoundSwitchIdArray(4));
-            SetSerializedField(audio, "m_restartEventDescription", new Engine.Audio.SoundEventDescription());
-
-            List<ScriptableObject> assets = new List<ScriptableObject>
-            {
-                m_progressionProperties, ScriptableObject.CreateInstance<AIProperties>(), audio,
-                ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(), ScriptableObject.CreateInstance<GDSurfaceMappings>(),
-                s_gameModes, s_mutators, s_modifications, common, intro, level, levelProperties
-            };
-            assets.AddRange(BuildVehicle(prefabs));
-            LoadGameAssets(assets.ToArray());
-            SetAssetCaches();
-            HandAssetsTo(Engine.Audio.AudioSystem.Instance(), VehicleLoaderModule.Instance(), LevelManager.Instance(), ProgressionSystem.Instance(), LevelLoadingContext.Instance());
-
-            // The local game as its settings pages leave it, launched.
-            PersonaManager personaManager = PersonaManager.Instance();
-            personaManager.Clean();
-            personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), GameInputModule.Instance().GetFirstValidInputProvider());
-            LevelLoadingContext context = LevelLoadingContext.Instance();
-            context.LobbyType = Gameplay.ELobbyType.Local;
-            context.StartSkirmishLobby();
-            if (hosted)
-            {
-                // The game is hosted for other machines to join.
-                personaManager.GameLobby.OpenLobby();
-                Multiplayer.MMNetworkManager.StartMMGameServer(levelProperties.LevelType, false);
-                EngineLoop.RunFrame();
-            }
-            context.GameMode = gameMode;
-            context.TeamsEnabled = teams;
-            context.CarSelection = ECarSelection.Random;
-            context.LevelName = c_levelName;
-            context.SetPropertiesBasedOnLevelType(levelProperties.LevelType);
-            context.BackFillWithAIForTotalNumPlayers(players);
-            context.SetupTeams();
-            context.SetupVehicleSpawnPoints();
-            context.SetupVehiclesForLoading();
-
-            // What the level's loading state does, then on to spawning the vehicles.
-            GameSubsystemManager.Instance().InitGroup(GameSubsystemGroup.LevelIncludingLoading);
-            LevelManager.Instance().LoadLevelFromContext();
-            VehicleLoaderModule.Instance().StartLoadingVehicles();
-            RunUntil(() => LevelManager.Instance().IsLevelLoaded() && VehicleLoaderModule.Instance().AreInitialVehiclesLoaded());
-            GameSubsystemManager.Instance().StartNetworking();
-            GameStateManager.Instance().TriggerStateChange<GameStateSpawnVehicles>();
+            m_level.Game.WithAssets(s_gameModes);
+            m_level.Launch(gameMode, teams, players, hosted);
         }
 
         /// <summary>
@@ -514,10 +244,11 @@ namespace Game.Tests
         [Fact]
         public void XpAwardedTakesThePlayerUpTheLevelsAndPastTheLastIntoPrestige()
         {
+            m_level.Start();
             Persona player = NewLocalPlayer();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
 
-            m_progression.Award(player, new ProgressionSystem.AwardDescription(ProgressionSystem.AwardType.XP, 650, ProgressionSystem.AwardReason.Match), true);
+            ProgressionSystem.Instance().Award(player, new ProgressionSystem.AwardDescription(ProgressionSystem.AwardType.XP, 650, ProgressionSystem.AwardReason.Match), true);
 
             Assert.Equal(1, (int)progression.Prestige);
             Assert.Equal(1, (int)progression.Level);
@@ -528,11 +259,12 @@ namespace Game.Tests
         [Fact]
         public void BuyingAnUnlockPaysItsPriceAndGivesIt()
         {
+            m_level.Start();
             Persona player = NewLocalPlayer();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
             progression.Duplicates = 100;
 
-            Assert.True(m_progression.BuyUnlock(player, m_title));
+            Assert.True(ProgressionSystem.Instance().BuyUnlock(player, m_title));
 
             Assert.Equal(100 - c_unlockPrice, (int)progression.Duplicates);
             Assert.True(player.GetDAO<DAOPlayerUnlocks>().HasUnlock(m_title));
@@ -541,11 +273,12 @@ namespace Game.Tests
         [Fact]
         public void AnUnlockCostingMoreThanTheCoinsHeldIsNotSold()
         {
+            m_level.Start();
             Persona player = NewLocalPlayer();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
             progression.Duplicates = c_unlockPrice - 1;
 
-            Assert.False(m_progression.BuyUnlock(player, m_title));
+            Assert.False(ProgressionSystem.Instance().BuyUnlock(player, m_title));
 
             Assert.Equal(c_unlockPrice - 1, (int)progression.Duplicates);
             Assert.False(player.GetDAO<DAOPlayerUnlocks>().HasUnlock(m_title));
@@ -554,30 +287,26 @@ namespace Game.Tests
         [Fact]
         public void ABoxGivesItsPrizeAndAPrizeAlreadyOwnedAsItsValueInCoins()
         {
+            m_level.Start();
             Persona player = NewLocalPlayer();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
             progression.Boxes = 2;
 
-            m_progression.GenerateAndConsumeABox(player);
+            ProgressionSystem.Instance().GenerateAndConsumeABox(player);
             Assert.True(player.GetDAO<DAOPlayerUnlocks>().HasUnlock(m_title));
             Assert.Equal(0, (int)progression.Duplicates);
 
-            m_progression.GenerateAndConsumeABox(player);
+            ProgressionSystem.Instance().GenerateAndConsumeABox(player);
             Assert.Equal(0, (int)progression.Boxes);
             Assert.Equal(c_duplicateValue, (int)progression.Duplicates);
         }
 
-        private static TutorialModule StartTutorialWithLeadPlayer(bool tutorialComplete)
+        private TutorialModule StartTutorialWithLeadPlayer(bool tutorialComplete)
         {
-            new Steam.SteamModule();
-            PersonaManager personaManager = new PersonaManager();
-            personaManager.Initialise();
-            Persona lead = personaManager.NewLeadPersona(new Player.PlatformID("76561190000000002"), null);
+            m_level.Start();
+            Persona lead = PersonaManager.Instance().NewLeadPersona(new Player.PlatformID("76561190000000002"), null);
             lead.GetDAO<DAOPlayerProgression>().TutorialComplete = tutorialComplete;
-
-            TutorialModule tutorial = new TutorialModule();
-            tutorial.Initialise();
-            return tutorial;
+            return TutorialModule.Instance();
         }
 
         [Fact]
@@ -585,10 +314,10 @@ namespace Game.Tests
         {
             TutorialModule tutorial = StartTutorialWithLeadPlayer(false);
 
-            tutorial.Update();
+            EngineLoop.RunFrame();
             Assert.Equal(TutorialModule.ETutorialStage.PlayerInitialised, tutorial.GetCurrentTutorialStageId());
-            tutorial.Update();
-            tutorial.Update();
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
             Assert.Equal(TutorialModule.ETutorialStage.RaceSetup, tutorial.GetCurrentTutorialStageId());
         }
 
@@ -597,12 +326,11 @@ namespace Game.Tests
         {
             TutorialModule tutorial = StartTutorialWithLeadPlayer(true);
 
-            tutorial.Update();
-            tutorial.Update();
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
 
             Assert.Equal(TutorialModule.ETutorialStage.Complete, tutorial.GetCurrentTutorialStageId());
         }
-    
 
         [Fact]
         public void ATeamDeathmatchSpawnsTheTeamsOnTheirGridsCountsDownIntoPlayAndEndsAtTheKillLimit()

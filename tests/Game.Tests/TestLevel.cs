@@ -1,0 +1,378 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Engine;
+using Engine.GVDB;
+using GameDesign;
+using Gameplay;
+using Player;
+using Progression;
+using Progression.Shared;
+using UI;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using static Game.Tests.TestSupport;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A level played on a run of the game from the start (TestGame): the asset scene holds a
+    /// vehicle, a track and an arena with their starting grids, the entrant and the intro, as
+    /// their files would; the lead player and the lobby's choice launch a local game, which the
+    /// game loads and spawns through its own states into play.
+    /// </summary>
+    internal sealed class TestLevel : IDisposable
+    {
+        public const string c_track = "TestTrack";
+        public const string c_arena = "TestArena";
+        public const float c_introDuration = 0.2f;
+        public const float c_trackRadius = 50f;
+        public static readonly Vector3 c_trackCentre = new Vector3(35f, 0f, 50f);
+
+        public readonly TestGame Game = new TestGame();
+        /// <summary>Inactive, so that the prefabs under it stay out of play while their copies are active.</summary>
+        public readonly GameObject Prefabs = new GameObject("Prefabs");
+        /// <summary>The vehicle's properties, which its customisation refers to.</summary>
+        public readonly VehicleProperties Vehicle;
+        private readonly ScriptableObject[] m_vehicle;
+        private bool m_started;
+
+        public TestLevel()
+        {
+            Prefabs.SetActive(false);
+            // Prefabs are assets, which no scene load takes away.
+            UnityEngine.Object.DontDestroyOnLoad(Prefabs);
+
+            GameObject entrant = NewPrefab("Entrant", Prefabs);
+            entrant.AddComponent<NetworkIdentity>();
+            entrant.AddComponent<GDEntrantObject>();
+            entrant.AddComponent<GDPlayerFlowComponent>();
+            CommonVehicleProperties common = TestGame.Asset<CommonVehicleProperties>("CommonVehicle");
+            SetSerializedField(common, "m_entrantPrefab", entrant);
+
+            // A countdown of five lights over the intro.
+            IntroSequenceProperties intro = ScriptableObject.CreateInstance<IntroSequenceProperties>();
+            intro.Default.TotalDuration = c_introDuration;
+            for (int light = (int)EStartSequenceLights.ReadyUp; light <= (int)EStartSequenceLights.Go; ++light)
+            {
+                intro.Default.LightTimes[light] = new StartSequenceTimeEntry { Time = (light - 1) * c_introDuration / 5f };
+            }
+            intro.Default.OnAfterDeserialize();
+
+            // The music after a game picks one of four tracks by the lead's place.
+            Engine.Audio.AudioProperties audio = TestGame.Asset<Engine.Audio.AudioProperties>("Audio");
+            Engine.Audio.SoundSwitchIdArray postRace = new Engine.Audio.SoundSwitchIdArray(4);
+            for (int i = 0; i < 4; ++i)
+            {
+                postRace[i] = "PostRace" + i;
+            }
+            SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.PostRace], "m_soundSwitchIds", postRace);
+
+            Game.WithAssets(common, intro, audio, ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
+                ScriptableObject.CreateInstance<GDSurfaceMappings>(), ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>(), ScriptableObject.CreateInstance<GDModificationProperties>());
+            AddLevel(c_track, TestGame.Asset<LevelPropertiesTrack>(c_track + "_Properties"), false);
+            AddLevel(c_arena, TestGame.Asset<LevelPropertiesArena>(c_arena + "_Properties"), true);
+            m_vehicle = BuildVehicle(Prefabs).ToArray();
+            Vehicle = (VehicleProperties)m_vehicle[0];
+        }
+
+        /// <summary>The vehicle's assets among the game assets (a launch adds them).</summary>
+        public TestLevel WithVehicle()
+        {
+            Game.WithAssets(m_vehicle);
+            return this;
+        }
+
+        /// <summary>
+        /// A prefab: an object under an inactive holder, so that it stays out of play while its
+        /// copies are active.
+        /// </summary>
+        private static GameObject NewPrefab(string name, GameObject holder)
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.transform.SetParent(holder.transform, false);
+            return prefab;
+        }
+
+        /// <summary>
+        /// A level's setup and properties, and its art scene: a starting grid of four spawn points a
+        /// team (one grid when teams are off), as the level designer places them.
+        /// </summary>
+        private void AddLevel(string name, LevelProperties properties, bool teams)
+        {
+            LevelSetup level = ScriptableObject.CreateInstance<LevelSetup>();
+            level.name = name;
+            SetSerializedField(level, "m_sceneReferences", new[] { "Levels/" + name + "_Art.unity" });
+            GameObject introCamera = NewPrefab("IntroCamera", Prefabs);
+            GameObject lens = NewPrefab("Lens", introCamera);
+            lens.AddComponent<Camera>();
+            lens.AddComponent<GDAnimationFX>();
+            SetSerializedField(properties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
+            Game.WithAssets(level, properties);
+            SceneManager.RegisterScene(name + "_Art", () =>
+            {
+                if (!teams)
+                {
+                    BuildTrack();
+                }
+                for (int group = 0; group < (teams ? 2 : 1); ++group)
+                {
+                    GameObject gridObject = new GameObject("StartingGrid" + group);
+                    VehicleSpawnGroup grid = teams ? (VehicleSpawnGroup)gridObject.AddComponent<VehicleSpawnGroupTeam>() : gridObject.AddComponent<VehicleSpawnGroupRace>();
+                    SetSerializedField(grid, "m_startingGrid", true);
+                    if (teams)
+                    {
+                        SetSerializedField(grid, "m_teamAffinity", (VehicleSpawnGroupTeam.ETeamAffinity)group);
+                    }
+                    VehicleSpawnPoint[] points = new VehicleSpawnPoint[teams ? 6 : 12];
+                    for (int i = 0; i < 4; ++i)
+                    {
+                        GameObject pointObject = new GameObject("Spawn" + i);
+                        pointObject.transform.SetParent(gridObject.transform, false);
+                        pointObject.transform.localPosition = new Vector3(i * 10f, 0f, group * 100f);
+                        points[i] = pointObject.AddComponent<VehicleSpawnPoint>();
+                    }
+                    SetSerializedField(grid, "m_spawnPoints", points);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The track of the track level: a ring around c_trackCentre between an inner and an outer
+        /// spline, eight lines across it, and the AI's racing line down its middle. Its start
+        /// line crosses the ring at its nearest point to the starting grid, which lies behind it.
+        /// </summary>
+        private static void BuildTrack()
+        {
+            GameObject track = new GameObject("TrackSpace");
+            track.transform.position = c_trackCentre;
+            SplineComponent inner = Ring<SplineComponent>(track, c_trackRadius - 20f);
+            SplineComponent outer = Ring<SplineComponent>(track, c_trackRadius + 20f);
+            AISplineComponent racingLine = Ring<AISplineComponent>(track, c_trackRadius);
+            List<TrackSpaceComponent.TrackSpaceLine> lines = new List<TrackSpaceComponent.TrackSpaceLine>();
+            for (int i = 0; i < 8; ++i)
+            {
+                lines.Add(new TrackSpaceComponent.TrackSpaceLine(inner.GetLength() * i / 8f, outer.GetLength() * i / 8f));
+            }
+            TrackSpaceComponent trackSpace = track.AddComponent<TrackSpaceComponent>();
+            SetSerializedField(trackSpace, "m_innerSpline", inner);
+            SetSerializedField(trackSpace, "m_outerSpline", outer);
+            SetSerializedField(trackSpace, "m_lineList", lines);
+            SetSerializedField(trackSpace, "m_zoneList", new List<TrackSpaceZone>());
+            SetSerializedField(trackSpace, "m_AISplines", new List<AISplineComponent> { racingLine });
+            SetSerializedField(trackSpace, "m_respawnSpline", racingLine);
+        }
+
+        /// <summary>
+        /// A closed spline, a circle of this radius about its object, run anticlockwise seen from
+        /// above from its nearest point to the grid.
+        /// </summary>
+        private static T Ring<T>(GameObject track, float radius) where T : SplineComponent
+        {
+            const float kappa = 0.5519150475f;
+            Vector3[] points = { new Vector3(0f, 0f, -radius), new Vector3(radius, 0f, 0f), new Vector3(0f, 0f, radius), new Vector3(-radius, 0f, 0f) };
+            Vector3[] ins = new Vector3[4];
+            Vector3[] outs = new Vector3[4];
+            for (int i = 0; i < 4; ++i)
+            {
+                Vector3 along = new Vector3(-points[i].z, 0f, points[i].x) / radius;
+                ins[i] = along * -kappa * radius;
+                outs[i] = along * kappa * radius;
+            }
+            GameObject splineObject = new GameObject(typeof(T).Name + radius);
+            splineObject.transform.SetParent(track.transform, false);
+            T spline = splineObject.AddComponent<T>();
+            CubicSpline curve = new CubicSpline(points, ins, outs, true);
+            SetSerializedField(spline, "m_highPrecisionSpline", curve);
+            SetSerializedField(spline, "m_fastSpline", new LinearSpline(curve, 40));
+            return spline;
+        }
+
+        /// <summary>
+        /// The assets of one vehicle: its properties, set-up, model, sound bank and default
+        /// customisation, and the physical vehicle prefab that the resources hold.
+        /// </summary>
+        private static List<ScriptableObject> BuildVehicle(GameObject prefabs)
+        {
+            VehicleProperties buggy = ScriptableObject.CreateInstance<VehicleProperties>();
+            buggy.name = "Buggy";
+            SetSerializedField(buggy, "m_availableInMaster", true);
+            SetSerializedField(buggy.DefaultModel, "m_referenceName", "Buggy_Model");
+            VehicleSetup setup = ScriptableObject.CreateInstance<VehicleSetup>();
+            VehicleHandlingAsset handling = TestGame.Asset<VehicleHandlingAsset>("BuggyHandling");
+            FillDesignValues(handling);
+            SetSerializedField(setup, "m_handling", handling);
+            GDVehicle gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
+            SetSerializedField(gameplayAsset, "m_statusSetup", ScriptableObject.CreateInstance<GDStatusSetup>());
+            SetSerializedField(setup, "m_vehicleGameplay", gameplayAsset);
+            Resources.Add("Vehicles/Buggy/Buggy_Setup", setup);
+            VehicleModel model = ScriptableObject.CreateInstance<VehicleModel>();
+            // A body two wide, one high and four long.
+            Mesh collision = new Mesh();
+            collision.vertices = new[] { new Vector3(-1f, 0f, -2f), new Vector3(1f, 1f, 2f), new Vector3(1f, 0f, -2f) };
+            collision.triangles = new[] { 0, 1, 2 };
+            SetSerializedField(model, "m_collisionMesh", collision);
+            SetSerializedField(model, "m_prefab", NewPrefab("BuggyModel", prefabs));
+            GDVehicleAudio audio = ScriptableObject.CreateInstance<GDVehicleAudio>();
+            SetSerializedField(audio, "m_bankName", new Engine.Audio.BankId("Buggy"));
+            SetSerializedField(model, "m_vehicleAudio", audio);
+            Resources.Add("Vehicles/Buggy/Buggy_Model", model);
+
+            GameObject physical = NewPrefab("PhysicalVehicle", prefabs);
+            physical.AddComponent<Rigidbody>();
+            physical.AddComponent<GDVehicleObject>();
+            physical.AddComponent<GDVehicleAndDeployableNetworking>();
+            physical.AddComponent<MeshCollider>();
+            NewPrefab("Trigger", physical).AddComponent<MeshCollider>();
+            foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
+            {
+                NewPrefab(root, physical);
+            }
+            GameObject gameplay = physical.transform.Find("Gameplay").gameObject;
+            gameplay.AddComponent<GDVehicleAIComponent>();
+            gameplay.AddComponent<GDModificationComponent>();
+            gameplay.AddComponent<GDProgressComponent>();
+            gameplay.AddComponent<GDVehiclePhysicsComponent>();
+            Resources.Add("Vehicles/Common/PhysicalVehicle", physical);
+
+            List<ScriptableObject> assets = new List<ScriptableObject> { buggy };
+            foreach (UnlockDescription unlock in new UnlockDescription[] { ScriptableObject.CreateInstance<EmoteDescription>(), ScriptableObject.CreateInstance<KillMarkerDescription>(), ScriptableObject.CreateInstance<SkinDescription>(), ScriptableObject.CreateInstance<KillScreenDescription>() })
+            {
+                unlock.name = "Buggy" + unlock.GetType().Name;
+                unlock.m_vehicleReference = buggy;
+                unlock.m_unlockedByDefault = true;
+                unlock.m_valid = true;
+                unlock.m_rarityType = ERarityType.Common;
+                assets.Add(unlock);
+            }
+            SetSerializedField(assets[3], "m_model", buggy.DefaultModel);
+            return assets;
+        }
+
+        /// <summary>
+        /// The designer's values of a handling asset as the engine loads them: a value left unset
+        /// in the file is there, at zero (a graph with an empty curve).
+        /// </summary>
+        private static void FillDesignValues(object target)
+        {
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                object value = field.GetValue(target);
+                if (value == null && typeof(GVDBType).IsAssignableFrom(field.FieldType))
+                {
+                    value = RuntimeHelpers.GetUninitializedObject(field.FieldType);
+                    if (value is GVDBType_Graph)
+                    {
+                        ((GVDBType_Graph)value).m_value = new AnimationCurve();
+                    }
+                    field.SetValue(target, value);
+                }
+                else if (value != null && field.FieldType.IsClass && !(value is string) && !(value is UnityEngine.Object) && !(value is GVDBType))
+                {
+                    FillDesignValues(value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Boots the game past the store check until the frontend is up, with the frontend's
+        /// player info overlay (which the game closes when it finds the lead offline) and the
+        /// assets given so far (not the vehicle's unless WithVehicle added them).
+        /// </summary>
+        public TestLevel Start()
+        {
+            Game.WithPage(typeof(Engine.UI.OverlaySystem), Engine.UI.UiLoadingGroup.ELoadGroup.Frontend, "OP_PlayerInfo", () => FillSerializedFields(new GameObject("OP_PlayerInfo").AddComponent<OP_PlayerInfo>(), 0));
+            // The game manager of this run, as the state manager keeps an earlier run's states.
+            Game.Start(() => GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend
+                && GameStateManager.Instance().GetCurrentGameState().CurrentStatus == GameState.Status.Active);
+            // A new process looks these assets up anew: the mutators when first asked, the
+            // modifications when their class first initialises.
+            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
+            typeof(GDModificationSetup).TypeInitializer.Invoke(null, null);
+            m_started = true;
+            return this;
+        }
+
+        /// <summary>
+        /// From the frontend (booted if it isn't yet), the lead player signs in and the local
+        /// lobby's choice is launched: the mode, teams, the level of the kind they need, and NPCs
+        /// filling the lobby's seats up to the number of players. The game loads the level and
+        /// spawns the vehicles through its own states, until the level is on.
+        /// </summary>
+        public TestLevel Launch(EGameMode mode, bool teams, int players, bool hosted = false)
+        {
+            PersonaManager personaManager;
+            if (!m_started)
+            {
+                WithVehicle();
+            }
+            if (hosted)
+            {
+                // The lead presses start, and the game's sign-in stops where no store client runs:
+                // it leaves the lead without the offline party, whose checks would end a hosted
+                // game that no store lobby backs.
+                Game.WithPage(typeof(Engine.UI.MenuSystem), Engine.UI.UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                {
+                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
+                    FillSerializedFields(boot, 0);
+                    boot.m_gameVersionNumber = new GameObject("Version").AddComponent<Engine.UI.UiText>();
+                    boot.m_serverName = new GameObject("Server").AddComponent<Engine.UI.UiText>();
+                });
+                Game.WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = new GameObject("PressStart"));
+                Start();
+                TestGame.Press(KeyCode.Return);
+                personaManager = PersonaManager.Instance();
+            }
+            else
+            {
+                if (!m_started)
+                {
+                    Start();
+                }
+                personaManager = PersonaManager.Instance();
+                personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), GameInputModule.Instance().GetFirstValidInputProvider());
+                // The game finds the lead offline (no store client runs here) before the lobby opens.
+                RunUntil(() => UiServer.Instance().ConnectionStatus.Status == OnlineStatus.StatusType.Offline && !UiServer.Instance().IsBusy());
+            }
+            LevelLoadingContext context = LevelLoadingContext.Instance();
+            context.StartSkirmishLobby();
+            context.LobbyType = ELobbyType.Local;
+            context.GameMode = mode;
+            context.TeamsEnabled = teams;
+            context.CarSelection = ECarSelection.Random;
+            context.LevelIsRandom = false;
+            context.LevelName = teams ? c_arena : c_track;
+            context.BackFillWithAIForTotalNumPlayers(players);
+            context.SetPropertiesBasedOnLevelType(teams ? ELevelType.Arena : ELevelType.Track);
+            context.LaunchLocalContext();
+            if (hosted)
+            {
+                // The game is hosted for other machines to join as it leaves its loading, when it
+                // has loaded the level and no one has joined that it should wait for.
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingLevel && GameStateLoadingLevel.Instance().GetUpdateState() == "Fading");
+                personaManager.GameLobby.OpenLobby();
+                Multiplayer.MMNetworkManager.StartMMGameServer(teams ? ELevelType.Arena : ELevelType.Track, false);
+            }
+            RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLevel);
+            return this;
+        }
+
+        public static void RunUntilLevelFlowIn(ELevelFlowState state)
+        {
+            RunUntil(() => LevelFlow.Instance() != null && LevelFlow.Instance().CurrentState == state);
+        }
+
+        public void Dispose()
+        {
+            // The level is left as the game leaves it, which takes its subsystems down.
+            if (GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateLevel)
+            {
+                GameStateManager.Instance().TriggerStateChange<GameStateUnloadingLevel>();
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateUnloadingLevel);
+            }
+            Game.Dispose();
+        }
+    }
+}
