@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Engine;
+using Engine.UI;
+using GameDesign;
 using Gameplay;
+using UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestSupport;
 
 namespace Game.Tests
 {
@@ -35,6 +40,58 @@ namespace Game.Tests
                 Assert.Equal(new[] { 0f, 10f, 20f, 30f }, Enumerable.Range(0, 4).Select(i => entrants.GetEntrant(i).Vehicle.transform.position.x).OrderBy(x => x));
                 Assert.All(Enumerable.Range(0, 4), i => Assert.Equal(0f, entrants.GetEntrant(i).Vehicle.transform.position.z));
                 Assert.Same(Player.PersonaManager.Instance().LocalLeadPersona, entrants.LocalLeadEntrant.Persona);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        [Fact]
+        public void ARaceRunsItsLapsToTheFinishShowsTheOrderOnTheResultPagesAndReturnsToTheFrontend()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                SetSerializedField(level.Game.Get<GameModeSpecificProperties>().RaceProperties, "m_defaultLapCount", 1);
+                level.WithInGamePage<MP_Finish>(typeof(MenuSystem), "MP_Finish", 0)
+                    .WithInGamePage<MP_Victory>(typeof(MenuSystem), "MP_Victory", 0, page => page.m_minDisplayTime = 1)
+                    .WithInGamePage<MP_Results>(typeof(MenuSystem), "MP_Results", 4)
+                    .Launch(EGameMode.Race, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                EntrantSystem entrants = EntrantSystem.Instance();
+                GDEntrantObject lead = entrants.LocalLeadEntrant;
+                // The NPCs, then the lead, each at its own speed: the lead is the second fastest.
+                GDEntrantObject[] field = Enumerable.Range(0, 4).Select(i => entrants.GetEntrant(i)).OrderBy(e => e == lead ? 1 : 0).ToArray();
+                float[] speed = { 80f, 130f, 50f, 100f };
+                // From their places on the grid, which lies before the start line.
+                float[] distance = field.Select(e => e.Vehicle.transform.position.x - TestLevel.c_trackCentre.x).ToArray();
+                GDEntrantObject[] order = { field[1], lead, field[0], field[2] };
+                Func<ELevelFlowState, Func<bool>, bool> driveUntil = (state, done) =>
+                {
+                    for (int i = 0; i < 4; ++i)
+                    {
+                        distance[i] += speed[i] * Time.deltaTime;
+                        TestLevel.PlaceOnTrack(field[i].Vehicle, distance[i]);
+                    }
+                    return LevelFlow.Instance().CurrentState >= state && done();
+                };
+
+                // Over the start line and half into the lap, behind the fastest.
+                RunUntil(() => driveUntil(ELevelFlowState.Playing, () => lead.Vehicle.Progress.Lap == 1 && lead.Vehicle.Progress.LapProgress > TestLevel.c_trackRadius * Mathf.PI));
+                Assert.Equal(1, lead.Vehicle.Progress.RacingPosition);
+                RunUntil(() => driveUntil(ELevelFlowState.Outro, () => MenuSystem.Instance().GetCurrentPageId() == MP_Finish.c_pageId));
+                Assert.Equal(order, order.OrderBy(e => LevelFlow.Instance().GetEntrantRank(e)));
+                MP_Finish finish = (MP_Finish)MenuSystem.Instance().GetCurrentPage();
+                Assert.True(finish.m_secondShield.activeSelf && !finish.m_firstShield.activeSelf);
+
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Victory.c_pageId);
+                MP_Victory victory = (MP_Victory)MenuSystem.Instance().GetCurrentPage();
+                Assert.Equal(order.Take(3).Select(e => e.Persona.GetName()), victory.m_playerPills.Array.Take(3).Select(pill => pill.Persona.GetName()));
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Results.c_pageId);
+                TableOfPlayersResultsSolo table = (TableOfPlayersResultsSolo)typeof(ResultsTableHelper).GetField("m_TableResultsLocal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .GetValue(((MP_Results)MenuSystem.Instance().GetCurrentPage()).m_resultsTableHelper);
+                Assert.Equal(order.Select(e => e.Persona.PlatformID), table.PlayerInfos.Array.Select(info => info.GetPlatformID()));
+
+                // The player quits the results, as the page's quit action does.
+                ((MP_Results)MenuSystem.Instance().GetCurrentPage()).OnQuit();
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend);
                 Assert.Empty(level.Game.Errors);
             }
         }

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Engine;
 using Engine.GVDB;
+using Engine.UI;
 using GameDesign;
 using Gameplay;
 using Player;
@@ -51,6 +52,18 @@ namespace Game.Tests
             entrant.AddComponent<GDPlayerFlowComponent>();
             CommonVehicleProperties common = TestGame.Asset<CommonVehicleProperties>("CommonVehicle");
             SetSerializedField(common, "m_entrantPrefab", entrant);
+            // The vehicle that the result pages stand in their world scene.
+            GameObject avatar = NewPrefab("AvatarVehicle", Prefabs);
+            avatar.AddComponent<Rigidbody>();
+            avatar.AddComponent<GDAvatarVehicleObject>();
+            foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
+            {
+                NewPrefab(root, avatar);
+            }
+            avatar.transform.Find("Gameplay").gameObject.AddComponent<GDVehicleAnimComponent>();
+            SetSerializedField(common, "m_avatarVehiclePrefab", avatar);
+            // The avatar shown for a player without a picture of their own.
+            SetSerializedField(Game.Get<UiProperties>(), "m_defaultPersonaAvatar", Sprite.Create(new Texture2D(16, 16, TextureFormat.RGBA32, false, false), new Rect(0f, 0f, 16f, 16f), Vector2.zero));
 
             // A countdown of five lights over the intro.
             IntroSequenceProperties intro = ScriptableObject.CreateInstance<IntroSequenceProperties>();
@@ -70,15 +83,33 @@ namespace Game.Tests
             }
             SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.PostRace], "m_soundSwitchIds", postRace);
 
+            // The badge of the first prestige, which a player starts at.
+            PrestigeProperties prestige = TestGame.Asset<PrestigeProperties>("Prestige");
+            PrestigeElementArray prestiges = new PrestigeElementArray(1);
+            prestiges[0] = new PrestigeElement();
+            SetSerializedField(prestige, "m_prestiges", prestiges);
+
             Game.WithAssets(common, intro, audio, ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
-                ScriptableObject.CreateInstance<GDSurfaceMappings>(), ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>(), ScriptableObject.CreateInstance<GDModificationProperties>());
+                ScriptableObject.CreateInstance<GDSurfaceMappings>(), ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>(), ScriptableObject.CreateInstance<GDModificationProperties>(),
+                TestGame.Asset<DivisionProperties>("Divisions"), prestige);
             AddLevel(c_track, TestGame.Asset<LevelPropertiesTrack>(c_track + "_Properties"), false);
             AddLevel(c_arena, TestGame.Asset<LevelPropertiesArena>(c_arena + "_Properties"), true);
-            m_vehicle = BuildVehicle(Prefabs).ToArray();
-            Vehicle = (VehicleProperties)m_vehicle[0];
+            List<ScriptableObject> vehicle = BuildVehicle(Prefabs);
+            Vehicle = (VehicleProperties)vehicle[0];
+            // The title that every player holds from the start.
+            PlayerTitleDescription title = ScriptableObject.CreateInstance<PlayerTitleDescription>();
+            title.name = "UnlockDescriptionTitleRookie";
+            title.m_rarityType = ERarityType.Common;
+            title.m_unlockedByDefault = true;
+            title.m_valid = true;
+            vehicle.Add(title);
+            m_vehicle = vehicle.ToArray();
         }
 
-        /// <summary>The vehicle's assets among the game assets (a launch adds them).</summary>
+        /// <summary>
+        /// The vehicle's assets and the title every player starts with among the game assets (a
+        /// launch adds them).
+        /// </summary>
         public TestLevel WithVehicle()
         {
             Game.WithAssets(m_vehicle);
@@ -110,7 +141,10 @@ namespace Game.Tests
             lens.AddComponent<Camera>();
             lens.AddComponent<GDAnimationFX>();
             SetSerializedField(properties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
+            SetSerializedField(properties, "m_availableInMaster", true);
+            SetSerializedField(properties, "m_availableInUi", true);
             Game.WithAssets(level, properties);
+            SceneManager.RegisterScene("WS_" + name, BuildWorldScene);
             SceneManager.RegisterScene(name + "_Art", () =>
             {
                 if (!teams)
@@ -137,6 +171,29 @@ namespace Game.Tests
                     SetSerializedField(grid, "m_spawnPoints", points);
                 }
             });
+        }
+
+        /// <summary>
+        /// A level's frontend world scene, where the results stand the vehicles: a podium with its
+        /// three places, and six places for a team.
+        /// </summary>
+        private static void BuildWorldScene()
+        {
+            UiFrontendWorldScene scene = new GameObject("WorldScene").AddComponent<UiFrontendWorldScene>();
+            UiFrontendWorldScene.UiSceneObject podium = new UiFrontendWorldScene.UiSceneObject { m_id = UiFrontendWorldScene.EObjects.Podium };
+            podium.m_object = NewSceneObject(typeof(UiControl), "Podium", scene, 0, 0) as UiControl;
+            List<UiFrontendWorldScene.UiScenePositionList> positions = new List<UiFrontendWorldScene.UiScenePositionList>();
+            foreach (UiFrontendWorldScene.EPosition id in new[] { UiFrontendWorldScene.EPosition.VictoryPodium, UiFrontendWorldScene.EPosition.VictoryTeam })
+            {
+                UiFrontendWorldScene.UiScenePositionList list = new UiFrontendWorldScene.UiScenePositionList { m_id = id };
+                for (int i = 0; i < 6; ++i)
+                {
+                    list.m_positions.Add((UiFrontendScenePositions)NewSceneObject(typeof(UiFrontendScenePositions), id.ToString() + i, scene, 0, 0));
+                }
+                positions.Add(list);
+            }
+            SetSerializedField(scene, "m_objects", new List<UiFrontendWorldScene.UiSceneObject> { podium });
+            SetSerializedField(scene, "m_positions", positions);
         }
 
         /// <summary>
@@ -283,7 +340,7 @@ namespace Game.Tests
         /// </summary>
         public TestLevel Start()
         {
-            Game.WithPage(typeof(Engine.UI.OverlaySystem), Engine.UI.UiLoadingGroup.ELoadGroup.Frontend, "OP_PlayerInfo", () => FillSerializedFields(new GameObject("OP_PlayerInfo").AddComponent<OP_PlayerInfo>(), 0));
+            Game.WithPage(typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_PlayerInfo", () => FillSerializedFields(new GameObject("OP_PlayerInfo").AddComponent<OP_PlayerInfo>(), 0));
             // The game manager of this run, as the state manager keeps an earlier run's states.
             Game.Start(() => GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend
                 && GameStateManager.Instance().GetCurrentGameState().CurrentStatus == GameState.Status.Active);
@@ -313,12 +370,12 @@ namespace Game.Tests
                 // The lead presses start, and the game's sign-in stops where no store client runs:
                 // it leaves the lead without the offline party, whose checks would end a hosted
                 // game that no store lobby backs.
-                Game.WithPage(typeof(Engine.UI.MenuSystem), Engine.UI.UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                Game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
                 {
                     MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
                     FillSerializedFields(boot, 0);
-                    boot.m_gameVersionNumber = new GameObject("Version").AddComponent<Engine.UI.UiText>();
-                    boot.m_serverName = new GameObject("Server").AddComponent<Engine.UI.UiText>();
+                    boot.m_gameVersionNumber = new GameObject("Version").AddComponent<UiText>();
+                    boot.m_serverName = new GameObject("Server").AddComponent<UiText>();
                 });
                 Game.WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = new GameObject("PressStart"));
                 Start();
@@ -357,6 +414,115 @@ namespace Game.Tests
             }
             RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLevel);
             return this;
+        }
+
+        /// <summary>
+        /// An in-game page (menu or overlay system), as its scene holds it: what its inspector
+        /// sets is there, each a plain object of its own, with lists of this many rows.
+        /// </summary>
+        public TestLevel WithInGamePage<T>(Type system, string scene, int rows, Action<T> build = null) where T : UiPage
+        {
+            Game.WithPage(system, UiLoadingGroup.ELoadGroup.InGame, scene, () =>
+            {
+                T page = new GameObject(scene).AddComponent<T>();
+                Wire(page, rows, 0);
+                if (build != null)
+                {
+                    build(page);
+                }
+            });
+            return this;
+        }
+
+        /// <summary>
+        /// Fills what a scene object's inspector sets: its serialized values, and each object,
+        /// component or list of them that it refers to, made under it and filled the same way.
+        /// </summary>
+        private static void Wire(Component owner, int rows, int depth)
+        {
+            FillSerializedFields(owner, 0);
+            // The game's own scripts; the engine's components keep what they are given.
+            for (Type type = owner.GetType(); type.Assembly == typeof(GameStateLevel).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+                    {
+                        continue;
+                    }
+                    Type element = ElementType(field.FieldType);
+                    if (element == null)
+                    {
+                        if (field.GetValue(owner) == null && SceneObject(field.FieldType))
+                        {
+                            field.SetValue(owner, NewSceneObject(field.FieldType, field.Name, owner, rows, depth));
+                        }
+                    }
+                    else if (SceneObject(element))
+                    {
+                        object list = field.GetValue(owner);
+                        Array array = (Array)list.GetType().GetProperty("Array").GetValue(list);
+                        if (array.Length == 0 && rows > 0)
+                        {
+                            list = Activator.CreateInstance(field.FieldType, rows);
+                            field.SetValue(owner, list);
+                            array = (Array)list.GetType().GetProperty("Array").GetValue(list);
+                        }
+                        for (int i = 0; i < array.Length; ++i)
+                        {
+                            if (array.GetValue(i) == null)
+                            {
+                                array.SetValue(NewSceneObject(element, field.Name + i, owner, rows, depth), i);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private static bool SceneObject(Type type)
+        {
+            return type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract);
+        }
+
+        /// <summary>The element type of an engine list (an extended or fixed array), or null.</summary>
+        private static Type ElementType(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(ExtendedArray<>) || type.GetGenericTypeDefinition() == typeof(FixedArray<>)))
+                {
+                    return type.GetGenericArguments()[0];
+                }
+            }
+            return null;
+        }
+
+        private static object NewSceneObject(Type type, string name, Component owner, int rows, int depth)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(owner.transform, false);
+            if (type == typeof(GameObject))
+            {
+                return child;
+            }
+            Component component = child.AddComponent(type);
+            if (depth < 3)
+            {
+                Wire(component, rows, depth + 1);
+            }
+            return component;
+        }
+
+        /// <summary>
+        /// Puts a vehicle on the track's racing line, this far on from the start line and facing
+        /// along it, as the physics would carry it there.
+        /// </summary>
+        public static void PlaceOnTrack(GDVehicleObject vehicle, float distance)
+        {
+            float angle = distance / c_trackRadius;
+            vehicle.transform.position = c_trackCentre + new Vector3(Mathf.Sin(angle), 0f, -Mathf.Cos(angle)) * c_trackRadius;
+            vehicle.transform.rotation = Quaternion.LookRotation(new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)));
         }
 
         public static void RunUntilLevelFlowIn(ELevelFlowState state)
