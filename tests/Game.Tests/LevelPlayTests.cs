@@ -95,5 +95,57 @@ namespace Game.Tests
                 Assert.Empty(level.Game.Errors);
             }
         }
+
+        [Fact]
+        public void TheHudShowsTheLeadsLapAndPlaceAsTheRaceComputesThem()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                SetSerializedField(level.Game.Get<GameModeSpecificProperties>().RaceProperties, "m_defaultLapCount", 2);
+                LapIndicator lap = null;
+                PositionIndicator position = null;
+                level.WithInGamePage<MP_Game>(typeof(MenuSystem), "MP_Game", 0)
+                    .WithInGamePage<OP_HUD>(typeof(OverlaySystem), "OP_HUD", 0, page =>
+                    {
+                        GameModeIndicatorRace raceIndicator = TestLevel.Child<GameModeIndicatorRace>(page, "RaceIndicator");
+                        lap = TestLevel.Child<LapIndicator>(raceIndicator, "Lap");
+                        lap.m_lapText = NumberText(lap);
+                        SetSerializedField(raceIndicator, "m_lapIndicator", lap);
+                        page.m_gameModeIndicators[(int)EGameMode.Race] = raceIndicator;
+                        position = TestLevel.Child<PositionIndicator>(page, "Position");
+                        position.m_positionText = NumberText(position);
+                    })
+                    .Launch(EGameMode.Race, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                RunUntil(() => OverlaySystem.Instance().IsPageOpen(OP_HUD.c_pageId));
+                Assert.Equal(MP_Game.c_pageId, MenuSystem.Instance().GetCurrentPageId());
+                GDVehicleObject lead = EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
+                GDVehicleObject npc = Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i).Vehicle).First(vehicle => vehicle != lead);
+
+                // The lead drives over the start line, past the NPCs waiting on the grid.
+                float distance = lead.transform.position.x - TestLevel.c_trackCentre.x;
+                RunUntil(() =>
+                {
+                    distance += 100f * Time.deltaTime;
+                    TestLevel.PlaceOnTrack(lead, distance);
+                    return distance > 50f && lap.m_lapText.text == "1/2" && position.m_positionText.text == "1";
+                });
+                // An NPC ahead of it.
+                TestLevel.PlaceOnTrack(npc, distance + 20f);
+                RunUntil(() => position.m_positionText.text == "2");
+
+                Assert.Equal(1, lead.Progress.Lap);
+                Assert.Equal(1, lead.Progress.RacingPosition);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        /// <summary>A text of a page that shows numbers as they are, untranslated.</summary>
+        private static UiText NumberText(Component parent)
+        {
+            UiText text = TestLevel.Child<UiText>(parent, "Text");
+            text.m_requiresTranslation = false;
+            return text;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Engine;
@@ -38,10 +39,15 @@ namespace Game.Tests
         /// <summary>The vehicle's properties, which its customisation refers to.</summary>
         public readonly VehicleProperties Vehicle;
         private readonly ScriptableObject[] m_vehicle;
+        private readonly string m_home = Path.Combine(Path.GetTempPath(), "TestLevel" + Guid.NewGuid().ToString("N"));
+        private readonly string m_machineHome = Environment.GetEnvironmentVariable("USERPROFILE");
         private bool m_started;
 
         public TestLevel()
         {
+            // The player's home folder, where the game keeps the saves it makes on the way (the
+            // loading screen saves the lead): the run's own, gone with it.
+            Environment.SetEnvironmentVariable("USERPROFILE", m_home);
             Prefabs.SetActive(false);
             // Prefabs are assets, which no scene load takes away.
             UnityEngine.Object.DontDestroyOnLoad(Prefabs);
@@ -65,14 +71,18 @@ namespace Game.Tests
             // The avatar shown for a player without a picture of their own.
             SetSerializedField(Game.Get<UiProperties>(), "m_defaultPersonaAvatar", Sprite.Create(new Texture2D(16, 16, TextureFormat.RGBA32, false, false), new Rect(0f, 0f, 16f, 16f), Vector2.zero));
 
-            // A countdown of five lights over the intro.
+            // Every intro a countdown of five lights.
             IntroSequenceProperties intro = ScriptableObject.CreateInstance<IntroSequenceProperties>();
-            intro.Default.TotalDuration = c_introDuration;
-            for (int light = (int)EStartSequenceLights.ReadyUp; light <= (int)EStartSequenceLights.Go; ++light)
+            foreach (IntroSequencePropertiesEntry sequence in new[] { intro.Default, intro.LocalRace, intro.Elimination, intro.EliminationRound, intro.EliminationRoundOvertime,
+                intro.FirstTutorialRace, intro.SecondTutorialRace, intro.TutorialBattle, intro.LocalDeathmatch })
             {
-                intro.Default.LightTimes[light] = new StartSequenceTimeEntry { Time = (light - 1) * c_introDuration / 5f };
+                sequence.TotalDuration = c_introDuration;
+                for (int light = (int)EStartSequenceLights.ReadyUp; light <= (int)EStartSequenceLights.Go; ++light)
+                {
+                    sequence.LightTimes[light] = new StartSequenceTimeEntry { Time = (light - 1) * c_introDuration / 5f };
+                }
+                sequence.OnAfterDeserialize();
             }
-            intro.Default.OnAfterDeserialize();
 
             // The music after a game picks one of four tracks by the lead's place.
             Engine.Audio.AudioProperties audio = TestGame.Asset<Engine.Audio.AudioProperties>("Audio");
@@ -91,7 +101,7 @@ namespace Game.Tests
 
             Game.WithAssets(common, intro, audio, ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
                 ScriptableObject.CreateInstance<GDSurfaceMappings>(), ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>(), ScriptableObject.CreateInstance<GDModificationProperties>(),
-                TestGame.Asset<DivisionProperties>("Divisions"), prestige);
+                TestGame.Asset<DivisionProperties>("Divisions"), prestige, TestGame.Asset<LoadingProperties>("Loading"));
             AddLevel(c_track, TestGame.Asset<LevelPropertiesTrack>(c_track + "_Properties"), false);
             AddLevel(c_arena, TestGame.Asset<LevelPropertiesArena>(c_arena + "_Properties"), true);
             List<ScriptableObject> vehicle = BuildVehicle(Prefabs);
@@ -334,13 +344,17 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Boots the game past the store check until the frontend is up, with the frontend's
-        /// player info overlay (which the game closes when it finds the lead offline) and the
-        /// assets given so far (not the vehicle's unless WithVehicle added them).
+        /// Boots the game past the store check until the frontend is up on its press start page,
+        /// with the loading screen, the frontend's player info overlay (which the game closes when it finds the lead
+        /// offline) and the assets given so far (not the vehicle's unless WithVehicle added them).
         /// </summary>
         public TestLevel Start()
         {
             Game.WithPage(typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_PlayerInfo", () => FillSerializedFields(new GameObject("OP_PlayerInfo").AddComponent<OP_PlayerInfo>(), 0));
+            // The boot and press start pages, and the loading screen between the frontend and a level.
+            WithPage<MP_Boot>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", 0);
+            WithPage<MP_PressStart>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_PressStart", 0);
+            WithPage<MP_Loading>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Persistent, "MP_Loading", 0);
             // The game manager of this run, as the state manager keeps an earlier run's states.
             Game.Start(() => GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend
                 && GameStateManager.Instance().GetCurrentGameState().CurrentStatus == GameState.Status.Active);
@@ -370,14 +384,6 @@ namespace Game.Tests
                 // The lead presses start, and the game's sign-in stops where no store client runs:
                 // it leaves the lead without the offline party, whose checks would end a hosted
                 // game that no store lobby backs.
-                Game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
-                {
-                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
-                    FillSerializedFields(boot, 0);
-                    boot.m_gameVersionNumber = new GameObject("Version").AddComponent<UiText>();
-                    boot.m_serverName = new GameObject("Server").AddComponent<UiText>();
-                });
-                Game.WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = new GameObject("PressStart"));
                 Start();
                 TestGame.Press(KeyCode.Return);
                 personaManager = PersonaManager.Instance();
@@ -422,7 +428,12 @@ namespace Game.Tests
         /// </summary>
         public TestLevel WithInGamePage<T>(Type system, string scene, int rows, Action<T> build = null) where T : UiPage
         {
-            Game.WithPage(system, UiLoadingGroup.ELoadGroup.InGame, scene, () =>
+            return WithPage(system, UiLoadingGroup.ELoadGroup.InGame, scene, rows, build);
+        }
+
+        private TestLevel WithPage<T>(Type system, UiLoadingGroup.ELoadGroup group, string scene, int rows, Action<T> build = null) where T : UiPage
+        {
+            Game.WithPage(system, group, scene, () =>
             {
                 T page = new GameObject(scene).AddComponent<T>();
                 Wire(page, rows, 0);
@@ -436,13 +447,19 @@ namespace Game.Tests
 
         /// <summary>
         /// Fills what a scene object's inspector sets: its serialized values, and each object,
-        /// component or list of them that it refers to, made under it and filled the same way.
+        /// component or list of them that it refers to (itself or through its serialized
+        /// classes), made under it and filled the same way.
         /// </summary>
         private static void Wire(Component owner, int rows, int depth)
         {
             FillSerializedFields(owner, 0);
-            // The game's own scripts; the engine's components keep what they are given.
-            for (Type type = owner.GetType(); type.Assembly == typeof(GameStateLevel).Assembly; type = type.BaseType)
+            Wire(owner, owner, rows, depth);
+        }
+
+        private static void Wire(object target, Component owner, int rows, int depth)
+        {
+            // The game's own scripts and classes; the engine's components keep what they are given.
+            for (Type type = target.GetType(); type.Assembly == typeof(GameStateLevel).Assembly; type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -450,34 +467,47 @@ namespace Game.Tests
                     {
                         continue;
                     }
-                    Type element = ElementType(field.FieldType);
-                    if (element == null)
+                    object value = field.GetValue(target);
+                    Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : ElementType(field.FieldType);
+                    if (element != null)
                     {
-                        if (field.GetValue(owner) == null && SceneObject(field.FieldType))
+                        if (SceneObject(element))
                         {
-                            field.SetValue(owner, NewSceneObject(field.FieldType, field.Name, owner, rows, depth));
-                        }
-                    }
-                    else if (SceneObject(element))
-                    {
-                        object list = field.GetValue(owner);
-                        Array array = (Array)list.GetType().GetProperty("Array").GetValue(list);
-                        if (array.Length == 0 && rows > 0)
-                        {
-                            list = Activator.CreateInstance(field.FieldType, rows);
-                            field.SetValue(owner, list);
-                            array = (Array)list.GetType().GetProperty("Array").GetValue(list);
-                        }
-                        for (int i = 0; i < array.Length; ++i)
-                        {
-                            if (array.GetValue(i) == null)
+                            Array array = field.FieldType.IsArray ? (Array)value : (Array)value.GetType().GetProperty("Array").GetValue(value);
+                            if (array.Length == 0 && rows > 0)
                             {
-                                array.SetValue(NewSceneObject(element, field.Name + i, owner, rows, depth), i);
+                                value = field.FieldType.IsArray ? Array.CreateInstance(element, rows) : Activator.CreateInstance(field.FieldType, rows);
+                                field.SetValue(target, value);
+                                array = field.FieldType.IsArray ? (Array)value : (Array)value.GetType().GetProperty("Array").GetValue(value);
+                            }
+                            for (int i = 0; i < array.Length; ++i)
+                            {
+                                if (array.GetValue(i) == null)
+                                {
+                                    array.SetValue(NewSceneObject(element, field.Name + i, owner, rows, depth), i);
+                                }
                             }
                         }
                     }
+                    else if (value == null && SceneObject(field.FieldType))
+                    {
+                        field.SetValue(target, NewSceneObject(field.FieldType, field.Name, owner, rows, depth));
+                    }
+                    else if (value != null && field.FieldType.IsClass && !(value is UnityEngine.Object) && value.GetType().Assembly == typeof(GameStateLevel).Assembly && depth < 3)
+                    {
+                        Wire(value, owner, rows, depth + 1);
+                    }
                 }
             }
+        }
+
+        /// <summary>
+        /// An object of a page's scene under this one, with its serialized values and the
+        /// references that the test sets.
+        /// </summary>
+        public static T Child<T>(Component parent, string name) where T : Component
+        {
+            return (T)NewSceneObject(typeof(T), name, parent, 0, 3);
         }
 
         private static bool SceneObject(Type type)
@@ -506,10 +536,19 @@ namespace Game.Tests
             {
                 return child;
             }
+            if (type == typeof(UiCanvas))
+            {
+                // A canvas of the page sits on the engine's canvas.
+                child.AddComponent<Canvas>();
+            }
             Component component = child.AddComponent(type);
             if (depth < 3)
             {
                 Wire(component, rows, depth + 1);
+            }
+            else
+            {
+                FillSerializedFields(component, 0);
             }
             return component;
         }
@@ -539,6 +578,11 @@ namespace Game.Tests
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateUnloadingLevel);
             }
             Game.Dispose();
+            Environment.SetEnvironmentVariable("USERPROFILE", m_machineHome);
+            if (Directory.Exists(m_home))
+            {
+                Directory.Delete(m_home, true);
+            }
         }
     }
 }
