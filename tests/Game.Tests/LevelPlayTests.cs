@@ -140,6 +140,36 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void EliminationGoesToItsOutroWhenOneIsLeftStandingWhoIsRankedFirst()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // A round won is the game won.
+                GameModeEliminationProperties elimination = level.Game.Get<GameModeSpecificProperties>().EliminationProperties;
+                SetSerializedField(elimination, "m_targetPointsPerEntrantCount", new List<int> { 1, 1, 1 });
+                SetSerializedField(elimination, "m_fourPlayerPointsIncrements", new[] { 1, 0, 0, 0 });
+                level.Launch(EGameMode.Elimination, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                LevelFlowElimination flow = (LevelFlowElimination)LevelFlow.Instance();
+                GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+
+                // The NPCs are wrecked one after the other, as their health runs out.
+                foreach (GDEntrantObject npc in Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i)).Where(e => e != lead).ToList())
+                {
+                    GDContext context = npc.Vehicle.Context;
+                    npc.Vehicle.SetStatus(GDObjectStatus.Destroyed, ref context);
+                    RunUntil(() => npc.PlayerFlow.CurrentState == EPlayerFlowState.Eliminated && !flow.EliminationBufferActive);
+                }
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Outro);
+
+                Assert.Equal(0, flow.GetEntrantRank(lead));
+                Assert.Equal(1, flow.GetEntrantPoints(lead));
+                Assert.Same(lead, flow.GetWinningEntrant());
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
         /// <summary>A text of a page that shows numbers as they are, untranslated.</summary>
         private static UiText NumberText(Component parent)
         {

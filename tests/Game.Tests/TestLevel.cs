@@ -33,6 +33,18 @@ namespace Game.Tests
         public const float c_trackRadius = 50f;
         public static readonly Vector3 c_trackCentre = new Vector3(35f, 0f, 50f);
 
+        /// <summary>
+        /// Elimination's air strike, the action that spawns its missile: one for the process, made
+        /// before any run (the engine enables a loaded action once it holds its missile; one made
+        /// here is enabled before it does, which logs, and again once it has it).
+        /// </summary>
+        private static readonly GDActionSpawnDeployable s_airStrike;
+
+        static TestLevel()
+        {
+            s_airStrike = ScriptableObject.CreateInstance<GDActionSpawnDeployable>();
+        }
+
         public readonly TestGame Game = new TestGame();
         /// <summary>Inactive, so that the prefabs under it stay out of play while their copies are active.</summary>
         public readonly GameObject Prefabs = new GameObject("Prefabs");
@@ -99,11 +111,22 @@ namespace Game.Tests
             prestiges[0] = new PrestigeElement();
             SetSerializedField(prestige, "m_prestiges", prestiges);
 
-            Game.WithAssets(common, intro, audio, ScriptableObject.CreateInstance<CameraProperties>(), ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
+            // The intro's orbiting camera, the levels' own and the elimination's.
+            GameObject introCamera = NewPrefab("IntroCamera", Prefabs);
+            GameObject lens = NewPrefab("Lens", introCamera);
+            lens.AddComponent<Camera>();
+            lens.AddComponent<GDAnimationFX>();
+            CameraProperties cameras = TestGame.Asset<CameraProperties>("Cameras");
+            foreach (IntroCameraProperties introCameras in new[] { cameras.Intro, cameras.SoloEliminationIntro, cameras.GroupEliminationIntro })
+            {
+                SetSerializedField(introCameras, "m_defaultOrbitalIntroCameraPrefab", introCamera);
+            }
+
+            Game.WithAssets(common, intro, audio, cameras, ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
                 ScriptableObject.CreateInstance<GDSurfaceMappings>(), ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>(), ScriptableObject.CreateInstance<GDModificationProperties>(),
                 TestGame.Asset<DivisionProperties>("Divisions"), prestige, TestGame.Asset<LoadingProperties>("Loading"));
-            AddLevel(c_track, TestGame.Asset<LevelPropertiesTrack>(c_track + "_Properties"), false);
-            AddLevel(c_arena, TestGame.Asset<LevelPropertiesArena>(c_arena + "_Properties"), true);
+            AddLevel(c_track, TestGame.Asset<LevelPropertiesTrack>(c_track + "_Properties"), false, introCamera);
+            AddLevel(c_arena, TestGame.Asset<LevelPropertiesArena>(c_arena + "_Properties"), true, introCamera);
             List<ScriptableObject> vehicle = BuildVehicle(Prefabs);
             Vehicle = (VehicleProperties)vehicle[0];
             // The title that every player holds from the start.
@@ -114,6 +137,15 @@ namespace Game.Tests
             title.m_valid = true;
             vehicle.Add(title);
             m_vehicle = vehicle.ToArray();
+
+            // Elimination's air strike: the action that spawns its missile, a deployable.
+            GameObject missile = NewPrefab("AirStrikeMissile", Prefabs);
+            GDDeployable missileAsset = ScriptableObject.CreateInstance<GDDeployable>();
+            SetSerializedField(missileAsset, "m_health", ScriptableObject.CreateInstance<GDHealth>());
+            SetSerializedField(missile.AddComponent<GDDeployableObject>(), "m_deployableAsset", missileAsset);
+            missile.AddComponent<GDVehicleAndDeployableNetworking>();
+            SetSerializedField(s_airStrike, "m_deployablePrefab", missile);
+            s_airStrike.OnEnable();
         }
 
         /// <summary>
@@ -141,15 +173,11 @@ namespace Game.Tests
         /// A level's setup and properties, and its art scene: a starting grid of four spawn points a
         /// team (one grid when teams are off), as the level designer places them.
         /// </summary>
-        private void AddLevel(string name, LevelProperties properties, bool teams)
+        private void AddLevel(string name, LevelProperties properties, bool teams, GameObject introCamera)
         {
             LevelSetup level = ScriptableObject.CreateInstance<LevelSetup>();
             level.name = name;
             SetSerializedField(level, "m_sceneReferences", new[] { "Levels/" + name + "_Art.unity" });
-            GameObject introCamera = NewPrefab("IntroCamera", Prefabs);
-            GameObject lens = NewPrefab("Lens", introCamera);
-            lens.AddComponent<Camera>();
-            lens.AddComponent<GDAnimationFX>();
             SetSerializedField(properties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
             SetSerializedField(properties, "m_availableInMaster", true);
             SetSerializedField(properties, "m_availableInUi", true);
@@ -379,6 +407,7 @@ namespace Game.Tests
             {
                 WithVehicle();
             }
+            SetSerializedField(Game.Get<GameModeSpecificProperties>().EliminationProperties.AirStrike, "m_spawnMissileAction", s_airStrike);
             if (hosted)
             {
                 // The lead presses start, and the game's sign-in stops where no store client runs:
