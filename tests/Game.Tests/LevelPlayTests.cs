@@ -170,6 +170,76 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void TheGameCameraOrbitsTheLeadInTheIntroThenFollowsItsVehicle()
+        {
+            using (TestLevel level = RaceIn(ELevelFlowState.Intro))
+            {
+                CameraManager cameras = CameraManager.Instance();
+                GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+
+                CameraLogic intro = cameras.GetCurrentCameraLogic(CameraID.GameCamera0);
+                Assert.IsType<CameraLogicOrbitalIntro>(intro);
+                EngineLoop.RunFrame();
+                // Turned by the level's pan angle about the lead.
+                float pan = LevelLoadingContext.Instance().GetLevelProperties().CameraProperties.TopDown.PanAngle;
+                Assert.Equal(lead.Vehicle.CachedCentre + Quaternion.Euler(0f, pan, 0f) * TestLevel.c_introLens, intro.Transform.Position);
+
+                // In play, the lead's own camera, wherever its vehicle goes.
+                RunUntil(() => LevelFlow.Instance().CurrentState == ELevelFlowState.Playing && cameras.GetCurrentCameraLogic(CameraID.GameCamera0) == lead.PlayerFlow.PlayerCameraLogic);
+                CameraLogic follow = cameras.GetCurrentCameraLogic(CameraID.GameCamera0);
+                Assert.Same(lead.Vehicle, follow.Target);
+                Vector3 offset = follow.Transform.Position - lead.Vehicle.CachedCentre;
+                TestLevel.PlaceOnTrack(lead.Vehicle, 40f);
+                for (int frame = 0; frame < 100; ++frame)
+                {
+                    EngineLoop.RunFrame();
+                }
+                Assert.True((follow.Transform.Position - lead.Vehicle.CachedCentre - offset).magnitude < 0.1f);
+                Assert.True((lead.Vehicle.CachedCentre - TestLevel.c_trackCentre).magnitude < TestLevel.c_trackRadius + 1f);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        [Fact]
+        public void AnAIDriverSteersAlongTheTrackAndBacksOffItsThrottleToTurnBackOntoIt()
+        {
+            using (TestLevel level = RaceIn(ELevelFlowState.Playing))
+            {
+                GDVehicleObject npc = Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i)).First(e => e.Persona.IsNPC).Vehicle;
+                VehicleAILogic driver = npc.VehicleAI.AILogic;
+                Func<float, Vector2> drive = turn =>
+                {
+                    for (int frame = 0; frame < 10; ++frame)
+                    {
+                        TestLevel.PlaceOnTrack(npc, 20f);
+                        npc.transform.rotation = npc.transform.rotation * Quaternion.Euler(0f, turn, 0f);
+                        EngineLoop.RunFrame();
+                    }
+                    return new Vector2(driver.Steering, driver.Throttle);
+                };
+
+                // On the racing line, it steers into the track's bend on the throttle; turned off
+                // the track, outwards or inwards, it steers hard back onto it and lets go of the
+                // throttle.
+                Vector2 along = drive(0f);
+                Vector2 outwards = drive(90f);
+                Vector2 inwards = drive(-90f);
+                Assert.True(along.x > 0f && along.y > 0f);
+                Assert.Equal(new Vector2(1f, 0f), outwards);
+                Assert.Equal(new Vector2(-1f, 0f), inwards);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        /// <summary>A local race of four launched, run until its flow is in this state.</summary>
+        private static TestLevel RaceIn(ELevelFlowState state)
+        {
+            TestLevel level = new TestLevel().Launch(EGameMode.Race, false, 4);
+            TestLevel.RunUntilLevelFlowIn(state);
+            return level;
+        }
+
         /// <summary>A text of a page that shows numbers as they are, untranslated.</summary>
         private static UiText NumberText(Component parent)
         {

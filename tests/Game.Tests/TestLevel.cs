@@ -32,6 +32,8 @@ namespace Game.Tests
         public const float c_introDuration = 0.2f;
         public const float c_trackRadius = 50f;
         public static readonly Vector3 c_trackCentre = new Vector3(35f, 0f, 50f);
+        /// <summary>Where the intro's orbiting camera looks from, about what it orbits.</summary>
+        public static readonly Vector3 c_introLens = new Vector3(0f, 10f, -30f);
 
         /// <summary>
         /// Elimination's air strike, the action that spawns its missile: one for the process, made
@@ -83,12 +85,14 @@ namespace Game.Tests
             // The avatar shown for a player without a picture of their own.
             SetSerializedField(Game.Get<UiProperties>(), "m_defaultPersonaAvatar", Sprite.Create(new Texture2D(16, 16, TextureFormat.RGBA32, false, false), new Rect(0f, 0f, 16f, 16f), Vector2.zero));
 
-            // Every intro a countdown of five lights.
+            // Every intro a countdown of five lights, the orbiting camera handing over to the game
+            // camera halfway through.
             IntroSequenceProperties intro = ScriptableObject.CreateInstance<IntroSequenceProperties>();
             foreach (IntroSequencePropertiesEntry sequence in new[] { intro.Default, intro.LocalRace, intro.Elimination, intro.EliminationRound, intro.EliminationRoundOvertime,
                 intro.FirstTutorialRace, intro.SecondTutorialRace, intro.TutorialBattle, intro.LocalDeathmatch })
             {
                 sequence.TotalDuration = c_introDuration;
+                sequence.IntroCameraTimes[(int)EStartSequenceIntroCamera.GameCamera] = new StartSequenceTimeEntry { Time = c_introDuration / 2f };
                 for (int light = (int)EStartSequenceLights.ReadyUp; light <= (int)EStartSequenceLights.Go; ++light)
                 {
                     sequence.LightTimes[light] = new StartSequenceTimeEntry { Time = (light - 1) * c_introDuration / 5f };
@@ -114,6 +118,7 @@ namespace Game.Tests
             // The intro's orbiting camera, the levels' own and the elimination's.
             GameObject introCamera = NewPrefab("IntroCamera", Prefabs);
             GameObject lens = NewPrefab("Lens", introCamera);
+            lens.transform.localPosition = c_introLens;
             lens.AddComponent<Camera>();
             lens.AddComponent<GDAnimationFX>();
             CameraProperties cameras = TestGame.Asset<CameraProperties>("Cameras");
@@ -298,6 +303,16 @@ namespace Game.Tests
             VehicleSetup setup = ScriptableObject.CreateInstance<VehicleSetup>();
             VehicleHandlingAsset handling = TestGame.Asset<VehicleHandlingAsset>("BuggyHandling");
             FillDesignValues(handling);
+            // Engines, for racing and battle, that drive the wheels up to a top speed, and the
+            // weight that brings the game's gravity to the earth's.
+            foreach (VehicleHandlingAsset.engineClass engine in new[] { handling.raceEngine, handling.battleEngine })
+            {
+                engine.maxRPM = 6000f;
+                engine.gearing = 3f;
+                engine.wheelRadius = 0.35f;
+            }
+            handling.raceHandling.ExtraGravity = 100f;
+            handling.battleHandling.ExtraGravity = 100f;
             SetSerializedField(setup, "m_handling", handling);
             GDVehicle gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
             SetSerializedField(gameplayAsset, "m_statusSetup", ScriptableObject.CreateInstance<GDStatusSetup>());
