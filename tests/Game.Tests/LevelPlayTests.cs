@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Engine;
+using Engine.Graphics;
 using Engine.UI;
+using Game;
 using GameDesign;
 using Gameplay;
+using Player;
 using UI;
 using UnityEngine;
 using Xunit;
@@ -230,6 +234,78 @@ namespace Game.Tests
                 Assert.Equal(new Vector2(-1f, 0f), inwards);
                 Assert.Empty(level.Game.Errors);
             }
+        }
+
+        [Fact]
+        public void AStateShowsItsScreenEffectAndRumblesThePadWhileItLastsAndNotAfter()
+        {
+            using (TestLevel level = RaceIn(ELevelFlowState.Playing))
+            {
+                // A state of half a second that whites the screen out to 0.6 and runs the pad's
+                // motors at 0.8 and 0.4 while it lasts.
+                PostProcessScreenEffect whiteOut = ScriptableObject.CreateInstance<PostProcessScreenEffect>();
+                SetSerializedField(whiteOut, "m_loop", true);
+                SetSerializedField(whiteOut, "m_whiteOutAmplitudeCurve", AnimationCurve.Linear(0f, 0.6f, 1f, 0.6f));
+                PadRumbleEffect rumble = ScriptableObject.CreateInstance<PadRumbleEffect>();
+                SetSerializedField(rumble, "m_loop", true);
+                SetSerializedField(rumble, "m_leftMotorAmplitude", 0.8f);
+                SetSerializedField(rumble, "m_rightMotorAmplitude", 0.4f);
+                SetSerializedField(rumble, "m_leftMotorCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+                SetSerializedField(rumble, "m_rightMotorCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+                GDStateTimed state = TestGame.Asset<GDStateTimed>("WhiteOutState");
+                SetSerializedField(state, "m_duration", 0.5f);
+                SetSerializedField(state, "m_networkMode", GDNetworkReplication.LocalOnLocalObjects);
+                SetSerializedField(state, "m_onActivate", Actions(
+                    Effect<GDActionPlayPostProcessScreenEffect>("m_postProcessScreenEffect", whiteOut), Effect<GDActionPlayMotionEffect>("m_padRumble", rumble)));
+                SetSerializedField(state, "m_onDeactivate", Actions(
+                    Effect<GDActionStopPostProcessScreenEffect>("m_postProcessScreenEffect", whiteOut), Effect<GDActionStopMotionEffect>("m_padRumble", rumble)));
+                GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+                PostProcessStack screen = lead.PlayerFlow.PlayerPostProcessLogic.PostProcessSettings;
+                object pad = typeof(Persona).GetField("m_padRumblePlayer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lead.Persona);
+                Func<Vector2> motors = () => new Vector2(
+                    (float)pad.GetType().GetField("m_leftMotorValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pad),
+                    (float)pad.GetType().GetField("m_rightMotorValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pad));
+
+                // The state put on the lead's vehicle, as a pickup's action puts it.
+                GDActionApplyState apply = ScriptableObject.CreateInstance<GDActionApplyState>();
+                SetSerializedField(apply, "m_affectedObject", GDObjectSelectorAny.CurrentTarget);
+                SetSerializedField(apply, "m_state", state);
+                GDContext context = lead.Vehicle.Context;
+                context.CurrentTarget = lead.Vehicle;
+                apply.Execute(ref context);
+                for (int frame = 0; frame < 5; ++frame)
+                {
+                    EngineLoop.RunFrame();
+                }
+                Assert.True(lead.Vehicle.GetGameplayComponent<GDStatesComponent>().IsStateActive(state));
+                Assert.Equal(0.6f, screen.WhiteOut.intensity, 3);
+                Assert.Equal(new Vector2(0.8f, 0.4f), motors());
+
+                RunUntil(() => !lead.Vehicle.GetGameplayComponent<GDStatesComponent>().IsStateActive(state));
+                EngineLoop.RunFrame();
+                Assert.Equal(0f, screen.WhiteOut.intensity);
+                Assert.Equal(Vector2.zero, motors());
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        /// <summary>An action that plays or stops this effect on the object it acts on.</summary>
+        private static T Effect<T>(string field, ScriptableObject effect) where T : GDAction
+        {
+            T action = ScriptableObject.CreateInstance<T>();
+            SetSerializedField(action, "m_onObject", GDObjectSelectorAny.Self);
+            SetSerializedField(action, field, effect);
+            return action;
+        }
+
+        private static GDActionArray Actions(params GDAction[] actions)
+        {
+            GDActionArray array = new GDActionArray(actions.Length);
+            for (int i = 0; i < actions.Length; ++i)
+            {
+                array[i] = actions[i];
+            }
+            return array;
         }
 
         /// <summary>A local race of four launched, run until its flow is in this state.</summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Engine;
+using Engine.Graphics;
 using Engine.GVDB;
 using Engine.UI;
 using GameDesign;
@@ -70,6 +71,7 @@ namespace Game.Tests
             entrant.AddComponent<NetworkIdentity>();
             entrant.AddComponent<GDEntrantObject>();
             entrant.AddComponent<GDPlayerFlowComponent>();
+            entrant.AddComponent<GDPostProcessScreenEffectComponent>();
             CommonVehicleProperties common = TestGame.Asset<CommonVehicleProperties>("CommonVehicle");
             SetSerializedField(common, "m_entrantPrefab", entrant);
             // The vehicle that the result pages stand in their world scene.
@@ -190,6 +192,12 @@ namespace Game.Tests
             SceneManager.RegisterScene("WS_" + name, BuildWorldScene);
             SceneManager.RegisterScene(name + "_Art", () =>
             {
+                // The level's game camera, whose post-processing the players' cameras start from.
+                GameObject gameCamera = new GameObject(name + "_Art_Game_Camera");
+                gameCamera.AddComponent<Camera>();
+                PostProcessStack postProcessing = gameCamera.AddComponent<PostProcessStack>();
+                postProcessing.m_stackEnabled = true;
+                postProcessing.m_globalSettings = TestGame.Asset<PostProcessStackGlobal>("GlobalPostProcess");
                 if (!teams)
                 {
                     BuildTrack();
@@ -345,6 +353,9 @@ namespace Game.Tests
             gameplay.AddComponent<GDModificationComponent>();
             gameplay.AddComponent<GDProgressComponent>();
             gameplay.AddComponent<GDVehiclePhysicsComponent>();
+            gameplay.AddComponent<GDStatesComponent>();
+            gameplay.AddComponent<GDInputEffectComponent>();
+            gameplay.AddComponent<GDPostProcessScreenEffectProxyComponent>();
             Resources.Add("Vehicles/Common/PhysicalVehicle", physical);
 
             List<ScriptableObject> assets = new List<ScriptableObject> { buggy };
