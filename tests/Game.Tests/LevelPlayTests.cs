@@ -289,6 +289,70 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AWeaponFiredFromTheKeyboardHitsTheVehicleAheadAndIsRefusedWhileItCoolsDown()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // A gun fired with the pad's B (the keyboard's space): one shot, 25 damage to what
+                // it hits, then a second to cool down.
+                GDProjectileSystemProjectile projectiles = ScriptableObject.CreateInstance<GDProjectileSystemProjectile>();
+                StringArray muzzles = new StringArray(1);
+                muzzles[0] = "Muzzle";
+                SetSerializedField(projectiles, "m_muzzleNodes", muzzles);
+                GDActionDealDamage damage = ScriptableObject.CreateInstance<GDActionDealDamage>();
+                SetSerializedField(damage, "m_affectedObject", GDObjectSelectorAny.CurrentTarget);
+                SetSerializedField(damage, "m_damage", 25f);
+                SetSerializedField(projectiles.ProjectileProperties, "m_onProjectileHitTarget", Actions(damage));
+                GDConditionPadButton trigger = ScriptableObject.CreateInstance<GDConditionPadButton>();
+                SetSerializedField(trigger, "m_button", CommonGamePad.CommonButtons.BUTTON_B);
+                GDCooldownStandard cooldown = ScriptableObject.CreateInstance<GDCooldownStandard>();
+                SetSerializedField(cooldown, "m_duration", 1f);
+                GDWeapon gun = TestGame.Asset<GDWeapon>("Gun");
+                SetSerializedField(gun, "m_activationInput", trigger);
+                SetSerializedField(gun, "m_cooldown", cooldown);
+                SetSerializedField(gun, "m_projectileSystem", projectiles);
+                // Its model: the projectiles' emitter, and the muzzle at the front, half a metre up.
+                GameObject model = TestLevel.NewPrefab("GunModel", level.Prefabs);
+                GDProjectileSystemProjectileComponent emitter = model.AddComponent<GDProjectileSystemProjectileComponent>();
+                GDProjectileRenderDataArray renders = new GDProjectileRenderDataArray(1);
+                renders[0] = new GDProjectileRenderData();
+                SetSerializedField(typeof(GDProjectileSystemProjectileComponent).GetField("m_projectileData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(emitter), "m_projectileRenders", renders);
+                GameObject muzzle = TestLevel.NewPrefab("Muzzle", model);
+                muzzle.transform.localPosition = new Vector3(0f, 0.5f, 2.5f);
+                muzzle.AddComponent<ModelNode>();
+                GDVehicle.GDWeaponEntryArray weapons = new GDVehicle.GDWeaponEntryArray(1);
+                weapons[0] = new GDWeaponEntry();
+                SetSerializedField(weapons[0], "m_weapon", gun);
+                SetSerializedField(weapons[0], "m_weaponModel", model);
+                SetSerializedField(level.VehicleDesign, "m_weapons", weapons);
+
+                level.Launch(EGameMode.Race, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                GDVehicleObject lead = EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
+                GDVehicleObject ahead = Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i).Vehicle).First(vehicle => vehicle != lead);
+                TestLevel.PlaceOnTrack(lead, 0f);
+                TestLevel.PlaceOnTrack(ahead, 6f);
+                GDHealthComponent health = ahead.GetGameplayComponent<GDHealthComponent>();
+                GDWeaponComponent weapon = lead.GetComponentInChildren<GDWeaponComponent>();
+                EngineLoop.RunFrame();
+                float full = health.CurrentHP;
+
+                TestGame.Press(KeyCode.Space);
+                RunUntil(() => health.CurrentHP < full);
+                Assert.Equal(full - 25f, health.CurrentHP);
+                // Fired again at once, it is cooling down: no second shot.
+                TestGame.Press(KeyCode.Space);
+                Assert.Equal(GDWeaponComponent.EActivatability.CantActivateCooldown, weapon.Activatability);
+                for (int frame = 0; frame < 10; ++frame)
+                {
+                    EngineLoop.RunFrame();
+                }
+                Assert.Equal(full - 25f, health.CurrentHP);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
         /// <summary>An action that plays or stops this effect on the object it acts on.</summary>
         private static T Effect<T>(string field, ScriptableObject effect) where T : GDAction
         {

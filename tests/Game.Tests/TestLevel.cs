@@ -53,6 +53,8 @@ namespace Game.Tests
         public readonly GameObject Prefabs = new GameObject("Prefabs");
         /// <summary>The vehicle's properties, which its customisation refers to.</summary>
         public readonly VehicleProperties Vehicle;
+        /// <summary>The vehicle's game design: its health, and the weapons a test gives it.</summary>
+        public readonly GDVehicle VehicleDesign;
         private readonly ScriptableObject[] m_vehicle;
         private readonly string m_home = Path.Combine(Path.GetTempPath(), "TestLevel" + Guid.NewGuid().ToString("N"));
         private readonly string m_machineHome = Environment.GetEnvironmentVariable("USERPROFILE");
@@ -129,12 +131,21 @@ namespace Game.Tests
                 SetSerializedField(introCameras, "m_defaultOrbitalIntroCameraPrefab", introCamera);
             }
 
+            // The mutators as a match starts: vehicles at full health, with their weapons,
+            // abilities and ultimate.
+            Gameplay.Mutator.MutatorProperties mutators = ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>();
+            foreach (Gameplay.Mutator.MutatorType mutator in new[] { Gameplay.Mutator.MutatorType.VehicleHealthModifier, Gameplay.Mutator.MutatorType.PrimaryWeapon,
+                Gameplay.Mutator.MutatorType.Abilities, Gameplay.Mutator.MutatorType.UltimateChargeModifier })
+            {
+                mutators.MutatorDescriptions[(int)mutator].m_initialValue = 1f;
+            }
+
             Game.WithAssets(common, intro, audio, cameras, ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
-                ScriptableObject.CreateInstance<GDSurfaceMappings>(), ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>(), ScriptableObject.CreateInstance<GDModificationProperties>(),
+                ScriptableObject.CreateInstance<GDSurfaceMappings>(), mutators, ScriptableObject.CreateInstance<GDModificationProperties>(),
                 TestGame.Asset<DivisionProperties>("Divisions"), prestige, TestGame.Asset<LoadingProperties>("Loading"));
             AddLevel(c_track, TestGame.Asset<LevelPropertiesTrack>(c_track + "_Properties"), false, introCamera);
             AddLevel(c_arena, TestGame.Asset<LevelPropertiesArena>(c_arena + "_Properties"), true, introCamera);
-            List<ScriptableObject> vehicle = BuildVehicle(Prefabs);
+            List<ScriptableObject> vehicle = BuildVehicle(Prefabs, out VehicleDesign);
             Vehicle = (VehicleProperties)vehicle[0];
             // The title that every player holds from the start.
             PlayerTitleDescription title = ScriptableObject.CreateInstance<PlayerTitleDescription>();
@@ -169,7 +180,7 @@ namespace Game.Tests
         /// A prefab: an object under an inactive holder, so that it stays out of play while its
         /// copies are active.
         /// </summary>
-        private static GameObject NewPrefab(string name, GameObject holder)
+        public static GameObject NewPrefab(string name, GameObject holder)
         {
             GameObject prefab = new GameObject(name);
             prefab.transform.SetParent(holder.transform, false);
@@ -302,7 +313,7 @@ namespace Game.Tests
         /// The assets of one vehicle: its properties, set-up, model, sound bank and default
         /// customisation, and the physical vehicle prefab that the resources hold.
         /// </summary>
-        private static List<ScriptableObject> BuildVehicle(GameObject prefabs)
+        private static List<ScriptableObject> BuildVehicle(GameObject prefabs, out GDVehicle gameplayAsset)
         {
             VehicleProperties buggy = ScriptableObject.CreateInstance<VehicleProperties>();
             buggy.name = "Buggy";
@@ -322,8 +333,9 @@ namespace Game.Tests
             handling.raceHandling.ExtraGravity = 100f;
             handling.battleHandling.ExtraGravity = 100f;
             SetSerializedField(setup, "m_handling", handling);
-            GDVehicle gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
+            gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
             SetSerializedField(gameplayAsset, "m_statusSetup", ScriptableObject.CreateInstance<GDStatusSetup>());
+            SetSerializedField(gameplayAsset, "m_health", ScriptableObject.CreateInstance<GDHealth>());
             SetSerializedField(setup, "m_vehicleGameplay", gameplayAsset);
             Resources.Add("Vehicles/Buggy/Buggy_Setup", setup);
             VehicleModel model = ScriptableObject.CreateInstance<VehicleModel>();
@@ -343,6 +355,9 @@ namespace Game.Tests
             physical.AddComponent<GDVehicleObject>();
             physical.AddComponent<GDVehicleAndDeployableNetworking>();
             physical.AddComponent<MeshCollider>();
+            BoxCollider body = physical.AddComponent<BoxCollider>();
+            body.size = new Vector3(2f, 1f, 4f);
+            body.center = new Vector3(0f, 0.5f, 0f);
             NewPrefab("Trigger", physical).AddComponent<MeshCollider>();
             foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
             {
@@ -354,6 +369,7 @@ namespace Game.Tests
             gameplay.AddComponent<GDProgressComponent>();
             gameplay.AddComponent<GDVehiclePhysicsComponent>();
             gameplay.AddComponent<GDStatesComponent>();
+            gameplay.AddComponent<GDHealthComponent>();
             gameplay.AddComponent<GDInputEffectComponent>();
             gameplay.AddComponent<GDPostProcessScreenEffectProxyComponent>();
             Resources.Add("Vehicles/Common/PhysicalVehicle", physical);
