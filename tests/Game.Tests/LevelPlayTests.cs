@@ -304,13 +304,7 @@ namespace Game.Tests
                 SetSerializedField(damage, "m_affectedObject", GDObjectSelectorAny.CurrentTarget);
                 SetSerializedField(damage, "m_damage", 25f);
                 SetSerializedField(projectiles.ProjectileProperties, "m_onProjectileHitTarget", Actions(damage));
-                GDConditionPadButton trigger = ScriptableObject.CreateInstance<GDConditionPadButton>();
-                SetSerializedField(trigger, "m_button", CommonGamePad.CommonButtons.BUTTON_B);
-                GDCooldownStandard cooldown = ScriptableObject.CreateInstance<GDCooldownStandard>();
-                SetSerializedField(cooldown, "m_duration", 1f);
-                GDWeapon gun = TestGame.Asset<GDWeapon>("Gun");
-                SetSerializedField(gun, "m_activationInput", trigger);
-                SetSerializedField(gun, "m_cooldown", cooldown);
+                GDWeapon gun = Weapon("Gun", CommonGamePad.CommonButtons.BUTTON_B, 1f);
                 SetSerializedField(gun, "m_projectileSystem", projectiles);
                 // Its model: the projectiles' emitter, and the muzzle at the front, half a metre up.
                 GameObject model = TestLevel.NewPrefab("GunModel", level.Prefabs);
@@ -321,11 +315,7 @@ namespace Game.Tests
                 GameObject muzzle = TestLevel.NewPrefab("Muzzle", model);
                 muzzle.transform.localPosition = new Vector3(0f, 0.5f, 2.5f);
                 muzzle.AddComponent<ModelNode>();
-                GDVehicle.GDWeaponEntryArray weapons = new GDVehicle.GDWeaponEntryArray(1);
-                weapons[0] = new GDWeaponEntry();
-                SetSerializedField(weapons[0], "m_weapon", gun);
-                SetSerializedField(weapons[0], "m_weaponModel", model);
-                SetSerializedField(level.VehicleDesign, "m_weapons", weapons);
+                Equip(level, gun, GDWeaponType.Primary, model);
 
                 level.Launch(EGameMode.Race, false, 4);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
@@ -351,6 +341,87 @@ namespace Game.Tests
                 Assert.Equal(full - 25f, health.CurrentHP);
                 Assert.Empty(level.Game.Errors);
             }
+        }
+
+        [Fact]
+        public void AnAbilityUsedFromTheKeyboardCoolsDownOnTheHudsAbilityIndicator()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // An ability used with the pad's Y (the keyboard's left shift), that boosts the
+                // vehicle for a second and then takes two to cool down.
+                GDStateTimed boost = TestGame.Asset<GDStateTimed>("Boost");
+                SetSerializedField(boost, "m_duration", 1f);
+                SetSerializedField(boost, "m_networkMode", GDNetworkReplication.LocalOnLocalObjects);
+                GDActionApplyState apply = ScriptableObject.CreateInstance<GDActionApplyState>();
+                SetSerializedField(apply, "m_affectedObject", GDObjectSelectorAny.Self);
+                SetSerializedField(apply, "m_state", boost);
+                GDWeapon ability = Weapon("Boost", CommonGamePad.CommonButtons.BUTTON_Y, 2f);
+                SetSerializedField(ability, "m_onActivate", Actions(apply));
+                Equip(level, ability, GDWeaponType.Secondary, null);
+                level.Vehicle.Weapons[(int)GDWeaponType.Secondary] = TestGame.Asset<UiWeapon>("BoostIcon");
+
+                // The HUD's abilities of the first local player, with the ability's indicator.
+                UiAbilityIndicator indicator = null;
+                level.WithInGamePage<MP_Game>(typeof(MenuSystem), "MP_Game", 0)
+                    .WithInGamePage<OP_HUD>(typeof(OverlaySystem), "OP_HUD", 0, page =>
+                    {
+                        GameModeIndicatorRace raceIndicator = TestLevel.Child<GameModeIndicatorRace>(page, "RaceIndicator");
+                        UiAbilityGroupLocal abilities = TestLevel.Wired<UiAbilityGroupLocal>(raceIndicator, "Player1Abilities");
+                        indicator = TestLevel.Wired<UiAbilityIndicator>(abilities, "Secondary");
+                        SetSerializedField(indicator, "m_weaponType", GDWeaponType.Secondary);
+                        SetSerializedField(indicator, "m_text", NumberText(indicator));
+                        ((UiAbilityGroup.UiEntrantAbilities)typeof(UiAbilityGroup).GetField("m_abilityIndicators", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(abilities))[(int)GDWeaponType.Secondary] = indicator;
+                        SetSerializedField(raceIndicator, "m_multiplayerAbilityGroups", new UiAbilityGroupLocal[] { abilities, null, null, null });
+                        page.m_gameModeIndicators[(int)EGameMode.Race] = raceIndicator;
+                    })
+                    .Launch(EGameMode.Race, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                GDVehicleObject lead = EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
+                RunUntil(() => OverlaySystem.Instance().IsPageOpen(OP_HUD.c_pageId));
+                EngineLoop.RunFrame();
+                Assert.Equal(string.Empty, indicator.Text.text);
+
+                TestGame.Press(KeyCode.LeftShift);
+                Assert.True(lead.GetGameplayComponent<GDStatesComponent>().IsStateActive(boost));
+                // The seconds left, counting down until it is ready again.
+                List<string> shown = new List<string> { indicator.Text.text };
+                RunUntil(() =>
+                {
+                    if (shown[shown.Count - 1] != indicator.Text.text)
+                    {
+                        shown.Add(indicator.Text.text);
+                    }
+                    return indicator.Text.text == string.Empty;
+                });
+                Assert.Equal(new[] { "2", "1", string.Empty }, shown.Skip(shown.Count - 3));
+                Assert.True(lead.GetComponentInChildren<GDWeaponComponent>().Cooldown.IsReady());
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        /// <summary>A weapon used with this button of the pad, and cooling down for this long.</summary>
+        private static GDWeapon Weapon(string name, CommonGamePad.CommonButtons button, float cooldownDuration)
+        {
+            GDConditionPadButton trigger = ScriptableObject.CreateInstance<GDConditionPadButton>();
+            SetSerializedField(trigger, "m_button", button);
+            GDCooldownStandard cooldown = ScriptableObject.CreateInstance<GDCooldownStandard>();
+            SetSerializedField(cooldown, "m_duration", cooldownDuration);
+            GDWeapon weapon = TestGame.Asset<GDWeapon>(name);
+            SetSerializedField(weapon, "m_activationInput", trigger);
+            SetSerializedField(weapon, "m_cooldown", cooldown);
+            return weapon;
+        }
+
+        /// <summary>The level's vehicle with this weapon, in this slot, with this model.</summary>
+        private static void Equip(TestLevel level, GDWeapon weapon, GDWeaponType type, GameObject model)
+        {
+            GDVehicle.GDWeaponEntryArray weapons = new GDVehicle.GDWeaponEntryArray(1);
+            weapons[0] = new GDWeaponEntry();
+            SetSerializedField(weapons[0], "m_weapon", weapon);
+            SetSerializedField(weapons[0], "m_weaponType", type);
+            SetSerializedField(weapons[0], "m_weaponModel", model);
+            SetSerializedField(level.VehicleDesign, "m_weapons", weapons);
         }
 
         /// <summary>An action that plays or stops this effect on the object it acts on.</summary>

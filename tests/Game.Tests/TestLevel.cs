@@ -372,6 +372,7 @@ namespace Game.Tests
             gameplay.AddComponent<GDHealthComponent>();
             gameplay.AddComponent<GDInputEffectComponent>();
             gameplay.AddComponent<GDPostProcessScreenEffectProxyComponent>();
+            gameplay.AddComponent<GDOsdAbilityIndicator>();
             Resources.Add("Vehicles/Common/PhysicalVehicle", physical);
 
             List<ScriptableObject> assets = new List<ScriptableObject> { buggy };
@@ -570,6 +571,15 @@ namespace Game.Tests
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// An object of a page's scene under this one, with what its inspector sets, filled as a
+        /// page is (Wire).
+        /// </summary>
+        public static T Wired<T>(Component parent, string name) where T : Component
+        {
+            return (T)NewSceneObject(typeof(T), name, parent, 0, 1);
         }
 
         /// <summary>
