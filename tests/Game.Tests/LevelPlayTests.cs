@@ -400,6 +400,66 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ThePauseMenuPausesResumesRestartsAndQuitsToTheFrontend()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // Both pages take the players' input.
+                level.WithInGamePage<MP_Game>(typeof(MenuSystem), "MP_Game", 0, page => page.m_hasInputEvents = true)
+                    .WithInGamePage<MP_Pause>(typeof(MenuSystem), "MP_Pause", 0, page =>
+                    {
+                        page.m_hasInputEvents = true;
+                        foreach (MP_Pause.EButton option in Enum.GetValues(typeof(MP_Pause.EButton)))
+                        {
+                            Animator animator = TestLevel.Child<Animator>(page, option.ToString());
+                            UiButton button = animator.gameObject.AddComponent<UiButton>();
+                            SetSerializedField(button, "m_Transition", UiSelectable.Transition.Animation);
+                            page.m_objects[(int)option] = button;
+                        }
+                        // The pad's B goes back to the game.
+                        UiAction_MenuBack back = ScriptableObject.CreateInstance<UiAction_MenuBack>();
+                        page.PageActions.Add(back);
+                        back.ActionId = page.PageActions.Count;
+                        page.m_pageInputActionMappings.Add(new UiInput.UiInputToActionMapping { m_inputTypeHashId = HashUtils.HashString("B"), m_actionHashId = back.ActionId });
+                    })
+                    .Launch(EGameMode.Race, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Game.c_pageId);
+                GDVehicleObject lead = EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
+                Vector3 onTheGrid = lead.transform.position;
+
+                // In the game the keyboard's escape is the pad's start, which pauses; on the pause
+                // menu it is the pad's B, which goes back to the game.
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Pause.c_pageId);
+                Assert.Equal(0f, Time.timeScale);
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Game.c_pageId);
+                Assert.Equal(1f, Time.timeScale);
+
+                // Paused again on the way round, the restart that its dialogue confirms puts the
+                // lead back on the grid, playing.
+                TestLevel.PlaceOnTrack(lead, 100f);
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Pause.c_pageId);
+                ScriptableObject.CreateInstance<PT_Dialogue>().OnRestartGame();
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Intro);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                Assert.Equal(onTheGrid, lead.transform.position);
+                Assert.Equal(MP_Game.c_pageId, MenuSystem.Instance().GetCurrentPageId());
+                Assert.Equal(1f, Time.timeScale);
+
+                // And the quit that its dialogue confirms leaves for the frontend.
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Pause.c_pageId);
+                ScriptableObject.CreateInstance<PT_Dialogue>().OnQuitGame();
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend);
+                Assert.Equal(1f, Time.timeScale);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
         /// <summary>A weapon used with this button of the pad, and cooling down for this long.</summary>
         private static GDWeapon Weapon(string name, CommonGamePad.CommonButtons button, float cooldownDuration)
         {

@@ -370,6 +370,7 @@ namespace Game.Tests
             gameplay.AddComponent<GDVehiclePhysicsComponent>();
             gameplay.AddComponent<GDStatesComponent>();
             gameplay.AddComponent<GDHealthComponent>();
+            gameplay.AddComponent<GDPhysicsComponent>();
             gameplay.AddComponent<GDInputEffectComponent>();
             gameplay.AddComponent<GDPostProcessScreenEffectProxyComponent>();
             gameplay.AddComponent<GDOsdAbilityIndicator>();
@@ -611,7 +612,9 @@ namespace Game.Tests
 
         private static object NewSceneObject(Type type, string name, Component owner, int rows, int depth)
         {
+            // An object of a page's scene is laid out on its canvas.
             GameObject child = new GameObject(name);
+            child.AddComponent<RectTransform>();
             child.transform.SetParent(owner.transform, false);
             if (type == typeof(GameObject))
             {
