@@ -9,7 +9,6 @@ using Player;
 using Progression;
 using Progression.Shared;
 using Tutorials;
-using UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;

@@ -5,7 +5,6 @@ using System.Reflection;
 using Engine;
 using Engine.Graphics;
 using Engine.UI;
-using Game;
 using GameDesign;
 using Gameplay;
 using Player;
