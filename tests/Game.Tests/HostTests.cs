@@ -163,7 +163,7 @@ namespace Game.Tests
             lens.AddComponent<GDAnimationFX>();
             SetSerializedField(levelProperties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
 
-            List<ScriptableObject> assets = GameplayTests.BuildVehicle(prefabs);
+            List<ScriptableObject> assets = TestLevel.BuildVehicle(prefabs, out _);
             SetSerializedField(Resources.Load("Vehicles/Buggy/Buggy_Setup"), "m_handling", Handling());
             GameObject physical = (GameObject)Resources.Load("Vehicles/Common/PhysicalVehicle");
             NewPrefab("Trigger", physical).AddComponent<MeshCollider>();

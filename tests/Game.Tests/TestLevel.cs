@@ -1,0 +1,672 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Engine;
+using Engine.Graphics;
+using Engine.GVDB;
+using Engine.UI;
+using GameDesign;
+using Gameplay;
+using Player;
+using Progression;
+using Progression.Shared;
+using UI;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using static Game.Tests.TestSupport;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A level played on a run of the game from the start (TestGame): the asset scene holds a
+    /// vehicle, a track and an arena with their starting grids, the entrant and the intro, as
+    /// their files would; the lead player and the lobby's choice launch a local game, which the
+    /// game loads and spawns through its own states into play.
+    /// </summary>
+    internal sealed class TestLevel : IDisposable
+    {
+        public const string c_track = "TestTrack";
+        public const string c_arena = "TestArena";
+        public const float c_introDuration = 0.2f;
+        public const float c_trackRadius = 50f;
+        public static readonly Vector3 c_trackCentre = new Vector3(35f, 0f, 50f);
+        /// <summary>Where the intro's orbiting camera looks from, about what it orbits.</summary>
+        public static readonly Vector3 c_introLens = new Vector3(0f, 10f, -30f);
+
+        /// <summary>
+        /// Elimination's air strike, the action that spawns its missile: one for the process, made
+        /// before any run (the engine enables a loaded action once it holds its missile; one made
+        /// here is enabled before it does, which logs, and again once it has it).
+        /// </summary>
+        private static readonly GDActionSpawnDeployable s_airStrike;
+
+        static TestLevel()
+        {
+            s_airStrike = ScriptableObject.CreateInstance<GDActionSpawnDeployable>();
+        }
+
+        public readonly TestGame Game = new TestGame();
+        /// <summary>Inactive, so that the prefabs under it stay out of play while their copies are active.</summary>
+        public readonly GameObject Prefabs = new GameObject("Prefabs");
+        /// <summary>The vehicle's properties, which its customisation refers to.</summary>
+        public readonly VehicleProperties Vehicle;
+        /// <summary>The vehicle's game design: its health, and the weapons a test gives it.</summary>
+        public readonly GDVehicle VehicleDesign;
+        private readonly ScriptableObject[] m_vehicle;
+        private readonly string m_home = Path.Combine(Path.GetTempPath(), "TestLevel" + Guid.NewGuid().ToString("N"));
+        private readonly string m_machineHome = Environment.GetEnvironmentVariable("USERPROFILE");
+        private bool m_started;
+
+        public TestLevel()
+        {
+            // The player's home folder, where the game keeps the saves it makes on the way (the
+            // loading screen saves the lead): the run's own, gone with it.
+            Environment.SetEnvironmentVariable("USERPROFILE", m_home);
+            Prefabs.SetActive(false);
+            // Prefabs are assets, which no scene load takes away.
+            UnityEngine.Object.DontDestroyOnLoad(Prefabs);
+
+            GameObject entrant = NewPrefab("Entrant", Prefabs);
+            entrant.AddComponent<NetworkIdentity>();
+            entrant.AddComponent<GDEntrantObject>();
+            entrant.AddComponent<GDPlayerFlowComponent>();
+            entrant.AddComponent<GDPostProcessScreenEffectComponent>();
+            CommonVehicleProperties common = TestGame.Asset<CommonVehicleProperties>("CommonVehicle");
+            SetSerializedField(common, "m_entrantPrefab", entrant);
+            // The vehicle that the result pages stand in their world scene.
+            GameObject avatar = NewPrefab("AvatarVehicle", Prefabs);
+            avatar.AddComponent<Rigidbody>();
+            avatar.AddComponent<GDAvatarVehicleObject>();
+            foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
+            {
+                NewPrefab(root, avatar);
+            }
+            avatar.transform.Find("Gameplay").gameObject.AddComponent<GDVehicleAnimComponent>();
+            SetSerializedField(common, "m_avatarVehiclePrefab", avatar);
+            // The avatar shown for a player without a picture of their own.
+            SetSerializedField(Game.Get<UiProperties>(), "m_defaultPersonaAvatar", Sprite.Create(new Texture2D(16, 16, TextureFormat.RGBA32, false, false), new Rect(0f, 0f, 16f, 16f), Vector2.zero));
+
+            // Every intro a countdown of five lights, the orbiting camera handing over to the game
+            // camera halfway through.
+            IntroSequenceProperties intro = ScriptableObject.CreateInstance<IntroSequenceProperties>();
+            foreach (IntroSequencePropertiesEntry sequence in new[] { intro.Default, intro.LocalRace, intro.Elimination, intro.EliminationRound, intro.EliminationRoundOvertime,
+                intro.FirstTutorialRace, intro.SecondTutorialRace, intro.TutorialBattle, intro.LocalDeathmatch })
+            {
+                sequence.TotalDuration = c_introDuration;
+                sequence.IntroCameraTimes[(int)EStartSequenceIntroCamera.GameCamera] = new StartSequenceTimeEntry { Time = c_introDuration / 2f };
+                for (int light = (int)EStartSequenceLights.ReadyUp; light <= (int)EStartSequenceLights.Go; ++light)
+                {
+                    sequence.LightTimes[light] = new StartSequenceTimeEntry { Time = (light - 1) * c_introDuration / 5f };
+                }
+                sequence.OnAfterDeserialize();
+            }
+
+            // The music after a game picks one of four tracks by the lead's place.
+            Engine.Audio.AudioProperties audio = TestGame.Asset<Engine.Audio.AudioProperties>("Audio");
+            Engine.Audio.SoundSwitchIdArray postRace = new Engine.Audio.SoundSwitchIdArray(4);
+            for (int i = 0; i < 4; ++i)
+            {
+                postRace[i] = "PostRace" + i;
+            }
+            SetSerializedField(audio.MusicProperties[(int)Engine.Audio.MusicType.PostRace], "m_soundSwitchIds", postRace);
+
+            // The badge of the first prestige, which a player starts at.
+            PrestigeProperties prestige = TestGame.Asset<PrestigeProperties>("Prestige");
+            PrestigeElementArray prestiges = new PrestigeElementArray(1);
+            prestiges[0] = new PrestigeElement();
+            SetSerializedField(prestige, "m_prestiges", prestiges);
+
+            // The intro's orbiting camera, the levels' own and the elimination's.
+            GameObject introCamera = NewPrefab("IntroCamera", Prefabs);
+            GameObject lens = NewPrefab("Lens", introCamera);
+            lens.transform.localPosition = c_introLens;
+            lens.AddComponent<Camera>();
+            lens.AddComponent<GDAnimationFX>();
+            CameraProperties cameras = TestGame.Asset<CameraProperties>("Cameras");
+            foreach (IntroCameraProperties introCameras in new[] { cameras.Intro, cameras.SoloEliminationIntro, cameras.GroupEliminationIntro })
+            {
+                SetSerializedField(introCameras, "m_defaultOrbitalIntroCameraPrefab", introCamera);
+            }
+
+            // The mutators as a match starts: vehicles at full health, with their weapons,
+            // abilities and ultimate.
+            Gameplay.Mutator.MutatorProperties mutators = ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>();
+            foreach (Gameplay.Mutator.MutatorType mutator in new[] { Gameplay.Mutator.MutatorType.VehicleHealthModifier, Gameplay.Mutator.MutatorType.PrimaryWeapon,
+                Gameplay.Mutator.MutatorType.Abilities, Gameplay.Mutator.MutatorType.UltimateChargeModifier })
+            {
+                mutators.MutatorDescriptions[(int)mutator].m_initialValue = 1f;
+            }
+
+            Game.WithAssets(common, intro, audio, cameras, ScriptableObject.CreateInstance<GameplaySettingsProperties>(),
+                ScriptableObject.CreateInstance<GDSurfaceMappings>(), mutators, ScriptableObject.CreateInstance<GDModificationProperties>(),
+                TestGame.Asset<DivisionProperties>("Divisions"), prestige, TestGame.Asset<LoadingProperties>("Loading"));
+            AddLevel(c_track, TestGame.Asset<LevelPropertiesTrack>(c_track + "_Properties"), false, introCamera);
+            AddLevel(c_arena, TestGame.Asset<LevelPropertiesArena>(c_arena + "_Properties"), true, introCamera);
+            List<ScriptableObject> vehicle = BuildVehicle(Prefabs, out VehicleDesign);
+            Vehicle = (VehicleProperties)vehicle[0];
+            // The title that every player holds from the start.
+            PlayerTitleDescription title = ScriptableObject.CreateInstance<PlayerTitleDescription>();
+            title.name = "UnlockDescriptionTitleRookie";
+            title.m_rarityType = ERarityType.Common;
+            title.m_unlockedByDefault = true;
+            title.m_valid = true;
+            vehicle.Add(title);
+            m_vehicle = vehicle.ToArray();
+
+            // Elimination's air strike: the action that spawns its missile, a deployable.
+            GameObject missile = NewPrefab("AirStrikeMissile", Prefabs);
+            GDDeployable missileAsset = ScriptableObject.CreateInstance<GDDeployable>();
+            SetSerializedField(missileAsset, "m_health", ScriptableObject.CreateInstance<GDHealth>());
+            SetSerializedField(missile.AddComponent<GDDeployableObject>(), "m_deployableAsset", missileAsset);
+            missile.AddComponent<GDVehicleAndDeployableNetworking>();
+            SetSerializedField(s_airStrike, "m_deployablePrefab", missile);
+            s_airStrike.OnEnable();
+        }
+
+        /// <summary>
+        /// The vehicle's assets and the title every player starts with among the game assets (a
+        /// launch adds them).
+        /// </summary>
+        public TestLevel WithVehicle()
+        {
+            Game.WithAssets(m_vehicle);
+            return this;
+        }
+
+        /// <summary>
+        /// A prefab: an object under an inactive holder, so that it stays out of play while its
+        /// copies are active.
+        /// </summary>
+        public static GameObject NewPrefab(string name, GameObject holder)
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.transform.SetParent(holder.transform, false);
+            return prefab;
+        }
+
+        /// <summary>
+        /// A level's setup and properties, and its art scene: a starting grid of four spawn points a
+        /// team (one grid when teams are off), as the level designer places them.
+        /// </summary>
+        private void AddLevel(string name, LevelProperties properties, bool teams, GameObject introCamera)
+        {
+            LevelSetup level = ScriptableObject.CreateInstance<LevelSetup>();
+            level.name = name;
+            SetSerializedField(level, "m_sceneReferences", new[] { "Levels/" + name + "_Art.unity" });
+            SetSerializedField(properties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
+            SetSerializedField(properties, "m_availableInMaster", true);
+            SetSerializedField(properties, "m_availableInUi", true);
+            Game.WithAssets(level, properties);
+            SceneManager.RegisterScene("WS_" + name, BuildWorldScene);
+            SceneManager.RegisterScene(name + "_Art", () =>
+            {
+                // The level's game camera, whose post-processing the players' cameras start from.
+                GameObject gameCamera = new GameObject(name + "_Art_Game_Camera");
+                gameCamera.AddComponent<Camera>();
+                PostProcessStack postProcessing = gameCamera.AddComponent<PostProcessStack>();
+                postProcessing.m_stackEnabled = true;
+                postProcessing.m_globalSettings = TestGame.Asset<PostProcessStackGlobal>("GlobalPostProcess");
+                if (!teams)
+                {
+                    BuildTrack();
+                }
+                for (int group = 0; group < (teams ? 2 : 1); ++group)
+                {
+                    GameObject gridObject = new GameObject("StartingGrid" + group);
+                    VehicleSpawnGroup grid = teams ? (VehicleSpawnGroup)gridObject.AddComponent<VehicleSpawnGroupTeam>() : gridObject.AddComponent<VehicleSpawnGroupRace>();
+                    SetSerializedField(grid, "m_startingGrid", true);
+                    if (teams)
+                    {
+                        SetSerializedField(grid, "m_teamAffinity", (VehicleSpawnGroupTeam.ETeamAffinity)group);
+                    }
+                    VehicleSpawnPoint[] points = new VehicleSpawnPoint[teams ? 6 : 12];
+                    for (int i = 0; i < 4; ++i)
+                    {
+                        GameObject pointObject = new GameObject("Spawn" + i);
+                        pointObject.transform.SetParent(gridObject.transform, false);
+                        pointObject.transform.localPosition = new Vector3(i * 10f, 0f, group * 100f);
+                        points[i] = pointObject.AddComponent<VehicleSpawnPoint>();
+                    }
+                    SetSerializedField(grid, "m_spawnPoints", points);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A level's frontend world scene, where the results stand the vehicles: a podium with its
+        /// three places, and six places for a team.
+        /// </summary>
+        private static void BuildWorldScene()
+        {
+            UiFrontendWorldScene scene = new GameObject("WorldScene").AddComponent<UiFrontendWorldScene>();
+            UiFrontendWorldScene.UiSceneObject podium = new UiFrontendWorldScene.UiSceneObject { m_id = UiFrontendWorldScene.EObjects.Podium };
+            podium.m_object = NewSceneObject(typeof(UiControl), "Podium", scene, 0, 0) as UiControl;
+            List<UiFrontendWorldScene.UiScenePositionList> positions = new List<UiFrontendWorldScene.UiScenePositionList>();
+            foreach (UiFrontendWorldScene.EPosition id in new[] { UiFrontendWorldScene.EPosition.VictoryPodium, UiFrontendWorldScene.EPosition.VictoryTeam })
+            {
+                UiFrontendWorldScene.UiScenePositionList list = new UiFrontendWorldScene.UiScenePositionList { m_id = id };
+                for (int i = 0; i < 6; ++i)
+                {
+                    list.m_positions.Add((UiFrontendScenePositions)NewSceneObject(typeof(UiFrontendScenePositions), id.ToString() + i, scene, 0, 0));
+                }
+                positions.Add(list);
+            }
+            SetSerializedField(scene, "m_objects", new List<UiFrontendWorldScene.UiSceneObject> { podium });
+            SetSerializedField(scene, "m_positions", positions);
+        }
+
+        /// <summary>
+        /// The track of the track level: a ring around c_trackCentre between an inner and an outer
+        /// spline, eight lines across it, and the AI's racing line down its middle. Its start
+        /// line crosses the ring at its nearest point to the starting grid, which lies behind it.
+        /// </summary>
+        private static void BuildTrack()
+        {
+            GameObject track = new GameObject("TrackSpace");
+            track.transform.position = c_trackCentre;
+            SplineComponent inner = Ring<SplineComponent>(track, c_trackRadius - 20f);
+            SplineComponent outer = Ring<SplineComponent>(track, c_trackRadius + 20f);
+            AISplineComponent racingLine = Ring<AISplineComponent>(track, c_trackRadius);
+            List<TrackSpaceComponent.TrackSpaceLine> lines = new List<TrackSpaceComponent.TrackSpaceLine>();
+            for (int i = 0; i < 8; ++i)
+            {
+                lines.Add(new TrackSpaceComponent.TrackSpaceLine(inner.GetLength() * i / 8f, outer.GetLength() * i / 8f));
+            }
+            TrackSpaceComponent trackSpace = track.AddComponent<TrackSpaceComponent>();
+            SetSerializedField(trackSpace, "m_innerSpline", inner);
+            SetSerializedField(trackSpace, "m_outerSpline", outer);
+            SetSerializedField(trackSpace, "m_lineList", lines);
+            SetSerializedField(trackSpace, "m_zoneList", new List<TrackSpaceZone>());
+            SetSerializedField(trackSpace, "m_AISplines", new List<AISplineComponent> { racingLine });
+            SetSerializedField(trackSpace, "m_respawnSpline", racingLine);
+        }
+
+        /// <summary>
+        /// A closed spline, a circle of this radius about its object, run anticlockwise seen from
+        /// above from its nearest point to the grid.
+        /// </summary>
+        private static T Ring<T>(GameObject track, float radius) where T : SplineComponent
+        {
+            const float kappa = 0.5519150475f;
+            Vector3[] points = { new Vector3(0f, 0f, -radius), new Vector3(radius, 0f, 0f), new Vector3(0f, 0f, radius), new Vector3(-radius, 0f, 0f) };
+            Vector3[] ins = new Vector3[4];
+            Vector3[] outs = new Vector3[4];
+            for (int i = 0; i < 4; ++i)
+            {
+                Vector3 along = new Vector3(-points[i].z, 0f, points[i].x) / radius;
+                ins[i] = along * -kappa * radius;
+                outs[i] = along * kappa * radius;
+            }
+            GameObject splineObject = new GameObject(typeof(T).Name + radius);
+            splineObject.transform.SetParent(track.transform, false);
+            T spline = splineObject.AddComponent<T>();
+            CubicSpline curve = new CubicSpline(points, ins, outs, true);
+            SetSerializedField(spline, "m_highPrecisionSpline", curve);
+            SetSerializedField(spline, "m_fastSpline", new LinearSpline(curve, 40));
+            return spline;
+        }
+
+        /// <summary>
+        /// The assets of one vehicle: its properties, set-up, model, sound bank and default
+        /// customisation, and the physical vehicle prefab that the resources hold.
+        /// </summary>
+        internal static List<ScriptableObject> BuildVehicle(GameObject prefabs, out GDVehicle gameplayAsset)
+        {
+            VehicleProperties buggy = ScriptableObject.CreateInstance<VehicleProperties>();
+            buggy.name = "Buggy";
+            SetSerializedField(buggy, "m_availableInMaster", true);
+            SetSerializedField(buggy.DefaultModel, "m_referenceName", "Buggy_Model");
+            VehicleSetup setup = ScriptableObject.CreateInstance<VehicleSetup>();
+            VehicleHandlingAsset handling = TestGame.Asset<VehicleHandlingAsset>("BuggyHandling");
+            FillDesignValues(handling);
+            // Engines, for racing and battle, that drive the wheels up to a top speed, and the
+            // weight that brings the game's gravity to the earth's.
+            foreach (VehicleHandlingAsset.engineClass engine in new[] { handling.raceEngine, handling.battleEngine })
+            {
+                engine.maxRPM = 6000f;
+                engine.gearing = 3f;
+                engine.wheelRadius = 0.35f;
+            }
+            handling.raceHandling.ExtraGravity = 100f;
+            handling.battleHandling.ExtraGravity = 100f;
+            SetSerializedField(setup, "m_handling", handling);
+            gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
+            SetSerializedField(gameplayAsset, "m_statusSetup", ScriptableObject.CreateInstance<GDStatusSetup>());
+            SetSerializedField(gameplayAsset, "m_health", ScriptableObject.CreateInstance<GDHealth>());
+            SetSerializedField(setup, "m_vehicleGameplay", gameplayAsset);
+            Resources.Add("Vehicles/Buggy/Buggy_Setup", setup);
+            VehicleModel model = ScriptableObject.CreateInstance<VehicleModel>();
+            // A body two wide, one high and four long.
+            Mesh collision = new Mesh();
+            collision.vertices = new[] { new Vector3(-1f, 0f, -2f), new Vector3(1f, 1f, 2f), new Vector3(1f, 0f, -2f) };
+            collision.triangles = new[] { 0, 1, 2 };
+            SetSerializedField(model, "m_collisionMesh", collision);
+            SetSerializedField(model, "m_prefab", NewPrefab("BuggyModel", prefabs));
+            GDVehicleAudio audio = ScriptableObject.CreateInstance<GDVehicleAudio>();
+            SetSerializedField(audio, "m_bankName", new Engine.Audio.BankId("Buggy"));
+            SetSerializedField(model, "m_vehicleAudio", audio);
+            Resources.Add("Vehicles/Buggy/Buggy_Model", model);
+
+            GameObject physical = NewPrefab("PhysicalVehicle", prefabs);
+            physical.AddComponent<Rigidbody>();
+            physical.AddComponent<GDVehicleObject>();
+            physical.AddComponent<GDVehicleAndDeployableNetworking>();
+            physical.AddComponent<MeshCollider>();
+            BoxCollider body = physical.AddComponent<BoxCollider>();
+            body.size = new Vector3(2f, 1f, 4f);
+            body.center = new Vector3(0f, 0.5f, 0f);
+            NewPrefab("Trigger", physical).AddComponent<MeshCollider>();
+            foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
+            {
+                NewPrefab(root, physical);
+            }
+            GameObject gameplay = physical.transform.Find("Gameplay").gameObject;
+            gameplay.AddComponent<GDVehicleAIComponent>();
+            gameplay.AddComponent<GDModificationComponent>();
+            gameplay.AddComponent<GDProgressComponent>();
+            gameplay.AddComponent<GDVehiclePhysicsComponent>();
+            gameplay.AddComponent<GDStatesComponent>();
+            gameplay.AddComponent<GDHealthComponent>();
+            gameplay.AddComponent<GDPhysicsComponent>();
+            gameplay.AddComponent<GDInputEffectComponent>();
+            gameplay.AddComponent<GDPostProcessScreenEffectProxyComponent>();
+            gameplay.AddComponent<GDOsdAbilityIndicator>();
+            Resources.Add("Vehicles/Common/PhysicalVehicle", physical);
+
+            List<ScriptableObject> assets = new List<ScriptableObject> { buggy };
+            foreach (UnlockDescription unlock in new UnlockDescription[] { ScriptableObject.CreateInstance<EmoteDescription>(), ScriptableObject.CreateInstance<KillMarkerDescription>(), ScriptableObject.CreateInstance<SkinDescription>(), ScriptableObject.CreateInstance<KillScreenDescription>() })
+            {
+                unlock.name = "Buggy" + unlock.GetType().Name;
+                unlock.m_vehicleReference = buggy;
+                unlock.m_unlockedByDefault = true;
+                unlock.m_valid = true;
+                unlock.m_rarityType = ERarityType.Common;
+                assets.Add(unlock);
+            }
+            SetSerializedField(assets[3], "m_model", buggy.DefaultModel);
+            return assets;
+        }
+
+        /// <summary>
+        /// The designer's values of a handling asset as the engine loads them: a value left unset
+        /// in the file is there, at zero (a graph with an empty curve).
+        /// </summary>
+        private static void FillDesignValues(object target)
+        {
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                object value = field.GetValue(target);
+                if (value == null && typeof(GVDBType).IsAssignableFrom(field.FieldType))
+                {
+                    value = RuntimeHelpers.GetUninitializedObject(field.FieldType);
+                    if (value is GVDBType_Graph)
+                    {
+                        ((GVDBType_Graph)value).m_value = new AnimationCurve();
+                    }
+                    field.SetValue(target, value);
+                }
+                else if (value != null && field.FieldType.IsClass && !(value is string) && !(value is UnityEngine.Object) && !(value is GVDBType))
+                {
+                    FillDesignValues(value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Boots the game past the store check until the frontend is up on its press start page,
+        /// with the loading screen, the frontend's player info overlay (which the game closes when it finds the lead
+        /// offline) and the assets given so far (not the vehicle's unless WithVehicle added them).
+        /// </summary>
+        public TestLevel Start()
+        {
+            Game.WithPage(typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_PlayerInfo", () => FillSerializedFields(new GameObject("OP_PlayerInfo").AddComponent<OP_PlayerInfo>(), 0));
+            // The boot and press start pages, and the loading screen between the frontend and a level.
+            WithPage<MP_Boot>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", 0);
+            WithPage<MP_PressStart>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_PressStart", 0);
+            WithPage<MP_Loading>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Persistent, "MP_Loading", 0);
+            // The game manager of this run, as the state manager keeps an earlier run's states.
+            Game.Start(() => GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend
+                && GameStateManager.Instance().GetCurrentGameState().CurrentStatus == GameState.Status.Active);
+            // A new process looks these assets up anew: the mutators when first asked, the
+            // modifications when their class first initialises.
+            SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
+            typeof(GDModificationSetup).TypeInitializer.Invoke(null, null);
+            m_started = true;
+            return this;
+        }
+
+        /// <summary>
+        /// From the frontend (booted if it isn't yet), the lead player signs in and the local
+        /// lobby's choice is launched: the mode, teams, the level of the kind they need, and NPCs
+        /// filling the lobby's seats up to the number of players. The game loads the level and
+        /// spawns the vehicles through its own states, until the level is on.
+        /// </summary>
+        public TestLevel Launch(EGameMode mode, bool teams, int players, bool hosted = false)
+        {
+            PersonaManager personaManager;
+            if (!m_started)
+            {
+                WithVehicle();
+            }
+            SetSerializedField(Game.Get<GameModeSpecificProperties>().EliminationProperties.AirStrike, "m_spawnMissileAction", s_airStrike);
+            if (hosted)
+            {
+                // The lead presses start, and the game's sign-in stops where no store client runs:
+                // it leaves the lead without the offline party, whose checks would end a hosted
+                // game that no store lobby backs.
+                Start();
+                TestGame.Press(KeyCode.Return);
+                personaManager = PersonaManager.Instance();
+            }
+            else
+            {
+                if (!m_started)
+                {
+                    Start();
+                }
+                personaManager = PersonaManager.Instance();
+                personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), GameInputModule.Instance().GetFirstValidInputProvider());
+                // The game finds the lead offline (no store client runs here) before the lobby opens.
+                RunUntil(() => UiServer.Instance().ConnectionStatus.Status == OnlineStatus.StatusType.Offline && !UiServer.Instance().IsBusy());
+            }
+            LevelLoadingContext context = LevelLoadingContext.Instance();
+            context.StartSkirmishLobby();
+            context.LobbyType = ELobbyType.Local;
+            context.GameMode = mode;
+            context.TeamsEnabled = teams;
+            context.CarSelection = ECarSelection.Random;
+            context.LevelIsRandom = false;
+            context.LevelName = teams ? c_arena : c_track;
+            context.BackFillWithAIForTotalNumPlayers(players);
+            context.SetPropertiesBasedOnLevelType(teams ? ELevelType.Arena : ELevelType.Track);
+            context.LaunchLocalContext();
+            if (hosted)
+            {
+                // The game is hosted for other machines to join as it leaves its loading, when it
+                // has loaded the level and no one has joined that it should wait for.
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingLevel && GameStateLoadingLevel.Instance().GetUpdateState() == "Fading");
+                personaManager.GameLobby.OpenLobby();
+                Multiplayer.MMNetworkManager.StartMMGameServer(teams ? ELevelType.Arena : ELevelType.Track, false);
+            }
+            RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLevel);
+            return this;
+        }
+
+        /// <summary>
+        /// An in-game page (menu or overlay system), as its scene holds it: what its inspector
+        /// sets is there, each a plain object of its own, with lists of this many rows.
+        /// </summary>
+        public TestLevel WithInGamePage<T>(Type system, string scene, int rows, Action<T> build = null) where T : UiPage
+        {
+            return WithPage(system, UiLoadingGroup.ELoadGroup.InGame, scene, rows, build);
+        }
+
+        private TestLevel WithPage<T>(Type system, UiLoadingGroup.ELoadGroup group, string scene, int rows, Action<T> build = null) where T : UiPage
+        {
+            Game.WithPage(system, group, scene, () =>
+            {
+                T page = new GameObject(scene).AddComponent<T>();
+                Wire(page, rows, 0);
+                if (build != null)
+                {
+                    build(page);
+                }
+            });
+            return this;
+        }
+
+        /// <summary>
+        /// Fills what a scene object's inspector sets: its serialized values, and each object,
+        /// component or list of them that it refers to (itself or through its serialized
+        /// classes), made under it and filled the same way.
+        /// </summary>
+        private static void Wire(Component owner, int rows, int depth)
+        {
+            FillSerializedFields(owner, 0);
+            Wire(owner, owner, rows, depth);
+        }
+
+        private static void Wire(object target, Component owner, int rows, int depth)
+        {
+            // The game's own scripts and classes; the engine's components keep what they are given.
+            for (Type type = target.GetType(); type.Assembly == typeof(GameStateLevel).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+                    {
+                        continue;
+                    }
+                    object value = field.GetValue(target);
+                    Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : ElementType(field.FieldType);
+                    if (element != null)
+                    {
+                        if (SceneObject(element))
+                        {
+                            Array array = field.FieldType.IsArray ? (Array)value : (Array)value.GetType().GetProperty("Array").GetValue(value);
+                            if (array.Length == 0 && rows > 0)
+                            {
+                                value = field.FieldType.IsArray ? Array.CreateInstance(element, rows) : Activator.CreateInstance(field.FieldType, rows);
+                                field.SetValue(target, value);
+                                array = field.FieldType.IsArray ? (Array)value : (Array)value.GetType().GetProperty("Array").GetValue(value);
+                            }
+                            for (int i = 0; i < array.Length; ++i)
+                            {
+                                if (array.GetValue(i) == null)
+                                {
+                                    array.SetValue(NewSceneObject(element, field.Name + i, owner, rows, depth), i);
+                                }
+                            }
+                        }
+                    }
+                    else if (value == null && SceneObject(field.FieldType))
+                    {
+                        field.SetValue(target, NewSceneObject(field.FieldType, field.Name, owner, rows, depth));
+                    }
+                    else if (value != null && field.FieldType.IsClass && !(value is UnityEngine.Object) && value.GetType().Assembly == typeof(GameStateLevel).Assembly && depth < 3)
+                    {
+                        Wire(value, owner, rows, depth + 1);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// An object of a page's scene under this one, with what its inspector sets, filled as a
+        /// page is (Wire).
+        /// </summary>
+        public static T Wired<T>(Component parent, string name) where T : Component
+        {
+            return (T)NewSceneObject(typeof(T), name, parent, 0, 1);
+        }
+
+        /// <summary>
+        /// An object of a page's scene under this one, with its serialized values and the
+        /// references that the test sets.
+        /// </summary>
+        public static T Child<T>(Component parent, string name) where T : Component
+        {
+            return (T)NewSceneObject(typeof(T), name, parent, 0, 3);
+        }
+
+        private static bool SceneObject(Type type)
+        {
+            return type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract);
+        }
+
+        /// <summary>The element type of an engine list (an extended or fixed array), or null.</summary>
+        private static Type ElementType(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(ExtendedArray<>) || type.GetGenericTypeDefinition() == typeof(FixedArray<>)))
+                {
+                    return type.GetGenericArguments()[0];
+                }
+            }
+            return null;
+        }
+
+        private static object NewSceneObject(Type type, string name, Component owner, int rows, int depth)
+        {
+            // An object of a page's scene is laid out on its canvas.
+            GameObject child = new GameObject(name);
+            child.AddComponent<RectTransform>();
+            child.transform.SetParent(owner.transform, false);
+            if (type == typeof(GameObject))
+            {
+                return child;
+            }
+            if (type == typeof(UiCanvas))
+            {
+                // A canvas of the page sits on the engine's canvas.
+                child.AddComponent<Canvas>();
+            }
+            Component component = child.AddComponent(type);
+            if (depth < 3)
+            {
+                Wire(component, rows, depth + 1);
+            }
+            else
+            {
+                FillSerializedFields(component, 0);
+            }
+            return component;
+        }
+
+        /// <summary>
+        /// Puts a vehicle on the track's racing line, this far on from the start line and facing
+        /// along it, as the physics would carry it there.
+        /// </summary>
+        public static void PlaceOnTrack(GDVehicleObject vehicle, float distance)
+        {
+            float angle = distance / c_trackRadius;
+            vehicle.transform.position = c_trackCentre + new Vector3(Mathf.Sin(angle), 0f, -Mathf.Cos(angle)) * c_trackRadius;
+            vehicle.transform.rotation = Quaternion.LookRotation(new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)));
+        }
+
+        public static void RunUntilLevelFlowIn(ELevelFlowState state)
+        {
+            RunUntil(() => LevelFlow.Instance() != null && LevelFlow.Instance().CurrentState == state);
+        }
+
+        public void Dispose()
+        {
+            // The level is left as the game leaves it, which takes its subsystems down.
+            if (GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateLevel)
+            {
+                GameStateManager.Instance().TriggerStateChange<GameStateUnloadingLevel>();
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateUnloadingLevel);
+            }
+            Game.Dispose();
+            Environment.SetEnvironmentVariable("USERPROFILE", m_machineHome);
+            if (Directory.Exists(m_home))
+            {
+                Directory.Delete(m_home, true);
+            }
+        }
+    }
+}
