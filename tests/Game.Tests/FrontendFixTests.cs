@@ -15,47 +15,23 @@ namespace Game.Tests
     [Collection("Engine")]
     public class FrontendFixTests
     {
-        private static GameObject NewChild(GameObject parent, string name)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            return child;
-        }
-
         private static UiText NewText(GameObject parent, string name)
         {
-            return NewChild(parent, name).AddComponent<UiText>();
+            return TestGame.NewChild(parent, name).AddComponent<UiText>();
         }
 
         private static UiImage NewImage(GameObject parent, string name)
         {
-            return NewChild(parent, name).AddComponent<UiImage>();
+            return TestGame.NewChild(parent, name).AddComponent<UiImage>();
         }
 
         private static UiListDescription NewList(GameObject parent, string name)
         {
-            GameObject listObject = NewChild(parent, name);
+            GameObject listObject = TestGame.NewChild(parent, name);
             listObject.AddComponent<RectTransform>();
             UiListDescription list = listObject.AddComponent<UiListDescription>();
             list.m_listEntries = new ListEntry[0];
             return list;
-        }
-
-        /// <summary>
-        /// The boot and press start pages, as their scenes hold them.
-        /// </summary>
-        private static TestGame WithStartPages(TestGame game)
-        {
-            return game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
-                {
-                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
-                    boot.m_gameVersionNumber = NewText(boot.gameObject, "Version");
-                    boot.m_serverName = NewText(boot.gameObject, "Server");
-                })
-                .WithMenuPage<MP_PressStart>("MP_PressStart", page =>
-                {
-                    page.m_objectPressStart = NewChild(page.gameObject, "PressStart");
-                });
         }
 
         /// <summary>
@@ -78,14 +54,14 @@ namespace Game.Tests
                 track.name = "TestTrack";
                 LevelPropertiesTrack trackProperties = TestGame.Asset<LevelPropertiesTrack>("TestTrack_Properties");
                 SetSerializedField(trackProperties, "m_availableInMaster", true);
-                WithStartPages(game.WithAssets(track, trackProperties))
+                game.WithAssets(track, trackProperties).WithStartPages()
                     .WithMenuPage<MP_MainMenu>("MP_MainMenu")
                     .WithMenuPage<MP_NetworkSelect>("MP_NetworkSelect")
                     .WithMenuPage<MP_LobbyTrack>("MP_LobbyTrack", page =>
                     {
-                        page.m_gameModeToggle = NewChild(page.gameObject, "GameMode").AddComponent<UiToggle>();
-                        page.m_levelToggle = NewChild(page.gameObject, "Level").AddComponent<UiToggle>();
-                        page.m_teamsIndicator = NewChild(page.gameObject, "Teams").AddComponent<TeamsIndicator>();
+                        page.m_gameModeToggle = TestGame.NewChild(page.gameObject, "GameMode").AddComponent<UiToggle>();
+                        page.m_levelToggle = TestGame.NewChild(page.gameObject, "Level").AddComponent<UiToggle>();
+                        page.m_teamsIndicator = TestGame.NewChild(page.gameObject, "Teams").AddComponent<TeamsIndicator>();
                         page.m_teamsIndicator.m_teamA = NewList(page.m_teamsIndicator.gameObject, "TeamA");
                         page.m_teamsIndicator.m_teamB = NewList(page.m_teamsIndicator.gameObject, "TeamB");
                     })
@@ -115,10 +91,10 @@ namespace Game.Tests
             UiElitePrizePanel panel = null;
             using (TestGame game = new TestGame())
             {
-                WithStartPages(game)
+                game.WithStartPages()
                     .WithMenuPage<MP_Season_Prizes>("MP_Season_Prizes", page =>
                     {
-                        panel = NewChild(page.gameObject, "Elite").AddComponent<UiElitePrizePanel>();
+                        panel = TestGame.NewChild(page.gameObject, "Elite").AddComponent<UiElitePrizePanel>();
                         panel.m_textBand = NewText(panel.gameObject, "Band");
                         panel.m_prizeLootBoxIcon = NewImage(panel.gameObject, "LootBoxIcon");
                         panel.m_prizeLootBoxText = NewText(panel.gameObject, "LootBoxText");
@@ -158,13 +134,13 @@ namespace Game.Tests
 
         private static TitleSelectEntry NewTitleRow(GameObject list, string name)
         {
-            TitleSelectEntry row = NewChild(list, name).AddComponent<TitleSelectEntry>();
+            TitleSelectEntry row = TestGame.NewChild(list, name).AddComponent<TitleSelectEntry>();
             row.m_text = NewText(row.gameObject, "Text");
             row.m_dlcText = NewText(row.gameObject, "DlcText");
-            row.m_tick = NewChild(row.gameObject, "Tick");
-            row.m_lock = NewChild(row.gameObject, "Lock");
-            row.m_newIcon = NewChild(row.gameObject, "New");
-            row.m_star = NewChild(row.gameObject, "Star");
+            row.m_tick = TestGame.NewChild(row.gameObject, "Tick");
+            row.m_lock = TestGame.NewChild(row.gameObject, "Lock");
+            row.m_newIcon = TestGame.NewChild(row.gameObject, "New");
+            row.m_star = TestGame.NewChild(row.gameObject, "Star");
             return row;
         }
 
@@ -182,14 +158,14 @@ namespace Game.Tests
             SetSerializedField(achievement, "m_unlockReward", reward);
             using (TestGame game = new TestGame())
             {
-                WithStartPages(game.WithAssets(rookie, champion, achievement))
+                game.WithAssets(rookie, champion, achievement).WithStartPages()
                     .WithMenuPage<MP_TitleSelect>("MP_TitleSelect", page =>
                     {
                         page.m_titleSelectPageList = NewList(page.gameObject, "Titles");
                         lockedRow = NewTitleRow(page.m_titleSelectPageList.gameObject, "Row1");
                         page.m_titleSelectPageList.m_listEntries = new ListEntry[] { NewTitleRow(page.m_titleSelectPageList.gameObject, "Row0"), lockedRow };
                         page.m_firstUISelectableForNavInput = page.m_titleSelectPageList;
-                        page.m_scrollbar = NewChild(page.gameObject, "Scrollbar").AddComponent<Scrollbar>();
+                        page.m_scrollbar = TestGame.NewChild(page.gameObject, "Scrollbar").AddComponent<Scrollbar>();
                         page.m_scrollbar.m_scrollbarBackground = NewImage(page.m_scrollbar.gameObject, "Background");
                         page.m_scrollbar.m_scrollbarHighlight = NewImage(page.m_scrollbar.gameObject, "Highlight");
                     })

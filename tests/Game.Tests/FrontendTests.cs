@@ -8,6 +8,7 @@ using Player;
 using Progression;
 using UI;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -25,6 +26,7 @@ namespace Game.Tests
         public void Dispose()
         {
             m_profileFolder.Dispose();
+            Steamworks.SteamAPI.StandInClient(false, false);
         }
 
         /// <summary>
@@ -97,24 +99,22 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The page method that a control's input runs, wired as the page's scene wires it.
+        /// An action calling a page's (or a popup trigger's) method, its event wired as the scene
+        /// (or the asset) wires it.
         /// </summary>
-        private static void Wire(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, Engine.UiCommon.SimpleCallback method)
+        private static UiAction_ScriptFunction ScriptFunction(UnityAction method)
         {
-            UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
-            action.Callback = method;
-            Map(page, mappings, input, action);
+            UiAction_ScriptFunction action = ScriptableObject.CreateInstance<UiAction_ScriptFunction>();
+            action.EventTrigger.AddListener(method);
+            return action;
         }
 
-        /// <summary>An action of the page, run by this input of a control (or of the page).</summary>
-        private static void Map(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, UiAction action)
+        /// <summary>
+        /// The page method that a control's input runs, wired as the page's scene wires it.
+        /// </summary>
+        private static void Wire(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, UnityAction method)
         {
-            page.PageActions.Add(action);
-            action.ActionId = page.PageActions.Count;
-            UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
-            mapping.m_inputTypeHashId = HashUtils.HashString(input);
-            mapping.m_actionHashId = action.ActionId;
-            mappings.Add(mapping);
+            TestGame.Map(page, mappings, input, ScriptFunction(method));
         }
 
         /// <summary>
@@ -138,18 +138,14 @@ namespace Game.Tests
         /// </summary>
         private static TestGame WithTitleScreen(TestGame game)
         {
+            // The store client runs, its account not logged on (the test's own call).
+            Steamworks.SteamAPI.StandInClient(true, false);
             // The ui asset's picture of a player who has none, and the title every player has.
             SetSerializedField(game.Get<UI.UiProperties>(), "m_defaultPersonaAvatar", Icon());
             Progression.PlayerTitleDescription rookie = Title("Rookie");
             rookie.m_unlockedByDefault = true;
             rookie.m_availableInBoxes = false;
-            return game.WithAssets(rookie).WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
-                {
-                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
-                    FillSerializedFields(boot, 0);
-                    BuildChildren(boot);
-                })
-                .WithMenuPage("MP_PressStart", Scene<MP_PressStart>())
+            return game.WithAssets(rookie).WithStartPages()
                 .WithMenuPage("MP_Home", Scene<MP_Home>(page =>
                 {
                     page.m_firstUISelectableForNavInput = page.m_buttonPlay;
@@ -159,15 +155,12 @@ namespace Game.Tests
 
         /// <summary>
         /// Start pressed on the keyboard at the title screen, where the game makes the lead
-        /// player, whom it returns once the home page is open. The sign-in after it finds no store
-        /// client here, and the game goes on offline, as the continue of the sign-in's error does.
+        /// player, whom it returns once the home page is open. The store client's account is not
+        /// logged on, so the sign-in fails, and the game goes on offline from its error.
         /// </summary>
         private static Persona PressStart()
         {
-            RunUntil(() => IsOpen(MP_PressStart.c_pageId));
-            TestGame.Press(KeyCode.Return);
-            UiServer.Instance().TriggerGoOffline(null, true);
-            RunUntil(() => IsOpen(MP_Home.c_pageId));
+            TestGame.PressStartOffline();
             return PersonaManager.Instance().LocalLeadPersona;
         }
 
@@ -486,7 +479,7 @@ namespace Game.Tests
                             page.m_lootBoxDescriptionArray[i] = Child<LootBoxDescriptionTwo>(page, "Prize" + i);
                             page.m_lootBoxDescriptionArray[i].m_lootId = i;
                         }
-                        Map(page, page.m_pageInputActionMappings, "B", ScriptableObject.CreateInstance<UiAction_MenuBack>());
+                        TestGame.Map(page, page.m_pageInputActionMappings, "B", ScriptableObject.CreateInstance<UiAction_MenuBack>());
                     }))
                     .Start();
                 // The lead's saved progression holds one box.
@@ -550,17 +543,15 @@ namespace Game.Tests
             page.m_option3Button.transform.localPosition = new Vector3(0.0f, -200.0f, 0.0f);
         }
 
-        /// <summary>A dialogue popup's asset, its first option running this.</summary>
-        private static PT_Dialogue Dialogue(Engine.UiCommon.SimpleCallback option1)
+        /// <summary>A dialogue popup's asset, its first option running this (by default, its own buy).</summary>
+        private static PT_Dialogue Dialogue(UnityAction option1 = null)
         {
             PT_Dialogue dialogue = TestGame.Asset<PT_Dialogue>("Dialogue");
             dialogue.PopupId = PP_DialogueSmall.c_pageId;
             dialogue.TitleText = "lng_title";
             dialogue.BodyText = "lng_body";
             dialogue.Option1Text = "lng_ok";
-            UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
-            action.Callback = option1;
-            dialogue.OnOption1Event = action;
+            dialogue.OnOption1Event = ScriptFunction(option1 ?? dialogue.OnBuyItem);
             return dialogue;
         }
 
@@ -599,9 +590,7 @@ namespace Game.Tests
                             list.m_listEntries[i] = (ListEntry)Child(typeof(MP_Garage).Assembly.GetType("UI.CustomisationItemEntry"), list, "Row" + i);
                         page.m_highlightList = list;
                         Wire(page, list.m_inputActionMappings, "A", page.OnSelectItem);
-                        PT_Dialogue buy = Dialogue(null);
-                        ((UiAction_DynamicCallback)buy.OnOption1Event).Callback = buy.OnBuyItem;
-                        page.m_popupTriggerBuyItem = buy;
+                        page.m_popupTriggerBuyItem = Dialogue();
                         outOfCoins = Dialogue(PopupSystem.OnSimpleCancel);
                         page.m_popupTriggerOutOfCoins = outOfCoins;
                     }))

@@ -18,8 +18,13 @@ namespace Game.Tests
     /// scene, player prefs that last between runs, and bodies that move by their velocities.
     /// </summary>
     [Collection("Engine")]
-    public class HostTests
+    public class HostTests : IDisposable
     {
+        public void Dispose()
+        {
+            Steamworks.SteamAPI.StandInClient(false, false);
+        }
+
         private static T NewChild<T>(Component parent, string name) where T : Component
         {
             GameObject child = new GameObject(name);
@@ -56,19 +61,14 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The frontend's way in: the boot page, in the boot group, and the press start page.</summary>
-        private static TestGame WithFrontendPages(TestGame game)
-        {
-            return game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () => WireObjects(new GameObject("MP_Boot").AddComponent<MP_Boot>(), 0))
-                .WithMenuPage<MP_PressStart>("MP_PressStart", page => WireObjects(page, 0));
-        }
-
         [Fact]
         public void Events_TheHomePagesPlayButtonWiredToItsPageMethodOpensThePlayPage()
         {
+            // The store client runs, its account not logged on (the test's own call).
+            Steamworks.SteamAPI.StandInClient(true, false);
             using (TestGame game = new TestGame())
             {
-                WithFrontendPages(game)
+                game.WithStartPages()
                     .WithMenuPage<MP_Play>("MP_Play", page => WireObjects(page, 1))
                     .WithMenuPage<MP_Home>("MP_Home", page =>
                     {
@@ -77,22 +77,11 @@ namespace Game.Tests
                         // to the page's OnPlayPressed.
                         UiAction_ScriptFunction play = ScriptableObject.CreateInstance<UiAction_ScriptFunction>();
                         play.EventTrigger.AddListener(page.OnPlayPressed);
-                        page.PageActions.Add(play);
-                        play.ActionId = page.PageActions.Count;
-                        UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
-                        mapping.m_inputTypeHashId = HashUtils.HashString("A");
-                        mapping.m_actionHashId = play.ActionId;
-                        page.m_buttonPlay.m_inputActionMappings.Add(mapping);
+                        TestGame.Map(page, page.m_buttonPlay.m_inputActionMappings, "A", play);
                         page.m_firstUISelectableForNavInput = page.m_buttonPlay;
                     })
                     .Start();
-                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId);
-                // Press start makes the keyboard's player the lead. Signing in needs the store
-                // client, which doesn't run here, so the test goes on to the home page as the
-                // press start page does once signed in.
-                TestGame.Press(KeyCode.Return);
-                MenuSystem.Instance().Forward(MP_Home.c_pageId, false);
-                RunUntil(() => MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
+                TestGame.PressStartOffline();
 
                 TestGame.Press(KeyCode.Return);
                 RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Play.c_pageId);
@@ -245,7 +234,7 @@ namespace Game.Tests
             using (TestGame game = new TestGame())
             {
                 UnityEngine.SceneManagement.SceneManager.RegisterScene("HostLevel_Art", BuildArena);
-                WithFrontendPages(game).WithAssets(LevelAssets()).Start();
+                game.WithStartPages().WithAssets(LevelAssets()).Start();
                 RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId);
                 TestGame.Press(KeyCode.Return);
 

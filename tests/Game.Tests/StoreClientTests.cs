@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
-using Engine;
 using Engine.Achievements;
 using Engine.UI;
 using Multiplayer.ControlSignals;
@@ -38,54 +37,13 @@ namespace Game.Tests
         /// A run of the game with the store client running, its account logged on or not, up to
         /// the press start page faded in, with the pages that signing in goes through.
         /// </summary>
-        private static TestGame StartAtPressStart(bool loggedOn, params ScriptableObject[] assets)
+        private static TestGame StartAtPressStart(TestGame game, bool loggedOn)
         {
             SteamAPI.StandInClient(true, loggedOn);
-            TestGame game = new TestGame();
-            game.WithAssets(assets).WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
-                {
-                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
-                    boot.m_gameVersionNumber = NewChild(boot.gameObject, "Version").AddComponent<UiText>();
-                    boot.m_serverName = NewChild(boot.gameObject, "Server").AddComponent<UiText>();
-                })
-                .WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = NewChild(page.gameObject, "PressStart"))
-                .WithMenuPage<MP_Home>("MP_Home", page =>
-                {
-                    page.m_panelSmall = NewChild(page.gameObject, "PanelSmall");
-                    page.m_panelLarge = NewChild(page.gameObject, "PanelLarge");
-                    page.m_panelDebug = NewChild(page.gameObject, "PanelDebug");
-                    page.m_buttonQuit = NewChild(page.m_panelLarge, "Quit").AddComponent<UiButton>();
-                    page.m_buttonDebug = NewChild(page.m_panelDebug, "Debug").AddComponent<UiButton>();
-                })
-                .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_PromptSmall", () =>
-                {
-                    PP_PromptSmall prompt = new GameObject("PP_PromptSmall").AddComponent<PP_PromptSmall>();
-                    prompt.m_hasInputEvents = true;
-                    prompt.m_titleText = NewChild(prompt.gameObject, "Title").AddComponent<UiText>();
-                    prompt.m_bodyText = NewChild(prompt.gameObject, "Body").AddComponent<UiText>();
-                    prompt.m_singlePrompt = NewPrompt(prompt.gameObject, "Single");
-                    prompt.m_leftPrompt = NewPrompt(prompt.gameObject, "Left");
-                    prompt.m_rightPrompt = NewPrompt(prompt.gameObject, "Right");
-                    prompt.m_spinner = NewChild(prompt.gameObject, "Spinner").AddComponent<UiImage>();
-                })
+            game.WithStartPages().WithHomePage()
                 .Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId
                     && EngineUiModule.Instance().IsUIFadeFullyOff());
             return game;
-        }
-
-        private static GameObject NewChild(GameObject parent, string name)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            return child;
-        }
-
-        private static UiSimpleButtonPrompt NewPrompt(GameObject parent, string name)
-        {
-            UiSimpleButtonPrompt prompt = NewChild(parent, name).AddComponent<UiSimpleButtonPrompt>();
-            prompt.m_text = NewChild(prompt.gameObject, "Text").AddComponent<UiText>();
-            prompt.m_icon = NewChild(prompt.gameObject, "Icon").AddComponent<UiImage>();
-            return prompt;
         }
 
         /// <summary>
@@ -94,12 +52,8 @@ namespace Game.Tests
         /// </summary>
         private static TestGame StartOffline(params ScriptableObject[] assets)
         {
-            TestGame game = StartAtPressStart(false, assets);
-            TestGame.Press(KeyCode.Return);
-            RunUntil(() => PopupSystem.Instance().IsPopupOpen() && PopupSystem.Instance().Get().State == UiPage.EState.eState_On);
-            Assert.Equal(EErrorId.FailedToConnectToPlatformNetwork, PopupSystem.Instance().Get().Data.ErrorId);
-            TestGame.Press(KeyCode.Return);
-            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
+            TestGame game = StartAtPressStart(new TestGame().WithAssets(assets), false);
+            TestGame.PressStartOffline();
             return game;
         }
 
@@ -112,27 +66,17 @@ namespace Game.Tests
         private static void InALobbyWithASecondAccount(Action<FrontendLobbyGroup, StandInAccount> job)
         {
             using (OnlineServiceServer server = new OnlineServiceServer())
+            using (TestGame game = StartAtPressStart(new TestGame().WithOnlineServer(server, new XElement("ServerValues", new XElement("Entries",
+                new XElement("ServerValue", new XElement("Name", "Config_MatchmakingTimeout_Soft"), new XElement("Value", "20"))))), true))
             {
-                server.OwnershipConfirmed = true;
-                server.Configuration = new XElement("GameConfigurationData",
-                    new XElement("CurrentEvent", new XElement("CurrentEvent", new XElement("BackgroundImageURL", "http://localhost/Event.png"))),
-                    new XElement("Playlists", new XElement("Playlists")),
-                    new XElement("ServerValues", new XElement("Entries", new XElement("ServerValue",
-                        new XElement("Name", "Config_MatchmakingTimeout_Soft"), new XElement("Value", "20")))));
-                server.Start();
-                BootConfig boot = TestGame.Asset<BootConfig>("BootConfig");
-                boot.ServerEnvionment = OnlineServices.ServerType.Localhost;
-                using (TestGame game = StartAtPressStart(true, boot))
-                {
-                    TestGame.Press(KeyCode.Return);
-                    RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
-                    FrontendLobbyGroup lobby = PersonaManager.Instance().FrontendLobby;
-                    StandInAccount second = new StandInAccount("Second");
-                    Assert.True(second.JoinLobby(new CSteamID(lobby.LobbyID)));
-                    RunUntil(() => lobby.MemberCount == 2);
-                    job(lobby, second);
-                    Assert.Empty(game.Errors);
-                }
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
+                FrontendLobbyGroup lobby = PersonaManager.Instance().FrontendLobby;
+                StandInAccount second = new StandInAccount("Second");
+                Assert.True(second.JoinLobby(new CSteamID(lobby.LobbyID)));
+                RunUntil(() => lobby.MemberCount == 2);
+                job(lobby, second);
+                Assert.Empty(game.Errors);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml.Linq;
 using Engine;
 using Engine.UI;
 using UnityEngine;
@@ -203,6 +204,119 @@ namespace Game.Tests
             }
             Application.logMessageReceived -= KeepError;
             ForgetEarlierRun();
+        }
+
+        /// <summary>
+        /// The frontend's way in, as its scenes hold it: the boot page (in the boot group), the
+        /// press start page, and the small prompt popup that signing in shows its errors on.
+        /// </summary>
+        public TestGame WithStartPages()
+        {
+            return WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+                {
+                    UI.MP_Boot boot = new GameObject("MP_Boot").AddComponent<UI.MP_Boot>();
+                    boot.m_gameVersionNumber = NewChild(boot.gameObject, "Version").AddComponent<UiText>();
+                    boot.m_serverName = NewChild(boot.gameObject, "Server").AddComponent<UiText>();
+                })
+                .WithMenuPage<UI.MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = NewChild(page.gameObject, "PressStart"))
+                .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_PromptSmall", () =>
+                {
+                    UI.PP_PromptSmall prompt = new GameObject("PP_PromptSmall").AddComponent<UI.PP_PromptSmall>();
+                    prompt.m_hasInputEvents = true;
+                    prompt.m_titleText = NewChild(prompt.gameObject, "Title").AddComponent<UiText>();
+                    prompt.m_bodyText = NewChild(prompt.gameObject, "Body").AddComponent<UiText>();
+                    prompt.m_singlePrompt = NewPrompt(prompt.gameObject, "Single");
+                    prompt.m_leftPrompt = NewPrompt(prompt.gameObject, "Left");
+                    prompt.m_rightPrompt = NewPrompt(prompt.gameObject, "Right");
+                    prompt.m_spinner = NewChild(prompt.gameObject, "Spinner").AddComponent<UiImage>();
+                });
+        }
+
+        public static GameObject NewChild(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        private static UI.UiSimpleButtonPrompt NewPrompt(GameObject parent, string name)
+        {
+            UI.UiSimpleButtonPrompt prompt = NewChild(parent, name).AddComponent<UI.UiSimpleButtonPrompt>();
+            prompt.m_text = NewChild(prompt.gameObject, "Text").AddComponent<UiText>();
+            prompt.m_icon = NewChild(prompt.gameObject, "Icon").AddComponent<UiImage>();
+            return prompt;
+        }
+
+        /// <summary>
+        /// At the press start page faded in, presses start with the store client running and its
+        /// account not logged on (the test's own call, before the run starts), and goes on offline
+        /// from the error that raises (Continue, Return), to the home page.
+        /// </summary>
+        public static void PressStartOffline()
+        {
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_PressStart.c_pageId && EngineUiModule.Instance().IsUIFadeFullyOff());
+            Press(KeyCode.Return);
+            RunUntil(() => PopupSystem.Instance().IsPopupOpen() && PopupSystem.Instance().Get().State == UiPage.EState.eState_On);
+            Assert.Equal(EErrorId.FailedToConnectToPlatformNetwork, PopupSystem.Instance().Get().Data.ErrorId);
+            Press(KeyCode.Return);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == UI.MP_Home.c_pageId && MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
+        }
+
+        /// <summary>
+        /// An action of the page, run by this input of a control's (or the page's) mappings, as
+        /// the page's scene wires it.
+        /// </summary>
+        public static void Map(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, UiAction action)
+        {
+            page.PageActions.Add(action);
+            action.ActionId = page.PageActions.Count;
+            UiInput.UiInputToActionMapping mapping = new UiInput.UiInputToActionMapping();
+            mapping.m_inputTypeHashId = HashUtils.HashString(input);
+            mapping.m_actionHashId = action.ActionId;
+            mappings.Add(mapping);
+        }
+
+        /// <summary>
+        /// The online services server on this machine, started, where the boot config asset sends
+        /// the game (the code's Localhost server): it confirms ownership (the test's own call) and
+        /// hands out at login the game configuration, the current event, no playlists and no
+        /// server values, or the parts given in their place.
+        /// </summary>
+        public TestGame WithOnlineServer(OnlineServer.OnlineServiceServer server, params XElement[] configuration)
+        {
+            XElement data = new XElement("GameConfigurationData",
+                new XElement("CurrentEvent", new XElement("CurrentEvent", new XElement("BackgroundImageURL", "http://localhost/Event.png"))),
+                new XElement("Playlists", new XElement("Playlists")),
+                new XElement("ServerValues", new XElement("Entries")));
+            foreach (XElement part in configuration)
+            {
+                data.Elements(part.Name).Remove();
+                data.Add(part);
+            }
+            server.OwnershipConfirmed = true;
+            server.Configuration = data;
+            server.Start();
+            BootConfig boot = Asset<BootConfig>("BootConfig");
+            boot.ServerEnvionment = OnlineServices.ServerType.Localhost;
+            return WithAssets(boot);
+        }
+
+        /// <summary>
+        /// The home page, as its scene holds it: its panels and the buttons that it sets itself;
+        /// then what the test adds.
+        /// </summary>
+        public TestGame WithHomePage(Action<UI.MP_Home> build = null)
+        {
+            return WithMenuPage<UI.MP_Home>("MP_Home", page =>
+            {
+                page.m_panelSmall = NewChild(page.gameObject, "PanelSmall");
+                page.m_panelLarge = NewChild(page.gameObject, "PanelLarge");
+                page.m_panelDebug = NewChild(page.gameObject, "PanelDebug");
+                page.m_buttonQuit = NewChild(page.m_panelLarge, "Quit").AddComponent<UiButton>();
+                page.m_buttonDebug = NewChild(page.m_panelDebug, "Debug").AddComponent<UiButton>();
+                if (build != null)
+                    build(page);
+            });
         }
     }
 }
