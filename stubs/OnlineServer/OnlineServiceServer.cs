@@ -3,8 +3,9 @@
 // code's own Localhost server type: an HTTP server on this machine that reads the XML requests
 // the game posts and answers with XML built from them and from what it keeps (the accounts and
 // their points, the groups waiting for a match, the registered games, the configuration it was
-// given). The platform login checks that the player owns the game: like every licence check, it
-// is refused here, unless a test's own call sets OwnershipConfirmed.
+// given). The platform login takes the account from the platform's token (the store client
+// stand-in's ticket holds the account's id) and checks that the player owns the game: like every
+// licence check, it is refused here, unless a test's own call sets OwnershipConfirmed.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -259,6 +260,7 @@ namespace OnlineServer
             {
                 throw new RefusedException(403, "InvalidLoginCredentials");
             }
+            platformToken = PlatformId(platformToken);
 
             Account account = m_accounts.Values.FirstOrDefault(a => a.PlatformToken == platformToken);
             if (account == null)
@@ -276,6 +278,22 @@ namespace OnlineServer
                 new XElement("SessionToken", account.SessionToken),
                 new XElement(Configuration),
                 new XElement("ServerTime", DateTime.UtcNow.ToString(c_dateFormat, CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
+        /// The platform's id of the account that a login token stands for, as the platform answers
+        /// the server's check of the token: the store client stand-in's ticket (the account id's
+        /// eight bytes in hex, least first, with the game's "^^^^true" after it) holds the id; any
+        /// other token stands for an account of its own.
+        /// </summary>
+        private static string PlatformId(string platformToken)
+        {
+            const string c_ticketEnd = "^^^^true";
+            if (platformToken.Length != 16 + c_ticketEnd.Length || !platformToken.EndsWith(c_ticketEnd, StringComparison.Ordinal))
+            {
+                return platformToken;
+            }
+            return BitConverter.ToUInt64(Convert.FromHexString(platformToken.Substring(0, 16)), 0).ToString(CultureInfo.InvariantCulture);
         }
 
         private XElement UpdateAccountTitle(XElement request)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Xml.Linq;
 using Engine;
 using Engine.UI;
 using Gameplay;
@@ -136,10 +137,10 @@ namespace Game.Tests
         /// <summary>
         /// The boot page, the title screen and the home page (its play button first).
         /// </summary>
-        private static TestGame WithTitleScreen(TestGame game)
+        private static TestGame WithTitleScreen(TestGame game, bool loggedOn = false)
         {
-            // The store client runs, its account not logged on (the test's own call).
-            Steamworks.SteamAPI.StandInClient(true, false);
+            // The store client runs, its account logged on or not (the test's own call).
+            Steamworks.SteamAPI.StandInClient(true, loggedOn);
             // The ui asset's picture of a player who has none, and the title every player has.
             SetSerializedField(game.Get<UI.UiProperties>(), "m_defaultPersonaAvatar", Icon());
             Progression.PlayerTitleDescription rookie = Title("Rookie");
@@ -162,6 +163,17 @@ namespace Game.Tests
         {
             TestGame.PressStartOffline();
             return PersonaManager.Instance().LocalLeadPersona;
+        }
+
+        /// <summary>
+        /// Start pressed at the title screen with the store client's account logged on: the game
+        /// signs in to the online services, then opens the home page.
+        /// </summary>
+        private static void SignIn()
+        {
+            RunUntil(() => IsOpen(MP_PressStart.c_pageId));
+            TestGame.Press(KeyCode.Return);
+            RunUntil(() => IsOpen(MP_Home.c_pageId));
         }
 
         /// <summary>The page, open.</summary>
@@ -635,21 +647,38 @@ namespace Game.Tests
         }
     
         /// <summary>
-        /// An account of the online services logged in, with these points: the lead's from this
-        /// machine, another player's as their own machine would. The last one logged in is this
-        /// machine's session.
+        /// Points of this machine's session, from the games it played.
+        /// </summary>
+        private static void AddPoints(int points)
+        {
+            bool done = false;
+            OnlineServices.Contracts.AddPointsParams add = new OnlineServices.Contracts.AddPointsParams();
+            add.SessionToken = OnlineServices.Account.SessionToken;
+            add.Points = points;
+            OnlineServices.GameProgression.AddPoints(add, (bool ok, string error, OnlineServices.Contracts.AddPointsResult result) => done = ok);
+            RunUntil(() => done);
+        }
+
+        /// <summary>
+        /// Another player's account of the online services logged in, as their own machine would,
+        /// with these points.
         /// </summary>
         private static void LogIn(string platformToken, string name, int points)
         {
             bool done = false;
             OnlineServices.Account.Login(OnlineServices.Contracts.AccountPlatformType.Steam, platformToken, name, "lng_title_Rookie", 0, (bool ok, string error, OnlineServices.Contracts.LoginDetails details) => done = ok);
             RunUntil(() => done);
-            done = false;
-            OnlineServices.Contracts.AddPointsParams add = new OnlineServices.Contracts.AddPointsParams();
-            add.SessionToken = OnlineServices.Account.SessionToken;
-            add.Points = points;
-            OnlineServices.GameProgression.AddPoints(add, (bool ok, string error, OnlineServices.Contracts.AddPointsResult result) => done = ok);
-            RunUntil(() => done);
+            AddPoints(points);
+        }
+
+        /// <summary>
+        /// A division band of the login's configuration: the points it starts at, those below
+        /// which a player drops out of it, and the prize for reaching it.
+        /// </summary>
+        private static XElement Band(int minPoints, int relegationMinPoints, string promotionPrizeCode)
+        {
+            return new XElement("DivisionBandEntry", new XElement("MinPoints", minPoints), new XElement("RelegationMinPoints", relegationMinPoints),
+                new XElement("PromotionPrizeCode", promotionPrizeCode));
         }
 
         /// <summary>A rankings page's scene: its two lists of rows and the player's own pill.</summary>
@@ -669,34 +698,48 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Rankings_TheElitePlayersAndTheFriendsComeFromTheOnlineServicesWithTheLeadAtItsPlace()
+        public void Rankings_YourRankShowsTheNextDivisionsPrizeAndTheElitePlayersAndTheFriendsComeFromTheOnlineServicesWithTheLeadAtItsPlace()
         {
             PrestigeProperties prestiges = TestGame.Asset<PrestigeProperties>("Prestiges");
             SetSerializedField(prestiges, "m_prestiges", new PrestigeElementArray(1));
             prestiges.Prestiges[0] = new PrestigeElement();
             using (OnlineServer.OnlineServiceServer server = new OnlineServer.OnlineServiceServer())
-            using (TestGame game = WithTitleScreen(new TestGame()))
+            using (TestGame game = WithTitleScreen(new TestGame(), true))
             {
-                game.WithAssets(Divisions(3), prestiges)
+                // The online services on this machine hand out three division bands at login:
+                // reaching the second gives three boxes.
+                game.WithOnlineServer(server, new XElement("DivisionBands", new XElement("Entries", Band(0, 0, ""), Band(1000, 500, "Boxes:3"), Band(5000, 4000, "Boxes:10"))))
+                    .WithAssets(Divisions(3), prestiges)
+                    .WithMenuPage("MP_Rankings_Your_Rank", Scene<MP_Rankings_Your_Rank>(page =>
+                    {
+                        page.m_previousDivisionPill = new GameObjectArray(1);
+                        page.m_previousDivisionPill[0] = Child<RectTransform>(page, "PreviousPill").gameObject;
+                        page.m_nextDivisionPill = new GameObjectArray(1);
+                        page.m_nextDivisionPill[0] = Child<RectTransform>(page, "NextPill").gameObject;
+                    }))
                     .WithMenuPage("MP_Rankings_Elite_Players", Scene<MP_Rankings_Elite_Players>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
                     .WithMenuPage("MP_Rankings_Friends", Scene<MP_Rankings_Friends>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
                     .Start();
-                Persona lead = PressStart();
-
-                // The online services on this machine (the code's Localhost server), which know
-                // two other players; then the lead logs in, as its sign-in would.
-                server.OwnershipConfirmed = true;
-                server.Start();
+                // They know two other players; then the lead signs in with start, and has points.
                 OnlineServices.ServiceCaller.InitialiseServerEnvironment(OnlineServices.ServerType.Localhost);
                 LogIn("76561190000000011", "Ann", 300);
                 LogIn("76561190000000012", "Bob", 100);
-                LogIn(lead.PlatformID.Value, "Lead", 200);
+                SignIn();
+                AddPoints(200);
+                string lead = Steamworks.SteamFriends.GetPersonaName();
+
+                // Your rank, in the first division: no division before it, the next one's prize.
+                MP_Rankings_Your_Rank yourRank = Open<MP_Rankings_Your_Rank>(MP_Rankings_Your_Rank.c_pageId);
+                Assert.True(yourRank.m_previousBlankPanel.activeSelf);
+                Assert.Equal("3", yourRank.m_nextDivisionLootboaxPrizeValue.text);
+                Assert.True(yourRank.m_nextDivisionLootboaxPrizeValue.gameObject.activeSelf);
+                Assert.False(yourRank.m_nextDivisionTitlePrizeValue.gameObject.activeSelf);
 
                 // The elite: every account by points, the lead's row current.
                 MP_Rankings_Elite_Players elite = Open<MP_Rankings_Elite_Players>(MP_Rankings_Elite_Players.c_pageId);
                 RunUntil(() => !elite.m_spinner.activeSelf);
                 Assert.True(elite.m_leaderboardAParent.activeSelf);
-                Assert.Equal(new[] { "Ann", "Lead", "Bob" }, Rows(elite.m_leaderboardPillsA, row => row.m_nameText));
+                Assert.Equal(new[] { "Ann", lead, "Bob" }, Rows(elite.m_leaderboardPillsA, row => row.m_nameText));
                 Assert.Equal(new[] { "1", "2", "3" }, Rows(elite.m_leaderboardPillsA, row => row.m_positionValue));
                 Assert.Equal(new[] { "300", "200", "100" }, Rows(elite.m_leaderboardPillsA, row => row.m_pointsValue));
                 Assert.Equal(1, elite.m_leaderboardPillsA.GetListInstance().CurrentIndex);
@@ -705,7 +748,43 @@ namespace Game.Tests
                 MP_Rankings_Friends friends = Open<MP_Rankings_Friends>(MP_Rankings_Friends.c_pageId);
                 RunUntil(() => !friends.m_spinner.activeSelf);
                 Assert.True(friends.m_leaderboardAParent.activeSelf);
-                Assert.Equal(new[] { "Lead", "", "" }, Rows(friends.m_leaderboardPillsA, row => row.m_nameText));
+                Assert.Equal(new[] { lead, "", "" }, Rows(friends.m_leaderboardPillsA, row => row.m_nameText));
+                Assert.Empty(game.Errors);
+            }
+        }
+
+        [Fact]
+        public void SeasonPrizes_EachDivisionPanelShowsThePrizeThatTheLoginsConfigurationGivesItsDivision()
+        {
+            UiSeasonPrizePanel[] panels = new UiSeasonPrizePanel[2];
+            using (OnlineServer.OnlineServiceServer server = new OnlineServer.OnlineServiceServer())
+            using (TestGame game = WithTitleScreen(new TestGame(), true))
+            {
+                // The first division's prize is two boxes, the second's the champion's title.
+                game.WithOnlineServer(server, new XElement("DivisionBands", new XElement("Entries", Band(0, 0, ""), Band(1500, 1000, ""))),
+                        new XElement("DivisionPrizes", new XElement("Entries", new XElement("DivisionPrizeEntry", new XElement("PrizeCode", "Boxes:2")),
+                            new XElement("DivisionPrizeEntry", new XElement("PrizeCode", "Unlock:Champion")))))
+                    .WithAssets(Divisions(2), Title("Champion"))
+                    .WithMenuPage("MP_Season_Prizes", Scene<MP_Season_Prizes>(page =>
+                    {
+                        for (int i = 0; i < panels.Length; ++i)
+                        {
+                            panels[i] = Child<UiSeasonPrizePanel>(page, "Division" + i);
+                            panels[i].m_divisionId = i;
+                        }
+                        page.m_seasonPrizePanels.Array = panels;
+                    }))
+                    .Start();
+                SignIn();
+
+                Open<MP_Season_Prizes>(MP_Season_Prizes.c_pageId);
+                Assert.Equal("2", panels[0].m_prizeLootBoxText.rawText);
+                Assert.True(panels[0].m_prizeLootBoxIcon.gameObject.activeSelf);
+                Assert.False(panels[0].m_prizeTitleText.gameObject.activeSelf);
+                Assert.Equal("1 500", panels[1].m_pointsText.rawText);
+                Assert.Equal("lng_title_Champion", panels[1].m_prizeTitleText.rawText);
+                Assert.True(panels[1].m_prizeTitleIcon.gameObject.activeSelf);
+                Assert.False(panels[1].m_prizeLootBoxText.gameObject.activeSelf);
                 Assert.Empty(game.Errors);
             }
         }
