@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Engine;
 using Engine.UI;
 using Player;
+using Steamworks;
 using UI;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -20,9 +21,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class SettingsTests : IDisposable
     {
-        private static readonly int c_backAction = HashUtils.HashString("Back");
-        private static readonly int c_selectAction = HashUtils.HashString("Select");
-
         private readonly string m_previousUserProfile = Environment.GetEnvironmentVariable("USERPROFILE");
         private readonly string m_userProfile = Path.Combine(Path.GetTempPath(), "SettingsTests-" + Guid.NewGuid().ToString("N"));
 
@@ -46,6 +44,7 @@ namespace Game.Tests
             // The loading screens' shared clock, which a new process starts at zero, as the
             // others' runs expect.
             SetStaticField(typeof(GameStateCommon), "s_loadingTimer", 0f);
+            SteamAPI.StandInClient(false, false);
             Environment.SetEnvironmentVariable("USERPROFILE", m_previousUserProfile);
             if (Directory.Exists(m_userProfile))
                 Directory.Delete(m_userProfile, true);
@@ -68,23 +67,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A page action, run by an input of the page's (or a button's) mappings.
+        /// An action calling a page's or popup trigger's method, its event wired as the scene (or
+        /// the asset) wires it.
         /// </summary>
-        private static void AddAction(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, UiAction action, int actionId)
+        private static UiAction_ScriptFunction ScriptFunction(UnityAction method)
         {
-            action.ActionId = actionId;
-            ((List<UiAction>)typeof(UiPage).GetField("m_pageActions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).Add(action);
-            mappings.Add(new UiInput.UiInputToActionMapping { m_inputTypeHashId = HashUtils.HashString(input), m_actionHashId = actionId });
-        }
-
-        /// <summary>
-        /// An action calling a page's or popup trigger's method, as the scene's event action would
-        /// (its listeners are wired in the scene file, which is not here).
-        /// </summary>
-        private static UiAction_DynamicCallback Callback(Engine.UiCommon.SimpleCallback callback)
-        {
-            UiAction_DynamicCallback action = ScriptableObject.CreateInstance<UiAction_DynamicCallback>();
-            action.Callback = callback;
+            UiAction_ScriptFunction action = ScriptableObject.CreateInstance<UiAction_ScriptFunction>();
+            action.EventTrigger.AddListener(method);
             return action;
         }
 
@@ -98,7 +87,7 @@ namespace Game.Tests
                 rows[i].transform.SetParent(list.transform, false);
             list.m_listEntries = rows;
             page.m_firstUISelectableForNavInput = list;
-            AddAction(page, page.m_pageInputActionMappings, "B", ScriptableObject.CreateInstance<UiAction_MenuBack>(), c_backAction);
+            TestGame.Map(page, page.m_pageInputActionMappings, "B", ScriptableObject.CreateInstance<UiAction_MenuBack>());
             return list;
         }
 
@@ -153,20 +142,32 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The boot and press start pages, and the video settings changed popup (keep, revert) on
+        /// A button that the page's input can select, animated by its own animator.
+        /// </summary>
+        private static UiButton Button(Component parent, string name, float x = 0f)
+        {
+            UiButton button = Child<UiButton>(parent, name, x);
+            button.gameObject.AddComponent<Animator>();
+            SetSerializedField(button, "m_Transition", UiSelectable.Transition.Animation);
+            return button;
+        }
+
+        /// <summary>
+        /// The boot and press start pages, the home page, whose settings button (first selected)
+        /// opens the video settings page, and the video settings changed popup (keep, revert) on
         /// a dialogue popup page whose option buttons sit side by side.
         /// </summary>
         private static TestGame WithFrontend(TestGame game)
         {
-            return game
-                .WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", () =>
+            return game.WithStartPages()
+                .WithHomePage(page =>
                 {
-                    MP_Boot boot = new GameObject("MP_Boot").AddComponent<MP_Boot>();
-                    FillSerializedFields(boot, 0);
-                    boot.m_gameVersionNumber = Child<UiText>(boot, "Version");
-                    boot.m_serverName = Child<UiText>(boot, "Server");
+                    page.m_buttonSettings = Button(page.m_panelLarge.transform, "Settings");
+                    UiAction_MenuForward settings = ScriptableObject.CreateInstance<UiAction_MenuForward>();
+                    settings.TargetPageId = MP_Settings_Video.c_pageId;
+                    TestGame.Map(page, page.m_buttonSettings.m_inputActionMappings, "A", settings);
+                    page.m_firstUISelectableForNavInput = page.m_buttonSettings;
                 })
-                .WithMenuPage<MP_PressStart>("MP_PressStart", page => page.m_objectPressStart = Child(page, "PressStart"))
                 .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
                 {
                     PP_DialogueSmall popup = new GameObject("PP_DialogueSmall").AddComponent<PP_DialogueSmall>();
@@ -177,10 +178,8 @@ namespace Game.Tests
                     UiButton[] buttons = new UiButton[3];
                     for (int i = 0; i < 3; ++i)
                     {
-                        buttons[i] = Child<UiButton>(popup, "Option" + i, i * 100f);
-                        buttons[i].gameObject.AddComponent<Animator>();
-                        SetSerializedField(buttons[i], "m_Transition", UiSelectable.Transition.Animation);
-                        AddAction(popup, new List<UiInput.UiInputToActionMapping>(), "A", ScriptableObject.CreateInstance<UiAction_DynamicCallback>(), i + 1);
+                        buttons[i] = Button(popup, "Option" + i, i * 100f);
+                        TestGame.Map(popup, new List<UiInput.UiInputToActionMapping>(), "A", ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
                     }
                     popup.m_option1Button = buttons[0];
                     popup.m_option2Button = buttons[1];
@@ -198,22 +197,23 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Boots the game to press start, where Return signs the lead player in (no further here,
-        /// as no store client runs).
+        /// Boots the game to press start, where Return signs the lead player in; the store
+        /// client's account is not logged on (the test's own call), so the game goes on offline,
+        /// to the home page.
         /// </summary>
         private static void StartSignedIn(TestGame game)
         {
+            SteamAPI.StandInClient(true, false);
             WithFrontend(game).Start();
             RunUntilOn(MP_PressStart.c_pageId);
             SetSerializedField(PopupSystem.Instance(), "m_videoSettingsChangedTrigger", VideoSettingsChangedPopup());
-            TestGame.Press(KeyCode.Return);
-            RunUntil(() => PersonaManager.Instance().LocalLeadPersona != null && PersonaManager.Instance().LocalLeadPersona.CloudLoaded);
+            TestGame.PressStartOffline();
+            RunUntil(() => PersonaManager.Instance().LocalLeadPersona.CloudLoaded);
         }
 
         /// <summary>
-        /// Opens the page as its button's forward action does: the home page, which holds the
-        /// video settings button, is past signing in, and the pause menu, which holds the others,
-        /// in a level.
+        /// Opens the page as its button's forward action does: the pause menu, which holds the
+        /// audio and controls buttons, is in a level, which these tests do not load yet.
         /// </summary>
         private static void Open(int pageId)
         {
@@ -230,8 +230,8 @@ namespace Game.Tests
             dialogue.PopupId = PP_DialogueSmall.c_pageId;
             dialogue.Option1Text = "lng_keep";
             dialogue.Option2Text = "lng_revert";
-            dialogue.OnOption1Event = Callback(dialogue.OnActionOne);
-            dialogue.OnOption2Event = Callback(dialogue.OnActionTwo);
+            dialogue.OnOption1Event = ScriptFunction(dialogue.OnActionOne);
+            dialogue.OnOption2Event = ScriptFunction(dialogue.OnActionTwo);
             return dialogue;
         }
 
@@ -247,7 +247,8 @@ namespace Game.Tests
         private static DAOConfig OpenVideoPage(TestGame game)
         {
             StartSignedIn(game.WithAssets(VideoSettings()).WithMenuPage<MP_Settings_Video>("MP_Settings_Video", BuildSettingsPage));
-            Open(MP_Settings_Video.c_pageId);
+            TestGame.Press(KeyCode.Return);
+            RunUntilOn(MP_Settings_Video.c_pageId);
             return ConfigContext.Instance().GetDAO();
         }
 
@@ -271,7 +272,7 @@ namespace Game.Tests
                 Assert.True(PopupSystem.Instance().IsPopupOpen());
                 Assert.Equal(MP_Settings_Video.c_pageId, MenuSystem.Instance().GetCurrentPageId());
                 TestGame.Press(KeyCode.Return);
-                RunUntilOn(MP_PressStart.c_pageId);
+                RunUntilOn(MP_Home.c_pageId);
                 Assert.Empty(game.Errors);
             }
 
@@ -305,7 +306,7 @@ namespace Game.Tests
                 TestGame.Press(KeyCode.Escape);
                 TestGame.Press(KeyCode.RightArrow);
                 TestGame.Press(KeyCode.Return);
-                RunUntilOn(MP_PressStart.c_pageId);
+                RunUntilOn(MP_Home.c_pageId);
 
                 Assert.Equal(5, config.BrightnessID);
                 Assert.Equal(1.0f, Engine.Graphics.PostProcessEffect_TonemappingColourGrading.s_brightnessmultiplier);
@@ -339,7 +340,7 @@ namespace Game.Tests
                 Assert.Equal(0.8f, options.SfxVolume);
 
                 TestGame.Press(KeyCode.Escape);
-                RunUntilOn(MP_PressStart.c_pageId);
+                RunUntilOn(MP_Home.c_pageId);
                 Assert.Empty(game.Errors);
             }
 
@@ -377,7 +378,7 @@ namespace Game.Tests
                 Assert.Equal(1, ((SettingsItemEntry)page.m_list.ListEntries[1]).m_toggle.CurrentIndex);
 
                 TestGame.Press(KeyCode.Escape);
-                RunUntilOn(MP_PressStart.c_pageId);
+                RunUntilOn(MP_Home.c_pageId);
                 Assert.Empty(game.Errors);
             }
 
@@ -412,11 +413,13 @@ namespace Game.Tests
                     rows[i].m_textKey = Child<UiText>(rows[i], "Key");
                 }
                 page.m_list = AddList(page, rows);
-                AddAction(page, page.m_pageInputActionMappings, "A", Callback(page.OnSelectedItem), c_selectAction);
+                TestGame.Map(page, page.m_pageInputActionMappings, "A", ScriptFunction(page.OnSelectedItem));
             }))
             {
                 StartSignedIn(game);
                 Open(MP_Settings_Controls_Keybinds.c_pageId);
+                // The rows take their entries at the page's next update.
+                EngineLoop.RunFrame();
                 KeyBindingItemEntry accelerate = (KeyBindingItemEntry)((MP_Settings_Controls_Keybinds)MenuSystem.Instance().GetCurrentPage()).m_list.ListEntries[0];
                 KeyboardWin keyboard = (KeyboardWin)GameInputModule.Instance().GetFirstInputOfType(GameInputModule.eDeviceType.Keyboard);
                 DAOPlayerOptions options = PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerOptions>();
@@ -432,7 +435,7 @@ namespace Game.Tests
                 Assert.Equal(MP_Settings_Controls_Keybinds.c_pageId, MenuSystem.Instance().GetCurrentPageId());
 
                 TestGame.Press(KeyCode.Escape);
-                RunUntilOn(MP_PressStart.c_pageId);
+                RunUntilOn(MP_Home.c_pageId);
                 Assert.Empty(game.Errors);
             }
 
