@@ -413,8 +413,26 @@ namespace Game.Tests
         [InlineData(EGameMode.Bounty)]
         public void TheTeamAheadRanksFirst(EGameMode mode)
         {
-            // A kill needs the other team's vehicle; the objective modes score without one (and
-            // an NPC of capture the flag would look for flags, which this level does not hold).
+            // A kill needs the other team's vehicle; the objective modes score without one. The
+            // NPCs that fill the local lobby look for the flags in capture the flag: the level's
+            // layer for the mode holds one a team.
+            if (mode == EGameMode.CaptureTheFlag)
+            {
+                m_level.WithDesignLayer(s_gameModes.CaptureTheFlagProperties, Engine.LevelLayer.CaptureTheFlag, () =>
+                {
+                    foreach (TeamManager.TeamID team in new[] { TeamManager.TeamID.TeamA, TeamManager.TeamID.TeamB })
+                    {
+                        GameObject flagObject = new GameObject("Flag" + team);
+                        flagObject.SetActive(false);
+                        GDContraptionObjectiveFlag flag = flagObject.AddComponent<GDContraptionObjectiveFlag>();
+                        FillSerializedFields(flag, 0);
+                        SetSerializedField(flag, "m_teamId", team);
+                        SetSerializedField(flag, "m_enemyModel", TestLevel.NewPrefab("EnemyModel", flagObject));
+                        SetSerializedField(flag, "m_friendlyModel", TestLevel.NewPrefab("FriendlyModel", flagObject));
+                        flagObject.SetActive(true);
+                    }
+                });
+            }
             StartLocalGame(mode, true, mode == EGameMode.TeamDeathmatch ? 2 : 1);
             RunUntilLevelFlowIn(ELevelFlowState.Playing);
             LevelFlow flow = LevelFlow.Instance();
@@ -460,24 +478,24 @@ namespace Game.Tests
         [Fact]
         public void InALocalDeathmatchWreckingOnesOwnVehicleCostsAPoint()
         {
-            StartLocalGame(EGameMode.LocalDeathmatch, true, 2);
-            // The level's starting grid for this mode, and the mode's settings as its asset holds
-            // them.
+            // The mode's settings as its asset holds them, and its starting grid in the level's
+            // layer for this mode.
             FillSerializedFields(s_gameModes.LocalDeathmatchProperties, 0);
-            GameObject grid = new GameObject("LocalDeathmatchGrid");
-            grid.SetActive(false);
-            VehicleSpawnGroupLocalDeathmatch group = grid.AddComponent<VehicleSpawnGroupLocalDeathmatch>();
-            SetSerializedField(group, "m_startingGrid", true);
-            VehicleSpawnPoint[] points = new VehicleSpawnPoint[4];
-            for (int i = 0; i < points.Length; ++i)
+            m_level.WithDesignLayer(s_gameModes.LocalDeathmatchProperties, Engine.LevelLayer.LocalDeathmatch, () =>
             {
-                GameObject point = new GameObject("Spawn" + i);
-                point.transform.SetParent(grid.transform, false);
-                point.transform.localPosition = new Vector3(i * 10f, 0f, 0f);
-                points[i] = point.AddComponent<VehicleSpawnPoint>();
-            }
-            SetSerializedField(group, "m_spawnPoints", points);
-            grid.SetActive(true);
+                VehicleSpawnGroupLocalDeathmatch group = new GameObject("LocalDeathmatchGrid").AddComponent<VehicleSpawnGroupLocalDeathmatch>();
+                SetSerializedField(group, "m_startingGrid", true);
+                VehicleSpawnPoint[] points = new VehicleSpawnPoint[4];
+                for (int i = 0; i < points.Length; ++i)
+                {
+                    GameObject point = new GameObject("Spawn" + i);
+                    point.transform.SetParent(group.transform, false);
+                    point.transform.localPosition = new Vector3(i * 10f, 0f, 0f);
+                    points[i] = point.AddComponent<VehicleSpawnPoint>();
+                }
+                SetSerializedField(group, "m_spawnPoints", points);
+            });
+            StartLocalGame(EGameMode.LocalDeathmatch, true, 2);
             RunUntilLevelFlowIn(ELevelFlowState.Playing);
             LevelFlow flow = LevelFlow.Instance();
             GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;

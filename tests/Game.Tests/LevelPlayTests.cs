@@ -445,7 +445,8 @@ namespace Game.Tests
                 ScriptableObject.CreateInstance<PT_Dialogue>().OnRestartGame();
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Intro);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
-                Assert.Equal(onTheGrid, lead.transform.position);
+                // Its vehicle spawned anew.
+                Assert.Equal(onTheGrid, EntrantSystem.Instance().LocalLeadEntrant.Vehicle.transform.position);
                 Assert.Equal(MP_Game.c_pageId, MenuSystem.Instance().GetCurrentPageId());
                 Assert.Equal(1f, Time.timeScale);
 

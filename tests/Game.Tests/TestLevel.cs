@@ -177,6 +177,20 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A design layer of both levels, as its scene holds it, which the game loads for this
+        /// game mode (its asset requires the layer).
+        /// </summary>
+        public TestLevel WithDesignLayer(GameModeProperties mode, LevelLayer layer, Action build)
+        {
+            DesignLayers layers = new DesignLayers(1);
+            layers[0] = layer;
+            SetSerializedField(mode, "m_requiredLayers", layers);
+            SceneManager.RegisterScene(c_track + "_" + layer, build);
+            SceneManager.RegisterScene(c_arena + "_" + layer, build);
+            return this;
+        }
+
+        /// <summary>
         /// A prefab: an object under an inactive holder, so that it stays out of play while its
         /// copies are active.
         /// </summary>
@@ -195,7 +209,13 @@ namespace Game.Tests
         {
             LevelSetup level = ScriptableObject.CreateInstance<LevelSetup>();
             level.name = name;
-            SetSerializedField(level, "m_sceneReferences", new[] { "Levels/" + name + "_Art.unity" });
+            // Its art, then a scene for each design layer, which a test may build (unbuilt, it loads empty).
+            string[] scenes = new string[Enum.GetValues(typeof(LevelLayer)).Length];
+            for (int layer = 0; layer < scenes.Length; ++layer)
+            {
+                scenes[layer] = "Levels/" + name + "_" + (layer == (int)LevelLayer.MainArt ? "Art" : ((LevelLayer)layer).ToString()) + ".unity";
+            }
+            SetSerializedField(level, "m_sceneReferences", scenes);
             SetSerializedField(properties.CameraProperties, "m_orbitalIntroCameraPrefab", introCamera);
             SetSerializedField(properties, "m_availableInMaster", true);
             SetSerializedField(properties, "m_availableInUi", true);
@@ -209,6 +229,10 @@ namespace Game.Tests
                 PostProcessStack postProcessing = gameCamera.AddComponent<PostProcessStack>();
                 postProcessing.m_stackEnabled = true;
                 postProcessing.m_globalSettings = TestGame.Asset<PostProcessStackGlobal>("GlobalPostProcess");
+                // Flat ground, its top where the grid stands.
+                GameObject ground = new GameObject("Ground");
+                ground.transform.position = new Vector3(0f, -0.5f, 0f);
+                ground.AddComponent<BoxCollider>().size = new Vector3(1000f, 1f, 1000f);
                 if (!teams)
                 {
                     BuildTrack();
@@ -320,19 +344,7 @@ namespace Game.Tests
             SetSerializedField(buggy, "m_availableInMaster", true);
             SetSerializedField(buggy.DefaultModel, "m_referenceName", "Buggy_Model");
             VehicleSetup setup = ScriptableObject.CreateInstance<VehicleSetup>();
-            VehicleHandlingAsset handling = TestGame.Asset<VehicleHandlingAsset>("BuggyHandling");
-            FillDesignValues(handling);
-            // Engines, for racing and battle, that drive the wheels up to a top speed, and the
-            // weight that brings the game's gravity to the earth's.
-            foreach (VehicleHandlingAsset.engineClass engine in new[] { handling.raceEngine, handling.battleEngine })
-            {
-                engine.maxRPM = 6000f;
-                engine.gearing = 3f;
-                engine.wheelRadius = 0.35f;
-            }
-            handling.raceHandling.ExtraGravity = 100f;
-            handling.battleHandling.ExtraGravity = 100f;
-            SetSerializedField(setup, "m_handling", handling);
+            SetSerializedField(setup, "m_handling", Handling());
             gameplayAsset = ScriptableObject.CreateInstance<GDVehicle>();
             SetSerializedField(gameplayAsset, "m_statusSetup", ScriptableObject.CreateInstance<GDStatusSetup>());
             SetSerializedField(gameplayAsset, "m_health", ScriptableObject.CreateInstance<GDHealth>());
@@ -351,13 +363,19 @@ namespace Game.Tests
             Resources.Add("Vehicles/Buggy/Buggy_Model", model);
 
             GameObject physical = NewPrefab("PhysicalVehicle", prefabs);
+            // Its body on the vehicles' layer, which the wheels' rays pass through, and its hit box
+            // on the gameplay objects' layer, which projectiles hit (the struts stand inside it).
+            physical.layer = 8;
             physical.AddComponent<Rigidbody>();
             physical.AddComponent<GDVehicleObject>();
             physical.AddComponent<GDVehicleAndDeployableNetworking>();
             physical.AddComponent<MeshCollider>();
-            BoxCollider body = physical.AddComponent<BoxCollider>();
+            GameObject hitbox = NewPrefab("Hitbox", physical);
+            hitbox.layer = LayerMask.NameToLayer("GameplayObjects");
+            BoxCollider body = hitbox.AddComponent<BoxCollider>();
             body.size = new Vector3(2f, 1f, 4f);
             body.center = new Vector3(0f, 0.5f, 0f);
+            hitbox.AddComponent<GDHitboxComponent>();
             NewPrefab("Trigger", physical).AddComponent<MeshCollider>();
             foreach (string root in new[] { "Gameplay", "Model", "FX", "UI" })
             {
@@ -388,6 +406,47 @@ namespace Game.Tests
             }
             SetSerializedField(assets[3], "m_model", buggy.DefaultModel);
             return assets;
+        }
+
+        /// <summary>
+        /// The buggy's handling, for racing and battle: four driven wheels on springs that hold it
+        /// a little over the ground, an engine, and the simulator's gravity (its extra gravity of
+        /// 100 pulls at 9.81).
+        /// </summary>
+        private static VehicleHandlingAsset Handling()
+        {
+            VehicleHandlingAsset handling = TestGame.Asset<VehicleHandlingAsset>("BuggyHandling");
+            FillDesignValues(handling);
+            foreach (VehicleHandlingAsset.handlingClass group in new[] { handling.raceHandling, handling.battleHandling })
+            {
+                Tune(group, "FrontWheelDrive", true, "RearWheelDrive", true, "ExtraGravity", 100f);
+            }
+            foreach (VehicleHandlingAsset.gripClass grip in new[] { handling.raceGrip, handling.battleGrip })
+            {
+                Tune(grip, "FrontGrip", 1f, "FrontMaxGrip", 5f, "FrontMaxSlipAngle", 30f, "RearGrip", 1f, "RearMaxGrip", 5f, "RearMaxSlipAngle", 30f);
+            }
+            foreach (VehicleHandlingAsset.engineClass engine in new[] { handling.raceEngine, handling.battleEngine })
+            {
+                Tune(engine, "maxRPM", 6000f, "maxPower", 300f, "idleRPM", 1000f, "gearing", 4f, "wheelRadius", 0.4f, "efficiency", 0.8f, "wheelInertia", 1f,
+                    "tractionConstant", 10f, "tractionLimit", 20f);
+            }
+            Tune(handling.self_righting, "PitchClampMaxAngle", 45f, "RollClampMaxAngle", 45f);
+            foreach (VehicleHandlingAsset.suspensionClass2 suspension in new[] { handling.suspensionFront, handling.suspensionRear })
+            {
+                Tune(suspension, "AttachmentPoint", new Vector3(0.8f, 0f, suspension == handling.suspensionFront ? 1.2f : -1.2f), "StrutHeight", 0.9f, "RayCastLength", 3f,
+                    "SpringRestLength", 1.5f, "SpringMaxExtension", 0.5f, "SpringStrength", 30f, "CompressionDamping", 5f, "ReboundDamping", 5f);
+            }
+            return handling;
+        }
+
+        /// <summary>Sets the handling values of a group of a handling asset, by name.</summary>
+        private static void Tune(object group, params object[] namesAndValues)
+        {
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+            {
+                FieldInfo field = group.GetType().GetField((string)namesAndValues[i]);
+                field.SetValue(group, Activator.CreateInstance(field.FieldType, namesAndValues[i + 1]));
+            }
         }
 
         /// <summary>
@@ -451,7 +510,11 @@ namespace Game.Tests
             {
                 WithVehicle();
             }
-            SetSerializedField(Game.Get<GameModeSpecificProperties>().EliminationProperties.AirStrike, "m_spawnMissileAction", s_airStrike);
+            GameModeSpecificProperties modes = Game.Get<GameModeSpecificProperties>();
+            SetSerializedField(modes.EliminationProperties.AirStrike, "m_spawnMissileAction", s_airStrike);
+            // The states of carrying the bomb and the flag, which the AI asks a vehicle about.
+            SetSerializedField(modes.BombDeliveryProperties, "m_carryingBombState", TestGame.Asset<GDState>("CarryingBomb"));
+            SetSerializedField(modes.CaptureTheFlagProperties, "m_carryingFlagState", TestGame.Asset<GDState>("CarryingFlag"));
             if (hosted)
             {
                 // The lead presses start, and the game's sign-in stops where no store client runs:
