@@ -100,22 +100,11 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// An action calling a page's (or a popup trigger's) method, its event wired as the scene
-        /// (or the asset) wires it.
-        /// </summary>
-        private static UiAction_ScriptFunction ScriptFunction(UnityAction method)
-        {
-            UiAction_ScriptFunction action = ScriptableObject.CreateInstance<UiAction_ScriptFunction>();
-            action.EventTrigger.AddListener(method);
-            return action;
-        }
-
-        /// <summary>
         /// The page method that a control's input runs, wired as the page's scene wires it.
         /// </summary>
         private static void Wire(UiPage page, List<UiInput.UiInputToActionMapping> mappings, string input, UnityAction method)
         {
-            TestGame.Map(page, mappings, input, ScriptFunction(method));
+            TestGame.Map(page, mappings, input, TestGame.ScriptFunction(method));
         }
 
         /// <summary>
@@ -563,7 +552,7 @@ namespace Game.Tests
             dialogue.TitleText = "lng_title";
             dialogue.BodyText = "lng_body";
             dialogue.Option1Text = "lng_ok";
-            dialogue.OnOption1Event = ScriptFunction(option1 ?? dialogue.OnBuyItem);
+            dialogue.OnOption1Event = TestGame.ScriptFunction(option1 ?? dialogue.OnBuyItem);
             return dialogue;
         }
 

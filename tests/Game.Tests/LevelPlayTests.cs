@@ -55,7 +55,12 @@ namespace Game.Tests
                 SetSerializedField(level.Game.Get<GameModeSpecificProperties>().RaceProperties, "m_defaultLapCount", 1);
                 level.WithInGamePage<MP_Finish>(typeof(MenuSystem), "MP_Finish", 0)
                     .WithInGamePage<MP_Victory>(typeof(MenuSystem), "MP_Victory", 0, page => page.m_minDisplayTime = 1)
-                    .WithInGamePage<MP_Results>(typeof(MenuSystem), "MP_Results", 4)
+                    .WithInGamePage<MP_Results>(typeof(MenuSystem), "MP_Results", 4, page =>
+                    {
+                        // The page's quit, on the pad's B.
+                        page.m_hasInputEvents = true;
+                        TestGame.Map(page, page.m_pageInputActionMappings, "B", TestGame.ScriptFunction(page.OnQuit));
+                    })
                     .Launch(EGameMode.Race, false, 4);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
                 EntrantSystem entrants = EntrantSystem.Instance();
@@ -92,8 +97,10 @@ namespace Game.Tests
                     .GetValue(((MP_Results)MenuSystem.Instance().GetCurrentPage()).m_resultsTableHelper);
                 Assert.Equal(order.Select(e => e.Persona.PlatformID), table.PlayerInfos.Array.Select(info => info.GetPlatformID()));
 
-                // The player quits the results, as the page's quit action does.
-                ((MP_Results)MenuSystem.Instance().GetCurrentPage()).OnQuit();
+                // The player quits the results with the keyboard's escape (the pad's B), once they
+                // have faded in.
+                RunUntil(() => EngineUiModule.Instance().IsUIFadeFullyOff());
+                TestGame.Press(KeyCode.Escape);
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend);
                 Assert.Empty(level.Game.Errors);
             }
@@ -404,24 +411,7 @@ namespace Game.Tests
         {
             using (TestLevel level = new TestLevel())
             {
-                // Both pages take the players' input.
-                level.WithInGamePage<MP_Game>(typeof(MenuSystem), "MP_Game", 0, page => page.m_hasInputEvents = true)
-                    .WithInGamePage<MP_Pause>(typeof(MenuSystem), "MP_Pause", 0, page =>
-                    {
-                        page.m_hasInputEvents = true;
-                        foreach (MP_Pause.EButton option in Enum.GetValues(typeof(MP_Pause.EButton)))
-                        {
-                            Animator animator = TestLevel.Child<Animator>(page, option.ToString());
-                            UiButton button = animator.gameObject.AddComponent<UiButton>();
-                            SetSerializedField(button, "m_Transition", UiSelectable.Transition.Animation);
-                            page.m_objects[(int)option] = button;
-                        }
-                        // The pad's B goes back to the game.
-                        UiAction_MenuBack back = ScriptableObject.CreateInstance<UiAction_MenuBack>();
-                        page.PageActions.Add(back);
-                        back.ActionId = page.PageActions.Count;
-                        page.m_pageInputActionMappings.Add(new UiInput.UiInputToActionMapping { m_inputTypeHashId = HashUtils.HashString("B"), m_actionHashId = back.ActionId });
-                    })
+                level.WithPauseMenu()
                     .Launch(EGameMode.Race, false, 4);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
                 RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Game.c_pageId);
@@ -442,7 +432,7 @@ namespace Game.Tests
                 TestLevel.PlaceOnTrack(lead, 100f);
                 TestGame.Press(KeyCode.Escape);
                 RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Pause.c_pageId);
-                ScriptableObject.CreateInstance<PT_Dialogue>().OnRestartGame();
+                TestLevel.PressPauseButton(MP_Pause.EButton.Restart);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Intro);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
                 // Its vehicle spawned anew.
@@ -453,7 +443,7 @@ namespace Game.Tests
                 // And the quit that its dialogue confirms leaves for the frontend.
                 TestGame.Press(KeyCode.Escape);
                 RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Pause.c_pageId);
-                ScriptableObject.CreateInstance<PT_Dialogue>().OnQuitGame();
+                TestLevel.PressPauseButton(MP_Pause.EButton.Quit);
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend);
                 Assert.Equal(1f, Time.timeScale);
                 Assert.Empty(level.Game.Errors);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Engine;
 using Engine.UI;
@@ -7,7 +6,6 @@ using Player;
 using Steamworks;
 using UI;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -16,18 +14,17 @@ namespace Game.Tests
     /// <summary>
     /// The settings pages, driven with the keys: a row stepped sets and applies its value, which
     /// is saved on leaving and read back by the next run; the video page's changes kept or
-    /// reverted by its popup.
+    /// reverted by its popup; the audio and key bindings pages opened from the pause menu of a
+    /// race, which stays paused.
     /// </summary>
     [Collection("Engine")]
     public class SettingsTests : IDisposable
     {
-        private readonly string m_previousUserProfile = Environment.GetEnvironmentVariable("USERPROFILE");
-        private readonly string m_userProfile = Path.Combine(Path.GetTempPath(), "SettingsTests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>Saved settings go under the user's profile folder, here one of the test's own.</summary>
+        private readonly IDisposable m_profileFolder = OwnProfileFolder();
 
         public SettingsTests()
         {
-            // Saved settings go under the user's profile folder, here one of the test's own.
-            Environment.SetEnvironmentVariable("USERPROFILE", m_userProfile);
             // The English language file, with no text in it, as the localisation tool writes it.
             string folder = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
             Directory.CreateDirectory(folder);
@@ -45,9 +42,7 @@ namespace Game.Tests
             // others' runs expect.
             SetStaticField(typeof(GameStateCommon), "s_loadingTimer", 0f);
             SteamAPI.StandInClient(false, false);
-            Environment.SetEnvironmentVariable("USERPROFILE", m_previousUserProfile);
-            if (Directory.Exists(m_userProfile))
-                Directory.Delete(m_userProfile, true);
+            m_profileFolder.Dispose();
         }
 
         #region What the scenes and assets hold
@@ -64,17 +59,6 @@ namespace Game.Tests
         private static T Child<T>(Component parent, string name, float x = 0f) where T : Component
         {
             return Child(parent, name, x).AddComponent<T>();
-        }
-
-        /// <summary>
-        /// An action calling a page's or popup trigger's method, its event wired as the scene (or
-        /// the asset) wires it.
-        /// </summary>
-        private static UiAction_ScriptFunction ScriptFunction(UnityAction method)
-        {
-            UiAction_ScriptFunction action = ScriptableObject.CreateInstance<UiAction_ScriptFunction>();
-            action.EventTrigger.AddListener(method);
-            return action;
         }
 
         /// <summary>
@@ -142,6 +126,35 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The audio settings: the effects volume, eleven steps, 0 to 10, of a tenth each.
+        /// </summary>
+        private static AudioSettingsProperties AudioSettings()
+        {
+            AudioSettingsProperties audio = TestGame.Asset<AudioSettingsProperties>("AudioSettings");
+            float[] volumes = new float[22];
+            for (int id = 0; id <= 10; ++id)
+            {
+                volumes[2 * id] = id;
+                volumes[2 * id + 1] = id / 10f;
+            }
+            SetValues(audio.AudioSettingsArray[(int)AudioSettingsProperties.EAudioSettings.SFXVolume], true, volumes);
+            return audio;
+        }
+
+        /// <summary>
+        /// The key bindings: each action's default key, accelerate's W (87).
+        /// </summary>
+        private static ControlsKeybindingsSettingsProperties KeyBindings()
+        {
+            ControlsKeybindingsSettingsProperties keys = TestGame.Asset<ControlsKeybindingsSettingsProperties>("KeybindingsSettings");
+            for (int i = 0; i < keys.ControlsKeybindingsSettingsArray.Count; ++i)
+            {
+                SetValues(keys.ControlsKeybindingsSettingsArray[i], false, 0, 87 - i);
+            }
+            return keys;
+        }
+
+        /// <summary>
         /// A button that the page's input can select, animated by its own animator.
         /// </summary>
         private static UiButton Button(Component parent, string name, float x = 0f)
@@ -168,23 +181,7 @@ namespace Game.Tests
                     TestGame.Map(page, page.m_buttonSettings.m_inputActionMappings, "A", settings);
                     page.m_firstUISelectableForNavInput = page.m_buttonSettings;
                 })
-                .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
-                {
-                    PP_DialogueSmall popup = new GameObject("PP_DialogueSmall").AddComponent<PP_DialogueSmall>();
-                    FillSerializedFields(popup, 0);
-                    popup.m_hasInputEvents = true;
-                    popup.m_titleText = Child<UiText>(popup, "Title");
-                    popup.m_bodyText = Child<UiText>(popup, "Body");
-                    UiButton[] buttons = new UiButton[3];
-                    for (int i = 0; i < 3; ++i)
-                    {
-                        buttons[i] = Button(popup, "Option" + i, i * 100f);
-                        TestGame.Map(popup, new List<UiInput.UiInputToActionMapping>(), "A", ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
-                    }
-                    popup.m_option1Button = buttons[0];
-                    popup.m_option2Button = buttons[1];
-                    popup.m_option3Button = buttons[2];
-                });
+                .WithDialoguePopup();
         }
 
         /// <summary>
@@ -212,12 +209,60 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Opens the page as its button's forward action does: the pause menu, which holds the
-        /// audio and controls buttons, is in a level, which these tests do not load yet.
+        /// Opens the page as its button's forward action does: the pad's controls page, which the
+        /// pause menu opens for a player on a pad (these runs play on the keyboard).
         /// </summary>
         private static void Open(int pageId)
         {
             MenuSystem.Instance().Forward(pageId);
+            RunUntilOn(pageId);
+        }
+
+        /// <summary>
+        /// The key bindings page: three rows, each an action and its key, whose selection (A)
+        /// takes the next key.
+        /// </summary>
+        private static void BuildKeyBindingsPage(MP_Settings_Controls_Keybinds page)
+        {
+            KeyBindingItemEntry[] rows = new KeyBindingItemEntry[3];
+            for (int i = 0; i < rows.Length; ++i)
+            {
+                rows[i] = Child<KeyBindingItemEntry>(page, "Row" + i);
+                rows[i].m_root = Child<UiControl>(rows[i], "Root");
+                rows[i].m_textAction = Child<UiText>(rows[i], "Action");
+                rows[i].m_textKey = Child<UiText>(rows[i], "Key");
+            }
+            page.m_list = AddList(page, rows);
+            TestGame.Map(page, page.m_pageInputActionMappings, "A", TestGame.ScriptFunction(page.OnSelectedItem));
+        }
+
+        /// <summary>
+        /// A settings page in the in-game group, which a level loads, its scene as the page builds
+        /// it.
+        /// </summary>
+        private static void WithInGamePage<T>(TestLevel level, Action<T> build) where T : MenuPage
+        {
+            level.Game.WithPage(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.InGame, typeof(T).Name, () =>
+            {
+                T page = new GameObject(typeof(T).Name).AddComponent<T>();
+                FillSerializedFields(page, 0);
+                page.m_hasInputEvents = true;
+                build(page);
+            });
+        }
+
+        /// <summary>
+        /// A local race of a run signed in, with the pause menu, paused from the keyboard; then the
+        /// pause menu's button opens this page.
+        /// </summary>
+        private static void OpenFromThePause(TestLevel level, MP_Pause.EButton button, int pageId)
+        {
+            level.WithPauseMenu().Launch(Gameplay.EGameMode.Race, false, 4);
+            TestLevel.RunUntilLevelFlowIn(Gameplay.ELevelFlowState.Playing);
+            RunUntilOn(MP_Game.c_pageId);
+            TestGame.Press(KeyCode.Escape);
+            RunUntilOn(MP_Pause.c_pageId);
+            TestLevel.PressPauseButton(button);
             RunUntilOn(pageId);
         }
 
@@ -230,8 +275,8 @@ namespace Game.Tests
             dialogue.PopupId = PP_DialogueSmall.c_pageId;
             dialogue.Option1Text = "lng_keep";
             dialogue.Option2Text = "lng_revert";
-            dialogue.OnOption1Event = ScriptFunction(dialogue.OnActionOne);
-            dialogue.OnOption2Event = ScriptFunction(dialogue.OnActionTwo);
+            dialogue.OnOption1Event = TestGame.ScriptFunction(dialogue.OnActionOne);
+            dialogue.OnOption2Event = TestGame.ScriptFunction(dialogue.OnActionTwo);
             return dialogue;
         }
 
@@ -318,20 +363,13 @@ namespace Game.Tests
         [Fact]
         public void TheAudioPageTurnsTheEffectsDownWithTheKeysAndLeavingSavesItForTheNextRun()
         {
-            // The effects volume: eleven steps, 0 to 10, of a tenth each.
-            AudioSettingsProperties audio = TestGame.Asset<AudioSettingsProperties>("AudioSettings");
-            float[] volumes = new float[22];
-            for (int id = 0; id <= 10; ++id)
-            {
-                volumes[2 * id] = id;
-                volumes[2 * id + 1] = id / 10f;
-            }
-            SetValues(audio.AudioSettingsArray[(int)AudioSettingsProperties.EAudioSettings.SFXVolume], true, volumes);
+            AudioSettingsProperties audio = AudioSettings();
 
-            using (TestGame game = new TestGame())
+            using (TestLevel level = new TestLevel())
             {
-                StartSignedIn(game.WithAssets(audio).WithMenuPage<MP_Settings_Audio>("MP_Settings_Audio", BuildSettingsPage));
-                Open(MP_Settings_Audio.c_pageId);
+                level.Game.WithAssets(audio);
+                WithInGamePage<MP_Settings_Audio>(level, BuildSettingsPage);
+                OpenFromThePause(level, MP_Pause.EButton.Audio, MP_Settings_Audio.c_pageId);
                 DAOPlayerOptions options = PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerOptions>();
                 Assert.Equal(10, options.SfxVolumeID);
 
@@ -340,8 +378,8 @@ namespace Game.Tests
                 Assert.Equal(0.8f, options.SfxVolume);
 
                 TestGame.Press(KeyCode.Escape);
-                RunUntilOn(MP_Home.c_pageId);
-                Assert.Empty(game.Errors);
+                RunUntilOn(MP_Pause.c_pageId);
+                Assert.Empty(level.Game.Errors);
             }
 
             using (TestGame game = new TestGame())
@@ -395,29 +433,15 @@ namespace Game.Tests
         [Fact]
         public void AKeyBindingRowTakesTheNextKeyPressedWhichDrivesAndIsSavedOnLeaving()
         {
-            // Each action's default key, accelerate's W (87).
-            ControlsKeybindingsSettingsProperties keys = TestGame.Asset<ControlsKeybindingsSettingsProperties>("KeybindingsSettings");
-            for (int i = 0; i < keys.ControlsKeybindingsSettingsArray.Count; ++i)
-            {
-                SetValues(keys.ControlsKeybindingsSettingsArray[i], false, 0, 87 - i);
-            }
+            ControlsKeybindingsSettingsProperties keys = KeyBindings();
 
-            using (TestGame game = new TestGame().WithAssets(keys).WithMenuPage<MP_Settings_Controls_Keybinds>("MP_Settings_Controls_Keybinds", page =>
+            using (TestLevel level = new TestLevel())
             {
-                KeyBindingItemEntry[] rows = new KeyBindingItemEntry[3];
-                for (int i = 0; i < rows.Length; ++i)
-                {
-                    rows[i] = Child<KeyBindingItemEntry>(page, "Row" + i);
-                    rows[i].m_root = Child<UiControl>(rows[i], "Root");
-                    rows[i].m_textAction = Child<UiText>(rows[i], "Action");
-                    rows[i].m_textKey = Child<UiText>(rows[i], "Key");
-                }
-                page.m_list = AddList(page, rows);
-                TestGame.Map(page, page.m_pageInputActionMappings, "A", ScriptFunction(page.OnSelectedItem));
-            }))
-            {
-                StartSignedIn(game);
-                Open(MP_Settings_Controls_Keybinds.c_pageId);
+                // The pause menu's controls button opens the key bindings for a player on the
+                // keyboard.
+                level.Game.WithAssets(keys);
+                WithInGamePage<MP_Settings_Controls_Keybinds>(level, BuildKeyBindingsPage);
+                OpenFromThePause(level, MP_Pause.EButton.Controls, MP_Settings_Controls_Keybinds.c_pageId);
                 // The rows take their entries at the page's next update.
                 EngineLoop.RunFrame();
                 KeyBindingItemEntry accelerate = (KeyBindingItemEntry)((MP_Settings_Controls_Keybinds)MenuSystem.Instance().GetCurrentPage()).m_list.ListEntries[0];
@@ -435,8 +459,8 @@ namespace Game.Tests
                 Assert.Equal(MP_Settings_Controls_Keybinds.c_pageId, MenuSystem.Instance().GetCurrentPageId());
 
                 TestGame.Press(KeyCode.Escape);
-                RunUntilOn(MP_Home.c_pageId);
-                Assert.Empty(game.Errors);
+                RunUntilOn(MP_Pause.c_pageId);
+                Assert.Empty(level.Game.Errors);
             }
 
             using (TestGame game = new TestGame())
@@ -444,6 +468,30 @@ namespace Game.Tests
                 StartSignedIn(game.WithAssets(keys));
                 Assert.Equal('K', PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerOptions>().CustomKeyboardAccelerate);
                 Assert.Empty(game.Errors);
+            }
+        }
+
+        [Theory]
+        [InlineData(MP_Pause.EButton.Audio)]
+        [InlineData(MP_Pause.EButton.Controls)]
+        public void ASettingsPageOpenedFromThePauseMenuKeepsTheRacePaused(MP_Pause.EButton button)
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // The audio page, and the key bindings, which the controls button opens for a
+                // player on the keyboard.
+                level.Game.WithAssets(AudioSettings(), KeyBindings());
+                WithInGamePage<MP_Settings_Audio>(level, BuildSettingsPage);
+                WithInGamePage<MP_Settings_Controls_Keybinds>(level, BuildKeyBindingsPage);
+                OpenFromThePause(level, button, button == MP_Pause.EButton.Audio ? MP_Settings_Audio.c_pageId : MP_Settings_Controls_Keybinds.c_pageId);
+                double clock = Gameplay.LevelFlow.Instance().CurrentStateTime;
+                for (int frame = 0; frame < 10; ++frame)
+                    EngineLoop.RunFrame();
+
+                Assert.True(GameStateLevel.Instance().IsGamePaused);
+                Assert.Equal(0f, Time.timeScale);
+                Assert.Equal(clock, Gameplay.LevelFlow.Instance().CurrentStateTime);
+                Assert.Empty(level.Game.Errors);
             }
         }
     }

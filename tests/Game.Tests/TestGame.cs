@@ -318,5 +318,47 @@ namespace Game.Tests
                     build(page);
             });
         }
+
+        /// <summary>
+        /// An action calling a page's or popup trigger's method, its event wired as the scene (or
+        /// the asset) wires it.
+        /// </summary>
+        public static UiAction_ScriptFunction ScriptFunction(UnityEngine.Events.UnityAction method)
+        {
+            UiAction_ScriptFunction action = ScriptableObject.CreateInstance<UiAction_ScriptFunction>();
+            action.EventTrigger.AddListener(method);
+            return action;
+        }
+
+        /// <summary>
+        /// The small dialogue popup, as its scene holds it: a title, a body and three option
+        /// buttons side by side, whose actions the popup sets from its trigger.
+        /// </summary>
+        public TestGame WithDialoguePopup()
+        {
+            return WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
+            {
+                UI.PP_DialogueSmall popup = new GameObject("PP_DialogueSmall").AddComponent<UI.PP_DialogueSmall>();
+                FillSerializedFields(popup, 0);
+                popup.m_hasInputEvents = true;
+                popup.m_titleText = NewChild(popup.gameObject, "Title").AddComponent<UiText>();
+                popup.m_bodyText = NewChild(popup.gameObject, "Body").AddComponent<UiText>();
+                UiButton[] buttons = new UiButton[3];
+                for (int i = 0; i < 3; ++i)
+                {
+                    GameObject option = new GameObject("Option" + i);
+                    option.AddComponent<RectTransform>();
+                    option.transform.SetParent(popup.transform, false);
+                    option.transform.localPosition = new Vector3(i * 100f, 0f, 0f);
+                    option.AddComponent<Animator>();
+                    buttons[i] = option.AddComponent<UiButton>();
+                    SetSerializedField(buttons[i], "m_Transition", UiSelectable.Transition.Animation);
+                    Map(popup, new List<UiInput.UiInputToActionMapping>(), "A", ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
+                }
+                popup.m_option1Button = buttons[0];
+                popup.m_option2Button = buttons[1];
+                popup.m_option3Button = buttons[2];
+            });
+        }
     }
 }

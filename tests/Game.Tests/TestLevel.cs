@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Engine;
@@ -56,15 +55,17 @@ namespace Game.Tests
         /// <summary>The vehicle's game design: its health, and the weapons a test gives it.</summary>
         public readonly GDVehicle VehicleDesign;
         private readonly ScriptableObject[] m_vehicle;
-        private readonly string m_home = Path.Combine(Path.GetTempPath(), "TestLevel" + Guid.NewGuid().ToString("N"));
-        private readonly string m_machineHome = Environment.GetEnvironmentVariable("USERPROFILE");
+        /// <summary>
+        /// The player's profile folder, where the game keeps the saves it makes on the way (the
+        /// loading screen saves the lead): the run's own (or its test's), gone with it.
+        /// </summary>
+        private readonly IDisposable m_profileFolder = OwnProfileFolder();
         private bool m_started;
+        /// <summary>The online services server of a hosted game, or null.</summary>
+        private OnlineServer.OnlineServiceServer m_server;
 
         public TestLevel()
         {
-            // The player's home folder, where the game keeps the saves it makes on the way (the
-            // loading screen saves the lead): the run's own, gone with it.
-            Environment.SetEnvironmentVariable("USERPROFILE", m_home);
             Prefabs.SetActive(false);
             // Prefabs are assets, which no scene load takes away.
             UnityEngine.Object.DontDestroyOnLoad(Prefabs);
@@ -476,16 +477,19 @@ namespace Game.Tests
 
         /// <summary>
         /// Boots the game past the store check until the frontend is up on its press start page,
-        /// with the loading screen, the frontend's player info overlay (which the game closes when it finds the lead
-        /// offline) and the assets given so far (not the vehicle's unless WithVehicle added them).
+        /// with the home page, the loading screen, the frontend's player info overlay (which the
+        /// game closes when it finds the lead offline) and the assets given so far (not the
+        /// vehicle's unless WithVehicle added them). The store client runs (the test's own call),
+        /// its account not logged on, but for a hosted game.
         /// </summary>
         public TestLevel Start()
         {
             Game.WithPage(typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_PlayerInfo", () => FillSerializedFields(new GameObject("OP_PlayerInfo").AddComponent<OP_PlayerInfo>(), 0));
-            // The boot and press start pages, and the loading screen between the frontend and a level.
-            WithPage<MP_Boot>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Boot, "MP_Boot", 0);
-            WithPage<MP_PressStart>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_PressStart", 0);
+            // The boot, press start and home pages, and the loading screen between the frontend
+            // and a level.
+            Game.WithStartPages().WithHomePage();
             WithPage<MP_Loading>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Persistent, "MP_Loading", 0);
+            Steamworks.SteamAPI.StandInClient(true, m_server != null);
             // The game manager of this run, as the state manager keeps an earlier run's states.
             Game.Start(() => GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend
                 && GameStateManager.Instance().GetCurrentGameState().CurrentStatus == GameState.Status.Active);
@@ -498,14 +502,14 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// From the frontend (booted if it isn't yet), the lead player signs in and the local
-        /// lobby's choice is launched: the mode, teams, the level of the kind they need, and NPCs
-        /// filling the lobby's seats up to the number of players. The game loads the level and
-        /// spawns the vehicles through its own states, until the level is on.
+        /// From the frontend (booted if it isn't yet; for a hosted game, not yet), the lead player
+        /// presses start and signs in (offline, or online for a hosted game) and the local lobby's
+        /// choice is launched: the mode, teams, the level of the kind they need, and NPCs filling
+        /// the lobby's seats up to the number of players. The game loads the level and spawns the
+        /// vehicles through its own states, until the level is on.
         /// </summary>
         public TestLevel Launch(EGameMode mode, bool teams, int players, bool hosted = false)
         {
-            PersonaManager personaManager;
             if (!m_started)
             {
                 WithVehicle();
@@ -517,23 +521,26 @@ namespace Game.Tests
             SetSerializedField(modes.CaptureTheFlagProperties, "m_carryingFlagState", TestGame.Asset<GDState>("CarryingFlag"));
             if (hosted)
             {
-                // The lead presses start, and the game's sign-in stops where no store client runs:
-                // it leaves the lead without the offline party, whose checks would end a hosted
-                // game that no store lobby backs.
+                // A hosted game needs the lead signed in online (offline, its party ends a
+                // networked game): the online server confirms ownership (the test's own call).
+                m_server = new OnlineServer.OnlineServiceServer();
+                Game.WithOnlineServer(m_server);
+            }
+            if (!m_started)
+            {
                 Start();
+            }
+            if (hosted)
+            {
+                // Signed in online, to the home page.
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId && EngineUiModule.Instance().IsUIFadeFullyOff());
                 TestGame.Press(KeyCode.Return);
-                personaManager = PersonaManager.Instance();
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId && MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
             }
             else
             {
-                if (!m_started)
-                {
-                    Start();
-                }
-                personaManager = PersonaManager.Instance();
-                personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), GameInputModule.Instance().GetFirstValidInputProvider());
-                // The game finds the lead offline (no store client runs here) before the lobby opens.
-                RunUntil(() => UiServer.Instance().ConnectionStatus.Status == OnlineStatus.StatusType.Offline && !UiServer.Instance().IsBusy());
+                // The lead presses start and goes on offline, to the home page.
+                TestGame.PressStartOffline();
             }
             LevelLoadingContext context = LevelLoadingContext.Instance();
             context.StartSkirmishLobby();
@@ -549,9 +556,11 @@ namespace Game.Tests
             if (hosted)
             {
                 // The game is hosted for other machines to join as it leaves its loading, when it
-                // has loaded the level and no one has joined that it should wait for.
+                // has loaded the level and no one has joined that it should wait for, as the
+                // network page hosts (whose lobby pages hold no team deathmatch in an arena, and
+                // seat twelve).
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLoadingLevel && GameStateLoadingLevel.Instance().GetUpdateState() == "Fading");
-                personaManager.GameLobby.OpenLobby();
+                PersonaManager.Instance().GameLobby.OpenLobby();
                 Multiplayer.MMNetworkManager.StartMMGameServer(teams ? ELevelType.Arena : ELevelType.Track, false);
             }
             RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLevel);
@@ -565,6 +574,83 @@ namespace Game.Tests
         public TestLevel WithInGamePage<T>(Type system, string scene, int rows, Action<T> build = null) where T : UiPage
         {
             return WithPage(system, UiLoadingGroup.ELoadGroup.InGame, scene, rows, build);
+        }
+
+        /// <summary>
+        /// The game page and the pause menu, as their scenes hold them, both taking the players'
+        /// input: the pause menu's buttons (laid out top down in their order) run its methods
+        /// on the pad's A, the restart through its dialogue, whose first option restarts; the
+        /// pad's B goes back to the game; the popup system holds the quit dialogue, whose first
+        /// option quits.
+        /// </summary>
+        public TestLevel WithPauseMenu()
+        {
+            Game.WithDialoguePopup();
+            return WithInGamePage<MP_Game>(typeof(MenuSystem), "MP_Game", 0, page => page.m_hasInputEvents = true)
+                .WithInGamePage<MP_Pause>(typeof(MenuSystem), "MP_Pause", 0, page =>
+                {
+                    page.m_hasInputEvents = true;
+                    for (int i = 0; i < page.m_positionsButtons.Length; ++i)
+                    {
+                        page.m_positionsButtons[i].transform.localPosition = new Vector3(0f, -100f * i, 0f);
+                    }
+                    foreach (MP_Pause.EButton option in Enum.GetValues(typeof(MP_Pause.EButton)))
+                    {
+                        Animator animator = Child<Animator>(page, option.ToString());
+                        UiButton button = animator.gameObject.AddComponent<UiButton>();
+                        SetSerializedField(button, "m_Transition", UiSelectable.Transition.Animation);
+                        page.m_objects[(int)option] = button;
+                    }
+                    PT_Dialogue restart = Dialogue("lng_restart");
+                    restart.OnOption1Event = TestGame.ScriptFunction(restart.OnRestartGame);
+                    UiAction_TriggerPopup restartPrompt = ScriptableObject.CreateInstance<UiAction_TriggerPopup>();
+                    restartPrompt.Trigger = restart;
+                    UiAction[] actions = { ScriptableObject.CreateInstance<UiAction_MenuBack>(), TestGame.ScriptFunction(page.OnChangeCar), TestGame.ScriptFunction(page.OnControlSettings),
+                        TestGame.ScriptFunction(page.OnAudioSettings), restartPrompt, TestGame.ScriptFunction(page.OnQuit), TestGame.ScriptFunction(page.OnDebugFinishPressed),
+                        TestGame.ScriptFunction(page.OnStopMusic) };
+                    for (int i = 0; i < actions.Length; ++i)
+                    {
+                        TestGame.Map(page, page.m_objects[i].m_inputActionMappings, "A", actions[i]);
+                    }
+                    TestGame.Map(page, page.m_pageInputActionMappings, "B", ScriptableObject.CreateInstance<UiAction_MenuBack>());
+                    PT_Dialogue quit = Dialogue("lng_quit");
+                    quit.OnOption1Event = TestGame.ScriptFunction(quit.OnQuitGame);
+                    SetSerializedField(PopupSystem.Instance(), "m_quitStdTrigger", quit);
+                });
+        }
+
+        /// <summary>
+        /// A dialogue of the small dialogue popup: yes, the first option, which the caller sets,
+        /// or no, which closes it.
+        /// </summary>
+        private static PT_Dialogue Dialogue(string title)
+        {
+            PT_Dialogue dialogue = TestGame.Asset<PT_Dialogue>(title);
+            dialogue.PopupId = PP_DialogueSmall.c_pageId;
+            dialogue.TitleText = title;
+            dialogue.Option1Text = "lng_yes";
+            dialogue.Option2Text = "lng_no";
+            return dialogue;
+        }
+
+        /// <summary>
+        /// On the pause menu, goes down its buttons to this one and presses it (the keyboard's
+        /// Return, the pad's A); a dialogue it opens is answered with its first option.
+        /// </summary>
+        public static void PressPauseButton(MP_Pause.EButton option)
+        {
+            MP_Pause pause = (MP_Pause)MenuSystem.Instance().GetCurrentPage();
+            for (int i = 0; pause.CurrentSelectable != pause.m_objects[(int)option]; ++i)
+            {
+                Xunit.Assert.True(i < pause.m_objects.Count, "no button " + option);
+                TestGame.Press(KeyCode.DownArrow);
+            }
+            TestGame.Press(KeyCode.Return);
+            if (option == MP_Pause.EButton.Restart || option == MP_Pause.EButton.Quit)
+            {
+                RunUntil(() => PopupSystem.Instance().IsPopupOpen() && PopupSystem.Instance().Get().State == UiPage.EState.eState_On);
+                TestGame.Press(KeyCode.Return);
+            }
         }
 
         private TestLevel WithPage<T>(Type system, UiLoadingGroup.ELoadGroup group, string scene, int rows, Action<T> build = null) where T : UiPage
@@ -725,11 +811,12 @@ namespace Game.Tests
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateUnloadingLevel);
             }
             Game.Dispose();
-            Environment.SetEnvironmentVariable("USERPROFILE", m_machineHome);
-            if (Directory.Exists(m_home))
+            Steamworks.SteamAPI.StandInClient(false, false);
+            if (m_server != null)
             {
-                Directory.Delete(m_home, true);
+                m_server.Dispose();
             }
+            m_profileFolder.Dispose();
         }
     }
 }

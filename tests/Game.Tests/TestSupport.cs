@@ -161,7 +161,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Keeps the player's saved games, which the game writes under the user's profile folder,
-        /// in a folder of the caller's own until it is disposed.
+        /// in a folder of the caller's own until it is disposed; asked for within another one (a
+        /// test's own, which its runs share), the same.
         /// </summary>
         public static IDisposable OwnProfileFolder()
         {
@@ -170,16 +171,21 @@ namespace Game.Tests
 
         private sealed class ProfileFolder : IDisposable
         {
+            /// <summary>The folders kept at once, all the outermost one.</summary>
+            private static int s_count;
             private readonly string m_previous = Environment.GetEnvironmentVariable("USERPROFILE");
             private readonly string m_folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
 
             public ProfileFolder()
             {
-                Environment.SetEnvironmentVariable("USERPROFILE", m_folder);
+                if (s_count++ == 0)
+                    Environment.SetEnvironmentVariable("USERPROFILE", m_folder);
             }
 
             public void Dispose()
             {
+                if (--s_count > 0)
+                    return;
                 Environment.SetEnvironmentVariable("USERPROFILE", m_previous);
                 if (System.IO.Directory.Exists(m_folder))
                     System.IO.Directory.Delete(m_folder, true);
