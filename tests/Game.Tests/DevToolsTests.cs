@@ -147,21 +147,24 @@ namespace Game.Tests
         {
             File.Delete("NetStatsClient.log");
             File.Delete("NetStatsServer.log");
-            using (TestGame game = new TestGame())
+            using (TestLevel level = new TestLevel())
             {
-                HostGame(game);
-                // The networked level's subsystems, as the level state starts and ends them.
-                GameSubsystemManager.Instance().InitGroup(GameSubsystemGroup.NetworkedLevel);
-                EngineLoop.RunFrame();
+                // A hosted race, whose level state starts the networked level's subsystems, and
+                // ends them when the player quits it from the pause menu.
+                level.WithPauseMenu().Launch(Gameplay.EGameMode.Race, false, 4, hosted: true);
+                TestLevel.RunUntilLevelFlowIn(Gameplay.ELevelFlowState.Playing);
                 Assert.False(File.Exists("NetStatsClient.log"));
 
-                GameSubsystemManager.Instance().DestroyGroup(GameSubsystemGroup.NetworkedLevel);
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Pause.c_pageId);
+                TestLevel.PressPauseButton(MP_Pause.EButton.Quit);
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend);
 
                 string[] client = File.ReadAllLines("NetStatsClient.log");
                 Assert.Equal("nbMessagesOut;nbBufferedMessagesOut;nbBytesOut;nbMessagesIn;nbBytesIn", client[4]);
                 Assert.Equal("0;0;0;0;", client[6]);
                 Assert.True(File.Exists("NetStatsServer.log"));
-                Assert.Empty(game.Errors);
+                Assert.Empty(level.Game.Errors);
             }
             File.Delete("NetStatsClient.log");
             File.Delete("NetStatsServer.log");

@@ -422,8 +422,10 @@ namespace Game.Tests
                 {
                     foreach (TeamManager.TeamID team in new[] { TeamManager.TeamID.TeamA, TeamManager.TeamID.TeamB })
                     {
+                        // The flag stands in its base.
                         GameObject flagObject = new GameObject("Flag" + team);
                         flagObject.SetActive(false);
+                        flagObject.transform.SetParent(new GameObject("FlagBase" + team).transform, false);
                         GDContraptionObjectiveFlag flag = flagObject.AddComponent<GDContraptionObjectiveFlag>();
                         FillSerializedFields(flag, 0);
                         SetSerializedField(flag, "m_teamId", team);
@@ -513,22 +515,17 @@ namespace Game.Tests
         public void TheKillsIndicatorLabelsEachTeamAsTheLeadSeesIt()
         {
             SetSerializedField(s_gameModes.TeamDeathmatchProperties, "m_targetScore", 2);
+            // The HUD, whose page holds the kills indicator and updates it each frame.
+            UI.KillsIndicator indicator = null;
+            m_level.WithInGamePage<UI.MP_Game>(typeof(Engine.UI.MenuSystem), "MP_Game", 0)
+                .WithInGamePage<UI.OP_HUD>(typeof(Engine.UI.OverlaySystem), "OP_HUD", 0, page => indicator = TestLevel.Wired<UI.KillsIndicator>(page, "KillsIndicator"));
             StartLocalGame(EGameMode.TeamDeathmatch, true, 2);
             RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            RunUntil(() => Engine.UI.OverlaySystem.Instance().IsPageOpen(UI.OP_HUD.c_pageId));
             GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
             GDEntrantObject npc = EntrantSystem.Instance().GetEntrant(1);
             Destroy(npc, lead);
-
-            // The HUD's kills indicator as its page holds it, updated as the page does each frame.
-            GameObject indicatorObject = new GameObject("KillsIndicator");
-            indicatorObject.SetActive(false);
-            UI.KillsIndicator indicator = indicatorObject.AddComponent<UI.KillsIndicator>();
-            indicator.m_soloComponent = new GameObject("Solo");
-            indicator.m_teamComponent = new GameObject("Teams");
-            indicator.m_friendlyTeamKillsText = new GameObject("Friendly").AddComponent<Engine.UI.UiText>();
-            indicator.m_enemyTeamKillsText = new GameObject("Enemy").AddComponent<Engine.UI.UiText>();
-            indicatorObject.SetActive(true);
-            indicator._Update();
+            EngineLoop.RunFrame();
 
             Assert.Equal("Friendly Team (" + lead.Team.GetName() + "): 1/2", indicator.m_friendlyTeamKillsText.text);
             Assert.Equal("Enemy Team (" + npc.Team.GetName() + "): 0/2", indicator.m_enemyTeamKillsText.text);

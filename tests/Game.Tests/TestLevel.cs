@@ -75,6 +75,7 @@ namespace Game.Tests
             entrant.AddComponent<GDEntrantObject>();
             entrant.AddComponent<GDPlayerFlowComponent>();
             entrant.AddComponent<GDPostProcessScreenEffectComponent>();
+            entrant.AddComponent<GDVehicleRecoveryComponent>();
             CommonVehicleProperties common = TestGame.Asset<CommonVehicleProperties>("CommonVehicle");
             SetSerializedField(common, "m_entrantPrefab", entrant);
             // The vehicle that the result pages stand in their world scene.
@@ -804,10 +805,12 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            // The level is left as the game leaves it, which takes its subsystems down.
+            // The level is left as the player quits it, which closes its pages and takes its
+            // subsystems down.
             if (GameManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() is GameStateLevel)
             {
-                GameStateManager.Instance().TriggerStateChange<GameStateUnloadingLevel>();
+                LevelLoadingContext.Instance().LoadNext = false;
+                GameStateManager.Instance().TriggerFromGame(GameStateManager.Error.Quit);
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateUnloadingLevel);
             }
             Game.Dispose();

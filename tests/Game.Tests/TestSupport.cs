@@ -140,9 +140,10 @@ namespace Game.Tests
         /// <summary>
         /// What a process keeps from an earlier run of the player, and a new run starts without:
         /// the game manager's root scene and first frame, the game state manager, the console's
-        /// commands, the listeners of the game assets and of the world effects (a level subsystem
-        /// whose level was never left keeps listening), the language table, the game mode and
-        /// input icon assets, and the loading screens' timer.
+        /// commands, the listeners of the game assets, the world effects registered (a run's own,
+        /// whose prefabs went with it) and their listener (a level subsystem whose level was never
+        /// left keeps listening), the language table, the game mode and input icon assets, and the
+        /// loading screens' timer.
         /// </summary>
         public static void ForgetEarlierRun()
         {
@@ -153,6 +154,7 @@ namespace Game.Tests
             ((IDictionary)typeof(Engine.Console).GetField("m_registeredHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             SetStaticField(typeof(GameAssetSystem), "s_onAssetsLoadedDelegate", null);
             SetStaticField(typeof(GameAssetSystem), "s_afterAssetsLoadedDelegate", null);
+            GameDesign.GDElementRegistry.WorldFX.Clear();
             SetStaticField(typeof(GameDesign.GDElementRegistry), "s_onWorldFXRegistered", null);
             SetStaticField(typeof(Localisation), "m_database", null);
             Gameplay.GameModeSpecificProperties.s_assetReference = null;
