@@ -481,14 +481,15 @@ namespace Game.Tests
         /// with the home page, the loading screen, the frontend's player info overlay (which the
         /// game closes when it finds the lead offline) and the assets given so far (not the
         /// vehicle's unless WithVehicle added them). The store client runs (the test's own call),
-        /// its account not logged on, but for a hosted game.
+        /// its account not logged on, but for a hosted game. The home page's scene holds what the
+        /// test adds.
         /// </summary>
-        public TestLevel Start()
+        public TestLevel Start(Action<MP_Home> homePage = null)
         {
             Game.WithPage(typeof(OverlaySystem), UiLoadingGroup.ELoadGroup.Frontend, "OP_PlayerInfo", () => FillSerializedFields(new GameObject("OP_PlayerInfo").AddComponent<OP_PlayerInfo>(), 0));
             // The boot, press start and home pages, and the loading screen between the frontend
             // and a level.
-            Game.WithStartPages().WithHomePage();
+            Game.WithStartPages().WithHomePage(homePage);
             WithPage<MP_Loading>(typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Persistent, "MP_Loading", 0);
             Steamworks.SteamAPI.StandInClient(true, m_server != null);
             // The game manager of this run, as the state manager keeps an earlier run's states.

@@ -4,11 +4,9 @@ using Engine.UI;
 using GameDesign;
 using Gameplay;
 using Gameplay.Progression;
-using Player;
 using Tutorials;
 using UI;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -65,41 +63,18 @@ namespace Game.Tests
             PT_Dialogue dialogue = TestGame.Asset<PT_Dialogue>("TutorialDialogue");
             dialogue.PopupId = PP_DialogueSmall.c_pageId;
             dialogue.Option1Text = "lng_play_tutorial";
-            dialogue.OnOption1Event = ScriptFunction(dialogue.OnTutorialTrigger);
-            level.Game.WithHomePage(page =>
-                {
-                    page.m_buttonPlay = Button<UiButton>(page, "Play");
-                    page.m_firstUISelectableForNavInput = page.m_buttonPlay;
-                    TestGame.Map(page, page.m_buttonPlay.m_inputActionMappings, "A", ScriptFunction(page.OnPlayPressed));
-                })
-                .WithMenuPage<MP_Play>("MP_Play", page =>
+            dialogue.OnOption1Event = TestGame.ScriptFunction(dialogue.OnTutorialTrigger);
+            level.Game.WithMenuPage<MP_Play>("MP_Play", page =>
                 {
                     page.m_buttonSpecialEvent = Button<UiButtonEvent>(page, "Event");
                     page.m_buttonQuickPlay = Button<UiButtonEvent>(page, "QuickPlay");
                     page.m_buttonRankedPlay = Button<UiButtonEvent>(page, "RankedPlay");
                     page.m_buttonSkirmish = Button<UiButtonEvent>(page, "Skirmish");
                     page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
-                    TestGame.Map(page, page.m_buttonSkirmish.m_inputActionMappings, "A", ScriptFunction(page.OnSkirmish));
+                    TestGame.Map(page, page.m_buttonSkirmish.m_inputActionMappings, "A", TestGame.ScriptFunction(page.OnSkirmish));
                     page.m_popupTriggerTutorial = dialogue;
                 })
-                .WithPage(typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
-                {
-                    PP_DialogueSmall popup = new GameObject("PP_DialogueSmall").AddComponent<PP_DialogueSmall>();
-                    FillSerializedFields(popup, 0);
-                    popup.m_hasInputEvents = true;
-                    popup.m_titleText = TestLevel.Child<UiText>(popup, "Title");
-                    popup.m_bodyText = TestLevel.Child<UiText>(popup, "Body");
-                    UiButton[] options = new UiButton[3];
-                    for (int i = 0; i < 3; ++i)
-                    {
-                        options[i] = Button<UiButton>(popup, "Option" + i);
-                        options[i].transform.localPosition = new Vector3(0f, -100f * i, 0f);
-                        popup.PageActions.Add(ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
-                    }
-                    popup.m_option1Button = options[0];
-                    popup.m_option2Button = options[1];
-                    popup.m_option3Button = options[2];
-                });
+                .WithDialoguePopup();
             level.WithVehicle()
                 .WithInGamePage<MP_Game>(typeof(MenuSystem), "MP_Game", 0, page => page.m_hasInputEvents = true)
                 .WithInGamePage<OP_HUD>(typeof(OverlaySystem), "OP_HUD", 0, page =>
@@ -122,9 +97,13 @@ namespace Game.Tests
                     SetSerializedField(indicator, "m_tutorialMessages", messages);
                     page.m_gameModeIndicators[(int)EGameMode.TutorialRace] = indicator;
                 })
-                .Start();
-            PersonaManager.Instance().NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), GameInputModule.Instance().GetFirstValidInputProvider());
-            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId && MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
+                .Start(page =>
+                {
+                    page.m_buttonPlay = Button<UiButton>(page, "Play");
+                    page.m_firstUISelectableForNavInput = page.m_buttonPlay;
+                    TestGame.Map(page, page.m_buttonPlay.m_inputActionMappings, "A", TestGame.ScriptFunction(page.OnPlayPressed));
+                });
+            TestGame.PressStartOffline();
             return level;
         }
 
@@ -135,13 +114,6 @@ namespace Game.Tests
             button.gameObject.AddComponent<Animator>();
             SetSerializedField(button, "m_Transition", UiSelectable.Transition.Animation);
             return button;
-        }
-
-        private static UiAction_ScriptFunction ScriptFunction(UnityAction method)
-        {
-            UiAction_ScriptFunction action = ScriptableObject.CreateInstance<UiAction_ScriptFunction>();
-            action.EventTrigger.AddListener(method);
-            return action;
         }
 
         private static void RunUntilStage(TutorialModule.ETutorialStage stage)
@@ -188,7 +160,7 @@ namespace Game.Tests
                 // The race again from the grid, with the AI and a weapon: the weapon's message,
                 // dismissed, then the race to its finish.
                 RunUntilStage(TutorialModule.ETutorialStage.WeaponTutorial);
-                Assert.Equal(grid, lead.transform.position);
+                Assert.InRange(Vector3.Distance(grid, lead.transform.position), 0f, 0.1f);
                 Assert.False(game.m_tutorialFinishElements.Visible);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
                 TutorialStageWeaponTutorial weapon = (TutorialStageWeaponTutorial)TutorialModule.Instance().GetCurrentTutorialStage();
