@@ -636,28 +636,16 @@ namespace Game.Tests
         }
     
         /// <summary>
-        /// Points of this machine's session, from the games it played.
+        /// Points of a session, from the games it played.
         /// </summary>
-        private static void AddPoints(int points)
+        private static void AddPoints(string session, int points)
         {
             bool done = false;
             OnlineServices.Contracts.AddPointsParams add = new OnlineServices.Contracts.AddPointsParams();
-            add.SessionToken = OnlineServices.Account.SessionToken;
+            add.SessionToken = session;
             add.Points = points;
             OnlineServices.GameProgression.AddPoints(add, (bool ok, string error, OnlineServices.Contracts.AddPointsResult result) => done = ok);
             RunUntil(() => done);
-        }
-
-        /// <summary>
-        /// Another player's account of the online services logged in, as their own machine would,
-        /// with these points.
-        /// </summary>
-        private static void LogIn(string platformToken, string name, int points)
-        {
-            bool done = false;
-            OnlineServices.Account.Login(OnlineServices.Contracts.AccountPlatformType.Steam, platformToken, name, "lng_title_Rookie", 0, (bool ok, string error, OnlineServices.Contracts.LoginDetails details) => done = ok);
-            RunUntil(() => done);
-            AddPoints(points);
         }
 
         /// <summary>
@@ -709,12 +697,11 @@ namespace Game.Tests
                     .WithMenuPage("MP_Rankings_Elite_Players", Scene<MP_Rankings_Elite_Players>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
                     .WithMenuPage("MP_Rankings_Friends", Scene<MP_Rankings_Friends>(page => BuildRankings(page.m_leaderboardPillsA, page.m_leaderboardPillsB, page.m_playerNotInListPill)))
                     .Start();
-                // They know two other players; then the lead signs in with start, and has points.
-                OnlineServices.ServiceCaller.InitialiseServerEnvironment(OnlineServices.ServerType.Localhost);
-                LogIn("76561190000000011", "Ann", 300);
-                LogIn("76561190000000012", "Bob", 100);
+                // The lead signs in with start; they know two other players, and each has points.
                 SignIn();
-                AddPoints(200);
+                AddPoints(OnlineTests.LogIn("76561190000000011", "Ann"), 300);
+                AddPoints(OnlineTests.LogIn("76561190000000012", "Bob"), 100);
+                AddPoints(OnlineServices.Account.SessionToken, 200);
                 string lead = Steamworks.SteamFriends.GetPersonaName();
 
                 // Your rank, in the first division: no division before it, the next one's prize.

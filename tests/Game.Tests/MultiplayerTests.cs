@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
-using Engine;
 using Engine.Achievements;
 using Engine.DataAccessSystem;
+using Engine.UI;
 using Multiplayer;
 using OnlineServer;
 using OnlineServices;
 using OnlineServices.Contracts;
 using Player;
+using Steamworks;
+using UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -27,7 +29,7 @@ namespace Game.Tests
         private const string c_remotePlatformId = "76561190000000002";
 
         private readonly IDisposable m_profileFolder = OwnProfileFolder();
-        private readonly TestGame m_game;
+        private TestGame m_game;
         private OnlineServiceServer m_server;
 
         /// <summary>
@@ -102,55 +104,64 @@ namespace Game.Tests
             }
         }
 
-        public MultiplayerTests()
-        {
-            // A new run of the player from the start, past the store check by the test's own call,
-            // with the ui scene and the game assets (and their achievements), up to the frontend.
-            m_game = new TestGame().WithAssets(m_tutorial, m_vehicles).Start();
-
-            NewLeadPersona();
-        }
-
         public void Dispose()
         {
+            if (m_game != null)
+            {
+                m_game.Dispose();
+            }
+            SteamAPI.StandInClient(false, false);
             if (m_server != null)
             {
                 m_server.Dispose();
             }
-            m_game.Dispose();
             m_profileFolder.Dispose();
         }
 
         /// <summary>
-        /// The player who pressed start, as the press start page makes its persona.
+        /// A new run of the player from the start, past the store check by the test's own call,
+        /// with the ui scene and the game assets (and their achievements), up to the press start
+        /// page: the store client running (the test's own call), its account logged on and the
+        /// online server on this machine confirming ownership when online. The debug main menu
+        /// and the network page host a race on A, as their scenes wire them.
         /// </summary>
-        private static Persona NewLeadPersona()
+        private void Boot(bool online)
         {
-            PersonaManager personaManager = PersonaManager.Instance();
-            personaManager.Clean();
-            GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
-            return personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstValidInputProvider());
+            SteamAPI.StandInClient(true, online);
+            m_game = new TestGame().WithAssets(m_tutorial, m_vehicles).WithStartPages().WithHomePage()
+                .WithMenuPage<MP_MainMenu>("MP_MainMenu", page => TestGame.Map(page, page.m_pageInputActionMappings, "A", TestGame.ScriptFunction(page.OnNetworkRacePressed)))
+                .WithMenuPage<MP_NetworkSelect>("MP_NetworkSelect", page => TestGame.Map(page, page.m_pageInputActionMappings, "A", TestGame.ScriptFunction(page.HostGame)));
+            if (online)
+            {
+                m_server = new OnlineServiceServer();
+                m_game.WithOnlineServer(m_server);
+            }
+            m_game.Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId && EngineUiModule.Instance().IsUIFadeFullyOff());
         }
 
         /// <summary>
-        /// The online services on this machine (the code's Localhost server type), with this
-        /// player logged in.
+        /// The player who pressed start, at the home page: signed in online, or gone on offline.
         /// </summary>
-        private void StartOnlineServices(string platformToken, string name)
+        private Persona PressStart(bool online = false)
         {
-            ServiceCaller.InitialiseServerEnvironment(ServerType.Localhost);
-            m_server = new OnlineServiceServer();
-            m_server.OwnershipConfirmed = true;
-            m_server.Start();
-            LogIn(platformToken, name);
+            Boot(online);
+            if (online)
+            {
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
+            }
+            else
+            {
+                TestGame.PressStartOffline();
+            }
+            return PersonaManager.Instance().LocalLeadPersona;
         }
 
-        private static void LogIn(string platformToken, string name)
+        /// <summary>The lead player of the next run, once this one has ended.</summary>
+        private Persona NextRun()
         {
-            bool done = false;
-            Account.Login(AccountPlatformType.Steam, platformToken, name, "lng_player_title_default", 0, (bool ok, string error, LoginDetails details) => { done = true; });
-            RunUntil(() => done);
-            Assert.NotNull(Account.SessionToken);
+            m_game.Dispose();
+            return PressStart();
         }
 
         /// <summary>
@@ -174,29 +185,26 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Hosting a game from the network page: the game lobby opened, then the server started.
+        /// The lead (signed in online first, if no run is on) hosts a race from the network page,
+        /// opened from the debug main menu: the game lobby opened, then the server started and
+        /// advertised.
         /// </summary>
-        private static void HostGame()
+        private Persona HostGame()
         {
-            GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
-            if (!lobby.IsActive)
-            {
-                lobby.ActivateLobby(null);
-            }
-            if (!lobby.IsOpen)
-            {
-                lobby.OpenLobby();
-            }
-            MMNetworkManager.StartMMGameServer(Gameplay.ELevelType.Track, false);
-            EngineLoop.RunFrame();
+            Persona lead = m_game == null ? PressStart(true) : PersonaManager.Instance().LocalLeadPersona;
+            MenuSystem.Instance().Forward(MP_MainMenu.c_pageId);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
+            TestGame.Press(KeyCode.Return);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_NetworkSelect.c_pageId && MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
+            TestGame.Press(KeyCode.Return);
+            Assert.True(MMNetworkManager.NetworkSessionActive);
+            return lead;
         }
 
         [Fact]
         public void HostingAGameGivesTheLeadPersonaItsPlayerOnTheNetwork()
         {
-            Persona lead = PersonaManager.Instance().LocalLeadPersona;
-
-            HostGame();
+            Persona lead = HostGame();
 
             Assert.True(MMNetworkManager.NetworkSessionActive);
             Assert.True(MMNetworkManager.IsHost);
@@ -306,8 +314,7 @@ namespace Game.Tests
         [Fact]
         public void HostingAgainAfterTheSessionStoppedGivesTheLeadItsNewPlayer()
         {
-            Persona lead = PersonaManager.Instance().LocalLeadPersona;
-            HostGame();
+            Persona lead = HostGame();
             MMNetworkProxy first = lead.NetworkProxy;
 
             MMNetworkManager.StopMMNetworkGameSession(true);
@@ -323,7 +330,7 @@ namespace Game.Tests
         [Fact]
         public void HostingWithoutAPlayerWhoPressedStartStartsNothing()
         {
-            PersonaManager.Instance().Clean();
+            Boot(false);
 
             MMNetworkManager.StartMMGameServer(Gameplay.ELevelType.Track, false);
 
@@ -334,6 +341,7 @@ namespace Game.Tests
         [Fact]
         public void JoiningAnAddressWhereNobodyHostsEndsDisconnected()
         {
+            PressStart();
             MMNetworkManager.StartMMGameClient("localhost", 7777);
             Assert.Equal(MMNetworkManager.MMClientState.Starting, MMNetworkManager.MMClientGetState());
 
@@ -345,32 +353,28 @@ namespace Game.Tests
         [Fact]
         public void TheLeadsProgressSavedInOneRunIsLoadedInTheNext()
         {
-            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+            Persona lead = PressStart();
             DAOPlayerProgression progression = lead.GetDAO<DAOPlayerProgression>();
             progression.XP = 1234;
             progression.Level = 7;
             lead.TriggerCloudSave();
 
-            Persona nextRun = NewLeadPersona();
+            Persona nextRun = NextRun();
 
             Assert.NotSame(lead, nextRun);
             Assert.True(nextRun.CloudLoaded);
             Assert.Equal(1234, (int)nextRun.GetDAO<DAOPlayerProgression>().XP);
             Assert.Equal(7, (int)nextRun.GetDAO<DAOPlayerProgression>().Level);
         }
+
         [Fact]
         public void AGameHostedThroughTheOnlineServicesIsFoundByASearchAndJoinedAtItsAddress()
         {
-            StartOnlineServices("ticket-host", "Host");
-            GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
-            lobby.ActivateLobby(null);
-            lobby.OpenLobby();
-            MMNetworkManager.StartMMGameServer(Gameplay.ELevelType.Track, true);
+            HostGame();
             Assert.True(MMNetworkManager.MatchmakingProvider.IsRunning());
 
-            // The searching player's machine: its own session and its own server browser.
+            // The searching player's server browser (its calls carry this machine's session).
             ServerBrowserProvider_OnlineServices search = new ServerBrowserProvider_OnlineServices();
-            LogIn("ticket-search", "Searcher");
             search.StartGameSearch(Gameplay.ELevelType.Track.ToString());
             RunUntil(() =>
             {
@@ -388,10 +392,9 @@ namespace Game.Tests
         [Fact]
         public void TheNetworkStateTakesTheHostsGameLobbyFromTheMatchmakingResult()
         {
-            StartOnlineServices("ticket-a", "Player A");
+            PressStart(true);
             string first = Account.SessionToken;
-            LogIn("ticket-b", "Player B");
-            string second = Account.SessionToken;
+            string second = OnlineTests.LogIn("ticket-b", "Player B");
             NetworkStateController networkState = NetworkStateController.Instance();
 
             MatchmakingResult alone = null;
@@ -419,8 +422,8 @@ namespace Game.Tests
         {
             AchievementDescription tutorial = m_tutorial;
             AchievementDescription vehicles = m_vehicles;
+            Persona lead = PressStart();
             AchievementSystem achievements = AchievementSystem.Instance();
-            Persona lead = PersonaManager.Instance().LocalLeadPersona;
 
             achievements.Trigger(lead, AchievementMonitor.TutorialCompleted);
             achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 2);
@@ -441,8 +444,8 @@ namespace Game.Tests
         public void AnAchievementCountsAVehicleOnceAndOnlyTheLeadsEvents()
         {
             AchievementDescription vehicles = m_vehicles;
+            Persona lead = PressStart();
             AchievementSystem achievements = AchievementSystem.Instance();
-            Persona lead = PersonaManager.Instance().LocalLeadPersona;
             Persona guest = PersonaManager.Instance().NewLocalPersona(new Player.PlatformID("76561190000000003"), null, -1);
 
             achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 4);
@@ -457,11 +460,11 @@ namespace Game.Tests
         public void AnAchievementsProgressSavedInOneRunIsLoadedInTheNext()
         {
             AchievementDescription vehicles = m_vehicles;
-            Persona lead = PersonaManager.Instance().LocalLeadPersona;
+            Persona lead = PressStart();
             AchievementSystem.Instance().Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 3);
             lead.TriggerCloudSave();
 
-            Persona nextRun = NewLeadPersona();
+            Persona nextRun = NextRun();
 
             Assert.Equal(1u, AchievementSystem.Instance().GetAchievementProgress(nextRun, vehicles).CurrentProgressAsInt);
         }

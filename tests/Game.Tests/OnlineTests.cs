@@ -1,9 +1,12 @@
 using System;
-using System.Collections.Generic;
-using Engine.Coroutines;
+using System.Xml.Linq;
+using Engine;
+using Engine.UI;
 using OnlineServer;
 using OnlineServices;
 using OnlineServices.Contracts;
+using Steamworks;
+using UI;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.TestSupport;
@@ -12,90 +15,99 @@ namespace Game.Tests
 {
     /// <summary>
     /// The online services' calls, made through ServiceCaller as the game makes them, to the
-    /// stand-in server on this machine (the code's Localhost server type).
+    /// stand-in server on this machine, where the boot config sends the game (the code's
+    /// Localhost server type): the game chooses it when the lead presses start with the store
+    /// client running and logged on (the test's own call) and signs the lead in.
     /// </summary>
     [Collection("Engine")]
     public class OnlineTests : IDisposable
     {
-        private readonly OnlineServiceServer m_server;
-        private readonly TestGame m_game;
-
-        /// <summary>
-        /// A run of the game from the start, up to the coroutine runner of the online calls, which
-        /// the root scene holds; the online services on this machine.
-        /// </summary>
-        public OnlineTests()
-        {
-            m_game = new TestGame().Start(() => UnityEngine.Object.FindObjectOfType<CoroutineRunner>() != null);
-            ServiceCaller.InitialiseServerEnvironment(ServerType.Localhost);
-            m_server = new OnlineServiceServer();
-            m_server.Start();
-        }
+        private readonly OnlineServiceServer m_server = new OnlineServiceServer();
+        private TestGame m_game;
 
         public void Dispose()
         {
+            if (m_game != null)
+            {
+                m_game.Dispose();
+            }
+            SteamAPI.StandInClient(false, false);
             m_server.Dispose();
-            m_game.Dispose();
         }
 
-        private static string LogIn(string platformToken, string name)
+        /// <summary>
+        /// A run of the game from the start, with the online server handing out the configuration
+        /// parts given, whose ownership check answers as given (the test's own call): at the press
+        /// start page, the lead presses start.
+        /// </summary>
+        private void PressStart(bool ownershipConfirmed, params XElement[] configuration)
         {
-            bool done = false;
-            bool success = false;
-            Account.Login(AccountPlatformType.Steam, platformToken, name, "lng_player_title_default", 0, (bool ok, string error, LoginDetails details) =>
-            {
-                success = ok;
-                done = true;
-            });
-            RunUntil(() => done);
-            Assert.True(success);
+            SteamAPI.StandInClient(true, true);
+            m_game = new TestGame().WithOnlineServer(m_server, configuration).WithStartPages().WithHomePage()
+                .Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId && EngineUiModule.Instance().IsUIFadeFullyOff());
+            m_server.OwnershipConfirmed = ownershipConfirmed;
+            TestGame.Press(KeyCode.Return);
+        }
+
+        /// <summary>The lead signed in by the game, to the home page: its session.</summary>
+        private string SignIn(params XElement[] configuration)
+        {
+            PressStart(true, configuration);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
             return Account.SessionToken;
+        }
+
+        /// <summary>
+        /// Another player's login, as their own machine's client makes it: its session, which is
+        /// its own (this machine's stays the lead's).
+        /// </summary>
+        internal static string LogIn(string platformToken, string name)
+        {
+            LoginDetails details = null;
+            LoginParams login = new LoginParams() { ProtocolVersion = ServiceCaller.ProtocolVersion, NetworkVersion = ServiceCaller.NetworkVersion,
+                PlatformType = AccountPlatformType.Steam, PlatformToken = platformToken, Name = name, Title = "lng_player_title_default" };
+            ServiceCaller.CallServiceMethod(ServiceType.Account, "Login", login, (bool ok, string response) => details = ServiceCaller.ConvertResponse<LoginDetails>(response));
+            RunUntil(() => details != null);
+            return details.SessionToken;
         }
 
         [Fact]
         public void LoginIsRefusedWhileTheServerCannotConfirmOwnership()
         {
-            bool done = false;
-            bool success = true;
-            string error = null;
-            Account.Login(AccountPlatformType.Steam, "ticket", "Player", "lng_player_title_default", 0, (bool ok, string reason, LoginDetails details) =>
-            {
-                success = ok;
-                error = reason;
-                done = true;
-            });
-            RunUntil(() => done);
+            PressStart(false);
+            RunUntil(() => PopupSystem.Instance().IsPopupOpen() && PopupSystem.Instance().Get().State == UiPage.EState.eState_On);
 
-            Assert.False(success);
-            Assert.Equal(AccountFailureReason.SteamUserDoesNotOwnApp.ToString(), error);
+            Assert.Equal(EErrorId.FailedToConnectToGameNetwork, PopupSystem.Instance().Get().Data.ErrorId);
+            Assert.Equal(UiServer.EError.Failed_OnlineServicesLogin, UiServer.Instance().GetError());
             Assert.Null(Account.SessionToken);
+            // Another player's client is told the server's reason.
+            string reason = null;
+            Account.Login(AccountPlatformType.Steam, "ticket-b", "Player B", "lng_player_title_default", 0, (bool ok, string error, LoginDetails details) => reason = error);
+            RunUntil(() => reason != null);
+            Assert.Equal(AccountFailureReason.SteamUserDoesNotOwnApp.ToString(), reason);
+
+            // Confirmed, the login is not refused: Retry (B) signs the lead in.
+            m_server.OwnershipConfirmed = true;
+            TestGame.Press(KeyCode.Escape);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Home.c_pageId);
+            Assert.False(string.IsNullOrEmpty(Account.SessionToken));
         }
 
         [Fact]
         public void LoginHandsOutASessionAndTheConfiguration()
         {
-            m_server.OwnershipConfirmed = true;
-            m_server.Configuration = new System.Xml.Linq.XElement("GameConfigurationData",
-                new System.Xml.Linq.XElement("Playlists",
-                    new System.Xml.Linq.XElement("Playlists",
-                        new System.Xml.Linq.XElement("Playlist",
-                            new System.Xml.Linq.XElement("Type", "quick"),
-                            new System.Xml.Linq.XElement("SubType", "race")))),
-                new System.Xml.Linq.XElement("ServerValues",
-                    new System.Xml.Linq.XElement("Entries",
-                        new System.Xml.Linq.XElement("ServerValue",
-                            new System.Xml.Linq.XElement("Name", "Config_MatchmakingTimeout_Soft"),
-                            new System.Xml.Linq.XElement("Value", "20")))));
+            SignIn(new XElement("Playlists",
+                    new XElement("Playlists",
+                        new XElement("Playlist",
+                            new XElement("Type", "quick"),
+                            new XElement("SubType", "race")))),
+                new XElement("ServerValues",
+                    new XElement("Entries",
+                        new XElement("ServerValue",
+                            new XElement("Name", "Config_MatchmakingTimeout_Soft"),
+                            new XElement("Value", "20")))));
 
-            LoginDetails received = null;
-            bool done = false;
-            Account.Login(AccountPlatformType.Steam, "ticket-a", "Player A", "lng_player_title_default", 0, (bool ok, string error, LoginDetails details) =>
-            {
-                received = details;
-                done = true;
-            });
-            RunUntil(() => done);
-
+            LoginDetails received = UiServer.Instance().LoginDetails;
             Assert.NotNull(received);
             Assert.False(string.IsNullOrEmpty(Account.SessionToken));
             Assert.Equal(received.SessionToken, Account.SessionToken);
@@ -109,8 +121,7 @@ namespace Game.Tests
         [Fact]
         public void PointsAddedShowOnTheEliteLeaderboard()
         {
-            m_server.OwnershipConfirmed = true;
-            string first = LogIn("ticket-a", "Player A");
+            string first = SignIn();
             string second = LogIn("ticket-b", "Player B");
 
             int done = 0;
@@ -132,8 +143,7 @@ namespace Game.Tests
         [Fact]
         public void GroupsEnteringMatchmakingAreMatchedWithTheFirstHosting()
         {
-            m_server.OwnershipConfirmed = true;
-            string first = LogIn("ticket-a", "Player A");
+            string first = SignIn();
             string second = LogIn("ticket-b", "Player B");
 
             MatchmakingResult firstResult = null;
@@ -172,6 +182,7 @@ namespace Game.Tests
         [Fact]
         public void ACallWithoutASessionFailsWithTheServersReason()
         {
+            SignIn();
             string error = null;
             bool done = false;
             Leaderboard.GetEliteRank("no-such-session", (bool ok, string reason, UserRank details) =>
