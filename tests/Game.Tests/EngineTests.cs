@@ -238,7 +238,7 @@ namespace Game.Tests
                 Assert.Equal("Play", Localisation.GetTranslation("MENU_PLAY"));
                 Assert.Equal("<MENU_NONE>", Localisation.GetTranslation("MENU_NONE"));
 
-                Localisation.Instance().cmdSetLanguage(new[] { "French" });
+                Engine.Console.ExecuteConsoleCommand("loc_setlanguage", new[] { "French" });
 
                 Assert.Equal("Jouer", Localisation.GetTranslation("MENU_PLAY"));
                 Assert.Equal("Quitter", Localisation.GetTranslation("MENU_QUIT"));
@@ -375,112 +375,138 @@ namespace Game.Tests
             Assert.Empty(s_errors);
         }
 
+        /// <summary>
+        /// The probe states registered after the game's own, where the game registers its states
+        /// (once the engine modules are initialised): the first, the default startup state
+        /// registered last, is the one the booted game starts in. Runs until it is active.
+        /// </summary>
+        private static void RunInProbeStates(params ProbeState[] probes)
+        {
+            ProbeState.s_heard = new List<string>();
+            GameManager.PostEngineInitCallback += () =>
+            {
+                foreach (ProbeState probe in probes)
+                    GameStateManager.Instance().RegisterGameState(probe);
+            };
+            RunUntil(() => GameStateManager.Instance() != null && GameStateManager.Instance().GetCurrentGameState() == probes[0]);
+        }
+
         [Fact]
         public void GameStateManager_ChangesStateOverFramesDeactivatingTheCurrentBeforeActivatingTheNext()
         {
-            ProbeState.s_heard = new List<string>();
-            GameStateManager states = new GameStateManager();
-            states.Initialise();
             StateA a = new StateA();
             StateB b = new StateB();
             a.m_framesToDeactivate = 2;
-            states.RegisterGameState(a);
-            states.RegisterGameState(b);
-            states.OnFinishedProcessingPreloadedScenes();
+            StartGame();
+            RunInProbeStates(a, b);
+            try
+            {
+                GameStateManager states = GameStateManager.Instance();
+                Assert.True(a.IsFullyActive);
+                Assert.False(states.IsTransitioning());
 
-            states.Update();
-            Assert.Same(a, states.GetCurrentGameState());
-            Assert.True(a.IsFullyActive);
-            Assert.False(states.IsTransitioning());
+                states.TriggerStateChange<StateB>();
+                EngineLoop.RunFrame();
+                Assert.Equal(GameState.Status.Deactivating, a.CurrentStatus);
+                Assert.Same(b, states.GetNextGameState());
+                EngineLoop.RunFrame();
+                Assert.Same(a, states.GetCurrentGameState());
+                EngineLoop.RunFrame();
 
-            states.TriggerStateChange<StateB>();
-            states.Update();
-            Assert.Equal(GameState.Status.Deactivating, a.CurrentStatus);
-            Assert.Same(b, states.GetNextGameState());
-            states.Update();
-            Assert.Same(a, states.GetCurrentGameState());
-            states.Update();
-
-            Assert.Same(b, states.GetCurrentGameState());
-            Assert.Same(a, states.GetPreviousGameState());
-            Assert.Equal(GameState.Status.Inactive, a.CurrentStatus);
-            Assert.Equal(GameState.Status.Activating, b.CurrentStatus);
-            states.Update();
-            Assert.True(b.IsFullyActive);
-            Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A inactive", "B start activating after A", "B active" }, ProbeState.s_heard);
+                Assert.Same(b, states.GetCurrentGameState());
+                Assert.Same(a, states.GetPreviousGameState());
+                Assert.Equal(GameState.Status.Inactive, a.CurrentStatus);
+                Assert.Equal(GameState.Status.Activating, b.CurrentStatus);
+                EngineLoop.RunFrame();
+                Assert.True(b.IsFullyActive);
+                Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A inactive", "B start activating after A", "B active" }, ProbeState.s_heard);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
         }
 
         [Fact]
         public void GameStateManager_ARequestWhileDeactivatingRetargetsOrCancelsTheChange()
         {
-            ProbeState.s_heard = new List<string>();
-            GameStateManager states = new GameStateManager();
-            states.Initialise();
             StateA a = new StateA();
             a.m_framesToDeactivate = 10;
-            states.RegisterGameState(a);
-            states.RegisterGameState(new StateB());
-            states.RegisterGameState(new StateC());
-            states.OnFinishedProcessingPreloadedScenes();
-            states.Update();
+            StartGame();
+            RunInProbeStates(a, new StateB(), new StateC());
+            try
+            {
+                GameStateManager states = GameStateManager.Instance();
 
-            states.TriggerStateChange<StateB>();
-            states.Update();
-            states.TriggerStateChange<StateC>();
-            states.Update();
-            Assert.Equal("C", states.GetNextGameState().GetName());
-            states.TriggerStateChange<StateA>();
-            states.Update();
-            states.Update();
+                states.TriggerStateChange<StateB>();
+                EngineLoop.RunFrame();
+                states.TriggerStateChange<StateC>();
+                EngineLoop.RunFrame();
+                Assert.Equal("C", states.GetNextGameState().GetName());
+                states.TriggerStateChange<StateA>();
+                EngineLoop.RunFrame();
+                EngineLoop.RunFrame();
 
-            Assert.Same(a, states.GetCurrentGameState());
-            Assert.Null(states.GetNextGameState());
-            Assert.True(a.IsFullyActive);
-            Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A now deactivating for C", "A cancel deactivating", "A active" }, ProbeState.s_heard);
+                Assert.Same(a, states.GetCurrentGameState());
+                Assert.Null(states.GetNextGameState());
+                Assert.True(a.IsFullyActive);
+                Assert.Equal(new[] { "A start activating after none", "A active", "A start deactivating for B", "A now deactivating for C", "A cancel deactivating", "A active" }, ProbeState.s_heard);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
         }
 
         [Fact]
         public void GameSubsystems_ComeAndGoWithTheirGroupAndUpdateOnlyWhenTheStateAllows()
         {
-            ProbeSubsystem.s_heard = new List<string>();
-            GameStateManager states = new GameStateManager();
-            states.Initialise();
             StateA a = new StateA();
             a.m_framesToDeactivate = 10;
-            states.RegisterGameState(a);
-            states.RegisterGameState(new StateB());
-            states.OnFinishedProcessingPreloadedScenes();
-            states.Update();
-            GameSubsystemManager subsystems = new GameSubsystemManager();
-            subsystems.Initialise();
-            subsystems.Register<ProbeSubsystem>(GameSubsystemGroup.Racing);
-            subsystems.Register<TransitionProbeSubsystem>(GameSubsystemGroup.Racing);
-
-            subsystems.InitGroup(GameSubsystemGroup.Racing);
-            subsystems.InitGroup(GameSubsystemGroup.Racing);
-            Assert.True(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
-            Assert.NotNull(subsystems.GetActiveSubsystem<ProbeSubsystem>());
-            subsystems.Update();
-            subsystems.LateUpdate();
-            Assert.Equal(new[]
+            ProbeSubsystem.s_heard = new List<string>();
+            StartGame();
+            // Registered after the game's own subsystems, where the game registers them.
+            GameManager.PostGameInitCallback += () =>
             {
-                "steady initialise", "eager initialise", "steady finished initialising", "eager finished initialising",
-                "steady update", "eager update", "steady late update",
-            }, ProbeSubsystem.s_heard);
+                GameSubsystemManager.Instance().Register<ProbeSubsystem>(GameSubsystemGroup.Racing);
+                GameSubsystemManager.Instance().Register<TransitionProbeSubsystem>(GameSubsystemGroup.Racing);
+            };
+            RunInProbeStates(a, new StateB());
+            try
+            {
+                GameSubsystemManager subsystems = GameSubsystemManager.Instance();
 
-            ProbeSubsystem.s_heard.Clear();
-            states.TriggerStateChange<StateB>();
-            states.Update();
-            subsystems.Update();
-            subsystems.LateUpdate();
-            Assert.Equal(new[] { "eager update" }, ProbeSubsystem.s_heard);
+                // The group's subsystems come as a state inits it (twice, no more).
+                subsystems.InitGroup(GameSubsystemGroup.Racing);
+                subsystems.InitGroup(GameSubsystemGroup.Racing);
+                Assert.True(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
+                Assert.NotNull(subsystems.GetActiveSubsystem<ProbeSubsystem>());
+                EngineLoop.RunFrame();
+                Assert.Equal(new[]
+                {
+                    "steady initialise", "eager initialise", "steady finished initialising", "eager finished initialising",
+                    "steady update", "eager update", "steady late update",
+                }, ProbeSubsystem.s_heard);
 
-            ProbeSubsystem.s_heard.Clear();
-            subsystems.DestroyGroup(GameSubsystemGroup.Racing);
-            subsystems.Update();
-            Assert.Equal(new[] { "eager destroy", "steady destroy" }, ProbeSubsystem.s_heard);
-            Assert.False(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
-            Assert.Null(subsystems.GetActiveSubsystem<ProbeSubsystem>());
+                ProbeSubsystem.s_heard.Clear();
+                GameStateManager.Instance().TriggerStateChange<StateB>();
+                EngineLoop.RunFrame();
+                Assert.Equal(new[] { "eager update" }, ProbeSubsystem.s_heard);
+
+                ProbeSubsystem.s_heard.Clear();
+                subsystems.DestroyGroup(GameSubsystemGroup.Racing);
+                EngineLoop.RunFrame();
+                Assert.Equal(new[] { "eager destroy", "steady destroy" }, ProbeSubsystem.s_heard);
+                Assert.False(subsystems.IsGroupActive(GameSubsystemGroup.Racing));
+                Assert.Null(subsystems.GetActiveSubsystem<ProbeSubsystem>());
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
         }
 
         /// <summary>
@@ -991,7 +1017,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Boots the game as the start does, past the store check, with what the scenes it loads
-        /// hold: the root scene's objects (the sound engine's object among them), the ui scene's
+        /// hold: the root scene's objects (as the start registers them), the ui scene's
         /// menu, overlay and popup systems, and a GameAssets scene whose loader holds the assets
         /// that the modules read when assets load, with the test's own (its config objects go to
         /// Resources, where the game loads them). Returns before the first frame.
@@ -1000,6 +1026,7 @@ namespace Game.Tests
         {
             EndGame();
             EngineLoop.Reset();
+            UnityEngine.Networking.NetworkManager.singleton = null;
             s_errors.Clear();
             Application.logMessageReceived += KeepError;
 
@@ -1041,14 +1068,6 @@ namespace Game.Tests
             }
 
             EnginePlayer.RegisterScenes();
-            Type gameManager = typeof(GameManager);
-            SceneManager.RegisterScene(EnginePlayer.GameManagerSceneName, () =>
-            {
-                new GameObject("GameManager").AddComponent(gameManager);
-                new GameObject("OSDCamera").AddComponent<Camera>();
-                new GameObject("BootCamera").AddComponent<Camera>();
-                new GameObject("WwiseIntegration");
-            });
             SceneManager.RegisterScene("ui", () =>
             {
                 new GameObject("MenuSystem").AddComponent<Engine.UI.MenuSystem>();

@@ -87,6 +87,7 @@ namespace Game.Tests
             {
                 m_game.Dispose();
             }
+            Steamworks.SteamAPI.StandInClient(false, false);
             m_profileFolder.Dispose();
         }
 
@@ -115,13 +116,24 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The player who pressed start on the keyboard, as the press start page makes its
-        /// persona.
+        /// A run of the game with the test's pages and the frontend's way in (the boot, press
+        /// start and home pages), the store client running, its account not logged on (the test's
+        /// own call).
         /// </summary>
-        private static void NewLeadPersonaOnTheKeyboard()
+        private TestGame BootWithSignIn(params (Type system, UiLoadingGroup.ELoadGroup group, string scene, Action build)[] pages)
         {
-            GameInputModule inputModule = GameManager.Instance().GetGameModule<GameInputModule>();
-            Player.PersonaManager.Instance().NewLeadPersona(Player.PersonaManager.ConstructLocalLeadPlatformId(), inputModule.GetFirstInputOfType(GameInputModule.eDeviceType.Keyboard));
+            Steamworks.SteamAPI.StandInClient(true, false);
+            return Boot(pages).WithStartPages().WithHomePage();
+        }
+
+        /// <summary>
+        /// The lead presses start on the keyboard and goes on offline to the home page, then on to
+        /// the test's page.
+        /// </summary>
+        private static void SignInAndOpen(string page)
+        {
+            TestGame.PressStartOffline();
+            MenuSystem.Instance().Forward(HashUtils.HashString(page));
         }
 
         /// <summary>
@@ -237,20 +249,23 @@ namespace Game.Tests
         [Fact]
         public void ScrollingList_KeepsTheCurrentEntryAboveTheSubPanelAndHidesRowsWithNoEntry()
         {
-            EngineLoop.Reset();
-            GameObject pageObject = new GameObject("MP_UiTest");
-            pageObject.AddComponent<TestMenuPage>();
-            GameObject listObject = new GameObject("List");
-            listObject.transform.SetParent(pageObject.transform);
-            UiListDescription listDescription = listObject.AddComponent<UiListDescription>();
+            UiListDescription listDescription = null;
             TestEntry[] rows = new TestEntry[5];
-            for (int i = 0; i < rows.Length; ++i)
+            Boot((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestScroll", () =>
             {
-                GameObject rowObject = new GameObject("Row" + i);
-                rowObject.transform.SetParent(listObject.transform);
-                rows[i] = rowObject.AddComponent<TestEntry>();
-            }
-            listDescription.m_listEntries = rows;
+                TestMenuPage page = new GameObject("MP_UiTestScroll").AddComponent<TestMenuPage>();
+                page.m_pageId = HashUtils.HashString("MP_UiTestScroll");
+                GameObject listObject = new GameObject("List");
+                listObject.transform.SetParent(page.transform);
+                listDescription = listObject.AddComponent<UiListDescription>();
+                for (int i = 0; i < rows.Length; ++i)
+                {
+                    rows[i] = (TestEntry)NewRow(listObject, "Row" + i);
+                }
+                listDescription.m_listEntries = rows;
+            })).Start(FrontendUp);
+            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestScroll"));
+            RunUntil(() => MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
 
             StandardListContentProvider provider = new StandardListContentProvider();
             for (int i = 0; i < 10; ++i)
@@ -272,7 +287,8 @@ namespace Game.Tests
             provider.Clear();
             provider.Add(new TestEntryDescription(0));
             provider.Add(new TestEntryDescription(1));
-            listDescription._Update();
+            // The page updates its list.
+            EngineLoop.RunFrame();
             Assert.Equal(1, list.CurrentIndex);
             Assert.Equal(1, rows[1].m_shownIndex);
             Assert.False(rows[2].gameObject.activeSelf);
@@ -382,7 +398,7 @@ namespace Game.Tests
             int nextPageId = HashUtils.HashString("MP_UiTestNext");
             UiButton top = null;
             UiButton below = null;
-            Boot(MenuPageScene("MP_UiTestNext"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestButtons", () =>
+            BootWithSignIn(MenuPageScene("MP_UiTestNext"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestButtons", () =>
             {
                 GameObject pageObject = new GameObject("MP_UiTestButtons");
                 TestMenuPage page = pageObject.AddComponent<TestMenuPage>();
@@ -393,8 +409,7 @@ namespace Game.Tests
                 below.m_inputActionMappings.Add(MapAction(page, "A", ForwardTo("MP_UiTestNext")));
                 page.m_firstUISelectableForNavInput = top;
             })).Start(FrontendUp);
-            NewLeadPersonaOnTheKeyboard();
-            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestButtons"));
+            SignInAndOpen("MP_UiTestButtons");
             UiPage buttons = MenuSystem.Instance().GetCurrentPage();
             Assert.Same(top, buttons.CurrentSelectable);
 
@@ -552,7 +567,7 @@ namespace Game.Tests
         [Fact]
         public void Input_TheLeftBumperRunsThePagesLBActionNotItsRBAction()
         {
-            Boot(MenuPageScene("MP_UiTestLeft"), MenuPageScene("MP_UiTestRight"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestTabs", () =>
+            BootWithSignIn(MenuPageScene("MP_UiTestLeft"), MenuPageScene("MP_UiTestRight"), (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestTabs", () =>
             {
                 TestMenuPage page = new GameObject("MP_UiTestTabs").AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString("MP_UiTestTabs");
@@ -560,8 +575,7 @@ namespace Game.Tests
                 page.m_pageInputActionMappings.Add(MapAction(page, "LB", ForwardTo("MP_UiTestLeft")));
                 page.m_pageInputActionMappings.Add(MapAction(page, "RB", ForwardTo("MP_UiTestRight")));
             })).Start(FrontendUp);
-            NewLeadPersonaOnTheKeyboard();
-            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestTabs"));
+            SignInAndOpen("MP_UiTestTabs");
 
             // The keyboard's left bumper key.
             Input.Press(KeyCode.Q);
@@ -575,28 +589,10 @@ namespace Game.Tests
         [Fact]
         public void Popups_TheLeadMovesToADialoguesSecondOptionAndPressesItWhichRunsItsActionAndClosesThePopup()
         {
-            UiButton[] options = new UiButton[3];
-            Boot((typeof(PopupSystem), UiLoadingGroup.ELoadGroup.Persistent, "PP_DialogueSmall", () =>
-            {
-                UI.PP_DialogueSmall page = new GameObject("PP_DialogueSmall").AddComponent<UI.PP_DialogueSmall>();
-                page.m_hasInputEvents = true;
-                page.m_titleText = NewText(page.gameObject, "Title");
-                page.m_bodyText = NewText(page.gameObject, "Body");
-                List<UiAction> actions = new List<UiAction>();
-                for (int i = 0; i < options.Length; ++i)
-                {
-                    actions.Add(ScriptableObject.CreateInstance<UiAction_DynamicCallback>());
-                    // Option buttons animate (the popup sets their animators' time).
-                    options[i] = NewButton(page.gameObject, "Option" + i, -100.0f * i);
-                    options[i].gameObject.AddComponent<Animator>();
-                    SetSerializedField(options[i], "m_Transition", UiSelectable.Transition.Animation);
-                }
-                SetSerializedField(page, "m_pageActions", actions);
-                page.m_option1Button = options[0];
-                page.m_option2Button = options[1];
-                page.m_option3Button = options[2];
-            })).Start(FrontendUp);
-            NewLeadPersonaOnTheKeyboard();
+            BootWithSignIn().WithDialoguePopup().Start(FrontendUp);
+            TestGame.PressStartOffline();
+            UI.PP_DialogueSmall page = (UI.PP_DialogueSmall)PopupSystem.Instance().GetPageById(UI.PP_DialogueSmall.c_pageId);
+            UiButton[] options = { page.m_option1Button, page.m_option2Button, page.m_option3Button };
             UI.PT_Dialogue dialogue = ScriptableObject.CreateInstance<UI.PT_Dialogue>();
             dialogue.PopupId = UI.PP_DialogueSmall.c_pageId;
             dialogue.Option1Text = "Yes";
@@ -610,15 +606,10 @@ namespace Game.Tests
             Assert.Same(options[0], popup.CurrentSelectable);
             Assert.False(options[2].gameObject.activeSelf);
 
-            Input.Press(KeyCode.DownArrow);
-            EngineLoop.RunFrame();
-            Input.Release(KeyCode.DownArrow);
-            EngineLoop.RunFrame();
+            // The options stand side by side.
+            TestGame.Press(KeyCode.RightArrow);
             Assert.Same(options[1], popup.CurrentSelectable);
-            Input.Press(KeyCode.Return);
-            EngineLoop.RunFrame();
-            Input.Release(KeyCode.Return);
-            EngineLoop.RunFrame();
+            TestGame.Press(KeyCode.Return);
 
             Assert.True(chosen);
             Assert.False(PopupSystem.Instance().IsPopupOpen());
@@ -638,7 +629,7 @@ namespace Game.Tests
             Sprite escape = new Sprite();
             keyboardIcons.ButtonSprites[(int)UiInputIcons.A] = enter;
             keyboardIcons.ButtonSprites[(int)UiInputIcons.B] = escape;
-            Boot(
+            BootWithSignIn(
                 PromptOverlayScene(page => prompts = page),
                 (typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestPrompts", () =>
                 {
@@ -653,10 +644,9 @@ namespace Game.Tests
                     plain = NewButton(page.gameObject, "Plain", -200.0f);
                     page.m_firstUISelectableForNavInput = select;
                 })).WithAssets(icons).Start(FrontendUp);
-            NewLeadPersonaOnTheKeyboard();
-            OverlaySystem.Instance().Open(UI.OP_ButtonPrompt.c_pageId, null);
-            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestPrompts"));
+            SignInAndOpen("MP_UiTestPrompts");
             EngineLoop.RunFrame();
+            Assert.True(OverlaySystem.Instance().IsPageOpen(UI.OP_ButtonPrompt.c_pageId));
 
             Assert.Equal(new[] { "lng_select", "lng_back", "" }, new[] { prompts.m_textArray[0].rawText, prompts.m_textArray[1].rawText, prompts.m_textArray[2].rawText });
             Assert.Same(enter, prompts.m_imageArray[0].sprite);
@@ -664,8 +654,8 @@ namespace Game.Tests
             Assert.False(prompts.m_textArray[2].gameObject.activeSelf);
 
             // The button below has no action of its own: only the page's remains.
-            MenuSystem.Instance().GetCurrentPage().SetSelected(plain);
-            EngineLoop.RunFrame();
+            TestGame.Press(KeyCode.DownArrow);
+            Assert.Same(plain, MenuSystem.Instance().GetCurrentPage().CurrentSelectable);
             Assert.Equal("lng_back", prompts.m_textArray[0].rawText);
             Assert.Same(escape, prompts.m_imageArray[0].sprite);
             Assert.False(prompts.m_textArray[1].gameObject.activeSelf);
@@ -704,10 +694,7 @@ namespace Game.Tests
             Assert.Equal("lng_error_failed_to_find_platform", prompt.m_titleText.text);
             Assert.True(prompt.m_singlePrompt.Valid);
 
-            Input.Press(KeyCode.Return);
-            EngineLoop.RunFrame();
-            Input.Release(KeyCode.Return);
-            EngineLoop.RunFrame();
+            TestGame.Press(KeyCode.Return);
 
             Assert.True(answered);
             Assert.False(PopupSystem.Instance().IsPopupOpen());
@@ -718,7 +705,7 @@ namespace Game.Tests
         {
             UiListDescription list = null;
             UiButton below = null;
-            Boot((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestList", () =>
+            BootWithSignIn((typeof(MenuSystem), UiLoadingGroup.ELoadGroup.Frontend, "MP_UiTestList", () =>
             {
                 TestMenuPage page = new GameObject("MP_UiTestList").AddComponent<TestMenuPage>();
                 page.m_pageId = HashUtils.HashString("MP_UiTestList");
@@ -731,8 +718,7 @@ namespace Game.Tests
                 below = NewButton(page.gameObject, "Below", -300.0f);
                 page.m_firstUISelectableForNavInput = list;
             })).Start(FrontendUp);
-            NewLeadPersonaOnTheKeyboard();
-            MenuSystem.Instance().Forward(HashUtils.HashString("MP_UiTestList"));
+            SignInAndOpen("MP_UiTestList");
             StandardListContentProvider provider = new StandardListContentProvider();
             provider.Add(new TestEntryDescription(0));
             provider.Add(new TestEntryDescription(1));
