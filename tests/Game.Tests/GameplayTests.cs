@@ -63,11 +63,14 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A local player besides the lead, with its starting progression.
+        /// Boots the game and the lead presses start on the keyboard and goes on offline, to the
+        /// home page; returns the lead, with its starting progression.
         /// </summary>
-        private static Persona NewLocalPlayer()
+        private Persona SignIn()
         {
-            return new Persona(new Player.PlatformID("76561190000000001"), true, -1, false);
+            m_level.Start();
+            TestGame.PressStartOffline();
+            return PersonaManager.Instance().LocalLeadPersona;
         }
 
         [Fact]
@@ -130,9 +133,7 @@ namespace Game.Tests
             gold.m_valid = true;
             gold.m_rarityType = ERarityType.Common;
             m_level.WithVehicle().Game.WithAssets(gold);
-            m_level.Start();
-            PersonaManager.Instance().Clean();
-            Persona lead = PersonaManager.Instance().NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
+            Persona lead = SignIn();
             DAOPlayerCustomisation customisation = lead.GetDAO<DAOPlayerCustomisation>();
             DAOPlayerUnlocks unlocks = lead.GetDAO<DAOPlayerUnlocks>();
 
@@ -165,10 +166,8 @@ namespace Game.Tests
         [Fact]
         public void APlayerWhoseDataDiffersFromTheOthersWithTheSameVehiclesIsRemovedFromTheGame()
         {
-            m_level.Start();
+            Persona lead = SignIn();
             PersonaManager personaManager = PersonaManager.Instance();
-            personaManager.Clean();
-            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), null);
             GameLobbyGroup lobby = personaManager.GameLobby;
             lobby.ActivateLobby(null);
             List<Persona> players = new List<Persona> { lead };
@@ -243,8 +242,7 @@ namespace Game.Tests
         [Fact]
         public void XpAwardedTakesThePlayerUpTheLevelsAndPastTheLastIntoPrestige()
         {
-            m_level.Start();
-            Persona player = NewLocalPlayer();
+            Persona player = SignIn();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
 
             ProgressionSystem.Instance().Award(player, new ProgressionSystem.AwardDescription(ProgressionSystem.AwardType.XP, 650, ProgressionSystem.AwardReason.Match), true);
@@ -258,8 +256,7 @@ namespace Game.Tests
         [Fact]
         public void BuyingAnUnlockPaysItsPriceAndGivesIt()
         {
-            m_level.Start();
-            Persona player = NewLocalPlayer();
+            Persona player = SignIn();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
             progression.Duplicates = 100;
 
@@ -272,8 +269,7 @@ namespace Game.Tests
         [Fact]
         public void AnUnlockCostingMoreThanTheCoinsHeldIsNotSold()
         {
-            m_level.Start();
-            Persona player = NewLocalPlayer();
+            Persona player = SignIn();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
             progression.Duplicates = c_unlockPrice - 1;
 
@@ -286,8 +282,7 @@ namespace Game.Tests
         [Fact]
         public void ABoxGivesItsPrizeAndAPrizeAlreadyOwnedAsItsValueInCoins()
         {
-            m_level.Start();
-            Persona player = NewLocalPlayer();
+            Persona player = SignIn();
             DAOPlayerProgression progression = player.GetDAO<DAOPlayerProgression>();
             progression.Boxes = 2;
 
@@ -300,35 +295,37 @@ namespace Game.Tests
             Assert.Equal(c_duplicateValue, (int)progression.Duplicates);
         }
 
-        private TutorialModule StartTutorialWithLeadPlayer(bool tutorialComplete)
-        {
-            m_level.Start();
-            Persona lead = PersonaManager.Instance().NewLeadPersona(new Player.PlatformID("76561190000000002"), null);
-            lead.GetDAO<DAOPlayerProgression>().TutorialComplete = tutorialComplete;
-            return TutorialModule.Instance();
-        }
-
         [Fact]
         public void TheTutorialWaitsForTheLeadPlayerThenOpensWithTheRaceSetup()
         {
-            TutorialModule tutorial = StartTutorialWithLeadPlayer(false);
+            m_level.Start();
+            // At the title screen no one leads yet: the tutorial waits.
+            RunUntil(() => Engine.UI.MenuSystem.Instance().GetCurrentPageId() == UI.MP_PressStart.c_pageId);
+            Assert.Equal(TutorialModule.ETutorialStage.Initialising, TutorialModule.Instance().GetCurrentTutorialStageId());
 
-            EngineLoop.RunFrame();
-            Assert.Equal(TutorialModule.ETutorialStage.PlayerInitialised, tutorial.GetCurrentTutorialStageId());
-            EngineLoop.RunFrame();
-            EngineLoop.RunFrame();
-            Assert.Equal(TutorialModule.ETutorialStage.RaceSetup, tutorial.GetCurrentTutorialStageId());
+            TestGame.PressStartOffline();
+
+            Assert.Equal(TutorialModule.ETutorialStage.RaceSetup, TutorialModule.Instance().GetCurrentTutorialStageId());
         }
 
         [Fact]
         public void APlayerWhoFinishedTheTutorialSkipsStraightToItsEnd()
         {
-            TutorialModule tutorial = StartTutorialWithLeadPlayer(true);
+            // An earlier run, whose player finished the tutorial, their progress saved.
+            Persona earlier = SignIn();
+            earlier.GetDAO<DAOPlayerProgression>().TutorialComplete = true;
+            earlier.TriggerCloudSave();
+            m_level.Game.Dispose();
 
-            EngineLoop.RunFrame();
-            EngineLoop.RunFrame();
+            // The next run, which loads the saves of the same profile folder.
+            using (TestLevel next = new TestLevel())
+            {
+                next.Start();
+                TestGame.PressStartOffline();
 
-            Assert.Equal(TutorialModule.ETutorialStage.Complete, tutorial.GetCurrentTutorialStageId());
+                Assert.Equal(TutorialModule.ETutorialStage.Complete, TutorialModule.Instance().GetCurrentTutorialStageId());
+                Assert.Empty(next.Game.Errors);
+            }
         }
 
         [Fact]
