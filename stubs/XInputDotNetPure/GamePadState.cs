@@ -12,9 +12,19 @@ namespace XInputDotNetPure
     {
         private readonly ButtonState m_start, m_back, m_leftStick, m_rightStick, m_leftShoulder, m_rightShoulder, m_a, m_b, m_x, m_y;
 
-        internal GamePadButtons(ButtonState all)
+        internal GamePadButtons(string[] held)
         {
-            m_start = m_back = m_leftStick = m_rightStick = m_leftShoulder = m_rightShoulder = m_a = m_b = m_x = m_y = all;
+            System.Func<string, ButtonState> state = name => System.Array.IndexOf(held, name) >= 0 ? ButtonState.Pressed : ButtonState.Released;
+            m_start = state("Start");
+            m_back = state("Back");
+            m_leftStick = state("LeftStick");
+            m_rightStick = state("RightStick");
+            m_leftShoulder = state("LeftShoulder");
+            m_rightShoulder = state("RightShoulder");
+            m_a = state("A");
+            m_b = state("B");
+            m_x = state("X");
+            m_y = state("Y");
         }
 
         public ButtonState Start { get { return m_start; } }
@@ -103,11 +113,14 @@ namespace XInputDotNetPure
             m_triggers = triggers;
         }
 
-        /// <summary>The state of a slot with no pad: nothing pressed, sticks and triggers at rest.</summary>
-        internal static GamePadState Disconnected()
+        /// <summary>
+        /// The state of a slot: a pad connected or not (none: nothing pressed), holding these
+        /// buttons, its sticks and triggers at rest.
+        /// </summary>
+        internal static GamePadState Of(bool isConnected, string[] held)
         {
             GamePadThumbSticks.StickValue rest = new GamePadThumbSticks.StickValue(0.0f, 0.0f);
-            return new GamePadState(false, new GamePadButtons(ButtonState.Released), new GamePadDPad(ButtonState.Released),
+            return new GamePadState(isConnected, new GamePadButtons(isConnected ? held : new string[0]), new GamePadDPad(ButtonState.Released),
                 new GamePadThumbSticks(rest, rest), new GamePadTriggers(0.0f, 0.0f));
         }
 

@@ -11,6 +11,7 @@ using Progression.Shared;
 using Tutorials;
 using UnityEngine;
 using UnityEngine.Networking;
+using XInputDotNetPure;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -73,19 +74,27 @@ namespace Game.Tests
             return PersonaManager.Instance().LocalLeadPersona;
         }
 
+        /// <summary>
+        /// The pad in this slot (connected, the test's own call) presses a button for a frame and
+        /// lets it go the next.
+        /// </summary>
+        private static void PressPad(PlayerIndex pad, string button)
+        {
+            GamePad.StandInPad(pad, true, button);
+            EngineLoop.RunFrame();
+            GamePad.StandInPad(pad, true);
+            EngineLoop.RunFrame();
+        }
+
         [Fact]
         public void APadMapsItsButtonsWithTheLayoutThePlayerChoseInTheOptions()
         {
-            m_level.Start();
-            PersonaManager personaManager = PersonaManager.Instance();
-            personaManager.Clean();
-            UnityPad pad = new UnityPad(0);
-            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), pad);
-            // The layout where A and B are the triggers.
+            Persona lead = SignIn();
+            // The layout where A and B are the triggers, as the player's options hold it.
             lead.GetDAO<DAOPlayerOptions>().joypadConfigurationID = 1;
 
-            Input.Press(KeyCode.JoystickButton0);
-            pad.Update();
+            // A pad, which is the lead's as every device is in single player, holds A.
+            GamePad.StandInPad(PlayerIndex.One, true, "A");
             EngineLoop.RunFrame();
 
             GameplayGamePad gamePad = lead.InputCollector.GameplayGamePad;
@@ -97,19 +106,28 @@ namespace Game.Tests
         [Fact]
         public void LocalPlayersSignInToTheFreeSeatsOfTheLocalLobbyAndNPCsFillTheRest()
         {
-            m_level.Start();
+            m_level.Game.WithMenuPage<UI.MP_Local_Play_Sign_In>("MP_Local_Play_Sign_In");
+            Persona lead = SignIn();
+            // Local play's sign-in page, as the play page's skirmish opens it.
+            Engine.UI.MenuSystem.Instance().Forward(UI.MP_Local_Play_Sign_In.c_pageId);
+            RunUntil(() => Engine.UI.MenuSystem.Instance().GetCurrentPage().State == Engine.UI.UiPage.EState.eState_On);
             PersonaManager personaManager = PersonaManager.Instance();
-            personaManager.Clean();
-            Persona lead = personaManager.NewLeadPersona(PersonaManager.ConstructLocalLeadPlatformId(), new UnityPad(0));
-            LevelLoadingContext.Instance().LobbyType = Gameplay.ELobbyType.Local;
-            LevelLoadingContext.Instance().StartSkirmishLobby();
             GameLobbyGroup lobby = personaManager.GameLobby;
 
-            // As the sign-in page adds the pads that press start, and drops one that backs out.
-            Persona first = lobby.AddLocalPlayer(new UnityPad(1), new Player.PlatformID(lead.PlatformID + ":101"), lobby.GetNextAvailableLobbyIndex());
-            Persona second = lobby.AddLocalPlayer(new UnityPad(2), new Player.PlatformID(lead.PlatformID + ":102"), lobby.GetNextAvailableLobbyIndex());
-            lobby.RemoveLobbyMember(first);
-            Persona third = lobby.AddLocalPlayer(new UnityPad(3), new Player.PlatformID(lead.PlatformID + ":101"), lobby.GetNextAvailableLobbyIndex());
+            // Three pads connected; the lead's keyboard, then the pads press start, and the first
+            // pad backs out.
+            foreach (PlayerIndex pad in new[] { PlayerIndex.One, PlayerIndex.Two, PlayerIndex.Three })
+            {
+                GamePad.StandInPad(pad, true);
+            }
+            TestGame.Press(KeyCode.Return);
+            PressPad(PlayerIndex.One, "Start");
+            PressPad(PlayerIndex.Two, "Start");
+            Persona second = lobby.GetMemberByArrayIndex(2);
+            PressPad(PlayerIndex.One, "B");
+            PressPad(PlayerIndex.Three, "Start");
+            Persona third = lobby.GetMemberByArrayIndex(lobby.MemberCount - 1);
+            // The launch fills the local lobby's seats.
             LevelLoadingContext.Instance().BackFillWithAIForTotalNumPlayers(4);
 
             Assert.Equal(4, lobby.MemberCount);
@@ -117,6 +135,7 @@ namespace Game.Tests
             Assert.Equal(0, lead.LobbyIndex);
             Assert.Equal(1, third.LobbyIndex);
             Assert.Equal(2, second.LobbyIndex);
+            Assert.Equal(lead.PlatformID + ":101", third.PlatformID.ToString());
             Persona npc = lobby.GetMemberByArrayIndex(3);
             Assert.True(npc.IsNPC && npc.IsLocal && !npc.IsLocalLead);
             Assert.Equal(3, npc.LobbyIndex);
@@ -210,6 +229,10 @@ namespace Game.Tests
         public void Dispose()
         {
             m_level.Dispose();
+            foreach (PlayerIndex pad in Enum.GetValues(typeof(PlayerIndex)))
+            {
+                GamePad.StandInPad(pad, false);
+            }
         }
 
         private static void RunUntilLevelFlowIn(ELevelFlowState state)
