@@ -432,7 +432,18 @@ namespace Engine
             AXIS_LEFT_TRIGGER,
             AXIS_RIGHT_TRIGGER,
 
-            AXIS_MAX
+            AXIS_MAX,
+
+            // The names that UiGamePad reads.
+            LEFT_STICK_X = AXIS_LEFT_STICK_X,
+            LEFT_STICK_Y = AXIS_LEFT_STICK_Y,
+            RIGHT_STICK_X = AXIS_RIGHT_STICK_X,
+            RIGHT_STICK_Y = AXIS_RIGHT_STICK_Y,
+            DPAD_X = AXIS_DPAD_X,
+            DPAD_Y = AXIS_DPAD_Y,
+            TRIGGER_LEFT = AXIS_LEFT_TRIGGER,
+            TRIGGER_RIGHT = AXIS_RIGHT_TRIGGER,
+            NumberOfAxes = AXIS_MAX
         }
 
         /// <summary>
@@ -465,7 +476,12 @@ namespace Engine
             BUTTON_LEFT_TRIGGER,
             BUTTON_RIGHT_TRIGGER,
 
-            BUTTON_MAX
+            BUTTON_MAX,
+
+            // The names that UiGamePad reads.
+            BUTTON_TRIGGER_LEFT = BUTTON_LEFT_TRIGGER,
+            BUTTON_TRIGGER_RIGHT = BUTTON_RIGHT_TRIGGER,
+            NumberOfButtons = BUTTON_MAX
         }
 
         /// <summary>

@@ -21,9 +21,9 @@ namespace Engine
         /// </summary>
         private const float m_repeatDelayClamp = 0.1f;
         // These are for Ui, Menu, and Cluttered Area navigation
-        protected float[] m_repeatTimer = new float[(int)CommonButtons.BUTTON_MAX];
-        protected int[] m_repeatCount = new int[(int)CommonButtons.BUTTON_MAX];
-        protected bool[] m_repeatButtonsDown = new bool[(int)CommonButtons.BUTTON_MAX];
+        protected float[] m_repeatTimer = new float[(int)CommonButtons.NumberOfButtons];
+        protected int[] m_repeatCount = new int[(int)CommonButtons.NumberOfButtons];
+        protected bool[] m_repeatButtonsDown = new bool[(int)CommonButtons.NumberOfButtons];
 
         /// <summary>
         /// This is how long all buttons stay blanked after an overlay stops being active, measured
@@ -54,13 +54,13 @@ namespace Engine
         public override void Reset()
         {
             base.Reset();
-            for (int i = 0; i < (int)CommonButtons.BUTTON_MAX; ++i)
+            for (int i = 0; i < (int)CommonButtons.NumberOfButtons; ++i)
             {
                 m_repeatTimer[i] = 0f;
                 m_repeatCount[i] = 0;
                 m_repeatButtonsDown[i] = false;
             }
-            for (int i = 0; i < (int)CommonAxes.AXIS_MAX; ++i)
+            for (int i = 0; i < (int)CommonAxes.NumberOfAxes; ++i)
             {
                 m_axisValues[i] = 0f;
             }
@@ -92,7 +92,7 @@ namespace Engine
             // holding through the window cannot trigger a repeat.
             if (m_overlayDelayTimerCounter < m_overlayDelayTimerThreshold)
             {
-                for (int i = 0; i < (int)CommonButtons.BUTTON_MAX; ++i)
+                for (int i = 0; i < (int)CommonButtons.NumberOfButtons; ++i)
                 {
                     if (m_buttonsDown[i])
                     {
@@ -109,7 +109,7 @@ namespace Engine
             float deltaTime = Time.unscaledDeltaTime;
             // This loop must run after the blanking step, or a blocked button would still advance
             // its repeat timer.
-            for (int i = 0; i < (int)CommonButtons.BUTTON_MAX; ++i)
+            for (int i = 0; i < (int)CommonButtons.NumberOfButtons; ++i)
             {
                 // On the press edge the repeat flag is true immediately, so the first navigation
                 // step happens on the frame of the press. The count starts at 1 so the first wait
@@ -171,17 +171,17 @@ namespace Engine
         {
             UnityPad unityGamePad = provider as UnityPad;
 
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.LEFT_STICK_X]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.LEFT_STICK_Y]);
 
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.RIGHT_STICK_X]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.RIGHT_STICK_Y]);
 
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[(int)CommonAxes.DPAD_X]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[(int)CommonAxes.DPAD_Y]);
 
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
-            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[(int)CommonAxes.TRIGGER_LEFT]);
+            SetAxisValue(unityGamePad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[(int)CommonAxes.TRIGGER_RIGHT]);
 
             m_buttonsDown[(int)CommonButtons.BUTTON_A] |= unityGamePad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_A);
             m_buttonsDown[(int)CommonButtons.BUTTON_B] |= unityGamePad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_B);
@@ -198,64 +198,64 @@ namespace Engine
 
             // Only the dominant axis yields direction buttons, so a diagonal gives a single
             // direction. On a tie, including both axes at zero, the vertical branch is taken.
-            float absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
-            float absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
+            float absX = Mathf.Abs(m_axisValues[(int)CommonAxes.DPAD_X]);
+            float absY = Mathf.Abs(m_axisValues[(int)CommonAxes.DPAD_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.DPAD_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.DPAD_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.DPAD_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.DPAD_Y] < -0.2f;
             }
 
-            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
-            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.LEFT_STICK_X]);
+            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.LEFT_STICK_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.LEFT_STICK_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.LEFT_STICK_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.LEFT_STICK_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.LEFT_STICK_Y] < -0.2f;
             }
 
-            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
-            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
+            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.RIGHT_STICK_X]);
+            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.RIGHT_STICK_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_Y] < -0.2f;
             }
 
-            m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
-            m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
+            m_buttonsDown[(int)CommonButtons.BUTTON_TRIGGER_LEFT] |= m_axisValues[(int)CommonAxes.TRIGGER_LEFT] > c_deadzoneValue;
+            m_buttonsDown[(int)CommonButtons.BUTTON_TRIGGER_RIGHT] |= m_axisValues[(int)CommonAxes.TRIGGER_RIGHT] > c_deadzoneValue;
         }
 
         protected override void ExtractXInputPad(InputProvider provider, int mappingId)
         {
             XInputPad unityGamePad = provider as XInputPad;
 
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.LEFT_STICK_X]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.LEFT_STICK_Y]);
 
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.RIGHT_STICK_X]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.RIGHT_STICK_Y]);
 
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[(int)CommonAxes.DPAD_X]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[(int)CommonAxes.DPAD_Y]);
 
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
-            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[(int)CommonAxes.TRIGGER_LEFT]);
+            SetAxisValue(unityGamePad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[(int)CommonAxes.TRIGGER_RIGHT]);
 
             m_buttonsDown[(int)CommonButtons.BUTTON_A] |= unityGamePad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_A);
             m_buttonsDown[(int)CommonButtons.BUTTON_B] |= unityGamePad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_B);
@@ -270,47 +270,47 @@ namespace Engine
             m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= unityGamePad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_STICK);
             m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= unityGamePad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_STICK);
 
-            float absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
-            float absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
+            float absX = Mathf.Abs(m_axisValues[(int)CommonAxes.DPAD_X]);
+            float absY = Mathf.Abs(m_axisValues[(int)CommonAxes.DPAD_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.DPAD_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.DPAD_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.DPAD_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.DPAD_Y] < -0.2f;
             }
 
-            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
-            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.LEFT_STICK_X]);
+            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.LEFT_STICK_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.LEFT_STICK_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.LEFT_STICK_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.LEFT_STICK_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.LEFT_STICK_Y] < -0.2f;
             }
 
-            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
-            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
+            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.RIGHT_STICK_X]);
+            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.RIGHT_STICK_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_Y] < -0.2f;
             }
 
-            m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
-            m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
+            m_buttonsDown[(int)CommonButtons.BUTTON_TRIGGER_LEFT] |= m_axisValues[(int)CommonAxes.TRIGGER_LEFT] > c_deadzoneValue;
+            m_buttonsDown[(int)CommonButtons.BUTTON_TRIGGER_RIGHT] |= m_axisValues[(int)CommonAxes.TRIGGER_RIGHT] > c_deadzoneValue;
         }
 
         /// <summary>
@@ -321,14 +321,14 @@ namespace Engine
         {
             SteamController steamController = provider as SteamController;
 
-            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickX), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
-            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickY), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickX), ref m_axisValues[(int)CommonAxes.LEFT_STICK_X]);
+            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickY), ref m_axisValues[(int)CommonAxes.LEFT_STICK_Y]);
 
-            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickX), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
-            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickY), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
+            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickX), ref m_axisValues[(int)CommonAxes.RIGHT_STICK_X]);
+            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickY), ref m_axisValues[(int)CommonAxes.RIGHT_STICK_Y]);
 
-            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftTrigger), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
-            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightTrigger), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
+            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftTrigger), ref m_axisValues[(int)CommonAxes.TRIGGER_LEFT]);
+            SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightTrigger), ref m_axisValues[(int)CommonAxes.TRIGGER_RIGHT]);
 
             m_buttonsDown[(int)CommonButtons.BUTTON_A] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonA);
             m_buttonsDown[(int)CommonButtons.BUTTON_B] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonB);
@@ -348,34 +348,34 @@ namespace Engine
             m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadUp);
             m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadDown);
 
-            float absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
-            float absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+            float absX = Mathf.Abs(m_axisValues[(int)CommonAxes.LEFT_STICK_X]);
+            float absY = Mathf.Abs(m_axisValues[(int)CommonAxes.LEFT_STICK_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.LEFT_STICK_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.LEFT_STICK_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.LEFT_STICK_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.LEFT_STICK_Y] < -0.2f;
             }
 
-            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
-            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
+            absX = Mathf.Abs(m_axisValues[(int)CommonAxes.RIGHT_STICK_X]);
+            absY = Mathf.Abs(m_axisValues[(int)CommonAxes.RIGHT_STICK_Y]);
             if (absX > absY)
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_X] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_X] > c_deadzoneValue;
             }
             else
             {
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
-                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_Y] > c_deadzoneValue;
+                m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.RIGHT_STICK_Y] < -0.2f;
             }
 
-            m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
-            m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
+            m_buttonsDown[(int)CommonButtons.BUTTON_TRIGGER_LEFT] |= m_axisValues[(int)CommonAxes.TRIGGER_LEFT] > c_deadzoneValue;
+            m_buttonsDown[(int)CommonButtons.BUTTON_TRIGGER_RIGHT] |= m_axisValues[(int)CommonAxes.TRIGGER_RIGHT] > c_deadzoneValue;
         }
 
         /// <summary>
