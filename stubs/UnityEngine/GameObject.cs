@@ -102,7 +102,7 @@ namespace UnityEngine
             foreach (object attribute in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 RequireComponent require = (RequireComponent)attribute;
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
                 {
                     if (required != null && GetComponent(required) == null)
                         AddComponent(required);
