@@ -405,8 +405,8 @@ namespace AI
         }
 
         /// <summary>
-        /// Assumes exactly two teams: any team other than TEAM_A maps to TEAM_A, and TEAM_A maps to
-        /// TEAM_B.
+        /// Assumes exactly two teams: any team other than TeamA maps to TeamA, and TeamA maps to
+        /// TeamB.
         /// </summary>
         public List<GDVehicleObject> GetEnemyTeamsMembers(TeamManager.TeamID forTeam, bool AIOnly = false)
         {

@@ -535,7 +535,7 @@ namespace GameDesign
         while ( enumerator.MoveNext() )
         {
           GDWeaponComponent weapon = enumerator.Current;
-          // The result is true if any weapon in the set is of type Main.
+          // The result is true if any weapon in the set is of type Primary.
           if ( weapon.WeaponType == GDWeaponType.Primary )
           {
             isValidTarget = true;

@@ -25,7 +25,7 @@ namespace GameDesign
 
         public PlayerFlow PlayerFlow { get { return m_playerFlow; } }
         /// <summary>
-        /// When no flow exists, these properties return Inactive and null instead of throwing.
+        /// When no flow exists, these properties return Invalid and null instead of throwing.
         /// </summary>
         public EPlayerFlowState CurrentState { get { return ( m_playerFlow != null ) ? m_playerFlow.CurrentState : EPlayerFlowState.Invalid; } }
         public CameraLogic PlayerCameraLogic { get { return ( m_playerFlow != null ) ? m_playerFlow.PlayerCameraLogic : null; } }

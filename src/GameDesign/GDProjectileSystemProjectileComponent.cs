@@ -14,7 +14,7 @@ namespace GameDesign
 	public class GDProjectileSystemProjectileComponent : GDProjectileSystemComponent, IGDProjectileEventReceiver
 	{
 		/// <summary>
-		/// In SyncState mode these values cross the network as packed uints, so reordering them
+		/// In SyncFiringState mode these values cross the network as packed uints, so reordering them
 		/// changes what peers read.
 		/// </summary>
 		enum EState

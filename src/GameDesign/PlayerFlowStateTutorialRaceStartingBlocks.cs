@@ -35,7 +35,7 @@ namespace GameDesign
 		}
 		public override void OnLeave()
 		{
-			// NPCs before BraceCollectableExample keep physics disabled after leaving this state,
+			// NPCs before RaceRestart keep physics disabled after leaving this state,
 			// so they stay in place.
 			if (m_entrant.Vehicle != null && m_entrant.Vehicle.IsValid)
 			{

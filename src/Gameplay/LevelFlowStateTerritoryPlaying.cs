@@ -147,7 +147,7 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// True when any territory is in a state other than Inactive.
+		/// True when any territory is in a state other than eIdle.
 		/// </summary>
 		public bool HasValidTerritory()
 		{

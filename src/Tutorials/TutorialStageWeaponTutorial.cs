@@ -39,7 +39,7 @@ namespace Tutorials
     {
       base.Update(timeStep);
       LevelFlow instance = LevelFlow.Instance();
-      // Relies on Finished and every later state ranking after it in ELevelFlowState order.
+      // Relies on Finishing and every later state ranking after it in ELevelFlowState order.
       if (instance != null && instance.CurrentState >= ELevelFlowState.Finishing)
       {
         // While the weapon message is still showing the stage change waits;

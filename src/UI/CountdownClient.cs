@@ -47,7 +47,7 @@ namespace UI
             {
                 ELevelFlowState state = levelFlow.CurrentState;
                 // Updates stop once the countdown has finished and the flow is at or past
-                // Countdown; the elimination countdown always restarts it.
+                // Intro; the elimination countdown always restarts it.
                 if ((state < ELevelFlowState.Intro) || (state == ELevelFlowState.EliminationCountdown) || (m_finished == false))
                 {
                     // Seeing an earlier state after finishing means a new countdown has begun, so

@@ -281,7 +281,7 @@ namespace UI
                 m_introSequenceEntry = introSequenceProperties.GetCurrentIntroSequence();
             }
 
-            // Shown only from Transition up to but not including PostRace; relies on the level
+            // Shown only from Intro up to but not including Outro; relies on the level
             // flow state enum order. With no level flow the state defaults to Init and the
             // indicator stays shut.
             if (state < ELevelFlowState.Intro || state >= ELevelFlowState.Outro)
@@ -291,7 +291,7 @@ namespace UI
             else if (state == ELevelFlowState.Intro && m_introSequenceEntry != null)
             {
                 // Only the shown/hidden split of the intro curve matters here: visible from
-                // Countdown onward.
+                // Visible onward.
                 float timeRemaining = (float) levelFlow.CurrentStateTime;
 
                 // this won't return the right enum value as it doesn't map to the curve values nicely.. but we only need to know as binary state atm

@@ -262,7 +262,7 @@ namespace UI
 
 			ELevelFlowState currentFlowState = levelFlow != null ? levelFlow.CurrentState : ELevelFlowState.Init;
 
-			// Abilities are hidden before Ready, from Results onward, and when there is no level
+			// Abilities are hidden before Intro, from Outro onward, and when there is no level
 			// flow; this relies on the ordering of ELevelFlowState values.
 			if(levelFlow == null || currentFlowState < ELevelFlowState.Intro || currentFlowState >= ELevelFlowState.Outro)
 			{
@@ -277,7 +277,7 @@ namespace UI
 					if(m_introSequenceEntry != null)
 					{
 						// The time in the intro state is looked up against the intro's abilities
-						// timeline, so the meters show once it reaches ActiveOsd.
+						// timeline, so the meters show once it reaches Visible.
 						float currentTime = (float)levelFlow.CurrentStateTime;
 						EStartSequenceOsdElement currentOsdElement = (EStartSequenceOsdElement)m_introSequenceEntry.AbilitiesTimes.GetStateAtTime(currentTime);
 

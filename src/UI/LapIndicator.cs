@@ -53,7 +53,7 @@ namespace UI
                 if (levelFlow != null)
                 {
                     ELevelFlowState levelState = levelFlow.CurrentState;
-                    // Only updated from Playing up to just before Finished, so the final lap text
+                    // Only updated from Playing up to just before Finishing, so the final lap text
                     // stays on screen afterwards.
                     if (levelState >= ELevelFlowState.Playing && levelState < ELevelFlowState.Finishing)
                     {

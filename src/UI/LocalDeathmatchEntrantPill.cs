@@ -219,7 +219,7 @@ namespace UI
                 int score = 0;
 
                 LevelFlow levelFlow = LevelFlow.Instance();
-                // Points are read only after Initialising; until then the badge aims for zero.
+                // Points are read only after Init; until then the badge aims for zero.
                 if (levelFlow != null && levelFlow.CurrentState > ELevelFlowState.Init)
                 {
                     score = levelFlow.GetEntrantPoints(m_entrant);

@@ -10,7 +10,7 @@ using System.Text;
 namespace UI
 {
 	/// <summary>
-	/// End-of-match page. Race mode shows a live finish list until the level flow reaches Results;
+	/// End-of-match page. Race mode shows a live finish list until the level flow reaches Outro;
 	/// every mode then shows the options panel with a countdown that only the host (or an offline
 	/// player) can act on.
 	/// </summary>
@@ -173,7 +173,7 @@ namespace UI
 		{
 			if(m_state == EState.eState_On)
 			{
-				// This depends on the order of the state enum: every state before Results counts
+				// This depends on the order of the state enum: every state before Outro counts
 				// as still racing.
 				if(LevelFlowSystem.Instance().GetCurrentState() < ELevelFlowState.Outro)
 				{

@@ -46,7 +46,7 @@ namespace UI
 
 
         /// <summary>
-        /// Cleared by ResetScreen once the recovery reaches Respawning or Inactive; a null persona
+        /// Cleared by ResetScreen once the recovery reaches Respawning or Off; a null persona
         /// means the kill has no owning entrant, so the environment emoji is shown.
         /// </summary>
         private Persona m_killPersona;

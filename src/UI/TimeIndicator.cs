@@ -92,7 +92,7 @@ namespace UI
             LevelFlow levelFlow = LevelFlow.Instance();
             if (levelFlow != null)
             {
-                // Before PreSetup the text and image are left untouched except that the image is
+                // Before VehicleSelection the text and image are left untouched except that the image is
                 // hidden below.
                 if (levelFlow.CurrentState >= ELevelFlowState.VehicleSelection)
                 {
@@ -161,7 +161,7 @@ namespace UI
 
         /// <summary>
         /// Returns elapsed seconds in races or seconds left otherwise, clamped to zero. Before
-        /// Setup the game time is zero; after Playing it stays frozen at the time spent in Playing.
+        /// Intro the game time is zero; after Playing it stays frozen at the time spent in Playing.
         /// </summary>
         public static float GetGameTimeRemaining(bool isRace, float timeLimit, float overtimeDuration)
         {

@@ -242,8 +242,8 @@ namespace UI
                     {
                         ELevelFlowState state = levelFlow.CurrentState;
                         // The comparisons rely on the order of ELevelFlowState values: everything
-                        // up to PreIntro hides the indicator, as does everything from
-                        // EliminationScoreScreen on.
+                        // up to VehicleSelection hides the indicator, as does everything from
+                        // Finishing on.
                         if (state <= ELevelFlowState.VehicleSelection)
                         {
                             visible = false;
@@ -276,7 +276,7 @@ namespace UI
                                 EStartSequenceOsdElement osdState = (EStartSequenceOsdElement)correctStateAtTime;
 
                                 // This relies on the order of EStartSequenceOsdElement values: the
-                                // indicator appears once the intro timeline reaches HealthBar or
+                                // indicator appears once the intro timeline reaches Visible or
                                 // any later element.
                                 bool objectiveOrHealthBarVisible = osdState >= EStartSequenceOsdElement.Visible;
 

@@ -187,7 +187,7 @@ namespace UI
 
 									EStartSequenceOsdElement nameIndicatorState = (EStartSequenceOsdElement) nameIndicatorTiming.GetStateAtTime( stateTime );
 									// Stays visible only once the timeline reaches
-									// CharacterIndicators or a later stage; earlier stages hide
+									// Visible or a later stage; earlier stages hide
 									// it.
 									shouldBeVisible &= nameIndicatorState >= EStartSequenceOsdElement.Visible;
 								}
