@@ -51,7 +51,7 @@ namespace UnityEngine
             return systems;
         }
 
-        public void Play(bool withChildren)
+        private void Play(bool withChildren)
         {
             foreach (ParticleSystem system in Systems(withChildren))
             {
@@ -69,7 +69,7 @@ namespace UnityEngine
         }
 
         /// <summary>Stops emitting; the particles already out live on.</summary>
-        public void Stop(bool withChildren)
+        private void Stop(bool withChildren)
         {
             foreach (ParticleSystem system in Systems(withChildren))
                 system.m_playing = false;
@@ -87,7 +87,7 @@ namespace UnityEngine
         }
 
         /// <summary>True while any of the systems plays or has live particles.</summary>
-        public bool IsAlive(bool withChildren)
+        private bool IsAlive(bool withChildren)
         {
             foreach (ParticleSystem system in Systems(withChildren))
             {

@@ -90,7 +90,7 @@ namespace UnityEngine.Rendering
             return null;
         }
 
-        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
+        private void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
         {
             m_commands.Add(context =>
             {

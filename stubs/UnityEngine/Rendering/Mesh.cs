@@ -98,18 +98,13 @@ namespace UnityEngine
             set { m_bounds = value; }
         }
 
-        public void Clear(bool keepVertexLayout)
+        public void Clear()
         {
             m_vertices = new Vector3[0];
             m_uv = new Vector2[0];
             m_colors = new Color[0];
             m_subMeshes = new List<int[]> { new int[0] };
             m_bounds = new Bounds();
-        }
-
-        public void Clear()
-        {
-            Clear(true);
         }
 
         public void SetVertices(List<Vector3> inVertices)
@@ -171,7 +166,7 @@ namespace UnityEngine
         }
 
         /// <summary>Joins the given meshes (their chosen sub-mesh, moved by their matrix) into this one.</summary>
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        private void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
             List<Vector3> vertices = new List<Vector3>();
             List<Vector2> uvs = new List<Vector2>();

@@ -62,7 +62,7 @@ namespace UnityEngine
         }
 
         /// <summary>A pooled render texture of this description: a free one that matches, else a new one.</summary>
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
+        internal static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
         {
             foreach (RenderTexture pooled in s_pool)
             {
