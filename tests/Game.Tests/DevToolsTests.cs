@@ -35,17 +35,7 @@ namespace Game.Tests
         [Fact]
         public void TheBackquoteOpensTheConsoleWhereATypedCommandChangesTheLanguage()
         {
-            // The French language file: its language, its platform, its count, then id and text.
-            string french = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_French.lng");
-            Directory.CreateDirectory(Path.GetDirectoryName(french));
-            using (BinaryWriter writer = new BinaryWriter(File.Create(french)))
-            {
-                writer.Write("French");
-                writer.Write("Win");
-                writer.Write(1);
-                writer.Write("lng_hello");
-                writer.Write("Bonjour");
-            }
+            string french = WriteLanguageFile("French", "lng_hello", "Bonjour");
             using (TestGame game = new TestGame())
             {
                 game.Start();

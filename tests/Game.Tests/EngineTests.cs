@@ -958,24 +958,6 @@ namespace Game.Tests
         #region The game, booted as the start boots it
 
         /// <summary>
-        /// The text of the English and French language files, as the localisation tool writes
-        /// them: language, platform, entry count, then id and text pairs.
-        /// </summary>
-        private static void WriteLanguageFile(string language, params string[] idsAndTexts)
-        {
-            string folder = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
-            Directory.CreateDirectory(folder);
-            using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "language_" + language + ".lng"))))
-            {
-                writer.Write(language);
-                writer.Write("Win");
-                writer.Write(idsAndTexts.Length / 2);
-                foreach (string text in idsAndTexts)
-                    writer.Write(text);
-            }
-        }
-
-        /// <summary>
         /// A data asset as a scene holds it: the engine fills every field it serializes when it
         /// loads the asset (strings, arrays, lists and serializable classes), so none is null.
         /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Engine;
 using Engine.UI;
 using Player;
@@ -25,15 +24,8 @@ namespace Game.Tests
 
         public SettingsTests()
         {
-            // The English language file, with no text in it, as the localisation tool writes it.
-            string folder = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
-            Directory.CreateDirectory(folder);
-            using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "language_English.lng"))))
-            {
-                writer.Write("English");
-                writer.Write("Win");
-                writer.Write(0);
-            }
+            // The English language file, with no text in it.
+            WriteLanguageFile("English");
         }
 
         public void Dispose()

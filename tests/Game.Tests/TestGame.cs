@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml.Linq;
 using Engine;
 using Engine.UI;
@@ -44,14 +43,7 @@ namespace Game.Tests
             localisation.PlatformStrings[(int)Localisation.Platforms.Win] = "Win";
             // The game reads the English language file when its assets load: its language, its
             // platform and its count of texts, here none (a test may write its own after this).
-            string english = Path.Combine(Application.streamingAssetsPath, "Localisation", "Win", "language_English.lng");
-            Directory.CreateDirectory(Path.GetDirectoryName(english));
-            using (BinaryWriter writer = new BinaryWriter(File.Create(english)))
-            {
-                writer.Write("English");
-                writer.Write("Win");
-                writer.Write(0);
-            }
+            WriteLanguageFile("English");
             m_assets.Add(localisation);
             m_assets.Add(Asset<Engine.Audio.AudioProperties>("Audio"));
             m_assets.Add(Asset<Gameplay.GameModeSpecificProperties>("GameModes"));

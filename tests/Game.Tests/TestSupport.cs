@@ -193,5 +193,25 @@ namespace Game.Tests
                     System.IO.Directory.Delete(m_folder, true);
             }
         }
+
+        /// <summary>
+        /// A language file of this platform, as the localisation tool writes it: language,
+        /// platform, entry count, then id and text pairs; returns its path.
+        /// </summary>
+        public static string WriteLanguageFile(string language, params string[] idsAndTexts)
+        {
+            string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
+            string file = System.IO.Path.Combine(folder, "language_" + language + ".lng");
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Create(file)))
+            {
+                writer.Write(language);
+                writer.Write("Win");
+                writer.Write(idsAndTexts.Length / 2);
+                foreach (string text in idsAndTexts)
+                    writer.Write(text);
+            }
+            return file;
+        }
     }
 }

@@ -426,28 +426,6 @@ namespace Game.Tests
             RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == nextPageId);
         }
 
-        /// <summary>
-        /// The English text table of this platform, as the game's streaming assets hold it; returns
-        /// its path.
-        /// </summary>
-        private static string WriteLanguageFile(params string[] idsAndTexts)
-        {
-            string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Localisation", "Win");
-            string file = System.IO.Path.Combine(folder, "language_English.lng");
-            System.IO.Directory.CreateDirectory(folder);
-            using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Create(file)))
-            {
-                writer.Write("English");
-                writer.Write("Win");
-                writer.Write(idsAndTexts.Length / 2);
-                foreach (string text in idsAndTexts)
-                {
-                    writer.Write(text);
-                }
-            }
-            return file;
-        }
-
         [Fact]
         public void Overlays_TheVoiceOverlayIsOpenWhileTheCurrentMenuPageShowsVoiceInfo()
         {
@@ -492,7 +470,7 @@ namespace Game.Tests
                     }),
                     PromptOverlayScene(null),
                     MenuPageScene("MP_UiTestFrontend"));
-                languageFile = WriteLanguageFile("lng_back", "Back");
+                languageFile = WriteLanguageFile("English", "lng_back", "Back");
                 game.Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetCurrentPageId() == UI.MP_Boot.c_pageId);
                 UI.MP_Boot boot = (UI.MP_Boot)MenuSystem.Instance().GetCurrentPage();
                 Assert.Equal(UiPage.EState.eState_On, boot.State);
