@@ -483,16 +483,6 @@ namespace Game.Tests
             return action;
         }
 
-        private static GDActionArray Actions(params GDAction[] actions)
-        {
-            GDActionArray array = new GDActionArray(actions.Length);
-            for (int i = 0; i < actions.Length; ++i)
-            {
-                array[i] = actions[i];
-            }
-            return array;
-        }
-
         /// <summary>A local race of four launched, run until its flow is in this state.</summary>
         private static TestLevel RaceIn(ELevelFlowState state)
         {

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using Engine;
 using Engine.UI;
+using GameDesign;
 using Steamworks;
 using UnityEngine;
 using Xunit;
@@ -212,6 +213,17 @@ namespace Game.Tests
                     writer.Write(text);
             }
             return file;
+        }
+
+        /// <summary>The actions of a design asset's array, in their order.</summary>
+        public static GDActionArray Actions(params GDAction[] actions)
+        {
+            GDActionArray array = new GDActionArray(actions.Length);
+            for (int i = 0; i < actions.Length; ++i)
+            {
+                array[i] = actions[i];
+            }
+            return array;
         }
     }
 }
