@@ -175,11 +175,18 @@ namespace OnlineServer
             }
 
             byte[] body = Encoding.UTF8.GetBytes(reply.ToString(SaveOptions.DisableFormatting));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/xml";
-            context.Response.ContentLength64 = body.Length;
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/xml";
+                context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+            catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException)
+            {
+                // The server stopped, or the caller went, while the answer was made: no one takes it.
+            }
         }
 
         private class RefusedException : Exception
