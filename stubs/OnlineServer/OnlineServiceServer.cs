@@ -2,10 +2,11 @@
 // leaderboards, progression points, configuration and server status), reached through the
 // code's own Localhost server type: an HTTP server on this machine that reads the XML requests
 // the game posts and answers with XML built from them and from what it keeps (the accounts and
-// their points, the groups waiting for a match, the registered games, the configuration it was
-// given). The platform login takes the account from the platform's token (the store client
-// stand-in's ticket holds the account's id) and checks that the player owns the game: like every
-// licence check, it is refused here, unless a test's own call sets OwnershipConfirmed.
+// their points, the groups waiting for a match, the registered games, the configuration and the
+// season it was given). The platform login takes the account from the platform's token (the store
+// client stand-in's ticket holds the account's id) and checks that the player owns the game: like
+// every licence check, it is refused here, unless a test's own call sets OwnershipConfirmed. Every
+// login answers the season (active or not, its display offset, the current season id).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -83,6 +84,15 @@ namespace OnlineServer
 
         /// <summary>The game configuration handed out at login (playlists, events, divisions, server values).</summary>
         public XElement Configuration { get; set; }
+
+        /// <summary>Whether a season is running (none, until set), handed out at login in the game information.</summary>
+        public bool SeasonActive { get; set; }
+
+        /// <summary>What the game adds to the season id before it works out the season number it shows (0 until set).</summary>
+        public int SeasonDisplayOffset { get; set; }
+
+        /// <summary>The id of the current season (0 until set), handed out at login in the game information.</summary>
+        public int CurrentSeasonId { get; set; }
 
         /// <summary>
         /// Starts listening. The port is this machine's one for the code's Localhost address, so
@@ -283,6 +293,9 @@ namespace OnlineServer
 
             return new XElement("LoginDetails",
                 new XElement("SessionToken", account.SessionToken),
+                new XElement("GameInfo",
+                    new XElement("SeasonInfo", new XElement("IsSeasonActive", SeasonActive ? "true" : "false"), new XElement("DisplayOffset", SeasonDisplayOffset)),
+                    new XElement("ScoreInfo", new XElement("CurrentSeasonID", CurrentSeasonId))),
                 new XElement(Configuration),
                 new XElement("ServerTime", DateTime.UtcNow.ToString(c_dateFormat, CultureInfo.InvariantCulture)));
         }

@@ -764,5 +764,51 @@ namespace Game.Tests
                 Assert.Empty(game.Errors);
             }
         }
+
+        [Fact]
+        public void PlayOnline_ThePublicRaceIsRankedWhileTheServersSeasonIsActiveAndQuickWithout()
+        {
+            foreach (bool season in new[] { true, false })
+            {
+                using (OnlineServer.OnlineServiceServer server = new OnlineServer.OnlineServiceServer() { SeasonActive = season })
+                using (TestGame game = WithTitleScreen(new TestGame(), true))
+                {
+                    // The login's configuration plays races in ranked and in quick matches. On the
+                    // play page, the quick tile first, the ranked one to its right; pressing the
+                    // ranked tile hands the focus to its modes, the race above the battle.
+                    game.WithOnlineServer(server, new XElement("Playlists", new XElement("Playlists",
+                            new XElement("Playlist", new XElement("Type", "ranked"), new XElement("SubType", "race")),
+                            new XElement("Playlist", new XElement("Type", "quick"), new XElement("SubType", "race")))))
+                        .WithMenuPage("MP_Play", Scene<MP_Play>(page =>
+                        {
+                            page.m_buttonQuickPlay.m_lobbyId = ELobbyType.Quick;
+                            page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
+                            page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
+                            page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
+                            UiButtonEvent ranked = page.m_buttonRankedPlay;
+                            ranked.transform.localPosition = new Vector3(300.0f, 0.0f, 0.0f);
+                            ranked.m_buttonRace.transform.localPosition = new Vector3(0.0f, 100.0f, 0.0f);
+                            Wire(page, ranked.m_inputActionMappings, "A", page.OnEventButtonPressed);
+                            Wire(page, ranked.m_buttonRace.m_inputActionMappings, "A", page.OnPublicRace);
+                        }))
+                        .Start();
+                    SignIn();
+                    // The lead's saved progression: the tutorial played, ranked play unlocked.
+                    DAOPlayerProgression progression = PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerProgression>();
+                    progression.TutorialComplete = true;
+                    progression.Level = game.Get<Gameplay.Progression.ProgressionProperties>().RankedPlayUnlockLevel;
+
+                    TestGame.Press(KeyCode.Return);
+                    RunUntil(() => IsOpen(MP_Play.c_pageId));
+                    TestGame.Press(KeyCode.RightArrow);
+                    TestGame.Press(KeyCode.Return);
+                    TestGame.Press(KeyCode.UpArrow);
+                    TestGame.Press(KeyCode.Return);
+                    Assert.Equal(season ? ELobbyType.Ranked : ELobbyType.Quick, LevelLoadingContext.Instance().LobbyType);
+                    Assert.Equal(season ? "ranked" : "quick", LevelLoadingContext.Instance().CurrentPlaylist.Type);
+                    Assert.Empty(game.Errors);
+                }
+            }
+        }
     }
 }
