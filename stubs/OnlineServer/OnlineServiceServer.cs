@@ -477,17 +477,16 @@ namespace OnlineServer
         {
             return new XElement("LeaderboardEntries",
                 new XElement("Entries", rows.Select(Entry)),
-                new XElement("PlayerRank", ranking.IndexOf(player) + 1),
+                new XElement("PlayerRank", ranking.IndexOf(player)),
                 new XElement("PlayerScore", player.Points));
         }
 
-        /// <summary>Rows from StartRank (the first is 1; 0 counts as 1), NumResults of them.</summary>
+        /// <summary>Rows from StartRank, NumResults of them. Ranks count from 0, as the game reads them (it shows rank + 1).</summary>
         private XElement GetElite(XElement request)
         {
             Account player = Session(request);
             List<Account> ranking = Ranking();
-            int start = Math.Max(Number(request, "StartRank"), 1) - 1;
-            return Entries(ranking.Skip(start).Take(Number(request, "NumResults")), player, ranking);
+            return Entries(ranking.Skip(Number(request, "StartRank")).Take(Number(request, "NumResults")), player, ranking);
         }
 
         private XElement GetFriends(XElement request)
@@ -501,7 +500,7 @@ namespace OnlineServer
         private XElement GetEliteRank(XElement request)
         {
             Account player = Session(request);
-            return new XElement("UserRank", new XElement("Rank", Ranking().IndexOf(player) + 1));
+            return new XElement("UserRank", new XElement("Rank", Ranking().IndexOf(player)));
         }
     }
 }

@@ -136,7 +136,8 @@ namespace Game.Tests
             Assert.Equal(2, entries.Entries.Count);
             Assert.Equal("Player B", entries.Entries[0].Name);
             Assert.Equal(50, entries.Entries[0].Points);
-            Assert.Equal(2, entries.PlayerRank);
+            // Ranks count from 0, as the game reads them: the second place is 1.
+            Assert.Equal(1, entries.PlayerRank);
             Assert.Equal(30, entries.PlayerScore);
         }
 
