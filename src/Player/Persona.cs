@@ -191,11 +191,12 @@ namespace Player
         }
 
         /// <summary>
-        /// True once network shared data has been read from the session at least once.
+        /// True for a local persona, whose network shared data is its own; for a remote one, once
+        /// its network shared data has been read from the session at least once.
         /// </summary>
         public bool NetworkedSharedReadOnce
         {
-            get { return m_networkedSharedReadOnce; }
+            get { return m_isLocal || m_networkedSharedReadOnce; }
         }
 
         public void TriggerCloudLoad()

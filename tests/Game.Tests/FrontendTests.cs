@@ -135,12 +135,19 @@ namespace Game.Tests
             Progression.PlayerTitleDescription rookie = Title("Rookie");
             rookie.m_unlockedByDefault = true;
             rookie.m_availableInBoxes = false;
-            return game.WithAssets(rookie).WithStartPages()
-                .WithMenuPage("MP_Home", Scene<MP_Home>(page =>
-                {
-                    page.m_firstUISelectableForNavInput = page.m_buttonPlay;
-                    Wire(page, page.m_buttonPlay.m_inputActionMappings, "A", page.OnPlayPressed);
-                }));
+            return game.WithAssets(rookie).WithStartPages().WithMenuPage("MP_Home", HomePage());
+        }
+
+        /// <summary>
+        /// The home page's scene, its play button first.
+        /// </summary>
+        private static Action<MP_Home> HomePage()
+        {
+            return Scene<MP_Home>(page =>
+            {
+                page.m_firstUISelectableForNavInput = page.m_buttonPlay;
+                Wire(page, page.m_buttonPlay.m_inputActionMappings, "A", page.OnPlayPressed);
+            });
         }
 
         /// <summary>
@@ -808,6 +815,54 @@ namespace Game.Tests
                     Assert.Equal(season ? "ranked" : "quick", LevelLoadingContext.Instance().CurrentPlaylist.Type);
                     Assert.Empty(game.Errors);
                 }
+            }
+        }
+
+        [Fact]
+        public void PlayOnline_ALonePlayersQuickRaceIsHostedWithAIAndItsLevelLoads()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // The login's configuration: a quick race of the test level's track and vehicle,
+                // and matchmaking that stops waiting for others after two seconds. The level's car
+                // select shows the vehicle; the quick tile's race is above the tile.
+                level.WithOnlineServer(new XElement("Playlists", new XElement("Playlists", new XElement("Playlist",
+                            new XElement("Type", "quick"), new XElement("SubType", "race"), new XElement("GameModes", new XElement("string", "Race")),
+                            new XElement("Levels", new XElement("string", TestLevel.c_track)), new XElement("Vehicles", new XElement("string", level.Vehicle.name))))),
+                        new XElement("ServerValues", new XElement("Entries",
+                            new XElement("ServerValue", new XElement("Name", "Config_MatchmakingTimeout_Hard"), new XElement("Value", "2")),
+                            new XElement("ServerValue", new XElement("Name", "Config_MatchmakingTimeout_Soft"), new XElement("Value", "2")))))
+                    .WithVehicle()
+                    .WithInGamePage<OP_CarSelect>(typeof(OverlaySystem), "OP_CarSelect", 1, page => page.m_vehicleButtons[0].m_vehicleProperties = level.Vehicle)
+                    .Game.WithMenuPage("MP_Play", Scene<MP_Play>(page =>
+                    {
+                        page.m_buttonQuickPlay.m_lobbyId = ELobbyType.Quick;
+                        page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
+                        page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
+                        page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
+                        UiButtonEvent quick = page.m_buttonQuickPlay;
+                        quick.m_buttonRace.transform.localPosition = new Vector3(0.0f, 100.0f, 0.0f);
+                        Wire(page, quick.m_inputActionMappings, "A", page.OnEventButtonPressed);
+                        Wire(page, quick.m_buttonRace.m_inputActionMappings, "A", page.OnPublicRace);
+                    }));
+                level.Start(HomePage());
+                SignIn();
+                // The lead's saved progression: the tutorial played.
+                PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerProgression>().TutorialComplete = true;
+
+                // Play, the quick tile, its race: alone, the lead hosts the game, which the AI fill,
+                // and its level loads, on to the car select.
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Play.c_pageId));
+                TestGame.Press(KeyCode.Return);
+                TestGame.Press(KeyCode.UpArrow);
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateLevel);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.VehicleSelection);
+                Assert.True(Multiplayer.MMNetworkManager.IsHost);
+                Assert.Equal(12, PersonaManager.Instance().GameLobby.MemberCount);
+                Assert.Equal(1, PersonaManager.Instance().GameLobby.GetNumHumanLobbyMembers());
+                Assert.Empty(level.Game.Errors);
             }
         }
     }

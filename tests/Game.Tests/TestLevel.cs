@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 using Engine;
 using Engine.Graphics;
 using Engine.GVDB;
@@ -262,8 +263,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A level's frontend world scene, where the results stand the vehicles: a podium with its
-        /// three places, and six places for a team.
+        /// A level's frontend world scene, where the car select and the results stand the
+        /// vehicles: the car select's place, a podium with its three places, and six places for a
+        /// team.
         /// </summary>
         private static void BuildWorldScene()
         {
@@ -271,7 +273,7 @@ namespace Game.Tests
             UiFrontendWorldScene.UiSceneObject podium = new UiFrontendWorldScene.UiSceneObject { m_id = UiFrontendWorldScene.EObjects.Podium };
             podium.m_object = NewSceneObject(typeof(UiControl), "Podium", scene, 0, 0) as UiControl;
             List<UiFrontendWorldScene.UiScenePositionList> positions = new List<UiFrontendWorldScene.UiScenePositionList>();
-            foreach (UiFrontendWorldScene.EPosition id in new[] { UiFrontendWorldScene.EPosition.VictoryPodium, UiFrontendWorldScene.EPosition.VictoryTeam })
+            foreach (UiFrontendWorldScene.EPosition id in new[] { UiFrontendWorldScene.EPosition.OneCar, UiFrontendWorldScene.EPosition.VictoryPodium, UiFrontendWorldScene.EPosition.VictoryTeam })
             {
                 UiFrontendWorldScene.UiScenePositionList list = new UiFrontendWorldScene.UiScenePositionList { m_id = id };
                 for (int i = 0; i < 6; ++i)
@@ -481,8 +483,8 @@ namespace Game.Tests
         /// with the home page, the loading screen, the frontend's player info overlay (which the
         /// game closes when it finds the lead offline) and the assets given so far (not the
         /// vehicle's unless WithVehicle added them). The store client runs (the test's own call),
-        /// its account not logged on, but for a hosted game. The home page's scene holds what the
-        /// test adds.
+        /// its account not logged on, but with the online server. The home page's scene holds
+        /// what the test adds.
         /// </summary>
         public TestLevel Start(Action<MP_Home> homePage = null)
         {
@@ -500,6 +502,18 @@ namespace Game.Tests
             SetStaticField(typeof(DAOLevelLoading), "s_mutatorGameProperty", null);
             typeof(GDModificationSetup).TypeInitializer.Invoke(null, null);
             m_started = true;
+            return this;
+        }
+
+        /// <summary>
+        /// The online services server on this machine, with these parts of its configuration: it
+        /// confirms ownership (the test's own call), and the store client's account is logged on
+        /// when the run starts.
+        /// </summary>
+        public TestLevel WithOnlineServer(params XElement[] configuration)
+        {
+            m_server = new OnlineServer.OnlineServiceServer();
+            Game.WithOnlineServer(m_server, configuration);
             return this;
         }
 
@@ -524,9 +538,8 @@ namespace Game.Tests
             if (hosted)
             {
                 // A hosted game needs the lead signed in online (offline, its party ends a
-                // networked game): the online server confirms ownership (the test's own call).
-                m_server = new OnlineServer.OnlineServiceServer();
-                Game.WithOnlineServer(m_server);
+                // networked game).
+                WithOnlineServer();
             }
             if (!m_started)
             {
