@@ -53,9 +53,13 @@ namespace Steam
 			get { return m_isDisconnected; }
 		}
 
+		/// <summary>
+		/// Established once the user's establish signal arrived: the host sends its own only when
+		/// it has waited for its members' signals.
+		/// </summary>
 		public override bool IsEstablished
 		{
-			get { return m_establishSent && m_establishReceived; }
+			get { return m_establishReceived; }
 		}
 
 		public void SetEstablishSent()

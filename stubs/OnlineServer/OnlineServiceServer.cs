@@ -47,7 +47,6 @@ namespace OnlineServer
         private class MatchPool
         {
             public string RaceKey = Guid.NewGuid().ToString("N");
-            public bool Ranked;
             public List<WaitingGroup> Groups = new List<WaitingGroup>();
         }
 
@@ -372,7 +371,7 @@ namespace OnlineServer
             MatchPool pool;
             if (!m_pools.TryGetValue(key, out pool))
             {
-                pool = new MatchPool() { Ranked = Text(request, "Ranking") == "Ranked" };
+                pool = new MatchPool();
                 m_pools.Add(key, pool);
             }
 
@@ -424,7 +423,8 @@ namespace OnlineServer
 
         /// <summary>
         /// The match of the race key started: its pool is closed, and the time its groups waited
-        /// counts in the averages.
+        /// counts in the average of the ranking it is played at (the game enters every pool
+        /// unranked).
         /// </summary>
         private XElement RegisterActiveGame(XElement request)
         {
@@ -434,7 +434,7 @@ namespace OnlineServer
             {
                 if (entry.Value.RaceKey == raceKey)
                 {
-                    List<double> waits = entry.Value.Ranked ? m_rankedWaits : m_nonRankedWaits;
+                    List<double> waits = Text(request, "Ranking") == "Ranked" ? m_rankedWaits : m_nonRankedWaits;
                     foreach (WaitingGroup group in entry.Value.Groups)
                     {
                         waits.Add((DateTime.UtcNow - group.Entered).TotalSeconds);

@@ -192,6 +192,8 @@ namespace UnityEngine.Networking
             networkClient.RegisterHandler(MsgType.Connect, netMsg => OnClientConnect(netMsg.conn));
             networkClient.RegisterHandler(MsgType.Disconnect, netMsg => OnClientDisconnect(netMsg.conn));
             networkClient.RegisterHandler(MsgType.Scene, OnClientSceneInternal);
+            if (playerPrefab != null)
+                ClientScene.RegisterPrefab(playerPrefab, (position, assetId, spawnData) => (GameObject)Instantiate(playerPrefab, position, Quaternion.identity), Destroy);
         }
 
         /// <summary>The host's own client takes no scene change: the host made it.</summary>
