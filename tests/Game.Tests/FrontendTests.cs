@@ -139,6 +139,32 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The play page's scene: its tiles with their lobby types, and what the test wires.
+        /// </summary>
+        private static Action<MP_Play> PlayPage(Action<MP_Play> wire)
+        {
+            return Scene<MP_Play>(page =>
+            {
+                page.m_buttonQuickPlay.m_lobbyId = ELobbyType.Quick;
+                page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
+                page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
+                page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
+                wire(page);
+            });
+        }
+
+        /// <summary>
+        /// A public tile of the play page: A hands the focus to its modes, the race above the
+        /// tile, whose A starts the public race.
+        /// </summary>
+        private static void WirePublicRace(MP_Play page, UiButtonEvent tile)
+        {
+            tile.m_buttonRace.transform.localPosition = new Vector3(0.0f, 100.0f, 0.0f);
+            Wire(page, tile.m_inputActionMappings, "A", page.OnEventButtonPressed);
+            Wire(page, tile.m_buttonRace.m_inputActionMappings, "A", page.OnPublicRace);
+        }
+
+        /// <summary>
         /// The home page's scene, its play button first.
         /// </summary>
         private static Action<MP_Home> HomePage()
@@ -245,14 +271,7 @@ namespace Game.Tests
                 game.WithAssets(Level<LevelPropertiesLocalArena>("Docks"))
                     .WithAssets(Level<LevelPropertiesLocalArena>("Quarry"))
                     .WithAssets(Vehicle("Buggy"), Vehicle("Tank"), Vehicle("Truck"), Vehicle("Van"), TestGame.Asset<GameDesign.GDSurfaceMappings>("Surfaces"))
-                    .WithMenuPage("MP_Play", Scene<MP_Play>(page =>
-                    {
-                        page.m_buttonQuickPlay.m_lobbyId = ELobbyType.Quick;
-                        page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
-                        page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
-                        page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
-                        Wire(page, page.m_buttonSkirmish.m_inputActionMappings, "A", page.OnSkirmish);
-                    }))
+                    .WithMenuPage("MP_Play", PlayPage(page => Wire(page, page.m_buttonSkirmish.m_inputActionMappings, "A", page.OnSkirmish)))
                     .WithMenuPage("MP_Local_Play_Sign_In", Scene<MP_Local_Play_Sign_In>())
                     .WithMenuPage("MP_Local_Play_Select_Options", Scene<MP_Local_Play_Select_Options>(page =>
                     {
@@ -786,17 +805,10 @@ namespace Game.Tests
                     game.WithOnlineServer(server, new XElement("Playlists", new XElement("Playlists",
                             new XElement("Playlist", new XElement("Type", "ranked"), new XElement("SubType", "race")),
                             new XElement("Playlist", new XElement("Type", "quick"), new XElement("SubType", "race")))))
-                        .WithMenuPage("MP_Play", Scene<MP_Play>(page =>
+                        .WithMenuPage("MP_Play", PlayPage(page =>
                         {
-                            page.m_buttonQuickPlay.m_lobbyId = ELobbyType.Quick;
-                            page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
-                            page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
-                            page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
-                            UiButtonEvent ranked = page.m_buttonRankedPlay;
-                            ranked.transform.localPosition = new Vector3(300.0f, 0.0f, 0.0f);
-                            ranked.m_buttonRace.transform.localPosition = new Vector3(0.0f, 100.0f, 0.0f);
-                            Wire(page, ranked.m_inputActionMappings, "A", page.OnEventButtonPressed);
-                            Wire(page, ranked.m_buttonRace.m_inputActionMappings, "A", page.OnPublicRace);
+                            page.m_buttonRankedPlay.transform.localPosition = new Vector3(300.0f, 0.0f, 0.0f);
+                            WirePublicRace(page, page.m_buttonRankedPlay);
                         }))
                         .Start();
                     SignIn();
@@ -834,17 +846,7 @@ namespace Game.Tests
                             new XElement("ServerValue", new XElement("Name", "Config_MatchmakingTimeout_Soft"), new XElement("Value", "2")))))
                     .WithVehicle()
                     .WithInGamePage<OP_CarSelect>(typeof(OverlaySystem), "OP_CarSelect", 1, page => page.m_vehicleButtons[0].m_vehicleProperties = level.Vehicle)
-                    .Game.WithMenuPage("MP_Play", Scene<MP_Play>(page =>
-                    {
-                        page.m_buttonQuickPlay.m_lobbyId = ELobbyType.Quick;
-                        page.m_buttonRankedPlay.m_lobbyId = ELobbyType.Ranked;
-                        page.m_buttonSpecialEvent.m_lobbyId = ELobbyType.Event;
-                        page.m_buttonSkirmish.m_lobbyId = ELobbyType.Local;
-                        UiButtonEvent quick = page.m_buttonQuickPlay;
-                        quick.m_buttonRace.transform.localPosition = new Vector3(0.0f, 100.0f, 0.0f);
-                        Wire(page, quick.m_inputActionMappings, "A", page.OnEventButtonPressed);
-                        Wire(page, quick.m_buttonRace.m_inputActionMappings, "A", page.OnPublicRace);
-                    }));
+                    .Game.WithMenuPage("MP_Play", PlayPage(page => WirePublicRace(page, page.m_buttonQuickPlay)));
                 level.Start(HomePage());
                 SignIn();
                 // The lead's saved progression: the tutorial played.
