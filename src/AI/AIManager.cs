@@ -1154,7 +1154,8 @@ namespace AI
                 }
                 // Reached when the with-buttons path is shorter but none of its segments matches a
                 // button link within c_offMeshLinkRadius.
-                return false;
+                path = pathWithButtons;
+                return canPathnWithButtons;
             }
             else
             {
@@ -1320,7 +1321,7 @@ namespace AI
                 int defensiveCount = 0;
                 int neutralCount = 0;
                 vehicle.VehicleAI.CTFRole = CTFRole.Neutral;
-                GetRolesCountForTeam(vehicle.Team.ID, out defensiveCount, out offensiveCount, out neutralCount, false);
+                GetRolesCountForTeam(vehicle.Team.ID, out offensiveCount, out defensiveCount, out neutralCount, false);
                 // When one more defender than attacker is counted, the returning vehicle attacks,
                 // which evens the split. Otherwise it attacks when attackers are not fewer than
                 // defenders, and defends only when defenders are ahead by two or more.
