@@ -86,8 +86,7 @@ namespace AI
 				}
 				
 				// _logic is null when the vehicle's logic is not a VehicleAILogicBattle. Most
-				// handlers check for this and retire the request. OnPressurePad uses _logic
-				// without that check.
+				// handlers check for this and retire the request.
 				VehicleAILogicBattle _logic = m_currentRequest.Requestee.VehicleAI.AILogic as VehicleAILogicBattle;
 				GDVehicleAIComponent requestee = m_currentRequest.Requestee.VehicleAI;
 				
@@ -721,6 +720,12 @@ namespace AI
 					break;
 					case ERequestType.OnPressurePad:
 					{
+						if(_logic == null)
+						{
+							m_fulfilledRequests.Add(m_currentRequest);
+							break;
+						}
+						
 						// ExtraItem must be the pad passed to PostRequest. A request without one
 						// fails on pad.UniqueID.
 						GDContraptionObjectPressurePad pad = m_currentRequest.ExtraItem as GDContraptionObjectPressurePad;
