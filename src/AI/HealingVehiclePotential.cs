@@ -103,7 +103,7 @@ namespace AI
 		        else
 		        {
 					// If we're looking for our team mates check that our team matches
-		         	if (logic.Vehicle.Team == null || (logic.Vehicle.Team != null && entry.vehicle.Team == logic.Vehicle.Team))
+		         	if (logic.Vehicle.Team != null && entry.vehicle.Team == logic.Vehicle.Team)
 			        {
 						if (bestVictim == null || entry.vehicle.VehicleHealth.CurrentHP < bestVictim.VehicleHealth.CurrentHP)
 						{
