@@ -55,11 +55,11 @@ namespace AI
 			    	// Found the timer, so if we're aggro for long enough (proper aggro state), hunt the enemy
 			    	if (aggroTimerFound == true && aggroTimer.AggroCompleteTimer > aggroTimer.SeekAfter)
 			    	{
-						// This replaces the best target when the new entry is farther away, so the
-						// farthest qualifying enemy is returned.
+						// This replaces the best target when the new entry is closer, so the
+						// nearest qualifying enemy is returned.
 						if (bestExistingTarget == null || (bestExistingTarget != null &&
 						                             (bestExistingTarget.transform.position - requestee.transform.position).sqrMagnitude 
-						                        < (entry.vehicle.transform.position - requestee.transform.position).sqrMagnitude))
+						                        > (entry.vehicle.transform.position - requestee.transform.position).sqrMagnitude))
 						{
 				        	bestExistingTarget = entry.vehicle;
 				        }
