@@ -237,7 +237,7 @@ public class BodyState
 		{
 			Vector3 dAxis = dA/dAngle;
 			Quaternion deltaOrientationQuat = Quaternion.AngleAxis( dAngle * Mathf.Rad2Deg, dAxis ); 
-			q *= deltaOrientationQuat;
+			q = deltaOrientationQuat * q;
 		}
 		
 		// Normalize and build Orientation matrix.
