@@ -230,9 +230,9 @@ public class CameraLogicEliminationCelebration : CameraLogic
 		
 		horizontalComponent = normalizedCameraDirection.x;
 		normalizedCameraDirection.x = 0;
-		verticalComponent = normalizedCameraDirection.magnitude;
+		verticalComponent = normalizedCameraDirection.z;
 	
-		// Atan2(x, length of (y, z)) matches the sin(x)/cos(z) convention used in Update.
+		// Atan2(x, z) matches the sin(x)/cos(z) convention used in Update.
 		m_initialCameraProperties.HorizontalAngle = Mathf.Atan2(horizontalComponent, verticalComponent) * Mathf.Rad2Deg;
 		
 		Vector3 congratulationMessageWorldPosition = m_targetVehicle.CachedForward;
