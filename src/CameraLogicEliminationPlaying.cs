@@ -86,8 +86,8 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
       this.m_target = gdVehicleObject;
     }
     int entrantCount = EntrantSystem.Instance().GetEntrantCount();
-    // One cache slot per entrant at activation. Entrants added later get no slot and are skipped
-    // by UpdateCachedPositions.
+    // One cache slot per entrant at activation. Entrants added later get a slot from
+    // UpdateCachedPositions.
     this.m_cachedVehiclePositions = new List<Engine.Tuple<bool, Vector3>>(entrantCount);
     for (int i = 0; i < entrantCount; ++i)
     {
@@ -193,9 +193,9 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
             {
               var offset = cachedVehiclePosition.second - spreadCentre;
               float vehicleWeight = this.GetVehicleWeight(entrant);
-              // Weight multiplies the squared distance, and no square root is taken here. The
-              // thresholds are compared in their raw, unsquared units.
-              float weightedDistance = vehicleWeight * offset.sqrMagnitude;
+              // Weight multiplies the distance. The thresholds are compared in their raw,
+              // unsquared units.
+              float weightedDistance = vehicleWeight * offset.magnitude;
               spread = Math.Max(spread, weightedDistance);
             }
           }
@@ -298,13 +298,13 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
         }
         else
         {
-          this.m_cameraZoomStarted = false;
+          this.StopCameraZoom();
           this.m_cameraZoomTween = 1f;
         }
       }
       else
       {
-        this.m_cameraZoomStarted = false;
+        this.StopCameraZoom();
         // While any car is immune, the camera is forced to the widest framing and retargets faster
         // (speed 4 instead of 1.5).
         spread = max;
@@ -402,14 +402,16 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
   }
 
   /// <summary>
-  /// Updates the cached tuples in place, which relies on the tuple being a reference type. Indexes
-  /// beyond the cache are skipped.
+  /// Updates the cached tuples in place, which relies on the tuple being a reference type. The
+  /// cache grows to match the entrant count.
   /// </summary>
   private void UpdateCachedPositions()
   {
     var entrantSystem = EntrantSystem.Instance();
-    int count = this.m_cachedVehiclePositions.Count;
     int entrantCount = EntrantSystem.Instance().GetEntrantCount();
+    while (this.m_cachedVehiclePositions.Count < entrantCount)
+      this.m_cachedVehiclePositions.Add(new Engine.Tuple<bool, Vector3>(false, Vector3.zero));
+    int count = this.m_cachedVehiclePositions.Count;
     for (int index = 0; index < entrantCount; ++index)
     {
       if (index < count)
@@ -463,5 +465,15 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
         vehiclePosition -= flowElimination.GetCurrentNetworkSmoothingOffset();
     }
     return hasPosition;
+  }
+
+  private void StopCameraZoom()
+  {
+    if (!this.m_cameraZoomStarted)
+      return;
+    this.m_cameraZoomStarted = false;
+    GameDesign.GDContext context;
+    context = new GameDesign.GDContext();
+    this.m_gameModeProperties.EventActions.CameraZoomStopped.Execute(ref context);
   }
 }
