@@ -318,7 +318,14 @@ public class CameraLogicTopDown : CameraLogic
             m_data.FarClip = m_gameArchetypeSpecificProperties.FarClip;
 			
 			// Set velocity
-			m_cameraVelocity = (m_data.Transform.Position - r_oldPosition) / Time.deltaTime;
+			if (Time.deltaTime != 0.0f)
+			{
+				m_cameraVelocity = (m_data.Transform.Position - r_oldPosition) / Time.deltaTime;
+			}
+			else
+			{
+				m_cameraVelocity = Vector3.zero;
+			}
         }
     }
 	
