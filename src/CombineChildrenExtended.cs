@@ -76,7 +76,7 @@ public class CombineChildrenExtended : MonoBehaviour {
                     // suffixes. Objects differing in any of these end up in separate combined
                     // meshes. Renderers without a selector or priority add empty suffixes, so they
                     // group only with one another.
-                    string groupingString = materials[j].GetHashCode() + shadowGroupingString + teamMaterialGroupingString + sortingGroupingString;
+                    string groupingString = (materials[j] != null ? materials[j].GetHashCode() : 0) + shadowGroupingString + teamMaterialGroupingString + sortingGroupingString;
 
                     if (combineData.ContainsKey(groupingString))
                     {
