@@ -56,6 +56,7 @@ namespace Engine.Audio
             {
                 returnObject = CreateSharedAudioObject(m_name + "_" + (m_internalCounter++));
                 AddObject(returnObject);
+                return (returnObject);
             }
 
             m_used.Add(returnObject);
