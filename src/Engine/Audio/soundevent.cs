@@ -33,6 +33,7 @@ namespace Engine.Audio
         public event CustomCallbackDelegate CustomCallback { add { m_customCallbackDelegate += value; } remove { m_customCallbackDelegate -= value; } }
 
         public static uint s_concurrentCounter = 0;
+        private static readonly object s_playbackLock = new object();   // Guards s_concurrentCounter and playback id lists
 
         public SoundEvent()
         {
@@ -82,8 +83,11 @@ namespace Engine.Audio
                 {
                     if (IsALoop) m_loopCorePlaybackId = playingId; // Store it as soon as possible
                     // Hands on the controls for post mortem debug
-                    ++s_concurrentCounter;
-                    m_playbackIds.Add(playingId);
+                    lock (s_playbackLock)
+                    {
+                        ++s_concurrentCounter;
+                        m_playbackIds.Add(playingId);
+                    }
                 }
                 else
                     if (m_customCallbackDelegate != null) m_customCallbackDelegate( this, AkCallbackType.AK_EndOfEvent );
@@ -109,8 +113,11 @@ namespace Engine.Audio
                 if (playingId != AkSoundEngine.AK_INVALID_PLAYING_ID)
                 {
                     // Hands on the controls for post mortem debug
-                    ++s_concurrentCounter;
-                    m_playbackIds.Add(playingId);
+                    lock (s_playbackLock)
+                    {
+                        ++s_concurrentCounter;
+                        m_playbackIds.Add(playingId);
+                    }
                 }
                 else
                     if (m_customCallbackDelegate != null) m_customCallbackDelegate( this, AkCallbackType.AK_EndOfEvent );
@@ -128,9 +135,12 @@ namespace Engine.Audio
             // We test for AkEndOfEvent, but can be tested for other events depending on the flags we set
             if (in_type == AkCallbackType.AK_EndOfEvent)
             {
-                --s_concurrentCounter;
                 AkCallbackManager.AkEventCallbackInfo eventInfo = (AkCallbackManager.AkEventCallbackInfo)in_info;
-                m_playbackIds.Remove(eventInfo.playingID);
+                lock (s_playbackLock)
+                {
+                    --s_concurrentCounter;
+                    m_playbackIds.Remove(eventInfo.playingID);
+                }
             }
             if (m_customCallbackDelegate != null) m_customCallbackDelegate( this, in_type );
         }
