@@ -183,8 +183,8 @@ namespace Engine
         /// </summary>
         public override float CalculateLength()
         {
-            // The cached value is only recomputed when a property setter or the four-point
-            // constructor has marked it dirty.
+            // The cached value is only recomputed when a property setter, the four-point
+            // constructor or SetCatmullPoints has marked it dirty.
             if (m_lengthDirty)
             {
                 m_length = CalculateLength(0.0f, 1.0f);
@@ -256,7 +256,8 @@ namespace Engine
 
             GetCatmullPositions(p0, p1, p2, p3, out posAt33, out posAt66);
 
-            // The fields are written directly here, so m_lengthDirty is not set by this method.
+            // The fields are written directly here, so m_lengthDirty is set explicitly.
+            m_lengthDirty = true;
             m_start = start;
             m_end = end;
             // These handles make the cubic pass through posAt33 at p = 1/3 and posAt66 at p = 2/3,
@@ -487,7 +488,7 @@ namespace Engine
                 float deriv = (derivP - derivN)/0.00025f/0.00025f;
                 if (deriv == 0)
                     break;
-                float div = derivP/deriv;
+                float div = (derivP/0.00025f)/deriv;
                 est -= div;
 
                 // If the derivative found is rounded to zero, then approximation is okay.
