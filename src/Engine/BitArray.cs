@@ -83,7 +83,7 @@ namespace Engine
             {
                 float rateError = ( input - m_lastInput) / timeStep;
 
-                derivative = m_data.Kd * rateError;
+                derivative = -m_data.Kd * rateError;
             }
 
             // Remember for next loop
