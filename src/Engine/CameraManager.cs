@@ -59,8 +59,8 @@ namespace Engine
             new Rect(0.0f, 0.0f, 0.0f, 0.0f),  //SplitScreenMode.NONE
             new Rect(0.0f, 0.0f, 0.0f, 0.0f),  //SplitScreenMode.DISABLED
             new Rect(0.0f, 0.0f, 1.0f, 1.0f),  //SplitScreenMode.FULL_SCREEN
-            new Rect(0.0f, 0.0f, 1.0f, 0.5f),  //SplitScreenMode.DOUBLE_HORIZ_TOP
-            new Rect(0.0f, 0.5f, 1.0f, 0.5f),  //SplitScreenMode.DOUBLE_HORIZ_BOTTOM
+            new Rect(0.0f, 0.5f, 1.0f, 0.5f),  //SplitScreenMode.DOUBLE_HORIZ_TOP
+            new Rect(0.0f, 0.0f, 1.0f, 0.5f),  //SplitScreenMode.DOUBLE_HORIZ_BOTTOM
             new Rect(0.0f, 0.0f, 0.5f, 1.0f),  //SplitScreenMode.DOUBLE_VERT_LEFT
             new Rect(0.5f, 0.0f, 0.5f, 1.0f),  //SplitScreenMode.DOUBLE_VERT_RIGHT
             new Rect(0.0f, 0.0f, 0.5f, 0.5f),  //SplitScreenMode.QUAD_SCREEN_BOTTOM_LEFT
