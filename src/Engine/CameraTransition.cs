@@ -155,8 +155,6 @@ namespace Engine
             m_boundCameraAnimator.SetBool(c_triggerBool, true);
 
             m_animationPlaying = true;
-
-			m_duration = desiredDuration;
         }
 
 
@@ -189,7 +187,7 @@ namespace Engine
                     // at tween 1 it reproduces 'to'.
                     m_data.Transform.CopyFromLocal(m_boundCamera.transform);
                     m_data.Transform.Position += genericTransform.Position;
-                    m_data.Transform.Rotation *= genericTransform.Rotation;
+                    m_data.Transform.Rotation = genericTransform.Rotation * m_data.Transform.Rotation;
                     m_data.Transform.Scale += genericTransform.Scale;
 
                     m_data.FieldOfView = m_boundCamera.fieldOfView + fov;
@@ -268,8 +266,8 @@ namespace Engine
             m_endOffset.Transform.Position = endTranslation;
 
             //rotation
-            Quaternion startRotation = new Quaternion();
-            Quaternion endRotation = new Quaternion();
+            Quaternion startRotation = Quaternion.identity;
+            Quaternion endRotation = Quaternion.identity;
             if (m_hasAnimationClip[(int)ECameraAnimCurves.eRotationX])
             {
                 startRotation.x = m_animationClipStartValue[(int)ECameraAnimCurves.eRotationX];
