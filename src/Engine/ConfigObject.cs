@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
@@ -118,9 +119,9 @@ namespace Engine
                                 if (t == typeof(bool))
                                 {                               
                                     BackupValue(fields[i]);
-                                    // Convert parsing uses the current culture, so a value like
-                                    // "1.5" can fail or change meaning where the decimal separator
-                                    // is a comma.
+                                    // Integer parsing uses the current culture; float and double
+                                    // values are read with the invariant culture, so "1.5" means
+                                    // the same on every machine.
                                     fields[i].SetValue(this, Convert.ToBoolean(valAttr.Value));
                                 }
                                 else if (t == typeof(int))
@@ -136,12 +137,12 @@ namespace Engine
                                 else if (t == typeof(float))
                                 {
                                     BackupValue(fields[i]);
-                                    fields[i].SetValue(this, Convert.ToSingle(valAttr.Value));
+                                    fields[i].SetValue(this, Convert.ToSingle(valAttr.Value, CultureInfo.InvariantCulture));
                                 }
                                 else if (t == typeof(double))
                                 {
                                     BackupValue(fields[i]);
-                                    fields[i].SetValue(this, Convert.ToDouble(valAttr.Value));
+                                    fields[i].SetValue(this, Convert.ToDouble(valAttr.Value, CultureInfo.InvariantCulture));
                                 }
                                 else if (t == typeof(string))
                                 {
