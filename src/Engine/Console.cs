@@ -704,8 +704,12 @@ namespace Engine
       {
         return "Usage: timemult <float>\n<float> is the time scalar";
       }
-      // float.Parse throws on a non-numeric argument.
-      float multiplier = float.Parse( args[0] );
+      // A non-numeric argument returns the usage text.
+      float multiplier;
+      if( !float.TryParse( args[0], out multiplier ) )
+      {
+        return "Usage: timemult <float>\n<float> is the time scalar";
+      }
       if( multiplier > 0.0f )
       {
         Time.timeScale = multiplier;
