@@ -79,6 +79,10 @@ namespace Engine.DataAccessSystem
                     // push our request to set achievements
                     TriggerSetAchievements(achievements);
                 }
+                else
+                {
+                    OnEventInternal(DataObject.DataObjectEvent.WriteFinish, true);
+                }
             }
             else
             {
@@ -106,7 +110,7 @@ namespace Engine.DataAccessSystem
 
         protected virtual void TriggerResetAchievements() {}
 
-        protected virtual void TriggerSetAchievements(List<AchievementProgress> achievementProgresses) {}
+        protected virtual void TriggerSetAchievements(List<AchievementProgress> achievementProgresses) { OnSetAchievements(); }
 
         protected void OnGetPlatformName(string name)
         {
