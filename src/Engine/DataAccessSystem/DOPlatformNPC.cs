@@ -11,6 +11,7 @@ namespace Engine.DataAccessSystem
         private global::UI.AiDataArray m_aiDataArray = null;
 
         int m_lastPlatformNameID = -1;
+        string m_lastPlatformName = null;
         int m_lastAvatarID = -1;
 
         int m_currentID = -1;
@@ -29,13 +30,19 @@ namespace Engine.DataAccessSystem
         {
             if (m_lastPlatformNameID == m_currentID || m_aiDataArray == null)
             {
+                if (m_lastPlatformNameID == m_currentID && m_lastPlatformName != null)
+                {
+                    OnGetPlatformName(m_lastPlatformName);
+                }
                 return;
             }
 
+            m_lastPlatformName = null;
             if ((m_currentID >= 0) && (m_currentID < m_aiDataArray.Length))
             {
                 string rawName = m_aiDataArray[m_currentID].Name;
                 string name = Localisation.GetTranslation(rawName);
+                m_lastPlatformName = name;
                 OnGetPlatformName(name);
             }
 
