@@ -186,12 +186,6 @@ namespace Engine.DataAccessSystem
 
 		protected override void TriggerSetAchievements(List<AchievementProgress> achievementProgresses)
 		{
-			if (m_waitingForUserInformation)
-			{
-				//Waiting for an existing callback, abort
-				return;
-			}
-
 			if (!SteamAPI.IsSteamRunning())
 			{
 				//Steam is not running, abort
