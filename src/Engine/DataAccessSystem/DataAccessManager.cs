@@ -124,7 +124,9 @@ namespace Engine.DataAccessSystem
 		
 		public static Type GetDAOTypeFromTypeHashCode(int typeNameHash)
 		{
-			return m_daoDictionary[typeNameHash];
+			Type daoType;
+			m_daoDictionary.TryGetValue(typeNameHash, out daoType);
+			return daoType;
 		}
 
 
