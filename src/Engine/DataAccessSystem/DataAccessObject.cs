@@ -114,7 +114,18 @@ namespace Engine.DataAccessSystem
 
 					if (dataAccessAttr.DefaultValue == null)
 					{
-						field.SetValue(this, Activator.CreateInstance(field.FieldType));
+						if (field.FieldType == typeof(string))
+						{
+							field.SetValue(this, string.Empty);
+						}
+						else if (field.FieldType.IsArray)
+						{
+							field.SetValue(this, Array.CreateInstance(field.FieldType.GetElementType(), new int[field.FieldType.GetArrayRank()]));
+						}
+						else
+						{
+							field.SetValue(this, Activator.CreateInstance(field.FieldType));
+						}
 					}
 					else
 					{
