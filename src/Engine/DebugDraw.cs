@@ -317,6 +317,7 @@ namespace Engine
 
                 nextPoint = position + matrix.MultiplyPoint3x4(nextPoint);
 
+                DebugRenderRecorder.Instance().RecordWorldLine(lineEnd, nextPoint, color);
                 lineEnd = nextPoint;
             }
         }
