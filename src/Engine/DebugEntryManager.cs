@@ -419,6 +419,8 @@ namespace Engine
 
             // Initialise the entries from the xml.
             InitialiseEntries();
+
+            m_initialised = true;
         }
         
         /// <summary>
