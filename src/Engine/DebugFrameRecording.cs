@@ -129,7 +129,7 @@ namespace Engine
             pos += cameraTransform.forward * (0.0001f + camera.nearClipPlane);
 
             // Create matrix to draw screen space.
-            float fScreenScale = camera.nearClipPlane * camera.projectionMatrix.m11;
+            float fScreenScale = camera.nearClipPlane / camera.projectionMatrix.m11;
             float xScale = fScreenScale;
             float zScale = fScreenScale;
 
