@@ -409,6 +409,9 @@ namespace Engine
 				break;
 			}
 
+			// Update arc length
+			CalculateLengths();
+
 		}
 
 		/// <summary>
@@ -782,8 +785,8 @@ namespace Engine
 			// Fraction [0..1] where distance is in relation to the segment
 			float t = (distance - arcLengthStart) / (arcLengthEnd - arcLengthStart);
 			// Rounds to the nearer end of the segment by parameter. On the last segment of a
-			// closed spline this returns the segment count rather than 0.
-			return t >= 0.5f ? segmentIndex + 1 : segmentIndex;
+			// closed spline this wraps around to 0.
+			return t >= 0.5f ? (m_isClosed ? (segmentIndex + 1) % m_segments.Count : segmentIndex + 1) : segmentIndex;
 		}
 
 
