@@ -195,14 +195,14 @@ namespace Engine
 		void BindDefaultKeyCodes()
 		{
 			// Each pad's buttons sit 20 key codes after the previous pad's, so pad 2 button A is
-			// JoystickButton0 plus 40. Any other pad number falls back to pad 0's codes.
+			// JoystickButton0 plus 60. Any other pad number falls back to the codes shared by all joysticks.
 			int padOffset = 0;
 			switch(m_padNum)
 			{
-				case 0: padOffset = 0; break;
-				case 1: padOffset = 20; break;
-				case 2: padOffset = 40; break;
-				case 3: padOffset = 60; break;
+				case 0: padOffset = 20; break;
+				case 1: padOffset = 40; break;
+				case 2: padOffset = 60; break;
+				case 3: padOffset = 80; break;
 				default: padOffset = 0; break;
 			}
 
