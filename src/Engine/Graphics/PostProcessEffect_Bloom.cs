@@ -309,7 +309,7 @@ namespace Engine.Graphics
 					m_blurAndFlaresMaterial.SetVector("_TintColor", new Vector4(flareColourA.r, flareColourA.g, flareColourA.b, flareColourA.a) * flareColourA.a * lensFlareIntensity);
 					m_blurAndFlaresMaterial.SetFloat("_Saturation", lensFlareSaturation);
 					
-					Graphics.Blit(quarterRtC.m_renderTarget, quarterRtA.m_renderTarget, m_blurAndFlaresMaterial, 2);
+					Graphics.Blit(brightRt.m_renderTarget, quarterRtA.m_renderTarget, m_blurAndFlaresMaterial, 2);
 					Graphics.Blit(quarterRtA.m_renderTarget, quarterRtC.m_renderTarget, m_blurAndFlaresMaterial, 3);
 					
 					m_blurAndFlaresMaterial.SetVector("_Offsets", new Vector4(flareXRot * hstretch, flareYRot * hstretch, 0.0f, 0.0f));
