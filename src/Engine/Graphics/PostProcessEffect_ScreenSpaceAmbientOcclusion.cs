@@ -176,8 +176,8 @@ public class PostProcessEffect_ScreenSpaceAmbientOcclusion : PostProcessEffect
     //------------------------------------------------------------------------------------------
     protected override PostProcessCommandBuffer CreateCommandBuffer(Camera camera)
     {
-        // The buffer runs at AfterFinalPass, which is after the deferred lighting has resolved.
-        return new AOCommandBuffer(camera, "SSAO", CameraEvent.AfterFinalPass, m_ambientOcclusionShader);
+        // The buffer runs at BeforeReflections, so the ambient-only occlusion lands before deferred lighting resolves.
+        return new AOCommandBuffer(camera, "SSAO", CameraEvent.BeforeReflections, m_ambientOcclusionShader);
     }
     
     //------------------------------------------------------------------------------------------
@@ -419,33 +419,39 @@ public class PostProcessEffect_ScreenSpaceAmbientOcclusion : PostProcessEffect
         // as _OcclusionTexture.
         cmdBuffer.GetTemporaryRT(OccInt, width / blurDownSample, height / blurDownSample, 0, Filter, rFormat, readWrite);
 
-        // The indices are hard-coded to the g-buffer passes whatever OcclusionSource is set. Pass
-        // 2 is g-buffer estimation.
-        cmdBuffer.Blit(null, OccInt, aoMat, 2);
+        // The passes follow OcclusionSource; the g-buffer passes are used only when the camera renders deferred.
+        bool useGBuffer = qualitySetting.OcclusionSource == EOcclusionSource.eGBuffer &&
+                          sourceCamera.actualRenderingPath == RenderingPath.DeferredShading;
+        EPassId estimationPass = useGBuffer ? EPassId.OcclusionEstimationGBuffer :
+                                 (qualitySetting.OcclusionSource == EOcclusionSource.eDepthTexture) ?
+                                 EPassId.OcclusionEstimationCameraDepth : EPassId.OcclusionEstimationCameraDepthNormal;
+        int blurPass1 = (int)(useGBuffer ? EPassId.NoiseReductionGBufferPass1 : EPassId.NoiseReductionCameraDepthNormalPass1);
+        int blurPass2 = (int)(useGBuffer ? EPassId.NoiseReductionGBufferPass2 : EPassId.NoiseReductionCameraDepthNormalPass2);
+        cmdBuffer.Blit(null, OccInt, aoMat, (int)estimationPass);
 
         int BlurInt = Shader.PropertyToID("_OcclusionBlurTexture");
         cmdBuffer.GetTemporaryRT(BlurInt, width / blurDownSample, height / blurDownSample, 0, Filter, rFormat, readWrite);
         cmdBuffer.SetGlobalVector("_BlurVector", Vector2.right * 2);
-        // Pass 4 is the g-buffer first blur. _BlurVector is set globally, so it is visible to
+        // blurPass1 is the first blur. _BlurVector is set globally, so it is visible to
         // every material.
-        cmdBuffer.Blit(OccInt, BlurInt, aoMat, 4);
+        cmdBuffer.Blit(OccInt, BlurInt, aoMat, blurPass1);
         cmdBuffer.ReleaseTemporaryRT(OccInt);
 
         // The same ID is reacquired, which gives a fresh target to ping-pong into.
         cmdBuffer.GetTemporaryRT(OccInt, width / blurDownSample, height / blurDownSample, 0, Filter, rFormat, readWrite);
         cmdBuffer.SetGlobalVector("_BlurVector", Vector2.up * 2 * blurDownSample);
-        cmdBuffer.Blit(BlurInt, OccInt, aoMat, 4);
+        cmdBuffer.Blit(BlurInt, OccInt, aoMat, blurPass1);
         cmdBuffer.ReleaseTemporaryRT(BlurInt);
 
         cmdBuffer.GetTemporaryRT(BlurInt, width / blurDownSample, height / blurDownSample, 0, Filter, rFormat, readWrite);
         cmdBuffer.SetGlobalVector("_BlurVector", Vector2.right * blurDownSample);
-        // Pass 6 is the g-buffer second blur.
-        cmdBuffer.Blit(OccInt, BlurInt, aoMat, 6);
+        // blurPass2 is the second blur.
+        cmdBuffer.Blit(OccInt, BlurInt, aoMat, blurPass2);
         cmdBuffer.ReleaseTemporaryRT(OccInt);
 
         cmdBuffer.GetTemporaryRT(OccInt, width / blurDownSample, height / blurDownSample, 0, Filter, rFormat, readWrite);
         cmdBuffer.SetGlobalVector("_BlurVector", Vector2.up * blurDownSample);
-        cmdBuffer.Blit(BlurInt, OccInt, aoMat, 6);
+        cmdBuffer.Blit(BlurInt, OccInt, aoMat, blurPass2);
         cmdBuffer.ReleaseTemporaryRT(BlurInt);
 
         // The mesh is static and built once, then shared by every instance and every camera.

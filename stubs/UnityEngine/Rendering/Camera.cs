@@ -40,6 +40,9 @@ namespace UnityEngine
 
         public RenderingPath renderingPath { get; set; }
 
+        /// <summary>The path the camera renders with: the one it is set to.</summary>
+        public RenderingPath actualRenderingPath => renderingPath;
+
         public bool hdr { get; set; }
 
         public bool useOcclusionCulling { get; set; }

@@ -4,7 +4,8 @@ namespace UnityEngine.Rendering
 {
     public enum CameraEvent
     {
-        AfterFinalPass = 9
+        AfterFinalPass = 9,
+        BeforeReflections = 21
     }
 
     public enum BuiltinRenderTextureType
