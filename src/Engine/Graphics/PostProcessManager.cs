@@ -187,9 +187,11 @@ namespace Engine.Graphics
 				// Indexes by the ordering count, which matches the list length because
 				// CreatePostProcessEffect adds an entry, possibly null, for every type.
 				PostProcessEffect effect							= m_postProcessEffects[(int)effectStage][i];
-				// Any null placeholder here would throw; unlike the other per-stage loops, this
-				// one does not check for null.
-				effect.OnCameraDestroy(camera);
+				// Null placeholders are skipped, as in the other per-stage loops.
+				if (effect != null)
+				{
+					effect.OnCameraDestroy(camera);
+				}
 			}
 		}
 
