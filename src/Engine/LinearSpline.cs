@@ -177,7 +177,7 @@ namespace Engine
 			
 			// Difference between neighbouring sampled tangents, so its size grows with the bend
 			// over one segment and is zero on a straight run.
-			return m_tangents[previousVertexIndex] - m_tangents[nextVertexIndex];
+			return m_tangents[nextVertexIndex] - m_tangents[previousVertexIndex];
 		}
 		
 		public Vector3 GetStart()
