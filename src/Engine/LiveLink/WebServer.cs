@@ -33,7 +33,7 @@ namespace Engine.LiveLink
        #region server
         public void CheckIsAlive()
         {
-            if (!m_runningThread.IsAlive)
+            if (m_listener == null || !m_listener.IsListening)
             {
                 Stop();
                 Run();
