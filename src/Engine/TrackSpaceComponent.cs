@@ -138,7 +138,7 @@ namespace Engine
             // When stated differently, this solves for the distance between the two line segments
             float distance1 = GetTrackDistanceOfLine(index1);
             float distance2 = GetTrackDistanceOfLine(index2);
-            if( distance2 < distance1 )
+            if( distance2 <= distance1 )
             {
                 distance2 += GetTrackLength();
             }
