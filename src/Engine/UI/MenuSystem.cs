@@ -257,7 +257,7 @@ namespace Engine.UI
 									// Remove all history after and including this page.
 									m_menuHistory.RemoveRange(m_backPageId, m_menuHistory.Count-m_backPageId);
 
-									CheckIfNeedUnpause(menuPage, m_currentPage);
+									CheckIfNeedUnpause(m_currentPage, menuPage);
 
 									menuPage.OpenBackward(m_currentPage);
 									m_currentPage = menuPage;
@@ -282,7 +282,7 @@ namespace Engine.UI
 							// Remove all history after and including this page.
 							m_menuHistory.RemoveRange(m_backPageId, m_menuHistory.Count-m_backPageId);
 
-							CheckIfNeedUnpause(menuPage, m_currentPage);
+							CheckIfNeedUnpause(m_currentPage, menuPage);
 
 							menuPage.OpenBackward(m_currentPage);
 							m_currentPage = menuPage;
