@@ -103,7 +103,8 @@ namespace Engine.UI
                     overlayPage.GameUpdate(EngineUiModule.Instance().TimeDeltaZero);
 
                     // Insert this newly opened page
-                    m_openPages.Add(overlayPage);
+                    if (m_openPages.Contains(overlayPage) == false)
+                        m_openPages.Add(overlayPage);
                 }
             }
         }
