@@ -92,7 +92,7 @@ namespace Engine.UI
 			new ErrorData(EErrorId.LeaveGroupToPressStart													, "lng_error_leave_group_to_press_start"			, "lng_error_leave_group_to_press_start_body" ),
 			new ErrorData(EErrorId.LeaveGroupToSkirmish														, "lng_error_leave_group_to_skirmish"				, "lng_error_leave_group_to_skirmish_body" ),
 			new ErrorData(EErrorId.CancelMatchmakingToPressStart											, "lng_error_cancel_matchmaking_to_press_start"		, "lng_error_cancel_matchmaking_to_press_start_body" ),
-			new ErrorData(EErrorId.PadRemovedLeadPlayer														, "ng_error_pad_removed_lead_player"				, "ng_error_pad_removed_lead_player_body" ),
+			new ErrorData(EErrorId.PadRemovedLeadPlayer														, "lng_error_pad_removed_lead_player"				, "lng_error_pad_removed_lead_player_body" ),
 			new ErrorData(EErrorId.PadRemovedSecondaryPlayer												, "lng_error_pad_removed_secondary_player"			, "lng_error_pad_removed_secondary_player_body" ),
 			new ErrorData(EErrorId.PadRemovedLeadWinPlayer													, "lng_error_pad_removed_lead_win_player"			, "lng_error_pad_removed_lead_win_player_body" ),
 			new ErrorData(EErrorId.SoloPadRemovedLeadPlayer													, "lng_error_pad_removed_solo_player"				, "lng_error_pad_removed_solo_player_body" ),
