@@ -48,7 +48,7 @@ namespace Engine.UI
 			MethodInfo[] methods = GetType().GetMethods( BindingFlags.Public | BindingFlags.Instance );
 			var methodsMatchingDescription = methods.Where( x => x.ReturnType == typeof( void ) &&
                                                   x.GetParameters().Length == 0 &&
-                                                  x.GetCustomAttributes( typeof( UiActionable ), false ).Length > 0 );
+                                                  x.GetCustomAttributes( typeof( UiActionable ), true ).Length > 0 );
 		  
 			var methodNames = methodsMatchingDescription.Select( x => x.Name ).ToList();
 			return methodNames;
