@@ -79,6 +79,7 @@ namespace Engine.UI
                 m_animation.Stop();
                 m_animation.RemoveClip("Anim");
                 m_clip = null;
+                m_playing = false;
             }
         }
 
