@@ -168,7 +168,7 @@ namespace Engine.UI
 				GenericTransform camTransform = rendercamera.GetTransform();
 				// Copying the camera rotation keeps the canvas parallel to the view plane rather
 				// than pointing at the camera position.
-				m_canvasTransform.localRotation = camTransform.Rotation;
+				m_canvasTransform.rotation = camTransform.Rotation;
 			}
 		}
 	}
