@@ -335,7 +335,7 @@ namespace Engine.UI
 									// In-game keyboard prompts show the key bound to the action,
 									// not a generic keyboard sprite, so this skips the sprite
 									// array entirely.
-									return ProcessKeyboardIcons(persona, id);
+									return ProcessKeyboardIcons(provider, id);
 								}
 								break;
 							default:
@@ -386,7 +386,7 @@ namespace Engine.UI
 		/// three outcomes: a dedicated key sprite, a text label on sprite 1, or the unknown sprite
 		/// 0 carrying the raw key id.
 		/// </summary>
-		private static UiKeyIconData ProcessKeyboardIcons(Player.Persona persona, UiInputIcons id)
+		private static UiKeyIconData ProcessKeyboardIcons(InputProvider provider, UiInputIcons id)
 		{
 			// Icons not listed below keep this starting value.
 			KeyboardWin.KnownActions action = KeyboardWin.KnownActions.ButtonA;
@@ -432,9 +432,9 @@ namespace Engine.UI
 
 			if (action != 0)
 			{
-				// Expects the persona's last input to be a KeyboardWin. The caller reaches here
+				// Expects the provider the caller chose to be a KeyboardWin. The caller reaches here
 				// only after that provider reported the Keyboard device type.
-				KeyboardWin keyboard = (persona.LastInput as KeyboardWin);
+				KeyboardWin keyboard = (provider as KeyboardWin);
 
 				int key = keyboard.GetKeyForKnownAction(action);
 
