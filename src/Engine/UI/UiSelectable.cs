@@ -254,6 +254,8 @@ namespace Engine.UI
         {
             if (m_ownerPage)
             {
+                m_ownerPage.OnPageOpenStarted -= OnOwnerPageOpenStarted;
+                m_ownerPage.OnPageCloseFinished -= OnOwnerPageCloseFinished;
                 m_ownerPage.UnregisterSelectable(this);
             }
 
