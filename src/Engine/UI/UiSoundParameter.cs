@@ -60,11 +60,16 @@ namespace Engine.UI
         }
 
         /// <summary>
-        /// Unlinks only the parameter. The controller subscription and the deferred Initialise hook
-        /// stay registered.
+        /// Unlinks the parameter and removes the controller subscription and the deferred Initialise
+        /// hook.
         /// </summary>
         public virtual void OnDestroy()
         {
+            GameAssetSystem.AfterGameAssetsLoadedTriggered -= Initialise;
+            if (m_parameterController != null)
+            {
+                m_parameterController.ValueChanged -= OnValueSet;
+            }
             if (m_soundParameter != null)
             {
                 m_soundParameter.Unlink();
