@@ -75,7 +75,7 @@ namespace Engine.UI
 						}
 					}
                     int listSize = m_pipHighlighted.Length;
-					for (int i = m_numHighlightedPips; i < listSize; ++i)
+					for (int i = Mathf.Max(0, m_numHighlightedPips); i < listSize; ++i)
 					{
 						if (m_pipHighlighted[i].gameObject.activeSelf)
 						{
