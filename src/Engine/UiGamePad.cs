@@ -423,7 +423,7 @@ namespace Engine
             {
                 return false;
             }
-            var pressed = GetButtonPressed(button);
+            var pressed = m_buttonsDown[(int)button];
             return pressed;
         }
         public bool _GetButtonReleased(CommonButtons button)
@@ -432,7 +432,7 @@ namespace Engine
             {
                 return false;
             }
-            var pressed = GetButtonPressed(button);
+            var pressed = !m_buttonsDown[(int)button] && m_oldButtonsDown[(int)button];
             return pressed;
         }
         /// <summary>
