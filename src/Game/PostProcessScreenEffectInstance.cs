@@ -75,10 +75,10 @@ namespace Game
                         float fade = 1f - m_fadeInCountdownTimer / m_effect.FadeInDuration;
                         fade = m_effect.FadeInCurve.Evaluate( fade );
 
-                        // This adds the lerp result to the running value instead of assigning it,
-                        // so the existing white-out is counted twice during the fade.
+                        // This adds this instance's faded contribution to the running value, so the
+                        // existing white-out is counted once during the fade.
                         values.WhiteOutValue += Mathf.Lerp( 
-                            values.WhiteOutValue, 
+                            0f, 
                             m_effect.WhiteOutAmplitudeCurve.Evaluate( progress ), 
                             fade );
 
