@@ -144,10 +144,10 @@ namespace GameDesign
             m_reactionTimeWeapons[(uint) GDWeaponType.Secondary] = new ReactionTime( secondaryWeaponReactionTimeMax - weaponReactionTimeoffset, secondaryWeaponReactionTimeMin - weaponReactionTimeoffset, GDWeaponType.Secondary );
             m_reactionTimeWeapons[(uint) GDWeaponType.Tertiary] = new ReactionTime( tertiaryWeaponReactionTimeMax - weaponReactionTimeoffset, tertiaryWeaponReactionTimeMin - weaponReactionTimeoffset, GDWeaponType.Tertiary );
             m_reactionTimeWeapons[(uint) GDWeaponType.Mega] = new ReactionTime( megaWeaponReactionTimeMax - weaponReactionTimeoffset, megaWeaponReactionTimeMin  - weaponReactionTimeoffset, GDWeaponType.Mega );
-			// This slot is built from the AlternativePrimary times, and the next slot from the
-			// GameModeSpecific times.
-			m_reactionTimeWeapons[(uint) GDWeaponType.GameModeSpecific] = new ReactionTime( alternativePrimaryWeaponReactionTimeMax - weaponReactionTimeoffset, alternativePrimaryWeaponReactionTimeMin  - weaponReactionTimeoffset, GDWeaponType.GameModeSpecific );
-			m_reactionTimeWeapons[(uint) GDWeaponType.AlternativePrimary] = new ReactionTime( gameModeSpecificWeaponReactionTimeMax - weaponReactionTimeoffset, gameModeSpecificWeaponReactionTimeMin  - weaponReactionTimeoffset, GDWeaponType.AlternativePrimary );
+			// This slot is built from the GameModeSpecific times, and the next slot from the
+			// AlternativePrimary times.
+			m_reactionTimeWeapons[(uint) GDWeaponType.GameModeSpecific] = new ReactionTime( gameModeSpecificWeaponReactionTimeMax - weaponReactionTimeoffset, gameModeSpecificWeaponReactionTimeMin  - weaponReactionTimeoffset, GDWeaponType.GameModeSpecific );
+			m_reactionTimeWeapons[(uint) GDWeaponType.AlternativePrimary] = new ReactionTime( alternativePrimaryWeaponReactionTimeMax - weaponReactionTimeoffset, alternativePrimaryWeaponReactionTimeMin  - weaponReactionTimeoffset, GDWeaponType.AlternativePrimary );
         }
 
         /// <summary>
