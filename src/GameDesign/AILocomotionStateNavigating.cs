@@ -560,6 +560,10 @@ namespace GameDesign
                         // corners are kept. Update then counts towards the stuck kill or the
                         // target-off-navmesh timer.
                         m_dynamicPath.Status = NavMeshPathStatus.PathInvalid;
+                        for (int i = 0; i < offMeshLinkCount; ++i)
+                        {
+                            OffMeshLinksToIgnore[i].activated = true;
+                        }
                         return m_dynamicPath;
                     }
                 } else
@@ -1056,7 +1060,12 @@ namespace GameDesign
                 m_aiManager.GetCornerIndicesForOffMeshLink(m_currentOffMeshLink, m_dynamicPath.Corners, out cornerIndexToCheckPrevious, out cornerIndexToCheckForward);
 
                 // Check both corners
+                int cornerCountBeforeCheck = m_dynamicPath.Corners.Count;
                 CheckOffMeshLinkCorner(cornerIndexToCheckPrevious, m_ai.Vehicle.CachedPosition, ref m_visitedFirstOffMeshLinkNode, ref m_closestDistanceToFirstOffMeshLinkNodeSqr);
+                if (m_dynamicPath.Corners.Count < cornerCountBeforeCheck && cornerIndexToCheckForward > cornerIndexToCheckPrevious)
+                {
+                    --cornerIndexToCheckForward;
+                }
                 CheckOffMeshLinkCorner(cornerIndexToCheckForward, m_ai.Vehicle.CachedPosition, ref m_visitedSecondOffMeshLinkNode, ref m_closestDistanceToSecondOffMeshLinkNodeSqr);
 
                 // Sanity check ensure that the end positions are still valid
