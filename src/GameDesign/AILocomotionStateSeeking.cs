@@ -178,8 +178,8 @@ namespace GameDesign
 			// If we have reached the target, target has been destroyed, or target is a friendly that is already at max HP.
 			// Then interrupt the current locomotion state and return to previous locomtion state
 			GDVehicleObject targetVehicle = TargetObject as GDVehicleObject;
-			// This block only changes state. It does not return, so the steering below still runs
-			// on this call.
+			// This block changes state and returns, so the steering below does not run on this
+			// call.
 			if( m_lastSeenTargetTimer > c_giveUpTime ||
 				TargetObject.IsDestroyed || 
 				(AI.AIManager.IsVehicleAmbulance(m_ai.Vehicle) && 
@@ -196,6 +196,7 @@ namespace GameDesign
 					m_ai.LocStateIdle.Setup();
 					m_ai.ChangeLocomotionState( m_ai.LocStateIdle );
 				}
+				return;
 			}
 
 			// Calculate advanced, automatic Steering, Throttle and Brake values to get to target.
