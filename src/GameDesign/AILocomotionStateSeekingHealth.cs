@@ -49,8 +49,8 @@ namespace GameDesign
                 previousState = m_ai.LocStateIdle;
             }
 
-			// Halved on each Setup call, based on whatever value it held before.
-			WaypointRadius = WaypointRadius / 2.0f; // bring this into line with the waypoint radius of the target object
+			// Half of the default radius, so repeated Setup calls don't shrink it further.
+			WaypointRadius = DefaultWaypointRadius / 2.0f; // bring this into line with the waypoint radius of the target object
             RevertToPreviousAIState = true;
             PreviousAIState = previousState;
             // Locks the state so others can't overwrite it until health is reached.
