@@ -33,7 +33,7 @@ namespace GameDesign
 		{
 			GDVehicleObject targetVehicle = TargetObject as GDVehicleObject;
 			// Reaching full HP, losing the target, or timing out all end the heal. If the change
-			// to idle is refused, the code falls through and keeps following.
+			// to idle is refused, the code falls through and keeps following a target that still exists.
 			if( targetVehicle == null || 
 				targetVehicle.IsDestroyed ||
 				targetVehicle.VehicleHealth.CurrentHP >= targetVehicle.VehicleHealth.MaxHP ||
@@ -41,6 +41,10 @@ namespace GameDesign
 			{
 				m_ai.LocStateIdle.Setup();
 				if( m_ai.ChangeLocomotionState( m_ai.LocStateIdle ) )
+				{
+					return;
+				}
+				if( targetVehicle == null )
 				{
 					return;
 				}
