@@ -109,8 +109,11 @@ namespace GameDesign
 
 			if( allowFreeDeserts )
 			{
-				// deserter is used here before the null check below.
-				GDEventSystem.Instance().RegisterDeserterNotification( (int)deserter.PersonaID );
+				// The notification needs a persona; the grace window below is still updated without one.
+				if( deserter != null )
+				{
+					GDEventSystem.Instance().RegisterDeserterNotification( (int)deserter.PersonaID );
+				}
 				// Let Progression System control deserting for local players due to its requirement to validate handshake
 				// depending on the archetype. Basically, if we should check the handshake then we should also consider deserting.
 				if( deserter != null && deserter.IsLocalLead )
