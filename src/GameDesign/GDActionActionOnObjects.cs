@@ -28,9 +28,9 @@ namespace GameDesign
 
 			if (m_filterByIndex.Length > 0)
 			{
-				// Entries go straight to int.Parse, so a space-free "0,2" works but an empty or
-				// non-numeric entry throws during deserialization.
-				string[] indices = m_filterByIndex.Split(',');
+				// Entries go straight to int.Parse, so a space-free "0,2" works; empty entries are
+				// skipped, but a non-numeric entry throws during deserialization.
+				string[] indices = m_filterByIndex.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
 				m_filterIndices = new HashSet<int>();
 				for (int i = 0, iEnd = indices.Length; i < iEnd; ++i)
 				{
