@@ -148,7 +148,7 @@ namespace GameDesign
             // Total damage done may vary due to immunities and such.
             // So we calculate a normalized damage value where a value of 1 means 
             // the full damage value (and therefore we give the full mega charge).
-            float normalizedValue = (value / m_damage) * m_megaChargeIncrease;
+            float normalizedValue = m_damage != 0.0f ? (value / m_damage) * m_megaChargeIncrease : 0.0f;
 
             // The result must be positive, so NaN and negative values give no charge.
             if (normalizedValue > 0 && context.OwnerVehicle != null)
