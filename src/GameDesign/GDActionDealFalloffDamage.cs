@@ -58,7 +58,9 @@ namespace GameDesign
             {
                 // Resolve our position
                 GDObject onObject = context.SelectObject(m_centerOn);
-                // Nothing guards against the selector resolving to no object here.
+                // With no object to centre on there is no falloff centre, so nothing is dealt.
+                if (onObject == null)
+                    return;
                 position = onObject.CachedCentre;
             }
 
