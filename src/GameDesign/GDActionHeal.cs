@@ -139,7 +139,9 @@ namespace GameDesign
         public void Invoke(float value, ref GDContext context)
         {
             // Example: m_heal 40, 20 applied, increase 8 gives 4. There is no ally check, and an
-            // m_heal of 0 gives infinity or NaN, which only the positive check stops.
+            // m_heal of 0 gives no charge.
+            if (m_heal == 0)
+                return;
             float normalizedValue = (value / m_heal) * m_megaChargeIncrease;
 
             if (normalizedValue > 0 && context.OwnerVehicle != null)
