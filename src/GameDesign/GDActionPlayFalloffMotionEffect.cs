@@ -49,7 +49,9 @@ namespace GameDesign
             {
                 // Resolve our position
                 GDObject onObject = context.SelectObject(m_centerOn);
-                // Nothing guards against the selector resolving to no object here.
+                // Nothing to centre on if the selector resolves to no object.
+                if (onObject == null)
+                    return;
                 position = onObject.CachedCentre;
             }
 
