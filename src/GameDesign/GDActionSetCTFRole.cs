@@ -40,7 +40,7 @@ namespace GameDesign
             int neutralRoles = 0;
 
             // Counts are taken after this vehicle's new role is applied.
-            aiManager.GetRolesCountForTeam(vehicle.Team.ID, out defensiveRoles, out offensiveRoles, out neutralRoles);
+            aiManager.GetRolesCountForTeam(vehicle.Team.ID, out offensiveRoles, out defensiveRoles, out neutralRoles);
 
             // Target balance: exactly one more defender than attackers, e.g. 3 defenders and 2
             // attackers.
@@ -58,9 +58,9 @@ namespace GameDesign
             GDVehicleObject switchingVehicle = null;
             float distanceSqr = float.MaxValue;
             AIManager.CTFRole roleToApply = AIManager.CTFRole.Neutral;
-            // Ties or more attackers push one teammate to offense toward the closest flag;
+            // More than one extra defender pushes one teammate to offense toward the closest flag;
             // otherwise one teammate defends, measured from the other flag.
-            if (offensiveRoles >= defensiveRoles)
+            if (defensiveRoles > offensiveRoles)
             {
                 roleToApply = AIManager.CTFRole.Offensive;
                 farthestFlagInformation = closestFlagInformation;
