@@ -44,9 +44,13 @@ namespace GameDesign
 			{
 				if (m_defaultPosition == EDefaultPosition.OnObjects)
 				{
-					// The spawn object is chosen again for each target, and the code does not
-					// check it for null.
+					// The spawn object is chosen again for each target. A target with no
+					// spawn object is skipped.
 					GDObject spawnPoint = context.SelectObject(m_onObject);
+					if (spawnPoint == null)
+					{
+						continue;
+					}
 
 					GenericTransform spawn = new GenericTransform(spawnPoint.CachedPosition, spawnPoint.CachedRotation, spawnPoint.CachedScale);
 
