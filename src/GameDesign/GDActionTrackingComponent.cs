@@ -323,12 +323,12 @@ namespace GameDesign
 		}
 
 		/// <summary>
-		/// A null actionType matches any type. Remote copies always get null back, so AddAction on
-		/// them always appends a new entry.
+		/// A null actionType matches any type. Remote copies always get null back for Current, so
+		/// AddAction on them always appends a new entry there.
 		/// </summary>
 		public Action FindAction( ActionSpanTime spanTime, GDEntrantObject instigator, ActionTrackingSystem.ActionType? actionType )
 		{
-			if (!IsLocallyControlled)
+			if (!IsLocallyControlled && spanTime == ActionSpanTime.Current)
 				return null;
 			
 			Action action = null;
