@@ -218,7 +218,7 @@ namespace GameDesign
 
             if(gameObject.activeSelf && !NeverDisableGameobject)
             {
-                if (!IsPlayingAnySound())
+                if (!IsPlayingAnySound() && !m_hasLoopPlaying)
                 {
                     if (m_self != null)
                     {
