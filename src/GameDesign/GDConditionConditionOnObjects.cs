@@ -59,9 +59,12 @@ namespace GameDesign
                 m_filterIndices = new HashSet<int>();
                 for ( int i = 0; i < sizeOfSplitIndices; ++i )
                 {
-                    // int.Parse throws on empty entries or text, so a string like "1,,2" or "1, x"
-                    // fails to load.
-                    m_filterIndices.Add( int.Parse( splitIndices[i] ) );
+                    // Empty entries or text, as in "1,,2" or "1, x", are skipped.
+                    int index;
+                    if ( int.TryParse( splitIndices[i], out index ) )
+                    {
+                        m_filterIndices.Add( index );
+                    }
                 }
             }
         }
