@@ -34,7 +34,7 @@ namespace GameDesign
             // The selected object must be a GDContraptionStateMachineObject. Otherwise
             // stateMachine is null here.
             GDContraptionStateMachineObject stateMachine = ( obj as GDContraptionStateMachineObject );
-            return ( stateMachine.GetStateMachineStateNameHash() == m_stateHash );
+            return ( stateMachine != null && stateMachine.GetStateMachineStateNameHash() == m_stateHash );
         }
     }
 }
