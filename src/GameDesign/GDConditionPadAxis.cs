@@ -71,15 +71,15 @@ namespace GameDesign
 					if (m_xAxis == m_yAxis)
 					{
 						float axisValue = gamePad.GetAxisValue(m_xAxis);
-						result = (axisValue >= m_valueGreaterThan);
+						result = (axisValue > m_valueGreaterThan);
 					}
 					else
 					{
 						float xAxisValue = gamePad.GetAxisValue(m_xAxis);
 						float yAxisValue = gamePad.GetAxisValue(m_yAxis);
-						// Squared lengths avoid a square root; a threshold of 0.5 needs x*x+y*y >=
+						// Squared lengths avoid a square root; a threshold of 0.5 needs x*x+y*y >
 						// 0.25. Squaring also drops the threshold's sign.
-						result = (xAxisValue * xAxisValue + yAxisValue * yAxisValue) >= (m_valueGreaterThan * m_valueGreaterThan);
+						result = (xAxisValue * xAxisValue + yAxisValue * yAxisValue) > (m_valueGreaterThan * m_valueGreaterThan);
 					}
 				}
 			}
