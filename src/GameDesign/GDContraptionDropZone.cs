@@ -71,7 +71,7 @@ namespace GameDesign
 
         public override void OnObjectTriggerEnter(GDObject obj)
         {
-            // The base collision-enter handler runs for both trigger enter and trigger exit.
+            // The base collision-enter handler runs for trigger enter.
             base.OnObjectCollisionEnter(obj);
 
             // Vehicles report through their entrant's player flow and bombs report directly; any
@@ -94,7 +94,7 @@ namespace GameDesign
 
         public override void OnObjectTriggerExit(GDObject obj)
         {
-            base.OnObjectCollisionEnter(obj);
+            base.OnObjectTriggerExit(obj);
 
             if (obj is GDVehicleObject)
             {
