@@ -64,7 +64,7 @@ namespace GameDesign {
 			this.SetEmissiveColor(stateOffEmissionColor);
 			// Kept so that a later swap of the renderer's material can be detected and the steady
 			// colour reapplied to it.
-			this.m_cachedMaterial = this.m_emissiveAnimationProperties.Renderer.material;
+			this.m_cachedMaterial = this.m_emissiveAnimationProperties.Renderer != null ? this.m_emissiveAnimationProperties.Renderer.material : null;
 		}
 		/// <summary>
 		/// A queued score must not outlive a restart, or a vehicle from the old round could score
@@ -163,7 +163,7 @@ namespace GameDesign {
 					// The result is not null-checked, so this message is only expected while a
 					// capture-the-flag level flow is running.
 					GDEntrantObject flagCourrier = levelFlowCaptureTheFlag.GetFlagCourrier(this.m_cachedEnemyTeamId);
-					if (flagCourrier == gDEntrantObject) {
+					if (gDEntrantObject != null && flagCourrier == gDEntrantObject) {
 						this.OnFriendlyTeamScored(gDEntrantObject);
 					}
 				}
