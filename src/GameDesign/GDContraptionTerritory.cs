@@ -647,7 +647,7 @@ namespace GameDesign
 
         public override void OnObjectTriggerExit( GDObject obj )
         {
-            base.OnObjectTriggerEnter( obj );
+            base.OnObjectTriggerExit( obj );
 
             GDVehicleObject vehicleObject = ( obj as GDVehicleObject );
             if ( ( vehicleObject != null ) &&
