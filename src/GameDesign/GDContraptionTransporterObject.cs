@@ -383,7 +383,7 @@ namespace GameDesign
             GDObject obj = reader.ReadGDObject();
             double time = reader.ReadDouble();
 
-            if (obj != null && (obj.IsLocallyControlled || m_baseTransporterAsset.TransportRemotePlayersLocally))
+            if (obj != null)
             {
                 NetworkUtils.Writer writer = Networking.StartObjectMessage((uint)EContraptionTransporterNetMessage.NotifyObjectEntered);
                 writer.Write(obj);
