@@ -72,7 +72,7 @@ namespace GameDesign
 
         public override void OnObjectTriggerEnter(GDObject obj)
         {
-            base.OnObjectCollisionEnter(obj);
+            base.OnObjectTriggerEnter(obj);
 
             if (this.Status == GDObjectStatus.Active)
             {
@@ -108,6 +108,7 @@ namespace GameDesign
                 {
                     m_animVisible = false;
                     m_animVisited = false;
+                    m_disableTimer = 0;
                     SetStatus(GDObjectStatus.Inactive, ref m_context);
                 }
             }
