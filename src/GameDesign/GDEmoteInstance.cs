@@ -125,11 +125,11 @@ namespace GameDesign
 				case EmoteBespokeBehaviour.UltimateCharging:
 					GDVehicleObject vehicle = currentObject as GDVehicleObject;
 					// A parameter of 100 or more selects the "ready" line.
-					if (additionalParameter >= 100)
+					if (vehicle != null && additionalParameter >= 100)
 					{
 						playSoundEventId = (SoundEventId)("Play_Vox_" + vehicle.VehicleAsset.name + "_comms_ultimateReady");
 					}
-					else
+					else if (vehicle != null)
 					{
 						playSoundEventId = (SoundEventId)("Play_Vox_" + vehicle.VehicleAsset.name + "_comms_ultimateCharging");
 					}
