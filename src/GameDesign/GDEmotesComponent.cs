@@ -446,6 +446,7 @@ namespace GameDesign
 			if (m_emotesAsset != null)
 			{
 				m_currentPoints		= m_emotesAsset.TotalEmotePoints;
+				m_canEmote			= true;
 			}
 		}
 
