@@ -107,7 +107,7 @@ namespace GameDesign
 
         public Engine.GameplayGamePad GameplayGamePad()
         {
-            if (IsLocal)
+            if (IsLocal && m_persona.InputCollector != null)
             {
                 return m_persona.InputCollector.GameplayGamePad;
             }
@@ -119,7 +119,7 @@ namespace GameDesign
 
         public Engine.UiGamePad UiGamePad()
         {
-            if (IsLocal)
+            if (IsLocal && m_persona.InputCollector != null)
             {
                 return m_persona.InputCollector.UiGamePad;
             }
@@ -131,7 +131,7 @@ namespace GameDesign
 
         public Engine.VehicleInputTransformer getVehicleInput()
         {
-            if (IsLocal)
+            if (IsLocal && m_persona.InputCollector != null)
             {
                 return m_persona.InputCollector.VehicleInputTransformer;
             }
