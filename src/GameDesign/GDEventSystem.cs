@@ -45,7 +45,10 @@ namespace GameDesign
         /// </summary>
         public override void OnDestroy()
         {
-            s_instance = null;
+            if (s_instance == this)
+            {
+                s_instance = null;
+            }
         }
 
         /// <summary>
