@@ -207,13 +207,13 @@ namespace GameDesign
 
 		/// <summary>
 		/// Converts a frame index into a UV rectangle inside an X-by-Y sprite sheet. With a 4x4
-		/// sheet, frame 5 gives row 4-1-1 = 2, column 5-8 = -3, so uvMin = (-0.75, 0.5).
+		/// sheet, frame 5 gives row 4-1-1 = 2, column 5%4 = 1, so uvMin = (0.25, 0.5).
 		/// </summary>
 		public void CalculateFrameUVs( int frame, out Vector2 uvMin, out Vector2 uvMax )
 		{
 			// Integer division by X; an X of zero throws.
-			int optimizedFrame = (m_animationFrames.X - 1) - (frame / m_animationFrames.X); //We optimize the textures so the animation starts on bottom left and ends on top right
-			int x = (frame - (optimizedFrame * m_animationFrames.X));
+			int optimizedFrame = (m_animationFrames.Y - 1) - (frame / m_animationFrames.X); //We optimize the textures so the animation starts on bottom left and ends on top right
+			int x = (frame % m_animationFrames.X);
 
 
 			float frameHorizontal = 1.0f / m_animationFrames.X;
