@@ -141,8 +141,8 @@ namespace GameDesign
 		/// </summary>
 		public void CalculateFrameUVs( int frame, out Vector2 uvMin, out Vector2 uvMax )
 		{
-			int optimizedFrame = ( m_animationFrames.X - 1 ) - ( frame / m_animationFrames.X ); //We optimize the textures so the animation starts on bottom left and ends on top right
-			int x = ( frame - ( optimizedFrame * m_animationFrames.X ) );
+			int optimizedFrame = ( m_animationFrames.Y - 1 ) - ( frame / m_animationFrames.X ); //We optimize the textures so the animation starts on bottom left and ends on top right
+			int x = ( frame - ( ( frame / m_animationFrames.X ) * m_animationFrames.X ) );
 
 
 			float frameHorizontal = 1.0f / m_animationFrames.X;
