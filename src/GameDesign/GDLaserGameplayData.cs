@@ -20,8 +20,7 @@ namespace GameDesign
         [SerializeField] private GameObject m_endFXPrefab;
 
         /// <summary>
-        /// Seconds the beam must stay on a valid target to climb one power level; charging only
-        /// advances while the power-down duration is above zero.
+        /// Seconds the beam must stay on a valid target to climb one power level.
         /// </summary>
         [SerializeField] private float m_powerUpDuration                = 1.0f;
         /// <summary>

@@ -209,7 +209,7 @@ namespace GameDesign
 
                 if(m_chargingUp)
                 {
-                    if(m_powerLevel < GDLaserPowerLevel.High && m_gameplayData.PowerDownDuration > 0.0f)
+                    if(m_powerLevel < GDLaserPowerLevel.High)
                     {
                         m_powerChangeTimer += Time.deltaTime;
 
