@@ -122,6 +122,7 @@ namespace GameDesign
 				// The countdown starts to drop in the same frame the transition begins, so the
 				// first frame is already slightly eased.
 				m_transform = newTransform;
+				m_isTransformValid = newTransformValid;
 				m_transitionCountdownTimer = Math.Max(0f, m_transitionCountdownTimer - Time.deltaTime);
 			}
 			else
