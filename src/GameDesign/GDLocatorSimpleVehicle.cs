@@ -205,6 +205,7 @@ namespace GameDesign
 			m_bankingAngle = 0.0f;
 			
 			var parent = m_self.Context.Parent;
+			m_residualVelocity = Vector3.zero;
 			if(parent != null)
 			{
 				m_residualVelocity = parent.GetVelocity();
@@ -212,8 +213,8 @@ namespace GameDesign
 				m_residualVelocityCountdownTimer = 1.0f;
 			}
 			
-			// Set whether or not there is a parent. Without a parent, m_residualVelocity keeps its
-			// previous value and is still blended in.
+			// Set whether or not there is a parent. Without a parent, m_residualVelocity is zero
+			// and is still blended in.
 			m_residualVelocityCountdownTimer = 1.0f;
 		}
 		
@@ -346,7 +347,7 @@ namespace GameDesign
 						{
 							// The multiplier applies only to non-AI vehicles. An invalid value
 							// stops forward motion completely rather than falling back to 1.
-							if(!m_self.Context.OwnerVehicle.Entrant.Vehicle.VehicleAI.IsAIControlled)
+							if(m_self.Context.OwnerVehicle == null || !m_self.Context.OwnerVehicle.Entrant.Vehicle.VehicleAI.IsAIControlled)
 							{
 								GDContext context = m_self.Context;
 								bool valid;
