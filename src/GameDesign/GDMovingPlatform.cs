@@ -121,7 +121,7 @@ namespace GameDesign
 
             m_broadcastCollider = null;
             // If several colliders proxy this platform, the last one wins. If none do, the key
-            // stays null, and Dictionary throws on null keys.
+            // stays null and the platform is not registered.
             int colliderCount = m_colliders.Length;
             for (int i = 0; i < colliderCount; ++i)
             {
@@ -130,6 +130,11 @@ namespace GameDesign
                 {
                     m_broadcastCollider = m_colliders[i];
                 }
+            }
+
+            if (m_broadcastCollider == null)
+            {
+                return;
             }
 
             if (m_movingPlatformRegistry.ContainsKey(m_broadcastCollider))
