@@ -631,7 +631,7 @@ namespace GameDesign
 			{
 				// Send just to owner
 				GDEntrantObject entrant = obj.Networking.OwnerEntrant;
-				CommonNetworkConnection ownerConnection = GetPeerToPeerConnectionForEntrant(entrant);
+				CommonNetworkConnection ownerConnection = entrant != null ? GetPeerToPeerConnectionForEntrant(entrant) : null;
 				if( ownerConnection != null)
 				{
 					// Check on what's in the message
@@ -659,7 +659,7 @@ namespace GameDesign
 
 				Persona hostPersona = PersonaManager.Instance().NetworkHostPersona;
 				GDEntrantObject hostEntrant = entrantSystem.GetEntrantForPersona(hostPersona);
-				CommonNetworkConnection hostConnection = GetPeerToPeerConnectionForEntrant(hostEntrant);
+				CommonNetworkConnection hostConnection = hostEntrant != null ? GetPeerToPeerConnectionForEntrant(hostEntrant) : null;
 
 				// Send to all other clients
 				for (int i = 0; i < entrantCount; ++i)
@@ -707,7 +707,7 @@ namespace GameDesign
 						hostConnection.SendByChannel(GD_OBJECT_MESSAGE_TYPE, m_syncMessage, channel );
 					}
 				}
-				else if( hostEntrant != null && hostEntrant.Persona != null )
+				else if( hostEntrant != null && hostEntrant.Persona != null && ( !hostEntrant.Persona.IsLocal || original == ERecipient.All ) )
 				{
 					// Add as a relay
 					m_relayIDs[ m_relayCount ] = hostEntrant.Persona.NetworkInstanceId;
