@@ -1465,13 +1465,9 @@ namespace GameDesign
         {
             if( m_isValid )
             {
-                // When nothing is tracked yet, only the cleanup subscription is started. The
-                // collider is then marked alive without raising an enter.
-                if( m_triggerKeepAlive.Count == 0 )
-                {
-                    GDModule.SubscribeToTriggerCleanupUpdates( this );
-                }
-                else if( !m_triggerKeepAlive.ContainsKey( obj ) )
+                // A collider that is not tracked yet is handled as an enter. The enter also starts
+                // the cleanup subscription when nothing else is tracked.
+                if( !m_triggerKeepAlive.ContainsKey( obj ) )
                 {
                     OnTriggerEnterInternal( obj );
                 }
