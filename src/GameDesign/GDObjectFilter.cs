@@ -34,11 +34,11 @@ namespace GameDesign
 				}
 			}
 
-			// Uses the context object's position. If that object is null while more than one
-			// object is left, this dereferences null.
+			// Uses the context object's position. If that object is null, the earliest object
+			// is kept.
 			if ( m_closestOnly && objects.Count > 1 )
 			{
-				Vector3 cachedPosition = reverseObject.CachedPosition;
+				Vector3 cachedPosition = reverseObject != null ? reverseObject.CachedPosition : objects[ 0 ].CachedPosition;
 				
 				float dist2 = Vector3.SqrMagnitude( cachedPosition - objects[ 0 ].CachedPosition );
 				GDObject result = objects[ 0 ];
