@@ -116,13 +116,13 @@ namespace GameDesign
 				{
 					if (filter == null || filter.TestObject(obj, referenceObject))
 					{
-						// Objects are kept only if an interception point exists, but the
-						// containment test still uses the current centre, not that point.
+						// Objects are kept only if an interception point exists, and the
+						// containment test uses that point.
 						Vector3 velocity = obj.GetVelocity();
 						Vector3 interceptionPoint;
 						if (VectorUtils.CalculateInterceptionPoint(obj.CachedPosition, velocity, shape.Position, currentVelocity, bulletSpeed, out interceptionPoint))
 						{
-							if (shape.ContainsPoint(obj.CachedCentre))
+							if (shape.ContainsPoint(interceptionPoint))
 							{
 								resultsList.Add(obj);
 							}
