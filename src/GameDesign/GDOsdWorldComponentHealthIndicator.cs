@@ -390,7 +390,7 @@ namespace GameDesign
         //----------------------------------------------------------------------------------
         // Colours
         //----------------------------------------------------------------------------------
-        m_primaryColor = persona.GetColorFromGameModeProperties();
+        m_primaryColor = persona != null ? persona.GetColorFromGameModeProperties() : m_primaryColor;
         // Secondary colour is the primary at half opacity.
         m_secondaryColor = m_primaryColor;
         m_secondaryColor.a = 0.5f;
@@ -573,7 +573,7 @@ namespace GameDesign
         //----------------------------------------------------------------------------------
         // Colours
         //----------------------------------------------------------------------------------
-        m_primaryColor = persona.GetColorFromGameModeProperties();
+        m_primaryColor = persona != null ? persona.GetColorFromGameModeProperties() : m_primaryColor;
         // Unlike vehicles, the secondary colour keeps full opacity.
         m_secondaryColor = m_primaryColor;
       }
