@@ -54,7 +54,7 @@ namespace GameDesign
       // own object is friendly.
       if ( context.TeamsEnabled )
       {
-        m_isFriendly = m_self.Context.Owner.Team.IsFriendly();
+        m_isFriendly = m_self.Context.Owner != null && m_self.Context.Owner.Team.IsFriendly();
       }
       else
       {
