@@ -214,8 +214,7 @@ namespace GameDesign
         {
             if (collider.sharedMaterial == null)
             {
-                // Only this branch uses the world impact switch group; the other branches set the
-                // ground group.
+                // World impacts set the world impact switch group, not the ground group.
                 m_self.AudioComponent.SetSwitch(SurfaceAudio.WorldImpactSurfaceSwitchGroup, SurfaceAudio.DefaultSurfaceSwitchID);
             }
             else
@@ -224,11 +223,11 @@ namespace GameDesign
 
                 if (surfaceFX == null)
                 {
-                    m_self.AudioComponent.SetSwitch(SurfaceAudio.GroundSurfaceSwitchGroup, SurfaceAudio.DefaultSurfaceSwitchID);
+                    m_self.AudioComponent.SetSwitch(SurfaceAudio.WorldImpactSurfaceSwitchGroup, SurfaceAudio.DefaultSurfaceSwitchID);
                 }
                 else
                 {
-                    m_self.AudioComponent.SetSwitch(SurfaceAudio.GroundSurfaceSwitchGroup, surfaceFX.AudioSoundSwitch);
+                    m_self.AudioComponent.SetSwitch(SurfaceAudio.WorldImpactSurfaceSwitchGroup, surfaceFX.AudioSoundSwitch);
                 }
             }
 
