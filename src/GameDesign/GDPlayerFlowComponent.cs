@@ -77,8 +77,7 @@ namespace GameDesign
         //--------------------------------------------------------------------------------------------------------------
         public override void OnBecomeValid()
         {
-            // The flow may be null. Every forwarding method checks for null, except the network
-            // receive path.
+            // The flow may be null. Every forwarding method checks for null.
             m_playerFlow = LevelFlow.Instance().CreatePlayerFlow( this );
             if( m_playerFlow != null )
             {
@@ -153,7 +152,10 @@ namespace GameDesign
                     // The state is a single byte, which matches the write below; any remaining
                     // payload is left for the flow to read.
                     EPlayerFlowState newState = ( EPlayerFlowState )( reader.ReadByte() );
-                    m_playerFlow.OnReceivePlayerFlowStateChange( newState, reader );
+                    if( m_playerFlow != null )
+                    {
+                        m_playerFlow.OnReceivePlayerFlowStateChange( newState, reader );
+                    }
                 }
                 break;
             }
