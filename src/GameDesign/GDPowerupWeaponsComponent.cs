@@ -118,12 +118,12 @@ namespace GameDesign
 				GDProgressComponent progressComp=vehicle.GetGameplayComponent<GDProgressComponent>();
 				if(progressComp!=null)
 				{
-					// Position 0 is first place; last is compared against the vehicle count.
+					// Position 0 is first place; last is the vehicle count minus one.
 					if(progressComp.RacingPosition==0)
 					{
 						first=true;
 					}
-					else if(progressComp.RacingPosition==Gameplay.VehicleSystem.Instance().GetVehicleCount())
+					else if(progressComp.RacingPosition==Gameplay.VehicleSystem.Instance().GetVehicleCount()-1)
 					{
 						last=true;
 					}
