@@ -16,6 +16,12 @@ namespace GameDesign
 			m_raycastHit = new RaycastHit[16];
 		}
 
+		public override void Start(Vector3 startPosition, Vector3 startVelocity, Vector3 startDirection, float lifetime, float ignoreCollisionsDistance)
+		{
+			base.Start(startPosition, startVelocity, startDirection, lifetime, ignoreCollisionsDistance);
+			m_distanceTravelled = 0.0f;
+		}
+
 		public override void OnDestroy()
 		{
 		}
@@ -44,14 +50,15 @@ namespace GameDesign
 
 					// If we're going to go beyond the range now, we want to do a collision test anyway to see if we should trigger a collision event.
 					bool rangeExceeded = false;
-					// Range caps a single frame's travel, not the total distance flown; a step of
-					// 150 with range 100 is scaled to 100 and then expires.
-					if(travelDistance > m_gameplayData.Range)
+					// Range caps the total distance flown; a step that would carry the projectile
+					// past the remaining range is scaled to end exactly on it and then expires.
+					float remainingRange = m_gameplayData.Range - m_distanceTravelled;
+					if(travelDistance > remainingRange)
 					{
 						// Adjust travelDelta so that it lands on end of range.
-						travelDelta *= m_gameplayData.Range / travelDistance;
+						travelDelta *= remainingRange / travelDistance;
 
-						travelDistance = m_gameplayData.Range;
+						travelDistance = remainingRange;
 						rangeExceeded = true;
 					}
 
@@ -152,6 +159,7 @@ namespace GameDesign
 					else
 					{
 						m_position += travelDelta;
+						m_distanceTravelled += travelDistance;
 					}
 				}
 				break;
@@ -162,6 +170,9 @@ namespace GameDesign
 
 		// Used only to avoid creating Raycast hits array all the time.
 		protected RaycastHit[] m_raycastHit;
+
+		// Total distance flown so far, checked against the range.
+		private float m_distanceTravelled;
 	}
 	#endregion
 }
