@@ -189,7 +189,11 @@ namespace GameDesign
 		/// </summary>
 		public override void OnTriggerStay(Collider collider)
 		{
-			OnTriggerEnter(collider);
+			GDObject stayObject = collider.GetGDObject();
+			if(stayObject != null && (m_gameplayData.TargetFilter == null || m_gameplayData.TargetFilter.TestObject(stayObject, m_owner)))
+			{
+				OnTriggerEnter(collider);
+			}
 		}
 
 		public override void Reset()
