@@ -75,8 +75,8 @@ namespace GameDesign
         /// </summary>
         public void CalculateFrameUVs(int frame, out Vector2 uvMin, out Vector2 uvMax)
         {
-            int y = m_animationFrames.X - 1 - (frame / m_animationFrames.X);
-            int x = frame - y * m_animationFrames.X;
+            int y = m_animationFrames.Y - 1 - (frame / m_animationFrames.X);
+            int x = frame % m_animationFrames.X;
 
             float uMax = 1.0f / m_animationFrames.X;
             float vMax = 1.0f / m_animationFrames.Y;
