@@ -53,6 +53,7 @@ namespace GameDesign
         {
             m_state = EProjectileState.Alive;
             m_headClipping = 0.0f;
+            m_actualUnclippedLength = 0.0f;
             m_width = m_data.Width;
             m_initialWidth = m_data.Width;
 
