@@ -525,7 +525,7 @@ namespace GameDesign
 				if (IsLocallyControlled)
 				{
 					// As a special case, if we're configured to start reloading when the last projectile returns, then do that now
-					if (m_asset.StartReloadWhenProjectileReturns)
+					if (m_asset.StartReloadWhenProjectileReturns && m_state == EState.WaitingToReload)
 					{
 						StartReloading(ref context);
 						m_state = EState.Reloading;
