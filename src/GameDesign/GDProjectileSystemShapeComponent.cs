@@ -138,8 +138,11 @@ public class GDProjectileSystemShapeComponent : GDProjectileSystemComponent
         m_raycastHits = new RaycastHit[8];
 
 	    // A rate of fire of 2 gives a period of 0.5 seconds between shots.
-	    m_firePeriod = 1.0f / m_asset.RateOfFire;
-	    m_reloadDuration = m_asset.ReloadTime;
+	    if (m_asset != null)
+	    {
+	        m_firePeriod = 1.0f / m_asset.RateOfFire;
+	        m_reloadDuration = m_asset.ReloadTime;
+	    }
 
 		PrepareFiringState();
 	}
