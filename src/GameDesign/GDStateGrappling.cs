@@ -84,11 +84,13 @@ namespace GameDesign
 		{
 			base.OnActivate(ref context);
 
-			// Deactivating here runs while activation is still in progress.
+			// Without a target, deactivation is left to the first update, after activation has finished.
 			if (context.CurrentTarget == null)
 			{
 				// Can't target anything
-				m_owner.DeactivateState(m_state, GDRemoveStateMode.Clear, GDConstants.DefaultRemoteAffectMode, ref context);
+				m_target = null;
+				m_currentState = EState.Recover;
+				m_recoverCountdownTimer = -1.0f;
 			}
 			else
 			{
