@@ -351,7 +351,7 @@ namespace GameDesign
 			// A disable callback replaced during refresh runs now, instead of being lost.
 			RunOnDisableCallback(ref context);
 			m_onDisableCallback.Action = action;
-			m_onDisableCallback.Object = context.CurrentAggressor;
+			m_onDisableCallback.Object = (context.CurrentAggressor != null) ? context.CurrentAggressor : context.Self;
 		}
 
 		private void RunOnDisableCallback(ref GDContext context)
