@@ -9,9 +9,15 @@ namespace GameDesign
 
         public override int GetValueInt(ref GDContext context, out bool isValid)
         {
-            // Always reports valid; the object and its progress component are assumed to exist.
+            // Reports invalid when the object or its progress component is missing.
             GDObject st = context.SelectObject(m_objectToTest);
-            GDProgressComponent pc = st.GetGameplayComponent<GDProgressComponent>();
+            GDProgressComponent pc = st != null ? st.GetGameplayComponent<GDProgressComponent>() : null;
+
+            if (pc == null)
+            {
+                isValid = false;
+                return 0;
+            }
 
             isValid = true;
             return (pc.Lap);
