@@ -9,6 +9,12 @@ namespace GameDesign
 
             GDProjectileSystemLaserComponent projectileLaserSystem = weaponComponent.ProjectileSystem as GDProjectileSystemLaserComponent;
 
+            if (projectileLaserSystem == null)
+            {
+                isValid = false;
+                return 0f;
+            }
+
             isValid = true;
             // Truncated to a whole level but returned as a float.
             return (int)projectileLaserSystem.Laser.Logic.PowerLevel;
