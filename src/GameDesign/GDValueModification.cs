@@ -16,7 +16,7 @@ namespace GameDesign
 
             // Valid whenever the object has a modification set, even if this one is off. In that
             // case the default value is returned.
-            if (obj.Modifications != null)
+            if (obj != null && obj.Modifications != null)
             {
                 isValid = true;
                 float modificationValue;
