@@ -33,7 +33,7 @@ namespace GameDesign
 
                     // Squared length is compared with the squared deadzone, which avoids a root on
                     // rejected input.
-                    float magnitudeSqr = x * x + y * y;
+                    float magnitudeSqr = (m_xAxis == m_yAxis) ? x * x : x * x + y * y;
 
                     if (magnitudeSqr >= m_deadzone * m_deadzone)
                     {
