@@ -142,9 +142,10 @@ namespace GameDesign
 
             if (m_AILogic != null)
             {
-                // Deregisters directly without clearing m_isRegistered, so a later RegisterAI call
-                // will not register again.
-                AI.AIManager.Instance().UnregisterAI(m_AILogic);
+                // Deregisters and clears the active state, so a later OnBecomeValid registers
+                // again.
+                UnregisterAI();
+                m_isActive = false;
                 m_isAIControlled = false;
             }
        }
