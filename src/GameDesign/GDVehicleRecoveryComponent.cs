@@ -105,17 +105,23 @@ namespace GameDesign
 					}
 				break;
 
-				// Invalid assigns no logic, so m_recoveryLogic stays null when Initialise is
-				// called just below.
+				// Invalid assigns no logic, so m_recoveryLogic stays null and Initialise is
+				// skipped just below.
 				case EGameArchetype.Invalid:
 				break;
 			}
-			m_recoveryLogic.Initialise(this, m_self as GDEntrantObject);
+			if (m_recoveryLogic != null)
+			{
+				m_recoveryLogic.Initialise(this, m_self as GDEntrantObject);
+			}
 		}
 
 		public void LateUpdateComponent()
 		{
-			m_recoveryLogic.UpdateRecovery();
+			if (m_recoveryLogic != null)
+			{
+				m_recoveryLogic.UpdateRecovery();
+			}
 		}
 
 		public void OnRestartLevelFlow()
@@ -155,13 +161,19 @@ namespace GameDesign
 
 		public override void OnNetworkDeserialize(NetworkUtils.Reader reader)
 		{
-			m_recoveryLogic.OnNetworkDeserialize(reader);
+			if (m_recoveryLogic != null)
+			{
+				m_recoveryLogic.OnNetworkDeserialize(reader);
+			}
 
 		}
 
 		public override void OnNetworkSerialize(NetworkUtils.Writer writer)
 		{
-			m_recoveryLogic.OnNetworkSerialize(writer);
+			if (m_recoveryLogic != null)
+			{
+				m_recoveryLogic.OnNetworkSerialize(writer);
+			}
 
 		}
 
@@ -187,7 +199,10 @@ namespace GameDesign
 		/// </summary>
 		public void OnVehicleStatusChanged(GDObjectStatus previousStatus, GDObjectStatus newStatus, GDStatusChangeType statusChangeType, ref GDContext context)
 		{
-			m_recoveryLogic.OnObjectStatusChanged(previousStatus, newStatus, statusChangeType);
+			if (m_recoveryLogic != null)
+			{
+				m_recoveryLogic.OnObjectStatusChanged(previousStatus, newStatus, statusChangeType);
+			}
 		}
 		#endregion
 	}
