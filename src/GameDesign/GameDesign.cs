@@ -130,23 +130,27 @@ namespace GameDesign
             if (nextState == m_currentState.State.NameHash)
                 return;
 
-            // Leave actions run before the lookup, against the state being left. The order is
-            // leave, then enter, then the event.
-            m_currentState.OnLeaveState(ref context);
-
-            // The current state is cleared before the search. If no state has the requested hash,
-            // the enter call below dereferences null.
-            m_currentState = null;
+            // The target is looked up before leaving. If no state has the requested hash, the
+            // transition is ignored and the current state is kept.
+            GDStateMachineStateInstance target = null;
 
             int count = m_stateInstances.Length;
             for (int i = 0; i < count; ++i)
             {
                 if (m_stateInstances[i].State.NameHash == nextState)
                 {
-                    m_currentState = m_stateInstances[i];
+                    target = m_stateInstances[i];
                     break;
                 }
             }
+
+            if (target == null)
+                return;
+
+            // Leave actions run after the lookup, against the state being left. The order is
+            // leave, then enter, then the event.
+            m_currentState.OnLeaveState(ref context);
+            m_currentState = target;
 
             // Entering also re-arms the transition timers of the new state. Every visit gets a
             // fresh deadline.
