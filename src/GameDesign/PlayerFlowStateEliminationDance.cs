@@ -164,7 +164,7 @@ namespace GameDesign
             base.OnUpdate();
 
             // The victory animation plays once per entry, as soon as the vehicle is alive.
-            if (!m_danceTriggered && !m_entrant.Vehicle.IsDestroyed)
+            if (!m_danceTriggered && m_entrant.Vehicle != null && !m_entrant.Vehicle.IsDestroyed)
             {
                 m_danceTriggered = true;
                 GDVehicleAnimComponent vehicleAnimComponent = m_entrant.Vehicle.GetGameplayComponent<GDVehicleAnimComponent>();
@@ -185,7 +185,7 @@ namespace GameDesign
                 }
             }
 
-            if (m_adjustTransforms)
+            if (m_adjustTransforms && m_entrant.Vehicle != null)
             {
                 m_adjustTransformTimer += Time.deltaTime;
 
