@@ -82,7 +82,7 @@ namespace GameDesign
                 if (levelFlow.CurrentState == ELevelFlowState.EliminationDance)
                 {
                     // Check to insta-respawn if needed
-                    if (!vehicle.IsDestroyed)
+                    if (vehicle != null && !vehicle.IsDestroyed)
                     {
                         // A vehicle that cannot celebrate in place is destroyed with instant
                         // respawn. Otherwise it moves into the dance with a ground-snapped target.
