@@ -59,6 +59,11 @@ namespace GameDesign
 				}
 			}
 
+			if (!lapCountFound)
+			{
+				m_lapsToWin = LevelLoadingContext.Instance().LapLimit;
+			}
+
 			m_finalLapActions = m_tutorialProperties.GameModeAudioEvents.OnFinalLap;
 			m_newLapActions = m_tutorialProperties.GameModeAudioEvents.OnNewLap;
 
