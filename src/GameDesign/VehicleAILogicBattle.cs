@@ -248,9 +248,9 @@ namespace GameDesign
                 // Extra steering calcuations on runway for more dynamic and smooth vehicle behaviour.
                 if (navigatingState != null && navigatingState.DynamicPath.Status == UnityEngine.NavMeshPathStatus.PathComplete && navigatingState.DynamicPath.Corners.Count > 1)
                 {
-                    // Points from the next path corner toward the vehicle, so this is the
-                    // direction away from the corner.
-                    TwinStickSteeringVector = (Vehicle.transform.position - navigatingState.DynamicPath.Corners[1]).normalized;
+                    // Points from the vehicle toward the next path corner, so this is the
+                    // direction toward the corner.
+                    TwinStickSteeringVector = (navigatingState.DynamicPath.Corners[1] - Vehicle.transform.position).normalized;
                 }
             }
             else
