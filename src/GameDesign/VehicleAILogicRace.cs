@@ -523,8 +523,15 @@ namespace GameDesign
                 return;
             }
             
+            if (m_currentNavMeshIntersectionPoint == null)
+            {
+                m_onNavMesh = false;
+                DriveOnSpline();
+                return;
+            }
+
             NavMeshPath path = new NavMeshPath();
-            NavMesh.CalculatePath(navMeshHit.position, m_currentNavMeshIntersectionPoint.Exit, NavMesh.AllAreas, path);
+            bool pathFound = NavMesh.CalculatePath(navMeshHit.position, m_currentNavMeshIntersectionPoint.Exit, NavMesh.AllAreas, path);
 
             // Navmesh mode ends once within 8 m of the exit.
             if ((m_vehicle.GetRigidBody().transform.position - m_currentNavMeshIntersectionPoint.Exit).sqrMagnitude < Mathf.Pow(c_navMeshEndRadius, 2.0f))
@@ -533,6 +540,12 @@ namespace GameDesign
                 return;
             }
             
+            if (!pathFound || path.corners.Length < 2)
+            {
+                DriveOnSpline();
+                return;
+            }
+
             // corners[0] is the path start, so corners[1] is the next waypoint to steer toward.
             DriveToLocation(m_vehicle.GetRigidBody().transform.InverseTransformPoint(path.corners[1]), null);
         }
