@@ -337,7 +337,7 @@ namespace GameDesign
             float timeStampRange = to.timeStamp - from.timeStamp;
             if (timeStampRange > Mathf.Epsilon)
             {
-                keyFrame.derivedAcceleration = ((to.velocity - from.velocity));
+                keyFrame.derivedAcceleration = ((to.velocity - from.velocity) / timeStampRange);
             }
             else
             {
