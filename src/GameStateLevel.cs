@@ -174,13 +174,13 @@ public class GameStateLevel
     }
 
     /// <summary>
-    /// The pause is released once here; if several requests are still held, the count stays above
-    /// zero.
+    /// Every outstanding pause request is released here, so the count returns to zero.
     /// </summary>
     public override void OnStartDeactivating(GameState nextState)
     {
         // Reset game pause and audio flow
-        SetGamePaused(false);
+        while (m_pauseRequestCount > 0)
+            SetGamePaused(false);
 
         // Remove events
         Gameplay.LevelFlow.Instance().OnEntrantFinished -= OnEntrantFinish;
