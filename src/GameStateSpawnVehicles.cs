@@ -177,7 +177,7 @@ public class GameStateSpawnVehicles : GameStateCommon
 							// Online the host waits for clients to report TimeSyncDone; offline
 							// there are no peers, so it advances at once and re-enables time
 							// passing.
-							if ( LocalSyncPoint.AllPeersButHostAcknowledge( (int)EntrantSpawnStage.TimeSyncDone ) )
+							if ( isMultiplayer && LocalSyncPoint.AllPeersButHostAcknowledge( (int)EntrantSpawnStage.TimeSyncDone ) )
 							{
 								LocalSyncPoint.SetLocalStage( (int)EntrantSpawnStage.TimeSyncDone );
 							}
