@@ -25,7 +25,7 @@ namespace Gameplay
             bool raceEnd = true;
             LevelFlow levelFlow = LevelFlow.Instance();
             // While overtime is active, this condition never ends the race on its own.
-            if (levelFlow.OvertimeActive || m_timeLimit > m_playingState.CumulativeStateTime + levelFlow.CurrentStateTime)
+            if (m_timeLimit <= 0 || levelFlow.OvertimeActive || m_timeLimit > m_playingState.CumulativeStateTime + levelFlow.CurrentStateTime)
             {
                 raceEnd = false;
             }
