@@ -296,7 +296,7 @@ namespace Gameplay
         public void RequestStateChange(ELevelFlowState newState, NetworkUtils.Writer stateChangeData = null)
         {
             // Skip state transition if one is being requested already or we're already at the requested state
-            if (m_requestedNewState != ELevelFlowState.Invalid || m_requestedNewState == m_currentState)
+            if (m_requestedNewState != ELevelFlowState.Invalid || newState == m_currentState)
             {
                 return;
             }
