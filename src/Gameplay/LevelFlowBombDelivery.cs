@@ -147,7 +147,7 @@ namespace Gameplay
 
         public void OnPlayerVehicleDestroyed(GDVehicleObject vehicle)
         {
-            if (m_bomb.IsLocallyControlled && m_bomb.Courrier == vehicle.Entrant)
+            if (m_bomb != null && m_bomb.IsLocallyControlled && m_bomb.Courrier == vehicle.Entrant)
             {
                 m_bomb.DropObjectiveObject();
             }
@@ -292,7 +292,7 @@ namespace Gameplay
                 GDVehicleObject vehicle = context.Self as GDVehicleObject;
                 if (vehicle != null && vehicle.IsLocallyControlled)
                 {
-                    if (m_bomb.Courrier == vehicle.Entrant)
+                    if (m_bomb != null && m_bomb.Courrier == vehicle.Entrant)
                     {
                         m_bomb.DropObjectiveObject();
                     }
