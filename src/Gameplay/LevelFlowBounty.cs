@@ -184,6 +184,7 @@ namespace Gameplay
             {
                 m_teamEntries[teamIndex].Deserialize(reader);
             }
+            RefreshTeamRanks();
         }
 
         /// <summary>
