@@ -1003,7 +1003,7 @@ namespace Gameplay
 
         int[] increments = GetPointsIncrements(entrantCount);
         int totalIncrements = 0;
-        int incrementCount = increments.Length;
+        int incrementCount = (increments != null) ? increments.Length : 0;
         // The batch takes the finishing places just behind those already eliminated. With 4
         // entrants, the first one out has i = 0 and reads increments[3]; a later lone elimination
         // at i = 1 reads increments[2]. If the table has fewer entries than places, its last entry
@@ -1013,7 +1013,7 @@ namespace Gameplay
         {
           // * based on how many entrants are left, but just check it is smaller
           int incrementIndex = Math.Min(incrementCount - 1, (entrantCount - i) - 1);
-          totalIncrements += increments[incrementIndex];
+          totalIncrements += (increments != null) ? increments[incrementIndex] : 0;
 
         }
         // Entrants eliminated together share the average award of their places, truncated toward
@@ -1164,7 +1164,7 @@ namespace Gameplay
 
       public GDEntrantObject EntrantObject { get { return m_entrant; } }
 
-      public float CurrentProgress { get { return m_progressComponent.Progress; } }
+      public float CurrentProgress { get { return (m_progressComponent != null) ? m_progressComponent.Progress : 0f; } }
       public int LocalRank
       {
         get { return m_localRank; }
@@ -1176,8 +1176,8 @@ namespace Gameplay
         set { m_eliminationOrder = value; }
       }
       /// <summary>
-      /// Takes the progress component from the current vehicle. CurrentProgress reads it with no
-      /// null check, so it needs a Reset done while a vehicle was present.
+      /// Takes the progress component from the current vehicle. CurrentProgress gives 0 until a
+      /// Reset is done while a vehicle was present.
       /// </summary>
       public void Reset()
       {
