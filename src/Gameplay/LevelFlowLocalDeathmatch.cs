@@ -453,6 +453,8 @@ namespace Gameplay
                reader.ReadInt32();
             }
          }
+
+         RefreshRanks();
       }
 
       #endregion // Serialising
