@@ -35,6 +35,7 @@ namespace Gameplay
 			// time the state is entered.
 			m_introSequenceEntry = introSequenceProperties.GetCurrentIntroSequence();
 			m_deadline = m_introSequenceEntry.TotalDuration;
+			m_timer = 0.0;
 			// Reset to Hidden so that the change to Light1 is detected again and its notification
 			// is sent.
 			m_previousLightState = EStartSequenceLights.Hidden;
