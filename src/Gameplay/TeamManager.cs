@@ -43,13 +43,13 @@ namespace Gameplay
 
         /// <summary>
         /// Defaults to TeamB when there is no local lead, so TeamB reads as friendly with no local
-        /// player. Unlike IsFriendly, this does not null-check localPlayer.Team.
+        /// player. Like IsFriendly, this null-checks localPlayer.Team.
         /// </summary>
         public string GetName()
         {
             TeamManager.TeamID localPlayerTeamId = TeamManager.TeamID.TeamB;
             GDEntrantObject localPlayer = EntrantSystem.Instance().LocalLeadEntrant;
-            if (localPlayer != null)
+            if (localPlayer != null && localPlayer.Team != null)
             {
                 if (localPlayer.Team.ID != localPlayerTeamId)
                     localPlayerTeamId = localPlayer.Team.ID;
@@ -69,7 +69,7 @@ namespace Gameplay
         }
 
         /// <summary>
-        /// Same TeamB default as GetName, but it tolerates a lead with no team.
+        /// Same TeamB default as GetName, and it likewise tolerates a lead with no team.
         /// </summary>
         public bool IsFriendly()
         {
