@@ -227,11 +227,15 @@ namespace OnlineServices
                 {
                     request = s_requestQueue.Dequeue();
 
-                    // A skipped cancelled request keeps the active slot it reserved in QueueCall;
-                    // it is not decremented here.
+                    // A skipped cancelled request releases the active slot it reserved in QueueCall.
                     if (request.Cancelled)
                     {
+                        lock (s_numActiveRequestsLock)
+                        {
+                            --s_numActiveRequests;
+                        }
                         request.Callback(false, "Cancelled");
+                        request = null;
                     }
                     else
                     {
@@ -240,8 +244,7 @@ namespace OnlineServices
                 }
             }
 
-            // If every queued request was cancelled, request still holds the last cancelled one
-            // and is sent anyway.
+            // If every queued request was cancelled, request is null and nothing is sent.
             if (request != null)
             {
                 CoroutineRunner.Instance().StartCoroutine(SendViaUnityWWW(request));
