@@ -290,7 +290,7 @@ namespace Player
       {
         //wait till all the clients reached outro
         bool hasReachedOutro = true;
-        for (int m = 0; m < MemberCount; m++)
+        for (int m = 0; m < m_lobbyMembers.Count; m++)
         {
           {
             if ((m_lobbyMembers[m].IsLocal == false) && (m_lobbyMembers[m].GetDAO<DAOSyncPoint>().GameInOutroFlow == false))
