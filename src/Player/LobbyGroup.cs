@@ -446,7 +446,7 @@ namespace Player
 		public virtual void HandleDisconnectSignal(DisconnectSignal signal)
 		{
 			NetworkConnection connection = null;
-			m_platformGroupImplementation.GetConnection(signal.m_steamUserID);
+			connection = m_platformGroupImplementation.GetConnection(signal.m_steamUserID);
 			if(connection != null)
 			{
 				connection.Disconnect();
