@@ -227,6 +227,8 @@ namespace Player
                 }
             }
 
+            List<int> allPickableVehicles = new List<int>(leftOverPickablesVehicles);
+
             //Then we check the other lobby members choices to avoid double picks locally.
             int gameLobbyMembers = gameLobby.MemberCount;
             for (int j = 0; j < gameLobbyMembers; j++)
@@ -250,9 +252,11 @@ namespace Player
             }
 
             //Once we got our final pickable vehicles after removing each other lobby members validated vehicle, we pick one randomly.
+            if (leftOverPickablesVehicles.Count == 0)
+                leftOverPickablesVehicles = allPickableVehicles;
             int vehicleSelectedCount = leftOverPickablesVehicles.Count;
-            // Random.Range with int bounds excludes the maximum. If every vehicle is taken the
-            // count is 0 and the next line throws.
+            // Random.Range with int bounds excludes the maximum. If every vehicle is taken, the
+            // pick falls back to all pickable vehicles and may duplicate a teammate's.
             int randomlySelectedVehicleIndex = UnityEngine.Random.Range(0, vehicleSelectedCount);
             int randomlySelectedVehicleId = leftOverPickablesVehicles[randomlySelectedVehicleIndex];
 
