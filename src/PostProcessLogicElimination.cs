@@ -68,7 +68,7 @@ public class PostProcessLogicElimination : PostProcessLogic
                 m_lastFocusTransform = m_currentFocusTransform;
                 m_vehicleFocusedDoF.FocusTransform = m_currentFocusTransform;
             }
-            else
+            else if (m_vehicleFocusedDoF != null)
             {
                 m_vehicleFocusedDoF.FocusTransform = m_lastFocusTransform;
             }
