@@ -106,7 +106,10 @@ public class PostProcessLogicTopDown : PostProcessLogic
                 }
             }
 
-            m_vehicleFocusedDoF.FocusTransform = m_lastFocusTransform;
+            if (m_vehicleFocusedDoF != null)
+            {
+                m_vehicleFocusedDoF.FocusTransform = m_lastFocusTransform;
+            }
         }
     }
 
