@@ -26,8 +26,8 @@ public static class PritaRelSerialiser
     }
 
     /// <summary>
-    /// A null value writes nothing at all, not even a tag, so a null element inside a list leaves
-    /// the list count higher than the number of encoded values that follow.
+    /// A null value writes nothing at all, not even a tag, so null elements inside a list are
+    /// left out of the list count.
     /// </summary>
     public static void Encode(Stream stream, object obj)
     {
@@ -56,10 +56,9 @@ public static class PritaRelSerialiser
         else if (obj is DateTimeOffset)
         {
             DateTimeOffset dateTimeOffset = (DateTimeOffset)obj;
-            // The offset is compared with an unspecified DateTime, so it is converted through that
-            // value's Kind before subtracting; the result is truncated to whole seconds just as
-            // above.
-            TimeSpan timeSpan = dateTimeOffset - new DateTime(1970, 1, 1);
+            // The epoch is given with a zero offset, so the span is measured from UTC midnight;
+            // the result is truncated to whole seconds just as above.
+            TimeSpan timeSpan = dateTimeOffset - new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero);
             uint seconds = (uint)timeSpan.TotalSeconds;
 
             WriteFourCC(stream, "tutc");
@@ -73,7 +72,7 @@ public static class PritaRelSerialiser
         }
         else if (objType.IsSubclassOf(typeof(Stream)))
         {
-            long lengthLeftToWrite = ((Stream)obj).Length;
+            long lengthLeftToWrite = ((Stream)obj).Length - ((Stream)obj).Position;
 
             WriteFourCC(stream, "blob");
             WriteBytes(stream, BitConverter.GetBytes((uint)lengthLeftToWrite));
@@ -114,7 +113,7 @@ public static class PritaRelSerialiser
         else if (obj is sbyte)
         {
             WriteFourCC(stream, "si08");
-            stream.WriteByte((byte)obj);
+            stream.WriteByte((byte)(sbyte)obj);
         }
         else if (obj is Int16)
         {
@@ -184,7 +183,7 @@ public static class PritaRelSerialiser
             List<object> list = (List<object>)obj;
             WriteFourCC(stream, "vvtr");
 
-            WriteBytes(stream, BitConverter.GetBytes((UInt32)list.Count));
+            WriteBytes(stream, BitConverter.GetBytes((UInt32)list.Count(v => v != null)));
 
             foreach (var val in list)
             {
