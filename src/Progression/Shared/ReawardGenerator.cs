@@ -238,6 +238,8 @@ namespace Progression.Shared
             {
                 m_rewardWeights[rewardIndex].Invalidated = false;
             }
+
+            NormaliseWeights();
         }
 
         private void AddRewardWeight(int vehicleIndex, ERewardType type, ERarityType rarity, int rewardIndex)
