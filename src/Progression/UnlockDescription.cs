@@ -3,6 +3,7 @@ using GameDesign;
 using Gameplay;
 using Engine;
 using System;
+using System.Globalization;
 
 namespace Progression
 {
@@ -131,7 +132,7 @@ namespace Progression
 		public void ComputeValidity( ref System.DateTime time )
 		{
 			m_unlockConditionType = ComputeUnlockConditionType();
-			System.DateTime.TryParse( m_availableFromDate, out m_availableFromDateTime );
+			System.DateTime.TryParseExact( m_availableFromDate, "d/M/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out m_availableFromDateTime );
 			m_validityFlags = ValidityFlags.All;
 			if ( ! m_valid )
 			{
