@@ -14,9 +14,8 @@ public class RandomAnimStartBehaviour : StateMachineBehaviour {
 		if (m_randomizeStart)
 		{
 			float randomStart = Random.Range(0.0f, 1.0f);
-			// This plays by tagHash on layer 0 whatever layerIndex is, so the state must carry a
-			// tag that resolves to it.
-			animator.Play( stateInfo.tagHash, 0, randomStart );
+			// This plays the entered state by its full path hash on its own layer.
+			animator.Play( stateInfo.fullPathHash, layerIndex, randomStart );
 		}
 		// This sets the whole animator's speed, not only this state's, and it stays in effect
 		// after the state exits.
