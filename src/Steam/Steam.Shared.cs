@@ -73,6 +73,8 @@ namespace Steam
         {
             if (s_EncryptedTokenCompletionCallback != null)
             {
+                Action<byte[]> callback = s_EncryptedTokenCompletionCallback;
+                s_EncryptedTokenCompletionCallback = null;
                 if (!bIOFailure && response.m_eResult == EResult.k_EResultOK)
                 {
                     byte[] tokenBuffer = new byte[c_steamMaxTicketSize];
@@ -85,20 +87,19 @@ namespace Steam
                             ticketBytes[i] = tokenBuffer[i];
                         }
 
-                        s_EncryptedTokenCompletionCallback(ticketBytes);
+                        callback(ticketBytes);
                     }
                     else
                     {
                         // fail
-                        s_EncryptedTokenCompletionCallback(null);
+                        callback(null);
                     }
                 }
                 else
                 {
                     // fail
-                    s_EncryptedTokenCompletionCallback(null);
+                    callback(null);
                 }
-                s_EncryptedTokenCompletionCallback = null;
             }
         }
         #endregion
