@@ -153,6 +153,7 @@ namespace UI
                         promptInstance.SetButtonIcon(sprite);
                         promptInstance.SetButtonPrompt(text);
                         promptInstance.transform.localScale = Vector3.one;
+                        promptInstance._SetActive(true);
                         RectTransform promptRectTransform = promptInstance.transform as RectTransform;
                         Vector2 anchoredPosition = promptRectTransform.anchoredPosition;
                         anchoredPosition.x = -1.0f * (promptX + (promptWidth / 2.0f));
