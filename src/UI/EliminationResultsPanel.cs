@@ -133,11 +133,10 @@ namespace UI
 					DAOLobby entrantLobby = entrant.Persona.GetDAO<DAOLobby>();
 
 					// Swap slots so the local lead takes pill 0 and whoever sat in lobby slot 0
-					// moves to the local lead's lobby slot. If there is no local lead, that
-					// entrant gets -1 and fails the bounds check below only if pillCount is not
-					// above -1, so it is written to index -1.
+					// moves to the local lead's lobby slot. If there is no local lead, nothing is
+					// swapped.
 					int index = entrantLobby.LobbyIndex;
-					if(index == c_localLeadPillIndex)
+					if(index == c_localLeadPillIndex && m_localLeadLobbyIndex != -1)
 					{
 						index = m_localLeadLobbyIndex;
 					}
