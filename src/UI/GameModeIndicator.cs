@@ -383,7 +383,7 @@ namespace UI
                           break;
                         case EAnimState.TransitionOff:
                             m_animProperties.Timer += timeDelta.m_deltaTime;
-                            progress = GenericUtils.Clamp(m_animProperties.Timer / m_animProperties.Duration, 0.0f, 1.0f);
+                            progress = 1.0f - GenericUtils.Clamp(m_animProperties.Timer / m_animProperties.Duration, 0.0f, 1.0f);
                             // Reversing mid transition sets the timer to duration minus elapsed.
                             // With a 0.5 duration reversed at 0.2, the new transition starts from
                             // 0.3 and doesn't jump.
@@ -392,7 +392,7 @@ namespace UI
                                 m_animProperties.State = EAnimState.TransitionOn;
                                 m_animProperties.Timer = m_animProperties.Duration - m_animProperties.Timer;
                             }
-                            else if(progress >= 1.0f)
+                            else if(progress <= 0.0f)
                             {
                                 m_animProperties.State = EAnimState.Off;
                                 m_animProperties.Timer = 0.0f;
