@@ -62,7 +62,7 @@ namespace UI
 			m_usingTwoPlayerLayout = entrantCount == 2;
 
 			// Update and show/hide out entrant pills.
-			for (int lobbyIndex = 0; lobbyIndex < c_maxEntrantCount; ++lobbyIndex)
+			for (int lobbyIndex = c_maxEntrantCount - 1; lobbyIndex >= 0; --lobbyIndex)
 			{
 				// Loop position selects the entrant, but pills are indexed by the entrant's lobby
 				// index, which may differ from its position.
