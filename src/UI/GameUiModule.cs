@@ -36,7 +36,7 @@ namespace UI
                             {
                                 // The downloaded texture's pixels are copied into a new texture,
                                 // which is then the one the sprite keeps.
-                                m_specialEventText = new Texture2D(m_www.texture.width, m_www.texture.height, TextureFormat.ARGB32, false, false);
+                                m_specialEventText = new Texture2D(m_www.texture.width, m_www.texture.height, m_www.texture.format, m_www.texture.mipmapCount > 1, false);
                                 byte[] imageRaw    = m_www.texture.GetRawTextureData();
                                 m_specialEventText.LoadRawTextureData(imageRaw);
                                 m_specialEventText.Apply();

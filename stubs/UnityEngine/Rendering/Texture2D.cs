@@ -13,10 +13,13 @@ namespace UnityEngine
             m_width = width;
             m_height = height;
             format = textureFormat;
+            mipmapCount = mipChain ? 1 + (int)Math.Log2(Math.Max(1, Math.Max(width, height))) : 1;
             m_pixels = new Color[Math.Max(0, width) * Math.Max(0, height)];
         }
 
         public TextureFormat format { get; private set; }
+
+        public int mipmapCount { get; private set; }
 
         private int Index(int x, int y)
         {
