@@ -56,7 +56,7 @@ namespace UI
                         m_teamComponent.SetActive(true);
                     }
 
-                    if (m_soloComponent.activeSelf)
+                    if (m_soloComponent != null && m_soloComponent.activeSelf)
                     {
                         m_soloComponent.SetActive(false);
                     }
@@ -98,7 +98,7 @@ namespace UI
                 }
                 else if (!teamsEnabled && m_soloComponent)
                 {
-                    if(m_teamComponent.activeSelf)
+                    if(m_teamComponent != null && m_teamComponent.activeSelf)
                     {
                         m_teamComponent.SetActive(false);
                     }
