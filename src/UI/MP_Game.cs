@@ -114,7 +114,7 @@ namespace UI
             base.Open(originatorPage);
 
             // If we are opening from pause screen, dont want to attempt to open the hud overlay.
-            if (originatorPage != null && originatorPage.GetPageId() != MP_Pause.c_pageId)
+            if (originatorPage == null || originatorPage.GetPageId() != MP_Pause.c_pageId)
             {
                 OverlaySystem.Instance().Open(OP_HUD.c_pageId, this);
             }
