@@ -116,10 +116,10 @@ namespace UI
             }
             else
             {
-                // Only the transition from guest to host unlocks the toggles; the level toggle is
-                // not among those unlocked here.
+                // Only the transition from guest to host unlocks the toggles.
                 if (!wasHost)
                 {
+                    if (null != m_levelToggle) { m_levelToggle.interactable = true; }
                     if (null != m_gameModeToggle) { m_gameModeToggle.interactable = true; }
                     if (null != m_lapCountToggle) { m_lapCountToggle.interactable = true; }
                     if (null != m_timeLimitToggle) { m_timeLimitToggle.interactable = true; }
