@@ -486,5 +486,33 @@ namespace Game.Tests
                 Assert.Empty(level.Game.Errors);
             }
         }
+
+        [Fact]
+        public void ASettingsPageWhoseBackGoesStraightToTheGameResumesTheRace()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // The audio page's back (the pad's B) goes to the game page, past the pause menu.
+                level.Game.WithAssets(AudioSettings());
+                WithInGamePage<MP_Settings_Audio>(level, page =>
+                {
+                    BuildSettingsPage(page);
+                    foreach (UiAction action in page.PageActions)
+                    {
+                        if (action is UiAction_MenuBack back)
+                            back.TargetPageId = MP_Game.c_pageId;
+                    }
+                });
+                OpenFromThePause(level, MP_Pause.EButton.Audio, MP_Settings_Audio.c_pageId);
+                Assert.True(GameStateLevel.Instance().IsGamePaused);
+
+                TestGame.Press(KeyCode.Escape);
+                RunUntilOn(MP_Game.c_pageId);
+
+                Assert.False(GameStateLevel.Instance().IsGamePaused);
+                Assert.Equal(1f, Time.timeScale);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
     }
 }
