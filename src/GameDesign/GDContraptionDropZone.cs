@@ -71,8 +71,7 @@ namespace GameDesign
 
         public override void OnObjectTriggerEnter(GDObject obj)
         {
-            // The base collision-enter handler runs for trigger enter.
-            base.OnObjectCollisionEnter(obj);
+            base.OnObjectTriggerEnter(obj);
 
             // Vehicles report through their entrant's player flow and bombs report directly; any
             // other object only gets the base call.
