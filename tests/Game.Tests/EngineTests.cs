@@ -121,6 +121,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APlayersBootOverrideGivesItsDecimalTimeScaleOnAMachineWhoseDecimalSeparatorIsAComma()
+        {
+            // The player's override file in the game's streaming assets, its decimals written with a point.
+            string overrides = Path.Combine(Application.streamingAssetsPath, "BootConfig_User.xml");
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            File.WriteAllText(overrides, "<user-config><property name=\"m_timeScale\" value=\"0.5\" /></user-config>");
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                StartGame(Asset<BootConfig>("BootConfig"));
+                RunUntilAssetsLoaded();
+
+                Assert.Equal(0.5f, Time.timeScale);
+            }
+            finally
+            {
+                EndGame();
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                File.Delete(overrides);
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
         public void KeyboardEnterPressesHoldsAndReleasesTheUiPadsAButton()
         {
             StartGame();
