@@ -12,6 +12,8 @@ namespace GameDesign
 		protected GDProjectileLogicDataGrounded m_data;
 		protected RaycastHit[] m_raycastHit;
 		protected float m_minNormalUp;
+		// Total distance flown so far, checked against the range.
+		private float m_distanceTravelled;
 
 		//================================================
 
@@ -36,6 +38,7 @@ namespace GameDesign
 		public override void Start(Vector3 startPosition, Vector3 startVelocity, Vector3 startDirection, float lifetime, float ignoreCollisionsDistance)
 		{
 			base.Start(startPosition, startVelocity, startDirection, lifetime, ignoreCollisionsDistance);
+			m_distanceTravelled = 0.0f;
 		}
 
 		//================================================
@@ -92,12 +95,13 @@ namespace GameDesign
 						float distance = moveDelta.magnitude;
 						bool didExpire = false;
 
-						// A move longer than Range is cut to Range and marks the projectile to
-						// expire this frame.
-						if (distance > m_gameplayData.Range)
+						// A move past the remaining range is cut to end on it and marks the
+						// projectile to expire this frame.
+						float remainingRange = m_gameplayData.Range - m_distanceTravelled;
+						if (distance > remainingRange)
 						{
-							moveDelta *= m_gameplayData.Range / distance;
-							distance = m_gameplayData.Range;
+							moveDelta *= remainingRange / distance;
+							distance = remainingRange;
 							didExpire = true;
 						}
 
@@ -209,6 +213,7 @@ namespace GameDesign
 							else
 							{
 								m_position = m_position + moveDelta;
+								m_distanceTravelled += distance;
 							}
 						}
 					}
