@@ -13,13 +13,12 @@ namespace GameDesign
         public override float GetValueFloat(ref GDContext context, out bool isValid)
         {
             GDObject st = context.SelectObject(m_objectToTest);
-            // The object and states component are assumed present; only a missing state instance
-            // gives invalid.
-            GDStatesComponent sc = st.GetGameplayComponent<GDStatesComponent>();
+            // A missing object, states component or state instance gives invalid.
+            GDStatesComponent sc = st != null ? st.GetGameplayComponent<GDStatesComponent>() : null;
 
             isValid = true;
 
-            GDStateInstance si = sc.GetStateInstance(m_state);
+            GDStateInstance si = sc != null ? sc.GetStateInstance(m_state) : null;
             if (si != null)
             {
                 isValid = true;
