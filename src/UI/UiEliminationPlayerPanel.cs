@@ -84,9 +84,9 @@ namespace UI
 					DAOLobby	entrantDAO = entrant.Persona.GetDAO<DAOLobby>();
 					int			slotIndex = entrantDAO.LobbyIndex;
 					// Swap slots: whoever holds lobby index 0 takes the local lead's lobby index,
-					// and the local lead takes pill 0. If the lead index is still -1, the indexer
-					// below throws rather than asserting.
-					if ( slotIndex == 0 )
+					// and the local lead takes pill 0. If the lead index is still -1, nothing is
+					// swapped.
+					if ( slotIndex == 0 && m_localLeadLobbyIndex != -1 )
 					{
 						slotIndex = m_localLeadLobbyIndex;
 					}
