@@ -329,7 +329,7 @@ namespace UI
 								m_animProperties.Timer += dt;
 								// Progress is clamped to 0..1. A duration of 0 gives a division by
 								// zero here.
-								animProgress = GenericUtils.Clamp( m_animProperties.Timer / m_animProperties.Duration, 0f, 1f );
+								animProgress = 1f - GenericUtils.Clamp( m_animProperties.Timer / m_animProperties.Duration, 0f, 1f );
 								if (isActive)
 								{
 									m_animProperties.State = EAnimState.TransitionOn;
@@ -338,7 +338,7 @@ namespace UI
 									// duration of 0.5 and a timer of 0.2, the timer becomes 0.3.
 									m_animProperties.Timer = m_animProperties.Duration - m_animProperties.Timer;
 								}
-								else if (animProgress >= 1f)
+								else if (animProgress <= 0f)
 								{
 									m_animProperties.State = EAnimState.Off;
 									m_animProperties.Timer = 0f;
