@@ -57,7 +57,10 @@ public class PostProcessLogicFadeToBlur : PostProcessLogicTopDown
             // FinalBlurFocusOffset scales how far toward the camera the focus ends; 1 puts it on
             // the camera.
             m_lastFocusTransform.Position = Vector3.Lerp(m_lastFocusTransform.Position, cameraTransform.Position, outroFocusInterpFactor * m_properties.FinalBlurFocusOffset);
-            m_vehicleFocusedDoF.FocusTransform = m_lastFocusTransform;
+            if (m_vehicleFocusedDoF != null)
+            {
+                m_vehicleFocusedDoF.FocusTransform = m_lastFocusTransform;
+            }
         }
     }
 }
