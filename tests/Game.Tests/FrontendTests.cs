@@ -864,6 +864,12 @@ namespace Game.Tests
                 Assert.True(Multiplayer.MMNetworkManager.IsHost);
                 Assert.Equal(12, PersonaManager.Instance().GameLobby.MemberCount);
                 Assert.Equal(1, PersonaManager.Instance().GameLobby.GetNumHumanLobbyMembers());
+
+                // When the car select ends, the lead holds the one vehicle; the eleven AI, left
+                // with none that no one holds, take it as well, and the race goes on to its intro.
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Intro);
+                for (int i = 0; i < 12; ++i)
+                    Assert.Equal(level.Vehicle.name, EntrantSystem.Instance().GetEntrant(i).Vehicle.VehicleChoice.VehicleName);
                 Assert.Empty(level.Game.Errors);
             }
         }

@@ -551,5 +551,25 @@ namespace Game.Tests
             Assert.Equal("Enemy Team (" + npc.Team.GetName() + "): 0/2", indicator.m_enemyTeamKillsText.text);
             Assert.Empty(m_errors);
         }
+
+        [Fact]
+        public void InARaceTheKillsIndicatorShowsItsSoloPanelOnALayoutWithoutATeamPanel()
+        {
+            // The HUD's kills indicator, on a layout that has a solo panel and no team panel.
+            UI.KillsIndicator indicator = null;
+            m_level.WithInGamePage<UI.MP_Game>(typeof(Engine.UI.MenuSystem), "MP_Game", 0)
+                .WithInGamePage<UI.OP_HUD>(typeof(Engine.UI.OverlaySystem), "OP_HUD", 0, page =>
+                {
+                    indicator = TestLevel.Wired<UI.KillsIndicator>(page, "KillsIndicator");
+                    indicator.m_teamComponent = null;
+                });
+            StartLocalGame(EGameMode.Race, false, 2);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            RunUntil(() => Engine.UI.OverlaySystem.Instance().IsPageOpen(UI.OP_HUD.c_pageId));
+            EngineLoop.RunFrame();
+
+            Assert.Equal("N/A", indicator.m_soloKillsText.text);
+            Assert.Empty(m_errors);
+        }
     }
 }
