@@ -21,7 +21,7 @@ namespace GameDesign
             CanStateBeOverwritten = false;
             m_localTargetLocation = Vector3.zero;
             // A smaller waypoint radius keeps the bot from stopping near the platform edge.
-            WaypointRadius = WaypointRadius / 2.5f;
+            WaypointRadius = DefaultWaypointRadius / 2.5f;
         }
 
         //-------------------------------------------------------------------------
