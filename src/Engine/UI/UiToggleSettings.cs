@@ -54,7 +54,7 @@ namespace Engine.UI
 						}
 					}
                     listSize = m_pipUnhighlighted.Length;
-					for (int i = m_numUnhighlightedPips; i < listSize; ++i)
+					for (int i = Mathf.Max(0, m_numUnhighlightedPips); i < listSize; ++i)
 					{
 						if (m_pipUnhighlighted[i].gameObject.activeSelf)
 						{
