@@ -47,10 +47,11 @@ namespace GameDesign
             for (int i = 0; i < objectsToToggle.Count; i++)
             {
                 // Each selected object is expected to be a contraption state machine; any other
-                // type makes the cast null.
+                // type makes the cast null and is skipped.
                 GDContraptionStateMachineObject contraptionStateMachine = objectsToToggle[i] as GDContraptionStateMachineObject;
 
-                contraptionStateMachine.SetStateMachineState(m_stateHash, ref context);
+                if (contraptionStateMachine != null)
+                    contraptionStateMachine.SetStateMachineState(m_stateHash, ref context);
             }
 
             context.ReleaseSelectedObjects(objectsToToggle);
