@@ -475,6 +475,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnNPCTurningToAttackInCaptureTheFlagTurnsATeammateToDefend()
+        {
+            // The level's layer for capture the flag holds one flag a team, in its base.
+            m_level.WithDesignLayer(s_gameModes.CaptureTheFlagProperties, Engine.LevelLayer.CaptureTheFlag, () =>
+            {
+                foreach (TeamManager.TeamID team in new[] { TeamManager.TeamID.TeamA, TeamManager.TeamID.TeamB })
+                {
+                    GameObject flagObject = new GameObject("Flag" + team);
+                    flagObject.SetActive(false);
+                    flagObject.transform.SetParent(new GameObject("FlagBase" + team).transform, false);
+                    GDContraptionObjectiveFlag flag = flagObject.AddComponent<GDContraptionObjectiveFlag>();
+                    FillSerializedFields(flag, 0);
+                    SetSerializedField(flag, "m_teamId", team);
+                    SetSerializedField(flag, "m_enemyModel", TestLevel.NewPrefab("EnemyModel", flagObject));
+                    SetSerializedField(flag, "m_friendlyModel", TestLevel.NewPrefab("FriendlyModel", flagObject));
+                    flagObject.SetActive(true);
+                }
+            });
+            StartLocalGame(EGameMode.CaptureTheFlag, true, 8);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+            List<GDVehicleObject> npcs = AI.AIManager.Instance().GetTeamMembers(lead.Team.ID, true);
+            Assert.Equal(3, npcs.Count);
+
+            // The lead's team without roles; its first NPC then turns to attack, as its game
+            // design's action says.
+            lead.Vehicle.VehicleAI.CTFRole = AI.AIManager.CTFRole.Neutral;
+            foreach (GDVehicleObject npc in npcs)
+            {
+                npc.VehicleAI.CTFRole = AI.AIManager.CTFRole.Neutral;
+            }
+            GDActionSetCTFRole attack = ScriptableObject.CreateInstance<GDActionSetCTFRole>();
+            SetSerializedField(attack, "m_roleToApply", AI.AIManager.CTFRole.Offensive);
+            GDContext context = npcs[0].Context;
+            attack.Execute(ref context);
+
+            // An attacker and no defender: a teammate turns to defend.
+            Assert.Equal(1, npcs.FindAll(npc => npc.VehicleAI.CTFRole == AI.AIManager.CTFRole.Defensive).Count);
+            Assert.Empty(m_errors);
+        }
+
+        [Fact]
         public void TheTeamHoldingATerritoryScoresItsPointsAndRanksFirst()
         {
             StartLocalGame(EGameMode.Territory, true, 2);

@@ -296,6 +296,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AScreenEffectFadingInOverAnotherAddsItsOwnWhiteOutOnly()
+        {
+            using (TestLevel level = RaceIn(ELevelFlowState.Playing))
+            {
+                // Two white-outs of 0.3 each: one at once, the other fading in over ten seconds.
+                PostProcessScreenEffect[] whiteOuts = new PostProcessScreenEffect[2];
+                for (int i = 0; i < whiteOuts.Length; ++i)
+                {
+                    whiteOuts[i] = ScriptableObject.CreateInstance<PostProcessScreenEffect>();
+                    SetSerializedField(whiteOuts[i], "m_loop", true);
+                    SetSerializedField(whiteOuts[i], "m_whiteOutAmplitudeCurve", AnimationCurve.Linear(0f, 0.3f, 1f, 0.3f));
+                }
+                SetSerializedField(whiteOuts[1], "m_fadeInDuration", 10f);
+                GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+                PostProcessStack screen = lead.PlayerFlow.PlayerPostProcessLogic.PostProcessSettings;
+                GDContext context = lead.Vehicle.Context;
+
+                Effect<GDActionPlayPostProcessScreenEffect>("m_postProcessScreenEffect", whiteOuts[0]).Execute(ref context);
+                for (int frame = 0; frame < 5; ++frame)
+                {
+                    EngineLoop.RunFrame();
+                }
+                Assert.Equal(0.3f, screen.WhiteOut.intensity, 3);
+
+                // A few frames into its fade, the second has added little of its own 0.3.
+                Effect<GDActionPlayPostProcessScreenEffect>("m_postProcessScreenEffect", whiteOuts[1]).Execute(ref context);
+                for (int frame = 0; frame < 5; ++frame)
+                {
+                    EngineLoop.RunFrame();
+                }
+                Assert.InRange(screen.WhiteOut.intensity, 0.3f, 0.35f);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        [Fact]
         public void AWeaponFiredFromTheKeyboardHitsTheVehicleAheadAndIsRefusedWhileItCoolsDown()
         {
             using (TestLevel level = new TestLevel())
@@ -345,6 +381,42 @@ namespace Game.Tests
                     EngineLoop.RunFrame();
                 }
                 Assert.Equal(full - 25f, health.CurrentHP);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        [Fact]
+        public void ADamageGivenAsAValueDoesNotFillTheMegaWeaponAtOneHit()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // A mega weapon used with the pad's Y, charged to 20 of the 100 it needs, and the
+                // physical vehicle's prefab handing a hit's callback on to its own weapons.
+                GDWeapon mega = Weapon("Mega", CommonGamePad.CommonButtons.BUTTON_Y, 0f);
+                SetSerializedField(mega, "m_cooldown", ScriptableObject.CreateInstance<GDCooldownMega>());
+                Equip(level, mega, GDWeaponType.Mega, TestLevel.NewPrefab("MegaModel", level.Prefabs));
+                ((GameObject)Resources.Load("Vehicles/Common/PhysicalVehicle")).transform.Find("Gameplay").gameObject.AddComponent<GDCallbackComponent>();
+                level.Launch(EGameMode.Race, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                GDVehicleObject lead = EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
+                GDVehicleObject other = Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i).Vehicle).First(vehicle => vehicle != lead);
+                GDHealthComponent health = other.GetGameplayComponent<GDHealthComponent>();
+                float full = health.CurrentHP;
+
+                // The lead's hit of 25, its amount given as a value, worth 10 of mega charge.
+                GDActionDealDamage damage = ScriptableObject.CreateInstance<GDActionDealDamage>();
+                GDValueConstantFloat amount = ScriptableObject.CreateInstance<GDValueConstantFloat>();
+                SetSerializedField(amount, "m_value", 25f);
+                SetSerializedField(damage, "m_affectedObject", GDObjectSelectorAny.CurrentTarget);
+                SetSerializedField(damage, "m_gdValueDamage", amount);
+                SetSerializedField(damage, "m_megaChargeIncrease", 10f);
+                GDContext context = lead.Context;
+                context.CurrentTarget = other;
+                damage.Execute(ref context);
+                EngineLoop.RunFrame();
+
+                Assert.Equal(full - 25f, health.CurrentHP);
+                Assert.False(lead.GetComponentInChildren<GDWeaponComponent>().Cooldown.IsReady());
                 Assert.Empty(level.Game.Errors);
             }
         }
