@@ -241,9 +241,9 @@ namespace GameDesign
         public void RequestStateChange(EPlayerFlowState newState, NetworkUtils.Writer stateChangeData = null)
         {
             // Only the first request per frame is kept; later ones are dropped until Update
-            // applies it. The second condition can only be true when the current state is Invalid.
+            // applies it. A request for the current state is dropped too.
             if (m_requestedNewState != EPlayerFlowState.Invalid ||
-                m_requestedNewState == m_currentState)
+                newState == m_currentState)
             {
                 return;
             }
