@@ -315,6 +315,7 @@ namespace Gameplay
             {
                 m_teamEntries[i].Deserialize(reader);
             }
+            RefreshTeamRanks();
         }
 
         private void RefreshTeamRanks()

@@ -324,6 +324,7 @@ namespace Gameplay
             {
                 m_teamEntries[teamIndex].Deserialize(reader);
             }
+            RefreshTeamRanks();
         }
 
         /// <summary>

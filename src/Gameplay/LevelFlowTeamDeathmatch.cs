@@ -146,6 +146,7 @@ namespace Gameplay
 			{
 				m_teamEntries[teamIndex].Deserialize(reader);
 			}
+			RefreshTeamRanks();
 		}
 
 		private void OnGDEvent(ref GDEventData eventData)

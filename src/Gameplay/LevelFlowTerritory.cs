@@ -244,6 +244,7 @@ namespace Gameplay
 			{
 				m_teamEntries[teamIndex].Deserialize(reader);
 			}
+			RefreshTeamRanks();
 		}
 
 		private void RefreshTeamRanks()
