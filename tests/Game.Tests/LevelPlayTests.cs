@@ -181,6 +181,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EliminationOfMoreThanSixScoresItsFirstEliminationAndPlaysOn()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // The points tables go up to six entrants; seven play, to the target of six.
+                SetSerializedField(level.Game.Get<GameModeSpecificProperties>().EliminationProperties, "m_targetPointsPerEntrantCount", new List<int> { 3, 3, 3, 3, 3 });
+                level.Launch(EGameMode.Elimination, false, 7);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                LevelFlowElimination flow = (LevelFlowElimination)LevelFlow.Instance();
+                GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+                GDEntrantObject npc = Enumerable.Range(0, 7).Select(i => EntrantSystem.Instance().GetEntrant(i)).First(e => e != lead);
+
+                GDContext context = npc.Vehicle.Context;
+                npc.Vehicle.SetStatus(GDObjectStatus.Destroyed, ref context);
+                // Its elimination waits out the buffer, and is scored as the buffer starts again.
+                RunUntil(() => npc.PlayerFlow.CurrentState == EPlayerFlowState.Eliminated && !flow.EliminationBufferActive);
+                RunUntil(() => flow.EliminationBufferActive);
+
+                // The first one out ranks last, and the others play on.
+                Assert.Equal(7, EntrantSystem.Instance().GetEntrantCount());
+                Assert.Equal(6, flow.GetLocalEntrantRank(npc));
+                Assert.Equal(ELevelFlowState.Playing, flow.CurrentState);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        [Fact]
         public void TheGameCameraOrbitsTheLeadInTheIntroThenFollowsItsVehicle()
         {
             using (TestLevel level = RaceIn(ELevelFlowState.Intro))
