@@ -536,12 +536,10 @@ public class NetworkFlooder : Engine.GameModule
             }
             else if (args[0] == "frequency")
             {
-                // float.Parse and int.Parse throw on non-numeric input rather than falling through
-                // to the usage text.
-                float frequency = float.Parse(args[1]);
-                // Accepted range is 1 to 5000 per second; out-of-range values fall through to the
-                // usage text.
-                if (frequency >=1.0f && frequency <= 5000.0f)
+                // Accepted range is 1 to 5000 per second; non-numeric and out-of-range values fall
+                // through to the usage text.
+                float frequency;
+                if (float.TryParse(args[1], out frequency) && frequency >=1.0f && frequency <= 5000.0f)
                 {
                     m_sendMessagePeriod = 1.0f / frequency;
                     return String.Format("NetFlood: Frequency set to {0}", frequency);
@@ -549,8 +547,8 @@ public class NetworkFlooder : Engine.GameModule
             }
             else if (args[0] == "size")
             {
-                int size = int.Parse(args[1]);
-                if (size >= 0 && size <= c_maxFloodMessageSize)
+                int size;
+                if (int.TryParse(args[1], out size) && size >= 0 && size <= c_maxFloodMessageSize)
                 {
                     m_floodMessageSize = size;
                     return String.Format("NetFlood: Size set to {0}", size);

@@ -142,8 +142,8 @@ namespace Gameplay
 			{
 				return string.Format("usage: aicontrol [0-{0}]", m_vehicles.Count - 1);
 			}
-			int index = System.Int32.Parse(args[0]);
-			if (index >= m_vehicles.Count)
+			int index;
+			if (!System.Int32.TryParse(args[0], out index) || index >= m_vehicles.Count)
 			{
 				return string.Format("usage: aicontrol [0-{0}]", m_vehicles.Count - 1);
 			}
