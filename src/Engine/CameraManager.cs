@@ -63,10 +63,10 @@ namespace Engine
             new Rect(0.0f, 0.0f, 1.0f, 0.5f),  //SplitScreenMode.DOUBLE_HORIZ_BOTTOM
             new Rect(0.0f, 0.0f, 0.5f, 1.0f),  //SplitScreenMode.DOUBLE_VERT_LEFT
             new Rect(0.5f, 0.0f, 0.5f, 1.0f),  //SplitScreenMode.DOUBLE_VERT_RIGHT
-            new Rect(0.0f, 0.0f, 0.5f, 0.5f),  //SplitScreenMode.QUAD_SCREEN_BOTTOM_LEFT
-            new Rect(0.5f, 0.0f, 0.5f, 0.5f),  //SplitScreenMode.QUAD_SCREEN_BOTTOM_RIGHT
             new Rect(0.0f, 0.5f, 0.5f, 0.5f),  //SplitScreenMode.QUAD_SCREEN_TOP_LEFT
             new Rect(0.5f, 0.5f, 0.5f, 0.5f),  //SplitScreenMode.QUAD_SCREEN_TOP_RIGHT
+            new Rect(0.0f, 0.0f, 0.5f, 0.5f),  //SplitScreenMode.QUAD_SCREEN_BOTTOM_LEFT
+            new Rect(0.5f, 0.0f, 0.5f, 0.5f),  //SplitScreenMode.QUAD_SCREEN_BOTTOM_RIGHT
         };
 
         /// <summary>
