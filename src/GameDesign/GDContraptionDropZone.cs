@@ -71,8 +71,7 @@ namespace GameDesign
 
         public override void OnObjectTriggerEnter(GDObject obj)
         {
-            // The base collision-enter handler runs for both trigger enter and trigger exit.
-            base.OnObjectCollisionEnter(obj);
+            base.OnObjectTriggerEnter(obj);
 
             // Vehicles report through their entrant's player flow and bombs report directly; any
             // other object only gets the base call.
@@ -94,7 +93,7 @@ namespace GameDesign
 
         public override void OnObjectTriggerExit(GDObject obj)
         {
-            base.OnObjectCollisionEnter(obj);
+            base.OnObjectTriggerExit(obj);
 
             if (obj is GDVehicleObject)
             {
