@@ -426,6 +426,26 @@ namespace Game.Tests
             Assert.Empty(m_errors);
         }
 
+        /// <summary>The level's layer for capture the flag: one flag a team, standing in its base.</summary>
+        private void WithFlagBases()
+        {
+            m_level.WithDesignLayer(s_gameModes.CaptureTheFlagProperties, Engine.LevelLayer.CaptureTheFlag, () =>
+            {
+                foreach (TeamManager.TeamID team in new[] { TeamManager.TeamID.TeamA, TeamManager.TeamID.TeamB })
+                {
+                    GameObject flagObject = new GameObject("Flag" + team);
+                    flagObject.SetActive(false);
+                    flagObject.transform.SetParent(new GameObject("FlagBase" + team).transform, false);
+                    GDContraptionObjectiveFlag flag = flagObject.AddComponent<GDContraptionObjectiveFlag>();
+                    FillSerializedFields(flag, 0);
+                    SetSerializedField(flag, "m_teamId", team);
+                    SetSerializedField(flag, "m_enemyModel", TestLevel.NewPrefab("EnemyModel", flagObject));
+                    SetSerializedField(flag, "m_friendlyModel", TestLevel.NewPrefab("FriendlyModel", flagObject));
+                    flagObject.SetActive(true);
+                }
+            });
+        }
+
         [Theory]
         [InlineData(EGameMode.TeamDeathmatch)]
         [InlineData(EGameMode.CaptureTheFlag)]
@@ -438,22 +458,7 @@ namespace Game.Tests
             // layer for the mode holds one a team.
             if (mode == EGameMode.CaptureTheFlag)
             {
-                m_level.WithDesignLayer(s_gameModes.CaptureTheFlagProperties, Engine.LevelLayer.CaptureTheFlag, () =>
-                {
-                    foreach (TeamManager.TeamID team in new[] { TeamManager.TeamID.TeamA, TeamManager.TeamID.TeamB })
-                    {
-                        // The flag stands in its base.
-                        GameObject flagObject = new GameObject("Flag" + team);
-                        flagObject.SetActive(false);
-                        flagObject.transform.SetParent(new GameObject("FlagBase" + team).transform, false);
-                        GDContraptionObjectiveFlag flag = flagObject.AddComponent<GDContraptionObjectiveFlag>();
-                        FillSerializedFields(flag, 0);
-                        SetSerializedField(flag, "m_teamId", team);
-                        SetSerializedField(flag, "m_enemyModel", TestLevel.NewPrefab("EnemyModel", flagObject));
-                        SetSerializedField(flag, "m_friendlyModel", TestLevel.NewPrefab("FriendlyModel", flagObject));
-                        flagObject.SetActive(true);
-                    }
-                });
+                WithFlagBases();
             }
             StartLocalGame(mode, true, mode == EGameMode.TeamDeathmatch ? 2 : 1);
             RunUntilLevelFlowIn(ELevelFlowState.Playing);
@@ -478,21 +483,7 @@ namespace Game.Tests
         public void AnNPCTurningToAttackInCaptureTheFlagTurnsATeammateToDefend()
         {
             // The level's layer for capture the flag holds one flag a team, in its base.
-            m_level.WithDesignLayer(s_gameModes.CaptureTheFlagProperties, Engine.LevelLayer.CaptureTheFlag, () =>
-            {
-                foreach (TeamManager.TeamID team in new[] { TeamManager.TeamID.TeamA, TeamManager.TeamID.TeamB })
-                {
-                    GameObject flagObject = new GameObject("Flag" + team);
-                    flagObject.SetActive(false);
-                    flagObject.transform.SetParent(new GameObject("FlagBase" + team).transform, false);
-                    GDContraptionObjectiveFlag flag = flagObject.AddComponent<GDContraptionObjectiveFlag>();
-                    FillSerializedFields(flag, 0);
-                    SetSerializedField(flag, "m_teamId", team);
-                    SetSerializedField(flag, "m_enemyModel", TestLevel.NewPrefab("EnemyModel", flagObject));
-                    SetSerializedField(flag, "m_friendlyModel", TestLevel.NewPrefab("FriendlyModel", flagObject));
-                    flagObject.SetActive(true);
-                }
-            });
+            WithFlagBases();
             StartLocalGame(EGameMode.CaptureTheFlag, true, 8);
             RunUntilLevelFlowIn(ELevelFlowState.Playing);
             GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
