@@ -392,10 +392,9 @@ namespace UI
                         {
                             if (j == 0)
                             {
-                                // The numeric value is read from the unsorted SettingValues using
-                                // the toggle index, which gives the shown value only if the asset
-                                // stores values in ID order.
-                                context.AddMutator(Mutator.MutatorType.XpModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                // The numeric value is read from the values in ID order using
+                                // the toggle index, so it matches the shown value.
+                                context.AddMutator(Mutator.MutatorType.XpModifier, GetSortedSetting(m_entryList[i], m_uiToggleArray[i].CurrentIndex).Value);
                             }
                             else if (j == 1)
                             {
@@ -403,7 +402,7 @@ namespace UI
                             }
                             else if (j == 2)
                             {
-                                context.AddMutator(Mutator.MutatorType.UltimateChargeModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.UltimateChargeModifier, GetSortedSetting(m_entryList[i], m_uiToggleArray[i].CurrentIndex).Value);
                             }
                             else if (j == 3)
                             {
@@ -417,17 +416,17 @@ namespace UI
                             {
                                 // One toggle sets both the race and the battle variants to the
                                 // same value.
-                                context.AddMutator(Mutator.MutatorType.RaceRecoveryExplosionDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
-                                context.AddMutator(Mutator.MutatorType.BattleRecoveryRespawnDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.RaceRecoveryExplosionDuration, GetSortedSetting(m_entryList[i], m_uiToggleArray[i].CurrentIndex).Value);
+                                context.AddMutator(Mutator.MutatorType.BattleRecoveryRespawnDuration, GetSortedSetting(m_entryList[i], m_uiToggleArray[i].CurrentIndex).Value);
                             }
                             else if (j == 6)
                             {
-                                context.AddMutator(Mutator.MutatorType.RaceRecoveryFallsDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
-                                context.AddMutator(Mutator.MutatorType.BattleRecoveryFallsRespawnDuration, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.RaceRecoveryFallsDuration, GetSortedSetting(m_entryList[i], m_uiToggleArray[i].CurrentIndex).Value);
+                                context.AddMutator(Mutator.MutatorType.BattleRecoveryFallsRespawnDuration, GetSortedSetting(m_entryList[i], m_uiToggleArray[i].CurrentIndex).Value);
                             }
                             else if (j == 7)
                             {
-                                context.AddMutator(Mutator.MutatorType.VehicleHealthModifier, m_entryList[i].SettingValues[m_uiToggleArray[i].CurrentIndex].Value);
+                                context.AddMutator(Mutator.MutatorType.VehicleHealthModifier, GetSortedSetting(m_entryList[i], m_uiToggleArray[i].CurrentIndex).Value);
                             }
                             else if (j == 8)
                             {
@@ -437,6 +436,24 @@ namespace UI
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Returns the setting value at the given position when the values are ordered by ID,
+        /// matching the order shown on the toggles.
+        /// </summary>
+        private SettingsValuesElement GetSortedSetting(MutatorSettingsElement entry, int index)
+        {
+            List<SettingsValuesElement> sortedList = new List<SettingsValuesElement>();
+            for (int j = 0; j < entry.SettingValues.Length; j++)
+            {
+                sortedList.Add(entry.SettingValues[j]);
+            }
+            sortedList.Sort((SettingsValuesElement entry1, SettingsValuesElement entry2) =>
+            {
+                return entry1.ID.CompareTo(entry2.ID);
+            });
+            return sortedList[index];
         }
     }
 }
