@@ -162,7 +162,7 @@ namespace UI
 						Persona persona = lobby.AddLocalPlayer(inputProvider, pId, nextId);
 
 						int arrayIndex = persona.LobbyIndex;
-						if (arrayIndex != -1 && m_signInSoundEvent[arrayIndex] != null)
+						if (arrayIndex >= 0 && arrayIndex < m_signInSoundEvent.Length && m_signInSoundEvent[arrayIndex] != null)
 							m_signInSoundEvent[arrayIndex].Play();
 					}
 				}
@@ -188,7 +188,7 @@ namespace UI
 							int memberIndex = member.LobbyIndex;
 							gameLobby.RemoveLobbyMember(member);
 
-							if (memberIndex != -1 && m_signOutSoundEvent[memberIndex] != null)
+							if (memberIndex >= 0 && memberIndex < m_signOutSoundEvent.Length && m_signOutSoundEvent[memberIndex] != null)
 								m_signOutSoundEvent[memberIndex].Play();
 						}
 					}
