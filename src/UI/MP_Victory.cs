@@ -98,7 +98,10 @@ public class MP_Victory : Engine.UI.MenuPage
             }
 
             // Podium is hidden for teams, since the six team slots replace it.
-            scene.GetObject(Engine.UI.UiFrontendWorldScene.EObjects.Podium)._SetActive(false);
+            if (scene != null)
+            {
+                scene.GetObject(Engine.UI.UiFrontendWorldScene.EObjects.Podium)._SetActive(false);
+            }
             m_pillPositions = m_positionsSixCars;
             m_numObjects = Engine.UI.UiFrontendWorldScene.EPosition.VictoryTeam;
         }
@@ -117,7 +120,10 @@ public class MP_Victory : Engine.UI.MenuPage
             }
 
             // Podium is shown only for free-for-all, where the three podium slots are used.
-            scene.GetObject(Engine.UI.UiFrontendWorldScene.EObjects.Podium)._SetActive(true);
+            if (scene != null)
+            {
+                scene.GetObject(Engine.UI.UiFrontendWorldScene.EObjects.Podium)._SetActive(true);
+            }
             m_pillPositions = m_positionsThreeCars;
             m_numObjects = Engine.UI.UiFrontendWorldScene.EPosition.VictoryPodium;
         }
