@@ -205,7 +205,7 @@ namespace UI
 
 			if (messageRemovalCount > 0)
 			{
-				m_firstMessageIndex = (m_firstMessageIndex + messageRemovalCount) % m_maxQueueSize;
+				m_firstMessageIndex = (m_firstMessageIndex + messageRemovalCount) % messageControlCount;
 
 				for (int removalIter = 0; removalIter != messageRemovalCount; ++removalIter)
 				{
