@@ -369,7 +369,7 @@ namespace UI
 				// Hover starts on the button matching the persona's stored vehicle.
 				UiSelectable current = GetCurrentSelectedFromPersonaVehicleIndex(persona);
 				SetHoveredSelectable(0, current);
-				m_lastVehicle[0] = current.gameObject;
+				m_lastVehicle[0] = current != null ? current.gameObject : null;
 			}
 			else
 			{
@@ -388,7 +388,7 @@ namespace UI
 						{
 							UiSelectable current = GetCurrentSelectedFromPersonaVehicleIndex(memberPersona);
 							SetHoveredSelectable(lobbyIndex, current);
-							m_lastVehicle[lobbyIndex] = current.gameObject;
+							m_lastVehicle[lobbyIndex] = current != null ? current.gameObject : null;
 						}
 					}
 				}
@@ -493,11 +493,11 @@ namespace UI
 				{
 					bool refreshEnvironment = false;
 					GDVehicleObject localEntrantVehicle = localLeadEntrant != null ? localLeadEntrant.Vehicle : null;
-					if (localLeadPersona != null)
+					if (localLeadPersona != null && localEntrantVehicle != null)
 					{
 						DAOLobby localLeadLobbyDao = localLeadPersona.GetDAO<DAOLobby>();
-						// localEntrantVehicle is read here before its null check below, whenever a
-						// lead persona exists.
+						// localEntrantVehicle is read here only when both a lead persona and a
+						// vehicle exist.
 						int selection = localEntrantVehicle.VehicleProperties.ComputeVehicleIndex();
 						refreshEnvironment = (selection != localLeadLobbyDao.VehicleSelection.ValidatedIndex);
 					}
@@ -1267,8 +1267,7 @@ namespace UI
 					}
 				}
 			}
-			// Returns null when no button matches; the callers in Open read .gameObject from the
-			// result.
+			// Returns null when no button matches.
 			return null;
 		}
 
