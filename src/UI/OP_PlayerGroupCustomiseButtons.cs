@@ -179,9 +179,12 @@ namespace UI
             base.Focus = false;
             this.m_platformId = null;
             int layout = (int) this.m_layout;
-            // Assumes the current layout entry exists. Open and GameUpdate null-check it, but this
-            // line does not.
-            this.m_menuLayouts[layout].Shutdown();
+            // The current layout entry may be null. Open and GameUpdate null-check it, and so does
+            // this line.
+            if (this.m_menuLayouts[layout] != null)
+            {
+                this.m_menuLayouts[layout].Shutdown();
+            }
             base.Close(causativePage, force);
         }
 
