@@ -75,7 +75,7 @@ namespace UI
             if ( lobbyType != ELobbyType.Tutorial && lobbyType != ELobbyType.Local )
             {
                 UiAudioEventCache audioTable = GameAssetSystem.GetAsset<UiAudioEventCache>();
-                if( audioTable != null && m_gameModeProperties.TimeRemainingParameter.Length > 0 )
+                if( audioTable != null && m_gameModeProperties != null && m_gameModeProperties.TimeRemainingParameter.Length > 0 )
                 {
                     m_timeRemainingParameter = audioTable.GetSoundParameter( m_gameModeProperties.TimeRemainingParameter );
                     if( m_timeRemainingParameter != null )
