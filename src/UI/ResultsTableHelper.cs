@@ -762,15 +762,21 @@ namespace UI
 
             for(int levelI = 0; levelI < playerAmount; levelI++)
             {
-                tableResults.PlayerLevels[levelI]._SetActive(isActive);
+                if (tableResults.PlayerLevels[levelI] != null)
+                {
+                    tableResults.PlayerLevels[levelI]._SetActive(isActive);
+                }
             }
 
             isActive = m_currentLobbyType == ELobbyType.Ranked;
-            playerAmount = tableResults.PlayerDivisions.Length;
+            playerAmount = tableResults.PlayerDivisions != null ? tableResults.PlayerDivisions.Length : 0;
 
             for(int divI = 0; divI < playerAmount; divI++)
             {
-                tableResults.PlayerDivisions[divI]._SetActive(isActive);
+                if (tableResults.PlayerDivisions[divI] != null)
+                {
+                    tableResults.PlayerDivisions[divI]._SetActive(isActive);
+                }
             }
         }
 
