@@ -242,7 +242,10 @@ namespace UI
                 PrestigeElement prestige = null;
                 // The prestige value is cast to int for the lookup; if no element is returned, the
                 // previous sprite stays.
-                s_properties.GetPrestigeElement((int)daoProgression.Prestige, out prestige);
+                if (daoProgression != null)
+                {
+                    s_properties.GetPrestigeElement((int)daoProgression.Prestige, out prestige);
+                }
                 if (prestige != null)
                 {
                     m_prestigeForeground.sprite = prestige.PrestigeImage;
