@@ -686,7 +686,7 @@ namespace UI
                         // While the warning is active, the timer wraps so the animation loops
                         // every m_animDuration seconds. For example, with a duration of 3, a timer
                         // of 3.1 becomes 0.1.
-                        while (m_animTimer >= m_animDuration)
+                        while (m_animDuration > 0.0f && m_animTimer >= m_animDuration)
                         {
                             m_animTimer -= m_animDuration;
                         }
