@@ -107,13 +107,13 @@ namespace UI
 				GDOsdEliminationTargetController airStrikeController = osdComponent as GDOsdEliminationTargetController;
 				if (airStrikeController != null)
 				{
-					// Set before the NPC and lead-entrant checks, so a rejected air strike
-					// controller still overwrites the cached entrant.
-					m_cachedEntrant = airStrikeController.Object as GDEntrantObject;
-					if (m_cachedEntrant != null && m_cachedEntrant.Persona.IsNPC == false)
+					// The cached entrant is only updated once the NPC and lead-entrant checks pass.
+					GDEntrantObject entrant = airStrikeController.Object as GDEntrantObject;
+					if (entrant != null && entrant.Persona.IsNPC == false)
 					{
-						if (m_leadEntrantOnly == false || m_cachedEntrant == EntrantSystem.Instance().LocalLeadEntrant)
+						if (m_leadEntrantOnly == false || entrant == EntrantSystem.Instance().LocalLeadEntrant)
 						{
+							m_cachedEntrant = entrant;
 							m_airStrikeController = airStrikeController;
 							if (m_initialised == true)
 							{
