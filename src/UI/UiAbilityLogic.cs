@@ -607,7 +607,7 @@ public abstract class UiAbilityLogicWeapon : UiAbilityLogic
     override protected Sprite GetWeaponSprite()
     {
         Sprite weaponSprite = null;
-        if (m_weaponComponent != null)
+        if (m_weaponComponent != null && m_weaponComponent.UiProperties != null)
         {
             weaponSprite = m_weaponComponent.UiProperties.OsdSprite;
         }
