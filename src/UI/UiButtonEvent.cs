@@ -339,7 +339,7 @@ namespace UI
 
             FrontendLobbyGroup group = PersonaManager.Instance().FrontendLobby;
 
-            bool isHighlightedOrActuallyHeld = (m_state == SelectionState.Pressed || m_held);
+            bool isHighlightedOrActuallyHeld = (m_state == SelectionState.Highlighted || m_held);
             // Quick play never group locks. Every other mode locks when the group has more than 4
             // members.
             bool groupLocked = m_lobbyId != Gameplay.ELobbyType.Quick && group.MemberCount > 4;
