@@ -1751,7 +1751,7 @@ namespace UI
             // a restart begins matchmaking again only after the old game group has been shut down
             if (m_restarting)
             {
-                BeginMatchMaking(m_lobbyType, m_playlistType);
+                BeginMatchMaking(m_lobbyType, m_playlistType, m_matchMakingVisibility);
                 m_restarting = false;
             }
         }
