@@ -296,13 +296,17 @@ namespace UI
 					InputProvider provider = GameInputModule.Instance().CheckForPressStart();
 					if (provider != null)
 					{
-						// Unlike the other branches, this has no ownership check; any pad pressing
-						// Start is attached to this persona.
-						persona.AddInputProvider(provider, GameInputModule.eInputType.Multiplayer);
+						// As in the other branches, only a pad no lobby member already owns is
+						// attached to this persona.
+						GameLobbyGroup gameLobby = PersonaManager.Instance().GameLobby;
+						if (gameLobby.GetMemberByInputProvider(provider, GameInputModule.eInputType.Multiplayer) == null)
+						{
+							persona.AddInputProvider(provider, GameInputModule.eInputType.Multiplayer);
 
-						pad.Consume = true;
+							pad.Consume = true;
 
-						RemoveDisconnect();
+							RemoveDisconnect();
+						}
 					}
 				}
 			}
