@@ -1237,9 +1237,10 @@ namespace UI
 
     private void OnErrorCancel()
     {
+      bool isFromStart = m_isFromStart;
       TriggerReset();
 
-      if (m_isFromStart)
+      if (isFromStart)
       {
         MP_PressStart pressStart = (Engine.UI.MenuSystem.Instance().GetCurrentPage() as MP_PressStart);
         if (pressStart != null)
