@@ -565,12 +565,17 @@ namespace UI
 
 						bool looped = false;
 						// Drops whole loops and keeps the remainder. A LoopDuration of zero or
-						// less would never leave this loop.
+						// less counts every frame as one whole loop.
 						while (m_animTimer >= m_animatedComponents.LoopDuration)
 						{
 							// The loop only ends on a whole-loop boundary after the lock time, so
 							// it never cuts mid-cycle.
 							looped = m_stateChangeTimer >= m_animatedComponents.StateLockDuration;
+							if (m_animatedComponents.LoopDuration <= 0.0f)
+							{
+								m_animTimer = 0.0f;
+								break;
+							}
 							m_animTimer -= m_animatedComponents.LoopDuration;
 						}
 
