@@ -239,10 +239,9 @@ namespace VOIP
                             int membersLength = members.Count;
                             for (int i = 0; i < membersLength; ++i)
                             {
-                                Persona memberPersona = personaManager.GetPersonaFromPlatformId(members[i].PlatformId);
                                 // Skips the leader itself and the original sender so nobody gets
                                 // their own voice back.
-                                if (memberPersona != localPersona && memberPersona.PlatformID.Value != senderPlatformId)
+                                if (members[i].PlatformId != localPersona.PlatformID.Value && members[i].PlatformId != senderPlatformId)
                                 {
                                     // Relays the received message as it arrived, with the original
                                     // sender's id kept in its header.
