@@ -144,9 +144,8 @@ public class VehiclePhysicsConfigurationData
 
         VehicleHandlingAsset.self_rightingClass selfrightingParameters = asset.self_righting;
         vehicleConfig.m_AngularDampingTowardsGround = VehiclePhysicsConfigurationData.GetVector3(selfrightingParameters.AngularDampingTowardsGround);
-        // Away-from-ground damping is filled from the towards-ground asset value, so both fields
-        // always hold the same vector after this call.
-        vehicleConfig.m_AngularDampingAwayFromGround = VehiclePhysicsConfigurationData.GetVector3(selfrightingParameters.AngularDampingTowardsGround);
+        // Away-from-ground damping is filled from its own asset value.
+        vehicleConfig.m_AngularDampingAwayFromGround = VehiclePhysicsConfigurationData.GetVector3(selfrightingParameters.AngularDampingAwayFromGround);
         vehicleConfig.m_PitchClampMaxAngle = VehiclePhysicsConfigurationData.GetFloat(selfrightingParameters.PitchClampMaxAngle);
         vehicleConfig.m_RollClampMaxAngle = VehiclePhysicsConfigurationData.GetFloat(selfrightingParameters.RollClampMaxAngle);
         vehicleConfig.m_InAirAlignmentStrength = VehiclePhysicsConfigurationData.GetVector3(selfrightingParameters.InAirAlignmentStrength);
