@@ -141,7 +141,7 @@ public class VehicleSimulationContext
 				else
 				{
 					m_controlInput.m_throttle = 0f;
-					m_controlInput.m_brake = num2 * num3;
+					m_controlInput.m_brake = num2 * (0f - num3);
 				}
 			}
 		}
