@@ -65,6 +65,8 @@ public class VehicleSimulationState
 		this.setUpWheelBase();
 		// Clears m_timeInDrivingState too; the comparison below keeps the elapsed time only while
 		// the state stays the same.
+		VehicleEnum.VehicleDrivingState previousDrivingState = this.m_vehicleDrivingState;
+		float previousTimeInDrivingState = this.m_timeInDrivingState;
 		this.resetGroundState();
 		this.m_numDrivingWheels = 0;
 		if (this.getVehicleConfig().m_FrontWheelDrive)
@@ -111,14 +113,13 @@ public class VehicleSimulationState
 			this.m_bodyState.SetRelativeToMovingPlatform(movingPlatform);
 		}
 		this.determineSourceGroundState(accumulatedNormal);
-		VehicleEnum.VehicleDrivingState previousDrivingState = this.m_vehicleDrivingState;
 		this.determineSourceVehicleState(context);
 		if (previousDrivingState != this.m_vehicleDrivingState)
 		{
 			this.m_timeInDrivingState = 0f;
 			return;
 		}
-		this.m_timeInDrivingState += timeSinceLastFrame;
+		this.m_timeInDrivingState = previousTimeInDrivingState + timeSinceLastFrame;
 	}
 
 	private void setUpWheelBase()
