@@ -467,7 +467,7 @@ public class VehicleSimulator
         }
         
         // gravity
-        Vector3 gravityForce = new Vector3( 0.0f, TIMESTEP * (-getVehicleConfig().m_ExtraGravity + 90.19f), 0.0f );
+        Vector3 gravityForce = new Vector3( 0.0f, TIMESTEP * (-getVehicleConfig().m_ExtraGravity), 0.0f );
         m_subStepAccumulators.accumulateSubStepDeltaV( ref gravityForce, ref ZERO );
 
         uint countNumWheelsWithBumpStopActive = 0;

@@ -414,8 +414,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The buggy's handling, for racing and battle: four driven wheels on springs that hold it
-        /// a little over the ground, an engine, and the simulator's gravity (its extra gravity of
-        /// 100 pulls at 9.81).
+        /// a little over the ground, an engine, and the simulator's gravity (the engine stand-in
+        /// applies no gravity to bodies, so an extra gravity of 9.81 pulls at the earth's).
         /// </summary>
         private static VehicleHandlingAsset Handling()
         {
@@ -423,7 +423,7 @@ namespace Game.Tests
             FillDesignValues(handling);
             foreach (VehicleHandlingAsset.handlingClass group in new[] { handling.raceHandling, handling.battleHandling })
             {
-                Tune(group, "FrontWheelDrive", true, "RearWheelDrive", true, "ExtraGravity", 100f);
+                Tune(group, "FrontWheelDrive", true, "RearWheelDrive", true, "ExtraGravity", 9.81f);
             }
             foreach (VehicleHandlingAsset.gripClass grip in new[] { handling.raceGrip, handling.battleGrip })
             {
