@@ -604,5 +604,42 @@ namespace Game.Tests
             Assert.Equal("N/A", indicator.m_soloKillsText.text);
             Assert.Empty(m_errors);
         }
+
+        [Fact]
+        public void TheHudsAbilityIndicatorShowsNoIconForAWeaponTheVehicleGivesNoUiProperties()
+        {
+            // A secondary weapon, used with the pad's Y, whose slot in the vehicle's properties
+            // holds no UI properties.
+            GDConditionPadButton trigger = ScriptableObject.CreateInstance<GDConditionPadButton>();
+            SetSerializedField(trigger, "m_button", CommonGamePad.CommonButtons.BUTTON_Y);
+            GDWeapon weapon = TestGame.Asset<GDWeapon>("Boost");
+            SetSerializedField(weapon, "m_activationInput", trigger);
+            SetSerializedField(weapon, "m_cooldown", ScriptableObject.CreateInstance<GDCooldownStandard>());
+            GDVehicle.GDWeaponEntryArray weapons = new GDVehicle.GDWeaponEntryArray(1);
+            weapons[0] = new GDWeaponEntry();
+            SetSerializedField(weapons[0], "m_weapon", weapon);
+            SetSerializedField(weapons[0], "m_weaponType", GDWeaponType.Secondary);
+            SetSerializedField(m_level.VehicleDesign, "m_weapons", weapons);
+            // The HUD's abilities of the first local player, with the weapon's indicator.
+            UI.UiAbilityIndicator indicator = null;
+            m_level.WithInGamePage<UI.MP_Game>(typeof(Engine.UI.MenuSystem), "MP_Game", 0)
+                .WithInGamePage<UI.OP_HUD>(typeof(Engine.UI.OverlaySystem), "OP_HUD", 0, page =>
+                {
+                    UI.GameModeIndicatorRace raceIndicator = TestLevel.Child<UI.GameModeIndicatorRace>(page, "RaceIndicator");
+                    UI.UiAbilityGroupLocal abilities = TestLevel.Wired<UI.UiAbilityGroupLocal>(raceIndicator, "Player1Abilities");
+                    indicator = TestLevel.Wired<UI.UiAbilityIndicator>(abilities, "Secondary");
+                    SetSerializedField(indicator, "m_weaponType", GDWeaponType.Secondary);
+                    ((UI.UiAbilityGroup.UiEntrantAbilities)typeof(UI.UiAbilityGroup).GetField("m_abilityIndicators", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(abilities))[(int)GDWeaponType.Secondary] = indicator;
+                    SetSerializedField(raceIndicator, "m_multiplayerAbilityGroups", new UI.UiAbilityGroupLocal[] { abilities, null, null, null });
+                    page.m_gameModeIndicators[(int)EGameMode.Race] = raceIndicator;
+                });
+            StartLocalGame(EGameMode.Race, false, 2);
+            RunUntilLevelFlowIn(ELevelFlowState.Playing);
+            RunUntil(() => Engine.UI.OverlaySystem.Instance().IsPageOpen(UI.OP_HUD.c_pageId));
+            EngineLoop.RunFrame();
+
+            Assert.False(indicator.AbilityIcon.gameObject.activeSelf);
+            Assert.Empty(m_errors);
+        }
     }
 }
