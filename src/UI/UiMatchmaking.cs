@@ -1996,7 +1996,7 @@ namespace UI
         private void OnErrorRetry()
         {
             LevelLoadingContext loadingContext = LevelLoadingContext.Instance();
-            BeginMatchMaking(loadingContext.LobbyType, loadingContext.PlayListType);
+            BeginMatchMaking(loadingContext.LobbyType, loadingContext.PlayListType, m_matchMakingVisibility);
         }
         #endregion
 
