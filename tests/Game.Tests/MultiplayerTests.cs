@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml.Linq;
 using Engine.Achievements;
 using Engine.DataAccessSystem;
 using Engine.UI;
@@ -122,19 +123,28 @@ namespace Game.Tests
         /// A new run of the player from the start, past the store check by the test's own call,
         /// with the ui scene and the game assets (and their achievements), up to the press start
         /// page: the store client running (the test's own call), its account logged on and the
-        /// online server on this machine confirming ownership when online. The debug main menu
-        /// and the network page host a race on A, as their scenes wire them.
+        /// online server on this machine confirming ownership, and handing out the configuration
+        /// parts given, when online. The debug main menu and the network page host a race on A,
+        /// and the play page searches for a private race on A, as their scenes wire them.
         /// </summary>
-        private void Boot(bool online)
+        private void Boot(bool online, params XElement[] configuration)
         {
             SteamAPI.StandInClient(true, online);
             m_game = new TestGame().WithAssets(m_tutorial, m_vehicles).WithStartPages().WithHomePage()
                 .WithMenuPage<MP_MainMenu>("MP_MainMenu", page => TestGame.Map(page, page.m_pageInputActionMappings, "A", TestGame.ScriptFunction(page.OnNetworkRacePressed)))
-                .WithMenuPage<MP_NetworkSelect>("MP_NetworkSelect", page => TestGame.Map(page, page.m_pageInputActionMappings, "A", TestGame.ScriptFunction(page.HostGame)));
+                .WithMenuPage<MP_NetworkSelect>("MP_NetworkSelect", page => TestGame.Map(page, page.m_pageInputActionMappings, "A", TestGame.ScriptFunction(page.HostGame)))
+                .WithMenuPage<MP_Play>("MP_Play", page =>
+                {
+                    page.m_buttonQuickPlay = TestLevel.Wired<UiButtonEvent>(page, "QuickPlay");
+                    page.m_buttonRankedPlay = TestLevel.Wired<UiButtonEvent>(page, "RankedPlay");
+                    page.m_buttonSpecialEvent = TestLevel.Wired<UiButtonEvent>(page, "SpecialEvent");
+                    page.m_buttonSkirmish = TestLevel.Wired<UiButtonEvent>(page, "Skirmish");
+                    TestGame.Map(page, page.m_pageInputActionMappings, "A", TestGame.ScriptFunction(page.OnPrivateRace));
+                });
             if (online)
             {
                 m_server = new OnlineServiceServer();
-                m_game.WithOnlineServer(m_server);
+                m_game.WithOnlineServer(m_server, configuration);
             }
             m_game.Start(() => MenuSystem.Instance() != null && MenuSystem.Instance().GetCurrentPageId() == MP_PressStart.c_pageId && EngineUiModule.Instance().IsUIFadeFullyOff());
         }
@@ -142,9 +152,9 @@ namespace Game.Tests
         /// <summary>
         /// The player who pressed start, at the home page: signed in online, or gone on offline.
         /// </summary>
-        private Persona PressStart(bool online = false)
+        private Persona PressStart(bool online = false, params XElement[] configuration)
         {
-            Boot(online);
+            Boot(online, configuration);
             if (online)
             {
                 TestGame.Press(KeyCode.Return);
@@ -387,6 +397,24 @@ namespace Game.Tests
             RemotePeer peer = new RemotePeer();
             peer.Join(c_remotePlatformId, game.Host);
             Assert.NotNull(PersonaManager.Instance().GetPersonaFromPlatformId(c_remotePlatformId));
+        }
+
+        [Fact]
+        public void APrivateSearchRetriedAfterItFailedStaysPrivate()
+        {
+            // The login's configuration plays quick races; then the online server goes down.
+            PressStart(true, new XElement("Playlists", new XElement("Playlists", new XElement("Playlist", new XElement("Type", "quick"), new XElement("SubType", "race")))));
+            m_server.Dispose();
+
+            // The private race's search fails at its request; Retry (A) searches again.
+            MenuSystem.Instance().Forward(MP_Play.c_pageId);
+            RunUntil(() => MenuSystem.Instance().GetCurrentPage().State == UiPage.EState.eState_On);
+            TestGame.Press(KeyCode.Return);
+            RunUntil(() => PopupSystem.Instance().IsPopupOpen() && PopupSystem.Instance().Get().State == UiPage.EState.eState_On);
+            Assert.Equal(Engine.EErrorId.FailedToFindGroup, PopupSystem.Instance().Get().Data.ErrorId);
+            TestGame.Press(KeyCode.Return);
+
+            Assert.Equal(UiMatchmaking.MatchMakingVisibility.ePrivate, UiMatchmaking.Instance().Visibility);
         }
 
         [Fact]
