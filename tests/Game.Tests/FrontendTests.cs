@@ -49,7 +49,9 @@ namespace Game.Tests
                     FieldInfo arrayField = fieldType.GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic);
                     if (set && arrayField != null && typeof(Component).IsAssignableFrom(arrayField.FieldType.GetElementType()))
                     {
-                        // An array of widgets, each its own child.
+                        // An array of widgets, each its own child (none where the scene holds none).
+                        if (field.GetValue(owner) == null)
+                            field.SetValue(owner, Activator.CreateInstance(fieldType, 0));
                         Array elements = (Array)arrayField.GetValue(field.GetValue(owner));
                         for (int i = 0; i < elements.Length; ++i)
                         {
@@ -334,6 +336,57 @@ namespace Game.Tests
             }
         }
     
+        /// <summary>A value of a mutator's setting, as its asset holds it.</summary>
+        private static SettingsValuesElement SettingValue(int id, float value, string displayLocTag)
+        {
+            SettingsValuesElement element = new SettingsValuesElement();
+            SetSerializedField(element, "m_id", id);
+            SetSerializedField(element, "m_value", value);
+            SetSerializedField(element, "m_displayLocTag", displayLocTag);
+            return element;
+        }
+
+        [Fact]
+        public void LocalPlay_TheMutatorValueShownIsTheOneStoredWhenTheAssetHoldsTheValuesOutOfIdOrder()
+        {
+            // The race's experience scaler, its asset holding the double before the single.
+            GlobalMutatorSettingsProperties global = TestGame.Asset<GlobalMutatorSettingsProperties>("GlobalMutators");
+            MutatorSettingsElement xp = global.GlobalMutators[(int)GlobalMutatorSettingsProperties.EGlobalMutatorSettings.XpScaler];
+            SetSerializedField(xp, "m_visibleInSkirmishRace", true);
+            SetSerializedField(xp, "m_settingNameLocTag", "lng_mutator_xp");
+            SettingsValuesElementArray values = new SettingsValuesElementArray(2);
+            values[0] = SettingValue(1, 2.0f, "lng_x2");
+            values[1] = SettingValue(0, 1.0f, "lng_x1");
+            SetSerializedField(xp, "m_settingValues", values);
+            UiToggleSettings toggle = null;
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(global, TestGame.Asset<EliminationMutatorSettingsProperties>("EliminationMutators"), TestGame.Asset<RaceMutatorSettingsProperties>("RaceMutators"),
+                        ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>())
+                    .WithMenuPage("MP_Local_Play_Select_Mutators", Scene<MP_Local_Play_Select_Mutators>(page =>
+                    {
+                        page.m_uiToggleArray = new UiToggleSettingsArray(1);
+                        page.m_uiToggleArray[0] = toggle = Child<UiToggleSettings>(page, "Toggle0");
+                        toggle.m_leftButton = Child<UnityEngine.UI.Image>(toggle, "Left");
+                        toggle.m_rightButton = Child<UnityEngine.UI.Image>(toggle, "Right");
+                        page.m_firstUISelectableForNavInput = toggle;
+                    }))
+                    .Start();
+                PressStart();
+
+                // The player steps the scaler from the single to the double, and leaves the page.
+                Open<MP_Local_Play_Select_Mutators>(MP_Local_Play_Select_Mutators.c_pageId);
+                Assert.Equal("lng_x1", ((UiToggleDataInt)toggle.CurrentObject).m_name);
+                TestGame.Press(KeyCode.RightArrow);
+                Assert.Equal("lng_x2", ((UiToggleDataInt)toggle.CurrentObject).m_name);
+                MenuSystem.Instance().Back();
+                RunUntil(() => IsOpen(MP_Home.c_pageId));
+
+                Assert.Equal(2.0f, LevelLoadingContext.Instance().GetMutator(Gameplay.Mutator.MutatorType.XpModifier));
+                Assert.Empty(game.Errors);
+            }
+        }
+
         [Fact]
         public void PlayerProfile_ShowsTheLeadsLevelAndItsProgressAndTheEliteBadgeOfTheHighestDivisionReached()
         {
