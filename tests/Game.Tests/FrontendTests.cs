@@ -10,6 +10,7 @@ using Progression;
 using UI;
 using UnityEngine;
 using UnityEngine.Events;
+using XInputDotNetPure;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -28,6 +29,8 @@ namespace Game.Tests
         {
             m_profileFolder.Dispose();
             Steamworks.SteamAPI.StandInClient(false, false);
+            foreach (PlayerIndex pad in Enum.GetValues(typeof(PlayerIndex)))
+                GamePad.StandInPad(pad, false);
         }
 
         /// <summary>
@@ -383,6 +386,33 @@ namespace Game.Tests
                 RunUntil(() => IsOpen(MP_Home.c_pageId));
 
                 Assert.Equal(2.0f, LevelLoadingContext.Instance().GetMutator(Gameplay.Mutator.MutatorType.XpModifier));
+                Assert.Empty(game.Errors);
+            }
+        }
+
+        [Fact]
+        public void LocalPlay_AFifthPlayerSignsInAndBacksOutBesideTheFourThatThePageShows()
+        {
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithMenuPage("MP_Local_Play_Sign_In", Scene<MP_Local_Play_Sign_In>()).Start();
+                PressStart();
+                GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
+
+                // Four pads connected; the lead's keyboard signs in, then each pad presses start,
+                // and the last backs out.
+                Open<MP_Local_Play_Sign_In>(MP_Local_Play_Sign_In.c_pageId);
+                PlayerIndex[] pads = (PlayerIndex[])Enum.GetValues(typeof(PlayerIndex));
+                foreach (PlayerIndex pad in pads)
+                    GamePad.StandInPad(pad, true);
+                TestGame.Press(KeyCode.Return);
+                foreach (PlayerIndex pad in pads)
+                    GameplayTests.PressPad(pad, "Start");
+                Assert.Equal(5, lobby.MemberCount);
+                Assert.Equal(4, lobby.GetMemberByArrayIndex(4).LobbyIndex);
+                GameplayTests.PressPad(PlayerIndex.Four, "B");
+
+                Assert.Equal(4, lobby.MemberCount);
                 Assert.Empty(game.Errors);
             }
         }

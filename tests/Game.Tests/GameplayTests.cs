@@ -78,7 +78,7 @@ namespace Game.Tests
         /// The pad in this slot (connected, the test's own call) presses a button for a frame and
         /// lets it go the next.
         /// </summary>
-        private static void PressPad(PlayerIndex pad, string button)
+        internal static void PressPad(PlayerIndex pad, string button)
         {
             GamePad.StandInPad(pad, true, button);
             EngineLoop.RunFrame();
