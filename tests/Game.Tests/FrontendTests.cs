@@ -914,6 +914,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PlayOnline_TheEventTileShowsItsPlayPromptWhileTheFocusIsOnIt()
+        {
+            using (OnlineServer.OnlineServiceServer server = new OnlineServer.OnlineServiceServer())
+            using (TestGame game = WithTitleScreen(new TestGame(), true))
+            {
+                // The login's configuration holds an event on now. On the play page, the quick
+                // tile first, the event one to its right.
+                game.WithOnlineServer(server, new XElement("CurrentEvent", new XElement("CurrentEvent", new XElement("EventID", 1))))
+                    .WithMenuPage("MP_Play", PlayPage(page => page.m_buttonSpecialEvent.transform.localPosition = new Vector3(300.0f, 0.0f, 0.0f)))
+                    .Start();
+                SignIn();
+                // The lead's saved progression: the tutorial played.
+                PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerProgression>().TutorialComplete = true;
+
+                // Play, then the focus moves from the quick tile to the event one.
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Play.c_pageId));
+                MP_Play play = (MP_Play)MenuSystem.Instance().GetCurrentPage();
+                Assert.False(play.m_buttonSpecialEvent.m_promptPlay.activeSelf);
+                TestGame.Press(KeyCode.RightArrow);
+
+                Assert.Same(play.m_buttonSpecialEvent, play.CurrentSelectable);
+                Assert.True(play.m_buttonSpecialEvent.m_promptPlay.activeSelf);
+                Assert.False(play.m_buttonSpecialEvent.m_promptLocked.activeSelf);
+                Assert.Empty(game.Errors);
+            }
+        }
+
+        [Fact]
         public void PlayOnline_ALonePlayersQuickRaceIsHostedWithAIAndItsLevelLoads()
         {
             using (TestLevel level = new TestLevel())
