@@ -158,9 +158,7 @@ namespace UI
                     if (m_levelFlowRace != null)
                     {
                         UiAudioEventCache uiCache = GameAssetSystem.GetAsset<UiAudioEventCache>();
-                        // m_gameModeProperties is dereferenced here before the null check on the
-                        // next block, so this line assumes the current mode always has properties.
-                        if (uiCache != null && m_gameModeProperties.TimeRemainingParameter.Length > 0)
+                        if (uiCache != null && m_gameModeProperties != null && m_gameModeProperties.TimeRemainingParameter.Length > 0)
                         {
                             m_timeRemainingParameter = uiCache.GetSoundParameter(m_gameModeProperties.TimeRemainingParameter);
                         }
