@@ -191,7 +191,7 @@ namespace GameDesign
             if (boostPad.UseGravity)
             {
                 float extraGravity = -vehiclePhysics.VehicleSimulator.getVehicleConfig().m_ExtraGravity;
-                m_vehicleGravity = new Vector3(0.0f, extraGravity + 90.19f, 0.0f) + UnityEngine.Physics.gravity;
+                m_vehicleGravity = new Vector3(0.0f, extraGravity, 0.0f) + UnityEngine.Physics.gravity;
             }
             else
             {
