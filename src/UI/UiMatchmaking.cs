@@ -1751,7 +1751,7 @@ namespace UI
             // a restart begins matchmaking again only after the old game group has been shut down
             if (m_restarting)
             {
-                BeginMatchMaking(m_lobbyType, m_playlistType);
+                BeginMatchMaking(m_lobbyType, m_playlistType, m_matchMakingVisibility);
                 m_restarting = false;
             }
         }
@@ -1996,7 +1996,7 @@ namespace UI
         private void OnErrorRetry()
         {
             LevelLoadingContext loadingContext = LevelLoadingContext.Instance();
-            BeginMatchMaking(loadingContext.LobbyType, loadingContext.PlayListType);
+            BeginMatchMaking(loadingContext.LobbyType, loadingContext.PlayListType, m_matchMakingVisibility);
         }
         #endregion
 

@@ -10,6 +10,7 @@ using Progression;
 using UI;
 using UnityEngine;
 using UnityEngine.Events;
+using XInputDotNetPure;
 using Xunit;
 using static Game.Tests.TestSupport;
 
@@ -28,6 +29,8 @@ namespace Game.Tests
         {
             m_profileFolder.Dispose();
             Steamworks.SteamAPI.StandInClient(false, false);
+            foreach (PlayerIndex pad in Enum.GetValues(typeof(PlayerIndex)))
+                GamePad.StandInPad(pad, false);
         }
 
         /// <summary>
@@ -49,7 +52,9 @@ namespace Game.Tests
                     FieldInfo arrayField = fieldType.GetField("m_array", BindingFlags.Instance | BindingFlags.NonPublic);
                     if (set && arrayField != null && typeof(Component).IsAssignableFrom(arrayField.FieldType.GetElementType()))
                     {
-                        // An array of widgets, each its own child.
+                        // An array of widgets, each its own child (none where the scene holds none).
+                        if (field.GetValue(owner) == null)
+                            field.SetValue(owner, Activator.CreateInstance(fieldType, 0));
                         Array elements = (Array)arrayField.GetValue(field.GetValue(owner));
                         for (int i = 0; i < elements.Length; ++i)
                         {
@@ -334,6 +339,84 @@ namespace Game.Tests
             }
         }
     
+        /// <summary>A value of a mutator's setting, as its asset holds it.</summary>
+        private static SettingsValuesElement SettingValue(int id, float value, string displayLocTag)
+        {
+            SettingsValuesElement element = new SettingsValuesElement();
+            SetSerializedField(element, "m_id", id);
+            SetSerializedField(element, "m_value", value);
+            SetSerializedField(element, "m_displayLocTag", displayLocTag);
+            return element;
+        }
+
+        [Fact]
+        public void LocalPlay_TheMutatorValueShownIsTheOneStoredWhenTheAssetHoldsTheValuesOutOfIdOrder()
+        {
+            // The race's experience scaler, its asset holding the double before the single.
+            GlobalMutatorSettingsProperties global = TestGame.Asset<GlobalMutatorSettingsProperties>("GlobalMutators");
+            MutatorSettingsElement xp = global.GlobalMutators[(int)GlobalMutatorSettingsProperties.EGlobalMutatorSettings.XpScaler];
+            SetSerializedField(xp, "m_visibleInSkirmishRace", true);
+            SetSerializedField(xp, "m_settingNameLocTag", "lng_mutator_xp");
+            SettingsValuesElementArray values = new SettingsValuesElementArray(2);
+            values[0] = SettingValue(1, 2.0f, "lng_x2");
+            values[1] = SettingValue(0, 1.0f, "lng_x1");
+            SetSerializedField(xp, "m_settingValues", values);
+            UiToggleSettings toggle = null;
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithAssets(global, TestGame.Asset<EliminationMutatorSettingsProperties>("EliminationMutators"), TestGame.Asset<RaceMutatorSettingsProperties>("RaceMutators"),
+                        ScriptableObject.CreateInstance<Gameplay.Mutator.MutatorProperties>())
+                    .WithMenuPage("MP_Local_Play_Select_Mutators", Scene<MP_Local_Play_Select_Mutators>(page =>
+                    {
+                        page.m_uiToggleArray = new UiToggleSettingsArray(1);
+                        page.m_uiToggleArray[0] = toggle = Child<UiToggleSettings>(page, "Toggle0");
+                        toggle.m_leftButton = Child<UnityEngine.UI.Image>(toggle, "Left");
+                        toggle.m_rightButton = Child<UnityEngine.UI.Image>(toggle, "Right");
+                        page.m_firstUISelectableForNavInput = toggle;
+                    }))
+                    .Start();
+                PressStart();
+
+                // The player steps the scaler from the single to the double, and leaves the page.
+                Open<MP_Local_Play_Select_Mutators>(MP_Local_Play_Select_Mutators.c_pageId);
+                Assert.Equal("lng_x1", ((UiToggleDataInt)toggle.CurrentObject).m_name);
+                TestGame.Press(KeyCode.RightArrow);
+                Assert.Equal("lng_x2", ((UiToggleDataInt)toggle.CurrentObject).m_name);
+                MenuSystem.Instance().Back();
+                RunUntil(() => IsOpen(MP_Home.c_pageId));
+
+                Assert.Equal(2.0f, LevelLoadingContext.Instance().GetMutator(Gameplay.Mutator.MutatorType.XpModifier));
+                Assert.Empty(game.Errors);
+            }
+        }
+
+        [Fact]
+        public void LocalPlay_AFifthPlayerSignsInAndBacksOutBesideTheFourThatThePageShows()
+        {
+            using (TestGame game = WithTitleScreen(new TestGame()))
+            {
+                game.WithMenuPage("MP_Local_Play_Sign_In", Scene<MP_Local_Play_Sign_In>()).Start();
+                PressStart();
+                GameLobbyGroup lobby = PersonaManager.Instance().GameLobby;
+
+                // Four pads connected; the lead's keyboard signs in, then each pad presses start,
+                // and the last backs out.
+                Open<MP_Local_Play_Sign_In>(MP_Local_Play_Sign_In.c_pageId);
+                PlayerIndex[] pads = (PlayerIndex[])Enum.GetValues(typeof(PlayerIndex));
+                foreach (PlayerIndex pad in pads)
+                    GamePad.StandInPad(pad, true);
+                TestGame.Press(KeyCode.Return);
+                foreach (PlayerIndex pad in pads)
+                    GameplayTests.PressPad(pad, "Start");
+                Assert.Equal(5, lobby.MemberCount);
+                Assert.Equal(4, lobby.GetMemberByArrayIndex(4).LobbyIndex);
+                GameplayTests.PressPad(PlayerIndex.Four, "B");
+
+                Assert.Equal(4, lobby.MemberCount);
+                Assert.Empty(game.Errors);
+            }
+        }
+
         [Fact]
         public void PlayerProfile_ShowsTheLeadsLevelAndItsProgressAndTheEliteBadgeOfTheHighestDivisionReached()
         {
@@ -827,6 +910,35 @@ namespace Game.Tests
                     Assert.Equal(season ? "ranked" : "quick", LevelLoadingContext.Instance().CurrentPlaylist.Type);
                     Assert.Empty(game.Errors);
                 }
+            }
+        }
+
+        [Fact]
+        public void PlayOnline_TheEventTileShowsItsPlayPromptWhileTheFocusIsOnIt()
+        {
+            using (OnlineServer.OnlineServiceServer server = new OnlineServer.OnlineServiceServer())
+            using (TestGame game = WithTitleScreen(new TestGame(), true))
+            {
+                // The login's configuration holds an event on now. On the play page, the quick
+                // tile first, the event one to its right.
+                game.WithOnlineServer(server, new XElement("CurrentEvent", new XElement("CurrentEvent", new XElement("EventID", 1))))
+                    .WithMenuPage("MP_Play", PlayPage(page => page.m_buttonSpecialEvent.transform.localPosition = new Vector3(300.0f, 0.0f, 0.0f)))
+                    .Start();
+                SignIn();
+                // The lead's saved progression: the tutorial played.
+                PersonaManager.Instance().LocalLeadPersona.GetDAO<DAOPlayerProgression>().TutorialComplete = true;
+
+                // Play, then the focus moves from the quick tile to the event one.
+                TestGame.Press(KeyCode.Return);
+                RunUntil(() => IsOpen(MP_Play.c_pageId));
+                MP_Play play = (MP_Play)MenuSystem.Instance().GetCurrentPage();
+                Assert.False(play.m_buttonSpecialEvent.m_promptPlay.activeSelf);
+                TestGame.Press(KeyCode.RightArrow);
+
+                Assert.Same(play.m_buttonSpecialEvent, play.CurrentSelectable);
+                Assert.True(play.m_buttonSpecialEvent.m_promptPlay.activeSelf);
+                Assert.False(play.m_buttonSpecialEvent.m_promptLocked.activeSelf);
+                Assert.Empty(game.Errors);
             }
         }
 
