@@ -53,6 +53,7 @@ namespace Game.Tests
             using (TestLevel level = new TestLevel())
             {
                 SetSerializedField(level.Game.Get<GameModeSpecificProperties>().RaceProperties, "m_defaultLapCount", 1);
+                TableOfPlayersResultsSolo race = null;
                 level.WithInGamePage<MP_Finish>(typeof(MenuSystem), "MP_Finish", 0)
                     .WithInGamePage<MP_Victory>(typeof(MenuSystem), "MP_Victory", 0, page => page.m_minDisplayTime = 1)
                     .WithInGamePage<MP_Results>(typeof(MenuSystem), "MP_Results", 4, page =>
@@ -60,6 +61,9 @@ namespace Game.Tests
                         // The page's quit, on the pad's B.
                         page.m_hasInputEvents = true;
                         TestGame.Map(page, page.m_pageInputActionMappings, "B", TestGame.ScriptFunction(page.OnQuit));
+                        // The race table's last row is without its optional level widget.
+                        race = (TableOfPlayersResultsSolo)typeof(ResultsTableHelper).GetField("m_TableResultsRace", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page.m_resultsTableHelper);
+                        race.PlayerLevels[3] = null;
                     })
                     .Launch(EGameMode.Race, false, 4);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
@@ -96,50 +100,14 @@ namespace Game.Tests
                 TableOfPlayersResultsSolo table = (TableOfPlayersResultsSolo)typeof(ResultsTableHelper).GetField("m_TableResultsLocal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                     .GetValue(((MP_Results)MenuSystem.Instance().GetCurrentPage()).m_resultsTableHelper);
                 Assert.Equal(order.Select(e => e.Persona.PlatformID), table.PlayerInfos.Array.Select(info => info.GetPlatformID()));
+                // A local game shows no divisions.
+                Assert.All(race.PlayerDivisions.Array, division => Assert.False(division.gameObject.activeSelf));
 
                 // The player quits the results with the keyboard's escape (the pad's B), once they
                 // have faded in.
                 RunUntil(() => EngineUiModule.Instance().IsUIFadeFullyOff());
                 TestGame.Press(KeyCode.Escape);
                 RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend);
-                Assert.Empty(level.Game.Errors);
-            }
-        }
-
-        [Fact]
-        public void TheResultsOfALocalRaceHideTheDivisionsOfATableWhoseRowHasNoLevelWidget()
-        {
-            using (TestLevel level = new TestLevel())
-            {
-                SetSerializedField(level.Game.Get<GameModeSpecificProperties>().RaceProperties, "m_defaultLapCount", 1);
-                TableOfPlayersResultsSolo race = null;
-                level.WithInGamePage<MP_Finish>(typeof(MenuSystem), "MP_Finish", 0)
-                    .WithInGamePage<MP_Victory>(typeof(MenuSystem), "MP_Victory", 0, page => page.m_minDisplayTime = 1)
-                    .WithInGamePage<MP_Results>(typeof(MenuSystem), "MP_Results", 4, page =>
-                    {
-                        // The race table's last row is without its optional level widget.
-                        race = (TableOfPlayersResultsSolo)typeof(ResultsTableHelper).GetField("m_TableResultsRace", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page.m_resultsTableHelper);
-                        race.PlayerLevels[3] = null;
-                    })
-                    .Launch(EGameMode.Race, false, 4);
-                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
-                GDEntrantObject[] field = Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i)).ToArray();
-                float[] distance = field.Select(e => e.Vehicle.transform.position.x - TestLevel.c_trackCentre.x).ToArray();
-
-                // All drive the lap, each at its own speed, to the finish and on to the results.
-                RunUntil(() =>
-                {
-                    for (int i = 0; i < 4; ++i)
-                    {
-                        distance[i] += (80f + 20f * i) * Time.deltaTime;
-                        TestLevel.PlaceOnTrack(field[i].Vehicle, distance[i]);
-                    }
-                    return MenuSystem.Instance().GetCurrentPageId() == MP_Finish.c_pageId;
-                });
-                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Results.c_pageId);
-
-                // A local game shows no divisions.
-                Assert.All(race.PlayerDivisions.Array, division => Assert.False(division.gameObject.activeSelf));
                 Assert.Empty(level.Game.Errors);
             }
         }
