@@ -2,23 +2,6 @@ using UnityEngine;
 
 namespace GameDesign
 {
-    public enum ActiveObjectNotification
-    {
-        BombSpawned,
-        BombTaken,
-        BombDropped,
-        BombScored,
-
-        FlagScored,
-        FlagTaken,
-        FlagDropped,
-        FlagReturned,
-
-        TerritoryActivating,
-        TerritoryActive,
-        TerritoryTimeRemaining
-    }
-
     /// <summary>
     /// Hits on GDObjects and hits on plain colliders come as separate start, tick and stop
     /// callbacks; only target callbacks report a critical hit.

@@ -1,0 +1,19 @@
+namespace GameDesign
+{
+    public enum ActiveObjectNotification
+    {
+        BombSpawned,
+        BombTaken,
+        BombDropped,
+        BombScored,
+
+        FlagScored,
+        FlagTaken,
+        FlagDropped,
+        FlagReturned,
+
+        TerritoryActivating,
+        TerritoryActive,
+        TerritoryTimeRemaining
+    }
+}
