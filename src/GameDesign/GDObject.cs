@@ -2986,8 +2986,7 @@ namespace GameDesign
                 // purpose.
                 if( context.CurrentAggressor != null )
                 {
-                    // The cast assumes the aggressor stored in the context is always a GDObject.
-                    GDObject aggressor = (GDObject)context.CurrentAggressor;
+                    GDObject aggressor = context.CurrentAggressor;
                     GDContext aggressorContext = aggressor.Context;
 
                     aggressorContext.CurrentTarget = this;
@@ -2999,7 +2998,7 @@ namespace GameDesign
                     // the direct aggressor goes through NotifyKilledObject and its kill event.
                     if( context.ProxiedAggressor != null )
                     {
-                        GDObject proxiedAggressor = (GDObject)context.ProxiedAggressor;
+                        GDObject proxiedAggressor = context.ProxiedAggressor;
                         GDContext proxiedContext = proxiedAggressor.Context;
 
                         proxiedContext.CurrentTarget = this;
