@@ -283,7 +283,7 @@ namespace GameDesign
         /// </summary>
         private void OnReceiveComponentMessage(NetworkUtils.Reader reader)
         {
-            int componentID = (int)reader.ReadInt32();
+            int componentID = reader.ReadInt32();
             uint messageType = reader.ReadPackedUInt32();
 
             // Does a linear search by UniqueID. If no component matches, the message is silently
