@@ -86,7 +86,7 @@ namespace GameDesign
 
 			if (m_emotesComponent.ZoneState.HasValue)
 			{
-				PlayerInputEmotesZone zone												= (PlayerInputEmotesZone)m_emotesComponent.ZoneState.Value;
+				PlayerInputEmotesZone zone												= m_emotesComponent.ZoneState.Value;
 
 				GDEmoteGroup emotesAsset												= m_emotesComponent.EmotesAsset;
 				if (emotesAsset															!= null)
@@ -105,7 +105,7 @@ namespace GameDesign
 
 			if (m_emotesComponent.ZoneState.HasValue)
 			{
-				PlayerInputEmotesZone zone												= (PlayerInputEmotesZone)m_emotesComponent.ZoneState.Value;
+				PlayerInputEmotesZone zone												= m_emotesComponent.ZoneState.Value;
 
 				GDEmoteGroup emotesAsset												= m_emotesComponent.EmotesAsset;
 				// Unlike GetZoneLoctag, this has no null check on EmotesAsset, so the asset must
