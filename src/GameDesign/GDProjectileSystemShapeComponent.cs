@@ -101,7 +101,7 @@ public class GDProjectileSystemShapeComponent : GDProjectileSystemComponent
 	{
 		// The timer keeps counting down below zero after a reload ends, so it is clamped for
 		// display.
-		return (float)System.Math.Max(m_reloadTimer, 0.0f);
+		return System.Math.Max(m_reloadTimer, 0.0f);
 	}
 
 	public float GetDurationBetweenShots()
