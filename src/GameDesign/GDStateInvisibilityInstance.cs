@@ -35,7 +35,7 @@ namespace GameDesign
             base.OnActivate(ref context);
 
             // Transparency must be enabled before UpdateTransparency sets its value.
-            m_owner.Modifications.EnableModification(GDModification.Transparency, m_state as IGDModificationActor);
+            m_owner.Modifications.EnableModification(GDModification.Transparency, m_state);
             UpdateTransparency();
 
             m_isUntargettable = false;
@@ -74,7 +74,7 @@ namespace GameDesign
                 // hidden.
                 if (!m_isUntargettable)
                 {
-                    m_owner.Modifications.EnableModification(GDModification.Untargettable, 0.0f, m_state as IGDModificationActor, false);
+                    m_owner.Modifications.EnableModification(GDModification.Untargettable, 0.0f, m_state, false);
                     m_isUntargettable = true;
                 }
             }

@@ -98,7 +98,7 @@ public abstract class GDTransporter
 		// Set object to freeze any in game progress while it's transporting
 		if (m_object.Modifications != null)
 		{
-			m_object.Modifications.EnableModification(GDModification.FreezeProgress, (IGDModificationActor)m_contraptionAsset);
+			m_object.Modifications.EnableModification(GDModification.FreezeProgress, m_contraptionAsset);
 		}
 
 		// Allow callbacks that don't interact with movement
