@@ -650,7 +650,7 @@ namespace GameDesign
 		/// </summary>
 		private void UpdateRacingPosition()
 		{
-			VehicleSystem vehicleSystem = (VehicleSystem) VehicleSystem.Instance();
+			VehicleSystem vehicleSystem = VehicleSystem.Instance();
 			// The count starts at zero, so the leader reads 0. Equal progress does not count as
 			// ahead, so tied vehicles share a position.
 			m_racingPosition = 0;
