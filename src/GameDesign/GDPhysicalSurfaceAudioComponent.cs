@@ -82,11 +82,11 @@ namespace GameDesign
                 // normal gives 0.5 × 4 × 4 = 8.
                 float energy = 0.5f * snapVelocity * snapVelocity;
 
-                GDObject object2 = collision.collider.GetGDObject();
+                GDObject otherObject = collision.collider.GetGDObject();
 
-                if (object2 != null)
+                if (otherObject != null)
                 {
-                    GDObjectType objectType = object2.GetObjectType();
+                    GDObjectType objectType = otherObject.GetObjectType();
 
                     if (objectType == GDObjectType.Vehicle && energy >= SurfaceAudio.MinEnergyForVehicleImpact)
                     {
