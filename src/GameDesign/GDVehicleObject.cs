@@ -403,8 +403,8 @@ namespace GameDesign
         {
             if ( m_vehicleAsset.StatusSetup != null )
             {
-                GDContext context2 = CalculateContextOnExternalAction( ref context, false );
-                return ( m_vehicleAsset.StatusSetup.StatusTransitions.IsTransitionAllowed( Status, status, statusChangeType, ref context2 ) );
+                GDContext internalContext = CalculateContextOnExternalAction( ref context, false );
+                return ( m_vehicleAsset.StatusSetup.StatusTransitions.IsTransitionAllowed( Status, status, statusChangeType, ref internalContext ) );
             }
 
             // With no status setup every transition is allowed.
@@ -752,10 +752,10 @@ namespace GameDesign
             {
                 base.PhysicalPush( force, offset, forceMode, ref context );
 
-                GDContext context2 = CalculateContextOnExternalAction( ref context, true );
+                GDContext internalContext = CalculateContextOnExternalAction( ref context, true );
                 if ( m_vehicleAsset.StatusSetup != null )
                 {
-                    m_vehicleAsset.StatusSetup.OnPhysicalPush.Execute( ref context2 );
+                    m_vehicleAsset.StatusSetup.OnPhysicalPush.Execute( ref internalContext );
                 }
             }
         }
@@ -766,10 +766,10 @@ namespace GameDesign
             {
                 base.PhysicalPushAtLocation( force, applicationPosition, forceMode, ref context );
 
-                GDContext context2 = CalculateContextOnExternalAction( ref context, true );
+                GDContext internalContext = CalculateContextOnExternalAction( ref context, true );
                 if ( m_vehicleAsset.StatusSetup != null )
                 {
-                    m_vehicleAsset.StatusSetup.OnPhysicalPush.Execute( ref context2 );
+                    m_vehicleAsset.StatusSetup.OnPhysicalPush.Execute( ref internalContext );
                 }
             }
         }
@@ -780,10 +780,10 @@ namespace GameDesign
             {
                 base.AddExplosionForce( force, source, radius, upwardsModifier, forceMode, ref context );
 
-                GDContext context2 = CalculateContextOnExternalAction( ref context, true );
+                GDContext internalContext = CalculateContextOnExternalAction( ref context, true );
                 if ( m_vehicleAsset.StatusSetup != null )
                 {
-                    m_vehicleAsset.StatusSetup.OnExplosionPush.Execute( ref context2 );
+                    m_vehicleAsset.StatusSetup.OnExplosionPush.Execute( ref internalContext );
                 }
             }
         }
@@ -800,8 +800,8 @@ namespace GameDesign
 
                     // A push counts as hostile only when the force is positive and the other
                     // vehicle is not an ally.
-                    GDContext context2 = CalculateContextOnExternalAction( ref context, force > 0 && !isAlly );
-                    m_vehicleAsset.StatusSetup.OnVehicleCollision.Execute(ref context2 );
+                    GDContext internalContext = CalculateContextOnExternalAction( ref context, force > 0 && !isAlly );
+                    m_vehicleAsset.StatusSetup.OnVehicleCollision.Execute(ref internalContext );
                 }
             }
         }
