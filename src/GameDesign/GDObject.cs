@@ -2295,14 +2295,14 @@ namespace GameDesign
             m_modifications = this.GetGameplayComponent<GDModificationComponent>();
             m_weaponComponents = GetComponentsInChildren<GDWeaponComponent>();
 
-            int count0 = m_FXComponents.Length;
-            for( int i = 0; i < count0; ++i )
+            int fxCount = m_FXComponents.Length;
+            for( int i = 0; i < fxCount; ++i )
             {
                 m_FXComponents[ i ].OnLinkWithObject( this );
             }
 
-            int count1 = m_gameplayComponents.Length;
-            for( int i = 0; i < count1; ++i )
+            int componentCount = m_gameplayComponents.Length;
+            for( int i = 0; i < componentCount; ++i )
             {
                 m_gameplayComponents[ i ].UniqueID = i;
                 m_gameplayComponents[ i ].InitialiseComponent( this );
