@@ -600,8 +600,8 @@ namespace GameDesign
                     collider.transform.position = collider.transform.position + obstacle.AverageVelocity * predictionScale;
 
                     // The ray always uses 50 m, even when the distance filter above is shorter.
-                    int count2 = Physics.RaycastNonAlloc(pos, m_vehicle.transform.forward, raycastHits, c_lookAheadDistance, m_splineObstaclesLayerMask);
-                    if (count2 > 0)
+                    int hitCount = Physics.RaycastNonAlloc(pos, m_vehicle.transform.forward, raycastHits, c_lookAheadDistance, m_splineObstaclesLayerMask);
+                    if (hitCount > 0)
                     {
                         Vector3 normalizedForward = Vector3.zero;
                         if (obstacle.AverageVelocity != Vector3.zero)
