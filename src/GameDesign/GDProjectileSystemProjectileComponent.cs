@@ -860,17 +860,17 @@ namespace GameDesign
 
 			if (m_self != null && IsNetworkActive && IsLocallyControlled && m_asset != null && m_asset.NetSyncMode == GDProjectileSystemProjectile.ENetSyncMode.SyncProjectiles)
 			{
-				NetProjectileData nat;
+				NetProjectileData netProjectileData;
 
-				nat.Position = ownerPosition;
-				nat.Velocity = emittedVelocity;
-				nat.Direction = baseDirection;
-				nat.Duration = duration;
-				nat.IgnoreCollisionsDistance = ignoreCollisionsDistance;
+				netProjectileData.Position = ownerPosition;
+				netProjectileData.Velocity = emittedVelocity;
+				netProjectileData.Direction = baseDirection;
+				netProjectileData.Duration = duration;
+				netProjectileData.IgnoreCollisionsDistance = ignoreCollisionsDistance;
 
 				// Each projectile is queued here. Fire clears the list first and sends it after
 				// FireShot.
-				m_netProjectileData.Add(nat);
+				m_netProjectileData.Add(netProjectileData);
 			}
 		}
 
