@@ -251,8 +251,7 @@ namespace GameDesign
         /// </summary>
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool result = false;
-            return result;
+            return false;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)
