@@ -38,8 +38,8 @@ namespace Gameplay
     public override void Update()
     {
       // Linear decay per frame, clamped at 0. A Dampening of 2 at 0.016 s keeps about 96.8%.
-      float num = Mathf.Clamp01(1f - Dampening * Time.deltaTime);
-      m_velocity = m_velocity * num;
+      float velocityScale = Mathf.Clamp01(1f - Dampening * Time.deltaTime);
+      m_velocity = m_velocity * velocityScale;
       var transform = m_data.Transform;
       transform.Position = transform.Position + m_velocity * Time.deltaTime;
       m_data.Transform = transform;
