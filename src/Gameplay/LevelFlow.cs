@@ -617,7 +617,7 @@ namespace Gameplay
         {
             // Notify game design
             m_overtimeActivated = true;
-            GDEventSystem.Instance().RegisterGameModeNotification(0, 0, null);
+            GDEventSystem.Instance().RegisterGameModeNotification((int)EUiNotification.OvertimeActivated, 0, null);
             GDEventSystem.Instance().RegisterLevelFlowNotification((int)LevelFlowNotification.Overtime, 0, null);
 
             // Execute the rest of the custom logic

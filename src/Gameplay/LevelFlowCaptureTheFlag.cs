@@ -236,7 +236,7 @@ namespace Gameplay
             if(aggressor != null)
             {
                 contextToReturnFlag.CurrentAggressor = aggressor;
-                GDEventSystem.Instance().RegisterActiveObjectsNotification(ref contextToReturnFlag, 4, 0);
+                GDEventSystem.Instance().RegisterActiveObjectsNotification(ref contextToReturnFlag, (int)ActiveObjectNotification.FlagScored, 0);
             }
         }
 
@@ -524,7 +524,7 @@ namespace Gameplay
             {
                 m_lastRemainingTime = currentRemainingTime;
 
-                GameDesign.GDEventSystem.Instance().RegisterLevelFlowNotification(1, m_lastRemainingTime + 1, null);
+                GameDesign.GDEventSystem.Instance().RegisterLevelFlowNotification((int)LevelFlowNotification.TimeRemaining, m_lastRemainingTime + 1, null);
                 
             }
         }

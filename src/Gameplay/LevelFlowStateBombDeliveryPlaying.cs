@@ -52,7 +52,7 @@ namespace Gameplay
             if ((m_lastRemainingTime / 10) != (timeRemaining / 10))
             {
                 m_lastRemainingTime = timeRemaining;
-                GDEventSystem.Instance().RegisterLevelFlowNotification(1, m_lastRemainingTime + 1, null);
+                GDEventSystem.Instance().RegisterLevelFlowNotification((int)LevelFlowNotification.TimeRemaining, m_lastRemainingTime + 1, null);
             }
         }
 

@@ -250,7 +250,7 @@ namespace Gameplay
 				if( state == EStartSequenceLights.Light1 )
 				{
 					// Ask game design to trigger event "on_flow_notification", "first light" is flow_notification = 0
-					GDEventSystem.Instance().RegisterLevelFlowNotification( 0, 0, null );
+					GDEventSystem.Instance().RegisterLevelFlowNotification( (int)LevelFlowNotification.Countdown, 0, null );
 				}
 			}
         }

@@ -63,7 +63,7 @@ namespace Gameplay
 					if (lightState == EStartSequenceLights.Light1)
 					{
 						// First light => play sounds.
-						GDEventSystem.Instance().RegisterLevelFlowNotification((int)default(LevelFlowNotification));
+						GDEventSystem.Instance().RegisterLevelFlowNotification((int)LevelFlowNotification.Countdown);
 					}
 				}
 			}
