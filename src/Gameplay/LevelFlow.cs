@@ -302,8 +302,8 @@ namespace Gameplay
             }
 
             // Check if the change is controlled by the host, or the client has control over the transition
-            LevelFlowState nextState = m_stateEntries[(int)m_currentState].State;
-            bool isTransitionControlledByHost = nextState == null || nextState.IsTransitionControlledByHost();
+            LevelFlowState currentState = m_stateEntries[(int)m_currentState].State;
+            bool isTransitionControlledByHost = currentState == null || currentState.IsTransitionControlledByHost();
             bool isHost = m_system.IsHost;
             // A client can only switch states itself when the current state lets clients control
             // the transition. Otherwise it waits for the host's message.

@@ -18,9 +18,9 @@ namespace Gameplay {
             RegisterState(ELevelFlowState.VehicleSelection, new LevelFlowStateCommonVehicleSelection(this));
 
             // The intro always plays the Default entry of the IntroSequenceProperties asset.
-            IntroSequencePropertiesEntry defaultUrl = Engine.GameAssetSystem.GetAsset<IntroSequenceProperties>().Default;
+            IntroSequencePropertiesEntry defaultIntroEntry = Engine.GameAssetSystem.GetAsset<IntroSequenceProperties>().Default;
 
-            RegisterState(ELevelFlowState.Intro, new LevelFlowStateCommonIntro(this, defaultUrl));
+            RegisterState(ELevelFlowState.Intro, new LevelFlowStateCommonIntro(this, defaultIntroEntry));
             RegisterState(ELevelFlowState.Finishing, new LevelFlowStateCommonFinishing(this));
             RegisterState(ELevelFlowState.Outro, new LevelFlowStateCommonOutro(this));
         }

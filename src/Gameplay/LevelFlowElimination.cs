@@ -449,16 +449,16 @@ namespace Gameplay
     /// </summary>
     public override int GetEntrantPoints(GDEntrantObject entrant)
     {
-      int lastRank = 0;
+      int points = 0;
       for (int i = 0, count = m_hostControlledEntrantData.Length; i < count; ++i)
       {
         if (m_hostControlledEntrantData[i].EntrantObject == entrant)
         {
-          lastRank = m_hostControlledEntrantData[i].Points;
+          points = m_hostControlledEntrantData[i].Points;
         }
       }
 
-      return lastRank;
+      return points;
     }
     
     /// <summary>

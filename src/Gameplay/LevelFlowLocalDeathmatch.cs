@@ -106,7 +106,7 @@ namespace Gameplay
       /// </summary>
       public EntrantData GetEntrantData(GameDesign.GDEntrantObject entrant)
       {
-         EntrantData eventData = null;
+         EntrantData entrantData = null;
 
          int entrantDataCount = m_entrantData.Length;
          for (int i = 0; i < entrantDataCount; ++i)
@@ -114,12 +114,12 @@ namespace Gameplay
             if (m_entrantData[i] != null &&
                  m_entrantData[i].Entrant == entrant)
             {
-               eventData = m_entrantData[i];
+               entrantData = m_entrantData[i];
                break;
             }
          }
 
-         return eventData;
+         return entrantData;
       }
 
       /// <summary>
@@ -136,11 +136,11 @@ namespace Gameplay
       public override int GetEntrantRank(GameDesign.GDEntrantObject entrant)
       {
          int rank = -1;
-         EntrantData eventData = GetEntrantData(entrant);
+         EntrantData entrantData = GetEntrantData(entrant);
 
-         if (eventData != null)
+         if (entrantData != null)
          {
-            rank = eventData.Rank;
+            rank = entrantData.Rank;
          }
 
          return rank;
@@ -149,11 +149,11 @@ namespace Gameplay
       public override int GetEntrantPoints(GameDesign.GDEntrantObject entrant)
       {
          int kills = 0;
-         EntrantData eventData = GetEntrantData(entrant);
+         EntrantData entrantData = GetEntrantData(entrant);
 
-         if (eventData != null)
+         if (entrantData != null)
          {
-            kills = eventData.Kills;
+            kills = entrantData.Kills;
          }
 
          return kills;

@@ -60,10 +60,10 @@ namespace Gameplay
         {
             bool isFinished = false;
 
-            int totalScore = 0;
-            bool isUnique = IsHighScoreUnique(out totalScore);
+            int highestScore = 0;
+            bool isUnique = IsHighScoreUnique(out highestScore);
             bool isElapsed = IsTimeExpired();
-            if (totalScore >= m_pointsLimit)
+            if (highestScore >= m_pointsLimit)
             {
                 isFinished = true;
             }

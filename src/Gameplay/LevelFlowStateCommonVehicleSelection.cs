@@ -357,10 +357,10 @@ namespace Gameplay {
                 m_netSyncPoint.SetLocalStage((int)VehicleSelectSync.AllDone);
                 // The Intro state must be registered as a LevelFlowStateCommonIntro. Otherwise
                 // this cast returns null.
-                LevelFlowStateCommonIntro levelIntroHostData = m_levelFlow.GetState(ELevelFlowState.Intro) as LevelFlowStateCommonIntro;
-                NetworkUtils.Writer newState = m_levelFlow.StartStateChangeData();
-                levelIntroHostData.SerializeActivationParameters(newState);
-                m_levelFlow.RequestStateChange(ELevelFlowState.Intro, newState);
+                LevelFlowStateCommonIntro introState = m_levelFlow.GetState(ELevelFlowState.Intro) as LevelFlowStateCommonIntro;
+                NetworkUtils.Writer writer = m_levelFlow.StartStateChangeData();
+                introState.SerializeActivationParameters(writer);
+                m_levelFlow.RequestStateChange(ELevelFlowState.Intro, writer);
             }
         }
     }
