@@ -17,7 +17,7 @@ namespace Gameplay
         public StartSequenceTimes() { }
 
         /// <summary>
-        /// Turns each entry's Time into an absolute time from the start. An Offset of 0 counts from
+        /// Turns each entry's Time into an absolute time from the start. An Offset of FromStart counts from
         /// the start. Any other Offset counts back from the end. For example, with duration 10,
         /// Time 2 gives 2 or 8.
         /// </summary>
@@ -30,7 +30,7 @@ namespace Gameplay
 
             for (int i = 0; i < entry; i++)
             {
-                m_sortedValues[i] = ((int)m_properties[i].Offset) == 0 ? m_properties[i].Time : duration - m_properties[i].Time;
+                m_sortedValues[i] = m_properties[i].Offset == StartSequenceTimeEntry.ETimeOffset.FromStart ? m_properties[i].Time : duration - m_properties[i].Time;
                 m_sortedEnum[i] = i;
             }
 
@@ -162,9 +162,9 @@ namespace Gameplay
                     entry = Elimination;
                     break;
                 case EGameMode.TutorialRace:
-                    // Tutorial stages below 5 use the first tutorial race intro. Later stages use
-                    // the second.
-                    if((int)Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() < 5)
+                    // Tutorial stages before RaceRestart use the first tutorial race intro. Later
+                    // stages use the second.
+                    if(Tutorials.TutorialModule.Instance().GetCurrentTutorialStageId() < Tutorials.TutorialModule.ETutorialStage.RaceRestart)
                     {
                         entry = FirstTutorialRace;
                     }
