@@ -278,7 +278,7 @@ namespace Gameplay {
         void OnEnable()
         {
             // Casting 0 to count-1 to EGameMode assumes the enum values run from 0 with no gaps.
-            int count = (int)Engine.EnumUtils.Count<EGameMode>();
+            int count = Engine.EnumUtils.Count<EGameMode>();
             for (int i=0; i<count; ++i)
             {
                 EGameMode mode = (EGameMode)i;

@@ -197,7 +197,7 @@ namespace Gameplay
 		private void SendRequestSpawnVehicle(ref VehicleSpawnData spawnData, GDEntrantObject entrant)
 		{
 			var writer = StartNetworkMessage();
-			writer.Write((GDObject)entrant);
+			writer.Write(entrant);
 			spawnData.Serialize(writer);
 			SendNetworkMessageToHost((uint)ENetCommand.SendRequestSpawnVehicle, writer, 0);
 		}
@@ -206,7 +206,7 @@ namespace Gameplay
 		private void SendNotifySpawnVehicle(ref VehicleSpawnData spawnData, GDEntrantObject entrant)
 		{
 			var writer = StartNetworkMessage();
-			writer.Write((GDObject)entrant);
+			writer.Write(entrant);
 			spawnData.Serialize(writer);
 			SendNetworkMessageToClients((uint)ENetCommand.SendNotifySpawnVehicle, writer, 0);
 		}
@@ -215,7 +215,7 @@ namespace Gameplay
 		private void SendNotifyDespawnVehicle(GDVehicleObject vehicle)
 		{
 			var writer = StartNetworkMessage();
-			writer.Write((GDObject)vehicle);
+			writer.Write(vehicle);
 			SendNetworkMessageToClients((uint)ENetCommand.SendNotifyDespawnVehicle, writer, 0);
 		}
 
