@@ -487,7 +487,7 @@ namespace Multiplayer
                 {
                     // Message id 55 has to match the handler for OnServerSaysGo that
                     // CM_RegisterCommonMessages registers.
-                    persona.NetworkProxy.connectionToClient.Send(55, serverSaysGoMessage);
+                    persona.NetworkProxy.connectionToClient.Send((short)MessageType.ServerSaysGo, serverSaysGoMessage);
                 }
             }
         }
@@ -557,13 +557,13 @@ namespace Multiplayer
 
             // On the server, ids 57, 58 and 61 sit next to the client registrations for the same
             // ids, so the host receives roster updates and keep-alives in both roles.
-            NetworkServer.RegisterHandler(57,
+            NetworkServer.RegisterHandler((short)MessageType.ClientPersonaUpdated_NetShared,
                               Player.GameLobbyGroup.NetworkSharedGameLobbyRoster.HandleNetworkIndividualPersonaUpdated);
             
-            NetworkServer.RegisterHandler(58,
+            NetworkServer.RegisterHandler((short)MessageType.ClientPersonaUpdated_NetAuthored,
                               Player.GameLobbyGroup.NetworkAuthoredGameLobbyRoster.HandleNetworkIndividualPersonaUpdated);
 
-            NetworkServer.RegisterHandler(61, KeepAlive.KeepAliveMessage.OnReceived);
+            NetworkServer.RegisterHandler((short)MessageType.KeepAlive, KeepAlive.KeepAliveMessage.OnReceived);
 
             CM_RegisterCommonMessages(networkManager);
         }
@@ -581,21 +581,21 @@ namespace Multiplayer
         /// </summary>
         private static void CM_RegisterCommonMessages(MMNetworkManager mmNetworkManager)
         {
-            NetworkClient.RegisterHandler(55,
+            NetworkClient.RegisterHandler((short)MessageType.ServerSaysGo,
                               mmNetworkManager.OnServerSaysGo);
-            NetworkClient.RegisterHandler(56,
+            NetworkClient.RegisterHandler((short)MessageType.ServerLobbyUpdated,
                               Player.GameLobbyGroup.NetworkGameLobbyUpdate.HandleLobbyUpdated);
-            NetworkClient.RegisterHandler(57,
+            NetworkClient.RegisterHandler((short)MessageType.ClientPersonaUpdated_NetShared,
                               Player.GameLobbyGroup.NetworkSharedGameLobbyRoster.HandleNetworkIndividualPersonaUpdated);
 
-            NetworkClient.RegisterHandler(58,
+            NetworkClient.RegisterHandler((short)MessageType.ClientPersonaUpdated_NetAuthored,
                               Player.GameLobbyGroup.NetworkAuthoredGameLobbyRoster.HandleNetworkIndividualPersonaUpdated);
 
-            NetworkClient.RegisterHandler(60,
+            NetworkClient.RegisterHandler((short)MessageType.GameLobbyRoster_NetAuthored,
                               Player.GameLobbyGroup.NetworkAuthoredGameLobbyRoster.HandleNetworkServerLobbyRoster);
-            NetworkClient.RegisterHandler(59,
+            NetworkClient.RegisterHandler((short)MessageType.GameLobbyRoster_NetShared,
                               Player.GameLobbyGroup.NetworkSharedGameLobbyRoster.HandleNetworkServerLobbyRoster);
-            NetworkClient.RegisterHandler(61, KeepAlive.KeepAliveMessage.OnReceived);
+            NetworkClient.RegisterHandler((short)MessageType.KeepAlive, KeepAlive.KeepAliveMessage.OnReceived);
             NetworkFlooder.Instance().RegisterNetworkMessageHandlers();
         }
 

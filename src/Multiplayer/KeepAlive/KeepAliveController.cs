@@ -200,7 +200,7 @@ namespace Multiplayer.KeepAlive
 					s_keepAliveMessage.m_timeSent = timeSent;
 					s_keepAliveMessage.m_pingReply = pingReply;
 					// 61 is the message type the game reliable channel is sent under.
-					m_ownerConnection.Send(61, s_keepAliveMessage);
+					m_ownerConnection.Send((short)MessageType.KeepAlive, s_keepAliveMessage);
 					break;
 				case KeepAliveChannelType.SignalReliable:
 					s_keepAliveSignal.m_timeSent = timeSent;
