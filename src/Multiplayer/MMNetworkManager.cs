@@ -371,8 +371,8 @@ namespace Multiplayer
             Player.FrontendLobbyGroup frontEndLobby = personaManager.FrontendLobby;
             Player.GameLobbyGroup gameLobby = personaManager.GameLobby;
 
-            // Only error ids above 4 count as an error when the quit signal is sent.
-            bool errorExists = (int)Engine.GameStateManager.Instance().ErrorId > 4;
+            // Only error ids above Quit count as an error when the quit signal is sent.
+            bool errorExists = Engine.GameStateManager.Instance().ErrorId > Engine.GameStateManager.Error.Quit;
 
             bool hasSentQuitGameSignal = false;
 
