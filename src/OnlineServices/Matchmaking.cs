@@ -42,7 +42,7 @@ namespace OnlineServices
             var request = new RegisterServerParams()
             {
                 SessionToken = sessionToken,
-                NetworkVersion = 1,
+                NetworkVersion = ServiceCaller.NetworkVersion,
                 GroupId = host,
                 GameType = gameType,
                 Description = description
@@ -67,7 +67,7 @@ namespace OnlineServices
             var request = new GetGamesParams()
             {
                 SessionToken = sessionToken,
-                NetworkVersion = 1,
+                NetworkVersion = ServiceCaller.NetworkVersion,
                 GameType = gameType
             };
 
@@ -118,7 +118,7 @@ namespace OnlineServices
                 SessionToken = sessionToken,
                 GroupLobbyId = groupLobbyId,
                 GameLobbyId = gameLobbyId,
-                NetworkVersion = 1,
+                NetworkVersion = ServiceCaller.NetworkVersion,
                 GameType = gameType,
                 GroupSize = groupSize,
                 SkillLevel = skillLevel,
@@ -131,7 +131,7 @@ namespace OnlineServices
 
             m_lastRequestCancellationData.SessionToken = sessionToken;
             m_lastRequestCancellationData.GroupLobbyId = groupLobbyId;
-            m_lastRequestCancellationData.NetworkVersion = 1;
+            m_lastRequestCancellationData.NetworkVersion = ServiceCaller.NetworkVersion;
             m_lastRequestCancellationData.GameType = gameType;
             m_lastRequestCancellationData.RuleSet = ruleSet;
             m_lastRequestCancellationData.Ranking = rankingType;
@@ -214,7 +214,7 @@ namespace OnlineServices
                 RaceKey = raceKey,
                 HostPlatformID = hostPlatformID,
                 GameLobbyId = gameLobbyId,
-                NetworkVersion = 1,
+                NetworkVersion = ServiceCaller.NetworkVersion,
                 GameType = gameType,
                 RuleSet = ruleSet,
                 Ranking = ranking,
