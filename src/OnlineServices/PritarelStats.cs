@@ -43,7 +43,7 @@ namespace OnlineServices
                 
                 // Converts local time to UTC so the "tutc" seconds written by the serialiser are
                 // relative to UTC.
-                DateTime timeUtc = (DateTime)TimeZone.CurrentTimeZone.ToUniversalTime(DateTime.Now);
+                DateTime timeUtc = TimeZone.CurrentTimeZone.ToUniversalTime(DateTime.Now);
 
                 parameters.Add("Time", timeUtc);
 
