@@ -60,8 +60,8 @@ namespace OnlineServices
             {
                 // The deserializer takes an IRestResponse, so the raw XML is wrapped in one that
                 // carries only Content.
-                DummyRestResponse RESTClient = new DummyRestResponse() { Content = response };
-                return s_xmlDeserializer.Deserialize<T>(RESTClient);
+                DummyRestResponse restResponse = new DummyRestResponse() { Content = response };
+                return s_xmlDeserializer.Deserialize<T>(restResponse);
             }
             catch (System.Exception)
             {
