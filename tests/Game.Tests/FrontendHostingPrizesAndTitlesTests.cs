@@ -13,7 +13,7 @@ namespace Game.Tests
     /// page, the season prizes page, and the titles the title page lists.
     /// </summary>
     [Collection("Engine")]
-    public class FrontendFixTests
+    public class FrontendHostingPrizesAndTitlesTests
     {
         private static UiText NewText(GameObject parent, string name)
         {
