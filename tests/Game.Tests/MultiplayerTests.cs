@@ -448,8 +448,6 @@ namespace Game.Tests
         [Fact]
         public void AchievementsCountTheLeadsEventsUpToTheirObjective()
         {
-            AchievementDescription tutorial = m_tutorial;
-            AchievementDescription vehicles = m_vehicles;
             Persona lead = PressStart();
             AchievementSystem achievements = AchievementSystem.Instance();
 
@@ -457,8 +455,8 @@ namespace Game.Tests
             achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 2);
             achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 5);
 
-            Assert.True(achievements.GetAchievementProgress(lead, tutorial).IsAchieved);
-            AchievementProgress vehicleProgress = achievements.GetAchievementProgress(lead, vehicles);
+            Assert.True(achievements.GetAchievementProgress(lead, m_tutorial).IsAchieved);
+            AchievementProgress vehicleProgress = achievements.GetAchievementProgress(lead, m_vehicles);
             Assert.Equal(2u, vehicleProgress.CurrentProgressAsInt);
             Assert.False(vehicleProgress.IsAchieved);
             Assert.True(vehicleProgress.NeedsNotification);
@@ -471,7 +469,6 @@ namespace Game.Tests
         [Fact]
         public void AnAchievementCountsAVehicleOnceAndOnlyTheLeadsEvents()
         {
-            AchievementDescription vehicles = m_vehicles;
             Persona lead = PressStart();
             AchievementSystem achievements = AchievementSystem.Instance();
             Persona guest = PersonaManager.Instance().NewLocalPersona(new Player.PlatformID("76561190000000003"), null, -1);
@@ -480,21 +477,20 @@ namespace Game.Tests
             achievements.Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 4);
             achievements.Trigger(guest, AchievementMonitor.MatchCompletedOnlineWithVehicle, 1);
 
-            Assert.Equal(1u, achievements.GetAchievementProgress(lead, vehicles).CurrentProgressAsInt);
-            Assert.Equal(0u, achievements.GetAchievementProgress(guest, vehicles).CurrentProgressAsInt);
+            Assert.Equal(1u, achievements.GetAchievementProgress(lead, m_vehicles).CurrentProgressAsInt);
+            Assert.Equal(0u, achievements.GetAchievementProgress(guest, m_vehicles).CurrentProgressAsInt);
         }
 
         [Fact]
         public void AnAchievementsProgressSavedInOneRunIsLoadedInTheNext()
         {
-            AchievementDescription vehicles = m_vehicles;
             Persona lead = PressStart();
             AchievementSystem.Instance().Trigger(lead, AchievementMonitor.MatchCompletedOnlineWithVehicle, 3);
             lead.TriggerCloudSave();
 
             Persona nextRun = NextRun();
 
-            Assert.Equal(1u, AchievementSystem.Instance().GetAchievementProgress(nextRun, vehicles).CurrentProgressAsInt);
+            Assert.Equal(1u, AchievementSystem.Instance().GetAchievementProgress(nextRun, m_vehicles).CurrentProgressAsInt);
         }
 
         [Fact]
