@@ -28,14 +28,14 @@ namespace UI
     public override void Initialise()
     {
       base.Initialise();
-      if (!((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null))
+      if (!(m_airStrikeController != null))
         return;
       // Reads the owner's player options so button icons match the joypad layout.
       m_persona = m_airStrikeController.Object.Context.Owner.Persona;
       if (m_persona == null)
         return;
       m_options = m_persona.GetDAO<DAOPlayerOptions>();
-      if (!(m_options != (UnityEngine.Object) null))
+      if (!(m_options != null))
         return;
       m_joypadLayout = m_options.joypadConfigurationID;
     }
@@ -60,7 +60,7 @@ namespace UI
 
     protected override bool ShouldBeVisible()
     {
-      bool flag = (UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && base.ShouldBeVisible();
+      bool flag = m_airStrikeController != null && base.ShouldBeVisible();
       if (flag)
       {
         switch (m_airStrikeController.TargetingState)
@@ -78,7 +78,7 @@ namespace UI
     protected override bool GetAbilityEnabled()
     {
       bool flag = false;
-      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null)
+      if (m_airStrikeController != null)
       {
         switch (m_airStrikeController.TargetingState)
         {
@@ -97,7 +97,7 @@ namespace UI
     protected override bool AreInputConditionsFulfilled()
     {
       bool flag = false;
-      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null)
+      if (m_airStrikeController != null)
         flag = m_airStrikeController.GetFirePressed();
       return flag;
     }
@@ -105,7 +105,7 @@ namespace UI
     protected override UiAbilityLogic.EState GetAbilityState()
     {
       UiAbilityLogic.EState eState = UiAbilityLogic.EState.Active;
-      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
+      if (m_airStrikeController != null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
         eState = UiAbilityLogic.EState.Reloading;
       return eState;
     }
@@ -113,7 +113,7 @@ namespace UI
     protected override float GetAbilityTween()
     {
       float num = 1f;
-      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
+      if (m_airStrikeController != null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
         num = m_airStrikeController.TargetingStateTween;
       return num;
     }
@@ -121,7 +121,7 @@ namespace UI
     protected override int GetRechargeTimeRemaining()
     {
       int num = 0;
-      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
+      if (m_airStrikeController != null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
         num = (int) ((double) m_airStrikeController.TargetingStateTween * (double) m_airStrikeController.TargetingStateDuration);
       return num;
     }
@@ -129,7 +129,7 @@ namespace UI
     protected override bool IsLockedOn()
     {
       bool flag = false;
-      if ((UnityEngine.Object) m_airStrikeController != (UnityEngine.Object) null)
+      if (m_airStrikeController != null)
       {
         switch (m_airStrikeController.TargetingState)
         {
@@ -146,7 +146,7 @@ namespace UI
     protected override Engine.UI.UiKeyIconData GetButtonSpriteData()
     {
       GDEntrantObject context = m_airStrikeController.Object.Context.Owner;
-      Persona persona = (UnityEngine.Object) context != (UnityEngine.Object) null ? context.Persona : (Persona) null;
+      Persona persona = context != null ? context.Persona : null;
       return Engine.UI.UiInputProperties.GetButtonIcon(persona, m_airStrikeController.FireButton, true);
     }
 

@@ -13,7 +13,7 @@ namespace UI
     public UiAbilityLogicHoldToCharge(UiAbilityIndicator indicator, GDOsdAbilityIndicator abilityInterface)
       : base(indicator, abilityInterface)
     {
-      if (!(m_weaponComponent != (UnityEngine.Object) null))
+      if (!(m_weaponComponent != null))
         return;
       m_cachedCooldownInstance = m_weaponComponent.Cooldown as GDCooldownHoldChargeInstance;
       if (m_cachedCooldownInstance == null)
@@ -24,12 +24,12 @@ namespace UI
     protected override float GetAbilityTween()
     {
       float num = 0.0f;
-      if (m_cachedCooldownInstance != null && (UnityEngine.Object) m_cachedCooldownAsset != (UnityEngine.Object) null)
+      if (m_cachedCooldownInstance != null && m_cachedCooldownAsset != null)
       {
         float currentCharge = m_cachedCooldownInstance.CurrentCharge;
         // Zero or negative charge stays 0; ChargeDuration is not checked, so a zero duration with
         // positive charge divides by zero.
-        if ((double) currentCharge > 0.0)
+        if (currentCharge > 0.0)
           num = currentCharge / m_cachedCooldownAsset.ChargeDuration;
       }
       return num;

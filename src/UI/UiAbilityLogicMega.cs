@@ -30,10 +30,10 @@ namespace UI
     protected override float GetAbilityTween()
     {
       float num = 1f;
-      if (m_cachedMegaCooldownInstance != null && (UnityEngine.Object) m_cachedMegaCooldownAsset != (UnityEngine.Object) null)
+      if (m_cachedMegaCooldownInstance != null && m_cachedMegaCooldownAsset != null)
       {
         float chargeRequiredToUse = m_cachedMegaCooldownAsset.ChargeRequiredToUse;
-        if ((double) chargeRequiredToUse > 0.0)
+        if (chargeRequiredToUse > 0.0)
           num = m_cachedMegaCooldownInstance.CurrentCharge / chargeRequiredToUse;
       }
       return num;

@@ -24,7 +24,7 @@ namespace UI
       m_cooldownType = UiAbilityLogicShapeProjectile.ECooldownType.Standard;
       m_cachedProjectileSystem = this.GetProjectileComponent();
       // A clip size of 0 or less switches to the fire-rate display.
-      if (!((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null) || m_cachedProjectileSystem.GetClipSize() > 0)
+      if (!(m_cachedProjectileSystem != null) || m_cachedProjectileSystem.GetClipSize() > 0)
         return;
       m_cooldownType = UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire;
     }
@@ -32,7 +32,7 @@ namespace UI
     protected override UiAbilityLogic.EState GetAbilityState()
     {
       UiAbilityLogic.EState eState = UiAbilityLogic.EState.Active;
-      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null)
+      if (m_cachedProjectileSystem != null)
       {
         switch (m_cooldownType)
         {
@@ -44,7 +44,7 @@ namespace UI
             }
             break;
           case UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire:
-            if ((double) m_cachedProjectileSystem.GetCurrentShotTimeRemaining() > 0.0)
+            if (m_cachedProjectileSystem.GetCurrentShotTimeRemaining() > 0.0)
             {
               eState = UiAbilityLogic.EState.Reloading;
               break;
@@ -58,7 +58,7 @@ namespace UI
     protected override float GetAbilityTween()
     {
       float num = 0.0f;
-      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null)
+      if (m_cachedProjectileSystem != null)
       {
         switch (m_cooldownType)
         {
@@ -66,7 +66,7 @@ namespace UI
             if (this.IsReloading(m_cachedProjectileSystem))
             {
               float reloadDuration = m_cachedProjectileSystem.GetReloadDuration();
-              if ((double) reloadDuration > 0.0)
+              if (reloadDuration > 0.0)
               {
                 // Reload progress rising to 1, e.g. 1s left of 4s gives 0.75.
                 num = 1f - m_cachedProjectileSystem.GetReloadTimeRemaining() / reloadDuration;
@@ -85,10 +85,10 @@ namespace UI
           case UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire:
             num = 1f;
             float currentShotTimeRemaining = m_cachedProjectileSystem.GetCurrentShotTimeRemaining();
-            if ((double) currentShotTimeRemaining > 0.0)
+            if (currentShotTimeRemaining > 0.0)
             {
               float betweenShots = m_cachedProjectileSystem.GetDurationBetweenShots();
-              if ((double) betweenShots > 0.0)
+              if (betweenShots > 0.0)
               {
                 // Clamped so a wait longer than the shot interval still yields a value in 0..1.
                 num = 1f - GenericUtils.Clamp(currentShotTimeRemaining / betweenShots, 0.0f, 1f);
@@ -105,12 +105,12 @@ namespace UI
     protected override int GetRechargeTimeRemaining()
     {
       int num = 0;
-      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType != GDWeaponType.Primary)
+      if (m_cachedProjectileSystem != null && m_indicator.WeaponType != GDWeaponType.Primary)
       {
         switch (m_cooldownType)
         {
           case UiAbilityLogicShapeProjectile.ECooldownType.Standard:
-            if (this.IsReloading(m_cachedProjectileSystem) && (double) m_cachedProjectileSystem.GetReloadDuration() > 0.0)
+            if (this.IsReloading(m_cachedProjectileSystem) && m_cachedProjectileSystem.GetReloadDuration() > 0.0)
             {
               // Whole seconds rounded up, e.g. 1.6s shows 2; primary weapons skip this and keep 0.
               num = (int) m_cachedProjectileSystem.GetReloadTimeRemaining() + 1;
@@ -128,16 +128,16 @@ namespace UI
     protected override bool GetRechargeActive()
     {
       bool rechargeActive = base.GetRechargeActive();
-      if ((UnityEngine.Object) m_cachedProjectileSystem != (UnityEngine.Object) null && m_indicator.WeaponType == GDWeaponType.Primary)
+      if (m_cachedProjectileSystem != null && m_indicator.WeaponType == GDWeaponType.Primary)
         rechargeActive = m_cachedProjectileSystem.GetClipSize() <= 1;
       return rechargeActive;
     }
 
     private GDProjectileSystemShapeComponent GetProjectileComponent()
     {
-      GDProjectileSystemShapeComponent system = (GDProjectileSystemShapeComponent) null;
+      GDProjectileSystemShapeComponent system = null;
       GDWeaponComponent weaponComponent = m_abilityInterface.GetWeaponComponent(m_indicator.WeaponType);
-      if ((UnityEngine.Object) weaponComponent != (UnityEngine.Object) null)
+      if (weaponComponent != null)
         system = weaponComponent.ProjectileSystem as GDProjectileSystemShapeComponent;
       return system;
     }

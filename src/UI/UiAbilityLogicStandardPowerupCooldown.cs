@@ -33,7 +33,7 @@ namespace UI
         return;
       m_cachedPowerupCooldownAsset = m_cachedPowerupCooldownInstance.CooldownAsset as GDCooldownPowerupStandard;
       // A missing asset or a charge count of 0 or 1 keeps the Standard display.
-      if (!((UnityEngine.Object) m_cachedPowerupCooldownAsset != (UnityEngine.Object) null) || m_cachedPowerupCooldownAsset.Charges <= 1)
+      if (!(m_cachedPowerupCooldownAsset != null) || m_cachedPowerupCooldownAsset.Charges <= 1)
         return;
       m_cooldownType = UiAbilityLogicStandardPowerupCooldown.ECooldownType.MultiCharge;
     }
@@ -43,7 +43,7 @@ namespace UI
       base.Update();
       // Only the multi-charge type reports Mixed, so only it runs the per-frame charge update, and
       // only while visible.
-      if ((UnityEngine.Object) m_abilityInterface == (UnityEngine.Object) null || !m_visible || this.GetAbilityState() != UiAbilityLogic.EState.Mixed)
+      if (m_abilityInterface == null || !m_visible || this.GetAbilityState() != UiAbilityLogic.EState.Mixed)
         return;
       this.UpdateMixedState();
     }
@@ -76,7 +76,7 @@ namespace UI
     protected override float GetAbilityTween()
     {
       float num = 1f;
-      if (m_cachedPowerupCooldownInstance != null && (UnityEngine.Object) m_cachedPowerupCooldownAsset != (UnityEngine.Object) null)
+      if (m_cachedPowerupCooldownInstance != null && m_cachedPowerupCooldownAsset != null)
       {
         if (!m_cachedPowerupCooldownInstance.IsReady())
         {
@@ -88,7 +88,7 @@ namespace UI
           float num2 = interChargeDuration * (float) num1;
           // sectionDuration is always 0 here, so any positive total gives a full tween of 1; a
           // zero or negative total gives 0 rather than a division by zero.
-          num = (double) num2 <= 0.0 ? 0.0f : 1f - sectionDuration / num2;
+          num = num2 <= 0.0 ? 0.0f : 1f - sectionDuration / num2;
         }
       }
       return num;
@@ -108,14 +108,14 @@ namespace UI
     private GDCooldownPowerupStandardInstance GetPowerupCooldownInstance()
     {
       GDWeaponComponent weaponComponent = m_abilityInterface.GetWeaponComponent(m_indicator.WeaponType);
-      return !(weaponComponent != (UnityEngine.Object) null) ? (GDCooldownPowerupStandardInstance) null : weaponComponent.Cooldown as GDCooldownPowerupStandardInstance;
+      return !(weaponComponent != null) ? null : weaponComponent.Cooldown as GDCooldownPowerupStandardInstance;
     }
 
     private void UpdateMixedState()
     {
       float num = 0.0f;
       float charge = 0.0f;
-      if (m_cachedPowerupCooldownInstance != null && (UnityEngine.Object) m_cachedPowerupCooldownAsset != (UnityEngine.Object) null)
+      if (m_cachedPowerupCooldownInstance != null && m_cachedPowerupCooldownAsset != null)
       {
         num = 0.0f;
         int availableCharges = m_cachedPowerupCooldownInstance.AvailableCharges;

@@ -24,7 +24,7 @@ namespace UI
       m_cooldownType = UiAbilityLogicStandardProjectile.ECooldownType.Standard;
       m_projectileSystemComponent = this.GetProjectileComponent();
       // A clip size of 0 or less means no clip, so progress follows the fire-rate timer instead.
-      if (!((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null) || m_projectileSystemComponent.GetClipSize() > 0)
+      if (!(m_projectileSystemComponent != null) || m_projectileSystemComponent.GetClipSize() > 0)
         return;
       m_cooldownType = UiAbilityLogicStandardProjectile.ECooldownType.RateOfFire;
     }
@@ -32,7 +32,7 @@ namespace UI
     protected override UiAbilityLogic.EState GetAbilityState()
     {
       UiAbilityLogic.EState eState = UiAbilityLogic.EState.Active;
-      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null)
+      if (m_projectileSystemComponent != null)
       {
         switch (m_cooldownType)
         {
@@ -44,7 +44,7 @@ namespace UI
             }
             break;
           case UiAbilityLogicStandardProjectile.ECooldownType.RateOfFire:
-            if ((double) m_projectileSystemComponent.GetCurrentShotTimeRemaining() > 0.0)
+            if (m_projectileSystemComponent.GetCurrentShotTimeRemaining() > 0.0)
             {
               eState = UiAbilityLogic.EState.Reloading;
               break;
@@ -58,7 +58,7 @@ namespace UI
     protected override float GetAbilityTween()
     {
       float num = 0.0f;
-      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null)
+      if (m_projectileSystemComponent != null)
       {
         switch (m_cooldownType)
         {
@@ -66,7 +66,7 @@ namespace UI
             if (this.IsReloading(m_projectileSystemComponent))
             {
               float reloadDuration = m_projectileSystemComponent.GetReloadDuration();
-              if ((double) reloadDuration > 0.0)
+              if (reloadDuration > 0.0)
               {
                 // Reload progress rising to 1, e.g. 0.5s left of 2s gives 0.75.
                 num = 1f - m_projectileSystemComponent.GetReloadTimeRemaining() / reloadDuration;
@@ -86,10 +86,10 @@ namespace UI
           case UiAbilityLogicStandardProjectile.ECooldownType.RateOfFire:
             num = 1f;
             float currentShotTimeRemaining = m_projectileSystemComponent.GetCurrentShotTimeRemaining();
-            if ((double) currentShotTimeRemaining > 0.0)
+            if (currentShotTimeRemaining > 0.0)
             {
               float betweenShots = m_projectileSystemComponent.GetDurationBetweenShots();
-              if ((double) betweenShots > 0.0)
+              if (betweenShots > 0.0)
               {
                 // Clamped so a remaining time longer than the shot interval cannot drive the meter
                 // below 0.
@@ -108,12 +108,12 @@ namespace UI
     {
       int num = 0;
       // The primary weapon never shows a countdown number.
-      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null && m_indicator.WeaponType != GDWeaponType.Primary)
+      if (m_projectileSystemComponent != null && m_indicator.WeaponType != GDWeaponType.Primary)
       {
         switch (m_cooldownType)
         {
           case UiAbilityLogicStandardProjectile.ECooldownType.Standard:
-            if (this.IsReloading(m_projectileSystemComponent) && (double) m_projectileSystemComponent.GetReloadDuration() > 0.0)
+            if (this.IsReloading(m_projectileSystemComponent) && m_projectileSystemComponent.GetReloadDuration() > 0.0)
             {
               // Truncate and add one so the number shows whole seconds rounded up, e.g. 0.3s shows
               // 1 and 2.0s shows 3.
@@ -132,16 +132,16 @@ namespace UI
     protected override bool GetRechargeActive()
     {
       bool rechargeActive = base.GetRechargeActive();
-      if ((UnityEngine.Object) m_projectileSystemComponent != (UnityEngine.Object) null && m_indicator.WeaponType == GDWeaponType.Primary)
+      if (m_projectileSystemComponent != null && m_indicator.WeaponType == GDWeaponType.Primary)
         rechargeActive = m_projectileSystemComponent.GetClipSize() <= 1;
       return rechargeActive;
     }
 
     private GDProjectileSystemProjectileComponent GetProjectileComponent()
     {
-      GDProjectileSystemProjectileComponent system = (GDProjectileSystemProjectileComponent) null;
+      GDProjectileSystemProjectileComponent system = null;
       GDWeaponComponent weaponComponent = m_abilityInterface.GetWeaponComponent(m_indicator.WeaponType);
-      if ((UnityEngine.Object) weaponComponent != (UnityEngine.Object) null)
+      if (weaponComponent != null)
         system = weaponComponent.ProjectileSystem as GDProjectileSystemProjectileComponent;
       return system;
     }

@@ -33,7 +33,7 @@ namespace UI
     protected override float GetAbilityTween()
     {
       float num = 1f;
-      if (m_cachedTimeBankCooldownInstance != null && (UnityEngine.Object) m_cachedTimeBankCooldownAsset != (UnityEngine.Object) null)
+      if (m_cachedTimeBankCooldownInstance != null && m_cachedTimeBankCooldownAsset != null)
         num = m_cachedTimeBankCooldownInstance.CurrentTimer / m_cachedTimeBankCooldownAsset.Time;
       return num;
     }
@@ -41,7 +41,7 @@ namespace UI
     private GDCooldownPowerupTimeBankInstance GetCooldownInstance()
     {
       GDWeaponComponent weaponComponent = m_abilityInterface.GetWeaponComponent(m_cachedWeaponType);
-      return !(weaponComponent != (UnityEngine.Object) null) ? (GDCooldownPowerupTimeBankInstance) null : weaponComponent.Cooldown as GDCooldownPowerupTimeBankInstance;
+      return !(weaponComponent != null) ? null : weaponComponent.Cooldown as GDCooldownPowerupTimeBankInstance;
     }
   }
 }
