@@ -60,24 +60,24 @@ namespace UI
 
     protected override bool ShouldBeVisible()
     {
-      bool flag = m_airStrikeController != null && base.ShouldBeVisible();
-      if (flag)
+      bool visible = m_airStrikeController != null && base.ShouldBeVisible();
+      if (visible)
       {
         switch (m_airStrikeController.TargetingState)
         {
           case EliminationAirStrikeTarget.ETargetingState.eIdle:
           case EliminationAirStrikeTarget.ETargetingState.eActivating:
             // Hidden while idle or still activating; it shows once targeting or cooldown begins.
-            flag = false;
+            visible = false;
             break;
         }
       }
-      return flag;
+      return visible;
     }
 
     protected override bool GetAbilityEnabled()
     {
-      bool flag = false;
+      bool abilityEnabled = false;
       if (m_airStrikeController != null)
       {
         switch (m_airStrikeController.TargetingState)
@@ -87,19 +87,19 @@ namespace UI
           case EliminationAirStrikeTarget.ETargetingState.eLockedOn:
           case EliminationAirStrikeTarget.ETargetingState.eTargetingVehicle:
           case EliminationAirStrikeTarget.ETargetingState.eCooldown:
-            flag = true;
+            abilityEnabled = true;
             break;
         }
       }
-      return flag;
+      return abilityEnabled;
     }
 
     protected override bool AreInputConditionsFulfilled()
     {
-      bool flag = false;
+      bool firePressed = false;
       if (m_airStrikeController != null)
-        flag = m_airStrikeController.GetFirePressed();
-      return flag;
+        firePressed = m_airStrikeController.GetFirePressed();
+      return firePressed;
     }
 
     protected override UiAbilityLogic.EState GetAbilityState()
@@ -112,23 +112,23 @@ namespace UI
 
     protected override float GetAbilityTween()
     {
-      float num = 1f;
+      float tween = 1f;
       if (m_airStrikeController != null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
-        num = m_airStrikeController.TargetingStateTween;
-      return num;
+        tween = m_airStrikeController.TargetingStateTween;
+      return tween;
     }
 
     protected override int GetRechargeTimeRemaining()
     {
-      int num = 0;
+      int rechargeTimeRemaining = 0;
       if (m_airStrikeController != null && m_airStrikeController.TargetingState == EliminationAirStrikeTarget.ETargetingState.eCooldown)
-        num = (int) ((double) m_airStrikeController.TargetingStateTween * (double) m_airStrikeController.TargetingStateDuration);
-      return num;
+        rechargeTimeRemaining = (int) ((double) m_airStrikeController.TargetingStateTween * (double) m_airStrikeController.TargetingStateDuration);
+      return rechargeTimeRemaining;
     }
 
     protected override bool IsLockedOn()
     {
-      bool flag = false;
+      bool lockedOn = false;
       if (m_airStrikeController != null)
       {
         switch (m_airStrikeController.TargetingState)
@@ -136,17 +136,17 @@ namespace UI
           case EliminationAirStrikeTarget.ETargetingState.eLockedOn:
           // Targeting a vehicle counts as locked on too.
           case EliminationAirStrikeTarget.ETargetingState.eTargetingVehicle:
-            flag = true;
+            lockedOn = true;
             break;
         }
       }
-      return flag;
+      return lockedOn;
     }
 
     protected override Engine.UI.UiKeyIconData GetButtonSpriteData()
     {
-      GDEntrantObject context = m_airStrikeController.Object.Context.Owner;
-      Persona persona = context != null ? context.Persona : null;
+      GDEntrantObject owner = m_airStrikeController.Object.Context.Owner;
+      Persona persona = owner != null ? owner.Persona : null;
       return Engine.UI.UiInputProperties.GetButtonIcon(persona, m_airStrikeController.FireButton, true);
     }
 

@@ -23,16 +23,16 @@ namespace UI
 
     protected override float GetAbilityTween()
     {
-      float num = 0.0f;
+      float tween = 0.0f;
       if (m_cachedCooldownInstance != null && m_cachedCooldownAsset != null)
       {
         float currentCharge = m_cachedCooldownInstance.CurrentCharge;
         // Zero or negative charge stays 0; ChargeDuration is not checked, so a zero duration with
         // positive charge divides by zero.
         if (currentCharge > 0.0)
-          num = currentCharge / m_cachedCooldownAsset.ChargeDuration;
+          tween = currentCharge / m_cachedCooldownAsset.ChargeDuration;
       }
-      return num;
+      return tween;
     }
 
     protected override bool AmmoSmoothingEnabled()

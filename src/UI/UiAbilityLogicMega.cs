@@ -29,14 +29,14 @@ namespace UI
 
     protected override float GetAbilityTween()
     {
-      float num = 1f;
+      float tween = 1f;
       if (m_cachedMegaCooldownInstance != null && m_cachedMegaCooldownAsset != null)
       {
         float chargeRequiredToUse = m_cachedMegaCooldownAsset.ChargeRequiredToUse;
         if (chargeRequiredToUse > 0.0)
-          num = m_cachedMegaCooldownInstance.CurrentCharge / chargeRequiredToUse;
+          tween = m_cachedMegaCooldownInstance.CurrentCharge / chargeRequiredToUse;
       }
-      return num;
+      return tween;
     }
 
     private GDCooldownMegaInstance GetMegaCooldown()

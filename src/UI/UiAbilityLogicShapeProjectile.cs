@@ -57,7 +57,7 @@ namespace UI
 
     protected override float GetAbilityTween()
     {
-      float num = 0.0f;
+      float tween = 0.0f;
       if (m_cachedProjectileSystem != null)
       {
         switch (m_cooldownType)
@@ -69,7 +69,7 @@ namespace UI
               if (reloadDuration > 0.0)
               {
                 // Reload progress rising to 1, e.g. 1s left of 4s gives 0.75.
-                num = 1f - m_cachedProjectileSystem.GetReloadTimeRemaining() / reloadDuration;
+                tween = 1f - m_cachedProjectileSystem.GetReloadTimeRemaining() / reloadDuration;
                 break;
               }
               break;
@@ -78,12 +78,12 @@ namespace UI
             if (clipSize > 0)
             {
               int remainingAmmo = m_cachedProjectileSystem.GetRemainingAmmo();
-              num = (float) remainingAmmo / (float) clipSize;
+              tween = (float) remainingAmmo / (float) clipSize;
               break;
             }
             break;
           case UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire:
-            num = 1f;
+            tween = 1f;
             float currentShotTimeRemaining = m_cachedProjectileSystem.GetCurrentShotTimeRemaining();
             if (currentShotTimeRemaining > 0.0)
             {
@@ -91,7 +91,7 @@ namespace UI
               if (betweenShots > 0.0)
               {
                 // Clamped so a wait longer than the shot interval still yields a value in 0..1.
-                num = 1f - GenericUtils.Clamp(currentShotTimeRemaining / betweenShots, 0.0f, 1f);
+                tween = 1f - GenericUtils.Clamp(currentShotTimeRemaining / betweenShots, 0.0f, 1f);
                 break;
               }
               break;
@@ -99,12 +99,12 @@ namespace UI
             break;
         }
       }
-      return num;
+      return tween;
     }
 
     protected override int GetRechargeTimeRemaining()
     {
-      int num = 0;
+      int rechargeTimeRemaining = 0;
       if (m_cachedProjectileSystem != null && m_indicator.WeaponType != GDWeaponType.Primary)
       {
         switch (m_cooldownType)
@@ -113,16 +113,16 @@ namespace UI
             if (this.IsReloading(m_cachedProjectileSystem) && m_cachedProjectileSystem.GetReloadDuration() > 0.0)
             {
               // Whole seconds rounded up, e.g. 1.6s shows 2; primary weapons skip this and keep 0.
-              num = (int) m_cachedProjectileSystem.GetReloadTimeRemaining() + 1;
+              rechargeTimeRemaining = (int) m_cachedProjectileSystem.GetReloadTimeRemaining() + 1;
               break;
             }
             break;
           case UiAbilityLogicShapeProjectile.ECooldownType.RateOfFire:
-            num = (int) m_cachedProjectileSystem.GetCurrentShotTimeRemaining() + 1;
+            rechargeTimeRemaining = (int) m_cachedProjectileSystem.GetCurrentShotTimeRemaining() + 1;
             break;
         }
       }
-      return num;
+      return rechargeTimeRemaining;
     }
 
     protected override bool GetRechargeActive()

@@ -75,7 +75,7 @@ namespace UI
 
     protected override float GetAbilityTween()
     {
-      float num = 1f;
+      float tween = 1f;
       if (m_cachedPowerupCooldownInstance != null && m_cachedPowerupCooldownAsset != null)
       {
         if (!m_cachedPowerupCooldownInstance.IsReady())
@@ -84,14 +84,14 @@ namespace UI
           float sectionDuration = 0.0f;
           // The multi-charge meter spans three charge intervals, the standard one a single
           // interval.
-          int num1 = m_cooldownType == UiAbilityLogicStandardPowerupCooldown.ECooldownType.MultiCharge ? 3 : 1;
-          float num2 = interChargeDuration * (float) num1;
+          int intervalCount = m_cooldownType == UiAbilityLogicStandardPowerupCooldown.ECooldownType.MultiCharge ? 3 : 1;
+          float totalDuration = interChargeDuration * (float) intervalCount;
           // sectionDuration is always 0 here, so any positive total gives a full tween of 1; a
           // zero or negative total gives 0 rather than a division by zero.
-          num = num2 <= 0.0 ? 0.0f : 1f - sectionDuration / num2;
+          tween = totalDuration <= 0.0 ? 0.0f : 1f - sectionDuration / totalDuration;
         }
       }
-      return num;
+      return tween;
     }
 
     protected override int GetRechargeTimeRemaining()
@@ -113,11 +113,11 @@ namespace UI
 
     private void UpdateMixedState()
     {
-      float num = 0.0f;
+      float rechargeTween = 0.0f;
       float charge = 0.0f;
       if (m_cachedPowerupCooldownInstance != null && m_cachedPowerupCooldownAsset != null)
       {
-        num = 0.0f;
+        rechargeTween = 0.0f;
         int availableCharges = m_cachedPowerupCooldownInstance.AvailableCharges;
         // Only a rise in charges triggers an animation; spending a charge just lowers the meter.
         if (availableCharges > m_chargesLastFrame)
@@ -133,7 +133,7 @@ namespace UI
       }
       // Runs even without a cooldown, which leaves the meter empty.
       m_indicator.MultiChargeCooldownObjects.SetAmmoTween(charge, false, false);
-      m_indicator.MultiChargeCooldownObjects.SetRechargeTween(num);
+      m_indicator.MultiChargeCooldownObjects.SetRechargeTween(rechargeTween);
     }
   }
 }

@@ -57,7 +57,7 @@ namespace UI
 
     protected override float GetAbilityTween()
     {
-      float num = 0.0f;
+      float tween = 0.0f;
       if (m_projectileSystemComponent != null)
       {
         switch (m_cooldownType)
@@ -69,7 +69,7 @@ namespace UI
               if (reloadDuration > 0.0)
               {
                 // Reload progress rising to 1, e.g. 0.5s left of 2s gives 0.75.
-                num = 1f - m_projectileSystemComponent.GetReloadTimeRemaining() / reloadDuration;
+                tween = 1f - m_projectileSystemComponent.GetReloadTimeRemaining() / reloadDuration;
                 break;
               }
               break;
@@ -79,12 +79,12 @@ namespace UI
             {
               int remainingAmmo = m_projectileSystemComponent.GetRemainingAmmo();
               // Outside a reload the meter shows the clip fill, e.g. 3 of 12 rounds gives 0.25.
-              num = (float) remainingAmmo / (float) clipSize;
+              tween = (float) remainingAmmo / (float) clipSize;
               break;
             }
             break;
           case UiAbilityLogicStandardProjectile.ECooldownType.RateOfFire:
-            num = 1f;
+            tween = 1f;
             float currentShotTimeRemaining = m_projectileSystemComponent.GetCurrentShotTimeRemaining();
             if (currentShotTimeRemaining > 0.0)
             {
@@ -93,7 +93,7 @@ namespace UI
               {
                 // Clamped so a remaining time longer than the shot interval cannot drive the meter
                 // below 0.
-                num = 1f - GenericUtils.Clamp(currentShotTimeRemaining / betweenShots, 0.0f, 1f);
+                tween = 1f - GenericUtils.Clamp(currentShotTimeRemaining / betweenShots, 0.0f, 1f);
                 break;
               }
               break;
@@ -101,12 +101,12 @@ namespace UI
             break;
         }
       }
-      return num;
+      return tween;
     }
 
     protected override int GetRechargeTimeRemaining()
     {
-      int num = 0;
+      int rechargeTimeRemaining = 0;
       // The primary weapon never shows a countdown number.
       if (m_projectileSystemComponent != null && m_indicator.WeaponType != GDWeaponType.Primary)
       {
@@ -117,16 +117,16 @@ namespace UI
             {
               // Truncate and add one so the number shows whole seconds rounded up, e.g. 0.3s shows
               // 1 and 2.0s shows 3.
-              num = (int) m_projectileSystemComponent.GetReloadTimeRemaining() + 1;
+              rechargeTimeRemaining = (int) m_projectileSystemComponent.GetReloadTimeRemaining() + 1;
               break;
             }
             break;
           case UiAbilityLogicStandardProjectile.ECooldownType.RateOfFire:
-            num = (int) m_projectileSystemComponent.GetCurrentShotTimeRemaining() + 1;
+            rechargeTimeRemaining = (int) m_projectileSystemComponent.GetCurrentShotTimeRemaining() + 1;
             break;
         }
       }
-      return num;
+      return rechargeTimeRemaining;
     }
 
     protected override bool GetRechargeActive()

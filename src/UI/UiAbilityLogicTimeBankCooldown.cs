@@ -32,10 +32,10 @@ namespace UI
 
     protected override float GetAbilityTween()
     {
-      float num = 1f;
+      float tween = 1f;
       if (m_cachedTimeBankCooldownInstance != null && m_cachedTimeBankCooldownAsset != null)
-        num = m_cachedTimeBankCooldownInstance.CurrentTimer / m_cachedTimeBankCooldownAsset.Time;
-      return num;
+        tween = m_cachedTimeBankCooldownInstance.CurrentTimer / m_cachedTimeBankCooldownAsset.Time;
+      return tween;
     }
 
     private GDCooldownPowerupTimeBankInstance GetCooldownInstance()
