@@ -83,8 +83,8 @@ namespace UI
         /// </summary>
         public override void Close(UiPage causativePage, bool force = false)
         {
-            int num2 = EnumUtils.Count<ETooltipState>();
-            for (int i = 0; i < num2; i++)
+            int tooltipStateCount = EnumUtils.Count<ETooltipState>();
+            for (int i = 0; i < tooltipStateCount; i++)
             {
                 if (this.m_tooltipSoundEvents[i] != null)
                 {
@@ -230,27 +230,27 @@ namespace UI
         [UiActionable]
         public void OnPersonaSelected()
         {
-            // Finds the index of the selected button. num ends up equal to length when nothing
+            // Finds the index of the selected button. selectedIndex ends up equal to length when nothing
             // matches, and no menu opens in that case.
-            int num = 0;
+            int selectedIndex = 0;
             int length = this.m_orderedButtons.Length;
-            while (num < length)
+            while (selectedIndex < length)
             {
-                if ((this.m_orderedButtons[num] != null) && (base.CurrentSelectable == this.m_orderedButtons[num]))
+                if ((this.m_orderedButtons[selectedIndex] != null) && (base.CurrentSelectable == this.m_orderedButtons[selectedIndex]))
                 {
                     break;
                 }
-                num++;
+                selectedIndex++;
             }
             // Index 0 is the local player, who gets View Profile and Leave Group. Every other
             // index gets the member menu.
-            if (num == 0)
+            if (selectedIndex == 0)
             {
                 this.OpenLocalPersonaContextMenu();
             }
-            else if (num < length)
+            else if (selectedIndex < length)
             {
-                this.OpenContextMenu(num);
+                this.OpenContextMenu(selectedIndex);
             }
         }
 
@@ -260,17 +260,17 @@ namespace UI
             OP_PlayerGroupCustomiseButtons overlay = system.GetPageById(OP_PlayerGroupCustomiseButtons.c_pageId) as OP_PlayerGroupCustomiseButtons;
             if (overlay != null)
             {
-                bool flag = false;
+                bool isLobbyLeader = false;
                 PersonaManager manager = PersonaManager.Instance();
                 Persona localLeadPersona = manager.LocalLeadPersona;
                 if (localLeadPersona != null)
                 {
                     // Only the lobby leader gets Kick and Make Leader. With no local lead persona
                     // the menu offers View Profile only.
-                    flag = manager.FrontendLobby.IsLobbyLeader(localLeadPersona.PlatformID);
+                    isLobbyLeader = manager.FrontendLobby.IsLobbyLeader(localLeadPersona.PlatformID);
                 }
                 PlayerInfoContextMenu.EOptions[] options = null;
-                if (flag)
+                if (isLobbyLeader)
                 {
                     options = new PlayerInfoContextMenu.EOptions[] { PlayerInfoContextMenu.EOptions.ViewProfile, PlayerInfoContextMenu.EOptions.Kick, PlayerInfoContextMenu.EOptions.MakeLeader };
                 }
