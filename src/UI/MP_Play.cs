@@ -67,10 +67,10 @@ namespace UI
 			this.m_buttonSkirmish.Set();
 			// Set when no specific remembered button applies and focus should fall back to Quick
 			// Play, or to Skirmish if Quick Play is disabled.
-			bool flag = false;
+			bool selectDefaultButton = false;
 			if (this.m_isTransitionForward)
 			{
-				flag = true;
+				selectDefaultButton = true;
 			}
 			else if (this.m_lastSelected != null && this.m_lastSelected.interactable)
 			{
@@ -91,7 +91,7 @@ namespace UI
 					}
 					else
 					{
-						flag = true;
+						selectDefaultButton = true;
 					}
 					break;
 				case ELobbyType.Ranked:
@@ -101,7 +101,7 @@ namespace UI
 					}
 					else
 					{
-						flag = true;
+						selectDefaultButton = true;
 					}
 					break;
 				case ELobbyType.Event:
@@ -111,7 +111,7 @@ namespace UI
 					}
 					else
 					{
-						flag = true;
+						selectDefaultButton = true;
 					}
 					break;
 				case ELobbyType.Local:
@@ -121,12 +121,12 @@ namespace UI
 					}
 					else
 					{
-						flag = true;
+						selectDefaultButton = true;
 					}
 					break;
 				}
 			}
-			if (flag)
+			if (selectDefaultButton)
 			{
 				if (this.m_buttonQuickPlay.interactable)
 				{
@@ -394,8 +394,8 @@ namespace UI
 			bool result = false;
 			Persona localLeadPersona = PersonaManager.Instance().LocalLeadPersona;
 			// Assumes a lead persona exists with a progression DAO; there is no null check here.
-			DAOPlayerProgression dAO = localLeadPersona.GetDAO<DAOPlayerProgression>();
-			result = !dAO.TutorialComplete;
+			DAOPlayerProgression progression = localLeadPersona.GetDAO<DAOPlayerProgression>();
+			result = !progression.TutorialComplete;
 			return result;
 		}
 		private void TriggerSkirmish()
