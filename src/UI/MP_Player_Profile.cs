@@ -39,19 +39,19 @@ namespace UI
 			Persona localPersona = PersonaManager.Instance().GetLocalPersona();
 			if (localPersona != null)
 			{
-				DAOPlayerProgression dAO = localPersona.GetDAO<DAOPlayerProgression>();
-				DAOPlayerSeason dAO2 = localPersona.GetDAO<DAOPlayerSeason>();
-				DAOPlayerStats dAO3 = localPersona.GetDAO<DAOPlayerStats>();
+				DAOPlayerProgression progression = localPersona.GetDAO<DAOPlayerProgression>();
+				DAOPlayerSeason season = localPersona.GetDAO<DAOPlayerSeason>();
+				DAOPlayerStats stats = localPersona.GetDAO<DAOPlayerStats>();
 				// Fill ratio toward the next level threshold, shared by the wheel and its
 				// highlight, for example 0.25 when a quarter of the way there.
-				float num = ProgressionSystem.Instance().CalculateLevelThresholdRatioFromXp((int)dAO.Level, (int)dAO.XP);
-				this.m_XPPercentageWheel.fillAmount = num;
-				this.m_XPPercentageWheelHighlight.fillAmount = num;
+				float levelProgressRatio = ProgressionSystem.Instance().CalculateLevelThresholdRatioFromXp((int)progression.Level, (int)progression.XP);
+				this.m_XPPercentageWheel.fillAmount = levelProgressRatio;
+				this.m_XPPercentageWheelHighlight.fillAmount = levelProgressRatio;
 				this.m_levelIndicator.SetPlatformId(localPersona.PlatformID);
-				int num2 = GameAssetSystem.GetAsset<DivisionProperties>().Divisions.Length;
+				int divisionCount = GameAssetSystem.GetAsset<DivisionProperties>().Divisions.Length;
 				// Elite means the last division index. With 5 divisions, the badge shows only for
 				// division 4.
-				if (dAO2.Division == num2 - 1)
+				if (season.Division == divisionCount - 1)
 				{
 					if (!this.m_currentEliteRank.activeSelf)
 					{
@@ -62,7 +62,7 @@ namespace UI
 				{
 					this.m_currentEliteRank.SetActive(false);
 				}
-				if (dAO3.HighestDivision == num2 - 1)
+				if (stats.HighestDivision == divisionCount - 1)
 				{
 					if (!this.m_highestEliteRank.activeSelf)
 					{
@@ -74,14 +74,14 @@ namespace UI
 					this.m_highestEliteRank.SetActive(false);
 				}
 				bool notification = false;
-				DAOPlayerUnlocks dAO4 = localPersona.GetDAO<DAOPlayerUnlocks>();
+				DAOPlayerUnlocks unlocks = localPersona.GetDAO<DAOPlayerUnlocks>();
 				ProgressionSystem progressionSystem = ProgressionSystem.Instance();
-				int count = dAO4.NewUnlocks.Count;
+				int count = unlocks.NewUnlocks.Count;
 				// Only new unlocks of the PlayerTitle reward type light the notification; the
 				// first match is enough.
 				for (int i = 0; i < count; i++)
 				{
-					string unlockId = dAO4.NewUnlocks[i];
+					string unlockId = unlocks.NewUnlocks[i];
 					UnlockDescription unlockDescriptionFromId = progressionSystem.GetUnlockDescriptionFromId(unlockId);
 					if (unlockDescriptionFromId.GetUnlockType() == ERewardType.PlayerTitle)
 					{
