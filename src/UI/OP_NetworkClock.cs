@@ -20,18 +20,18 @@ namespace UI
         {
             // True means the page was already open, so the indicator's current visibility decides
             // the toggle; opening a closed page always enables the indicator.
-            bool flag = true;
+            bool wasOpen = true;
             if (base.State == UiPage.EState.eState_Off)
             {
                 OverlaySystem.Instance().Open(c_pageId, this);
-                flag = false;
+                wasOpen = false;
             }
             string str = string.Empty;
             if (this.m_networkTimeIndicator != null)
             {
                 // When the page had to be opened this is false, so the indicator is forced on
                 // rather than toggled off.
-                bool active = flag && this.m_networkTimeIndicator.gameObject.activeSelf;
+                bool active = wasOpen && this.m_networkTimeIndicator.gameObject.activeSelf;
                 this.m_networkTimeIndicator._SetActive(!active);
                 if (active)
                 {
