@@ -228,8 +228,7 @@ namespace UI
 		{
 			// Unlike OnSkirmish, this only raises the tutorial popup and never starts a match
 			// itself.
-			bool flag = this.ShouldTriggerTutoral();
-			if (flag)
+			if (this.ShouldTriggerTutoral())
 			{
 				PopupSystem.Trigger(this.m_popupTriggerTutorial, this);
 			}
@@ -282,8 +281,7 @@ namespace UI
 		[UiActionable]
 		public void OnSkirmish()
 		{
-			bool flag = this.ShouldTriggerTutoral();
-			if (flag)
+			if (this.ShouldTriggerTutoral())
 			{
 				PopupSystem.Trigger(this.m_popupTriggerTutorial, this);
 			}
@@ -391,12 +389,10 @@ namespace UI
 		}
 		private bool ShouldTriggerTutoral()
 		{
-			bool result = false;
 			Persona localLeadPersona = PersonaManager.Instance().LocalLeadPersona;
 			// Assumes a lead persona exists with a progression DAO; there is no null check here.
 			DAOPlayerProgression progression = localLeadPersona.GetDAO<DAOPlayerProgression>();
-			result = !progression.TutorialComplete;
-			return result;
+			return !progression.TutorialComplete;
 		}
 		private void TriggerSkirmish()
 		{
