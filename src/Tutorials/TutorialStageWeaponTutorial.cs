@@ -50,7 +50,7 @@ namespace Tutorials
       }
       else
       {
-        bool flag = false;
+        bool hasUsableWeapon = false;
         GDEntrantObject localLeadEntrant = EntrantSystem.Instance().LocalLeadEntrant;
         GDVehicleObject vehicleObject = localLeadEntrant != null ? localLeadEntrant.Vehicle : null;
         if (vehicleObject != null)
@@ -59,15 +59,15 @@ namespace Tutorials
           for (int index = 0; index < length; ++index)
           {
             GDWeaponComponent weapon = vehicleObject.Weapons[index];
-            // One enabled weapon is enough; a null vehicle or only disabled weapons leave the flag
+            // One enabled weapon is enough; a null vehicle or only disabled weapons leave hasUsableWeapon
             // false.
             if (weapon != null && !weapon.IsTemporarilyDisabled)
-              flag = true;
+              hasUsableWeapon = true;
           }
         }
         // m_messageTriggered is never set here, so the message may be raised again after dismissal
         // unless another caller sets the property.
-        if (!flag || m_messageVisible || m_messageTriggered)
+        if (!hasUsableWeapon || m_messageVisible || m_messageTriggered)
           return;
         TriggerWeaponUseMessage();
       }
@@ -75,11 +75,11 @@ namespace Tutorials
 
     public override bool ShouldCloseNotification()
     {
-      bool flag = false;
+      bool shouldClose = false;
       LevelFlow instance = LevelFlow.Instance();
       if (instance != null && instance.CurrentState >= ELevelFlowState.Finishing)
-        flag = true;
-      return flag;
+        shouldClose = true;
+      return shouldClose;
     }
 
     public override void OnNotificationDismissed()
