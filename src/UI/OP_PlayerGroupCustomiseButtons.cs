@@ -89,18 +89,18 @@ namespace UI
         /// </summary>
         public void OnKickPersona()
         {
-            bool flag = false;
+            bool kicked = false;
             PersonaManager manager = PersonaManager.Instance();
             FrontendLobbyGroup frontendLobby = manager.FrontendLobby;
             if (((frontendLobby != null) && frontendLobby.IsActive) && (((m_kickId != null) && (frontendLobby.GetLobbyMemberInFE(m_kickId) != null))))
             {
                 frontendLobby.KickPersona(m_kickId);
-                flag = true;
+                kicked = true;
             }
             // The confirmation popup is removed before any failure popup is triggered, so the two
             // never stack.
             PopupSystem.Instance().Remove(null);
-            if (!flag)
+            if (!kicked)
             {
                 PopupData error = PopupSystem.GetError(10, EErrorId.GroupManagementFailedKick);
                 error.Flags = 0x23;
