@@ -30,10 +30,10 @@ namespace UI
       Persona leadPersona = PersonaManager.Instance().LocalLeadPersona;
       if (!(ownerPage != null) || leadPersona == null)
         return;
-      DAOPlayerCustomisation dao1 = leadPersona.GetDAO<DAOPlayerCustomisation>();
-      DAOPlayerUnlocks dao2 = leadPersona.GetDAO<DAOPlayerUnlocks>();
+      DAOPlayerCustomisation customisation = leadPersona.GetDAO<DAOPlayerCustomisation>();
+      DAOPlayerUnlocks unlocks = leadPersona.GetDAO<DAOPlayerUnlocks>();
       // The customisation is looked up for the vehicle the garage page currently has selected.
-      VehicleChoice vehicleCustomisation = dao1.GetVehicleCustomisation(ownerPage.GetCurrentVehicle(), dao2, false);
+      VehicleChoice vehicleCustomisation = customisation.GetVehicleCustomisation(ownerPage.GetCurrentVehicle(), unlocks, false);
       // Types other than these four keep the previous title and current text.
       switch (m_typeId)
       {
@@ -57,12 +57,12 @@ namespace UI
       // The unlock count is computed only when the panel has a notification icon to show it.
       if (!(m_iconNotification != null))
         return;
-      DAOPlayerUnlocks dao3 = leadPersona.GetDAO<DAOPlayerUnlocks>();
+      DAOPlayerUnlocks notificationUnlocks = leadPersona.GetDAO<DAOPlayerUnlocks>();
       Progression.Shared.ERewardType? unlockTypeForCustomisationType = CustomisationSystem.GetRewardTypeFromVehicleCustomisationType(m_typeId);
       bool hasUnlocksAvailable = false;
       // Counts unlocks owned for this vehicle's category and of the reward type mapped from
       // m_typeId.
-      dao3.ComputeNumberOfAvailableUnlocks(DAOPlayerUnlocks.CountingType.VehicleCategorySpecificOwned, ownerPage.GetCurrentVehicle(), unlockTypeForCustomisationType, out hasUnlocksAvailable);
+      notificationUnlocks.ComputeNumberOfAvailableUnlocks(DAOPlayerUnlocks.CountingType.VehicleCategorySpecificOwned, ownerPage.GetCurrentVehicle(), unlockTypeForCustomisationType, out hasUnlocksAvailable);
       SetNotification(hasUnlocksAvailable);
     }
 
