@@ -25,10 +25,10 @@ namespace Tutorials
       // Coming back from QuitOrContinue the game is already paused by that stage's message, so no
       // second pause is requested.
       m_triggerPauseRequired = previousStageId != TutorialModule.ETutorialStage.QuitOrContinue;
-      Gameplay.LevelFlow instance1 = Gameplay.LevelFlow.Instance();
+      Gameplay.LevelFlow pickupLevelFlow = Gameplay.LevelFlow.Instance();
       // Pickups are reactivated only while the level is playing; inactive ones are switched back
       // to Active with their own context.
-      if (instance1 != null && instance1.CurrentState == Gameplay.ELevelFlowState.Playing)
+      if (pickupLevelFlow != null && pickupLevelFlow.CurrentState == Gameplay.ELevelFlowState.Playing)
       {
         m_healthPickupObjects = new System.Collections.Generic.List<GDObject>(10);
         GDObjectRegistry.GetObjectsOfCategory(GDObjectCategory.HealthPickup, m_healthPickupObjects);
@@ -39,15 +39,15 @@ namespace Tutorials
           GDObject healthPickupObject = m_healthPickupObjects[index];
           if (!(healthPickupObject == null) && healthPickupObject.Status != GDObjectStatus.Active)
           {
-            GDContext m_defaultContext = healthPickupObject.Context;
-            healthPickupObject.SetStatus(newStatus, ref m_defaultContext);
+            GDContext pickupContext = healthPickupObject.Context;
+            healthPickupObject.SetStatus(newStatus, ref pickupContext);
           }
         }
       }
       // The intro message is raised only during play, so entering this stage in any other level
       // state shows nothing.
-      Gameplay.LevelFlow instance2 = Gameplay.LevelFlow.Instance();
-      if (instance2 == null || instance2.CurrentState != Gameplay.ELevelFlowState.Playing)
+      Gameplay.LevelFlow introLevelFlow = Gameplay.LevelFlow.Instance();
+      if (introLevelFlow == null || introLevelFlow.CurrentState != Gameplay.ELevelFlowState.Playing)
         return;
       TriggerIntroMessage();
     }
