@@ -101,7 +101,7 @@ namespace UI
           return true;
         }
       }
-      selectedElement = (DivisionElement) null;
+      selectedElement = null;
       return false;
     }
 
@@ -118,7 +118,7 @@ namespace UI
           return true;
         }
       }
-      selectedElement = (DivisionElement) null;
+      selectedElement = null;
       return false;
     }
   }

@@ -137,7 +137,7 @@ namespace UI
             
                 if (endGameLobby)
                 {
-                    level = (int)progression.PreviousLevel;
+                    level = progression.PreviousLevel;
                 }
 
                 // The text is only rebuilt when the level or the offset changes; the string

@@ -191,7 +191,7 @@ namespace UI
 				if (m_killScreenGraphic != null)
 				{
 					m_imageAnimator.UpdateFrame();
-					m_gloatIconImage.uvRect = (Rect)m_imageAnimator.CurrentFrameRect;
+					m_gloatIconImage.uvRect = m_imageAnimator.CurrentFrameRect;
 				}
 				else
 				{

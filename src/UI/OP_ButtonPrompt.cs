@@ -206,7 +206,7 @@ public class OP_ButtonPrompt : Engine.UI.OverlayPage
     {
         if (actions != null)
         {
-            for (int i = 0; i < (int)UiInput.EInputType_Count; ++i)
+            for (int i = 0; i < UiInput.EInputType_Count; ++i)
             {
                 UiInput.EInputType key = (UiInput.EInputType)i;
                 if (!m_promptData.ContainsKey(key))
@@ -228,7 +228,7 @@ public class OP_ButtonPrompt : Engine.UI.OverlayPage
     {
         if (page != null)
         {
-            for (int i = 0; i < (int)UiInput.EInputType_Count; ++i)
+            for (int i = 0; i < UiInput.EInputType_Count; ++i)
             {
                 UiInput.EInputType key = (UiInput.EInputType)i;
                 if (!m_promptData.ContainsKey(key))

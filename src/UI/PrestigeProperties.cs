@@ -62,7 +62,7 @@ namespace UI
           return true;
         }
       }
-      selectedElement = (PrestigeElement) null;
+      selectedElement = null;
       return false;
     }
   }

@@ -272,7 +272,7 @@ namespace UI
                                     indicatorTimesElement = m_introSequenceEntry.LocalPlayerIndicatorsTimes;
                                 }
 
-                                int correctStateAtTime = (int)indicatorTimesElement.GetStateAtTime(stateTime);
+                                int correctStateAtTime = indicatorTimesElement.GetStateAtTime(stateTime);
                                 EStartSequenceOsdElement osdState = (EStartSequenceOsdElement)correctStateAtTime;
 
                                 // This relies on the order of EStartSequenceOsdElement values: the

@@ -287,7 +287,7 @@ namespace UI
 								m_activeAbilities[abilityIndex] = null;
 							}
 							
-							UiAbilityLogic newAbility = m_abilityIndicators[abilityIndex].GetLogic(m_abilityInterface) as UiAbilityLogic;
+							UiAbilityLogic newAbility = m_abilityIndicators[abilityIndex].GetLogic(m_abilityInterface);
 							m_activeAbilities[abilityIndex] = newAbility;
 						}
 						// Slots with no weapon component keep any earlier logic and its active
@@ -322,7 +322,7 @@ namespace UI
 		{
 			if (m_airStrikeController != null && m_airStrikeIndicator != null)
 			{
-				m_airStrikeLogic = m_airStrikeIndicator.GetLogic(m_airStrikeController) as UiAbilityLogic;
+				m_airStrikeLogic = m_airStrikeIndicator.GetLogic(m_airStrikeController);
 				m_airStrikeIndicator._SetActive(m_airStrikeLogic != null);
 			}
 		}

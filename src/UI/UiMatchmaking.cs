@@ -938,7 +938,7 @@ namespace UI
 
                 //
                 m_pendingMatchMakingRequest = Matchmaking.Matchmake( Account.SessionToken, frontEndId, gameId,
-                            playlistVariant, ruleSet, rankingType, (int)groupLobby.MemberCount, ruleAttributeTags, exclusive,
+                            playlistVariant, ruleSet, rankingType, groupLobby.MemberCount, ruleAttributeTags, exclusive,
                             hostAssignBy, matchmakingTimeout, OnMatchmakingResultReceived);
                 
                 FrontendLobbyGroup frontEndGroupLobby = PersonaManager.Instance().FrontendLobby;

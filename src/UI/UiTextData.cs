@@ -217,7 +217,7 @@ namespace UI
 										// Read all online modes but not private matches
 										int publicMatchesPlayed = daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.ELobbyType.Ranked] +
 																  daoPlayerStats.EventsPlayedPerMode[(int)Gameplay.ELobbyType.Quick] -
-																  (int)daoPlayerStats.PrivateEventsPlayed;
+																  daoPlayerStats.PrivateEventsPlayed;
 
 										// Clamped so a mismatched count never shows a negative
 										// number.
