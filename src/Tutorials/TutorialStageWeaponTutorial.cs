@@ -38,9 +38,9 @@ namespace Tutorials
     public override void Update(float timeStep)
     {
       base.Update(timeStep);
-      LevelFlow instance = LevelFlow.Instance();
+      LevelFlow levelFlow = LevelFlow.Instance();
       // Relies on Finishing and every later state ranking after it in ELevelFlowState order.
-      if (instance != null && instance.CurrentState >= ELevelFlowState.Finishing)
+      if (levelFlow != null && levelFlow.CurrentState >= ELevelFlowState.Finishing)
       {
         // While the weapon message is still showing the stage change waits;
         // ShouldCloseNotification asks for it to be closed.
@@ -76,8 +76,8 @@ namespace Tutorials
     public override bool ShouldCloseNotification()
     {
       bool shouldClose = false;
-      LevelFlow instance = LevelFlow.Instance();
-      if (instance != null && instance.CurrentState >= ELevelFlowState.Finishing)
+      LevelFlow levelFlow = LevelFlow.Instance();
+      if (levelFlow != null && levelFlow.CurrentState >= ELevelFlowState.Finishing)
         shouldClose = true;
       return shouldClose;
     }
