@@ -1294,12 +1294,12 @@ namespace Tutorials
 				m_gamePage.m_tutorialFinishElements.PromptLoctag = m_properties.RestartMessageDetails.DismissPrompt.PromptText;
 				m_gamePage.m_tutorialFinishElements.PromptButton = m_properties.RestartMessageDetails.DismissPrompt.Button;
 
-				Gameplay.GameModeTutorialRaceProperties instance = (Gameplay.GameModeSpecificProperties.GetCurrentGameModeProperties() as Gameplay.GameModeTutorialRaceProperties);
-				if (instance != null)
+				Gameplay.GameModeTutorialRaceProperties currentGameModeProperties = (Gameplay.GameModeSpecificProperties.GetCurrentGameModeProperties() as Gameplay.GameModeTutorialRaceProperties);
+				if (currentGameModeProperties != null)
 				{
 					// The finish actions only run when the game page exists and the current game
 					// mode is the tutorial race.
-					instance.EventFinishedActions.Execute(ref m_defaultContext);
+					currentGameModeProperties.EventFinishedActions.Execute(ref m_defaultContext);
 				}
 			}
 		}
