@@ -190,14 +190,14 @@ namespace GameDesign
 			public void UpdateProgress(float timeStep, out Vector3 updatedPosition, out Quaternion updatedRotation)
 			{
 				m_timer += timeStep;
-				float num = 1f;
+				float progress = 1f;
 				if (m_duration >= 0f)
 				{
-					num = m_timer / m_duration;
+					progress = m_timer / m_duration;
 				}
-				updatedPosition = m_bezierSegment.GetPosition(num);
-				updatedRotation = Quaternion.Slerp(m_initialRotation, m_targetRotation, num);
-				if (num >= 1f)
+				updatedPosition = m_bezierSegment.GetPosition(progress);
+				updatedRotation = Quaternion.Slerp(m_initialRotation, m_targetRotation, progress);
+				if (progress >= 1f)
 				{
 					Invalidate();
 				}
@@ -392,7 +392,7 @@ namespace GameDesign
 				}
 				// Cleared when a courier's vehicle drives the transform, so the rotation is not
 				// eased back to identity while the object is carried.
-				bool flag = true;
+				bool easeRotationToIdentity = true;
 				switch (m_state)
 				{
 				// The owner waits for the bomb mode's InitialSpawnDelay before the first spawn.
@@ -420,7 +420,7 @@ namespace GameDesign
 				case EState.eInTransit:
 					if (m_courrier != null && m_courrier.Vehicle != null && m_courrier.Vehicle.IsValid)
 					{
-						flag = false;
+						easeRotationToIdentity = false;
 						GDVehicleObject vehicle = m_courrier.Vehicle;
 						Vector3 position = vehicle.CachedTransformPoint(m_courrierPositionOffset);
 						// Turns the model 270 degrees about Y relative to the vehicle; the offset
@@ -437,10 +437,10 @@ namespace GameDesign
 						bool modelIsVisible = m_modelIsVisible;
 						// The carried model is hidden whenever the vehicle has the HideVehicle
 						// modification, and shown again when it does not.
-						bool flag2 = !m_courrier.Vehicle.Modifications.IsEnabled(GDModification.HideVehicle);
-						if (modelIsVisible != flag2)
+						bool showModel = !m_courrier.Vehicle.Modifications.IsEnabled(GDModification.HideVehicle);
+						if (modelIsVisible != showModel)
 						{
-							ChangeModelVisibility(flag2);
+							ChangeModelVisibility(showModel);
 						}
 					}
 					else if (IsLocallyControlled)
@@ -471,7 +471,7 @@ namespace GameDesign
 					}
 					break;
 				}
-				if (flag && m_transform.rotation != Quaternion.identity)
+				if (easeRotationToIdentity && m_transform.rotation != Quaternion.identity)
 				{
 					Quaternion from = m_transform.rotation;
 					m_transform.rotation = Tween.FramerateCompensatedTween(from, Quaternion.identity, 0.8f, Time.deltaTime);
@@ -492,8 +492,8 @@ namespace GameDesign
 
 		protected override GDUpdateType GetRequiredUpdates()
 		{
-			GDUpdateType gDUpdateType = base.GetRequiredUpdates();
-			return gDUpdateType | GDUpdateType.Update;
+			GDUpdateType updateType = base.GetRequiredUpdates();
+			return updateType | GDUpdateType.Update;
 		}
 
 		protected override GDEntrantObject GetNetworkOwnerEntrant()
@@ -533,10 +533,10 @@ namespace GameDesign
 			base.OnObjectTriggerStay(obj);
 			if (obj.IsLocallyControlled && (m_state == EState.eAbandoned || m_state == EState.eInBase))
 			{
-				GDVehicleObject gDVehicleObject = obj as GDVehicleObject;
-				if (gDVehicleObject != null && gDVehicleObject.Status == GDObjectStatus.Active)
+				GDVehicleObject vehicle = obj as GDVehicleObject;
+				if (vehicle != null && vehicle.Status == GDObjectStatus.Active)
 				{
-					OnVehicleCollision(gDVehicleObject);
+					OnVehicleCollision(vehicle);
 				}
 			}
 		}
@@ -548,14 +548,14 @@ namespace GameDesign
 			base.OnObjectCollisionEnter(obj);
 			if (m_state == EState.eAbandoned)
 			{
-				GDMovingPlatform gDMovingPlatform = obj as GDMovingPlatform;
-				if (gDMovingPlatform != null)
+				GDMovingPlatform movingPlatform = obj as GDMovingPlatform;
+				if (movingPlatform != null)
 				{
-					m_attachedToMovingPlatform = gDMovingPlatform;
+					m_attachedToMovingPlatform = movingPlatform;
 					// The pose is stored in platform-local space and the body is made kinematic,
 					// so the object follows the platform instead of being simulated.
-					m_movingPlatformLocalPosition = gDMovingPlatform.CachedInverseTransformPoint(CachedPosition);
-					m_movingPlatformLocalRotation = Quaternion.Inverse(gDMovingPlatform.CachedRotation) * CachedRotation;
+					m_movingPlatformLocalPosition = movingPlatform.CachedInverseTransformPoint(CachedPosition);
+					m_movingPlatformLocalRotation = Quaternion.Inverse(movingPlatform.CachedRotation) * CachedRotation;
 					m_rigidBody.isKinematic = true;
 				}
 			}
@@ -600,21 +600,21 @@ namespace GameDesign
 		/// </summary>
 		public virtual void PickupObjectiveObject(GDEntrantObject entrant)
 		{
-			bool flag = false;
+			bool stateAllowsPickup = false;
 			switch (CurrentState)
 			{
 			case EState.eInBase:
 			case EState.eAbandoned:
-				flag = true;
+				stateAllowsPickup = true;
 				break;
 			}
-			bool flag2 = false;
-			if (flag && entrant.Vehicle != null && entrant.Vehicle.IsValid)
+			bool canPickup = false;
+			if (stateAllowsPickup && entrant.Vehicle != null && entrant.Vehicle.IsValid)
 			{
 				GDStatesComponent gameplayComponent = entrant.Vehicle.GetGameplayComponent<GDStatesComponent>();
 				if (gameplayComponent != null)
 				{
-					flag2 = true;
+					canPickup = true;
 					int length = m_disallowedStates.Length;
 					for (int i = 0; i < length; i++)
 					{
@@ -624,17 +624,17 @@ namespace GameDesign
 						{
 							while (enumerator.MoveNext())
 							{
-								GDStateInstance value = enumerator.Current.Value;
-								if (value.State == m_disallowedStates[i] && value.IsActive)
+								GDStateInstance stateInstance = enumerator.Current.Value;
+								if (stateInstance.State == m_disallowedStates[i] && stateInstance.IsActive)
 								{
-									flag2 = false;
+									canPickup = false;
 								}
 							}
 						}
 					}
 				}
 			}
-			if (flag2)
+			if (canPickup)
 			{
 				if (IsLocallyControlled && m_droppedTimer >= m_dropCooldown)
 				{
@@ -649,10 +649,10 @@ namespace GameDesign
 				}
 				else if (Networking != null)
 				{
-					NetworkUtils.Writer writer2 = Networking.StartObjectMessage(6u);
-					writer2.WritePackedUInt32(2u);
-					writer2.Write(entrant);
-					Networking.SendToObjectOwner(writer2, 0);
+					NetworkUtils.Writer requestWriter = Networking.StartObjectMessage(6u);
+					requestWriter.WritePackedUInt32(2u);
+					requestWriter.Write(entrant);
+					Networking.SendToObjectOwner(requestWriter, 0);
 				}
 			}
 		}
@@ -671,9 +671,9 @@ namespace GameDesign
 			}
 			else if (Courrier != null && m_courrier.IsLocallyControlled && Networking != null)
 			{
-				NetworkUtils.Writer writer2 = Networking.StartObjectMessage(6u);
-				writer2.WritePackedUInt32(3u);
-				Networking.SendToObjectOwner(writer2, 0);
+				NetworkUtils.Writer requestWriter = Networking.StartObjectMessage(6u);
+				requestWriter.WritePackedUInt32(3u);
+				Networking.SendToObjectOwner(requestWriter, 0);
 			}
 		}
 
@@ -682,13 +682,13 @@ namespace GameDesign
 			base.OnNetworkReceiveMessage(messageTypeID, reader);
 			if (messageTypeID >= 6)
 			{
-				ENetMessageObjectiveExtension eNetMessageObjectiveExtension = (ENetMessageObjectiveExtension)(int)messageTypeID;
-				switch (eNetMessageObjectiveExtension)
+				ENetMessageObjectiveExtension messageType = (ENetMessageObjectiveExtension)(int)messageTypeID;
+				switch (messageType)
 				{
 				case ENetMessageObjectiveExtension.RequestStateChange:
 				{
-					EState state2 = (EState)(int)reader.ReadPackedUInt32();
-					OnReceiveRequestStateChange(state2, reader);
+					EState requestedState = (EState)(int)reader.ReadPackedUInt32();
+					OnReceiveRequestStateChange(requestedState, reader);
 					break;
 				}
 				case ENetMessageObjectiveExtension.NotifyStateChange:
@@ -768,10 +768,10 @@ namespace GameDesign
 				break;
 			case EState.eInTransit:
 				GDObject obj = reader.ReadGDObject();
-				GDEntrantObject gDEntrantObject = obj as GDEntrantObject;
-				if (m_courrier == null || m_courrier != gDEntrantObject)
+				GDEntrantObject entrant = obj as GDEntrantObject;
+				if (m_courrier == null || m_courrier != entrant)
 				{
-					PickupObjectiveObjectInternal(gDEntrantObject);
+					PickupObjectiveObjectInternal(entrant);
 				}
 				break;
 			}
@@ -852,24 +852,24 @@ namespace GameDesign
 			}
 			if (m_rigidBody != null)
 			{
-				Vector3 vector = Vector3.forward;
-				Vector3 vector2 = Vector3.zero;
+				Vector3 courierForward = Vector3.forward;
+				Vector3 courierVelocity = Vector3.zero;
 				if (m_courrier != null && m_courrier.Vehicle != null && m_courrier.Vehicle.IsValid)
 				{
-					vector = m_courrier.Vehicle.CachedForward;
+					courierForward = m_courrier.Vehicle.CachedForward;
 					Rigidbody rigidBody = m_courrier.Vehicle.GetRigidBody();
 					if (rigidBody != null)
 					{
-						vector2 = rigidBody.velocity;
+						courierVelocity = rigidBody.velocity;
 					}
 				}
 				// Launch velocity is the vehicle's velocity plus a push backwards along its
 				// forward and a push upward. For example, a stationary vehicle facing +Z with both
 				// settings at 2000 gives (0, 2000, -2000).
-				Vector3 vector3 = vector2 + vector * -1f * m_dropBackwardsVelocity + Vector3.up * m_dropVerticalVelocity;
+				Vector3 dropVelocity = courierVelocity + courierForward * -1f * m_dropBackwardsVelocity + Vector3.up * m_dropVerticalVelocity;
 				m_rigidBody.isKinematic = false;
 				m_rigidBody.detectCollisions = true;
-				m_rigidBody.velocity = vector3;
+				m_rigidBody.velocity = dropVelocity;
 			}
 			m_pickupAnimator.Invalidate();
 			ChangeState(EState.eAbandoned);
@@ -891,28 +891,28 @@ namespace GameDesign
 		{
 			if (m_state != newState)
 			{
-				bool flag = false;
-				bool flag2 = false;
-				bool flag3 = false;
+				bool baseColliderEnabled = false;
+				bool fireSpawnedActions = false;
+				bool fireDespawnedActions = false;
 				switch (m_state)
 				{
 				case EState.eAbandoned:
 					m_attachedToMovingPlatform = null;
 					if (newState == EState.eInBase)
 					{
-						flag3 = true;
+						fireDespawnedActions = true;
 					}
 					break;
 				case EState.eRespawning:
 					if (newState == EState.eInBase)
 					{
-						flag2 = true;
+						fireSpawnedActions = true;
 					}
 					break;
 				case EState.eUninitialised:
 					if (newState == EState.eInBase)
 					{
-						flag2 = true;
+						fireSpawnedActions = true;
 					}
 					break;
 				case EState.eInTransit:
@@ -935,20 +935,20 @@ namespace GameDesign
 					m_eventTriggers.PickedUpActions.Execute(ref m_context);
 					break;
 				case EState.eInBase:
-					flag = true;
+					baseColliderEnabled = true;
 					break;
 				}
-				if (flag2)
+				if (fireSpawnedActions)
 				{
 					m_eventTriggers.SpawnedActions.Execute(ref m_context);
 				}
-				if (flag3)
+				if (fireDespawnedActions)
 				{
 					m_eventTriggers.DespawnedActions.Execute(ref m_context);
 				}
-				if (m_baseCollider != null && m_baseCollider.enabled != flag)
+				if (m_baseCollider != null && m_baseCollider.enabled != baseColliderEnabled)
 				{
-					m_baseCollider.enabled = flag;
+					m_baseCollider.enabled = baseColliderEnabled;
 				}
 				m_state = newState;
 				m_stateTimer = 0f;
