@@ -51,17 +51,17 @@ namespace GameDesign {
 				this.m_cachedFriendlyTeamId = TeamManager.TeamID.TeamB;
 				this.m_cachedEnemyTeamId = TeamManager.TeamID.TeamA;
 			}
-			// Despite its name, this holds the On colour when the flag starts in base, so the glow
-			// matches the flag with no fade at level start.
-			Color stateOffEmissionColor;
+			// This holds the On colour when the flag starts in base, so the glow matches the flag
+			// with no fade at level start.
+			Color initialEmissionColor;
 			if (this.m_flagContraption.CurrentState == GDContraptionObjectiveObject.EState.eInBase) {
 				this.m_animState = GDContraptionFlagBase.EAnimState.On;
-				stateOffEmissionColor = this.m_emissiveAnimationProperties.StateOnEmissionColor;
+				initialEmissionColor = this.m_emissiveAnimationProperties.StateOnEmissionColor;
 			} else {
 				this.m_animState = GDContraptionFlagBase.EAnimState.Off;
-				stateOffEmissionColor = this.m_emissiveAnimationProperties.StateOffEmissionColor;
+				initialEmissionColor = this.m_emissiveAnimationProperties.StateOffEmissionColor;
 			}
-			this.SetEmissiveColor(stateOffEmissionColor);
+			this.SetEmissiveColor(initialEmissionColor);
 			// Kept so that a later swap of the renderer's material can be detected and the steady
 			// colour reapplied to it.
 			this.m_cachedMaterial = this.m_emissiveAnimationProperties.Renderer != null ? this.m_emissiveAnimationProperties.Renderer.material : null;
@@ -106,20 +106,20 @@ namespace GameDesign {
 			// Only the machine controlling the vehicle reacts, so one entry yields one score
 			// request rather than one from every client.
 			if (obj.IsLocallyControlled) {
-				GDVehicleObject gDVehicleObject = obj as GDVehicleObject;
-				if (gDVehicleObject != null && gDVehicleObject.Team.ID == this.m_cachedFriendlyTeamId) {
+				GDVehicleObject vehicle = obj as GDVehicleObject;
+				if (vehicle != null && vehicle.Team.ID == this.m_cachedFriendlyTeamId) {
 					LevelFlowCaptureTheFlag levelFlowCaptureTheFlag = LevelFlow.Instance() as LevelFlowCaptureTheFlag;
 					if (levelFlowCaptureTheFlag != default(LevelFlowCaptureTheFlag)) {
 						GDEntrantObject flagCourrier = levelFlowCaptureTheFlag.GetFlagCourrier(this.m_cachedEnemyTeamId);
-						if (flagCourrier == gDVehicleObject.Entrant) {
+						if (flagCourrier == vehicle.Entrant) {
 							GDContraptionObjectiveObject.EState currentState = this.m_flagContraption.CurrentState;
 							// Scoring needs both flags: the carrier holds the enemy flag and this
 							// base's own flag must be home.
 							if (currentState != GDContraptionObjectiveObject.EState.eInBase) {
 								this.m_scoreQueued = true;
-								this.m_scoringVehicle = gDVehicleObject;
+								this.m_scoringVehicle = vehicle;
 							} else {
-								this.OnFriendlyTeamScored(gDVehicleObject.Entrant);
+								this.OnFriendlyTeamScored(vehicle.Entrant);
 							}
 						}
 					}
@@ -155,7 +155,7 @@ namespace GameDesign {
 		/// scoring, because the request was sent from a client's view of the game.
 		/// </summary>
 		protected virtual void OnReceiveRequestObjectiveScored(NetworkUtils.Reader reader) {
-			GDEntrantObject gDEntrantObject = reader.ReadGDObject() as GDEntrantObject;
+			GDEntrantObject scoringEntrant = reader.ReadGDObject() as GDEntrantObject;
 			if (this.IsLocallyControlled) {
 				GDContraptionObjectiveObject.EState currentState = this.m_flagContraption.CurrentState;
 				if (currentState == GDContraptionObjectiveObject.EState.eInBase) {
@@ -163,8 +163,8 @@ namespace GameDesign {
 					// The result is not null-checked, so this message is only expected while a
 					// capture-the-flag level flow is running.
 					GDEntrantObject flagCourrier = levelFlowCaptureTheFlag.GetFlagCourrier(this.m_cachedEnemyTeamId);
-					if (gDEntrantObject != null && flagCourrier == gDEntrantObject) {
-						this.OnFriendlyTeamScored(gDEntrantObject);
+					if (scoringEntrant != null && flagCourrier == scoringEntrant) {
+						this.OnFriendlyTeamScored(scoringEntrant);
 					}
 				}
 			}
@@ -173,8 +173,8 @@ namespace GameDesign {
 		/// The owner has already validated the score, so it is applied here with no checks.
 		/// </summary>
 		protected virtual void OnReceiveNotifyObjectiveScored(NetworkUtils.Reader reader) {
-			GDEntrantObject gDEntrantObject = reader.ReadGDObject() as GDEntrantObject;
-			this.OnFriendlyTeamScoredInternal(gDEntrantObject);
+			GDEntrantObject scoringEntrant = reader.ReadGDObject() as GDEntrantObject;
+			this.OnFriendlyTeamScoredInternal(scoringEntrant);
 		}
 		/// <summary>
 		/// The owner applies the score and broadcasts message 7. A non-owner that controls the
@@ -190,9 +190,9 @@ namespace GameDesign {
 					this.Networking.SendToObject(writer, 0);
 				}
 			} else if (scoringEntrant != null && scoringEntrant.IsLocallyControlled && this.Networking != null) {
-				NetworkUtils.Writer writer2 = this.Networking.StartObjectMessage(6u);
-				writer2.Write(scoringEntrant);
-				this.Networking.SendToObjectOwner(writer2, 0);
+				NetworkUtils.Writer requestWriter = this.Networking.StartObjectMessage(6u);
+				requestWriter.Write(scoringEntrant);
+				this.Networking.SendToObjectOwner(requestWriter, 0);
 			}
 		}
 		/// <summary>
@@ -208,9 +208,9 @@ namespace GameDesign {
 			GDEventSystem.Instance().RegisterGameModeObjectNotification(ref this.m_context, 0, (int)this.m_cachedFriendlyTeamId);
 		}
 		protected override GDUpdateType GetRequiredUpdates() {
-			GDUpdateType gDUpdateType = base.GetRequiredUpdates();
-			gDUpdateType |= GDUpdateType.Update;
-			return gDUpdateType;
+			GDUpdateType updateType = base.GetRequiredUpdates();
+			updateType |= GDUpdateType.Update;
+			return updateType;
 		}
 		protected override GDEntrantObject GetNetworkOwnerEntrant() {
 			return null;
@@ -242,14 +242,14 @@ namespace GameDesign {
 			case GDContraptionFlagBase.EAnimState.TransitionOn:
 			{
 				this.m_animTimer += Time.deltaTime;
-				float num = 1f;
+				float progress = 1f;
 				float duration = this.m_emissiveAnimationProperties.Duration;
 				// A zero or negative duration makes the fade finish in a single frame.
 				if (duration > 0f) {
-					num = Engine.GenericUtils.Clamp<float>(this.m_animTimer / duration, 0f, 1f);
+					progress = Engine.GenericUtils.Clamp<float>(this.m_animTimer / duration, 0f, 1f);
 				}
-				Color color = Color.Lerp(this.m_emissiveAnimationProperties.StateOffEmissionColor, this.m_emissiveAnimationProperties.StateOnEmissionColor, num);
-				if (num >= 1f) {
+				Color color = Color.Lerp(this.m_emissiveAnimationProperties.StateOffEmissionColor, this.m_emissiveAnimationProperties.StateOnEmissionColor, progress);
+				if (progress >= 1f) {
 					this.m_animState = GDContraptionFlagBase.EAnimState.On;
 					this.m_animTimer = 0f;
 				} else if (this.m_flagContraption.CurrentState != GDContraptionObjectiveObject.EState.eInBase) {
@@ -274,22 +274,22 @@ namespace GameDesign {
 			case GDContraptionFlagBase.EAnimState.TransitionOff:
 			{
 				this.m_animTimer += Time.deltaTime;
-				float num2 = 1f;
-				float duration2 = this.m_emissiveAnimationProperties.Duration;
-				if (duration2 > 0f) {
-					num2 = Engine.GenericUtils.Clamp<float>(this.m_animTimer / duration2, 0f, 1f);
+				float progress = 1f;
+				float duration = this.m_emissiveAnimationProperties.Duration;
+				if (duration > 0f) {
+					progress = Engine.GenericUtils.Clamp<float>(this.m_animTimer / duration, 0f, 1f);
 				}
 				// The fade runs in reverse: progress 0 gives the On colour and 1 gives the Off
 				// colour.
-				Color color2 = Color.Lerp(this.m_emissiveAnimationProperties.StateOffEmissionColor, this.m_emissiveAnimationProperties.StateOnEmissionColor, 1f - num2);
-				if (num2 >= 1f) {
+				Color color = Color.Lerp(this.m_emissiveAnimationProperties.StateOffEmissionColor, this.m_emissiveAnimationProperties.StateOnEmissionColor, 1f - progress);
+				if (progress >= 1f) {
 					this.m_animState = GDContraptionFlagBase.EAnimState.Off;
 					this.m_animTimer = 0f;
 				} else if (this.m_flagContraption.CurrentState == GDContraptionObjectiveObject.EState.eInBase) {
 					this.m_animState = GDContraptionFlagBase.EAnimState.TransitionOn;
-					this.m_animTimer = duration2 - this.m_animTimer;
+					this.m_animTimer = duration - this.m_animTimer;
 				}
-				this.SetEmissiveColor(color2);
+				this.SetEmissiveColor(color);
 				break;
 			}
 			}
