@@ -53,12 +53,12 @@ namespace GameDesign {
 			} else {
 				this.SetInitialStatus(GDObjectStatus.Active);
 			}
-			for (int i = this.m_FXComponents.Length, j = 0; j < i; j++) {
-				GDAnimationFX gDAnimationFX = this.m_FXComponents[j] as GDAnimationFX;
-				if (gDAnimationFX != null) {
+			for (int count = this.m_FXComponents.Length, i = 0; i < count; i++) {
+				GDAnimationFX animationFX = this.m_FXComponents[i] as GDAnimationFX;
+				if (animationFX != null) {
 					// Uses the first animation FX that has a progress-bar behaviour. Without one,
 					// the fill level is tracked but not shown.
-					this.m_progressBarAnimationBehaviour = gDAnimationFX.Animator.GetBehaviour<GDAnimationBehaviourProgressBar>();
+					this.m_progressBarAnimationBehaviour = animationFX.Animator.GetBehaviour<GDAnimationBehaviourProgressBar>();
 					if (this.m_progressBarAnimationBehaviour != null) {
 						break;
 					}
@@ -98,8 +98,8 @@ namespace GameDesign {
 					} else {
 						// Idle drains whatever fill remains. A zero duration gives an infinite
 						// rate, so it drains in a single frame.
-						float num = 1f / this.m_pressurePadContraptionAsset.TimerRewindDuration;
-						this.m_activationTween -= num * Time.deltaTime;
+						float rewindRate = 1f / this.m_pressurePadContraptionAsset.TimerRewindDuration;
+						this.m_activationTween -= rewindRate * Time.deltaTime;
 						if (this.m_activationTween <= 0f) {
 							this.m_activationTween = 0f;
 						}
@@ -108,15 +108,15 @@ namespace GameDesign {
 				}
 				case GDContraptionObjectPressurePad.EState.PlayTimer:
 				{
-					int vehicleCount2 = this.m_context.IntersectingObjects.GetVehicleCount();
-					if (vehicleCount2 == 0) {
+					int vehicleCount = this.m_context.IntersectingObjects.GetVehicleCount();
+					if (vehicleCount == 0) {
 						this.m_pauseCountdownTimer = this.m_pressurePadContraptionAsset.TimerPauseDuration;
 						this.SetState(GDContraptionObjectPressurePad.EState.TimerPaused);
 					} else {
 						// With a 2s play duration the rate is 0.5 per second, so 60 fps frames
 						// take 2s of continuous presence to reach 1.
-						float num2 = 1f / this.m_pressurePadContraptionAsset.TimerPlayDuration;
-						this.m_activationTween += num2 * Time.deltaTime;
+						float playRate = 1f / this.m_pressurePadContraptionAsset.TimerPlayDuration;
+						this.m_activationTween += playRate * Time.deltaTime;
 						if (this.m_activationTween >= 1f) {
 							this.m_activationTween = 1f;
 							// Triggering goes through SetStatus, so OnStatusChanged moves the
@@ -129,8 +129,8 @@ namespace GameDesign {
 				case GDContraptionObjectPressurePad.EState.Triggered:
 				{
 					// After triggering, the fill keeps running up to 1 so the bar completes.
-					float num3 = 1f / this.m_pressurePadContraptionAsset.TimerPlayDuration;
-					this.m_activationTween += num3 * Time.deltaTime;
+					float playRate = 1f / this.m_pressurePadContraptionAsset.TimerPlayDuration;
+					this.m_activationTween += playRate * Time.deltaTime;
 					if (this.m_activationTween >= 1f) {
 						this.m_activationTween = 1f;
 					}
@@ -138,8 +138,8 @@ namespace GameDesign {
 				}
 				case GDContraptionObjectPressurePad.EState.TimerPaused:
 				{
-					int vehicleCount3 = this.m_context.IntersectingObjects.GetVehicleCount();
-					if (vehicleCount3 > 0) {
+					int vehicleCount = this.m_context.IntersectingObjects.GetVehicleCount();
+					if (vehicleCount > 0) {
 						// Returning within the pause keeps the current fill, so progress resumes
 						// rather than restarting.
 						this.SetState(GDContraptionObjectPressurePad.EState.PlayTimer);
@@ -153,12 +153,12 @@ namespace GameDesign {
 				}
 				case GDContraptionObjectPressurePad.EState.RewindTimer:
 				{
-					int vehicleCount4 = this.m_context.IntersectingObjects.GetVehicleCount();
-					if (vehicleCount4 > 0) {
+					int vehicleCount = this.m_context.IntersectingObjects.GetVehicleCount();
+					if (vehicleCount > 0) {
 						this.SetState(GDContraptionObjectPressurePad.EState.PlayTimer);
 					} else {
-						float num4 = 1f / this.m_pressurePadContraptionAsset.TimerRewindDuration;
-						this.m_activationTween -= num4 * Time.deltaTime;
+						float rewindRate = 1f / this.m_pressurePadContraptionAsset.TimerRewindDuration;
+						this.m_activationTween -= rewindRate * Time.deltaTime;
 						if (this.m_activationTween <= 0f) {
 							this.m_activationTween = 0f;
 							// Reaching Idle from here runs OnFinishRewindTimer instead of
@@ -175,16 +175,16 @@ namespace GameDesign {
 			}
 		}
 		protected override GDUpdateType GetRequiredUpdates() {
-			GDUpdateType gDUpdateType = base.GetRequiredUpdates();
-			gDUpdateType |= GDUpdateType.Update;
-			return gDUpdateType;
+			GDUpdateType updateType = base.GetRequiredUpdates();
+			updateType |= GDUpdateType.Update;
+			return updateType;
 		}
 		protected override GDEntrantObject GetNetworkOwnerEntrant() {
 			return null;
 		}
 		private void SetState(GDContraptionObjectPressurePad.EState state) {
 			// The previous state decides which actions entering Idle runs.
-			GDContraptionObjectPressurePad.EState state2 = this.m_state;
+			GDContraptionObjectPressurePad.EState previousState = this.m_state;
 			this.m_state = state;
 			switch (state) {
 			case GDContraptionObjectPressurePad.EState.Inactive:
@@ -192,7 +192,7 @@ namespace GameDesign {
 				this.m_activationTween = 0f;
 				break;
 			case GDContraptionObjectPressurePad.EState.Idle:
-				if (state2 == GDContraptionObjectPressurePad.EState.RewindTimer) {
+				if (previousState == GDContraptionObjectPressurePad.EState.RewindTimer) {
 					this.m_pressurePadContraptionAsset.OnFinishRewindTimer.Execute(ref this.m_context);
 				} else {
 					this.m_activationTween = 0f;
