@@ -41,47 +41,47 @@ namespace GameDesign {
 			// Entries are posed in late update after physics. Each vehicle is then given the
 			// tracked velocity at its own position, so the speed it carries on release matches the
 			// arm's motion.
-			for (int i = this.m_attachedObjects.Count, j = 0; j < i; j++) {
-				if (this.m_attachedObjects[j].m_object != null) {
-					this.m_attachedObjects[j].UpdateTranform(base.transform);
-					GDVehicleObject gDVehicleObject = this.m_attachedObjects[j].m_object as GDVehicleObject;
-					if (gDVehicleObject != null && gDVehicleObject.IsValid) {
-						Vector3 veclocityAtPoint = this.m_velocityTracker.GetVeclocityAtPoint(gDVehicleObject.transform.position);
-						gDVehicleObject.VehiclePhysics.Rigidbody.velocity = veclocityAtPoint;
+			for (int count = this.m_attachedObjects.Count, i = 0; i < count; i++) {
+				if (this.m_attachedObjects[i].m_object != null) {
+					this.m_attachedObjects[i].UpdateTranform(base.transform);
+					GDVehicleObject vehicle = this.m_attachedObjects[i].m_object as GDVehicleObject;
+					if (vehicle != null && vehicle.IsValid) {
+						Vector3 veclocityAtPoint = this.m_velocityTracker.GetVeclocityAtPoint(vehicle.transform.position);
+						vehicle.VehiclePhysics.Rigidbody.velocity = veclocityAtPoint;
 					}
 				}
 			}
 		}
 		public void RemoveObjectToAnimate(GDObject gdObject) {
 			// Only the first matching entry is removed.
-			for (int i = this.m_attachedObjects.Count, j = 0; j < i; j++) {
-				if (gdObject == this.m_attachedObjects[j].m_object) {
-					this.m_attachedObjects.RemoveAt(j);
+			for (int count = this.m_attachedObjects.Count, i = 0; i < count; i++) {
+				if (gdObject == this.m_attachedObjects[i].m_object) {
+					this.m_attachedObjects.RemoveAt(i);
 					break;
 				}
 			}
 		}
 		public void OnCustomEventTriggered(GDActionCustomEvent.ECustomEvent type, ref GDContext context) {
 			if (type == GDActionCustomEvent.ECustomEvent.FireCatapult) {
-				GDBoostPad gDBoostPad = null;
+				GDBoostPad boostPad = null;
 				// Only the first linked object is used, and nothing launches unless it is a
 				// GDBoostPad.
 				if (this.m_self.Context.LinkedObjects != null && this.m_self.Context.LinkedObjects.Count > 0) {
-					gDBoostPad = (this.m_self.Context.LinkedObjects[0] as GDBoostPad);
+					boostPad = (this.m_self.Context.LinkedObjects[0] as GDBoostPad);
 				}
-				if (gDBoostPad != null) {
+				if (boostPad != null) {
 					// A copy of the context, so that setting CurrentObject for each launch does
 					// not change the object's own context.
-					GDContext context2 = this.m_self.Context;
-					int i = this.m_attachedObjects.Count;
+					GDContext launchContext = this.m_self.Context;
+					int count = this.m_attachedObjects.Count;
 					// Iterates backwards, so actions that remove entries from the list during the
 					// loop do not skip any.
-					for (int j = i - 1; j >= 0; j--) {
-						GDObject m_object = this.m_attachedObjects[j].m_object;
-						if (m_object != null) {
-							gDBoostPad.BoostObject(m_object);
-							context2.CurrentObject = m_object;
-							this.m_onVehicleCatapulted.Execute(ref context2);
+					for (int i = count - 1; i >= 0; i--) {
+						GDObject attachedObject = this.m_attachedObjects[i].m_object;
+						if (attachedObject != null) {
+							boostPad.BoostObject(attachedObject);
+							launchContext.CurrentObject = attachedObject;
+							this.m_onVehicleCatapulted.Execute(ref launchContext);
 						}
 					}
 				}
