@@ -964,8 +964,8 @@ namespace GameDesign
 			if (rayCastHits > 0)
 			{
 				GDObject obj;
-				bool isValid;
-				s_raycastHits.GetClosestIndex(rayCastHits, this, 0.0f, out obj, out isValid);
+				bool critical;
+				s_raycastHits.GetClosestIndex(rayCastHits, this, 0.0f, out obj, out critical);
 				GDMovingPlatform movingPlatform = obj as GDMovingPlatform;
 				if (movingPlatform != null)
 				{
