@@ -163,8 +163,7 @@ namespace GameDesign
 			Vector3 distanceXZ = distance;
 			distanceXZ.y = 0.0f;
 			float distanceY = distance.y;
-			// Despite its name, this is the horizontal distance.
-			float heightDifference = distanceXZ.magnitude;
+			float horizontalDistance = distanceXZ.magnitude;
 
 			float time = timeToTarget;
 
@@ -172,7 +171,7 @@ namespace GameDesign
 			// Vx = Dx/T
 			// Vy = (Dy + ½gT²)/T
 			float velocityY = (distanceY / time) + 0.5f * Physics.gravity.magnitude * time;
-			float velocityXZ = heightDifference / time;
+			float velocityXZ = horizontalDistance / time;
 
 			Vector3 velocity = distanceXZ.normalized;
 			velocity *= velocityXZ;
