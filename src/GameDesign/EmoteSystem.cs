@@ -108,22 +108,21 @@ namespace GameDesign {
 
                 case GDEventType.LevelFlowMessage:
                     {
-                        bool useAction = false;
+                        bool suppressActions = false;
 
                         LevelFlowNotification levelflowNotif = (LevelFlowNotification)eventData.EnumValue;
-                        // Despite its name, useAction set to true suppresses the actions: an
-                        // EntrantFinished event for anyone other than the local lead entrant plays
-                        // nothing.
+                        // An EntrantFinished event for anyone other than the local lead entrant
+                        // plays nothing.
                         if (levelflowNotif == LevelFlowNotification.EntrantFinished)
                         {
                             GDEntrantObject localSubject = EntrantSystem.Instance().LocalLeadEntrant;
                             if (eventData.Context.Owner != localSubject)
                             {
-                                useAction = true;
+                                suppressActions = true;
                             }
                         }
 
-                        if (!useAction)
+                        if (!suppressActions)
                         {
                             GDActionArray actions = m_audioProperties.OnLevelFlowNotification[eventData.EnumValue];
 
@@ -160,7 +159,7 @@ namespace GameDesign {
 
                 case GDEventType.PlayerFlowMessage:
                     {
-                        bool useAction = false;
+                        bool suppressActions = false;
                         
                         PlayerFlowNotification playerFlowNotif = (PlayerFlowNotification)eventData.EnumValue;
                         switch(playerFlowNotif)                        
@@ -171,7 +170,7 @@ namespace GameDesign {
                                     // level-flow state are silenced.
                                     if (LevelFlowSystem.Instance().GetCurrentStateTime() <= 8d)
                                     {
-                                        useAction = true;
+                                        suppressActions = true;
                                     }
 
                                     // Outside local Elimination games, a death event with no local
@@ -185,14 +184,14 @@ namespace GameDesign {
                                         if (eventData.IntValue != (int)PlayerFlowNotification.DeathFinished
                                             && eventData.Context.Owner != localSubject && eventData.Context.CurrentTarget.Context.Owner != localSubject)
                                         {
-                                            useAction = true;
+                                            suppressActions = true;
                                         }
                                     }
                                     break;
                                 }
                         }
 
-                        if (!useAction)
+                        if (!suppressActions)
                         {
                             GDActionArray actions = m_audioProperties.OnPlayerFlowNotification[eventData.EnumValue];
 
