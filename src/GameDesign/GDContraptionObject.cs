@@ -78,11 +78,11 @@ namespace GameDesign {
 			if (weaponEntry != null && weaponEntry.Weapon != null) {
 				// A weapon is built under its own "Gameplay" and "Weapon" children so it follows
 				// this object's transform.
-				GameObject gameObject = new GameObject("Gameplay");
-				gameObject.transform.SetParent(base.transform, false);
-				GameObject game_object = new GameObject("Weapon");
-				game_object.transform.SetParent(gameObject.transform, false);
-				weaponEntry.Create(this, game_object, null);
+				GameObject gameplayObject = new GameObject("Gameplay");
+				gameplayObject.transform.SetParent(base.transform, false);
+				GameObject weaponObject = new GameObject("Weapon");
+				weaponObject.transform.SetParent(gameplayObject.transform, false);
+				weaponEntry.Create(this, weaponObject, null);
 			}
 			// Links are gathered before the bounds and status are set up. InitialiseValidity comes
 			// last because subclasses may act on validity there.
