@@ -171,7 +171,7 @@ namespace GameDesign
 			{
 				// Registration pairs with the unregister in OnBecomeInvalid; both are skipped when
 				// the level flow is not capture-the-flag.
-				LevelFlowCaptureTheFlag levelFlowCature = (LevelFlowCaptureTheFlag)(levelFlow as LevelFlowCaptureTheFlag);
+				LevelFlowCaptureTheFlag levelFlowCature = levelFlow as LevelFlowCaptureTheFlag;
 				
 				levelFlowCature.RegisterObjectiveContraption(this);
 			}
@@ -183,7 +183,7 @@ namespace GameDesign
 			
 			if (levelFlow is LevelFlowCaptureTheFlag)
 			{
-				LevelFlowCaptureTheFlag levelFlowCature = (LevelFlowCaptureTheFlag)(levelFlow as LevelFlowCaptureTheFlag);
+				LevelFlowCaptureTheFlag levelFlowCature = levelFlow as LevelFlowCaptureTheFlag;
 				
 				levelFlowCature.UnregisterObjectiveContraption(this);
 			}
