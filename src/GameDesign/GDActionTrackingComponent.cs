@@ -498,7 +498,7 @@ namespace GameDesign
 				{
 					Action action = lastDeathRelevantActions[i];
 
-					writer.Write( (GDObject)action.m_instigator );
+					writer.Write( action.m_instigator );
 					// Type values must fit in a byte to survive the round trip.
 					writer.Write( (byte)action.m_type );
 					writer.Write( action.m_value );
