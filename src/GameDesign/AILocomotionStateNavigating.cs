@@ -75,7 +75,7 @@ namespace GameDesign
         private float m_imStuckKillMeTimer = 0.0f;
 
         // Timer to check if we stopped chasing where the target is
-        private float m_timeUntillStopChasingTargetNotOnNavMesh = 5.0f;
+        private float m_timeUntillStopChasingTargetNotOnNavMesh = c_targetNotOnNavMeshTimerAmount;
 
         // Protected not serialised
         // How close the vehicles should get to the objective where it can start sitting for its dwell time
@@ -288,9 +288,8 @@ namespace GameDesign
                 m_dynamicPath.Reset();
             }
 
-            // A fresh 5 seconds (the same value as c_targetNotOnNavMeshTimerAmount) to keep
-            // chasing a target that lies off the navmesh.
-            m_timeUntillStopChasingTargetNotOnNavMesh = 5.0f;
+            // A fresh budget to keep chasing a target that lies off the navmesh.
+            m_timeUntillStopChasingTargetNotOnNavMesh = c_targetNotOnNavMeshTimerAmount;
         }
 
         /// <summary>
@@ -399,7 +398,7 @@ namespace GameDesign
                             // wandering.
                             if (m_timeUntillStopChasingTargetNotOnNavMesh < 0.0f)
                             {
-                                m_timeUntillStopChasingTargetNotOnNavMesh = 5.0f;
+                                m_timeUntillStopChasingTargetNotOnNavMesh = c_targetNotOnNavMeshTimerAmount;
                                 // Revert back to wandering if it can't get to the target
                                 if (m_aiManager.GameMode == Gameplay.EGameMode.BombDelivery ||
                                     m_aiManager.GameMode == Gameplay.EGameMode.CaptureTheFlag ||
