@@ -958,9 +958,9 @@ namespace GameDesign
 		private void TryAttachingToMovingPlatform()
 		{
 			// The ray starts 5 units above and runs 10 down, so it finds surfaces within 5 units
-			// either side. Layer mask 1 limits it to Unity's Default layer.
+			// either side. The mask limits it to Unity's Default layer.
 			Ray ray = new Ray(Transform.localPosition + Vector3.up * 5.0f, Vector3.down);
-			int rayCastHits = Physics.RaycastNonAlloc(ray, s_raycastHits, 10.0f, 1, QueryTriggerInteraction.Ignore);
+			int rayCastHits = Physics.RaycastNonAlloc(ray, s_raycastHits, 10.0f, GDConstants.DefaultMask, QueryTriggerInteraction.Ignore);
 			if (rayCastHits > 0)
 			{
 				GDObject obj;
