@@ -92,7 +92,7 @@ namespace Engine
 
 		protected override void ExtractUnityPad(InputProvider provider, int mappingId)
 		{
-			bool flag = true;
+			bool held = true;
 			UnityPad unityPad = provider as UnityPad;
 			// Mappings 2 and 3 swap the sticks, so the right stick drives axes 0 and 1 and the
 			// left stick drives axes 2 and 3. Buttons 14 to 21 below are derived from these slots,
@@ -116,26 +116,26 @@ namespace Engine
 			// X held together give +1, not 0.
 			if (mappingId == 2 || mappingId == 3)
 			{
-				float value = 0f;
-				float value2 = 0f;
+				float dpadX = 0f;
+				float dpadY = 0f;
 				if (unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_B))
 				{
-					value = 1f;
+					dpadX = 1f;
 				}
 				else if (unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_X))
 				{
-					value = -1f;
+					dpadX = -1f;
 				}
 				if (unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_Y))
 				{
-					value2 = 1f;
+					dpadY = 1f;
 				}
 				else if (unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_A))
 				{
-					value2 = -1f;
+					dpadY = -1f;
 				}
-				SetAxisValue(value, ref m_axisValues[4]);
-				SetAxisValue(value2, ref m_axisValues[5]);
+				SetAxisValue(dpadX, ref m_axisValues[4]);
+				SetAxisValue(dpadY, ref m_axisValues[5]);
 			}
 			else
 			{
@@ -146,33 +146,33 @@ namespace Engine
 			// axis 7, each either 0 or 1.
 			if (mappingId == 1)
 			{
-				float value3 = 0f;
-				float value4 = 0f;
+				float leftTrigger = 0f;
+				float rightTrigger = 0f;
 				if (unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_A))
 				{
-					value4 = 1f;
+					rightTrigger = 1f;
 				}
 				if (unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_B))
 				{
-					value3 = 1f;
+					leftTrigger = 1f;
 				}
-				SetAxisValue(value3, ref m_axisValues[6]);
-				SetAxisValue(value4, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[6]);
+				SetAxisValue(rightTrigger, ref m_axisValues[7]);
 			}
 			else if (mappingId == 3)
 			{
-				float value5 = 0f;
-				float value6 = 0f;
+				float leftTrigger = 0f;
+				float rightTrigger = 0f;
 				if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) > 0f)
 				{
-					value6 = unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y);
+					rightTrigger = unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y);
 				}
 				else if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) < 0f)
 				{
-					value5 = 0f - unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y);
+					leftTrigger = 0f - unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y);
 				}
-				SetAxisValue(value5, ref m_axisValues[6]);
-				SetAxisValue(value6, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[6]);
+				SetAxisValue(rightTrigger, ref m_axisValues[7]);
 			}
 			else
 			{
@@ -213,11 +213,11 @@ namespace Engine
 			{
 				if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -0.2f)
 				{
-					m_buttonsDown[4] |= flag;
+					m_buttonsDown[4] |= held;
 				}
 				else if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue)
 				{
-					m_buttonsDown[5] |= flag;
+					m_buttonsDown[5] |= held;
 				}
 			}
 			else
@@ -250,7 +250,7 @@ namespace Engine
 
 		protected override void ExtractXInputPad(InputProvider provider, int mappingId)
 		{
-			bool flag = true;
+			bool held = true;
 			XInputPad xInputPad = provider as XInputPad;
 			if (mappingId == 2 || mappingId == 3)
 			{
@@ -268,26 +268,26 @@ namespace Engine
 			}
 			if (mappingId == 2 || mappingId == 3)
 			{
-				float value = 0f;
-				float value2 = 0f;
+				float dpadX = 0f;
+				float dpadY = 0f;
 				if (xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_B))
 				{
-					value = 1f;
+					dpadX = 1f;
 				}
 				else if (xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_X))
 				{
-					value = -1f;
+					dpadX = -1f;
 				}
 				if (xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_Y))
 				{
-					value2 = 1f;
+					dpadY = 1f;
 				}
 				else if (xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_A))
 				{
-					value2 = -1f;
+					dpadY = -1f;
 				}
-				SetAxisValue(value, ref m_axisValues[4]);
-				SetAxisValue(value2, ref m_axisValues[5]);
+				SetAxisValue(dpadX, ref m_axisValues[4]);
+				SetAxisValue(dpadY, ref m_axisValues[5]);
 			}
 			else
 			{
@@ -296,33 +296,33 @@ namespace Engine
 			}
 			if (mappingId == 1)
 			{
-				float value3 = 0f;
-				float value4 = 0f;
+				float leftTrigger = 0f;
+				float rightTrigger = 0f;
 				if (xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_A))
 				{
-					value4 = 1f;
+					rightTrigger = 1f;
 				}
 				if (xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_B))
 				{
-					value3 = 1f;
+					leftTrigger = 1f;
 				}
-				SetAxisValue(value3, ref m_axisValues[6]);
-				SetAxisValue(value4, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[6]);
+				SetAxisValue(rightTrigger, ref m_axisValues[7]);
 			}
 			else if (mappingId == 3)
 			{
-				float value5 = 0f;
-				float value6 = 0f;
+				float leftTrigger = 0f;
+				float rightTrigger = 0f;
 				if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) > 0f)
 				{
-					value6 = xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y);
+					rightTrigger = xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y);
 				}
 				else if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) < 0f)
 				{
-					value5 = 0f - xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y);
+					leftTrigger = 0f - xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y);
 				}
-				SetAxisValue(value5, ref m_axisValues[6]);
-				SetAxisValue(value6, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[6]);
+				SetAxisValue(rightTrigger, ref m_axisValues[7]);
 			}
 			else
 			{
@@ -359,11 +359,11 @@ namespace Engine
 			{
 				if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -0.2f)
 				{
-					m_buttonsDown[4] |= flag;
+					m_buttonsDown[4] |= held;
 				}
 				else if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue)
 				{
-					m_buttonsDown[5] |= flag;
+					m_buttonsDown[5] |= held;
 				}
 			}
 			else
@@ -393,7 +393,7 @@ namespace Engine
 
 		protected override void ExtractSteamPad(InputProvider provider, int mappingId)
 		{
-			bool flag = true;
+			bool held = true;
 			SteamController steamController = provider as SteamController;
 			if (mappingId == 2 || mappingId == 3)
 			{
@@ -411,26 +411,26 @@ namespace Engine
 			}
 			if (mappingId == 2 || mappingId == 3)
 			{
-				float value = 0f;
-				float value2 = 0f;
+				float dpadX = 0f;
+				float dpadY = 0f;
 				if (steamController.GetButtonHeld(SteamController.ButtonType.ButtonB))
 				{
-					value = 1f;
+					dpadX = 1f;
 				}
 				else if (steamController.GetButtonHeld(SteamController.ButtonType.ButtonX))
 				{
-					value = -1f;
+					dpadX = -1f;
 				}
 				if (steamController.GetButtonHeld(SteamController.ButtonType.ButtonY))
 				{
-					value2 = 1f;
+					dpadY = 1f;
 				}
 				else if (steamController.GetButtonHeld(SteamController.ButtonType.ButtonA))
 				{
-					value2 = -1f;
+					dpadY = -1f;
 				}
-				SetAxisValue(value, ref m_axisValues[4]);
-				SetAxisValue(value2, ref m_axisValues[5]);
+				SetAxisValue(dpadX, ref m_axisValues[4]);
+				SetAxisValue(dpadY, ref m_axisValues[5]);
 			}
 			else
 			{
@@ -456,35 +456,35 @@ namespace Engine
 			}
 			if (mappingId == 1)
 			{
-				float value3 = 0f;
-				float value4 = 0f;
+				float leftTrigger = 0f;
+				float rightTrigger = 0f;
 				if (steamController.GetButtonHeld(SteamController.ButtonType.ButtonA))
 				{
-					value4 = 1f;
+					rightTrigger = 1f;
 				}
 				if (steamController.GetButtonHeld(SteamController.ButtonType.ButtonB))
 				{
-					value3 = 1f;
+					leftTrigger = 1f;
 				}
-				SetAxisValue(value3, ref m_axisValues[6]);
-				SetAxisValue(value4, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[6]);
+				SetAxisValue(rightTrigger, ref m_axisValues[7]);
 			}
 			else if (mappingId == 3)
 			{
-				float value5 = 0f;
-				float value6 = 0f;
+				float leftTrigger = 0f;
+				float rightTrigger = 0f;
 				// The Steam D-pad gives only 0 or 1 here. Up has priority over down when both are
 				// held.
 				if (steamController.GetButtonHeld(SteamController.ButtonType.DpadUp))
 				{
-					value6 = 1f;
+					rightTrigger = 1f;
 				}
 				else if (steamController.GetButtonHeld(SteamController.ButtonType.DpadDown))
 				{
-					value5 = 1f;
+					leftTrigger = 1f;
 				}
-				SetAxisValue(value5, ref m_axisValues[6]);
-				SetAxisValue(value6, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[6]);
+				SetAxisValue(rightTrigger, ref m_axisValues[7]);
 			}
 			else
 			{
@@ -523,11 +523,11 @@ namespace Engine
 			{
 				if (steamController.GetButtonHeld(SteamController.ButtonType.DpadLeft))
 				{
-					m_buttonsDown[4] |= flag;
+					m_buttonsDown[4] |= held;
 				}
 				else if (steamController.GetButtonHeld(SteamController.ButtonType.DpadRight))
 				{
-					m_buttonsDown[5] |= flag;
+					m_buttonsDown[5] |= held;
 				}
 			}
 			else
@@ -560,9 +560,9 @@ namespace Engine
 		/// </summary>
 		protected override void ExtractKeyboard(InputProvider provider, int mappingId)
 		{
-			// Because flag is false, the keyboard never sets buttons 8, 9 or 18 to 21. Those
+			// Because UNDEFINED is false, the keyboard never sets buttons 8, 9 or 18 to 21. Those
 			// buttons can only come from another provider.
-			bool flag = false;
+			bool UNDEFINED = false;
 			KeyboardWin keyboardWin = provider as KeyboardWin;
 			// As with the D-pad, axes are written only while a key is held. Left beats right, and
 			// up beats down.
@@ -616,8 +616,8 @@ namespace Engine
 			m_buttonsDown[7] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.Start);
 			m_buttonsDown[4] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.LB);
 			m_buttonsDown[5] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.RB);
-			m_buttonsDown[8] |= flag;
-			m_buttonsDown[9] |= flag;
+			m_buttonsDown[8] |= UNDEFINED;
+			m_buttonsDown[9] |= UNDEFINED;
 			m_buttonsDown[10] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadLeft);
 			m_buttonsDown[11] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadRight);
 			m_buttonsDown[12] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadUp);
@@ -626,10 +626,10 @@ namespace Engine
 			m_buttonsDown[15] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadRight);
 			m_buttonsDown[16] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadUp);
 			m_buttonsDown[17] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadDown);
-			m_buttonsDown[18] |= flag;
-			m_buttonsDown[19] |= flag;
-			m_buttonsDown[20] |= flag;
-			m_buttonsDown[21] |= flag;
+			m_buttonsDown[18] |= UNDEFINED;
+			m_buttonsDown[19] |= UNDEFINED;
+			m_buttonsDown[20] |= UNDEFINED;
+			m_buttonsDown[21] |= UNDEFINED;
 			m_buttonsDown[22] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.LT);
 			m_buttonsDown[23] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.RT);
 		}
