@@ -5,13 +5,13 @@ namespace Engine
 {
 	public class GameplayGamePad : CommonGamePad
 	{
-		protected bool[] m_pausedButtonsDown = new bool[24];
+		protected bool[] m_pausedButtonsDown = new bool[(int)CommonButtons.BUTTON_MAX];
 
-		protected bool[] m_buttonsDownIgnorePause = new bool[24];
+		protected bool[] m_buttonsDownIgnorePause = new bool[(int)CommonButtons.BUTTON_MAX];
 
-		protected bool[] m_oldButtonsDownIgnorePause = new bool[24];
+		protected bool[] m_oldButtonsDownIgnorePause = new bool[(int)CommonButtons.BUTTON_MAX];
 
-		protected float[] m_axisValuesIgnorePause = new float[8];
+		protected float[] m_axisValuesIgnorePause = new float[(int)CommonAxes.AXIS_MAX];
 
 		/// <summary>
 		/// Clear the suppression flags too. Otherwise a button held through a pause before the
@@ -20,7 +20,7 @@ namespace Engine
 		public override void Reset()
 		{
 			base.Reset();
-			for (int i = 0; i < 24; i++)
+			for (int i = 0; i < (int)CommonButtons.BUTTON_MAX; i++)
 			{
 				m_pausedButtonsDown[i] = false;
 			}
@@ -35,12 +35,12 @@ namespace Engine
 		{
 			base.Transform(list, mappingId);
 			int i;
-			for (i = 0; i < 24; i++)
+			for (i = 0; i < (int)CommonButtons.BUTTON_MAX; i++)
 			{
 				m_oldButtonsDownIgnorePause[i] = m_oldButtonsDown[i];
 				m_buttonsDownIgnorePause[i] = m_buttonsDown[i];
 			}
-			for (i = 0; i < 8; i++)
+			for (i = 0; i < (int)CommonAxes.AXIS_MAX; i++)
 			{
 				m_axisValuesIgnorePause[i] = m_axisValues[i];
 			}
@@ -49,7 +49,7 @@ namespace Engine
 			// the real input.
 			if (GameStateLevel.Instance().IsGamePaused || EngineUiModule.Instance().IsConsumingInput() || GameManager.Instance().GetGameModule<PauseOnFocus>().IsOverlayActive)
 			{
-				for (i = 0; i < 24; i++)
+				for (i = 0; i < (int)CommonButtons.BUTTON_MAX; i++)
 				{
 					// Remember every button held while blocked so it can be suppressed after the
 					// block ends. Old and current are both cleared, so gameplay sees no press or
@@ -58,7 +58,7 @@ namespace Engine
 					m_oldButtonsDown[i] = false;
 					m_buttonsDown[i] = false;
 				}
-				for (i = 0; i < 8; i++)
+				for (i = 0; i < (int)CommonAxes.AXIS_MAX; i++)
 				{
 					m_axisValues[i] = 0f;
 				}
@@ -70,7 +70,7 @@ namespace Engine
 				// false on every following frame while it is still down. On the first frame it is
 				// up, its flag clears, and the next real press shows as a normal press. Without
 				// this, closing a menu with a held button would fire that button in gameplay.
-				for (i = 0; i < 24; i++)
+				for (i = 0; i < (int)CommonButtons.BUTTON_MAX; i++)
 				{
 					if (!m_pausedButtonsDown[i])
 					{
@@ -99,17 +99,17 @@ namespace Engine
 			// so they follow the swap.
 			if (mappingId == 2 || mappingId == 3)
 			{
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[0]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[1]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[2]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[3]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
 			}
 			else
 			{
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[0]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[1]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[2]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[3]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
 			}
 			// In mappings 2 and 3 the face buttons stand in for the D-pad on axes 4 and 5. When
 			// both buttons of a pair are held, B wins over X and Y wins over A. For example, B and
@@ -134,13 +134,13 @@ namespace Engine
 				{
 					dpadY = -1f;
 				}
-				SetAxisValue(dpadX, ref m_axisValues[4]);
-				SetAxisValue(dpadY, ref m_axisValues[5]);
+				SetAxisValue(dpadX, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
+				SetAxisValue(dpadY, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
 			else
 			{
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[4]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[5]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
 			// Mapping 1 turns the A and B buttons into digital triggers: B sets axis 6 and A sets
 			// axis 7, each either 0 or 1.
@@ -156,8 +156,8 @@ namespace Engine
 				{
 					leftTrigger = 1f;
 				}
-				SetAxisValue(leftTrigger, ref m_axisValues[6]);
-				SetAxisValue(rightTrigger, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(rightTrigger, ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			else if (mappingId == 3)
 			{
@@ -171,13 +171,13 @@ namespace Engine
 				{
 					leftTrigger = 0f - unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y);
 				}
-				SetAxisValue(leftTrigger, ref m_axisValues[6]);
-				SetAxisValue(rightTrigger, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(rightTrigger, ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			else
 			{
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[6]);
-				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[7]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			// Buttons are OR-ed in with |=, so a button stays down if any provider set it earlier
 			// this frame. Nothing here clears them.
@@ -185,67 +185,67 @@ namespace Engine
 			{
 				// Negative directions are tested against a fixed -0.2, while positive ones use
 				// c_deadzoneValue. The two sides only match when c_deadzoneValue is 0.2.
-				m_buttonsDown[0] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) < -0.2f;
-				m_buttonsDown[3] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) > c_deadzoneValue;
-				m_buttonsDown[2] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -0.2f;
-				m_buttonsDown[1] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue;
 			}
 			else if (mappingId == 1 || mappingId == 3)
 			{
-				m_buttonsDown[0] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_TRIGGER) > c_deadzoneValue;
-				m_buttonsDown[3] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_TRIGGER) > c_deadzoneValue;
-				m_buttonsDown[1] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_RIGHT_BUMPER);
-				m_buttonsDown[2] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_LEFT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_TRIGGER) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_LEFT_TRIGGER) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_RIGHT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_LEFT_BUMPER);
 			}
 			else
 			{
-				m_buttonsDown[0] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_A);
-				m_buttonsDown[1] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_B);
-				m_buttonsDown[2] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_X);
-				m_buttonsDown[3] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_Y);
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_A);
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_B);
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_X);
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_Y);
 			}
 			if (mappingId == 1)
 			{
-				m_buttonsDown[4] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_X);
-				m_buttonsDown[5] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_Y);
+				m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_X);
+				m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_Y);
 			}
 			else if (mappingId == 3)
 			{
 				if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -0.2f)
 				{
-					m_buttonsDown[4] |= held;
+					m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= held;
 				}
 				else if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue)
 				{
-					m_buttonsDown[5] |= held;
+					m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= held;
 				}
 			}
 			else
 			{
-				m_buttonsDown[4] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_LEFT_BUMPER);
-				m_buttonsDown[5] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_RIGHT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_LEFT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_RIGHT_BUMPER);
 			}
-			m_buttonsDown[6] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_BACK_BUTTON);
-			m_buttonsDown[7] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_START_BUTTON);
-			m_buttonsDown[8] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_LEFT_STICK);
-			m_buttonsDown[9] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_RIGHT_STICK);
+			m_buttonsDown[(int)CommonButtons.BUTTON_BACK_BUTTON] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_BACK_BUTTON);
+			m_buttonsDown[(int)CommonButtons.BUTTON_START_BUTTON] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_START_BUTTON);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_LEFT_STICK);
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_RIGHT_STICK);
 			// Buttons 10 to 23 are derived from the axis values already written above. They
 			// therefore reflect the mapping-specific axes, not the raw sticks or D-pad, and must
 			// stay after the axis assignments.
-			m_buttonsDown[10] |= m_axisValues[4] < -0.2f;
-			m_buttonsDown[11] |= m_axisValues[4] > c_deadzoneValue;
-			m_buttonsDown[12] |= m_axisValues[5] > c_deadzoneValue;
-			m_buttonsDown[13] |= m_axisValues[5] < -0.2f;
-			m_buttonsDown[14] |= m_axisValues[0] < -0.2f;
-			m_buttonsDown[15] |= m_axisValues[0] > c_deadzoneValue;
-			m_buttonsDown[16] |= m_axisValues[1] > c_deadzoneValue;
-			m_buttonsDown[17] |= m_axisValues[1] < -0.2f;
-			m_buttonsDown[18] |= m_axisValues[2] < -0.2f;
-			m_buttonsDown[19] |= m_axisValues[2] > c_deadzoneValue;
-			m_buttonsDown[20] |= m_axisValues[3] > c_deadzoneValue;
-			m_buttonsDown[21] |= m_axisValues[3] < -0.2f;
-			m_buttonsDown[22] |= m_axisValues[6] > c_deadzoneValue;
-			m_buttonsDown[23] |= m_axisValues[7] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
 		}
 
 		protected override void ExtractXInputPad(InputProvider provider, int mappingId)
@@ -254,17 +254,17 @@ namespace Engine
 			XInputPad xInputPad = provider as XInputPad;
 			if (mappingId == 2 || mappingId == 3)
 			{
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[0]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[1]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[2]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[3]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
 			}
 			else
 			{
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[0]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[1]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[2]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[3]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
 			}
 			if (mappingId == 2 || mappingId == 3)
 			{
@@ -286,13 +286,13 @@ namespace Engine
 				{
 					dpadY = -1f;
 				}
-				SetAxisValue(dpadX, ref m_axisValues[4]);
-				SetAxisValue(dpadY, ref m_axisValues[5]);
+				SetAxisValue(dpadX, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
+				SetAxisValue(dpadY, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
 			else
 			{
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[4]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[5]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
 			if (mappingId == 1)
 			{
@@ -306,8 +306,8 @@ namespace Engine
 				{
 					leftTrigger = 1f;
 				}
-				SetAxisValue(leftTrigger, ref m_axisValues[6]);
-				SetAxisValue(rightTrigger, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(rightTrigger, ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			else if (mappingId == 3)
 			{
@@ -321,74 +321,74 @@ namespace Engine
 				{
 					leftTrigger = 0f - xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y);
 				}
-				SetAxisValue(leftTrigger, ref m_axisValues[6]);
-				SetAxisValue(rightTrigger, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(rightTrigger, ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			else
 			{
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[6]);
-				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[7]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_TRIGGER), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			if (mappingId == 2)
 			{
-				m_buttonsDown[0] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) < -0.2f;
-				m_buttonsDown[3] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) > c_deadzoneValue;
-				m_buttonsDown[2] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -0.2f;
-				m_buttonsDown[1] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue;
 			}
 			else if (mappingId == 1 || mappingId == 3)
 			{
-				m_buttonsDown[0] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_TRIGGER) > c_deadzoneValue;
-				m_buttonsDown[3] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_TRIGGER) > c_deadzoneValue;
-				m_buttonsDown[1] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_BUMPER);
-				m_buttonsDown[2] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_RIGHT_TRIGGER) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_LEFT_TRIGGER) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_BUMPER);
 			}
 			else
 			{
-				m_buttonsDown[0] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_A);
-				m_buttonsDown[1] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_B);
-				m_buttonsDown[2] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_X);
-				m_buttonsDown[3] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_Y);
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_A);
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_B);
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_X);
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_Y);
 			}
 			if (mappingId == 1)
 			{
-				m_buttonsDown[4] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_X);
-				m_buttonsDown[5] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_Y);
+				m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_X);
+				m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_Y);
 			}
 			else if (mappingId == 3)
 			{
 				if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -0.2f)
 				{
-					m_buttonsDown[4] |= held;
+					m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= held;
 				}
 				else if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue)
 				{
-					m_buttonsDown[5] |= held;
+					m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= held;
 				}
 			}
 			else
 			{
-				m_buttonsDown[4] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_BUMPER);
-				m_buttonsDown[5] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_BUMPER);
+				m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_BUMPER);
 			}
-			m_buttonsDown[6] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_BACK_BUTTON);
-			m_buttonsDown[7] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_START_BUTTON);
-			m_buttonsDown[8] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_STICK);
-			m_buttonsDown[9] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_STICK);
-			m_buttonsDown[10] |= m_axisValues[4] < -0.2f;
-			m_buttonsDown[11] |= m_axisValues[4] > c_deadzoneValue;
-			m_buttonsDown[12] |= m_axisValues[5] > c_deadzoneValue;
-			m_buttonsDown[13] |= m_axisValues[5] < -0.2f;
-			m_buttonsDown[14] |= m_axisValues[0] < -0.2f;
-			m_buttonsDown[15] |= m_axisValues[0] > c_deadzoneValue;
-			m_buttonsDown[16] |= m_axisValues[1] > c_deadzoneValue;
-			m_buttonsDown[17] |= m_axisValues[1] < -0.2f;
-			m_buttonsDown[18] |= m_axisValues[2] < -0.2f;
-			m_buttonsDown[19] |= m_axisValues[2] > c_deadzoneValue;
-			m_buttonsDown[20] |= m_axisValues[3] > c_deadzoneValue;
-			m_buttonsDown[21] |= m_axisValues[3] < -0.2f;
-			m_buttonsDown[22] |= m_axisValues[6] > c_deadzoneValue;
-			m_buttonsDown[23] |= m_axisValues[7] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_BACK_BUTTON] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_BACK_BUTTON);
+			m_buttonsDown[(int)CommonButtons.BUTTON_START_BUTTON] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_START_BUTTON);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_STICK);
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_STICK);
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
 		}
 
 		protected override void ExtractSteamPad(InputProvider provider, int mappingId)
@@ -397,17 +397,17 @@ namespace Engine
 			SteamController steamController = provider as SteamController;
 			if (mappingId == 2 || mappingId == 3)
 			{
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickX), ref m_axisValues[0]);
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickY), ref m_axisValues[1]);
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickX), ref m_axisValues[2]);
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickY), ref m_axisValues[3]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickX), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickY), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickX), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickY), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
 			}
 			else
 			{
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickX), ref m_axisValues[0]);
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickY), ref m_axisValues[1]);
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickX), ref m_axisValues[2]);
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickY), ref m_axisValues[3]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickX), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftStickY), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickX), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightStickY), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
 			}
 			if (mappingId == 2 || mappingId == 3)
 			{
@@ -429,8 +429,8 @@ namespace Engine
 				{
 					dpadY = -1f;
 				}
-				SetAxisValue(dpadX, ref m_axisValues[4]);
-				SetAxisValue(dpadY, ref m_axisValues[5]);
+				SetAxisValue(dpadX, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
+				SetAxisValue(dpadY, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
 			else
 			{
@@ -439,19 +439,19 @@ namespace Engine
 				// before this call. Left beats right, and down beats up.
 				if (steamController.GetButtonHeld(SteamController.ButtonType.DpadLeft))
 				{
-					SetAxisValue(-1f, ref m_axisValues[4]);
+					SetAxisValue(-1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
 				}
 				else if (steamController.GetButtonHeld(SteamController.ButtonType.DpadRight))
 				{
-					SetAxisValue(1f, ref m_axisValues[4]);
+					SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
 				}
 				if (steamController.GetButtonHeld(SteamController.ButtonType.DpadDown))
 				{
-					SetAxisValue(-1f, ref m_axisValues[5]);
+					SetAxisValue(-1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 				}
 				else if (steamController.GetButtonHeld(SteamController.ButtonType.DpadUp))
 				{
-					SetAxisValue(1f, ref m_axisValues[5]);
+					SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 				}
 			}
 			if (mappingId == 1)
@@ -466,8 +466,8 @@ namespace Engine
 				{
 					leftTrigger = 1f;
 				}
-				SetAxisValue(leftTrigger, ref m_axisValues[6]);
-				SetAxisValue(rightTrigger, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(rightTrigger, ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			else if (mappingId == 3)
 			{
@@ -483,76 +483,76 @@ namespace Engine
 				{
 					leftTrigger = 1f;
 				}
-				SetAxisValue(leftTrigger, ref m_axisValues[6]);
-				SetAxisValue(rightTrigger, ref m_axisValues[7]);
+				SetAxisValue(leftTrigger, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(rightTrigger, ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			else
 			{
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftTrigger), ref m_axisValues[6]);
-				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightTrigger), ref m_axisValues[7]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftTrigger), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
+				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightTrigger), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			// Mapping 2 moves buttons 0 to 3 onto the D-pad. Down maps to 0, right to 1, left to 2
 			// and up to 3.
 			if (mappingId == 2)
 			{
-				m_buttonsDown[0] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadDown);
-				m_buttonsDown[3] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadUp);
-				m_buttonsDown[1] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadRight);
-				m_buttonsDown[2] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadLeft);
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadDown);
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadUp);
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadRight);
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadLeft);
 			}
 			else if (mappingId == 1 || mappingId == 3)
 			{
-				m_buttonsDown[0] |= steamController.GetAxisValue(SteamController.AxisType.RightTrigger) > c_deadzoneValue;
-				m_buttonsDown[3] |= steamController.GetAxisValue(SteamController.AxisType.LeftTrigger) > c_deadzoneValue;
-				m_buttonsDown[1] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonRightBumper);
-				m_buttonsDown[2] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonLeftBumper);
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= steamController.GetAxisValue(SteamController.AxisType.RightTrigger) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= steamController.GetAxisValue(SteamController.AxisType.LeftTrigger) > c_deadzoneValue;
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonRightBumper);
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonLeftBumper);
 			}
 			else
 			{
-				m_buttonsDown[0] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonA);
-				m_buttonsDown[1] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonB);
-				m_buttonsDown[2] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonX);
-				m_buttonsDown[3] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonY);
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonA);
+				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonB);
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonX);
+				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonY);
 			}
 			if (mappingId == 1)
 			{
-				m_buttonsDown[4] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonX);
-				m_buttonsDown[5] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonY);
+				m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonX);
+				m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonY);
 			}
 			else if (mappingId == 3)
 			{
 				if (steamController.GetButtonHeld(SteamController.ButtonType.DpadLeft))
 				{
-					m_buttonsDown[4] |= held;
+					m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= held;
 				}
 				else if (steamController.GetButtonHeld(SteamController.ButtonType.DpadRight))
 				{
-					m_buttonsDown[5] |= held;
+					m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= held;
 				}
 			}
 			else
 			{
-				m_buttonsDown[4] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonLeftBumper);
-				m_buttonsDown[5] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonRightBumper);
+				m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonLeftBumper);
+				m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonRightBumper);
 			}
-			m_buttonsDown[6] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonBack);
-			m_buttonsDown[7] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonStart);
-			m_buttonsDown[8] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonLeftStickPress);
-			m_buttonsDown[9] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonRightStickPress);
-			m_buttonsDown[10] |= m_axisValues[4] < -0.2f;
-			m_buttonsDown[11] |= m_axisValues[4] > c_deadzoneValue;
-			m_buttonsDown[12] |= m_axisValues[5] > c_deadzoneValue;
-			m_buttonsDown[13] |= m_axisValues[5] < -0.2f;
-			m_buttonsDown[14] |= m_axisValues[0] < -0.2f;
-			m_buttonsDown[15] |= m_axisValues[0] > c_deadzoneValue;
-			m_buttonsDown[16] |= m_axisValues[1] > c_deadzoneValue;
-			m_buttonsDown[17] |= m_axisValues[1] < -0.2f;
-			m_buttonsDown[18] |= m_axisValues[2] < -0.2f;
-			m_buttonsDown[19] |= m_axisValues[2] > c_deadzoneValue;
-			m_buttonsDown[20] |= m_axisValues[3] > c_deadzoneValue;
-			m_buttonsDown[21] |= m_axisValues[3] < -0.2f;
-			m_buttonsDown[22] |= m_axisValues[6] > c_deadzoneValue;
-			m_buttonsDown[23] |= m_axisValues[7] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_BACK_BUTTON] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonBack);
+			m_buttonsDown[(int)CommonButtons.BUTTON_START_BUTTON] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonStart);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonLeftStickPress);
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonRightStickPress);
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
 		}
 
 		/// <summary>
@@ -568,70 +568,70 @@ namespace Engine
 			// up beats down.
 			if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadLeft))
 			{
-				SetAxisValue(-1f, ref m_axisValues[0]);
+				SetAxisValue(-1f, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
 			}
 			else if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadRight))
 			{
-				SetAxisValue(1f, ref m_axisValues[0]);
+				SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
 			}
 			if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadUp))
 			{
-				SetAxisValue(1f, ref m_axisValues[1]);
+				SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
 			}
 			else if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadDown))
 			{
-				SetAxisValue(-1f, ref m_axisValues[1]);
+				SetAxisValue(-1f, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y]);
 			}
 			if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadLeft))
 			{
-				SetAxisValue(-1f, ref m_axisValues[4]);
+				SetAxisValue(-1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
 			}
 			else if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadRight))
 			{
-				SetAxisValue(1f, ref m_axisValues[4]);
+				SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
 			}
 			if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadUp))
 			{
-				SetAxisValue(1f, ref m_axisValues[5]);
+				SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
 			else if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadDown))
 			{
-				SetAxisValue(-1f, ref m_axisValues[5]);
+				SetAxisValue(-1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
 			if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameRT))
 			{
-				SetAxisValue(1f, ref m_axisValues[7]);
+				SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
 			if (keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameLT))
 			{
-				SetAxisValue(1f, ref m_axisValues[6]);
+				SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
 			}
 			// Keyboard buttons 10 to 17 come straight from the keys rather than from the axis
 			// thresholds the pads use, so no deadzone applies.
-			m_buttonsDown[0] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonA);
-			m_buttonsDown[1] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonB);
-			m_buttonsDown[2] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonX);
-			m_buttonsDown[3] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonY);
-			m_buttonsDown[6] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.Back);
-			m_buttonsDown[7] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.Start);
-			m_buttonsDown[4] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.LB);
-			m_buttonsDown[5] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.RB);
-			m_buttonsDown[8] |= UNDEFINED;
-			m_buttonsDown[9] |= UNDEFINED;
-			m_buttonsDown[10] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadLeft);
-			m_buttonsDown[11] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadRight);
-			m_buttonsDown[12] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadUp);
-			m_buttonsDown[13] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadDown);
-			m_buttonsDown[14] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadLeft);
-			m_buttonsDown[15] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadRight);
-			m_buttonsDown[16] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadUp);
-			m_buttonsDown[17] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadDown);
-			m_buttonsDown[18] |= UNDEFINED;
-			m_buttonsDown[19] |= UNDEFINED;
-			m_buttonsDown[20] |= UNDEFINED;
-			m_buttonsDown[21] |= UNDEFINED;
-			m_buttonsDown[22] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.LT);
-			m_buttonsDown[23] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.RT);
+			m_buttonsDown[(int)CommonButtons.BUTTON_A] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonA);
+			m_buttonsDown[(int)CommonButtons.BUTTON_B] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonB);
+			m_buttonsDown[(int)CommonButtons.BUTTON_X] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonX);
+			m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonY);
+			m_buttonsDown[(int)CommonButtons.BUTTON_BACK_BUTTON] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.Back);
+			m_buttonsDown[(int)CommonButtons.BUTTON_START_BUTTON] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.Start);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.LB);
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_BUMPER] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.RB);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= UNDEFINED;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= UNDEFINED;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadLeft);
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadRight);
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadUp);
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameDpadDown);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadLeft);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadRight);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadUp);
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.DpadDown);
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= UNDEFINED;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= UNDEFINED;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= UNDEFINED;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= UNDEFINED;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.LT);
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.RT);
 		}
 
 		/// <summary>
