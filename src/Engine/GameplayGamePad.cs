@@ -183,11 +183,9 @@ namespace Engine
 			// this frame. Nothing here clears them.
 			if (mappingId == 2)
 			{
-				// Negative directions are tested against a fixed -0.2, while positive ones use
-				// c_deadzoneValue. The two sides only match when c_deadzoneValue is 0.2.
-				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) < -c_deadzoneValue;
 				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y) > c_deadzoneValue;
-				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -c_deadzoneValue;
 				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue;
 			}
 			else if (mappingId == 1 || mappingId == 3)
@@ -211,7 +209,7 @@ namespace Engine
 			}
 			else if (mappingId == 3)
 			{
-				if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -0.2f)
+				if (unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X) < -c_deadzoneValue)
 				{
 					m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= held;
 				}
@@ -232,18 +230,18 @@ namespace Engine
 			// Buttons 10 to 23 are derived from the axis values already written above. They
 			// therefore reflect the mapping-specific axes, not the raw sticks or D-pad, and must
 			// stay after the axis assignments.
-			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
-			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
-			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
 		}
@@ -331,9 +329,9 @@ namespace Engine
 			}
 			if (mappingId == 2)
 			{
-				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) < -c_deadzoneValue;
 				m_buttonsDown[(int)CommonButtons.BUTTON_Y] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_Y) > c_deadzoneValue;
-				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -0.2f;
+				m_buttonsDown[(int)CommonButtons.BUTTON_X] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -c_deadzoneValue;
 				m_buttonsDown[(int)CommonButtons.BUTTON_B] |= xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) > c_deadzoneValue;
 			}
 			else if (mappingId == 1 || mappingId == 3)
@@ -357,7 +355,7 @@ namespace Engine
 			}
 			else if (mappingId == 3)
 			{
-				if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -0.2f)
+				if (xInputPad.GetAxisValue(XInputPad.KnownAxes.AXIS_DPAD_X) < -c_deadzoneValue)
 				{
 					m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_BUMPER] |= held;
 				}
@@ -375,18 +373,18 @@ namespace Engine
 			m_buttonsDown[(int)CommonButtons.BUTTON_START_BUTTON] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_START_BUTTON);
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_LEFT_STICK);
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= xInputPad.GetButtonHeld(XInputPad.KnownButtons.BUTTON_RIGHT_STICK);
-			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
-			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
-			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
 		}
@@ -539,18 +537,18 @@ namespace Engine
 			m_buttonsDown[(int)CommonButtons.BUTTON_START_BUTTON] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonStart);
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonLeftStickPress);
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= steamController.GetButtonHeld(SteamController.ButtonType.ButtonRightStickPress);
-			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -0.2f;
-			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] < -c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -0.2f;
-			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_Y] < -c_deadzoneValue;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_UP] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] > c_deadzoneValue;
-			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -0.2f;
+			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK_DOWN] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_TRIGGER] |= m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER] > c_deadzoneValue;
 		}
