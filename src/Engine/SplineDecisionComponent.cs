@@ -34,32 +34,32 @@ namespace Engine
 
 		public void OnTriggerEnter(Collider other)
 		{
-			GDVehicleObject component = other.gameObject.GetComponent<GDVehicleObject>();
-			if (component && component.VehicleAI && component.VehicleAI.IsAIControlled)
+			GDVehicleObject vehicle = other.gameObject.GetComponent<GDVehicleObject>();
+			if (vehicle && vehicle.VehicleAI && vehicle.VehicleAI.IsAIControlled)
 			{
-				float num = 0f;
+				float totalWeight = 0f;
 				for (int i = 0; i < this.m_weightedSplinesSorted.Length; i++)
 				{
-					num += this.m_weightedSplinesSorted[i].m_weight;
+					totalWeight += this.m_weightedSplinesSorted[i].m_weight;
 				}
 				// Weighted pick: with weights 1, 3 and a roll of 2.5, the first is skipped (2.5 -
 				// 1 = 1.5) and the second taken.
-				float num2 = UnityEngine.Random.Range(0f, num);
+				float roll = UnityEngine.Random.Range(0f, totalWeight);
 				// Fallback if float rounding lets the roll pass every weight; an empty array
 				// throws here.
 				AISplineComponent nextSpline = this.m_weightedSplinesSorted[this.m_weightedSplinesSorted.Length - 1].m_spline;
-				int num3 = this.m_weightedSplinesSorted.Length;
-				for (int j = 0; j < num3; j++)
+				int splineCount = this.m_weightedSplinesSorted.Length;
+				for (int j = 0; j < splineCount; j++)
 				{
 					SplineDecisionComponent.WeightedSpline weightedSpline = this.m_weightedSplinesSorted[j];
-					if (num2 < weightedSpline.m_weight)
+					if (roll < weightedSpline.m_weight)
 					{
 						nextSpline = weightedSpline.m_spline;
 						break;
 					}
-					num2 -= weightedSpline.m_weight;
+					roll -= weightedSpline.m_weight;
 				}
-				VehicleAILogicRace vehicleAILogicRace = component.VehicleAI.AILogic as VehicleAILogicRace;
+				VehicleAILogicRace vehicleAILogicRace = vehicle.VehicleAI.AILogic as VehicleAILogicRace;
 				if (vehicleAILogicRace != null)
 				{
 					vehicleAILogicRace.CurrentSpline = nextSpline;
@@ -73,8 +73,8 @@ namespace Engine
 		/// </summary>
 		public void AlterWeightsOnSplinesWithRouteTag(string routeTag, float weight)
 		{
-			int num = this.m_weightedSplinesSorted.Length;
-			for (int i = 0; i < num; i++)
+			int splineCount = this.m_weightedSplinesSorted.Length;
+			for (int i = 0; i < splineCount; i++)
 			{
 				SplineDecisionComponent.WeightedSpline weightedSpline = this.m_weightedSplinesSorted[i];
 				if (weightedSpline.m_spline != null && weightedSpline.m_spline.RouteTag == routeTag)
