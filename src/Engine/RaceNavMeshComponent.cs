@@ -21,10 +21,10 @@ namespace Engine
 		/// </summary>
 		public void OnTriggerEnter(Collider other)
 		{
-			GDVehicleObject component = other.gameObject.GetComponent<GDVehicleObject>();
-			if (component && component.VehicleAI && component.Entrant.Persona.IsNPC)
+			GDVehicleObject vehicle = other.gameObject.GetComponent<GDVehicleObject>();
+			if (vehicle && vehicle.VehicleAI && vehicle.Entrant.Persona.IsNPC)
 			{
-				VehicleAILogicRace vehicleAILogicRace = component.VehicleAI.AILogic as VehicleAILogicRace;
+				VehicleAILogicRace vehicleAILogicRace = vehicle.VehicleAI.AILogic as VehicleAILogicRace;
 				if (vehicleAILogicRace == null)
 				{
 					return;
