@@ -28,10 +28,9 @@ namespace Engine.Audio
 
 		public void Set(float value)
 		{
-			float? num = m_value;
 			// Pushes only on a real change; the null check makes the first Set always count, even
 			// when the value is 0.
-			if (num.GetValueOrDefault() != value || num == null)
+			if (m_value.GetValueOrDefault() != value || m_value == null)
 			{
 				m_value = value;
 				// With no linked object the value is still stored, and Link pushes it later.
@@ -66,8 +65,7 @@ namespace Engine.Audio
 			if (m_audioObject != null)
 			{
 				m_audioObject.Link(this);
-				float? num = m_value;
-				if (num != null)
+				if (m_value != null)
 				{
 					m_audioObject.SetParameter(this);
 				}
