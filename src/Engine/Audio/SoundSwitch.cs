@@ -102,9 +102,9 @@ namespace Engine.Audio
 		/// <summary>
 		/// Throws NullReferenceException when given a null SoundSwitchGroupId.
 		/// </summary>
-		public static implicit operator string(SoundSwitchGroupId switchId)
+		public static implicit operator string(SoundSwitchGroupId switchGroupId)
 		{
-			return switchId.m_switchGroupName;
+			return switchGroupId.m_switchGroupName;
 		}
 
 		public static implicit operator SoundSwitchGroupId(string switchGroupName)
@@ -128,9 +128,9 @@ namespace Engine.Audio
 		{
 		}
 
-		public SoundSwitch(SoundSwitchGroupId soundSwitchId)
+		public SoundSwitch(SoundSwitchGroupId soundSwitchGroupId)
 		{
-			m_soundSwitchGroupId = soundSwitchId;
+			m_soundSwitchGroupId = soundSwitchGroupId;
 		}
 
 		/// <summary>
