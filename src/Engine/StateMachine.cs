@@ -364,8 +364,8 @@ namespace Engine
 		//
         public int CheckTransitionsFromCurrentState()
         {
-            int nbStates = m_nbStates;
-            // nbStates doubles as a not-found marker until the first valid condition is seen.
+            int nextState = m_nbStates;
+            // nextState doubles as a not-found marker until the first valid condition is seen.
             int priority = 0;
             
             StateMachine subStateMachine = m_states[m_activeState] as StateMachine;
@@ -389,16 +389,16 @@ namespace Engine
                     {
                         // The first valid transition is always taken; later ones replace it only
                         // with a strictly higher priority, so ties keep the earliest added.
-                        if (nbStates == m_nbStates || conditionPriority > priority)
+                        if (nextState == m_nbStates || conditionPriority > priority)
                         {
-                            nbStates  = transition.ToState;
+                            nextState = transition.ToState;
                             priority  = conditionPriority;
                         }
                     }
                 }
             }
 
-            return (nbStates!=m_nbStates) ? nbStates : m_activeState;
+            return (nextState!=m_nbStates) ? nextState : m_activeState;
         }
 		
         public void OnEnterHelper(int previousSate, int nextState)
