@@ -233,7 +233,7 @@ namespace Engine
         {
             if (m_activeState < m_nbStates)
             {
-                stateID = (EnumType)Enum.ToObject(typeof(EnumType), (int)m_activeState);
+                stateID = (EnumType)Enum.ToObject(typeof(EnumType), m_activeState);
                 return true;
             }
 
