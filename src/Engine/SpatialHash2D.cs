@@ -133,15 +133,15 @@ namespace Engine
             }
         }
 
-        public void UpdatePosition(Vector3 vector, T obj, float radius)
+        public void UpdatePosition(Vector3 position, T obj, float radius)
         {
             Remove(obj);
-            Insert(obj, vector, radius);
+            Insert(obj, position, radius);
         }
 
-        public List<T> QueryPosition(Vector3 vector)
+        public List<T> QueryPosition(Vector3 position)
         {
-            int key = Key(vector);
+            int key = Key(position);
             List<T> ret;
             if (m_dict.TryGetValue(key, out ret))
             {
@@ -152,9 +152,9 @@ namespace Engine
             return null;
         }
 
-        public bool ContainsKey(Vector3 vector)
+        public bool ContainsKey(Vector3 position)
         {
-            int key = Key(vector);
+            int key = Key(position);
             return m_dict.ContainsKey(key);
         }
 
