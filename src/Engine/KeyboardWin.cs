@@ -68,9 +68,9 @@ namespace Engine
 			39,		// DpadRight: Right arrow
 			38,		// DpadUp: Up arrow
 			40,		// DpadDown: Down arrow
-			1000,	// GameButtonA: left mouse button
+			c_mouseLeftKey,	// GameButtonA: left mouse button
 			32,		// GameButtonB: Space
-			1001,	// GameButtonX: right mouse button
+			c_mouseRightKey,	// GameButtonX: right mouse button
 			160,	// GameButtonY: Left Shift
 			52,		// GameDpadLeft: 4
 			50,		// GameDpadRight: 2
