@@ -241,9 +241,9 @@ namespace Engine.UI
                 m_ownerPage.OnPageCloseFinished += OnOwnerPageCloseFinished;
                 m_ownerPage.RegisterSelectable(this);
 
-                // If the page state is not its zero value, the open handler runs now instead of
+                // If the page is not off, the open handler runs now instead of
                 // waiting for the event.
-                if ((int)m_ownerPage.State != 0)
+                if (m_ownerPage.State != UiPage.EState.eState_Off)
                 {
                     OnOwnerPageOpenStarted();
                 }
