@@ -269,8 +269,8 @@ namespace Engine.UI
 			{
 				bSorted = true;
 				
-				int num = m_queue.Count;
-				for( int i = 0; i < num - 1; i++ )
+				int count = m_queue.Count;
+				for( int i = 0; i < count - 1; i++ )
 				{
 					if( m_queue[ i ].Priority < m_queue[ i + 1 ].Priority )
 					{
