@@ -485,7 +485,7 @@ namespace Multiplayer
                 Player.Persona persona = authoredGameLobby.GetMemberByArrayIndex(personaIdx);
                 if(!persona.IsNPC && persona.NetworkProxy != null && persona.NetworkProxy.connectionToClient != null)
                 {
-                    // Message id 55 has to match the handler for OnServerSaysGo that
+                    // The ServerSaysGo id has to match the handler for OnServerSaysGo that
                     // CM_RegisterCommonMessages registers.
                     persona.NetworkProxy.connectionToClient.Send((short)MessageType.ServerSaysGo, serverSaysGoMessage);
                 }
@@ -555,8 +555,9 @@ namespace Multiplayer
         {
             MMNetworkManager networkManager = NetworkManager.singleton as MMNetworkManager;
 
-            // On the server, ids 57, 58 and 61 sit next to the client registrations for the same
-            // ids, so the host receives roster updates and keep-alives in both roles.
+            // On the server, the persona update and keep-alive ids sit next to the client
+            // registrations for the same ids, so the host receives roster updates and keep-alives
+            // in both roles.
             NetworkServer.RegisterHandler((short)MessageType.ClientPersonaUpdated_NetShared,
                               Player.GameLobbyGroup.NetworkSharedGameLobbyRoster.HandleNetworkIndividualPersonaUpdated);
             

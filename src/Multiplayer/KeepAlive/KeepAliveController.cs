@@ -199,7 +199,7 @@ namespace Multiplayer.KeepAlive
 				case KeepAliveChannelType.GameReliable:
 					s_keepAliveMessage.m_timeSent = timeSent;
 					s_keepAliveMessage.m_pingReply = pingReply;
-					// 61 is the message type the game reliable channel is sent under.
+					// The game reliable channel is sent under the KeepAlive message type.
 					m_ownerConnection.Send((short)MessageType.KeepAlive, s_keepAliveMessage);
 					break;
 				case KeepAliveChannelType.SignalReliable:
