@@ -246,30 +246,30 @@ public class VehiclePhysicsWheel
 
 	public void updatePositionAndSteering(float timeStep, BodyState bodyState)
 	{
-		float num = 0f;
-		float num2 = 0f;
+		float targetSteeringAngle = 0f;
+		float steeringSpeed = 0f;
 		if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackLeft || m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackRight)
 		{
-			num = 0.017453292f * m_vehicleConfig.m_RearSteering;
-			num2 = m_vehicleConfig.m_RearSteeringSpeed;
+			targetSteeringAngle = 0.017453292f * m_vehicleConfig.m_RearSteering;
+			steeringSpeed = m_vehicleConfig.m_RearSteeringSpeed;
 			// At low speed the rear wheels blend toward 0.0873 rad (5 degrees) and the front
 			// wheels toward 0.873 rad (50 degrees), both turning at rate 20.
-			num = Mathf.Lerp(num, 0.08726646f, bodyState.m_lowSpeedTween);
-			num2 = Mathf.Lerp(num2, 20f, bodyState.m_lowSpeedTween);
+			targetSteeringAngle = Mathf.Lerp(targetSteeringAngle, 0.08726646f, bodyState.m_lowSpeedTween);
+			steeringSpeed = Mathf.Lerp(steeringSpeed, 20f, bodyState.m_lowSpeedTween);
 		}
 		else
 		{
-			num = 0.017453292f * m_vehicleConfig.m_FrontSteering;
-			num2 = m_vehicleConfig.m_FrontSteeringSpeed;
-			num = Mathf.Lerp(num, 0.87266463f, bodyState.m_lowSpeedTween);
-			num2 = Mathf.Lerp(num2, 20f, bodyState.m_lowSpeedTween);
+			targetSteeringAngle = 0.017453292f * m_vehicleConfig.m_FrontSteering;
+			steeringSpeed = m_vehicleConfig.m_FrontSteeringSpeed;
+			targetSteeringAngle = Mathf.Lerp(targetSteeringAngle, 0.87266463f, bodyState.m_lowSpeedTween);
+			steeringSpeed = Mathf.Lerp(steeringSpeed, 20f, bodyState.m_lowSpeedTween);
 		}
 		float steering = getControlInput().m_steering;
-		num *= steering;
-		float num3 = Mathf.Abs(num);
+		targetSteeringAngle *= steering;
+		float absTargetSteeringAngle = Mathf.Abs(targetSteeringAngle);
 		// Below 0.01 rad of demanded lock the per-wheel geometry is skipped, which also keeps Tan
 		// from being zero in the divide.
-		if (Mathf.Abs(num) > 0.01f)
+		if (Mathf.Abs(targetSteeringAngle) > 0.01f)
 		{
 			switch (m_whichWheel)
 			{
@@ -277,64 +277,64 @@ public class VehiclePhysicsWheel
 			case VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_FrontRight:
 			{
 				VehicleHandlingAsset vehicleHandlingAsset = m_simulationState.m_simulator.getVehicleHandlingAsset();
-				Vector3 vector = vehicleHandlingAsset.suspensionFront.AttachmentPoint;
-				Vector3 vector2 = vehicleHandlingAsset.suspensionRear.AttachmentPoint;
+				Vector3 frontAttachmentPoint = vehicleHandlingAsset.suspensionFront.AttachmentPoint;
+				Vector3 rearAttachmentPoint = vehicleHandlingAsset.suspensionRear.AttachmentPoint;
 				// Wheelbase from front z plus the size of rear z; the turn radius is then
 				// wheelbase / tan(angle), e.g. 2.5 / tan(0.3) is about 8.1.
-				float num4 = vector.z + Mathf.Abs(vector2.z);
-				float num5 = num4 / Mathf.Tan(num3);
-				float num6 = 0f;
+				float wheelbase = frontAttachmentPoint.z + Mathf.Abs(rearAttachmentPoint.z);
+				float turnRadius = wheelbase / Mathf.Tan(absTargetSteeringAngle);
+				float wheelTurnRadius = 0f;
 				// The inner and outer front wheels get different angles by moving the radius by
 				// the wheel's x offset, so both wheels point round the same turn centre.
 				if (steering < 0f)
 				{
 					if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_FrontRight)
 					{
-						num6 = num5 - vector.x;
+						wheelTurnRadius = turnRadius - frontAttachmentPoint.x;
 					}
 					else
 					{
-						num6 = num5 + vector.x;
+						wheelTurnRadius = turnRadius + frontAttachmentPoint.x;
 					}
-					float num7 = num4 / num6;
-					num = Mathf.Atan(num7);
+					float tanWheelAngle = wheelbase / wheelTurnRadius;
+					targetSteeringAngle = Mathf.Atan(tanWheelAngle);
 				}
 				else
 				{
 					if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_FrontLeft)
 					{
-						num6 = num5 - vector.x;
+						wheelTurnRadius = turnRadius - frontAttachmentPoint.x;
 					}
 					else
 					{
-						num6 = num5 + vector.x;
+						wheelTurnRadius = turnRadius + frontAttachmentPoint.x;
 					}
-					float num8 = num4 / num6;
-					num = 0f - Mathf.Atan(num8);
+					float tanWheelAngle = wheelbase / wheelTurnRadius;
+					targetSteeringAngle = 0f - Mathf.Atan(tanWheelAngle);
 				}
 				break;
 			}
 			}
 		}
-		float to = num - m_steeringAngle;
+		float angleDifference = targetSteeringAngle - m_steeringAngle;
 		// Moves the current angle a fraction timeStep * speed of the gap each step; the clamp
 		// stops an overshoot when that fraction is over 1.
-		float num9 = to * timeStep * num2;
-		if (Mathf.Abs(num9) > Mathf.Abs(to))
+		float steeringStep = angleDifference * timeStep * steeringSpeed;
+		if (Mathf.Abs(steeringStep) > Mathf.Abs(angleDifference))
 		{
-			num9 = to;
+			steeringStep = angleDifference;
 		}
-		m_steeringAngle += num9;
-		float num10 = m_steeringAngle;
+		m_steeringAngle += steeringStep;
+		float wheelAngle = m_steeringAngle;
 		if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackLeft || m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackRight)
 		{
-			num10 = m_steeringAngle;
+			wheelAngle = m_steeringAngle;
 		}
-		Quaternion quaternion = Quaternion.Euler(0f, num10 * 57.29578f, 0f);
-		Matrix4x4 b = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
+		Quaternion steeringRotation = Quaternion.Euler(0f, wheelAngle * 57.29578f, 0f);
+		Matrix4x4 steeringMatrix = Matrix4x4.TRS(Vector3.zero, steeringRotation, Vector3.one);
 		// Steering rotation is applied in the wheel's local frame before the body transform, so
 		// the wheel turns about its own position.
-		m_worldTransform = m_localTransform * b;
+		m_worldTransform = m_localTransform * steeringMatrix;
 		m_worldTransform = bodyState.m_currentTransform4x4 * m_worldTransform;
 		bodyState.getLinearVelocityOfPoint(out m_linearVel, m_worldTransform.GetColumn(3));
 	}
@@ -350,14 +350,14 @@ public class VehiclePhysicsWheel
 	/// </summary>
 	public bool getRayHits(out RaycastHit firstHit, Vector3 start, Vector3 direction, float length)
 	{
-		int num = Physics.RaycastNonAlloc(start, direction, m_rayHits, length, m_layerMask);
-		if (num > 0)
+		int hitCount = Physics.RaycastNonAlloc(start, direction, m_rayHits, length, m_layerMask);
+		if (hitCount > 0)
 		{
-			if (num > 1)
+			if (hitCount > 1)
 			{
 				// One pass that keeps the smallest distance in slot 0; the other slots are left
 				// unsorted.
-				for (int i = 1; i < num; i++)
+				for (int i = 1; i < hitCount; i++)
 				{
 					if (m_rayCastComparison(m_rayHits[i], m_rayHits[0]) < 0)
 					{
@@ -382,8 +382,8 @@ public class VehiclePhysicsWheel
 	{
 		Vector3 zero = Vector3.zero;
 		Engine.MatrixHelper.GetPositionWithScaledLocalOffset(ref m_suspensionTopPos, m_offset.x, m_suspensionParams.StrutHeight, m_offset.z, ref bodyState.m_currentTransform4x4);
-		Vector3 start = zero;
-		Engine.MatrixHelper.GetRotatedPositionOffset(ref start, sm_normalisedSplayVectors[(int)m_whichWheel].x, sm_normalisedSplayVectors[(int)m_whichWheel].y, sm_normalisedSplayVectors[(int)m_whichWheel].z, ref bodyState.m_currentTransform4x4);
+		Vector3 rayDirection = zero;
+		Engine.MatrixHelper.GetRotatedPositionOffset(ref rayDirection, sm_normalisedSplayVectors[(int)m_whichWheel].x, sm_normalisedSplayVectors[(int)m_whichWheel].y, sm_normalisedSplayVectors[(int)m_whichWheel].z, ref bodyState.m_currentTransform4x4);
 		m_oldGroundPos = zero;
 		m_wasOnGround = false;
 		if (m_onGround)
@@ -396,13 +396,13 @@ public class VehiclePhysicsWheel
 		m_surfaceMaterial = null;
 		m_surfaceCollider = null;
 		RaycastHit firstHit;
-		bool rayHits = getRayHits(out firstHit, m_suspensionTopPos, start, m_suspensionParams.RayCastLength);
+		bool rayHits = getRayHits(out firstHit, m_suspensionTopPos, rayDirection, m_suspensionParams.RayCastLength);
 		if (rayHits)
 		{
-			bool flag = true;
+			bool isGroundSurface = true;
 			// The wheel counts as on the ground only within rest length plus max extension, even
 			// though the ray itself is RayCastLength long.
-			float rayCastLength = (float)m_suspensionParams.SpringMaxExtension + (float)m_suspensionParams.SpringRestLength;
+			float groundContactLength = (float)m_suspensionParams.SpringMaxExtension + (float)m_suspensionParams.SpringRestLength;
 			m_onMovingPlatform = false;
 			m_movingPlatform = null;
 			if (firstHit.transform != null)
@@ -418,14 +418,14 @@ public class VehiclePhysicsWheel
 			// degrees) are not treated as ground at all.
 			if (Vector3.Dot(firstHit.normal, Vector3.up) < 0.342f)
 			{
-				flag = false;
+				isGroundSurface = false;
 			}
-			if (flag)
+			if (isGroundSurface)
 			{
 				m_nearGround = true;
-				Vector3 vector = firstHit.point - m_suspensionTopPos;
-				float sqrMagnitude = vector.sqrMagnitude;
-				if (sqrMagnitude < rayCastLength * rayCastLength)
+				Vector3 toHitPoint = firstHit.point - m_suspensionTopPos;
+				float sqrMagnitude = toHitPoint.sqrMagnitude;
+				if (sqrMagnitude < groundContactLength * groundContactLength)
 				{
 					m_onGround = true;
 					m_surfaceCollider = firstHit.collider;
@@ -479,23 +479,23 @@ public class VehiclePhysicsWheel
 			m_groundVel.x = linVel.x;
 			m_groundVel.z = linVel.z;
 			m_spring.calcForce(out force, m_suspensionTopPos, m_groundPos, linVel, m_groundVel);
-			float num = 0.25f;
-			float num2 = 0.1f;
+			float bumpStopBlendFraction = 0.25f;
+			float bumpStopFullFraction = 0.1f;
 			// Bump-stop blend is 0 above 35% of rest length and reaches 1 at 10%; e.g. rest 0.5
 			// gives a full blend at 0.05 and none at 0.175.
-			float num3 = springParams.m_idealLength * num2;
-			float num4 = springParams.m_idealLength * num;
-			m_hasHitBumpStopTween = 1f - Mathf.Clamp01((m_spring.m_currentLength - num3) / num4);
-			Vector3 zero = Vector3.zero;
-			zero = force * timeStep;
-			float num5 = Vector3.Dot(zero, m_spring.m_springAxis);
+			float bumpStopFullLength = springParams.m_idealLength * bumpStopFullFraction;
+			float bumpStopBlendLength = springParams.m_idealLength * bumpStopBlendFraction;
+			m_hasHitBumpStopTween = 1f - Mathf.Clamp01((m_spring.m_currentLength - bumpStopFullLength) / bumpStopBlendLength);
+			Vector3 impulse = Vector3.zero;
+			impulse = force * timeStep;
+			float impulseAlongAxis = Vector3.Dot(impulse, m_spring.m_springAxis);
 			// An impulse with a positive part along the spring axis is dropped, so the spring can
 			// push but never pull the body down.
-			if (num5 > 0f)
+			if (impulseAlongAxis > 0f)
 			{
-				zero = Vector3.zero;
+				impulse = Vector3.zero;
 			}
-			m_springImpulse = zero;
+			m_springImpulse = impulse;
 		}
 	}
 
@@ -508,15 +508,15 @@ public class VehiclePhysicsWheel
 		impusleOut = Vector3.zero;
 		if (!(m_hasHitBumpStopTween < 0.01f))
 		{
-			Vector3 zero = Vector3.zero;
-			m_simulationState.m_bodyState.getLinearVelocityOfPoint(out zero, m_suspensionTopPos);
-			zero[1] += timeStep * m_simulationState.getLocalGravity();
-			float num = m_hasHitBumpStopTween * Vector3.Dot(zero, combinedBumpAxis);
-			if (num > 0f)
+			Vector3 pointVelocity = Vector3.zero;
+			m_simulationState.m_bodyState.getLinearVelocityOfPoint(out pointVelocity, m_suspensionTopPos);
+			pointVelocity[1] += timeStep * m_simulationState.getLocalGravity();
+			float closingSpeed = m_hasHitBumpStopTween * Vector3.Dot(pointVelocity, combinedBumpAxis);
+			if (closingSpeed > 0f)
 			{
-				float num2 = 1f;
-				float d = num * (num2 / (float)totalNumWheelsHitBumpStop);
-				impusleOut = d * (-m_spring.m_springAxis);
+				float fullShare = 1f;
+				float impulseMagnitude = closingSpeed * (fullShare / (float)totalNumWheelsHitBumpStop);
+				impusleOut = impulseMagnitude * (-m_spring.m_springAxis);
 			}
 		}
 	}
@@ -540,74 +540,74 @@ public class VehiclePhysicsWheel
 				return;
 			}
 		}
-		Vector3 zero = Vector3.zero;
-		Vector3 projectedVector = Vector3.zero;
-		Engine.Plane.projectVectorOnToPlane(out projectedVector, m_linearVel, m_groundNormal);
+		Vector3 sideImpulse = Vector3.zero;
+		Vector3 planeVelocity = Vector3.zero;
+		Engine.Plane.projectVectorOnToPlane(out planeVelocity, m_linearVel, m_groundNormal);
 		float handBrake = getControlInput().m_handBrake;
 		float brake = getControlInput().m_brake;
 		if (m_onMovingPlatform)
 		{
 			// Velocity is taken relative to the platform so a wheel resting on a moving platform
 			// feels no side slip.
-			projectedVector -= m_movingPlatform.GetVeclocityAtPoint(Engine.MatrixHelper.GetPosition(ref m_worldTransform));
+			planeVelocity -= m_movingPlatform.GetVeclocityAtPoint(Engine.MatrixHelper.GetPosition(ref m_worldTransform));
 		}
-		float num = 0f;
-		float num2 = 1f;
+		float maxSlipAngle = 0f;
+		float sideGrip = 1f;
 		if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackLeft || m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackRight)
 		{
-			num = m_vehicleConfig.m_RearMaxSlipAngle;
-			num2 = m_vehicleConfig.m_RearSideGrip;
+			maxSlipAngle = m_vehicleConfig.m_RearMaxSlipAngle;
+			sideGrip = m_vehicleConfig.m_RearSideGrip;
 		}
 		else
 		{
-			num = m_vehicleConfig.m_FrontMaxSlipAngle;
-			num2 = m_vehicleConfig.m_FrontSideGrip;
+			maxSlipAngle = m_vehicleConfig.m_FrontMaxSlipAngle;
+			sideGrip = m_vehicleConfig.m_FrontSideGrip;
 		}
 		float lowSpeedTween = m_simulationState.m_bodyState.m_lowSpeedTween;
 		// The max slip angle shrinks to zero at low speed, so any small slip then gives full grip.
-		num *= 1f - lowSpeedTween;
-		Matrix4x4 inverse = m_worldTransform.inverse;
-		m_tyreSpaceLoad = timeStep * inverse.MultiplyVector(projectedVector);
-		float num3 = 0f;
-		float num4 = 0f;
+		maxSlipAngle *= 1f - lowSpeedTween;
+		Matrix4x4 worldToWheel = m_worldTransform.inverse;
+		m_tyreSpaceLoad = timeStep * worldToWheel.MultiplyVector(planeVelocity);
+		float slipAngle = 0f;
+		float slipFraction = 0f;
 		if (Mathf.Abs(m_tyreSpaceLoad.z) > 0f)
 		{
-			num3 = Mathf.Abs(m_tyreSpaceLoad.x) / Mathf.Abs(m_tyreSpaceLoad.z);
-			num3 = 57.29578f * Mathf.Atan(num3);
+			slipAngle = Mathf.Abs(m_tyreSpaceLoad.x) / Mathf.Abs(m_tyreSpaceLoad.z);
+			slipAngle = 57.29578f * Mathf.Atan(slipAngle);
 		}
 		// Grip scales with slip angle in degrees against the max slip angle; the 0.0001 keeps the
 		// division finite when the max is zero.
-		num4 = Mathf.Clamp01(num3 / (num + 0.0001f));
-		float num5 = 1f;
+		slipFraction = Mathf.Clamp01(slipAngle / (maxSlipAngle + 0.0001f));
+		float gripModifier = 1f;
 		if (handBrake > 0f && IsRearWheel)
 		{
-			num5 = 1f - handBrake * m_vehicleConfig.HandbrakeGripModifier;
+			gripModifier = 1f - handBrake * m_vehicleConfig.HandbrakeGripModifier;
 		}
 		else
 		{
 			// With no handbrake on a rear wheel, side grip is raised up to four times at low
 			// speed.
-			num5 = Mathf.Lerp(1f, 4f, lowSpeedTween);
+			gripModifier = Mathf.Lerp(1f, 4f, lowSpeedTween);
 		}
-		float d = num2 * num4 * num5 * VehicleSimulator.GetBrakingForce(m_tyreSpaceLoad.x, timeStep, 0.3f, 0.3f);
+		float sideImpulseMagnitude = sideGrip * slipFraction * gripModifier * VehicleSimulator.GetBrakingForce(m_tyreSpaceLoad.x, timeStep, 0.3f, 0.3f);
 		if (brake > 0.1f)
 		{
 			// Braking over 0.1 replaces the side-grip result with the braking strength, ignoring
 			// slip and grip modifiers.
-			d = m_vehicleConfig.m_brakingStrength * VehicleSimulator.GetBrakingForce(m_tyreSpaceLoad.x, timeStep, 0.3f, 0.3f);
+			sideImpulseMagnitude = m_vehicleConfig.m_brakingStrength * VehicleSimulator.GetBrakingForce(m_tyreSpaceLoad.x, timeStep, 0.3f, 0.3f);
 		}
-		d = Mathf.Clamp(d, -100f, 100f);
-		zero = m_worldTransform.GetColumn(0) * d;
-		Engine.Plane.projectVectorOnToPlane(out zero, zero, m_groundNormal);
+		sideImpulseMagnitude = Mathf.Clamp(sideImpulseMagnitude, -100f, 100f);
+		sideImpulse = m_worldTransform.GetColumn(0) * sideImpulseMagnitude;
+		Engine.Plane.projectVectorOnToPlane(out sideImpulse, sideImpulse, m_groundNormal);
 		if (m_onGround)
 		{
-			Vector3 projectedVector2 = Vector3.zero;
-			Engine.Plane.projectVectorOnToPlane(out projectedVector2, m_springImpulse, m_groundNormal);
+			Vector3 springImpulseOnPlane = Vector3.zero;
+			Engine.Plane.projectVectorOnToPlane(out springImpulseOnPlane, m_springImpulse, m_groundNormal);
 			// The sideways part of the spring impulse is taken off so the suspension does not push
 			// the car sideways on slopes.
-			zero -= projectedVector2;
+			sideImpulse -= springImpulseOnPlane;
 		}
-		impulseOut = zero;
+		impulseOut = sideImpulse;
 	}
 
 	public void updateDriveForces(out Vector3 impulseOut, BodyState bodyState, float timeStep)
@@ -623,8 +623,8 @@ public class VehiclePhysicsWheel
 				m_groundNormal = groundInfo.m_plane.m_planeNormal;
 				// While airborne, drive is kept only if the needed x rotation is at most 5
 				// degrees.
-				float num = Mathf.Abs(m_simulationState.m_rotationRequired.x);
-				if (num * 57.29578f > 5f)
+				float rotationRequiredX = Mathf.Abs(m_simulationState.m_rotationRequired.x);
+				if (rotationRequiredX * 57.29578f > 5f)
 				{
 					return;
 				}
@@ -634,13 +634,13 @@ public class VehiclePhysicsWheel
 				return;
 			}
 		}
-		bool flag = true;
+		bool canDrive = true;
 		if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_FrontLeft || m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_FrontRight)
 		{
 			bool frontWheelDrive = m_vehicleConfig.m_FrontWheelDrive;
 			if (!frontWheelDrive)
 			{
-				flag = false;
+				canDrive = false;
 			}
 		}
 		else
@@ -648,28 +648,28 @@ public class VehiclePhysicsWheel
 			bool rearWheelDrive = m_vehicleConfig.m_RearWheelDrive;
 			if (!rearWheelDrive)
 			{
-				flag = false;
+				canDrive = false;
 			}
 		}
-		float num2 = m_vehicleConfig.m_Braking * getControlInput(m_whichWheel).m_brake;
-		if (num2 > 0.01f)
+		float brakeAmount = m_vehicleConfig.m_Braking * getControlInput(m_whichWheel).m_brake;
+		if (brakeAmount > 0.01f)
 		{
-			flag = false;
+			canDrive = false;
 		}
-		float num3 = m_tractionForce;
-		num3 += m_brakeForce;
+		float driveForce = m_tractionForce;
+		driveForce += m_brakeForce;
 		// Positive drive is cut on non-driven or braking wheels, while a negative sum (braking
 		// force) still applies.
-		if (num3 > 0f && !flag)
+		if (driveForce > 0f && !canDrive)
 		{
-			num3 = 0f;
+			driveForce = 0f;
 		}
-		if (num3 == 0f)
+		if (driveForce == 0f)
 		{
 			return;
 		}
-		num3 *= timeStep;
-		Vector3 a = m_worldTransform.GetColumn(2) * num3;
-		Engine.Plane.projectVectorOnToPlane(out impulseOut, a, m_groundNormal);
+		driveForce *= timeStep;
+		Vector3 driveImpulse = m_worldTransform.GetColumn(2) * driveForce;
+		Engine.Plane.projectVectorOnToPlane(out impulseOut, driveImpulse, m_groundNormal);
 	}
 }
