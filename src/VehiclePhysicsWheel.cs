@@ -250,7 +250,7 @@ public class VehiclePhysicsWheel
 		float steeringSpeed = 0f;
 		if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackLeft || m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_BackRight)
 		{
-			targetSteeringAngle = 0.017453292f * m_vehicleConfig.m_RearSteering;
+			targetSteeringAngle = Mathf.Deg2Rad * m_vehicleConfig.m_RearSteering;
 			steeringSpeed = m_vehicleConfig.m_RearSteeringSpeed;
 			// At low speed the rear wheels blend toward 0.0873 rad (5 degrees) and the front
 			// wheels toward 0.873 rad (50 degrees), both turning at rate 20.
@@ -259,7 +259,7 @@ public class VehiclePhysicsWheel
 		}
 		else
 		{
-			targetSteeringAngle = 0.017453292f * m_vehicleConfig.m_FrontSteering;
+			targetSteeringAngle = Mathf.Deg2Rad * m_vehicleConfig.m_FrontSteering;
 			steeringSpeed = m_vehicleConfig.m_FrontSteeringSpeed;
 			targetSteeringAngle = Mathf.Lerp(targetSteeringAngle, 0.87266463f, bodyState.m_lowSpeedTween);
 			steeringSpeed = Mathf.Lerp(steeringSpeed, 20f, bodyState.m_lowSpeedTween);
