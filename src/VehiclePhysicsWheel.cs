@@ -396,8 +396,7 @@ public class VehiclePhysicsWheel
 		m_surfaceMaterial = null;
 		m_surfaceCollider = null;
 		RaycastHit firstHit;
-		bool rayHits = getRayHits(out firstHit, m_suspensionTopPos, rayDirection, m_suspensionParams.RayCastLength);
-		if (rayHits)
+		if (getRayHits(out firstHit, m_suspensionTopPos, rayDirection, m_suspensionParams.RayCastLength))
 		{
 			bool isGroundSurface = true;
 			// The wheel counts as on the ground only within rest length plus max extension, even
@@ -637,16 +636,14 @@ public class VehiclePhysicsWheel
 		bool canDrive = true;
 		if (m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_FrontLeft || m_whichWheel == VehicleEnum.eVehiclePhysicsFixingPoint.eVPFP_FrontRight)
 		{
-			bool frontWheelDrive = m_vehicleConfig.m_FrontWheelDrive;
-			if (!frontWheelDrive)
+			if (!m_vehicleConfig.m_FrontWheelDrive)
 			{
 				canDrive = false;
 			}
 		}
 		else
 		{
-			bool rearWheelDrive = m_vehicleConfig.m_RearWheelDrive;
-			if (!rearWheelDrive)
+			if (!m_vehicleConfig.m_RearWheelDrive)
 			{
 				canDrive = false;
 			}
