@@ -204,7 +204,7 @@ public class VehiclePhysicsWheel
 		m_surfaceMaterial = null;
 		m_hasHitBumpStopTween = 0f;
 		m_spring = new VehicleSpring();
-		m_rayHits = new RaycastHit[5];
+		m_rayHits = new RaycastHit[kMaxNumHits];
 		m_rayCastComparison = RaySortMethod;
 		m_layerMask = LayerMask.GetMask("Default", "GameplayObjects");
 		m_axleAngularVelocity = 0f;
