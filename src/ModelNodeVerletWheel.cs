@@ -82,44 +82,44 @@ public class ModelNodeVerletWheel : ModelNodeVehicle
 		}
 		GenericTransform parent = new GenericTransform(this.m_parentTransform);
 		// Parent Y scale, floored at 0.01 so distances never collapse to zero.
-		float d = Mathf.Max(0.01f, this.m_parentTransform.lossyScale.y);
+		float parentScaleY = Mathf.Max(0.01f, this.m_parentTransform.lossyScale.y);
 		GenericTransform initialLocalTransform = base.InitialLocalTransform;
 		// Rest pose in world space, built from the initial pose rather than the current one so the
 		// wheel's own travel never feeds back into the cast.
-		GenericTransform genericTransform = new GenericTransform(parent.TransformPoint(initialLocalTransform.Position), parent.Rotation * base.InitialTransform.Rotation, Vector3.one * d);
-		float num = 2f;
+		GenericTransform restTransform = new GenericTransform(parent.TransformPoint(initialLocalTransform.Position), parent.Rotation * base.InitialTransform.Rotation, Vector3.one * parentScaleY);
+		float rayStartHeight = 2f;
 		// Ray starts 2 units above the top of travel so it can find ground even when the wheel
 		// sinks into it.
-		Vector3 vector = genericTransform.TransformPoint((this.TravelMax + num) * Vector3.up);
+		Vector3 rayStart = restTransform.TransformPoint((this.TravelMax + rayStartHeight) * Vector3.up);
 		RaycastHit raycastHit;
 		// With the defaults, radius 0.5 and scale 1: (0.333 + 0.333 + 0.5 + 2) * 1.25 ≈ 3.96.
-		float maxDistance = (this.TravelMax - this.TravelMin + this.m_wheelRadius + num) * d * 1.25f;
-		this.m_groundHit = Physics.Raycast(vector, -genericTransform.Up, out raycastHit, maxDistance, this.m_layerMask, QueryTriggerInteraction.Ignore);
+		float maxDistance = (this.TravelMax - this.TravelMin + this.m_wheelRadius + rayStartHeight) * parentScaleY * 1.25f;
+		this.m_groundHit = Physics.Raycast(rayStart, -restTransform.Up, out raycastHit, maxDistance, this.m_layerMask, QueryTriggerInteraction.Ignore);
 		this.m_groundPos = raycastHit.point;
 		if (this.WheelType == ModelNodeVerletWheel.EWheelType.Rolling)
 		{
 			if (this.m_groundHit)
 			{
-				Vector3 vector2 = genericTransform.InverseTransformPoint(this.m_groundPos);
-				float num2 = vector2.y + this.m_wheelRadius;
+				Vector3 localGroundPos = restTransform.InverseTransformPoint(this.m_groundPos);
+				float targetTravel = localGroundPos.y + this.m_wheelRadius;
 				// Upward travel snaps to the ground at once; a drop below TravelMin eases down at
 				// rate 3.
-				if (num2 >= this.TravelMin)
+				if (targetTravel >= this.TravelMin)
 				{
-					this.m_currentTravel = Mathf.Clamp(num2, this.TravelMin, this.TravelMax);
+					this.m_currentTravel = Mathf.Clamp(targetTravel, this.TravelMin, this.TravelMax);
 				}
 				else
 				{
-					num2 = Mathf.Clamp(num2, this.TravelMin, this.TravelMax);
-					this.m_currentTravel = Tween.FramerateCompensatedTween(this.m_currentTravel, num2, 3f, GameTime.DeltaTime);
+					targetTravel = Mathf.Clamp(targetTravel, this.TravelMin, this.TravelMax);
+					this.m_currentTravel = Tween.FramerateCompensatedTween(this.m_currentTravel, targetTravel, 3f, GameTime.DeltaTime);
 				}
 			}
 			else
 			{
 				this.m_currentTravel = Tween.FramerateCompensatedTween(this.m_currentTravel, this.TravelMin, 3f, GameTime.DeltaTime);
 			}
-			Vector3 a = initialLocalTransform.Up;
-			this.Transform.localPosition = initialLocalTransform.Position + this.m_currentTravel * a;
+			Vector3 travelAxis = initialLocalTransform.Up;
+			this.Transform.localPosition = initialLocalTransform.Position + this.m_currentTravel * travelAxis;
 		}
 	}
 
@@ -149,22 +149,22 @@ public class ModelNodeVerletWheel : ModelNodeVehicle
 
 	private Quaternion GetWheelOrientation(ref Vector3 forward, float steeringAngle, float timeScale)
 	{
-		Vector3 normalized = Vector3.zero;
+		Vector3 groundMovement = Vector3.zero;
 		if (this.m_groundHit && this.m_lastGroundHit)
 		{
 			// Ground movement since last frame is used as the wheel's travel, so both frames need
 			// a hit.
-			normalized = (this.m_groundPos - this.m_lastGroundPos) * timeScale;
+			groundMovement = (this.m_groundPos - this.m_lastGroundPos) * timeScale;
 			float wheelCircumference = this.m_wheelRadius * 2f * 3.14159274f;
-			float magnitude = normalized.magnitude;
-			if (magnitude > 0f)
+			float distanceTravelled = groundMovement.magnitude;
+			if (distanceTravelled > 0f)
 			{
-				float num = Vector3.Dot(normalized / magnitude, forward);
+				float forwardFraction = Vector3.Dot(groundMovement / distanceTravelled, forward);
 				// Forward part of the movement, in full turns: 0.314 forward on a 0.05 radius
 				// gives 1 turn.
-				magnitude = num * magnitude / wheelCircumference;
+				distanceTravelled = forwardFraction * distanceTravelled / wheelCircumference;
 			}
-			this.m_lastDistanceTravelled = magnitude;
+			this.m_lastDistanceTravelled = distanceTravelled;
 		}
 		else
 		{
@@ -172,29 +172,29 @@ public class ModelNodeVerletWheel : ModelNodeVehicle
 			this.m_lastDistanceTravelled = Tween.FramerateCompensatedTween(this.m_lastDistanceTravelled, 0f, 3f, GameTime.DeltaTime * timeScale);
 		}
 		this.m_wheelDistanceTravelled += this.m_lastDistanceTravelled;
-		Quaternion quaternion = Quaternion.Euler(this.m_wheelDistanceTravelled * 360f, 0f, 0f);
-		Quaternion quaternion2 = Quaternion.identity;
+		Quaternion wheelRotation = Quaternion.Euler(this.m_wheelDistanceTravelled * 360f, 0f, 0f);
+		Quaternion steeringRotation = Quaternion.identity;
 		float maxSteeringAngle = this.MaxSteeringAngle;
 		steeringAngle = Mathf.Clamp(steeringAngle, -maxSteeringAngle, maxSteeringAngle);
 		this.m_currentSteering = Tween.FramerateCompensatedTween(this.m_currentSteering, steeringAngle, 5f, GameTime.DeltaTime * timeScale);
-		quaternion2 = Quaternion.Euler(0f, this.m_currentSteering, 0f);
+		steeringRotation = Quaternion.Euler(0f, this.m_currentSteering, 0f);
 		// Steering is applied after the spin, so the wheel turns about its up axis without tilting
 		// its spin axis.
-		quaternion = quaternion2 * quaternion;
-		return quaternion;
+		wheelRotation = steeringRotation * wheelRotation;
+		return wheelRotation;
 	}
 
 	private float GetTrackScrolling(ref Vector3 forward, float timeScale)
 	{
-		Vector3 lhs = Vector3.zero;
+		Vector3 groundMovement = Vector3.zero;
 		if (this.m_groundHit && this.m_lastGroundHit)
 		{
-			lhs = (this.m_groundPos - this.m_lastGroundPos) * timeScale;
+			groundMovement = (this.m_groundPos - this.m_lastGroundPos) * timeScale;
 		}
 		// Zero movement normalizes to zero, so the track holds still.
-		float num = Vector3.Dot(lhs.normalized, forward);
-		float d = num * lhs.magnitude;
-		this.m_wheelDistanceTravelled += d;
+		float forwardFraction = Vector3.Dot(groundMovement.normalized, forward);
+		float forwardDistance = forwardFraction * groundMovement.magnitude;
+		this.m_wheelDistanceTravelled += forwardDistance;
 		// Wraps the offset into [0, 1) so it stays small however far the vehicle drives.
 		float num2 = FloatExtensions.Mod(this.m_wheelDistanceTravelled * this.ScrollingFactor, 1f);
 		return num2;
