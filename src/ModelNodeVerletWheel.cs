@@ -155,7 +155,7 @@ public class ModelNodeVerletWheel : ModelNodeVehicle
 			// Ground movement since last frame is used as the wheel's travel, so both frames need
 			// a hit.
 			groundMovement = (this.m_groundPos - this.m_lastGroundPos) * timeScale;
-			float wheelCircumference = this.m_wheelRadius * 2f * 3.14159274f;
+			float wheelCircumference = this.m_wheelRadius * 2f * Mathf.PI;
 			float distanceTravelled = groundMovement.magnitude;
 			if (distanceTravelled > 0f)
 			{
