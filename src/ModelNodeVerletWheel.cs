@@ -180,8 +180,7 @@ public class ModelNodeVerletWheel : ModelNodeVehicle
 		steeringRotation = Quaternion.Euler(0f, this.m_currentSteering, 0f);
 		// Steering is applied after the spin, so the wheel turns about its up axis without tilting
 		// its spin axis.
-		wheelRotation = steeringRotation * wheelRotation;
-		return wheelRotation;
+		return steeringRotation * wheelRotation;
 	}
 
 	private float GetTrackScrolling(ref Vector3 forward, float timeScale)
@@ -196,7 +195,6 @@ public class ModelNodeVerletWheel : ModelNodeVehicle
 		float forwardDistance = forwardFraction * groundMovement.magnitude;
 		this.m_wheelDistanceTravelled += forwardDistance;
 		// Wraps the offset into [0, 1) so it stays small however far the vehicle drives.
-		float num2 = FloatExtensions.Mod(this.m_wheelDistanceTravelled * this.ScrollingFactor, 1f);
-		return num2;
+		return FloatExtensions.Mod(this.m_wheelDistanceTravelled * this.ScrollingFactor, 1f);
 	}
 }
