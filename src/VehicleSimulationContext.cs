@@ -113,14 +113,14 @@ public class VehicleSimulationContext
 		m_controlInput.m_handBrake = vehicleInput.m_standardHandBrake;
 		m_controlInput.m_steering = 0f - vehicleInput.m_standardSteering;
 		m_controlInput.m_inAirSteering = 0f - vehicleInput.m_standardSteering;
-		float num = 1f;
-		float num2 = Mathf.Abs(m_controlInput.m_steering);
-		if (num2 > 0.01f)
+		float quickTurnMaxTime = 1f;
+		float steeringAmount = Mathf.Abs(m_controlInput.m_steering);
+		if (steeringAmount > 0.01f)
 		{
-			float rPMTween = m_vehiclePhysics.VehicleSimulator.getRPMTween();
+			float rpmTween = m_vehiclePhysics.VehicleSimulator.getRPMTween();
 			// At over half RPM with steering and no throttle, a quick turn starts and stores the
 			// current forward to measure how far the car has turned.
-			if (rPMTween > 0.5f && !m_reverseEngaged)
+			if (rpmTween > 0.5f && !m_reverseEngaged)
 			{
 				if (m_controlInput.m_throttle < 0.1f && !m_autoQuickTurnEngaged)
 				{
@@ -131,17 +131,17 @@ public class VehicleSimulationContext
 			}
 			else if (m_controlInput.m_throttle < 0.1f && m_controlInput.m_brake < 0.1f || (m_controlInput.m_throttle > 0f && m_controlInput.m_brake > 0f))
 			{
-				float num3 = m_vehicleConfig.LowSpeedForwardSpeed - bodyState.m_currentHorizontalSpeed;
+				float speedShortfall = m_vehicleConfig.LowSpeedForwardSpeed - bodyState.m_currentHorizontalSpeed;
 				m_reverseEngaged = false;
-				if (num3 > 0f)
+				if (speedShortfall > 0f)
 				{
-					m_controlInput.m_throttle = num2 * num3;
+					m_controlInput.m_throttle = steeringAmount * speedShortfall;
 					m_controlInput.m_brake = 0f;
 				}
 				else
 				{
 					m_controlInput.m_throttle = 0f;
-					m_controlInput.m_brake = num2 * (0f - num3);
+					m_controlInput.m_brake = steeringAmount * (0f - speedShortfall);
 				}
 			}
 		}
@@ -154,10 +154,10 @@ public class VehicleSimulationContext
 			return;
 		}
 		m_autoQuickTurnTimer += Engine.GameTime.DeltaTime;
-		float num4 = Vector3.Dot(m_quickTurnInitialForward, Engine.MatrixHelper.GetForward3(ref bodyState.m_currentTransform4x4));
+		float forwardDot = Vector3.Dot(m_quickTurnInitialForward, Engine.MatrixHelper.GetForward3(ref bodyState.m_currentTransform4x4));
 		// The quick turn ends after one second or once the car faces more than about 154 degrees
 		// from where it began.
-		if (m_autoQuickTurnTimer > num || num4 < -0.9f)
+		if (m_autoQuickTurnTimer > quickTurnMaxTime || forwardDot < -0.9f)
 		{
 			m_autoQuickTurnEngaged = false;
 		}
@@ -165,7 +165,7 @@ public class VehicleSimulationContext
 		{
 			m_controlInput.m_throttle = 0.25f;
 			m_controlInput.m_brake = 0f;
-			if (num4 > 0f)
+			if (forwardDot > 0f)
 			{
 				m_controlInput.m_handBrake = 1f;
 			}
@@ -173,7 +173,7 @@ public class VehicleSimulationContext
 			{
 				// Handbrake stays full until the car is past 90 degrees, then fades to zero as it
 				// turns round.
-				m_controlInput.m_handBrake = 1f + num4;
+				m_controlInput.m_handBrake = 1f + forwardDot;
 			}
 		}
 	}
@@ -186,10 +186,10 @@ public class VehicleSimulationContext
 		}
 		else
 		{
-			float num = m_vehiclePhysics.VehicleSimulator.getRPM();
+			float rpm = m_vehiclePhysics.VehicleSimulator.getRPM();
 			// Reverse engages on brake without handbrake when slow (5 or less) or at low RPM (600
 			// or less); throttle over 0.1 or brake under 0.1 clears it.
-			if (m_controlInput.m_handBrake == 0f && m_controlInput.m_brake > 0f && (bodyState.m_currentHorizontalSpeed <= 5f || num <= 600f))
+			if (m_controlInput.m_handBrake == 0f && m_controlInput.m_brake > 0f && (bodyState.m_currentHorizontalSpeed <= 5f || rpm <= 600f))
 			{
 				m_reverseEngaged = true;
 			}
