@@ -1054,15 +1054,14 @@ public class VehicleSimulator
         // starts acting at 15 degrees.
         if( getAllowFlipping() == false )
         {
-            // 0.01745329252 converts degrees to radians.
-            float rollMax = 0.01745329252f * getVehicleConfig().m_RollClampMaxAngle;
+            float rollMax = Mathf.Deg2Rad * getVehicleConfig().m_RollClampMaxAngle;
             if( Mathf.Abs( m_simulationState.m_rotationRequired[2] ) > rollMax*0.5f )
             {
                 float angVelTween = Mathf.Clamp01( Mathf.Abs( m_simulationState.m_rotationRequired[2] ) / rollMax );
                 angularDragOut[2] = localAngVel[2] * -0.99f * angVelTween;
             }
 
-            float pitchMax = 0.01745329252f * getVehicleConfig().m_PitchClampMaxAngle;
+            float pitchMax = Mathf.Deg2Rad * getVehicleConfig().m_PitchClampMaxAngle;
             if( Mathf.Abs( m_simulationState.m_rotationRequired[0] ) > pitchMax*0.5f )
             {
                 float angVelTween = Mathf.Clamp01( Mathf.Abs( m_simulationState.m_rotationRequired[0] ) / pitchMax );
@@ -1080,7 +1079,7 @@ public class VehicleSimulator
 
         Vector3 localAngVel = m_simulatedBodyState.m_currentInvTransform4x4.MultiplyVector( m_simulatedBodyState.m_currentAngularVelocity );
 
-        float rollMax = 0.01745329252f * getVehicleConfig().m_RollClampMaxAngle;
+        float rollMax = Mathf.Deg2Rad * getVehicleConfig().m_RollClampMaxAngle;
 
         //z axis
         bool accelRoll = true;
@@ -1109,7 +1108,7 @@ public class VehicleSimulator
             accelPitch = false;
         }
 
-        float pitchMax = 0.01745329252f * getVehicleConfig().m_PitchClampMaxAngle;
+        float pitchMax = Mathf.Deg2Rad * getVehicleConfig().m_PitchClampMaxAngle;
         angVelTween = Mathf.Clamp01( Mathf.Abs( m_simulationState.m_rotationRequired[0] ) / pitchMax );
 
         if( accelPitch == true )
