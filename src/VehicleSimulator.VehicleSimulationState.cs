@@ -217,7 +217,7 @@ public class VehicleSimulationState
 			// with the ground counts as crashed.
 			for (int i = 0; i < 3; i++)
 			{
-				if (Mathf.Abs(rotationRequired[i]) >= 1.5707964f)
+				if (Mathf.Abs(rotationRequired[i]) >= Mathf.PI * 0.5f)
 				{
 					this.m_vehicleDrivingState = VehicleEnum.VehicleDrivingState.eVDS_CRASHED;
 					break;
