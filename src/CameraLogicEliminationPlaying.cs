@@ -109,9 +109,9 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
 
   public float GetCameraDistanceScalar()
   {
-    // Uses the same 55 as c_idealCameraDistance, so 1 means the camera sits at that distance. For
-    // example, 110 gives 2 and doubles the look-ahead below.
-    return this.m_cameraDistanceToAggregateCenter / 55f;
+    // 1 means the camera sits at c_idealCameraDistance. For example, 110 gives 2 and doubles the
+    // look-ahead below.
+    return this.m_cameraDistanceToAggregateCenter / c_idealCameraDistance;
   }
 
   public override void Update()
@@ -124,7 +124,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
     // cache.
     this.UpdateCachedPositions();
 
-    float tiltRadians = (float) this.m_properties.TiltAngle * ((float) Math.PI / 180f);
+    float tiltRadians = (float) this.m_properties.TiltAngle * Mathf.Deg2Rad;
     float cosTilt = Mathf.Cos(tiltRadians);
     float sinTilt = Mathf.Sin(tiltRadians);
     Vector3 panDirection = -VectorUtils.CreateUnitVectorInZXPlane(this.m_perLevelProperties.PanAngle);
