@@ -63,7 +63,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
     // archetype.
     this.m_architypeProperties = this.m_properties.GameArchetypeSpecific[(int) gameArchetype];
     LevelProperties currentLevelProperties = (LevelProperties) LevelManager.Instance().GetCurrentLevelProperties();
-    if ((UnityEngine.Object) currentLevelProperties != (UnityEngine.Object) null)
+    if (currentLevelProperties != null)
       this.m_perLevelProperties = currentLevelProperties.CameraProperties.EliminationPlaying;
     else
       this.m_perLevelProperties = new EliminationPlayingCameraPropertiesLevelSpecific();
@@ -132,7 +132,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
     // down and 90 looks level along the pan.
     Vector3 cameraDirection = cosTilt * Vector3.up - sinTilt * panDirection;
     this.m_data.Transform.Rotation = Quaternion.LookRotation(-cameraDirection, panDirection);
-    LevelFlowElimination levelFlowElimination = (LevelFlowElimination) null;
+    LevelFlowElimination levelFlowElimination = null;
     LevelFlow levelFlow = LevelFlow.Instance();
     if (levelFlow is LevelFlowElimination)
     {
@@ -158,7 +158,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
         {
           var entrant = entrantSystem.GetEntrant(index);
           float vehicleWeight = this.GetVehicleWeight(entrant);
-          if ((UnityEngine.Object) entrant.Vehicle != (UnityEngine.Object) null && entrant.Vehicle.IsValid)
+          if (entrant.Vehicle != null && entrant.Vehicle.IsValid)
           {
             var cachedVehiclePosition = this.m_cachedVehiclePositions[index];
             if (cachedVehiclePosition.first)
@@ -186,7 +186,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
         for (int index = 0; index < entrantCount; ++index)
         {
           var entrant = entrantSystem.GetEntrant(index);
-          if ((UnityEngine.Object) entrant.Vehicle != (UnityEngine.Object) null && entrant.Vehicle.IsValid)
+          if (entrant.Vehicle != null && entrant.Vehicle.IsValid)
           {
             var cachedVehiclePosition = this.m_cachedVehiclePositions[index];
             if (cachedVehiclePosition.first)
@@ -206,14 +206,14 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
         {
           var entrantA = entrantSystem.GetEntrant(indexA);
           var vehiclePositionA = this.m_cachedVehiclePositions[indexA];
-          if ((UnityEngine.Object) entrantA.Vehicle != (UnityEngine.Object) null && entrantA.Vehicle.IsValid && vehiclePositionA.first)
+          if (entrantA.Vehicle != null && entrantA.Vehicle.IsValid && vehiclePositionA.first)
           {
             float vehicleWeightA = this.GetVehicleWeight(entrantA);
             for (int indexB = indexA + 1; indexB < entrantCount; ++indexB)
             {
               var entrantB = entrantSystem.GetEntrant(indexB);
               var vehiclePositionB = this.m_cachedVehiclePositions[indexB];
-              if ((UnityEngine.Object) entrantB.Vehicle != (UnityEngine.Object) null && entrantB.Vehicle.IsValid && vehiclePositionB.first)
+              if (entrantB.Vehicle != null && entrantB.Vehicle.IsValid && vehiclePositionB.first)
               {
                 float vehicleWeightB = this.GetVehicleWeight(entrantB);
                 var offset = vehiclePositionA.second - vehiclePositionB.second;
@@ -244,7 +244,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
               var rankedPosition = this.m_cachedVehiclePositions[index];
               firstPosition = rankedPosition.second;
             }
-            else if ((UnityEngine.Object) entrant.Vehicle != (UnityEngine.Object) null && entrant.Vehicle.IsValid && (!entrant.Vehicle.IsDestroyed && lastRank < entrantRank))
+            else if (entrant.Vehicle != null && entrant.Vehicle.IsValid && (!entrant.Vehicle.IsDestroyed && lastRank < entrantRank))
             {
               var rankedPosition = this.m_cachedVehiclePositions[index];
               if (rankedPosition.first)
@@ -273,13 +273,13 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
       for (entrantIndex = 0; entrantIndex < entrantCount; ++entrantIndex)
       {
         var entrant = entrantSystem.GetEntrant(entrantIndex);
-        if ((UnityEngine.Object) entrant.Vehicle != (UnityEngine.Object) null && entrant.PlayerFlow.CurrentState == GameDesign.EPlayerFlowState.Playing && entrant.Vehicle.Modifications.IsEnabled(GameDesign.GDModification.EliminationImmunity))
+        if (entrant.Vehicle != null && entrant.PlayerFlow.CurrentState == GameDesign.EPlayerFlowState.Playing && entrant.Vehicle.Modifications.IsEnabled(GameDesign.GDModification.EliminationImmunity))
           break;
       }
       if (entrantIndex >= entrantCount)
       {
         this.m_slowZoomTimer += Time.deltaTime;
-        if ((double) this.m_slowZoomTimer > (double) this.m_gameModeProperties.CameraZoomProperties.StartDelay)
+        if (this.m_slowZoomTimer > this.m_gameModeProperties.CameraZoomProperties.StartDelay)
         {
           if (!this.m_cameraZoomStarted)
           {
@@ -329,7 +329,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
     {
       var entrant = entrantSystem.GetEntrant(index);
       var cachedPosition = this.m_cachedVehiclePositions[index];
-      if ((UnityEngine.Object) entrant.Vehicle != (UnityEngine.Object) null && entrant.Vehicle.IsValid && cachedPosition.first)
+      if (entrant.Vehicle != null && entrant.Vehicle.IsValid && cachedPosition.first)
       {
         var rigidbody = entrant.Vehicle.GetRigidBody();
         Vector3 vehiclePosition = cachedPosition.second;
@@ -342,7 +342,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
         Vector3 right = Vector3.Normalize(cachedRight);
         float forwardSpeed = Vector3.Dot(velocity, forward);
         float targetLookAhead;
-        if ((double) forwardSpeed >= (double) this.m_properties.SpeedThreshold)
+        if (forwardSpeed >= this.m_properties.SpeedThreshold)
           targetLookAhead = (forwardSpeed - (float) this.m_properties.SpeedThreshold) * (float) this.m_properties.SpeedLookAheadMultiplier;
         else
           targetLookAhead = 0.0f;
@@ -396,7 +396,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
     if (playerFlow is GameDesign.PlayerFlowElimination)
     {
       var playerFlowElimination = playerFlow as GameDesign.PlayerFlowElimination;
-      weight = (float) playerFlowElimination.GetCameraWeight();
+      weight = playerFlowElimination.GetCameraWeight();
     }
     return weight;
   }
@@ -418,7 +418,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
       {
         var entrant = entrantSystem.GetEntrant(index);
         var cachedVehiclePosition = this.m_cachedVehiclePositions[index];
-        if ((UnityEngine.Object) entrant != (UnityEngine.Object) null && (UnityEngine.Object) entrant.Vehicle != (UnityEngine.Object) null && entrant.Vehicle.IsValid)
+        if (entrant != null && entrant.Vehicle != null && entrant.Vehicle.IsValid)
           cachedVehiclePosition.first = this.GetVehiclePosition(entrant, ref cachedVehiclePosition.second);
         else
           cachedVehiclePosition.first = false;
@@ -438,10 +438,10 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
       var cachedVehiclePosition = this.m_cachedVehiclePositions[index];
       float vehicleWeight = this.GetVehicleWeight(entrant);
       totalWeight += vehicleWeight;
-      if ((UnityEngine.Object) entrant.Vehicle != (UnityEngine.Object) null && entrant.Vehicle.IsValid && cachedVehiclePosition.first)
+      if (entrant.Vehicle != null && entrant.Vehicle.IsValid && cachedVehiclePosition.first)
         centre += cachedVehiclePosition.second * vehicleWeight;
     }
-    if ((double) totalWeight > 0.0)
+    if (totalWeight > 0.0f)
       centre /= totalWeight;
     return centre;
   }
@@ -451,7 +451,7 @@ public class CameraLogicEliminationPlaying : Engine.CameraLogic
     bool hasPosition = true;
     vehiclePosition = entrant.Vehicle.CachedCentre;
     var playerFlowComponent = entrant.PlayerFlow;
-    if ((UnityEngine.Object) playerFlowComponent != (UnityEngine.Object) null)
+    if (playerFlowComponent != null)
     {
       GameDesign.EPlayerFlowState currentState = playerFlowComponent.PlayerFlow.CurrentState;
       // A destroyed car that is respawning is framed at its respawn point. If that point is
