@@ -21,17 +21,17 @@ public class PrefabLink : MonoBehaviour
 	{
 		if (this.m_prefab != null)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_prefab);
+			GameObject instance = UnityEngine.Object.Instantiate<GameObject>(this.m_prefab);
 			// DontSave keeps the spawned copy out of saved scenes.
-			gameObject.hideFlags = HideFlags.DontSave;
-			gameObject.name = this.m_prefab.name;
-			Transform transform = base.transform;
-			Transform transform2 = gameObject.transform;
+			instance.hideFlags = HideFlags.DontSave;
+			instance.name = this.m_prefab.name;
+			Transform parentTransform = base.transform;
+			Transform instanceTransform = instance.transform;
 			// Keeps the prefab's own rotation instead of the identity one set just after.
-			Quaternion rotation = transform2.rotation;
-			transform2.SetParent(transform);
-			Engine.GenericTransform.Identity.CopyToLocal(transform2);
-			transform2.localRotation = rotation;
+			Quaternion rotation = instanceTransform.rotation;
+			instanceTransform.SetParent(parentTransform);
+			Engine.GenericTransform.Identity.CopyToLocal(instanceTransform);
+			instanceTransform.localRotation = rotation;
 		}
 	}
 }
