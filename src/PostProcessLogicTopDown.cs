@@ -20,7 +20,7 @@ public class PostProcessLogicTopDown : PostProcessLogic
 
     public override string GetEditorName()
     {
-        return "PostProcessTopDown (" + (m_target == null ? "no target" : ((Object)m_target).name) + ")";
+        return "PostProcessTopDown (" + (m_target == null ? "no target" : m_target.name) + ")";
     }
 
     public override void OnInitialise()

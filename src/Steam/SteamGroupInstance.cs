@@ -648,7 +648,7 @@ namespace Steam
 			// Call the match make instance complete
 			if(m_externalCompletionCallback != null)
 			{
-				m_externalCompletionCallback(m_errorString, (IMultiplayerGroupInfo)this);
+				m_externalCompletionCallback(m_errorString, this);
 			}
 			m_errorString = null;
 			m_externalCompletionCallback = null;

@@ -105,10 +105,10 @@ namespace VOIP
             if (!voiceData.Compressed) return false;
 
             // maximum sample rate allowed by Steam is 48000
-            uint constrainedSampleRate = (uint)((outputSampleRate > 48000) ? 48000 : outputSampleRate);
+            uint constrainedSampleRate = (outputSampleRate > 48000) ? 48000 : outputSampleRate;
 
             uint outBytesWritten;
-            EVoiceResult voiceResult = SteamUser.DecompressVoice(voiceData.Data, voiceData.DataSize, m_decompressionBuffer, m_decompressionBufferSize, out outBytesWritten, (uint)constrainedSampleRate);
+            EVoiceResult voiceResult = SteamUser.DecompressVoice(voiceData.Data, voiceData.DataSize, m_decompressionBuffer, m_decompressionBufferSize, out outBytesWritten, constrainedSampleRate);
             if (voiceResult == EVoiceResult.k_EVoiceResultOK)
             {
                 voiceData.Data = m_decompressionBuffer;
