@@ -330,7 +330,7 @@ public class VehiclePhysicsWheel
 		{
 			wheelAngle = m_steeringAngle;
 		}
-		Quaternion steeringRotation = Quaternion.Euler(0f, wheelAngle * 57.29578f, 0f);
+		Quaternion steeringRotation = Quaternion.Euler(0f, wheelAngle * Mathf.Rad2Deg, 0f);
 		Matrix4x4 steeringMatrix = Matrix4x4.TRS(Vector3.zero, steeringRotation, Vector3.one);
 		// Steering rotation is applied in the wheel's local frame before the body transform, so
 		// the wheel turns about its own position.
@@ -572,7 +572,7 @@ public class VehiclePhysicsWheel
 		if (Mathf.Abs(m_tyreSpaceLoad.z) > 0f)
 		{
 			slipAngle = Mathf.Abs(m_tyreSpaceLoad.x) / Mathf.Abs(m_tyreSpaceLoad.z);
-			slipAngle = 57.29578f * Mathf.Atan(slipAngle);
+			slipAngle = Mathf.Rad2Deg * Mathf.Atan(slipAngle);
 		}
 		// Grip scales with slip angle in degrees against the max slip angle; the 0.0001 keeps the
 		// division finite when the max is zero.
@@ -623,7 +623,7 @@ public class VehiclePhysicsWheel
 				// While airborne, drive is kept only if the needed x rotation is at most 5
 				// degrees.
 				float rotationRequiredX = Mathf.Abs(m_simulationState.m_rotationRequired.x);
-				if (rotationRequiredX * 57.29578f > 5f)
+				if (rotationRequiredX * Mathf.Rad2Deg > 5f)
 				{
 					return;
 				}
