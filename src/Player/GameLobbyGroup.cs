@@ -456,7 +456,7 @@ namespace Player
           NetworkGameLobbyUpdate lobbyUpdate = new NetworkGameLobbyUpdate();
 
           // Networking object properties are sent via different mechanism to the Persona/DAO based network properties (not sent via this method)
-          MMNetworkProxy.SendToAllButHost(56, lobbyUpdate);
+          MMNetworkProxy.SendToAllButHost((short)MessageType.ServerLobbyUpdated, lobbyUpdate);
         }
       }   
     }
@@ -509,7 +509,7 @@ namespace Player
           }
 
           NetworkSharedGameLobbyRoster sharedRosterMsg = new NetworkSharedGameLobbyRoster();
-          MMNetworkProxy.SendToAllButHost(59, sharedRosterMsg);
+          MMNetworkProxy.SendToAllButHost((short)MessageType.GameLobbyRoster_NetShared, sharedRosterMsg);
 
           DataAccessPropertyFlags authoredFlag = DataAccessPropertyFlags.NetworkAuthored;
           for (int lobbyIndex = 0, lobbyCount = m_lobbyMembers.Count; lobbyIndex < lobbyCount; lobbyIndex++)
@@ -524,7 +524,7 @@ namespace Player
           }
 
           NetworkAuthoredGameLobbyRoster authoredRosterMsg = new NetworkAuthoredGameLobbyRoster();
-          MMNetworkProxy.SendToAllButHost(60, authoredRosterMsg);
+          MMNetworkProxy.SendToAllButHost((short)MessageType.GameLobbyRoster_NetAuthored, authoredRosterMsg);
         }
       }
     }
