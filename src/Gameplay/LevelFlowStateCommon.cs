@@ -249,7 +249,7 @@ namespace Gameplay
 				m_previousLightState = state;
 				if( state == EStartSequenceLights.Light1 )
 				{
-					// Ask game design to trigger event "on_flow_notification", "first light" is flow_notification = 0
+					// Ask game design to trigger event "on_flow_notification", "first light" is flow_notification Countdown
 					GDEventSystem.Instance().RegisterLevelFlowNotification( (int)LevelFlowNotification.Countdown, 0, null );
 				}
 			}
