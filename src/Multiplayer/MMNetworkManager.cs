@@ -577,7 +577,7 @@ namespace Multiplayer
         }
 
         /// <summary>
-        /// These message ids (55 to 61) are shared with the server side and with SendServerSaysGo,
+        /// These message ids (ServerSaysGo to KeepAlive) are shared with the server side and with SendServerSaysGo,
         /// so changing one means changing all of them together.
         /// </summary>
         private static void CM_RegisterCommonMessages(MMNetworkManager mmNetworkManager)
