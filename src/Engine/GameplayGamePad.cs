@@ -94,9 +94,9 @@ namespace Engine
 		{
 			bool held = true;
 			UnityPad unityPad = provider as UnityPad;
-			// Mappings 2 and 3 swap the sticks, so the right stick drives axes 0 and 1 and the
-			// left stick drives axes 2 and 3. Buttons 14 to 21 below are derived from these slots,
-			// so they follow the swap.
+			// Mappings 2 and 3 swap the sticks, so the right stick drives the AXIS_LEFT_STICK axes
+			// and the left stick drives the AXIS_RIGHT_STICK axes. The stick direction buttons
+			// below are derived from these slots, so they follow the swap.
 			if (mappingId == 2 || mappingId == 3)
 			{
 				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_STICK_X]);
@@ -111,9 +111,9 @@ namespace Engine
 				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_X), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_X]);
 				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_RIGHT_STICK_Y), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_STICK_Y]);
 			}
-			// In mappings 2 and 3 the face buttons stand in for the D-pad on axes 4 and 5. When
-			// both buttons of a pair are held, B wins over X and Y wins over A. For example, B and
-			// X held together give +1, not 0.
+			// In mappings 2 and 3 the face buttons stand in for the D-pad on AXIS_DPAD_X and
+			// AXIS_DPAD_Y. When both buttons of a pair are held, B wins over X and Y wins over A.
+			// For example, B and X held together give +1, not 0.
 			if (mappingId == 2 || mappingId == 3)
 			{
 				float dpadX = 0f;
@@ -142,8 +142,8 @@ namespace Engine
 				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_X), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
 				SetAxisValue(unityPad.GetAxisValue(UnityPad.KnownAxes.AXIS_DPAD_Y), ref m_axisValues[(int)CommonAxes.AXIS_DPAD_Y]);
 			}
-			// Mapping 1 turns the A and B buttons into digital triggers: B sets axis 6 and A sets
-			// axis 7, each either 0 or 1.
+			// Mapping 1 turns the A and B buttons into digital triggers: B sets AXIS_LEFT_TRIGGER
+			// and A sets AXIS_RIGHT_TRIGGER, each either 0 or 1.
 			if (mappingId == 1)
 			{
 				float leftTrigger = 0f;
@@ -227,9 +227,9 @@ namespace Engine
 			m_buttonsDown[(int)CommonButtons.BUTTON_START_BUTTON] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_START_BUTTON);
 			m_buttonsDown[(int)CommonButtons.BUTTON_LEFT_STICK] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_LEFT_STICK);
 			m_buttonsDown[(int)CommonButtons.BUTTON_RIGHT_STICK] |= unityPad.GetButtonHeld(UnityPad.KnownButtons.BUTTON_RIGHT_STICK);
-			// Buttons 10 to 23 are derived from the axis values already written above. They
-			// therefore reflect the mapping-specific axes, not the raw sticks or D-pad, and must
-			// stay after the axis assignments.
+			// Buttons BUTTON_DPAD_LEFT to BUTTON_RIGHT_TRIGGER are derived from the axis values
+			// already written above. They therefore reflect the mapping-specific axes, not the raw
+			// sticks or D-pad, and must stay after the axis assignments.
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_LEFT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] < -c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_RIGHT] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_X] > c_deadzoneValue;
 			m_buttonsDown[(int)CommonButtons.BUTTON_DPAD_UP] |= m_axisValues[(int)CommonAxes.AXIS_DPAD_Y] > c_deadzoneValue;
@@ -432,9 +432,9 @@ namespace Engine
 			}
 			else
 			{
-				// The Steam D-pad writes axes 4 and 5 only while a direction is held. When nothing
-				// is held, SetAxisValue is not called and the slot keeps whatever value it had
-				// before this call. Left beats right, and down beats up.
+				// The Steam D-pad writes AXIS_DPAD_X and AXIS_DPAD_Y only while a direction is
+				// held. When nothing is held, SetAxisValue is not called and the slot keeps
+				// whatever value it had before this call. Left beats right, and down beats up.
 				if (steamController.GetButtonHeld(SteamController.ButtonType.DpadLeft))
 				{
 					SetAxisValue(-1f, ref m_axisValues[(int)CommonAxes.AXIS_DPAD_X]);
@@ -489,8 +489,8 @@ namespace Engine
 				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.LeftTrigger), ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
 				SetAxisValue(steamController.GetAxisValue(SteamController.AxisType.RightTrigger), ref m_axisValues[(int)CommonAxes.AXIS_RIGHT_TRIGGER]);
 			}
-			// Mapping 2 moves buttons 0 to 3 onto the D-pad. Down maps to 0, right to 1, left to 2
-			// and up to 3.
+			// Mapping 2 moves buttons A, B, X and Y onto the D-pad. Down maps to A, right to B,
+			// left to X and up to Y.
 			if (mappingId == 2)
 			{
 				m_buttonsDown[(int)CommonButtons.BUTTON_A] |= steamController.GetButtonHeld(SteamController.ButtonType.DpadDown);
@@ -558,7 +558,8 @@ namespace Engine
 		/// </summary>
 		protected override void ExtractKeyboard(InputProvider provider, int mappingId)
 		{
-			// Because UNDEFINED is false, the keyboard never sets buttons 8, 9 or 18 to 21. Those
+			// Because UNDEFINED is false, the keyboard never sets BUTTON_LEFT_STICK,
+			// BUTTON_RIGHT_STICK or BUTTON_RIGHT_STICK_LEFT to BUTTON_RIGHT_STICK_DOWN. Those
 			// buttons can only come from another provider.
 			bool UNDEFINED = false;
 			KeyboardWin keyboardWin = provider as KeyboardWin;
@@ -604,8 +605,8 @@ namespace Engine
 			{
 				SetAxisValue(1f, ref m_axisValues[(int)CommonAxes.AXIS_LEFT_TRIGGER]);
 			}
-			// Keyboard buttons 10 to 17 come straight from the keys rather than from the axis
-			// thresholds the pads use, so no deadzone applies.
+			// Keyboard buttons BUTTON_DPAD_LEFT to BUTTON_LEFT_STICK_DOWN come straight from the
+			// keys rather than from the axis thresholds the pads use, so no deadzone applies.
 			m_buttonsDown[(int)CommonButtons.BUTTON_A] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonA);
 			m_buttonsDown[(int)CommonButtons.BUTTON_B] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonB);
 			m_buttonsDown[(int)CommonButtons.BUTTON_X] |= keyboardWin.GetButtonHeld(KeyboardWin.KnownActions.GameButtonX);
