@@ -39,8 +39,8 @@ namespace Tutorials
           GDObject healthPickupObject = m_healthPickupObjects[index];
           if (!(healthPickupObject == null) && healthPickupObject.Status != GDObjectStatus.Active)
           {
-            GDContext pickupContext = healthPickupObject.Context;
-            healthPickupObject.SetStatus(newStatus, ref pickupContext);
+            GDContext healthPickupContext = healthPickupObject.Context;
+            healthPickupObject.SetStatus(newStatus, ref healthPickupContext);
           }
         }
       }
