@@ -83,8 +83,8 @@ namespace UI
         /// </summary>
         public override void Close(UiPage causativePage, bool force = false)
         {
-            int tooltipStateCount = EnumUtils.Count<ETooltipState>();
-            for (int i = 0; i < tooltipStateCount; i++)
+            int length = EnumUtils.Count<ETooltipState>();
+            for (int i = 0; i < length; i++)
             {
                 if (this.m_tooltipSoundEvents[i] != null)
                 {
