@@ -775,8 +775,8 @@ namespace UI
             }
             if (bailToLobby)
             {
-                MenuSystem.Instance().Back();
                 m_proceedingToGame = false;
+                MenuSystem.Instance().Back();
             }
         }
 

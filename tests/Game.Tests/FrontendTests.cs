@@ -942,6 +942,54 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The debug main menu's network race hosted from the network page: the track lobby,
+        /// its toggles and teams as its scene holds them, open.
+        /// </summary>
+        private static MP_LobbyTrack HostRace()
+        {
+            MenuSystem.Instance().Forward(MP_MainMenu.c_pageId);
+            RunUntil(() => IsOpen(MP_MainMenu.c_pageId));
+            ((MP_MainMenu)MenuSystem.Instance().GetCurrentPage()).OnNetworkRacePressed();
+            RunUntil(() => IsOpen(MP_NetworkSelect.c_pageId));
+            ((MP_NetworkSelect)MenuSystem.Instance().GetCurrentPage()).HostGame();
+            RunUntil(() => IsOpen(MP_LobbyTrack.c_pageId));
+            return (MP_LobbyTrack)MenuSystem.Instance().GetCurrentPage();
+        }
+
+        private static TestGame WithHostPages(TestGame game)
+        {
+            return game.WithMenuPage<MP_MainMenu>("MP_MainMenu")
+                .WithMenuPage<MP_NetworkSelect>("MP_NetworkSelect")
+                .WithMenuPage<MP_LobbyTrack>("MP_LobbyTrack", page =>
+                {
+                    page.m_gameModeToggle = Child<UiToggle>(page, "GameMode");
+                    page.m_levelToggle = Child<UiToggle>(page, "Level");
+                    page.m_teamsIndicator = Child<TeamsIndicator>(page, "Teams");
+                    page.m_teamsIndicator.m_teamA.m_listEntries = new ListEntry[0];
+                    page.m_teamsIndicator.m_teamB.m_listEntries = new ListEntry[0];
+                });
+        }
+
+        [Fact]
+        public void HostLobby_WhenTheNetworkStopsThePageGoesBackAndShutsTheGameLobbyDown()
+        {
+            using (TestGame game = WithHostPages(WithTitleScreen(new TestGame())))
+            {
+                game.Start();
+                PressStart();
+                HostRace();
+                Assert.True(PersonaManager.Instance().GameLobby.IsActive);
+
+                // The engine's network stops under the host.
+                UnityEngine.Networking.NetworkManager.singleton.StopHost(true);
+                RunUntil(() => IsOpen(MP_NetworkSelect.c_pageId));
+
+                Assert.False(PersonaManager.Instance().GameLobby.IsActive);
+                Assert.Empty(game.Errors);
+            }
+        }
+
         [Fact]
         public void PlayOnline_ALonePlayersQuickRaceIsHostedWithAIAndItsLevelLoads()
         {
