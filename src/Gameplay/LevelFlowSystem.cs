@@ -301,6 +301,9 @@ namespace Gameplay
                 case ELevelFlowState.Intro:
                     if (m_onEnterIntro != null) m_onEnterIntro();
                     break;
+                case ELevelFlowState.EliminationCountdown:
+                    if (m_onEnterCountdown != null) m_onEnterCountdown();
+                    break;
                 case ELevelFlowState.Playing:
                     if (m_onEnterPlaying != null) m_onEnterPlaying();
                     break;

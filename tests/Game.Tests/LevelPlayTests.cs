@@ -187,6 +187,37 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EliminationTellsTheCountdownsListenersAsItCountsDownToTheNextRound()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // A round won leaves the game to play on, to the next round straight away.
+                GameModeEliminationProperties elimination = level.Game.Get<GameModeSpecificProperties>().EliminationProperties;
+                SetSerializedField(elimination, "m_targetPointsPerEntrantCount", new List<int> { 3, 3, 3 });
+                SetSerializedField(elimination, "m_fourPlayerPointsIncrements", new[] { 1, 0, 0, 0 });
+                SetSerializedField(elimination, "m_roundRestartDuration", 0f);
+                level.Game.WithAssets(TestGame.Asset<RecoveryProperties>("Recovery"));
+                level.Launch(EGameMode.Elimination, false, 4);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                LevelFlowElimination flow = (LevelFlowElimination)LevelFlow.Instance();
+                int countdowns = 0;
+                LevelFlowSystem.Instance().OnEnterCountdown += () => ++countdowns;
+                GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+
+                foreach (GDEntrantObject npc in Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i)).Where(e => e != lead).ToList())
+                {
+                    GDContext context = npc.Vehicle.Context;
+                    npc.Vehicle.SetStatus(GDObjectStatus.Destroyed, ref context);
+                    RunUntil(() => npc.PlayerFlow.CurrentState == EPlayerFlowState.Eliminated && !flow.EliminationBufferActive);
+                }
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.EliminationCountdown);
+
+                Assert.Equal(1, countdowns);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        [Fact]
         public void EliminationOfMoreThanSixScoresItsFirstEliminationAndPlaysOn()
         {
             using (TestLevel level = new TestLevel())
