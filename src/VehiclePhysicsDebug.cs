@@ -60,9 +60,6 @@ public class VehiclePhysicsDebug : MonoBehaviour
 
     public void RenderMeshes(GameDesign.GDVehicleObject vehicle)
     {
-        // The enabled flag is forced off on every call before the check, so the draw code below
-        // never runs and SetRenderEnabled has no lasting effect here.
-        m_renderEnabled = false;
         if (!m_renderEnabled)
         {
             return;
