@@ -81,13 +81,13 @@ namespace UI
         if (!m_cachedPowerupCooldownInstance.IsReady())
         {
           float interChargeDuration = m_cachedPowerupCooldownAsset.InterChargeDuration;
-          float sectionDuration = 0.0f;
+          float sectionDuration = m_cachedPowerupCooldownInstance.CurrentTimer;
           // The multi-charge meter spans three charge intervals, the standard one a single
           // interval.
           int intervalCount = m_cooldownType == UiAbilityLogicStandardPowerupCooldown.ECooldownType.MultiCharge ? 3 : 1;
           float totalDuration = interChargeDuration * (float) intervalCount;
-          // sectionDuration is always 0 here, so any positive total gives a full tween of 1; a
-          // zero or negative total gives 0 rather than a division by zero.
+          // Progress rising to 1 as the timer runs out, e.g. 0.5s left of 2s gives 0.75; a zero
+          // or negative total gives 0 rather than a division by zero.
           tween = totalDuration <= 0.0 ? 0.0f : 1f - sectionDuration / totalDuration;
         }
       }

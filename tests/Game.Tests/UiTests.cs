@@ -718,6 +718,69 @@ namespace Game.Tests
             Assert.Same(below, MenuSystem.Instance().GetCurrentPage().CurrentSelectable);
         }
 
+        [Fact]
+        public void Hud_APowerupsMeterFillsAsItsCooldownRuns()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                // Races without weapons hand out powerups: one, fired while the pad's Y (the
+                // keyboard's left shift) is held, whose one charge takes two seconds to cool down.
+                GameDesign.GDConditionPadButton trigger = ScriptableObject.CreateInstance<GameDesign.GDConditionPadButton>();
+                SetSerializedField(trigger, "m_button", CommonGamePad.CommonButtons.BUTTON_Y);
+                SetSerializedField(trigger, "m_pressMode", Enum.Parse(typeof(GameDesign.GDConditionPadButton).GetNestedType("Mode", BindingFlags.NonPublic), "IsHeld"));
+                GameDesign.GDCooldownPowerupStandard cooldown = ScriptableObject.CreateInstance<GameDesign.GDCooldownPowerupStandard>();
+                SetSerializedField(cooldown, "m_interChargeDuration", 2f);
+                GameDesign.GDWeapon powerup = TestGame.Asset<GameDesign.GDWeapon>("Powerup");
+                SetSerializedField(powerup, "m_activationInput", trigger);
+                SetSerializedField(powerup, "m_cooldown", cooldown);
+                GameDesign.GDWeaponEntry entry = new GameDesign.GDWeaponEntry();
+                SetSerializedField(entry, "m_weapon", powerup);
+                SetSerializedField(entry, "m_weaponType", GameDesign.GDWeaponType.Secondary);
+                GameDesign.PowerupWeaponsProperties powerups = TestGame.Asset<GameDesign.PowerupWeaponsProperties>("Powerups");
+                powerups.PowerupWeapons.Array = new[] { new GameDesign.PowerupWeaponEntry { DropWeight = 1f, AIDropWeight = 1f, FirstPositionMultiplier = 1f, LastPostionMultiplier = 1f, WeaponEntry = entry } };
+                level.Game.WithAssets(powerups);
+                SetSerializedField(level.Game.Get<Gameplay.GameModeSpecificProperties>().RaceProperties, "m_enableWeapons", false);
+
+                // The HUD's abilities of the first local player, with the powerup's indicator and
+                // its recharge meter.
+                UiImage recharge = null;
+                level.WithInGamePage<UI.MP_Game>(typeof(MenuSystem), "MP_Game", 0)
+                    .WithInGamePage<UI.OP_HUD>(typeof(OverlaySystem), "OP_HUD", 0, page =>
+                    {
+                        UI.GameModeIndicatorRace raceIndicator = TestLevel.Child<UI.GameModeIndicatorRace>(page, "RaceIndicator");
+                        UI.UiAbilityGroupLocal abilities = TestLevel.Wired<UI.UiAbilityGroupLocal>(raceIndicator, "Player1Abilities");
+                        UI.UiAbilityIndicator indicator = TestLevel.Wired<UI.UiAbilityIndicator>(abilities, "Secondary");
+                        SetSerializedField(indicator, "m_weaponType", GameDesign.GDWeaponType.Secondary);
+                        recharge = TestLevel.Child<UiImage>(indicator, "Recharge");
+                        SetSerializedField(indicator.StandardCooldownObjects, "m_rechargeFill", recharge);
+                        ((UI.UiAbilityGroup.UiEntrantAbilities)typeof(UI.UiAbilityGroup).GetField("m_abilityIndicators", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(abilities))[(int)GameDesign.GDWeaponType.Secondary] = indicator;
+                        SetSerializedField(raceIndicator, "m_multiplayerAbilityGroups", new UI.UiAbilityGroupLocal[] { abilities, null, null, null });
+                        page.m_gameModeIndicators[(int)Gameplay.EGameMode.Race] = raceIndicator;
+                    })
+                    .Launch(Gameplay.EGameMode.Race, false, 2);
+                TestLevel.RunUntilLevelFlowIn(Gameplay.ELevelFlowState.Playing);
+                RunUntil(() => OverlaySystem.Instance().IsPageOpen(UI.OP_HUD.c_pageId));
+                // The lead drives through a powerup pickup.
+                GameDesign.GDVehicleObject lead = Gameplay.EntrantSystem.Instance().LocalLeadEntrant.Vehicle;
+                GameDesign.GDActionCustomEvent pickUp = ScriptableObject.CreateInstance<GameDesign.GDActionCustomEvent>();
+                SetSerializedField(pickUp, "m_eventType", GameDesign.GDActionCustomEvent.ECustomEvent.PickUpPowerup);
+                SetSerializedField(pickUp, "m_affectedObject", GameDesign.GDObjectSelectorAny.Self);
+                GameDesign.GDContext context = lead.Context;
+                pickUp.Execute(ref context);
+                EngineLoop.RunFrame();
+                GameDesign.GDCooldownPowerupStandardInstance charge = (GameDesign.GDCooldownPowerupStandardInstance)lead.GetComponentInChildren<GameDesign.GDWeaponComponent>().Cooldown;
+                Assert.True(charge.IsReady());
+
+                // Fired and held: halfway through its cooldown, the meter is half full.
+                Input.Press(KeyCode.LeftShift);
+                RunUntil(() => !charge.IsReady() && charge.CurrentTimer <= 1f);
+                EngineLoop.RunFrame();
+                Assert.InRange(recharge.fillAmount, 0.4f, 0.6f);
+                Input.Release(KeyCode.LeftShift);
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
         private static ListEntry NewRow(GameObject list, string name)
         {
             GameObject rowObject = new GameObject(name);
