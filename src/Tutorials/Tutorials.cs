@@ -1059,7 +1059,7 @@ namespace Tutorials
 			}
 
 			// Trigger HUD notification
-			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialRace.EUiNotificationTutorialRaceExtension.AccelerationMessage);
+			GameDesign.GDEventSystem.Instance().RegisterGameModeNotification((int)Gameplay.LevelFlowTutorialBattle.EUiNotificationTutorialBattleExtension.AbilitiesActivated);
 		}
 
 		public override void Update(float timeStep)
