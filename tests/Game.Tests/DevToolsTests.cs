@@ -71,6 +71,26 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void LiveLinkRunsNoCommandThatAWebPagePostsToIt()
+        {
+            using (TestGame game = new TestGame())
+            using (HttpClient client = new HttpClient())
+            {
+                game.Start();
+
+                // A browser names the page that sends a post in its Origin header.
+                HttpRequestMessage fromPage = new HttpRequestMessage(HttpMethod.Post, "http://localhost:8084/console?timemult&2");
+                fromPage.Headers.Add("Origin", "http://example.com");
+                Task<HttpResponseMessage> post = client.SendAsync(fromPage);
+                RunUntil(() => post.IsCompleted);
+                EngineLoop.RunFrame();
+
+                Assert.Equal("", post.Result.Content.ReadAsStringAsync().Result);
+                Assert.Equal(1f, Time.timeScale);
+            }
+        }
+
         /// <summary>
         /// Boots the game with its boot and press start pages, presses start with Return, and hosts
         /// a game as the network page does: the game lobby opened, then the server started.

@@ -128,7 +128,9 @@ namespace Engine.LiveLink
                }
            }
 
-           if (context.Request.HttpMethod == "POST")
+           // A browser names the web page that sends a request in its Origin header; the tools
+           // that post commands send none, and no web page may run them.
+           if (context.Request.HttpMethod == "POST" && context.Request.Headers["Origin"] == null)
            {
                string postData = new StreamReader(context.Request.InputStream).ReadToEnd();
 
