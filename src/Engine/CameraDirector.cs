@@ -239,9 +239,11 @@ namespace Engine
 
 				RenderCamera.SetData(data);
 				m_refreshFrustumPlanes = true;
-				// Requires a non-null AudioListener here, though the enabled setters allow it to
-				// be null.
-				data.AudioTransform.CopyTo(AudioListener.transform);
+				// A scene camera's director has no audio listener.
+				if (AudioListener != null)
+				{
+					data.AudioTransform.CopyTo(AudioListener.transform);
+				}
 			}
 
 			if (CurrentPostProcessLogic != null)

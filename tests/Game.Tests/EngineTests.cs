@@ -606,6 +606,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CameraManager_MovesASceneCameraByTheLogicItIsGiven()
+        {
+            CameraManager cameras = StartGameWithSceneCameras();
+            try
+            {
+                // A scene camera's director has no audio listener.
+                int nearCamera = cameras.GetCameraIndex("Vista.NearCam");
+                cameras.SetCameraLogic(nearCamera, SceneCameraLogic("FarCam"));
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(10.0f, 5.0f, 0.0f), GameObject.Find("NearCam").transform.position);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
         public void CameraManager_DisablingACameraDeactivatesItsLogicAndEnablingItActivatesItAgain()
         {
             CameraManager cameras = StartGameWithSceneCameras();
