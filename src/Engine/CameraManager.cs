@@ -391,10 +391,14 @@ namespace Engine
 
                 // store the new current logic
                 director.CurrentLogic = logic;
-                // Audio mixing and listener attenuation follow the camera logic. Any active
-                // highlight is also ended, using the same transition.
+                // Audio mixing and listener attenuation follow the camera logic (a scene camera's
+                // director has no listener). Any active highlight is also ended, using the same
+                // transition.
                 AudioSystem.Instance().m_flowManager.ActivateMixing(logic.AudioMixingSoundEventDescription);
-                director.AudioListener.SetScaleFactor(logic.AudioAttenuationScalingFactor);
+                if (director.AudioListener != null)
+                {
+                    director.AudioListener.SetScaleFactor(logic.AudioAttenuationScalingFactor);
+                }
 
                 StopCameraHighlight(cameraIndex, transition, desiredTransitionDuration);
             }

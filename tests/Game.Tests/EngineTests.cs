@@ -606,7 +606,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CameraManager_MovesASceneCameraByTheLogicItIsGiven()
+        public void CameraManager_MovesASceneCameraByTheLogicsItIsGiven()
         {
             CameraManager cameras = StartGameWithSceneCameras();
             try
@@ -616,6 +616,11 @@ namespace Game.Tests
                 cameras.SetCameraLogic(nearCamera, SceneCameraLogic("FarCam"));
                 EngineLoop.RunFrame();
                 Assert.Equal(new Vector3(10.0f, 5.0f, 0.0f), GameObject.Find("NearCam").transform.position);
+
+                CameraLogicSceneCam near = SceneCameraLogic("NearCam");
+                cameras.SetCameraLogic(nearCamera, near);
+                EngineLoop.RunFrame();
+                Assert.Same(near, cameras.GetCameraDirector(nearCamera).CurrentLogic);
             }
             finally
             {
