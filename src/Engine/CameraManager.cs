@@ -320,7 +320,8 @@ namespace Engine
         /// Switching to the logic that is already current does nothing. A null current logic is
         /// treated as start-up: the new logic is activated with no previous logic and no
         /// transition. Otherwise a transition blends from PreviousLogic to the new logic when both
-        /// a transition and a non-zero duration are given.
+        /// a transition and a non-zero duration are given; while a highlight is set, it blends from
+        /// the highlight instead.
         /// </summary>
         public void SetCameraLogic( int cameraIndex, CameraLogic logic, CameraTransition transition = null, float desiredTransitionDuration = 0.0f, bool snapshotPreviousLogic = true)
         {
@@ -357,9 +358,11 @@ namespace Engine
 
                 // tell the previous camera logic to unwind itself 
                 // as it will no longer be used by any cameras
-                if (transition == null || desiredTransitionDuration == 0.0f)
+                // A transition runs one blend at a time: while a highlight is set, the highlight's
+                // blend out takes it, below.
+                if (transition == null || desiredTransitionDuration == 0.0f || director.HighlightLogic != null)
                 {
-                    // no transition defined, so just snap to new camera logic
+                    // no transition for it here, so just snap to new camera logic
                     director.PreviousLogic = null;
                     director.Transition = null;
 
@@ -392,8 +395,8 @@ namespace Engine
                 // store the new current logic
                 director.CurrentLogic = logic;
                 // Audio mixing and listener attenuation follow the camera logic (a scene camera's
-                // director has no listener). Any active highlight is also ended, using the same
-                // transition.
+                // director has no listener). Any active highlight is also ended, blending to the new
+                // logic with the transition.
                 AudioSystem.Instance().m_flowManager.ActivateMixing(logic.AudioMixingSoundEventDescription);
                 if (director.AudioListener != null)
                 {

@@ -535,7 +535,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Boots the game with a scene of two cameras, loads it through the game manager and runs
+        /// Boots the game with a scene of three cameras, loads it through the game manager and runs
         /// until the camera manager has taken its cameras.
         /// </summary>
         private static CameraManager StartGameWithSceneCameras()
@@ -549,6 +549,9 @@ namespace Game.Tests
                 GameObject near = new GameObject("NearCam");
                 near.transform.position = new Vector3(0.0f, 1.0f, -4.0f);
                 near.AddComponent<Camera>();
+                GameObject high = new GameObject("HighCam");
+                high.transform.position = new Vector3(0.0f, 20.0f, 0.0f);
+                high.AddComponent<Camera>();
             });
             RunUntilAssetsLoaded();
             GameManager.Instance().LoadScene("Vista");
@@ -596,6 +599,35 @@ namespace Game.Tests
                 Assert.Equal(-1, cameras.GetCameraIndex("Vista.NearCam"));
                 Assert.Equal(EnumUtils.Count<CameraID>(), cameras.GetCameraCount());
                 Assert.IsType<CameraLogicSnapshot>(cameras.GetCurrentCameraLogic(CameraID.GameCamera0));
+                Assert.Equal(new Vector3(0.0f, 1.0f, -4.0f), gameCamera.GetTransform().Position);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
+        public void CameraManager_BlendsFromAShownHighlightToANewLogicOverTheTransitionsDuration()
+        {
+            CameraManager cameras = StartGameWithSceneCameras();
+            try
+            {
+                IRenderCamera gameCamera = cameras.GetCamera(CameraID.GameCamera0);
+                cameras.SetCameraLogic(CameraID.GameCamera0, SceneCameraLogic("FarCam"));
+                cameras.StartCameraHighlight(CameraID.GameCamera0, SceneCameraLogic("HighCam"));
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(0.0f, 20.0f, 0.0f), gameCamera.GetTransform().Position);
+
+                LinearCameraTransition blend = new LinearCameraTransition("Blend");
+                cameras.SetCameraLogic(CameraID.GameCamera0, SceneCameraLogic("NearCam"), blend, 1.0f);
+                EngineLoop.Run(5);
+                Assert.Equal(5 * Time.deltaTime, blend.Tween, 4);
+                Vector3 between = Vector3.Lerp(new Vector3(0.0f, 20.0f, 0.0f), new Vector3(0.0f, 1.0f, -4.0f), blend.Tween);
+                Assert.True(Vector3.Distance(between, gameCamera.GetTransform().Position) < 0.001f);
+
+                RunUntil(() => cameras.GetCameraDirector(CameraID.GameCamera0).HighlightLogic == null);
                 Assert.Equal(new Vector3(0.0f, 1.0f, -4.0f), gameCamera.GetTransform().Position);
             }
             finally
