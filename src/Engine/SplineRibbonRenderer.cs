@@ -158,10 +158,9 @@ namespace Engine
 				Vector2 uvBottom = new Vector2(uvValue, 0);
 				
 				int index = i * 2;
-				// Top vertices get V 0 and bottom vertices V 1 here, so the texture is flipped
-				// vertically relative to the mesh.
-				m_uv[index + 0] = uvBottom;
-				m_uv[index + 1] = uvTop;
+				// Top vertices get V 1 and bottom vertices V 0, so the texture stands upright.
+				m_uv[index + 0] = uvTop;
+				m_uv[index + 1] = uvBottom;
 			}
 		}
 	}

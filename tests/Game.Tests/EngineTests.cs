@@ -718,6 +718,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SplineRibbonRenderer_MapsTheTexturesTopToTheRibbonsTopEdge()
+        {
+            StartGame();
+            SceneManager.RegisterScene("Fence", () => new GameObject("Ribbon").AddComponent<SplineRibbonRenderer>());
+            try
+            {
+                RunUntilAssetsLoaded();
+                GameManager.Instance().LoadScene("Fence");
+                RunUntil(() => GameManager.Instance().IsSceneLoaded("Fence"));
+
+                // Each spline point gives a top vertex, then the one below it.
+                Mesh ribbon = GameObject.Find("Ribbon").GetComponent<MeshFilter>().sharedMesh;
+                Assert.Equal(ribbon.vertices[1] + Vector3.up, ribbon.vertices[0]);
+                Assert.Equal(new Vector2(1.0f, 1.0f), ribbon.uv[2]);
+                Assert.Equal(new Vector2(1.0f, 0.0f), ribbon.uv[3]);
+            }
+            finally
+            {
+                EndGame();
+            }
+            Assert.Empty(s_errors);
+        }
+
+        [Fact]
         public void GameTime_StandsStillWhilePausedAndGoesOnFromWhereItStopped()
         {
             StartGame();
