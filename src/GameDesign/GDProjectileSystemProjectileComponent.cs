@@ -101,12 +101,16 @@ namespace GameDesign
 				}
 			}
 
-			// The pool's capacity comes from MaxProjectileCount.
-			m_projectilePool = new GDProjectilePool(m_self, base.gameObject, m_projectileGameplayData, m_projectileData, this, m_projectileGameplayData.MaxProjectileCount);
-			m_projectileSystemFX = m_projectileData.ShootingAndImpactFX.CreateProjectileSystemFX(base.gameObject, m_projectileGameplayData);
+			// Without a projectile asset there is no gameplay data, so no pool or FX is made.
+			if (m_projectileGameplayData != null)
+			{
+				// The pool's capacity comes from MaxProjectileCount.
+				m_projectilePool = new GDProjectilePool(m_self, base.gameObject, m_projectileGameplayData, m_projectileData, this, m_projectileGameplayData.MaxProjectileCount);
+				m_projectileSystemFX = m_projectileData.ShootingAndImpactFX.CreateProjectileSystemFX(base.gameObject, m_projectileGameplayData);
 
-			// Cache Rate-Of-Fire as a period (as well as possibly rate-of-fire modded for improved performance)
-			m_firePeriod = 1.0f / m_projectileGameplayData.RateOfFire;
+				// Cache Rate-Of-Fire as a period (as well as possibly rate-of-fire modded for improved performance)
+				m_firePeriod = 1.0f / m_projectileGameplayData.RateOfFire;
+			}
 
 			if (m_asset != null)
 			{
