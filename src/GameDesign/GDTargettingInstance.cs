@@ -369,8 +369,8 @@ namespace GameDesign
         private bool IsStickyTarget()
         {
             // In Always mode the target always sticks; in the other mode only while the weapon
-            // is active, which reads m_weapon.
-            return (m_targettingAsset.StickyTarget && (m_targettingAsset.StickyMode == GDTargetting.EStickyTargetMode.Always || m_weapon.IsActive));
+            // is active, or always when there is no weapon (a locator's targetting).
+            return (m_targettingAsset.StickyTarget && (m_targettingAsset.StickyMode == GDTargetting.EStickyTargetMode.Always || m_weapon == null || m_weapon.IsActive));
         }
 
         //--------------------------------------------------
