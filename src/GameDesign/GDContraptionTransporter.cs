@@ -42,7 +42,7 @@ public abstract class GDContraptionTransporter : GDContraption
 
 	/// <summary>
 	/// Seconds. Together with the ejection stagger it sets how long the object stays at the end;
-	/// when both are zero the object is released at once and OnStopMotion is not run.
+	/// when both are zero the object is released at once.
 	/// </summary>
 	[Tooltip("Delay after the attractor stops moving")]
 	[SerializeField] private float m_afterMotionDelay = 0.0f;

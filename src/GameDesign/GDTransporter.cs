@@ -137,13 +137,13 @@ public abstract class GDTransporter
 	{
 		GDContraptionTransporter transporterAsset = m_contraptionAsset.GetTransporterAsset();
 
+		GDContext context = m_contraptionAsset.Context;
+		context.CurrentAggressor = m_object;
+		context.CurrentObject = m_object;
+		m_contraptionAsset.GetTransporterAsset().OnStopMotion.Execute(ref context);
+
 		if (transporterAsset.AfterMotionDelay > 0.0f || m_ejectionDelay > 0.0f)
 		{
-			GDContext context = m_contraptionAsset.Context;
-			context.CurrentAggressor = m_object;
-			context.CurrentObject = m_object;
-			m_contraptionAsset.GetTransporterAsset().OnStopMotion.Execute(ref context);
-
 			m_state = EState.PostMotion;
 			m_delayCountdownTimer = transporterAsset.AfterMotionDelay + m_ejectionDelay;
 		}
