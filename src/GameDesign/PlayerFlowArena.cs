@@ -18,10 +18,20 @@ namespace GameDesign
             get { return m_outroPostProcessLogic; }
         }
 
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+
+            if (m_outroPostProcessLogic != null)
+            {
+                Engine.CameraManager.Instance().DestroyPostProcessLogic(m_outroPostProcessLogic);
+            }
+        }
+
         protected override void CreatePlayerPostProcessLogic()
         {
-            // The base top-down logic is created first and both are kept. Only the base one is
-            // destroyed in OnDestroy.
+            // The base top-down logic is created first and both are kept, and both are destroyed
+            // in OnDestroy.
             base.CreatePlayerPostProcessLogic();
 
             Engine.CameraManager cameraManager = Engine.CameraManager.Instance();
