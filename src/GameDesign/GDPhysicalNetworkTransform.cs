@@ -226,12 +226,10 @@ namespace GameDesign
                     // comparison avoids a square root.
                     bool sendFrame = !m_rigidBody.isKinematic && (deltaPosSqr >= m_minPositionChange * m_minPositionChange || deltaRot >= m_minRotationChange);
 
-                    // The baseline is refreshed even when nothing is sent, so small drifts do not
-                    // add up toward a send.
-                    m_frameData.CopyFromRigidBody(m_rigidBody);
-
+                    // The baseline is the last frame sent, so motion adds up toward a send.
                     if (sendFrame)
                     {
+                        m_frameData.CopyFromRigidBody(m_rigidBody);
                         m_frameData.Owner = m_currentOwner;
                         SendFrame();
                     }
