@@ -23,8 +23,8 @@ namespace GameDesign
                 return obj.IsFXPlaying( m_fx );
             }
 
-            // A missing object counts as fulfilled, which differs from GDConditionFXState.
-            return true;
+            // A missing object has no FX playing, as in GDConditionFXState.
+            return false;
         }
     }
 }
