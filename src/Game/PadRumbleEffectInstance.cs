@@ -42,6 +42,11 @@ public class PadRumbleEffectInstance
         m_amplitude = amplitude;
     }
 
+    public void ResetDuration()
+    {
+        m_durationCountdownTimer = m_effect.Duration;
+    }
+
 
     public void Stop()
     {

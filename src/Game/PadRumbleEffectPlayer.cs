@@ -227,8 +227,10 @@ public class PadRumbleEffectPlayer : IInputEffectPlayer
                     {
                         if (instance.Effect == effect && instance.IsActive)
                         {
-                            // Only the amplitude changes here; the duration timer is not reset.
+                            // Only the amplitude and the duration timer change here; delay and
+                            // play speed keep their values.
                             instance.SetAmplitude(effectParams.Amplitude);
+                            instance.ResetDuration();
                             return;
                         }
                     }

@@ -360,6 +360,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARumblePlayedAgainToUpdateItsAmplitudeRunsItsFullDurationAgainAtTheNewAmplitude()
+        {
+            using (TestLevel level = RaceIn(ELevelFlowState.Playing))
+            {
+                // A rumble of one second at 0.8 and 0.4 that a new play updates, played at half
+                // amplitude and again at full amplitude 0.6 seconds in.
+                PadRumbleEffect rumble = ScriptableObject.CreateInstance<PadRumbleEffect>();
+                SetSerializedField(rumble, "m_leftMotorAmplitude", 0.8f);
+                SetSerializedField(rumble, "m_rightMotorAmplitude", 0.4f);
+                SetSerializedField(rumble, "m_leftMotorCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+                SetSerializedField(rumble, "m_rightMotorCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+                SetSerializedField(rumble, "m_superposition", PadRumbleEffect.ESuperposition.UpdateAmplitude);
+                GDActionPlayMotionEffect half = Effect<GDActionPlayMotionEffect>("m_padRumble", rumble);
+                GDActionPlayMotionEffect.MotionEffectProperties options = GDActionPlayMotionEffect.MotionEffectProperties.Default;
+                options.Amplitude = 0.5f;
+                SetSerializedField(half, "m_padRumbleOptions", options);
+                GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
+                object pad = typeof(Persona).GetField("m_padRumblePlayer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lead.Persona);
+                Func<Vector2> motors = () => new Vector2(
+                    (float)pad.GetType().GetField("m_leftMotorValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pad),
+                    (float)pad.GetType().GetField("m_rightMotorValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pad));
+                GDContext context = lead.Vehicle.Context;
+
+                half.Execute(ref context);
+                float played = Time.time;
+                RunUntil(() => Time.time >= played + 0.6f);
+                Assert.Equal(new Vector2(0.4f, 0.2f), motors());
+
+                // 1.2 seconds after the first play, past its end, it rumbles at full amplitude.
+                Effect<GDActionPlayMotionEffect>("m_padRumble", rumble).Execute(ref context);
+                RunUntil(() => Time.time >= played + 1.2f);
+                Assert.Equal(new Vector2(0.8f, 0.4f), motors());
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        [Fact]
         public void AScreenEffectFadingInOverAnotherAddsItsOwnWhiteOutOnly()
         {
             using (TestLevel level = RaceIn(ELevelFlowState.Playing))
