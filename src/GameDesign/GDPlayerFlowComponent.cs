@@ -139,6 +139,18 @@ namespace GameDesign
         }
 
         //--------------------------------------------------------------------------------------------------------------
+        public override void OnDestroyComponent()
+        {
+            base.OnDestroyComponent();
+            // A flow already destroyed with the object's Destroyed status is destroyed again
+            // harmlessly: the camera manager no longer holds its logics.
+            if( m_playerFlow != null )
+            {
+                m_playerFlow.OnDestroy();
+            }
+        }
+
+        //--------------------------------------------------------------------------------------------------------------
         public override void OnNetworkReceiveMessage( uint messageType, NetworkUtils.Reader reader )
         {
             base.OnNetworkReceiveMessage( messageType, reader );

@@ -623,6 +623,31 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AnArenaMatchQuitToTheFrontendTakesItsPlayersCameraLogicsFromTheCameraManager()
+        {
+            using (TestLevel level = new TestLevel())
+            {
+                level.WithPauseMenu()
+                    .Launch(EGameMode.TeamDeathmatch, true, 2);
+                TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Playing);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Game.c_pageId);
+                CameraManager cameras = CameraManager.Instance();
+                PlayerFlowArena[] flows = Enumerable.Range(0, 2).Select(i => (PlayerFlowArena)EntrantSystem.Instance().GetEntrant(i).PlayerFlow.PlayerFlow).ToArray();
+                Func<List<object>> held = () => Enumerable.Range(0, cameras.GetCameraLogicCount()).Select(i => (object)cameras.GetCameraLogic(i))
+                    .Concat(Enumerable.Range(0, cameras.GetPostProcessLogicCount()).Select(i => (object)cameras.GetPostProcessLogic(i))).ToList();
+                Assert.All(flows, flow => Assert.Contains(flow.OutroPostProcessLogic, held()));
+
+                // Each player's camera, its post-process and its outro's logics go with the match.
+                TestGame.Press(KeyCode.Escape);
+                RunUntil(() => MenuSystem.Instance().GetCurrentPageId() == MP_Pause.c_pageId);
+                TestLevel.PressPauseButton(MP_Pause.EButton.Quit);
+                RunUntil(() => GameStateManager.Instance().GetCurrentGameState() is GameStateFrontend);
+                Assert.Empty(held().Intersect(flows.SelectMany(flow => new object[] { flow.PlayerCameraLogic, flow.PlayerPostProcessLogic, flow.OutroPostProcessLogic })));
+                Assert.Empty(level.Game.Errors);
+            }
+        }
+
         /// <summary>A weapon used with this button of the pad, and cooling down for this long.</summary>
         private static GDWeapon Weapon(string name, CommonGamePad.CommonButtons button, float cooldownDuration)
         {
