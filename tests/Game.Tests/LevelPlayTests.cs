@@ -170,13 +170,7 @@ namespace Game.Tests
                 LevelFlowElimination flow = (LevelFlowElimination)LevelFlow.Instance();
                 GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
 
-                // The NPCs are wrecked one after the other, as their health runs out.
-                foreach (GDEntrantObject npc in Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i)).Where(e => e != lead).ToList())
-                {
-                    GDContext context = npc.Vehicle.Context;
-                    npc.Vehicle.SetStatus(GDObjectStatus.Destroyed, ref context);
-                    RunUntil(() => npc.PlayerFlow.CurrentState == EPlayerFlowState.Eliminated && !flow.EliminationBufferActive);
-                }
+                WreckTheNpcs(flow, lead);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.Outro);
 
                 Assert.Equal(0, flow.GetEntrantRank(lead));
@@ -204,16 +198,22 @@ namespace Game.Tests
                 LevelFlowSystem.Instance().OnEnterCountdown += () => ++countdowns;
                 GDEntrantObject lead = EntrantSystem.Instance().LocalLeadEntrant;
 
-                foreach (GDEntrantObject npc in Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i)).Where(e => e != lead).ToList())
-                {
-                    GDContext context = npc.Vehicle.Context;
-                    npc.Vehicle.SetStatus(GDObjectStatus.Destroyed, ref context);
-                    RunUntil(() => npc.PlayerFlow.CurrentState == EPlayerFlowState.Eliminated && !flow.EliminationBufferActive);
-                }
+                WreckTheNpcs(flow, lead);
                 TestLevel.RunUntilLevelFlowIn(ELevelFlowState.EliminationCountdown);
 
                 Assert.Equal(1, countdowns);
                 Assert.Empty(level.Game.Errors);
+            }
+        }
+
+        /// <summary>The NPCs are wrecked one after the other, as their health runs out, each eliminated in turn.</summary>
+        private static void WreckTheNpcs(LevelFlowElimination flow, GDEntrantObject lead)
+        {
+            foreach (GDEntrantObject npc in Enumerable.Range(0, 4).Select(i => EntrantSystem.Instance().GetEntrant(i)).Where(e => e != lead).ToList())
+            {
+                GDContext context = npc.Vehicle.Context;
+                npc.Vehicle.SetStatus(GDObjectStatus.Destroyed, ref context);
+                RunUntil(() => npc.PlayerFlow.CurrentState == EPlayerFlowState.Eliminated && !flow.EliminationBufferActive);
             }
         }
 
