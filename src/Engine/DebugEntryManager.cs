@@ -411,8 +411,11 @@ namespace Engine
             // Init empty xml object.
             InitialiseXML();
 
-            // Try and load a debug options file...
-            LoadXML(true);
+            // Try and load a debug options file: the user's, else the default one...
+            if (!LoadXML(false))
+            {
+                LoadXML(true);
+            }
 
             // Create root entry.
             m_rootEntry = AddEntry("All", null);
@@ -592,8 +595,15 @@ namespace Engine
             }
         }
 
+        /// <summary>
+        /// Saves the XML either to the default file, or to the user's modified version that Initialise loads first.
+        /// </summary>
         public void SaveXML(bool toDefault)
         {
+            if (m_optionsXml != null)
+            {
+                m_optionsXml.Save(Path.Combine(Application.streamingAssetsPath, toDefault ? "DebugLogFilter.xml" : "DebugLogFilter_User.xml"));
+            }
         }
 
         /// <summary>
